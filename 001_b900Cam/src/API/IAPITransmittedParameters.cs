@@ -1,0 +1,13 @@
+using VideoSource;
+
+
+namespace b900Cam.API
+{
+    /// <summary>
+    /// API variant that adds network timeouts.
+    /// </summary>
+    public interface IAPITransmittedParameters : ITransmittedParameters
+    {
+        INetworkTimeoutAggregator NetworkTimeouts { get; }
+    }
+}

@@ -1,0 +1,25 @@
+namespace b900Cam
+{
+    /// <summary>
+    /// Alarm state
+    /// </summary>
+    internal enum AlarmState
+    {
+        /// <summary>
+        /// Empty
+        /// </summary>
+        Inactive = 0,
+        /// <summary>
+        /// Alarm.
+        /// </summary>
+        Active,
+        /// <summary>
+        /// Alarming must be disable
+        /// </summary>
+        Disable,
+        /// <summary>
+        /// None
+        /// </summary>
+        None
+    }
+}

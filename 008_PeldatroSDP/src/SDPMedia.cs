@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.Text;
+
+namespace Peldatro.SDP
+{
+	//RFC 2327 9. SDP GRAMMAR
+	// media = media-field
+	//         information-field
+	//         *(connection-field)
+	//         bandwidth-fields
+	//         key-field
+	//         *(attribute-field)
+	//
+	// media-field =  "m=" media space port ["/" integer] space proto 1*(space fmt) CRLF
+	//
+	// media       =  token
+	// port        =  1*DIGIT
+	// proto       =  token *("/" token)
+	// fmt         =  token
+	//
+
+	public class SDPMedia : BaseField
+	{
+		/// <summary>
+		/// Payload formats after the first; the first one goes into format.
+		/// </summary>
+		private	List<string>		fmtList = new List<string>();
+		private string				media = "";
+		private string				port = "";
+		private	List<BaseField>		subFields = new List<BaseField>();
+		private string				transport = "";
+        private string format = "";
+
+		public SDPMedia() : base( FieldTypes.Media ){}
+
+		public string Media
+		{
+			get{ return media; }
+			set{ media = value; }
+		}
+
+		public List<string> MediaFormats
+		{
+			get{ return fmtList; }
+		}
+
+
+		public string Port
+		{
+			get{ return port; }
+			set{ port = value; }
+		}
+
+		public List<BaseField> SubFields
+		{
+			get{ return subFields; }
+		}
+
+		public string Transport
+		{
+			get{ return transport; }
+			set{ transport = value; }
+		}
+
+        /// <summary>
+        /// The first payload format only; ToString does not print it.
+        /// </summary>
+        public string Format
+        {
+            get { return format; }
+            set { format = value; }
+        }
+
+		// find the specified attribute
+		public SDPAttribute FindAttribute( string key )
+		{
+			foreach ( BaseField bs in subFields )
+			{
+				if ( bs is SDPAttribute )
+				{
+					SDPAttribute attr = (SDPAttribute) bs;
+					// Throws if an attribute in the list has KeyValue set to null.
+					if ( attr.KeyValue.Key == key )
+						return attr;
+				}
+			}
+			return null;
+		}
+
+		// find the rtpmap attribute
+		public SDPAttribute FindRtpMap(string mediaFormat)
+		{
+			foreach ( BaseField bs in subFields )
+			{
+				if ( bs is SDPAttribute )
+				{
+					SDPAttribute attr = (SDPAttribute) bs;
+					if ( ( !attr.IsProperty ) && 
+						 ( attr.KeyValue.Key == "rtpmap" ) && 
+						 ( attr.KeyValue.Value == mediaFormat ) )
+						return attr;
+				}
+			}
+			return null;
+		}
+
+		// parse it
+		public override bool Parse ( string stringToParse )
+		{
+			string	sLine = ParserHelper.stripStringFromTerminationCharacters( stringToParse );
+			int		offset = 0;
+
+			// get the media
+			media	= ParserHelper.NextStringByToken( sLine, ref offset, " " );
+			// Each part is read only while text remains, so short lines leave the later fields
+			// empty.
+			if ( offset < sLine.Length )
+				// get the port
+				port	= ParserHelper.NextStringByToken( sLine, ref offset, " " );
+			if ( offset < sLine.Length )
+				// get the transport
+				transport = ParserHelper.NextStringByToken( sLine, ref offset, " " );
+			
+			// get the formats
+            if (offset < sLine.Length)
+            {
+                format = ParserHelper.NextStringByToken(sLine, ref offset, " ");
+            } 
+			while ( offset < sLine.Length )
+            {
+                fmtList.Add(ParserHelper.NextStringByToken(sLine, ref offset, " "));
+            }
+			
+			return true;
+		}
+
+		// convert it back to SDP representation
+		public override string ToString()
+		{
+			StringBuilder sdp = new StringBuilder("");
+
+			// Only fmtList is written, so a section built by Parse loses its first payload number
+			// here.
+			sdp.AppendFormat( "m={0} {1} {2}", media, port, transport );
+			for ( int i = 0; i < fmtList.Count; i++ )
+				sdp.AppendFormat( " {0}", (string)fmtList[i] );
+
+			sdp.AppendFormat( "{0}",ParserHelper.CarriageReturnLineFeed );
+
+			// and other subfileds
+			foreach ( BaseField bf in subFields )
+				sdp.Append( bf.ToString() );
+
+			return sdp.ToString();
+		}
+
+	}
+}

@@ -1,0 +1,11 @@
+namespace Peldatro
+{
+    /// <summary>
+    /// Tells whether a source is being registered or unregistered.
+    /// </summary>
+    public enum RegistrationState
+    {
+        Registration,
+        Unregistration
+    };
+}

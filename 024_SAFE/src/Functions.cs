@@ -1,0 +1,44 @@
+using System;
+using System.Runtime.InteropServices;
+
+[ComVisible(false)]
+public class Functions
+{
+    [DllImport("winmm.dll", EntryPoint = "mmioStringToFOURCCA", CharSet = CharSet.Ansi)]
+    public static extern int mmioStringToFOURCC(string sz, int uFlags);
+
+    [DllImport("ntdll.dll", CallingConvention = CallingConvention.Cdecl)]
+    public static extern int memcpy(Int32 dst, Int32 src, Int32 count);
+
+    /// <summary>
+    /// Returns the index of the first occurrence of needle in array[startIndex, startIndex+count),
+    /// or -1 if there is none.
+    /// </summary>
+    public static int ByteFind(byte[] array, byte[] needle, int startIndex, int count)
+    {
+        var needleLen = needle.Length;
+
+        while (count >= needleLen)
+        {
+            var i = Array.IndexOf(array, needle[0], startIndex, count - needleLen + 1);
+
+            if (i == -1)
+                return -1;
+
+            int j,k;
+            for (j = 0, k = i; j < needleLen; j++)
+                if (array[k] != needle[j])
+                    break;
+                else k++;
+
+            if (j == needleLen)
+                return i;
+
+            // The search window shrinks past the failed match position, so the search always
+            // advances.
+            count -= (i - startIndex) + 1;
+            startIndex = i + 1;
+        }
+        return -1;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Peldatro.NSeries
+{
+    public enum SensorState
+    {
+        NormalOpen,
+        NormalClose,
+        /// <summary>
+        /// Undefined is last, so an uninitialized value reads as NormalOpen.
+        /// </summary>
+        Undefined
+    }
+}
