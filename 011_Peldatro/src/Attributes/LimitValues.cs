@@ -6,6 +6,8 @@ namespace Peldatro.Attributes
     public enum LimitValues
     {
         Collection,
-        Range
+        Range,
+        /// <summary>A range whose bounds are the two bound properties, lower first.</summary>
+        GreaterAndLess
     }
 }
