@@ -1,0 +1,68 @@
+using System;
+using System.Linq;
+using Microsoft.DirectX.DirectSound;
+using Peldatro.WaveWrapper;
+using Xunit;
+
+namespace Peldatro.Tests
+{
+    public class WaveWrapperTests
+    {
+        [Fact]
+        public void PlayerPlaysFramesOfSeveralStreamsUntilDisposed()
+        {
+            var player = new DirectSoundPlayer(IntPtr.Zero, 8000);
+            player.Volume = DirectSoundPlayer.VolumeMax;
+            player.PlayFrame(new byte[640], 640);
+            player.PlayFrame(new byte[1024], 640, 7);
+            player.Dispose();
+            player.Dispose();
+            player.PlayFrame(new byte[640], 640);
+            player.Reset();
+            Assert.Equal(DirectSoundPlayer.VolumeMax, player.Volume);
+        }
+
+        [Fact]
+        public void CaptureWithoutMicrophoneFailsWithTheDeviceReason()
+        {
+            var format = new WaveFormat { FormatTag = WaveFormatTag.Pcm, Channels = 1, SamplesPerSecond = 8000, BitsPerSample = 16 };
+            var ex = Assert.Throws<SoundCapturerInitException>(() => new DirectSoundCapturer(format, new SampleQueue(4096), 0, 0));
+            Assert.IsType<AudioInputDevicesNotFoundException>(ex.InnerException);
+            Assert.Contains("DirectSoundCapturer", ex.Message);
+            Assert.Throws<AudioInputDevicesNotFoundException>(() => DirectSoundCapturer.ControlCaptureDevicesIsExist());
+        }
+
+        [Fact]
+        public void RendererRefusesZeroWindow()
+        {
+            Assert.Throws<CannotBindAudioDirectRenderToZerroHandlerException>(() => AudioDirectRenderer.GetInstance(IntPtr.Zero));
+        }
+
+        [Fact]
+        public void QueueKeepsOrderAcrossTheRingEnd()
+        {
+            var queue = new SampleQueue(8);
+            queue.Write(new byte[] { 1, 2, 3, 4, 5, 6 }, 0, 6);
+            var read = new byte[8];
+            Assert.Equal(4, queue.Read(read, 0, 4));
+            queue.Write(new byte[] { 9, 7, 8, 9, 10, 11 }, 1, 5);
+            Assert.Equal(7, queue.Size);
+            Assert.Equal(1, queue.Space);
+            Assert.Equal(7, queue.Read(read, 0, 8));
+            Assert.Equal(new byte[] { 5, 6, 7, 8, 9, 10, 11 }, read.Take(7).ToArray());
+            Assert.Equal(0, queue.Size);
+        }
+
+        [Fact]
+        public void FullQueueDropsTheOldestBytes()
+        {
+            var queue = new SampleQueue(4);
+            queue.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            queue.Delete(queue.Space - 3);
+            queue.Write(new byte[] { 4, 5, 6 }, 0, 3);
+            var read = new byte[4];
+            Assert.Equal(4, queue.Read(read, 0, 4));
+            Assert.Equal(new byte[] { 3, 4, 5, 6 }, read);
+        }
+    }
+}
