@@ -15,7 +15,6 @@ using FirebirdSql.Data.FirebirdClient;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using log4net;
 using MySql.Data.MySqlClient;
-using OEMResources.Properties;
 using System.Diagnostics;
 
 namespace DBManager
@@ -2189,6 +2188,12 @@ namespace DBManager
             connectionStringBuilder.UserID = "SYSDBA";
             connectionStringBuilder.Password = "masterkey";
             connectionStringBuilder.ServerType = FbServerType.Embedded;
+            // Off Windows the embedded engine comes with the system's Firebird client library
+            // (Debian: libfbclient2 with firebird3.0-server-core), not fbembed.dll.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                connectionStringBuilder.ClientLibrary = "libfbclient.so.2";
+            }
             connectionStringBuilder.Dialect = 3;
             if (OEMResources.Items.TradeMark == "SAFE")
             {
