@@ -154,7 +154,7 @@ namespace Peldatro.ApplicationEnviroment
 						// Equals check and the event is raised once.
 						WriteAppSettings("languageName", appCulture.ToString());
 						//v5.2.3.3 mofif AppEvents provider
-						Peldatro.VideoSource.AppEvents.OnLanguageChanged(null);
+						VideoSource.AppEvents.OnLanguageChanged(null);
 					}
 				}
 		}
@@ -437,7 +437,7 @@ namespace Peldatro.ApplicationEnviroment
 						sdbName = ec.DBPath;
 						// A configured dbPath that is empty, as the section's default is, makes
 						// Substring throw ArgumentOutOfRangeException.
-						if (sdbName.Substring(sdbName.Length - 1, 1) != "\\") sdbName += "\\";
+						if (sdbName.Substring(sdbName.Length - 1, 1) != Path.DirectorySeparatorChar.ToString()) sdbName += Path.DirectorySeparatorChar;
 					}
 					else
 					{
@@ -445,7 +445,7 @@ namespace Peldatro.ApplicationEnviroment
 						string appPath = (SettingsPath == null) ? Path.GetFullPath(Application.StartupPath) : SettingsPath;
 						// With no config section the file is <SettingsPath or startup dir>\DB\<exe
 						// name>.fdb, for example C:\App\DB\video.fdb.
-						sdbName = appPath + "\\DB\\";
+						sdbName = Path.Combine(appPath, "DB") + Path.DirectorySeparatorChar;
 					}
 					// dbName file
 					if (ec != null) sdbName += ec.SettingsDbName;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Security.Permissions;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Xml.Serialization;
-using SAFE.DifferentPublishExceptions;
+using Peldatro.DifferentPublishExceptions;
 using System.Runtime.CompilerServices;
 using Peldatro.ApplicationLog;
 

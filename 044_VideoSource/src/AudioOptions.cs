@@ -2,7 +2,6 @@ using System;
 using System.Drawing.Design;
 using System.ComponentModel.Design;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using ApplicationException = Microsoft.ApplicationBlocks.ExceptionManagement.ApplicationException;
 
 namespace VideoSource
 {

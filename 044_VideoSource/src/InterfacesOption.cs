@@ -10,6 +10,9 @@ namespace VideoSource
         None,
         Hardware,
         Software,
+        CtrlNone = None,
+        Hard = Hardware, CtrlHard = Hardware,
+        Soft = Software, CtrlSoft = Software, Xon = Software,
     }
 
     public enum PortType
@@ -17,6 +20,8 @@ namespace VideoSource
         None,
         RS485,
         RS232,
+        DO,
+        Device,
     }
     /// <summary>
     /// Each event is one bit of a 16-bit short, so several can arrive in one value. For example,
@@ -45,12 +50,26 @@ namespace VideoSource
         AudioDetectorTriggeringOn = 0x0100,
         AudioDetectorTriggeringOff = 0x0200,
         OpenDoor = 0x0400,
+        RecordDuplexAudioStart_Delayed = 0x0800,
+        Nothing = Unknown,
+        RecordByMotionStart = MotionDetectorTriggeringOn,
+        RecordByMotionStop = MotionDetectorTriggeringOff,
+        RecordByInputStart = SensorTriggeringOn,
+        RecordByInputStop = SensorTriggeringOff,
+        RecordDuplexAudioStart = DuplexAudioOn,
+        RecordDuplexAudioStop_Delayed = DuplexAudioOff,
+        RecordByAudioDetectionStart = AudioDetectorTriggeringOn,
+        RecordByAudioDetectionStop = AudioDetectorTriggeringOff,
+        ExternalEventHotkey = HotKeyPressed,
     }
 
     public enum PresetTour
     {
         preset, // 0
-        tour	// 1
+        tour,	// 1
+        None,
+        Preset = preset, PrestPos = preset,
+        NoPTZAction = None,
     }
 
     public enum PositionSeekType
@@ -58,6 +77,18 @@ namespace VideoSource
         Left,
         Right,
         Absolute,
+        Nearest,
+        Accurate,
+        Fast,
+        SetOnLowBound,
+        SetWithCross,
+        Previous = Left, Prev = Left, previous = Left, Before = Left, seekBefore = Left, EARLIER = Left,
+        KeyFrame_ToLeft = Left, _SeekPrevKeyframe = Left,
+        Next = Right, After = Right, Forward = Right, seekAhead = Right, KeyFrame_ToRight = Right,
+        _SeekNextKeyframe = Right,
+        NEAREST = Nearest, KeyFrame_Near = Nearest, CENTER = Nearest, Both = Nearest,
+        _SeekNextClosestKeyframe = Nearest,
+        Precise = Accurate,
     }
 
     public enum NAS_FS_TYPE
@@ -145,7 +176,12 @@ namespace VideoSource
         [Name("NTSC")]
         NTSC,
         [Name("None")]
-        None
+        None,
+        PAL_I,
+        dual,
+        pal = PAL, PAL_B = PAL, TVSYSTEM_PAL = PAL,
+        ntsc = NTSC, NTSC_M = NTSC,
+        NotDefined = None,
     }
 
     public interface IAMTextOverlay:ICloneable
@@ -172,11 +208,13 @@ namespace VideoSource
         [Name("VBR")]
         VBR,
         [Name("CBR")]
-        CBR
+        CBR,
+        vbr = VBR, VAR = VBR,
+        cbr = CBR,
     }
 
     /// <summary>
-    /// Values are explicit and sparse, so a cast from 2 or 4 gives an unnamed value. NONE is kept
+    /// Values are explicit and sparse, so a cast from 4 gives an unnamed value. NONE is kept
     /// out of property grids by Browsable(false).
     /// </summary>
     public enum VideoFormat
@@ -189,14 +227,19 @@ namespace VideoSource
         [Name("MJPEG")]
         MJPEG = 3,
         [Name("H265")]
-        H265 = 5
+        H265 = 5,
+        Mpeg4 = 2,
+        MPEG4MPMQs = Mpeg4,
+        H264HPpQs = H264, VIDEO_ENC_H264 = H264,
+        JPEG = MJPEG,
+        VIDEO_ENC_H265 = H265,
     };
 
     /// <summary>
-    /// Values follow declaration order (NONE 0 through H265 26) and are stored as numbers when
-    /// serialized, so inserting or reordering members changes the meaning of saved data. They also
-    /// differ from VideoFormat: H264 is 3 here and 1 there, and H265 is 26 here and 5 there, so
-    /// convert by name, not by cast.
+    /// Values follow declaration order (NONE 0 through E_STREAM_M3G 45; the other names share the
+    /// value of the format they name) and are stored as numbers when serialized, so inserting or
+    /// reordering members changes the meaning of saved data. They also differ from VideoFormat:
+    /// H264 is 3 here and 1 there, and H265 is 26 here and 5 there, so convert by name, not by cast.
     /// </summary>
     [Serializable]
     public enum StreamFormat
@@ -237,7 +280,65 @@ namespace VideoSource
         WMAV2,
         WVC1,
         [Name("H265")]
-        H265
+        H265,
+        PCM,
+        Unknown,
+        G729,
+        ADPCM,
+        WMV3,
+        MJPEG_B,
+        Divx,
+        THEORA,
+        WAVE_FORMAT_VORBIS1,
+        AUDIO_SPEEX,
+        BMP,
+        Snapshot,
+        Decode,
+        H264endOfSequence,
+        planar,
+        RtpData,
+        snygofra16khz,
+        Audio88506,
+        E_STREAM_M3G,
+        None = NONE, FORMAT_NONE = NONE, NoneAudio = NONE, AudioNone = NONE, NoneVideoFormat = NONE,
+        NO_STREAM = NONE, Off = NONE, Default = NONE,
+        UNKNOWN = Unknown, unknown = Unknown, FORMAT_UNKNOWN = Unknown, UnknownStream = Unknown,
+        Undefined = Unknown, UNDEFINED = Unknown, NotSupport = Unknown,
+        mpeg4 = MPEG4, TEL_VIDEO_TYPE_MPEG4 = MPEG4, FORMAT_MPEG4 = MPEG4, kVideo_MPEG4 = MPEG4,
+        IMG_FORMAT_MPEG4 = MPEG4, E_STREAM_MPEG4 = MPEG4, XVID = MPEG4, Xvid = MPEG4, format_bmpeg4 = MPEG4,
+        VFF_BSTREAM = MPEG4,
+        mjpeg = MJPEG, Mjpeg = MJPEG, MJPG = MJPEG, MJPEG_A = MJPEG, JPEG = MJPEG, jpeg = MJPEG, MS_JPEG = MJPEG,
+        FORMAT_VIDEO_JPEG = MJPEG, TEL_VIDEO_TYPE_MJPEG = MJPEG, kVideo_MJPEG = MJPEG, E_STREAM_MJPEG = MJPEG,
+        MJPEGVideoFormat = MJPEG, format_bmjpg = MJPEG, VFF_NSTREAM = MJPEG,
+        h264 = H264, X264 = H264, H264VideoFormat = H264, FORMAT_VIDEO_H264 = H264, FORMAT_H264 = H264,
+        kVideo_H264 = H264, IMG_FORMAT_H264 = H264, E_STREAM_H264 = H264,
+        h264_2 = H264_2,
+        h265 = H265, E_STREAM_H265 = H265, kVideo_H265 = H265, IMG_FORMAT_H265 = H265, H265VideoFormat = H265,
+        VFF_EXTBS_STREAM = H265,
+        FORMAT_VIDEO_H263 = H263,
+        G711A = PCMA, G711_ALaw = PCMA, G711_A = PCMA, ALaw = PCMA, ALAW = PCMA, Alaw = PCMA, alaw = PCMA,
+        audio_alaw = PCMA, PCM_ALAW = PCMA, FORMAT_AUDIO_ALAW = PCMA, G711Alaw = PCMA, g711_a = PCMA,
+        G711a = PCMA, G711_ALAW = PCMA, Std_G711_A_law = PCMA, PCM_Audio_Alaw = PCMA,
+        TEL_AUDIO_TYPE_G711A = PCMA, AudioG711 = PCMA,
+        G711U = PCMU, G711_ULaw = PCMU, G711_U = PCMU, Ulaw = PCMU, ULaw = PCMU, ULAW = PCMU, ulaw = PCMU,
+        audio_ulaw = PCMU, PCM_MULAW = PCMU, FORMAT_AUDIO_ULAW = PCMU, G711Ulaw = PCMU, G711_uLaw = PCMU,
+        G711u = PCMU, G711_ULAW = PCMU, kG711u = PCMU, PCM_Audio_Ulaw = PCMU, TEL_AUDIO_TYPE_G711U = PCMU,
+        AudioG711Mulaw = PCMU,
+        G726_32 = G726, G_726 = G726, g726 = G726, AudioG726 = G726, FORMAT_AUDIO_G726 = G726,
+        PCM_Audio_726 = G726, G721 = G726,
+        AudioAAC = AAC, audio_aac = AAC, kAAC = AAC, aac = AAC, Aac = AAC, AAC_ADTS = AAC, MP4A = AAC,
+        AACLATM = AAC, AAC16 = AAC, ACC = AAC, FORMAT_AUDIO_AAC = AAC,
+        AudioMP3 = MP3, audio_mp3 = MP3, Mp3 = MP3, FORMAT_AUDIO_MP3 = MP3, MPEG3 = MP3,
+        Amr = AMR, kG_Amr = AMR, TEL_AUDIO_TYPE_AMR = AMR,
+        Pcm = PCM, pcm = PCM, PPCM = PCM, LPCM = PCM, WAVE_FORMAT_PCM = PCM, AUDIO_FORMAT_PCM = PCM,
+        PCM_S16LE = RawAudio16LE,
+        PCM_S16BE = RawAudio16BE, L16 = RawAudio16BE,
+        kG_729 = G729, AudioG729 = G729,
+        Adpcm = ADPCM, kADPCM_HHI = ADPCM, WAVE_FORMAT_ADPCM = ADPCM,
+        WMA1 = WMAV1, WMA2 = WMAV2,
+        Raw = UNCOMPRESSED, RAW = UNCOMPRESSED,
+        B900 = BSERIES, BSeriesDecoder1 = BSERIES, format_b900V01 = BSERIES, format_b900A01 = BSERIES,
+        MP6x = BSERIES, PELDATRO = BSERIES, CameraDefinedFormat = BSERIES,
     };
 
 
@@ -271,7 +372,13 @@ namespace VideoSource
     {
         Player_Stoped = 1,
         Player_Started = 0,
-        Player_Paused = 2
+        Player_Paused = 2,
+        Unknown = 3,
+        Play = Player_Started, Playing = Player_Started, PLAYING = Player_Started, Run = Player_Started,
+        RUN = Player_Started, Running = Player_Started, PLAYER_STATUS_PLAYING = Player_Started,
+        Stopped = Player_Stoped, Stop = Player_Stoped, STOPPED = Player_Stoped, STOP = Player_Stoped,
+        PLAYER_STATUS_IDLE = Player_Stoped, Closed = Player_Stoped,
+        Pause = Player_Paused, Paused = Player_Paused, PAUSED = Player_Paused, PLAYER_STATUS_PAUSED = Player_Paused,
     }
 
     public enum JoystickConnectionState
@@ -284,14 +391,21 @@ namespace VideoSource
 
     /// <summary>
     /// Values are powers of two but the enum has no Flags attribute, so a combined value prints as
-    /// a bare number. Zero is not a member, yet it is what default(ImageCrop) gives.
+    /// a bare number. Zero is Undefined, what default(ImageCrop) gives.
     /// </summary>
     public enum ImageCrop
     {
+        Undefined = 0,
         ScaleWithCrop = 1,
         ByCamSettings = 2,
         ScaleWithField = 4,
         ScaleInscribed = 8,
+        showOption = 0x10,
+        Crop = ScaleWithCrop, SolidResize = ScaleWithCrop, enable = ScaleWithCrop, Enable = ScaleWithCrop,
+        ENABLED = ScaleWithCrop, streamImageCropSupported = ScaleWithCrop,
+        Stretch = ScaleWithField, NotUseAspectRatio = ScaleWithField, Scale = ScaleWithField,
+        disable = ScaleWithField, Disabled = ScaleWithField, streamImageScaleSupported = ScaleWithField,
+        streamImageCropSettingSupported = showOption,
     }
 
     public enum RecordType
@@ -303,6 +417,13 @@ namespace VideoSource
         MotionDetectorAndSensor,
         DuplexAudioOn,
         AudioDetector,
+        PreOleDeviceTimer,
+        PreOleAlarmTimer,
+        MotionDetection = MotionDetector,
+        ScheduleOnly = Schedule,
+        SensorAndMotionDetection = MotionDetectorAndSensor, MotionDetectorWithSensor = MotionDetectorAndSensor,
+        DAO = DuplexAudioOn,
+        AudioDetection = AudioDetector,
     }
 
 
@@ -328,6 +449,10 @@ namespace VideoSource
         Warning = 0x2,
         Error = 0x4,
         Question = 0x8,
+        Successfully = 0x10,
+        WarningAndContinue = Warning | Question,
+        mtInfo = Info,
+        mtError = Error,
     }
 
     public delegate void StatusChanged(object sender, object status);
@@ -343,7 +468,10 @@ namespace VideoSource
     {
         Fixed = 0,
         Dynamic,
-        Unknown
+        Unknown,
+        recognized,
+        fromTMUKey,
+        fromMModelKey,
     };
 
     /// <summary>
@@ -355,13 +483,24 @@ namespace VideoSource
         DisplayAllways = 0x0001,
         ByCamSettings = 0x0002,
         DontDisplay = 0x0004,
+        NoSignal = 0x0008,
+        Supported = 0x0010,
+        ShowAlways = DisplayAllways, AlwaysDisplay = DisplayAllways, ConstantDisplay = DisplayAllways,
+        enable = DisplayAllways, Enable = DisplayAllways, streamScaleEnableSupported = DisplayAllways,
+        NotDisplay = DontDisplay, NotShow = DontDisplay, disable = DontDisplay, streamScaleDisableSupported = DontDisplay,
+        showOption = Supported, streamDisplaySettingSupported = Supported,
     }
 
     public enum TypeCameraNameVeiw
     {
         OnlyIP,
         OnlyName,
-        IPAndName
+        IPAndName,
+        onlyChannel,
+        full,
+        OnlyIp = OnlyIP, OnlyIpCamera = OnlyIP,
+        OnlyNameCamera = OnlyName,
+        IpAndName = IPAndName, IpAndNameCamera = IPAndName,
     }
 
     /// <summary>
@@ -380,5 +519,11 @@ namespace VideoSource
         NET_PROTOCOL_NONE = 3,
         [Name("Refl_NET_PROTOCOL_AUTO")]
         NET_PROTOCOL_AUTO = 4,
+        NET_PROTOCOL_RTP_UDP = 5,
+        NET_PROTOCOL_TCP_UDP = 6,
+        TCP = NET_PROTOCOL_TCP, Tcp = NET_PROTOCOL_TCP, tcp = NET_PROTOCOL_TCP,
+        UDP = NET_PROTOCOL_UDP, Udp = NET_PROTOCOL_UDP,
+        RTP = NET_PROTOCOL_RTP_UDP, RTP_OVER_UDP = NET_PROTOCOL_RTP_UDP,
+        PROTOCOL_UNKNOWN = NET_PROTOCOL_NONE,
     }
 }

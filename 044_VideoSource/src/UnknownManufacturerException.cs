@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using SAFE;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
 namespace VideoSource

@@ -1,5 +1,4 @@
 using System;
-using SAFE;
 using System.Runtime.Serialization;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 using System.Runtime.Serialization;
-using SAFE;
 using Peldatro.DifferentPublishExceptions;
 
 namespace VideoSource
