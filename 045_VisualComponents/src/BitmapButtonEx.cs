@@ -6,15 +6,14 @@ using System.Drawing.Design;
 using System.Drawing.Imaging;
 using System.ComponentModel;
 
-using SAFE;
-using SAFE.ApplicationEnviroment;
-using SAFE.DifferentPublishExceptions;
+using Peldatro.ApplicationEnviroment;
+using Peldatro.DifferentPublishExceptions;
 
 using System.Timers;
 
 namespace VisualComponents
 {
-	public class BitmapButtonEx : VisualComponents.BitmapButton
+	public class BitmapButtonEx : XCtrls.BitmapButton
 	{
 		/// <summary>
 		/// Происходит перед изменением состояния Clamped

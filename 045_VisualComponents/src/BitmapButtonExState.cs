@@ -1,5 +1,5 @@
 using System;
-using SAFE;
+using XCtrls;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;

@@ -1,5 +1,6 @@
 using System.Security.Permissions;
 using System.Windows.Forms;
+using XCtrls.General;
 
 namespace VisualComponents
 {

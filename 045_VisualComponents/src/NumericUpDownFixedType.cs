@@ -10,6 +10,7 @@ namespace VisualComponents
     { 
         Standart,
         WideAndTall,
-        FixedUpButton
+        FixedUpButton,
+        LikeWindows
     }
 }

@@ -8,9 +8,5 @@ namespace DigitalClock
     /// Zeitanzeigeart
     /// </summary>
     public enum DisplayMode { OnlyDate, OnlyTime, TimeWithDate }
-    /// <summary>
-    /// Wo soll der Anzeigeindikator angebracht werden
-    /// </summary>
-    internal enum IndicatorPosition { Top, Bottom, Middle, LeftTop, RightTop, LeftBottom, RightBottom }
 
 }

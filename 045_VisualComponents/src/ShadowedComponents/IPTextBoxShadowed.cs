@@ -123,7 +123,7 @@ namespace VisualComponents.ShadowedComponents
 
         private void InitializeComponent()
         {
-            this.ipTextBox1 = new VisualComponents.ShadowedComponents.IPTextBox();
+            this.ipTextBox1 = new VisualComponents.IPTextBox();
             this.SuspendLayout();
             // 
             // ipTextBox1

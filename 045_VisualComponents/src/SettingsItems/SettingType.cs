@@ -1,0 +1,7 @@
+namespace VisualComponents.SettingsItems
+{
+    public enum SettingType
+    {
+        Boolean, Enumeration, Numeric, String, IPAddress, DateTime, CheckBox
+    }
+}
