@@ -153,7 +153,10 @@ namespace Peldatro.ErrorHandling
               everyoneSID.Translate(typeof(System.Security.Principal.NTAccount))
                  as System.Security.Principal.NTAccount;
 
-            System.Security.AccessControl.FileSecurity fs = File.GetAccessControl(path);
+            System.Security.AccessControl.FileSecurity fs;
+            // Mono has no file ACLs: the file keeps its folder's rights, and Open goes on.
+            try { fs = File.GetAccessControl(path); }
+            catch (PlatformNotSupportedException) { return; }
             fs.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
                 everyoneAccount, System.Security.AccessControl.FileSystemRights.FullControl,
                 System.Security.AccessControl.AccessControlType.Allow));

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Peldatro.ErrorHandling.Properties;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Text;
-using SAFE.BugReporter;
 
 namespace Peldatro.ErrorHandling
 {

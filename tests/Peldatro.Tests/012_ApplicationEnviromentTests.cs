@@ -64,5 +64,24 @@ namespace Peldatro.Tests
                 Env.SetAppCulture(Env.defaultLanguage, false);
             }
         }
+        [Fact]
+        public void KeyPressReachesTheFirstSubscriberThatUsesIt()
+        {
+            var seen = new System.Collections.Generic.List<Peldatro.ApplicationEnviroment.ShorticutKeys>();
+            Peldatro.ApplicationEnviroment.ShorticutPressed handler = k => { seen.Add(k); return k == Peldatro.ApplicationEnviroment.ShorticutKeys.F1; };
+            Peldatro.ApplicationEnviroment.MessageFilter.ShorticutPressedEvent += handler;
+            try
+            {
+                var down = System.Windows.Forms.Message.Create(IntPtr.Zero, 0x100, (IntPtr)(int)System.Windows.Forms.Keys.F1, IntPtr.Zero);
+                var up = System.Windows.Forms.Message.Create(IntPtr.Zero, 0x101, (IntPtr)(int)System.Windows.Forms.Keys.F1, IntPtr.Zero);
+                Assert.True(Peldatro.ApplicationEnviroment.MessageFilter.instance.PreFilterMessage(ref down));
+                Assert.False(Peldatro.ApplicationEnviroment.MessageFilter.instance.PreFilterMessage(ref up));
+                Assert.Equal(new[] { Peldatro.ApplicationEnviroment.ShorticutKeys.F1 }, seen.ToArray());
+            }
+            finally
+            {
+                Peldatro.ApplicationEnviroment.MessageFilter.ShorticutPressedEvent -= handler;
+            }
+        }
     }
 }

@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Specialized;
+using System.Globalization;
+using System.Threading;
+using Microsoft.ApplicationBlocks.ExceptionManagement;
+using Peldatro.DifferentPublishExceptions;
+using Peldatro.ErrorHandling;
+using Xunit;
+
+namespace Peldatro.Tests
+{
+    // The log is the program's default file (no LogFile setting in the test runner's config).
+    // ErrorLog writes and reads its dates in the program's culture, Russian.
+    public class ErrorHandlingTests : IDisposable
+    {
+        private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+
+        public ErrorHandlingTests()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+            Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue));
+        }
+
+        public void Dispose()
+        {
+            ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue);
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+
+        private static void Publish(Exception ex)
+        {
+            new ErrorLogPublisher().Publish(ExceptionManager.ToXml(ex), new NameValueCollection());
+        }
+
+        private static string ReadLog()
+        {
+            using (TemporaryFileReader reader = ErrorLog.GetProtocol())
+                return reader == null ? null : reader.ReadToEnd();
+        }
+
+        [Fact]
+        public void PublishedChain_IsWrittenToTheLog_OuterFirst()
+        {
+            Publish(new DifferentPublishException("Камера не отвечает", new InvalidOperationException("таймаут")));
+
+            string log = ReadLog();
+            Assert.NotNull(log);
+            int outer = log.IndexOf("\t-Камера не отвечает (Метод ");
+            int inner = log.IndexOf("\t--таймаут (Метод ");
+            Assert.True(outer >= 0 && inner > outer, log);
+        }
+
+        [Fact]
+        public void CleanUpByDays_TakesWholeDays_AndDeletesTheEmptiedLog()
+        {
+            Publish(new InvalidOperationException("сегодняшняя ошибка"));
+
+            Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.Today.AddDays(-3), DateTime.Today.AddDays(-1)));
+            Assert.Contains("сегодняшняя ошибка", ReadLog());
+
+            // The end day counts to its last millisecond, so today..today takes a record made now.
+            Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.Today, DateTime.Today));
+            Assert.Null(ReadLog());
+        }
+
+        [Fact]
+        public void CleanUpAll_DeletesTheLog_AndTheNextRecordStartsANewOne()
+        {
+            Publish(new InvalidOperationException("первая"));
+            Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue));
+            Assert.Null(ReadLog());
+
+            Publish(new InvalidOperationException("вторая"));
+            string log = ReadLog();
+            Assert.DoesNotContain("первая", log);
+            Assert.Contains("вторая", log);
+        }
+    }
+}
