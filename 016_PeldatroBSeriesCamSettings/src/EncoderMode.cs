@@ -1,3 +1,5 @@
+using VideoSource;
+
 namespace Peldatro.BSeries.CamSettings
 {
 	/// <summary>

@@ -29,7 +29,7 @@ namespace Peldatro.BSeries.CamSettings
         /// Returns the same lock object for a given handle for as long as the process runs. Entries
         /// are never removed, so a reused handle value shares the lock of its earlier owner.
         /// </summary>
-        private static object GetLockableObj(IntPtr ptr)
+        public static object GetLockableObj(IntPtr ptr)
         {
             object lockTarget;
             // The table itself is locked so two threads asking for a new handle at the same moment

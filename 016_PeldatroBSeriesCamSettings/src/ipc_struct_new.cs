@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using System;
+using VideoSource;
 
 namespace Peldatro.BSeries.CamSettings
 {
@@ -11,18 +12,6 @@ namespace Peldatro.BSeries.CamSettings
     /// </summary>
     public delegate void SearchRecFileCallbackEx(UInt32 dwClientID, IntPtr pRecFile);
 
-
-    [Serializable]
-    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
-    public struct ALARM_LINKAGE
-    {
-        /// <summary>
-        /// Two Int32 values with Pack = 1 make this 8 bytes. It is embedded in the motion and
-        /// video-loss configs, so its size feeds their layouts.
-        /// </summary>
-        public Int32 nAlarmOut;
-        public Int32 nRec;
-    }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1, CharSet = CharSet.Ansi)]
     public struct TIMER_RECORD_CONFIG
@@ -116,7 +105,7 @@ namespace Peldatro.BSeries.CamSettings
     public struct VIDEOLOSE_CONFIG_NEW
     {
         /// <summary>
-        /// The struct is 4 + 4 + 8 + 32 = 48 bytes with Pack = 1.
+        /// The struct is 4 + 4 + 48 + 32 = 88 bytes with Pack = 1.
         /// </summary>
         public Int32 dwSize;
         public Int32 DetectOpen;
@@ -543,6 +532,19 @@ namespace Peldatro.BSeries.CamSettings
         HHNET_ALARM_STATUS_NEW,
         HHNET_REQUEST_PIC,
         HHNET_GPS_STATUS,
+
+        // Names of the managed SD card, picture and talk code.
+        HH_SEARCH_REC_FILE = HHNET_REC_SEARCH_FILE,
+        HH_NEW_SEARCH_REC_FILE = HHNET_REC_SEARCH_FILE_NEW,
+        HH_STOP_SEARCH_REC_FILE = HHNET_REC_STOP_SEARCH,
+        eHHNET_CMD_TALK = HHNET_TALKBACK,
+        HH_SEARCH_REC_FILE_EX = 105,
+        HH_REQ_OPENRECFILE,
+        HH_GRAB_IMAGE,
+        CTRL_NETFIN,
+        HHNET_CMD_LOGOUT,
+        eHHNET_CMD_TALK_DATA,
+        CMD_ADD_AUDIO_SAMPLES,
     }
     #endregion
 
@@ -651,6 +653,19 @@ namespace Peldatro.BSeries.CamSettings
         UPDATE_WEBPAGE = 8             , // 更新webpage
         UPDATE_PATHFILE = 9            , // 更新指定路径的文件
         UPDATE_UDX = 16              , // 更新KIT
+        // Names of other firmware-update versions, numbered after UPDATE_UDX.
+        DVS_UPDATE_KERNEL,
+        DVS_UPDATE_THUMBFILE,
+        DVS_UPDATE_WEB,
+        DVS_UPDATE_CONFIG,
+        DVS_UPDATE_HDD,
+        UPDATE_TYPE_PTZ,
+        type_yunTai,
+        HH_UPDATE_UKEYREMOTER,
+        HH_UPDATE_OS,
+        HH_UPDATE_WEB,
+        HH_UPDATE_APP,
+        HH_UPDATE_DMN,
     }
 
     #endregion
