@@ -6,9 +6,8 @@ using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using Peldatro.DeviceStreamReceptionInterface;
 using System.Net;
-using Peldatro.Resources;
 
-using SAFE.DifferentPublishException;
+using Peldatro.DifferentPublishExceptions;
 using VideoSource;
 
 namespace Peldatro.DeviceStreamReceptionInterface

@@ -7,6 +7,7 @@ namespace Peldatro.DeviceStreamReceptionInterface
     {
         Video = 0,
         MotionDetection = 1,
+        MotionDetectionStream = 1,
         Screenshot = 2,
     }
 }

@@ -7,7 +7,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Peldatro.Common.Settings;
 using log4net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
@@ -329,7 +328,7 @@ namespace Peldatro.Net
       HttpWebRequest request = null;
       try
       {
-        request = (HttpWebRequest)HttpWebRequest.Create("http://www.trackip.net/ip");
+        request = (HttpWebRequest)HttpWebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["MyIPRequestUrl"] ?? "http://localhost/ip");
         request.ProtocolVersion = HttpVersion.Version11;
         request.Method = "GET";
         // An empty WebProxy bypasses any system proxy.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 using System.Net.Sockets;
-using Peldatro.Common.Settings;
 
 namespace Peldatro.Net
 {

@@ -1,0 +1,7 @@
+namespace Peldatro.DeviceStreamReceptionInterface
+{
+    public enum RequestType
+    {
+        GET = 0,
+    }
+}
