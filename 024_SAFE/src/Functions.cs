@@ -4,11 +4,21 @@ using System.Runtime.InteropServices;
 [ComVisible(false)]
 public class Functions
 {
-    [DllImport("winmm.dll", EntryPoint = "mmioStringToFOURCCA", CharSet = CharSet.Ansi)]
-    public static extern int mmioStringToFOURCC(string sz, int uFlags);
+    // winmm's mmioStringToFOURCCA in managed code: the first four characters, blank-padded, low byte first.
+    public static int mmioStringToFOURCC(string sz, int uFlags)
+    {
+        int fourcc = 0;
+        for (int i = 3; i >= 0; i--)
+            fourcc = (fourcc << 8) | (i < sz.Length ? (byte)sz[i] : (byte)' ');
+        return fourcc;
+    }
 
-    [DllImport("ntdll.dll", CallingConvention = CallingConvention.Cdecl)]
-    public static extern int memcpy(Int32 dst, Int32 src, Int32 count);
+    // ntdll's memcpy in managed code.
+    public static unsafe int memcpy(Int32 dst, Int32 src, Int32 count)
+    {
+        Buffer.MemoryCopy((void*)src, (void*)dst, count, count);
+        return dst;
+    }
 
     /// <summary>
     /// Returns the index of the first occurrence of needle in array[startIndex, startIndex+count),

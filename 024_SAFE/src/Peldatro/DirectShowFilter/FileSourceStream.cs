@@ -7,6 +7,7 @@ using System.Drawing.Imaging;
 
 using System.Linq;
 using DirectShowLib;
+using VideoSource;
 
 namespace Peldatro.DirectShowFilter
 {
@@ -1178,7 +1179,7 @@ namespace Peldatro.DirectShowFilter
                 {
                     if (this.firstExtVideoFrameHead.szFrameInfo.nVideoWidth == 1600 && this.firstExtVideoFrameHead.szFrameInfo.nVideoHeight == 1200)
                     {
-                        return Math.Min(this.firstExtVideoFrameHead.szFrameInfo.nFrameRate, 15); //Frame rate didn't show exactly.
+                        return Math.Min((int)this.firstExtVideoFrameHead.szFrameInfo.nFrameRate, 15); //Frame rate didn't show exactly.
                     }
                     else
                     {

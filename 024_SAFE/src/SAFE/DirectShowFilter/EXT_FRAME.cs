@@ -1,7 +1,8 @@
 using System;
+using Peldatro.BSeries.CamSettings;
 using Peldatro.DirectShowFilterInterfaces;
 
-namespace SAFE.DirectShowFilter
+namespace Peldatro.DirectShowFilter
 {
     using UINT = UInt32;
     using USHORT = UInt16;

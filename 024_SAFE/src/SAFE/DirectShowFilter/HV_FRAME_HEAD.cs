@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using Peldatro.DirectShowFilterInterfaces;
 
-namespace SAFE.DirectShowFilter
+namespace Peldatro.DirectShowFilter
 {
     using UINT = UInt32;
     using USHORT = UInt16;

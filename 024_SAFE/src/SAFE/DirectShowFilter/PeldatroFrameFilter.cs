@@ -7,7 +7,7 @@ using System.Timers;
 using DirectShowLib;
 using Peldatro.DirectShowFilterInterfaces;
 
-namespace SAFE.DirectShowFilter
+namespace Peldatro.DirectShowFilter
 {
     /// <summary>
     /// Source filter core: SendFrame fills the video and audio queues, and FillVideoBuffer and

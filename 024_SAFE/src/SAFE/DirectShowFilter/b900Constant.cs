@@ -1,7 +1,7 @@
 using System;
 using Peldatro.DirectShowFilterInterfaces;
 
-namespace SAFE.DirectShowFilter
+namespace Peldatro.DirectShowFilter
 {
     using UINT = UInt32;
     using USHORT = UInt16;

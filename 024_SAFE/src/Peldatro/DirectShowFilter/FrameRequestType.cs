@@ -1,0 +1,12 @@
+namespace Peldatro.DirectShowFilter
+{
+    public enum FrameRequestType
+    {
+        TopVideo,
+        TopAudio,
+        BottomVideo,
+        BottomAudio,
+        NextVideo,
+        NextAudio
+    }
+}
