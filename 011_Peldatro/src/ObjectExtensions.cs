@@ -17,6 +17,11 @@ namespace Peldatro
             return value != null;
         }
 
+        public static bool IsNullOrEmpty(this string value)
+        {
+            return string.IsNullOrEmpty(value);
+        }
+
         /// <summary>string.Format with the string as the format.</summary>
         public static string Set(this string format, params object[] args)
         {

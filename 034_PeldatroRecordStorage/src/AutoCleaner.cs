@@ -242,8 +242,8 @@ namespace Peldatro.RecordStorage
                     string[] folder_s = { folder };
                     string[] userName_s = { userName };
                     string[] password_s = { password };
-                    // Without a database, this list comes from the file system and is not filtered
-                    // by age here. Every row it returns is treated as a file to delete.
+                    // Without a database, this list comes from the file system and holds every
+                    // file. The files younger than savingDays are skipped in the loop below.
                     filesListToDelete = SQL_FS_HelpClass.GetFilesListFromFS(folder_s, userName_s, password_s);
                 }
                 #endregion
@@ -284,6 +284,8 @@ namespace Peldatro.RecordStorage
                         int deletedCount = 0;
                         foreach (DataRow row in filesListToDelete.Rows)
                         {
+                            if (!isSQL && DateTime.Parse(row["TIMETAG"].ToString()) >= DateTime.Now.AddDays(-savingDays))
+                                continue;
                             string filename = row["DESTINATION"].ToString() + "\\" + row["FILENAME"].ToString();
                             FileInfo fi = new FileInfo(filename);
 

@@ -17,7 +17,7 @@ using Peldatro.ApplicationEnviroment;
 
 namespace Peldatro.RecordStorage
 {
-    public delegate void RSFileStateHandler(RecordStorageForm sender, string fileName, FileStateTypes type);
+    public delegate void RSFileStateHandler(object sender, string fileName, FileStateTypes type);
 
     public class RecordStorageForm : Form
     {

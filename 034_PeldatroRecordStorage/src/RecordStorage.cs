@@ -5,8 +5,6 @@ using System.Text.RegularExpressions;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
-using Peldatro.Resources;
-using SAFE;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using VideoSource;
 using System.Linq;

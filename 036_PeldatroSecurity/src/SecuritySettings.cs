@@ -13,7 +13,9 @@ namespace Peldatro.Security
     public enum UserRole
     {
         Administrator = 0,
-        Operator
+        Operator,
+        // the player (028) names the role whose rights come from these settings so
+        SuperUser = Operator
     }
 
 

@@ -7,6 +7,7 @@ using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
 
 namespace Peldatro.Tests
 {
+    [Collection("SettingsPath")]
     public class ApplicationEnviromentTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "peldatro-env-" + Guid.NewGuid().ToString("N"));

@@ -1,0 +1,136 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Peldatro.RecordStorage;
+using VideoSource;
+using Xunit;
+using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
+
+namespace Peldatro.Tests
+{
+    // the folder list and the registration settings live in the settings file (ApplicationEnviroment.SettingsPath)
+    [Collection("SettingsPath")]
+    public class RecordStorageTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "peldatro-rs-" + Guid.NewGuid().ToString("N"));
+        private readonly string rec;
+
+        public RecordStorageTests()
+        {
+            Env.SettingsPath = dir;
+            rec = Path.Combine(dir, "rec");
+            Directory.CreateDirectory(rec);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        private RecordStorageSettings FileSystemSettings(AutoCleanType cleanType, long cleanParam)
+        {
+            RecordStorageSettings settings = new RecordStorageSettings();
+            settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+            settings.DirectoriesSettings.Rows.Add(rec, "", "", cleanType.ToString(), cleanParam);
+            return settings;
+        }
+
+        private void Record(string day, string device, string camera, string file)
+        {
+            string path = Path.Combine(rec, day, device, camera);
+            Directory.CreateDirectory(path);
+            File.WriteAllBytes(Path.Combine(path, file), new byte[100]);
+        }
+
+        [Fact]
+        public void AddedFolderIsStoredInTheSettingsFileAndAddingItAgainUpdatesIt()
+        {
+            RecordStorageSettings settings = new RecordStorageSettings();
+            settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(settings))
+            {
+                storage.AddFolder(rec, "user", "pw", AutoCleanType.savingDays, 30);
+                storage.AddFolder(rec, "other", "pw2", AutoCleanType.freeSpace, 1000);
+                Assert.Equal(new[] { rec }, storage.GetFolderList());
+            }
+
+            RecordStorageSettings read = new RecordStorageSettings();
+            DataRow row = read.DirectoriesSettings.Rows.Cast<DataRow>().Single();
+            Assert.Equal(rec, row["DIR"]);
+            Assert.Equal("other", row["DIR_LOGIN"]);
+            Assert.Equal("freeSpace", row["AUTO_CLEAR_TYPE"]);
+            Assert.Equal(1000L, Convert.ToInt64(row["AUTO_CLEAR_PARAMETER"]));
+            Assert.Equal(FileRegistrationType.FILE_SYSTEM, read.FileRegistrationType);
+        }
+
+        [Fact]
+        public void ArchiveOfTheFoldersListsTheFilesOfOneChannelInTheTimeBounds()
+        {
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "13-45-07_1.avi");
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "notes.txt");
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "2-CAM2", "13-50-00_0.avi");
+            Record("2024-05-14", "10.0.0.2(8000)_Yard", "1-CAM1", "14-00-00_0.avi");
+            Record("2024-05-16", "10.0.0.1(8000)_Hall", "1-CAM1", "09-00-00_0.avi");
+
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.noAutoClean, 0)))
+            {
+                DataTable archive = storage.GetVideoArchive("", "", "", "10.0.0.1", 0,
+                    new TimeSpanBound(new DateTime(2024, 5, 14), new DateTime(2024, 5, 15)), 8000);
+
+                DataRow row = archive.Rows.Cast<DataRow>().Single();
+                Assert.Equal("13-45-07_1.avi", row["FILENAME"]);
+                Assert.Equal(new DateTime(2024, 5, 14, 13, 45, 7), row["TIMETAG"]);
+                Assert.Equal((short)1, row["MOTIONDETECTION"]);
+                Assert.Equal((short)0, row["CHANNEL"]);
+            }
+        }
+
+        [Fact]
+        public void CleaningByDaysDeletesOnlyTheOlderRecords()
+        {
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "13-45-07_1.avi");
+            string old = Path.Combine(rec, "2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "13-45-07_1.avi");
+            File.SetLastWriteTime(old, DateTime.Now.AddDays(-10));
+            File.SetCreationTime(old, DateTime.Now.AddDays(-10));
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
+            Record(today, "10.0.0.1(8000)_Hall", "1-CAM1", "10-00-00_0.avi");
+
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.savingDays, 2)))
+            {
+                storage.RunAutoCleaners();
+                for (int i = 0; i < 100 && File.Exists(old); i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(300);
+            }
+
+            Assert.False(File.Exists(old));
+            Assert.True(File.Exists(Path.Combine(rec, today, "10.0.0.1(8000)_Hall", "1-CAM1", "10-00-00_0.avi")));
+        }
+
+        [Fact]
+        public void NewRecordFileIsNamedAfterTheDayDeviceChannelAndInitiator()
+        {
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.freeSpace, 0)))
+            {
+                string name = storage.GetFileName(rec, "Hall", new ConString { ip = "10.0.0.1", port = 8000, channel = 1 },
+                    RecordFileExtentionsEnum._avi, (RecordType)2);
+
+                Assert.Matches("^" + Regex.Escape(rec + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\10.0.0.1(8000)_Hall\\2-CAM2\\")
+                    + @"\d\d-\d\d-\d\d_2\.avi$", name);
+            }
+        }
+
+        [Fact]
+        public void NoNewRecordFileWhenTheReservedFreeSpaceIsNotLeft()
+        {
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.freeSpace, long.MaxValue / 2)))
+            {
+                Assert.Throws<LowFreeSpaceException>(() => storage.GetFileName(rec, "Hall",
+                    new ConString { ip = "10.0.0.1", port = 8000, channel = 0 }, RecordFileExtentionsEnum._avi, (RecordType)0));
+            }
+        }
+    }
+}
