@@ -3,7 +3,7 @@ using DirectShowLib;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using VideoSource;
-using Safe.DirectShowFilterInterfaces;
+using Peldatro.DirectShowFilterInterfaces;
 using System.Threading;
 
 namespace Peldatro.FFmpegWrapper

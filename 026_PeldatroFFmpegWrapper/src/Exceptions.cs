@@ -4,10 +4,8 @@ namespace Peldatro.FFmpegWrapper
     using System.Runtime.Serialization;
     using Microsoft.ApplicationBlocks.ExceptionManagement;
     using VideoSource;
-    using VideoSource.MediaContainers;
     using Peldatro.DifferentPublishExceptions;
     using DirectShowLib;
-    using DirectShowLib.SBE;
     using Peldatro.FFmpegWrapper;
 
     /// <summary>

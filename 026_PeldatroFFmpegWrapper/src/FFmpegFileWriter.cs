@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using FFmpegSharp;
-using FFmpeg52;
+using static Peldatro.FFmpegWrapper.FFmpeg52;
 using System.Runtime.InteropServices;
 using Peldatro.FFmpegWrapper;
 using Peldatro.CameraStream;

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 using log4net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE.DifferentPublishExceptions;
+using Peldatro.DifferentPublishExceptions;
 
 using Peldatro.CameraStream; 
 

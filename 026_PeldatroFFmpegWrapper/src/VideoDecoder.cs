@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Peldatro.CameraStream;
 
-using SAFE.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using log4net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
@@ -441,7 +441,7 @@ namespace Peldatro.FFmpegWrapper
     /// <param name="height">The height.</param>
     /// <param name="convertToRgb">if set to <c>true</c> [convert to RGB] and otherwise to YUV420.</param>
     /// <exception cref="VideoDecoderCreationException"></exception>
-    public VideoDecoder(FFmpeg52.CodecID srcCodecId, int width, int height, bool convertToRgb)
+    public VideoDecoder(FFmpeg52.CodecID srcCodecId, int width, int height, bool convertToRgb = false)
     {
       dstPixelFormat = convertToRgb
                          ? FFmpeg52.PixelFormat.PIX_FMT_RGB32

@@ -7,8 +7,7 @@ namespace Peldatro.FFmpegWrapper
 	using System.Runtime.InteropServices;
 	using System.Threading;
 
-	using Peldatro.SAFE.AudioVideoFormats;
-	using Peldatro.SAFE.Logging;
+	using Peldatro.AudioVideoFormats;
 
 	using log4net;
 

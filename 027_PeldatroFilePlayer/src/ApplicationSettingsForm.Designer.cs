@@ -386,7 +386,7 @@ namespace Peldatro.FilePlayer
             // dataColumn5
             // 
             this.dataColumn5.Caption = "Free space limit";
-            this.dataColumn5.ColumnName = "free_space_limit";
+            this.dataColumn5.ColumnName = "auto_clear_parameter";
             this.dataColumn5.DataType = typeof(uint);
             this.dataColumn5.DefaultValue = 0u;
             // 

@@ -364,7 +364,7 @@ namespace Peldatro.FilePlayer
                 }
 
                 // Values follow the column order dir, dir_login, dir_pass, auto_clear_type,
-                // free_space_limit.
+                // auto_clear_parameter.
                 rootFoldersDataSet.Tables["RootFolders"].Rows.Add(form.FolderName,
                     form.Username,
                     form.Password,
@@ -464,7 +464,7 @@ namespace Peldatro.FilePlayer
                 }
 
                 // Only three values are given, so auto_clear_type stays DBNull and
-                // free_space_limit takes its default of 0.
+                // auto_clear_parameter takes its default of 0.
                 rootFoldersDataSet.Tables["RootFolders"].Rows.Add(form.FolderName,
                     form.Username,
                     form.Password);

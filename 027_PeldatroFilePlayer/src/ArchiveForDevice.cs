@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Generic;
-using Peldatro.Video;
 
 namespace Peldatro.FilePlayer
 {

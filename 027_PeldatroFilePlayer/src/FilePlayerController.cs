@@ -373,7 +373,7 @@ namespace Peldatro.FilePlayer
             {
                 stopSignal.Reset();
                 playersControlThread = new Thread(PlayersControlMethod);
-                playersControlThread.CurrentCulture = playersControlThread.CurrentUICulture = ApplicationEnviroment.AppCulture;
+                playersControlThread.CurrentCulture = playersControlThread.CurrentUICulture = ApplicationEnviroment.ApplicationEnviroment.AppCulture;
                 playersControlThread.Name = "FilePlayerController_" + Name;
                 playersControlThread.Start();
             }

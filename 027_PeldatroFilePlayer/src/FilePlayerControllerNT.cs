@@ -212,11 +212,11 @@ namespace Peldatro.FilePlayer
                         {
                             // Only the head of the queue is handled on each pass. A running graph
                             // is first stopped, and it is released only once its status reads
-                            // Unknown.
+                            // Stopped.
                             if (deadGraphs[0] == null)
                                 deadGraphs.RemoveAt(0);
                             // Остановка плеера
-                            else if (deadGraphs[0].Status != VideoSource.PlayerStatus.Unknown)
+                            else if (deadGraphs[0].Status != VideoSource.PlayerStatus.Stopped)
                             {
                                 deadGraphs[0].Stop();
                                 // Releases the semaphore so another pass follows and can release
@@ -317,13 +317,13 @@ namespace Peldatro.FilePlayer
             // Освобождение плееров
             lock (deadGraphs)
             {
-                // Repeats until the queue is empty. A graph whose status never reaches Unknown
+                // Repeats until the queue is empty. A graph whose status never reaches Stopped
                 // keeps the loop calling Stop.
                 while (deadGraphs.Count > 0)
                 {
                     if (deadGraphs[0] == null)
                         deadGraphs.RemoveAt(0);
-                    else if (deadGraphs[0].Status != VideoSource.PlayerStatus.Unknown)
+                    else if (deadGraphs[0].Status != VideoSource.PlayerStatus.Stopped)
                         deadGraphs[0].Stop();
                     else
                     {

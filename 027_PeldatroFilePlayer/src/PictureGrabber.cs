@@ -145,6 +145,27 @@ namespace Peldatro.FilePlayer
             hr = pictureGrabber.SetCallback(this, 1);
             DsError.ThrowExceptionForHR(hr);
         }
+        /// <summary>
+        /// Reads the frame size from the connected RGB24 media type, once the graph is built.
+        /// </summary>
+        public void SaveSizeInfo()
+        {
+            AMMediaType mt = new AMMediaType();
+            int hr = ((ISampleGrabber)grabberFilter).GetConnectedMediaType(mt);
+            DsError.ThrowExceptionForHR(hr);
+            try
+            {
+                VideoInfoHeader vih = (VideoInfoHeader)Marshal.PtrToStructure(mt.formatPtr, typeof(VideoInfoHeader));
+                videoWidth = vih.BmiHeader.Width;
+                videoHeight = vih.BmiHeader.Height;
+                videoStride = videoWidth * (vih.BmiHeader.BitCount / 8);
+            }
+            finally
+            {
+                DsUtils.FreeAMMediaType(mt);
+            }
+            RefreshOverlayFont();
+        }
         private void RefreshOverlayFont()
         {
             if (overlayFont != null)

@@ -686,15 +686,15 @@ namespace Peldatro.FilePlayer
 						if (curChannel == null)
 						{
 							cmbChannel.Items.Add(new FolderListItem(channelDirectory));
-							// Selecting the first channel fires cmbChannel_SelectedIndexChanged,
-							// which fills the file list.
-							if (cmbChannel.SelectedItem == null)
-								cmbChannel.SelectedItem = cmbChannel.Items[cmbChannel.Items.Count - 1];
 						}
 						else
 							curChannel.AddDirectoryInfo(channelDirectory);
 					}
 				}
+				// Selecting the first channel fires cmbChannel_SelectedIndexChanged, which fills the
+				// file list; it runs once the channels of every root are merged.
+				if (cmbChannel.Items.Count > 0)
+					cmbChannel.SelectedIndex = 0;
 			}
 		}
 
@@ -762,8 +762,6 @@ namespace Peldatro.FilePlayer
 							if (curCamera == null)
 							{
 								cmbCamera.Items.Add(new FolderListItem(cameraDirInfoItem));
-								if (cmbCamera.SelectedItem == null)
-									cmbCamera.SelectedItem = cmbCamera.Items[cmbCamera.Items.Count - 1];
 							}
 							else
 								curCamera.AddDirectoryInfo(cameraDirInfoItem);
@@ -777,6 +775,9 @@ namespace Peldatro.FilePlayer
 					break;
 				}
 			}
+			// The first camera is selected once the cameras of every root are merged.
+			if (cmbCamera.Items.Count > 0)
+				cmbCamera.SelectedIndex = 0;
 		}
 
 		private DirectoryInfo[] GetSubdirList(DirectoryInfo dirInfo, string root)

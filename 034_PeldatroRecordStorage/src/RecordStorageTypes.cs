@@ -8,7 +8,9 @@ namespace Peldatro.RecordStorage
         noAutoClean,
         freeSpace,
         usedSpace,
-        savingDays
+        savingDays,
+        /// <summary>A root folder of the file player: kept as it is, never cleaned.</summary>
+        Folder
     }
 
     /// <summary>

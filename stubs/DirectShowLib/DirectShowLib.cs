@@ -227,6 +227,7 @@ namespace DirectShowLib
     {
         int SetMediaType(AMMediaType pType);
         int SetCallback(ISampleGrabberCB pCallback, int WhichMethodToCallback);
+        int GetConnectedMediaType(AMMediaType pType);
     }
 
     public interface ISampleGrabberCB

@@ -1,6 +1,6 @@
 namespace Peldatro.AudioVideoFormats.AAC
 {
-	enum WindowSequence : byte
+	public enum WindowSequence : byte
 	{
 		ONLY_LONG_SEQUENCE,
 		LONG_START_SEQUENCE,

@@ -77,11 +77,11 @@ namespace Peldatro.AudioVideoFormats.H265
         public static FrameType GetFrameType(H265PicParameterSet picParameterSet, H265SeqParameterSet seqParameterSet, byte[] frame, Int32 length)
         {
             int index = 0;
-            int nextNalStart = frame.Find(BaseFrame.h264NextNalStartCode, index, length);
+            int nextNalStart = ToolsClass.Find(frame, BaseFrame.h264NextNalStartCode, index, length);
             while (nextNalStart > -1)
             {
                 index = nextNalStart + BaseFrame.h264NextNalStartCode.Length;
-                nextNalStart = frame.Find(BaseFrame.h264NextNalStartCode, index, length - index);
+                nextNalStart = ToolsClass.Find(frame, BaseFrame.h264NextNalStartCode, index, length - index);
                 int units = (nextNalStart > 0 ? nextNalStart : length) - index;
 
                 /// Тип нальной единицы

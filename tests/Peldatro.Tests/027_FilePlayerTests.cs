@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Peldatro.DirectShowFilterInterfaces;
+using Peldatro.FilePlayer;
+using Peldatro.RecordStorage;
+using VisualComponents;
+using Xunit;
+using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
+
+namespace Peldatro.Tests
+{
+    // the player reads its root folders and time interval from the settings file (ApplicationEnviroment.SettingsPath)
+    [Collection("SettingsPath")]
+    public class FilePlayerTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "peldatro-fp-" + Guid.NewGuid().ToString("N"));
+
+        public FilePlayerTests()
+        {
+            Env.SettingsPath = dir;
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        // <root>/<today>/<camera>/<channel>/<name>, made at the given hour of today (Mono reports the earlier of
+        // the change and write times as the creation time)
+        private string Record(string root, string camera, string channel, string name, int hour, int size = 10)
+        {
+            string folder = Path.Combine(dir, root, DateTime.Today.ToString("yyyy-MM-dd"), camera, channel);
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, name);
+            File.WriteAllBytes(file, new byte[size]);
+            File.SetLastWriteTime(file, DateTime.Today.AddHours(hour));
+            return file;
+        }
+
+        private PlayerForm OpenPlayer()
+        {
+            Env.WriteAppSettings("txtBoxPath", Path.Combine(dir, "recA"));
+            Env.WriteAppSettings("txtBoxPath1", Path.Combine(dir, "recB"));
+            // only the time of day of the stored interval counts
+            Env.WriteAppSettings("begTime", DateTime.Today.AddDays(-3).AddHours(9).ToString());
+            Env.WriteAppSettings("endTime", DateTime.Today.AddDays(-3).AddHours(12).ToString());
+            PlayerForm form = new PlayerForm();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        [Fact]
+        public void PlayerListsTheDaysCamerasOfAllRootsAndTheFilesOfTheTimeInterval()
+        {
+            string inInterval = Record("recA", "cam1", "ch1", "10-00-00.avi", 10);
+            Record("recA", "cam1", "ch1", "15-00-00.avi", 15);
+            Record("recA", "cam1", "ch1", "11-00-00.avi", 11, 0);
+            Record("recB", "cam1", "ch2", "10-30-00.avi", 10);
+            Record("recB", "cam2", "ch1", "10-40-00.avi", 10);
+
+            using (PlayerForm form = OpenPlayer())
+            {
+                ComboBox cameras = Field<ComboBox>(form, "cmbCamera");
+                ComboBox channels = Field<ComboBox>(form, "cmbChannel");
+                ListView files = Field<ListView>(form, "listViewFiles");
+
+                Assert.Equal(new[] { "cam1", "cam2" }, cameras.Items.Cast<object>().Select(i => i.ToString()));
+                Assert.Equal("cam1", cameras.SelectedItem.ToString());
+                Assert.Equal(new[] { "ch1", "ch2" }, channels.Items.Cast<object>().Select(i => i.ToString()));
+                // the empty file and the one after the interval are left out
+                Assert.Equal(new[] { inInterval }, files.Items.Cast<ListViewItem>().Select(i => (string)i.Tag));
+            }
+        }
+
+        [Fact]
+        public void FileThatCannotBePlayedLeavesThePlayerStoppedAndTheListUsable()
+        {
+            Record("recA", "cam1", "ch1", "10-00-00.avi", 10);
+
+            using (PlayerForm form = OpenPlayer())
+            {
+                ListView files = Field<ListView>(form, "listViewFiles");
+                form.GetType().GetMethod("listViewFiles_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form, new object[] { files, EventArgs.Empty });
+
+                // no DirectShow here: the graph is not built, the failure is published
+                Assert.Null(Field<FileVideoGraph>(form, "curVideoGraph"));
+                Assert.True(files.Enabled);
+            }
+        }
+
+        [Fact]
+        public void SettingsDialogSavesTheEditedFoldersWithTheirCleaningAndTheMonitorZeroBased()
+        {
+            RecordStorageSettings settings = new RecordStorageSettings();
+            settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+            settings.DirectoriesSettings.Rows.Add(Path.Combine(dir, "recA"), "", "", AutoCleanType.savingDays.ToString(), 30);
+
+            using (ApplicationSettingsForm form = new ApplicationSettingsForm { recordStorageSettings = settings, monitorNumber = 1 })
+            {
+                form.Show();
+                Assert.Equal(2, Field<NumericUpDown>(form, "nUpDwMonitorNumber").Value);
+
+                // as after adding, editing or removing a folder
+                form.GetType().GetField("isDirectoriesSettingsChanged", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, true);
+                form.GetType().GetMethod("btnSave_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+                Assert.Equal(1, form.monitorNumber);
+            }
+            Assert.True(settings.IsRegFilesSettingsChanged);
+            DataRow folder = settings.DirectoriesSettings.Rows.Cast<DataRow>().Single();
+            Assert.Equal(Path.Combine(dir, "recA"), folder["DIR"]);
+            Assert.Equal("savingDays", folder["AUTO_CLEAR_TYPE"]);
+            Assert.Equal(30L, Convert.ToInt64(folder["AUTO_CLEAR_PARAMETER"]));
+        }
+
+        [Fact]
+        public void ControllerWorkerHoldsTheListUntilDisposed()
+        {
+            DateTime start = DateTime.Today.AddHours(10);
+            PlaybackFileList list = new PlaybackFileList(1);
+            list.AddFile(start, Record("recA", "cam1", "ch1", "10-00-00.avi", 10));
+            FilePlayerController controller = new FilePlayerController(new VideoPanel { Name = "videoPanel1" });
+            controller.PlaybackFiles = list;
+            controller.isSynchronized = false;
+
+            controller.Init(start);
+            Assert.Throws<PlaybackFileListNotFreeException>(() => controller.PlaybackFiles = new PlaybackFileList(1));
+
+            controller.Dispose();
+            Assert.True(controller.IsClosed);
+            Assert.False(controller.IsOccupied);
+            Assert.Null(controller.Graph);
+            controller.PlaybackFiles = list;
+        }
+
+        [Fact]
+        public void ControllersSortByTheNumberAfterThePanelName()
+        {
+            List<FilePlayerController> pool = new[] { "videoPanel10", "videoPanel2", "videoPanel1" }
+                .Select(n => new FilePlayerController(new VideoPanel { Name = n })).ToList();
+            pool.Add(null);
+
+            pool.Sort(FilePlayerController.CompareFilePlayerControllerPanel);
+
+            Assert.Equal(new[] { null, "videoPanel1", "videoPanel2", "videoPanel10" }, pool.Select(c => c == null ? null : c.Name));
+        }
+
+        [Fact]
+        public void TimeScaleFingerMapsItsRightEdgeToTheTimeOfDay()
+        {
+            // 60 px an hour: the finger's right edge marks the time
+            TimeScaleFinger finger = new TimeScaleFinger { Width = 2, IntervalWidth = 60, IntervalMinutes = 60, LeftTimeBound = DateTime.Today };
+            List<DateTime> changed = new List<DateTime>();
+            finger.CurrentDateTimeChanged += changed.Add;
+
+            Assert.Equal(DateTime.Today.AddHours(2), finger.GetTimeByPos(118));
+            Assert.Equal(DateTime.Today, finger.GetTimeByPos(0));
+            Assert.Equal(DateTime.Today.AddDays(1).AddSeconds(-1), finger.GetTimeByPos(60 * 24 - 2 - 1));
+            Assert.Equal(118, finger.GetPosByTime(DateTime.Today.AddHours(2)));
+
+            DateTime exact = DateTime.Today.AddHours(2).AddSeconds(20);
+            finger.SetCurrentTime(exact);
+            finger.SetCurrentTime(exact);
+            Assert.Equal(new[] { exact }, changed);
+        }
+
+        [Fact]
+        public void ArchiveKeepsEachArchiveTypeOfATimeTagOnce()
+        {
+            ArchiveForDevice archive = new ArchiveForDevice("cam1");
+            TimeSpan tag = TimeSpan.FromHours(10);
+
+            archive.AddTimeTag(tag, "a.avi", 1);
+            archive.AddTimeTag(tag, "b.avi", 2);
+            archive.AddTimeTag(tag, "c.avi", 1);
+
+            Assert.Equal(new[] { 1, 2 }, archive.GetArchiveType(tag));
+            Assert.Null(archive.GetArchiveType(TimeSpan.FromHours(11)));
+        }
+    }
+}
