@@ -25,11 +25,11 @@ namespace b900Decoder
         public override int DecodeFrame(byte[] encodeSamples, int encodeSamplesLength, ref byte[] buffer)
         {
             int decodedSamples = 0;
-            if (!this.isDisposed)
+            if (!(bool)this.isDisposed)
             {
                 lock (this.isDisposed)
                 {
-                    if (!this.isDisposed)
+                    if (!(bool)this.isDisposed)
                     {
                         //in_buffer
                         if (encodeSamplesLength > this.inBufferMaxLength
@@ -58,7 +58,7 @@ namespace b900Decoder
             IntPtr ptrSampleBuffer;
             lock (this.isDisposed)
             {
-                if (!this.isDisposed)
+                if (!(bool)this.isDisposed)
                 {
                     try
                     {
@@ -86,11 +86,11 @@ namespace b900Decoder
         {
             outBufferLength = 0;
             IntPtr ptrSampleBuffer = IntPtr.Zero;
-            if (!this.isDisposed)
+            if (!(bool)this.isDisposed)
             {
                 lock (this.isDisposed)
                 {
-                    if (!this.isDisposed)
+                    if (!(bool)this.isDisposed)
                     {
                         try
                         {

@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System;
 using Peldatro.FFmpegWrapper;
-using Peldatro.FFmpegWrapper.FFmpeg52;
+using static Peldatro.FFmpegWrapper.FFmpeg52;
 using Peldatro.BSeries.CamSettings;
-using Peldatro.Exceptions;
+using Peldatro.DirectShowFilter;
 using VideoSource;
 
 namespace b900Decoder
@@ -130,7 +130,7 @@ namespace b900Decoder
 		{
 			lock (this.isDisposed)
 			{
-				if (this.isDisposed)
+				if ((bool)this.isDisposed)
 					return;
 
 				isExtensionCompleted = false;
@@ -152,7 +152,7 @@ namespace b900Decoder
 			int i;
 			lock (this.isDisposed)
 			{
-				if (this.isDisposed)
+				if ((bool)this.isDisposed)
 					return IntPtr.Zero;
 
 				Reset();
@@ -194,7 +194,7 @@ namespace b900Decoder
 
 			lock (this.isDisposed)
 			{
-				if (this.isDisposed)
+				if ((bool)this.isDisposed)
 					return IntPtr.Zero;
 				try
 				{

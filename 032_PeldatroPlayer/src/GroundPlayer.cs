@@ -15,7 +15,6 @@ using Peldatro.FFmpegWrapper;
 using Peldatro.WaveWrapper;
 using b900Decoder;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE;
 using VideoSource;
 using ImageCrop = VideoSource.ImageCrop;
 using log4net;
@@ -1649,10 +1648,10 @@ namespace Peldatro.Player
 										framePtr = IntPtr.Zero;
 										if (videoDecoder != null)
 											framePtr = videoDecoder.DecodeFrameToPtr(curFrame.ContentPtr, currFrameLength,
-													type == FrameType.I_Frame, ref decodedFrameSize);
+													type == FrameType.I_Frame, out decodedFrameSize);
 										else if (videoDecoder56 != null)
 											framePtr = videoDecoder56.DecodeFrameToPtr(curFrame.ContentPtr, currFrameLength,
-													type == FrameType.I_Frame, ref decodedFrameSize);
+													type == FrameType.I_Frame, out decodedFrameSize);
 									} //end lock curFrame
 
 									if (framePtr != IntPtr.Zero && decodedFrameSize > 0)
@@ -2039,7 +2038,7 @@ namespace Peldatro.Player
 					content_ptr[0] = Marshal.AllocHGlobal(this.dataSize);
 				}
 				//Копирование исходного изображения в выходное.
-				VideoSource.ToolsClass.memcpy((int)content_ptr[0], (int)data, (int)dataSize);
+				unsafe { Buffer.MemoryCopy((void*)data, (void*)content_ptr[0], dataSize, dataSize); }
 				content_linesize[0] = lineSize;
 			}
 
@@ -2062,7 +2061,7 @@ namespace Peldatro.Player
 						content_ptr[i] = Marshal.AllocHGlobal(size);
 					}
 					//Копирование исходного изображения в выходное.
-					VideoSource.ToolsClass.memcpy((int)content_ptr[i], (int)data[i], size);
+					unsafe { Buffer.MemoryCopy((void*)data[i], (void*)content_ptr[i], size, size); }
 				}
 			}
 			#region IDisposable Members
