@@ -6,6 +6,7 @@ namespace Peldatro
     public enum RegistrationState
     {
         Registration,
-        Unregistration
+        Unregistration,
+        Exists = Registration
     };
 }

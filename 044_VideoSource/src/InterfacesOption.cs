@@ -487,7 +487,7 @@ namespace VideoSource
         Supported = 0x0010,
         ShowAlways = DisplayAllways, AlwaysDisplay = DisplayAllways, ConstantDisplay = DisplayAllways,
         enable = DisplayAllways, Enable = DisplayAllways, streamScaleEnableSupported = DisplayAllways,
-        NotDisplay = DontDisplay, NotShow = DontDisplay, disable = DontDisplay, streamScaleDisableSupported = DontDisplay,
+        NotDisplay = DontDisplay, NotShow = DontDisplay, ConnectionWhenPlaying = DontDisplay, disable = DontDisplay, streamScaleDisableSupported = DontDisplay,
         showOption = Supported, streamDisplaySettingSupported = Supported,
     }
 
