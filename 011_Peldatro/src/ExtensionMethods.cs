@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Peldatro
 {
-    public static class ExtensionMethods
+    public static partial class ExtensionMethods
     {
         public static bool Not(this bool value)
         {

@@ -1,13 +1,13 @@
 using System;
 using System.Drawing;
 
-namespace Peldatro.DirectDraw
+namespace Peldatro
 {
     /// <summary>
     /// Per-axis arithmetic on the System.Drawing points, sizes and rectangles that the zoom and
     /// scaling code works with.
     /// </summary>
-    public static class ExtensionMethods
+    public static partial class ExtensionMethods
     {
         public static Size Sum(this Size size, int value)
         {
