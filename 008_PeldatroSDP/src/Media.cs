@@ -86,14 +86,14 @@ namespace Peldatro.SDP
                 {
                     try
                     {
-                        foreach (BaseField field in sdpMedia.SubFields)
+                        foreach (BaseField @field in sdpMedia.SubFields)
                         {
-                            if (field is SDPBandwidth)
+                            if (@field is SDPBandwidth)
                             {
                                 try
                                 {
                                     // The first bandwidth line found wins, even if more follow.
-                                    return Convert.ToInt32(((SDPBandwidth)field).Value);
+                                    return Convert.ToInt32(((SDPBandwidth)@field).Value);
                                 }
                                 catch (System.Threading.ThreadAbortException)
                                 {
@@ -103,7 +103,7 @@ namespace Peldatro.SDP
                                 {
                                     // This is caught just below and wrapped again as
                                     // SdpParamParsingException.
-                                    throw new DataConvertException(((SDPBandwidth)field).Value, "string", "int", ex);
+                                    throw new DataConvertException(((SDPBandwidth)@field).Value, "string", "int", ex);
                                 }
                             }
                         }

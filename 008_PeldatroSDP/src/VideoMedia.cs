@@ -33,9 +33,9 @@ namespace Peldatro.SDP
         {
             get
             {
-                // The result is cached in mediaFormat. While it stays None, each read searches the
+                // The result is cached in mediaFormat. While it stays Unknown, each read searches the
                 // attributes again.
-                if (mediaFormat != VideoSource.StreamFormat.None)
+                if (mediaFormat != VideoSource.StreamFormat.Unknown)
                 {
                     return mediaFormat;
                 }

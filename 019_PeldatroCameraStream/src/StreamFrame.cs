@@ -143,10 +143,10 @@ namespace Peldatro.CameraStream
             expectedLength = -1;
             if (!withoutLineParsing)
             {
-                mediaType = "video";
                 int end = ToolsClass.Find(buffer, headerEnd, offset, length);
                 if (end > -1)
                 {
+                    mediaType = "video";
                     foreach (string line in Encoding.ASCII.GetString(buffer, offset, end - offset).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         int colon = line.IndexOf(':');

@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using SAFE.Net;
 using Peldatro.DifferentPublishExceptions;
 
 namespace Peldatro.RTSP

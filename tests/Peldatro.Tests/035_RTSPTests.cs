@@ -1,0 +1,286 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using Peldatro.RTSP;
+using VideoSource;
+using Xunit;
+
+namespace Peldatro.Tests
+{
+    public class RTSPTests
+    {
+        private const string Sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=av0_0\r\nt=0 0\r\na=control:*\r\n"
+            + "m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n"
+            + "a=fmtp:96 packetization-mode=1;sprop-parameter-sets=Z00AH5WoFAFuQA==,aO48gA==\r\na=control:trackID=1\r\n"
+            + "m=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000\r\na=control:trackID=2\r\n";
+
+        /// <summary>
+        /// A camera on 127.0.0.1 serving one RTSP client; after PLAY it sends the given
+        /// interleaved packets. Reply may answer a request instead of the usual 200.
+        /// </summary>
+        private sealed class Camera : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            public readonly List<string> Requests = new List<string>();
+            public string Description = Sdp;
+            public Func<string, string> Reply = request => null;
+
+            public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+            public Camera(params byte[][] packets)
+            {
+                listener.Start();
+                new Thread(() => Serve(packets)) { IsBackground = true }.Start();
+            }
+
+            private void Serve(byte[][] packets)
+            {
+                try
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        client.ReceiveTimeout = 10000;
+                        NetworkStream stream = client.GetStream();
+                        string request;
+                        while ((request = ReadRequest(stream)) != null)
+                        {
+                            lock (Requests)
+                                Requests.Add(request);
+                            string method = request.Substring(0, request.IndexOf(' '));
+                            string cseq = Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value;
+                            string reply = Reply(request) ?? "RTSP/1.0 200 OK\r\nCSeq: " + cseq + "\r\n" + Headers(method);
+                            byte[] bytes = Encoding.ASCII.GetBytes(reply.Replace("{cseq}", cseq));
+                            stream.Write(bytes, 0, bytes.Length);
+                            if (method == "PLAY")
+                                foreach (byte[] packet in packets)
+                                    stream.Write(packet, 0, packet.Length);
+                        }
+                    }
+                }
+                catch (IOException) { }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
+            }
+
+            private string Headers(string method)
+            {
+                switch (method)
+                {
+                    case "DESCRIBE":
+                        return "Content-Base: rtsp://127.0.0.1:" + Port + "/av0_0/\r\nContent-Type: application/sdp\r\nContent-Length: " + Description.Length + "\r\n\r\n" + Description;
+                    case "SETUP":
+                        return "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\nSession: 4711;timeout=60\r\n\r\n";
+                    default:
+                        return "Session: 4711\r\n\r\n";
+                }
+            }
+
+            private static string ReadRequest(NetworkStream stream)
+            {
+                StringBuilder text = new StringBuilder();
+                while (!text.ToString().EndsWith("\r\n\r\n"))
+                {
+                    int b = stream.ReadByte();
+                    if (b < 0)
+                        return null;
+                    text.Append((char)b);
+                }
+                return text.ToString();
+            }
+
+            public string[] Received()
+            {
+                lock (Requests)
+                    return Requests.ToArray();
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// An RTP packet in an interleaved frame ('$', channel, length).
+        /// </summary>
+        private static byte[] Rtp(int channel, int payloadType, int sequence, uint timestamp, bool marker, params byte[] payload)
+        {
+            byte[] packet = new byte[4 + 12 + payload.Length];
+            packet[0] = 0x24;
+            packet[1] = (byte)channel;
+            packet[2] = (byte)((12 + payload.Length) >> 8);
+            packet[3] = (byte)(12 + payload.Length);
+            packet[4] = 0x80;
+            packet[5] = (byte)((marker ? 0x80 : 0) | payloadType);
+            packet[6] = (byte)(sequence >> 8);
+            packet[7] = (byte)sequence;
+            packet[8] = (byte)(timestamp >> 24);
+            packet[9] = (byte)(timestamp >> 16);
+            packet[10] = (byte)(timestamp >> 8);
+            packet[11] = (byte)timestamp;
+            packet[15] = 7;
+            Buffer.BlockCopy(payload, 0, packet, 16, payload.Length);
+            return packet;
+        }
+
+        private static RTSPStream Open(Camera camera, string login = "", string password = "")
+        {
+            ConString conString = new ConString { ip = "127.0.0.1", login = login, password = password };
+            return new RTSPStream(conString, camera.Port, "av0_0", NET_PROTOCOL_TYPE.TCP, new SemaphoreSlim(0, 1000));
+        }
+
+        private static List<RTPFrame> TakeVideoFrames(RTSPStream stream, int count)
+        {
+            List<RTPFrame> frames = new List<RTPFrame>();
+            DateTime end = DateTime.Now.AddSeconds(10);
+            while (frames.Count < count && DateTime.Now < end)
+            {
+                RTPFrame frame = stream.GetNextVideoFrame();
+                if (frame != null)
+                    frames.Add(frame);
+                else
+                    Thread.Sleep(10);
+            }
+            Assert.Equal(count, frames.Count);
+            return frames;
+        }
+
+        private static byte[] Content(RTPFrame frame)
+        {
+            byte[] content = null;
+            int length = frame.GetFrameContent(ref content);
+            return content.Take(length).ToArray();
+        }
+
+        [Fact]
+        public void SessionRunsOptionsDescribeSetupPlayAndDeliversVideoAndAudioFrames()
+        {
+            byte[] audio = Enumerable.Repeat((byte)0xD5, 160).ToArray();
+            using (Camera camera = new Camera(Rtp(0, 96, 1, 3000, true, 0x65, 0x88, 0x84, 0x00), Rtp(2, 8, 1, 160, false, audio)))
+            {
+                SemaphoreSlim audioIncome = new SemaphoreSlim(0, 1000);
+                ConString conString = new ConString { ip = "127.0.0.1" };
+                using (RTSPStream stream = new RTSPStream(conString, camera.Port, "av0_0", NET_PROTOCOL_TYPE.TCP, audioIncome))
+                {
+                    Assert.Equal(StreamFormat.H264, stream.VideoFormat);
+                    Assert.Equal(96, stream.VideoPayloadType);
+                    Assert.Equal(8, stream.AudioPayloadType);
+                    Assert.Equal(new byte[] { 0x67, 0x4D, 0x00, 0x1F, 0x95, 0xA8, 0x14, 0x01, 0x6E, 0x40 }, stream.Sps_Nal_Unit_Content);
+                    stream.Start();
+
+                    RTPFrame frame = TakeVideoFrames(stream, 1)[0];
+                    Assert.True(frame.IsComplete);
+                    Assert.False(frame.IsLost);
+                    Assert.Equal(3000u, frame.Timestamp);
+                    Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65, 0x88, 0x84, 0x00 }, Content(frame));
+                    stream.FreeRTPVideoFrame(frame);
+
+                    Assert.True(audioIncome.Wait(10000));
+                    byte[] content = null;
+                    DateTime time = DateTime.MinValue;
+                    uint timestamp = 0;
+                    float? ratio = null;
+                    Assert.Equal(160, stream.GetCompleteAudioFrame(ref content, ref time, ref timestamp, ref ratio));
+                    Assert.Equal(160u, timestamp);
+                    Assert.Equal(0xD5, content[159]);
+                }
+
+                string[] requests = camera.Received();
+                Assert.Equal(new[] { "OPTIONS", "DESCRIBE", "SETUP", "SETUP", "PLAY" }, requests.Take(5).Select(r => r.Substring(0, r.IndexOf(' '))));
+                string[] setups = requests.Where(r => r.StartsWith("SETUP")).ToArray();
+                Assert.StartsWith("SETUP rtsp://127.0.0.1:" + camera.Port + "/av0_0/trackID=1 RTSP/1.0", setups[0]);
+                Assert.Contains("interleaved=0-1", setups[0]);
+                Assert.Contains("interleaved=2-3", setups[1]);
+                Assert.Contains("Session: 4711", requests[4]);
+            }
+        }
+
+        [Fact]
+        public void FragmentedNalUnitIsJoinedAndAMissingFragmentMarksTheFrameLost()
+        {
+            using (Camera camera = new Camera(
+                Rtp(0, 96, 1, 3000, false, 0x7C, 0x85, 1, 2),
+                Rtp(0, 96, 2, 3000, false, 0x7C, 0x05, 3, 4),
+                Rtp(0, 96, 3, 3000, true, 0x7C, 0x45, 5, 6),
+                Rtp(0, 96, 4, 6000, false, 0x7C, 0x81, 7),
+                Rtp(0, 96, 6, 6000, true, 0x7C, 0x41, 9)))
+            using (RTSPStream stream = Open(camera))
+            {
+                stream.Start();
+                List<RTPFrame> frames = TakeVideoFrames(stream, 2);
+
+                Assert.False(frames[0].IsLost);
+                Assert.Equal(3, frames[0].PacketCount);
+                Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65, 1, 2, 3, 4, 5, 6 }, Content(frames[0]));
+                Assert.True(frames[1].IsComplete);
+                Assert.True(frames[1].IsLost);
+            }
+        }
+
+        [Fact]
+        public void JpegPacketsGetTheHeadersOfTheirQualityAndSize()
+        {
+            // RFC 2435 main header: type 1 (4:2:0), Q 50, 32x16; then scan data in two packets.
+            byte[] first = { 0, 0, 0, 0, 1, 50, 4, 2, 0x11, 0x22 };
+            byte[] second = { 0, 0, 0, 2, 1, 50, 4, 2, 0x33 };
+            using (Camera camera = new Camera(Rtp(0, 26, 1, 3000, false, first), Rtp(0, 26, 2, 3000, true, second)))
+            {
+                camera.Description = "v=0\r\ns=mjpeg\r\nm=video 0 RTP/AVP 26\r\na=control:trackID=1\r\n";
+                using (RTSPStream stream = Open(camera))
+                {
+                    Assert.Equal(StreamFormat.MJPEG, stream.VideoFormat);
+                    stream.Start();
+                    byte[] jpeg = Content(TakeVideoFrames(stream, 1)[0]);
+
+                    // Q 50 keeps the standard luminance table, written in zigzag order.
+                    Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF, 0xDB, 0, 67, 0, 16, 11, 12, 14, 12, 10, 16, 14 }, jpeg.Take(15));
+                    int sof = Enumerable.Range(0, jpeg.Length - 1).First(i => jpeg[i] == 0xFF && jpeg[i + 1] == 0xC0);
+                    Assert.Equal(new byte[] { 0, 17, 8, 0, 16, 0, 32, 3, 1, 0x22 }, jpeg.Skip(sof + 2).Take(10));
+                    Assert.Equal(4, Enumerable.Range(0, jpeg.Length - 1).Count(i => jpeg[i] == 0xFF && jpeg[i + 1] == 0xC4));
+                    Assert.Equal(new byte[] { 0, 63, 0, 0x11, 0x22, 0x33, 0xFF, 0xD9 }, jpeg.Skip(jpeg.Length - 8));
+                }
+            }
+        }
+
+        [Fact]
+        public void DigestChallengeIsAnsweredWithTheCredentials()
+        {
+            using (Camera camera = new Camera())
+            {
+                camera.Reply = request => request.StartsWith("DESCRIBE") && !request.Contains("Authorization:")
+                    ? "RTSP/1.0 401 Unauthorized\r\nCSeq: {cseq}\r\nWWW-Authenticate: Digest realm=\"cam\", nonce=\"abc\"\r\n\r\n" : null;
+                using (Open(camera, "admin", "1234")) { }
+
+                string describe = camera.Received().Last(r => r.StartsWith("DESCRIBE"));
+                string uri = "rtsp://127.0.0.1:" + camera.Port + "/av0_0";
+                string expected = Md5(Md5("admin:cam:1234") + ":abc:" + Md5("DESCRIBE:" + uri));
+                Assert.Contains("response=\"" + expected + "\"", describe);
+                Assert.Contains("uri=\"" + uri + "\"", describe);
+            }
+        }
+
+        [Fact]
+        public void RefusedDescribeFailsTheOpening()
+        {
+            using (Camera camera = new Camera())
+            {
+                camera.Reply = request => request.StartsWith("DESCRIBE") ? "RTSP/1.0 404 Not Found\r\nCSeq: {cseq}\r\n\r\n" : null;
+                RTSPSessionOpeningException ex = Assert.Throws<RTSPSessionOpeningException>(() => Open(camera));
+                Assert.IsType<RtspServerResponseCodeNotOKException>(ex.InnerException);
+            }
+        }
+
+        private static string Md5(string text)
+        {
+            using (MD5 md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+    }
+}
