@@ -163,7 +163,7 @@ namespace Peldatro.RecordFileStream
                 if (FrameSize == -1)
                 {
                     if (framePtr != IntPtr.Zero && frameLength > 0)
-                        samplesPerFrame = Audio.UnitSamples(Format, framePtr, frameLength, ExtraData);
+                        samplesPerFrame = AudioVideoFormats.Audio.UnitSamples(Format, framePtr, frameLength, ExtraData);
                 }
                 else if (WaveFormat.wBitsPerSample > 0)
                     samplesPerFrame = FrameSize * 8 / WaveFormat.wBitsPerSample;
@@ -186,7 +186,7 @@ namespace Peldatro.RecordFileStream
                 if (silenceBufferPtr == IntPtr.Zero && FrameSize != -1 && FrameSize > 0)
                 {
                     byte[] silenceBuffer = new byte[FrameSize];
-                    Audio.FillEmptyFrame(Format, silenceBuffer, silenceBuffer.Length, 0);
+                    AudioVideoFormats.Audio.FillEmptyFrame(Format, silenceBuffer, silenceBuffer.Length, 0);
 
                     // One unmanaged silent buffer is shared by all compensating frames and is
                     // freed in Dispose.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Runtime.InteropServices;
-using Peldatro.AVIWrapper.Avi;
+using static Peldatro.AVIWrapper.Avi;
 using DirectShowLib;
 using Peldatro.CameraStream;
 using VideoSource;

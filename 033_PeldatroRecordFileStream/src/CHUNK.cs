@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using log4net;
-using Messages = Peldatro.RecordFileStream.Properties.Messages;
 
 namespace Peldatro.RecordFileStream
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using Messages = Peldatro.RecordFileStream.Properties.Messages;
 
 namespace Peldatro.RecordFileStream
 {

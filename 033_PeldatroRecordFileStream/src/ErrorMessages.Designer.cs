@@ -489,5 +489,131 @@ namespace Peldatro.RecordFileStream {
                 return ResourceManager.GetString("UnsupportedStreamFormatException", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Внутренняя ошибка библиотеки AVI ({0}): {1}.
+        /// </summary>
+        internal static string Avifil32InternalException {
+            get {
+                return ResourceManager.GetString("Avifil32InternalException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Невозможно закрыть файл {0}.
+        /// </summary>
+        internal static string FileCloseException {
+            get {
+                return ResourceManager.GetString("FileCloseException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Невозможно прочитать заголовок файла {0}.
+        /// </summary>
+        internal static string FileHeadReadException {
+            get {
+                return ResourceManager.GetString("FileHeadReadException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Файл {0} не найден.
+        /// </summary>
+        internal static string FileMissingException {
+            get {
+                return ResourceManager.GetString("FileMissingException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Невозможно открыть файл {0}.
+        /// </summary>
+        internal static string FileOpeningException {
+            get {
+                return ResourceManager.GetString("FileOpeningException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Невозможно определить свободное место в папке {0}.
+        /// </summary>
+        internal static string GetFreeFolderSpaceException {
+            get {
+                return ResourceManager.GetString("GetFreeFolderSpaceException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Невозможно определить длительность видеопотока файла {0}.
+        /// </summary>
+        internal static string GetVideoStreamDurationException {
+            get {
+                return ResourceManager.GetString("GetVideoStreamDurationException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Недостаточная длина буфера {0} байт, требуется {1} байт.
+        /// </summary>
+        internal static string NotEnoughBufferLengthException {
+            get {
+                return ResourceManager.GetString("NotEnoughBufferLengthException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Недостаточно свободного места в папке {0}: свободно {1} байт, требуется {2} байт.
+        /// </summary>
+        internal static string NotEnoughFreeFolderSpaceException {
+            get {
+                return ResourceManager.GetString("NotEnoughFreeFolderSpaceException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Невозможно разобрать имя источника {0}.
+        /// </summary>
+        internal static string SourceNameParseException {
+            get {
+                return ResourceManager.GetString("SourceNameParseException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не найдена информация о потоках файла {0}.
+        /// </summary>
+        internal static string StreamInfoNotFoundException {
+            get {
+                return ResourceManager.GetString("StreamInfoNotFoundException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Неподдерживаемый формат записи видео {0} для контейнера {1}.
+        /// </summary>
+        internal static string UnsuppotedWrittingVideoFormatException {
+            get {
+                return ResourceManager.GetString("UnsuppotedWrittingVideoFormatException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на Не удалось закрыть видеофайл {0}.
+        /// </summary>
+        internal static string VideoFileCloseException {
+            get {
+                return ResourceManager.GetString("VideoFileCloseException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Ищет локализованную строку, похожую на В файле {0} не найден видеопоток.
+        /// </summary>
+        internal static string VideoStreamNotFoundException {
+            get {
+                return ResourceManager.GetString("VideoStreamNotFoundException", resourceCulture);
+            }
+        }
     }
 }

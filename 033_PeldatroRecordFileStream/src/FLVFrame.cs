@@ -639,10 +639,10 @@ namespace Peldatro.RecordFileStream
 					// первый байт:
 					// определяем формат звука, видео
 					Marshal.Copy(new[] {tag_data}, 0, tmpPtr, 1);
-					tmpPtr = new IntPtr(tmpPtr.ToInt32() + 1);
+					tmpPtr = tmpPtr + 1;
 					// копируем данные:
 					if (Frame_Ptr != IntPtr.Zero)
-						ToolsClass.memcpy((int) tmpPtr, (int) Frame_Ptr, Frame_Length);
+						unsafe { Buffer.MemoryCopy((void*)Frame_Ptr, (void*)tmpPtr, Frame_Length, Frame_Length); }
 					else
 						Marshal.Copy(content, 0, tmpPtr, Frame_Length);
 

@@ -352,7 +352,7 @@ namespace Peldatro.RecordFileStream
 
 						// The pointer is stepped through ToInt32, so it is truncated to 32 bits.
 						// This arithmetic only holds in a 32-bit process.
-						ptr = new IntPtr(ptr.ToInt32() + sizeOfAVIndexEntry);
+						ptr = ptr + sizeOfAVIndexEntry;
 					}
 
 					if (audioStreamId != Int32.MinValue)
@@ -369,7 +369,7 @@ namespace Peldatro.RecordFileStream
 							FrameIndexEntry indexEntry = new FrameIndexEntry(entry, FrameType.AUDIO_FRAME);
 							audioFrameIndex.Add(indexEntry);
 
-							ptr = new IntPtr(ptr.ToInt32() + sizeOfAVIndexEntry);
+							ptr = ptr + sizeOfAVIndexEntry;
 						}
 					}
 				}
@@ -1127,8 +1127,7 @@ namespace Peldatro.RecordFileStream
 				}
 
 				ContentLength = length;
-				// memcpy also takes ToInt32 addresses, which ties this code to 32-bit pointers.
-				ToolsClass.memcpy(ContentPtr.ToInt32(), ptr.ToInt32(), ContentLength);
+				unsafe { Buffer.MemoryCopy((void*)ptr, (void*)ContentPtr, ContentLength, ContentLength); }
 			}
 
 			public FrameType FrameType;

@@ -5,7 +5,6 @@ namespace Peldatro.RecordFileStream
     using System.Net;
     using System.Text;
     using System.Threading;
-    using AviRiff;
     using Peldatro.ApplicationEnviroment;
     using log4net;
     using Microsoft.ApplicationBlocks.ExceptionManagement;
@@ -83,7 +82,7 @@ namespace Peldatro.RecordFileStream
             Thread.CurrentThread.Name = String.Format("загрузка копии файла {0}", fileFullName);
 
             if (log.IsDebugEnabled)
-                log.Debug(String.Format(Messages.Log_FileLoadStart, fileFullName));
+                log.Debug(String.Format(Messages.Log_FileLoadStart, fileFullName, "", "", ""));
          
             FileStream file = null;
             int cbSize = 0;

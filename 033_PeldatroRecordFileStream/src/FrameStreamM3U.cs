@@ -193,7 +193,7 @@ namespace Peldatro.RecordFileStream
             // Pool threads do not carry the application culture, so it is set before localized log
             // messages are formatted.
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = ApplicationEnviroment.ApplicationEnviroment.AppCulture;
-            if (log.IsDebugEnabled) log.Debug(string.Format(Messages.Log_FileLoadStart, sourceFileName));
+            if (log.IsDebugEnabled) log.Debug(string.Format(Messages.Log_FileLoadStart, sourceFileName, destinationFileName, "", ""));
             // Only a call that found the event set may set it again. LoadFileFromPlayList resets
             // it, so the nested segment downloads leave it reset. The parse's own finally sets it,
             // so Dispose keeps waiting until the whole parse ends.
@@ -300,7 +300,7 @@ namespace Peldatro.RecordFileStream
                 }
 
                 buffer = null;
-                if (allReaded < contentLenght) log.Error(string.Format(Messages.Log_FileLoadTermination, request.RequestUri, allReaded, contentLenght));
+                if (allReaded < contentLenght) log.Error(string.Format(Messages.Log_FileLoadTermination, request.RequestUri, allReaded, contentLenght, ""));
             }
         }
 

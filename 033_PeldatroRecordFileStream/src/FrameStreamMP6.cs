@@ -17,7 +17,7 @@ namespace Peldatro.RecordFileStream
         /// Holds the file header only for files that start with "HHDV". For other files it keeps
         /// its default contents, so the type-code fallbacks below then read default values.
         /// </summary>
-        protected VideoSource.MP6_FILE_HEAD fileHead = new VideoSource.MP6_FILE_HEAD();
+        protected Peldatro.DirectShowFilter.MP6_FILE_HEAD fileHead = new Peldatro.DirectShowFilter.MP6_FILE_HEAD();
         public string fileMagicFlag = "";
         public _EXT_FRAME_VIDEO_HEAD extVideoFrameHead = new _EXT_FRAME_VIDEO_HEAD();
         public _EXT_FRAME_VIDEO_HEAD ExtVideoFrameHead 
@@ -364,7 +364,7 @@ namespace Peldatro.RecordFileStream
                             if (stream.Read(content, 0, length) == length)
                             {
                                 Marshal.Copy(content, 0, pointer, length);
-                                fileHead = (VideoSource.MP6_FILE_HEAD)Marshal.PtrToStructure(pointer, typeof(VideoSource.MP6_FILE_HEAD));
+                                fileHead = (Peldatro.DirectShowFilter.MP6_FILE_HEAD)Marshal.PtrToStructure(pointer, typeof(Peldatro.DirectShowFilter.MP6_FILE_HEAD));
                                 fileIsValid = true;
                             }
                             break;

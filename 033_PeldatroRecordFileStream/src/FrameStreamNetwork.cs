@@ -4,7 +4,6 @@ namespace Peldatro.RecordFileStream
     using System.Collections.Generic;
     using System.IO;
     using System.Threading;
-    using AviRiff;
     using Peldatro.ApplicationEnviroment;
     using Peldatro.CameraStream;
     using log4net;
@@ -261,7 +260,7 @@ namespace Peldatro.RecordFileStream
 
             if (downloadedBytes < TotalBytes)
             {
-                log.Error(String.Format(Messages.Log_FileLoadTermination, fileFullName, downloadedBytes, TotalBytes));
+                log.Error(String.Format(Messages.Log_FileLoadTermination, fileFullName, downloadedBytes, TotalBytes, tmpFileName));
                 logAnaliseResult = true;
             }
             else

@@ -242,7 +242,7 @@ namespace Peldatro.RecordFileStream
                  if (args.DowloadedBytes == args.TotalBytes)
                     log.Debug(string.Format(Messages.Log_FileLoadSuccessful, args.FileName, args.TotalBytes));
                 else 
-                    log.Debug(string.Format(Messages.Log_FileLoadTermination, args.FileName, args.DowloadedBytes, args.TotalBytes));
+                    log.Debug(string.Format(Messages.Log_FileLoadTermination, args.FileName, args.DowloadedBytes, args.TotalBytes, ""));
             }
             
             // Every finished load frees a slot, and this call chains on to the next files.

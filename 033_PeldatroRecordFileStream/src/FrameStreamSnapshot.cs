@@ -177,7 +177,7 @@ namespace Peldatro.RecordFileStream
                                 if (this.ip == "")
                                 {
                                     this.ip = cs.ip;
-                                    this.channel = cs.channel;
+                                    this.channel = (int)cs.channel;
                                 }
                             }
                         }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Messages = Peldatro.RecordFileStream.Properties.Messages;
 
 namespace Peldatro.RecordFileStream
 {

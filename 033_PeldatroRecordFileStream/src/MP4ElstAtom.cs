@@ -66,7 +66,7 @@ namespace Peldatro.RecordFileStream
 
             // Only the version 0 layout is read: each row is three 32-bit fields, 12 bytes in all,
             // whatever the header version says.
-            number_of_entries = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
+            number_of_entries = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
             if (number_of_entries > 0)
             {
                 // Checks the declared count against the bytes that are left before any list is
@@ -78,8 +78,8 @@ namespace Peldatro.RecordFileStream
                 edit_list_table = new List<EditListTableRow>();
                 for (int i = 0; i < number_of_entries; i++)
                 {
-                    edit_list_table.Add(new EditListTableRow((int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4),
-                        (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4), (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4)));
+                    edit_list_table.Add(new EditListTableRow((int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4),
+                        (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4), (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4)));
                 }
             }
         }
@@ -107,16 +107,16 @@ namespace Peldatro.RecordFileStream
             byte[] buffer = new byte[size - headerBuffer.Length];
             int bufferPosition = 0;
 
-            Peldatro.VideoSource.ToolsClass.WriteBytes(number_of_entries, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(number_of_entries, buffer, ref bufferPosition, 4);
             if (edit_list_table != null)
             {
                 foreach (EditListTableRow row in edit_list_table)
                 {
-                    Peldatro.VideoSource.ToolsClass.WriteBytes(row.track_duration, buffer, ref bufferPosition, 4);
-                    Peldatro.VideoSource.ToolsClass.WriteBytes(row.media_time, buffer, ref bufferPosition, 4);
+                    VideoSource.ToolsClass.WriteBytes(row.track_duration, buffer, ref bufferPosition, 4);
+                    VideoSource.ToolsClass.WriteBytes(row.media_time, buffer, ref bufferPosition, 4);
                     // media_rate is written as one 32-bit value, which covers both the 16-bit
                     // integer part and the 16-bit fraction part of the syntax.
-                    Peldatro.VideoSource.ToolsClass.WriteBytes(row.media_rate, buffer, ref bufferPosition, 4);
+                    VideoSource.ToolsClass.WriteBytes(row.media_rate, buffer, ref bufferPosition, 4);
                 }
             }
 

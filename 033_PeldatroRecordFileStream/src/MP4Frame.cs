@@ -173,7 +173,7 @@ namespace Peldatro.RecordFileStream
 
             lock (isDisposed)
             {
-                if (isDisposed)
+                if ((bool)isDisposed)
                     return;
 
                 FillFrameStreamParams(frameStream);
@@ -215,7 +215,7 @@ namespace Peldatro.RecordFileStream
         {
             lock (isDisposed)
             {
-                if (isDisposed)
+                if ((bool)isDisposed)
                     return null;
 
                 MP4Frame clone = new MP4Frame();

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Peldatro.CameraStream;
-using Peldatro.VideoSource;
+using VideoSource;
 using DirectShowLib;
 
 namespace Peldatro.RecordFileStream
@@ -350,12 +350,12 @@ namespace Peldatro.RecordFileStream
 
             // Version 1 fields are 8 bytes wide but are cast down to 32 bits, so large values lose
             // their high bits. ToByteArray always writes the 4-byte layout.
-            creation_time = (uint)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, Version == 0 ? 4 : 8);
-            modification_time = (uint)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, Version == 0 ? 4 : 8);
-            time_scale = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
-            duration = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, Version == 0 ? 4 : 8);            
-            language = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
-            quality = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            creation_time = (uint)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, Version == 0 ? 4 : 8);
+            modification_time = (uint)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, Version == 0 ? 4 : 8);
+            time_scale = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
+            duration = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, Version == 0 ? 4 : 8);            
+            language = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            quality = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
         }
 
         /// <summary>
@@ -367,12 +367,12 @@ namespace Peldatro.RecordFileStream
             byte[] buffer = new byte[size - headerBuffer.Length];
             int bufferPosition = 0;
 
-            Peldatro.VideoSource.ToolsClass.WriteBytes(creation_time, buffer, ref bufferPosition, 4);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(modification_time, buffer, ref bufferPosition, 4);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(time_scale, buffer, ref bufferPosition, 4);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(duration, buffer, ref bufferPosition, 4);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(language, buffer, ref bufferPosition, 2);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(quality, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(creation_time, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(modification_time, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(time_scale, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(duration, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(language, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(quality, buffer, ref bufferPosition, 2);
 
             using (MemoryStream stream = new MemoryStream())
             {
@@ -496,8 +496,8 @@ namespace Peldatro.RecordFileStream
             ReadBlock(buffer, ref bufferPosition, component_type);
             ReadBlock(buffer, ref bufferPosition, component_subtype);
             ReadBlock(buffer, ref bufferPosition, component_manufacturer);
-            component_flags = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
-            component_flags_mask = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
+            component_flags = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
+            component_flags_mask = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
 
             // The last byte is treated as the name terminator and is dropped. If the payload has
             // no name bytes, component_name stays null.
@@ -517,8 +517,8 @@ namespace Peldatro.RecordFileStream
             bufferPosition += component_subtype.Length;
             System.Buffer.BlockCopy(component_manufacturer, 0, buffer, bufferPosition, component_manufacturer.Length);
             bufferPosition += component_manufacturer.Length;
-            Peldatro.VideoSource.ToolsClass.WriteBytes(component_flags, buffer, ref bufferPosition, 4);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(component_flags_mask, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(component_flags, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(component_flags_mask, buffer, ref bufferPosition, 4);
             // The name bytes must have the same length as component_name.Length counted in the
             // constructor. Characters that the default encoding turns into several bytes would
             // overflow the buffer.

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Peldatro.CameraStream;
-using Peldatro.VideoSource;
+using VideoSource;
 using DirectShowLib;
 
 namespace Peldatro.RecordFileStream
@@ -268,10 +268,10 @@ namespace Peldatro.RecordFileStream
             int bufferPosition = 0;
             Parse(buffer, ref bufferPosition);
 
-            graphics_mode = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
-            opcolor_red = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
-            opcolor_green = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
-            opcolor_blue = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            graphics_mode = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            opcolor_red = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            opcolor_green = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            opcolor_blue = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
         }
 
         public override byte[] ToByteArray()
@@ -280,10 +280,10 @@ namespace Peldatro.RecordFileStream
             byte[] buffer = new byte[size - headerBuffer.Length];
             int bufferPosition = 0;
 
-            Peldatro.VideoSource.ToolsClass.WriteBytes(graphics_mode, buffer, ref bufferPosition, 2);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(opcolor_red, buffer, ref bufferPosition, 2);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(opcolor_green, buffer, ref bufferPosition, 2);
-            Peldatro.VideoSource.ToolsClass.WriteBytes(opcolor_blue, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(graphics_mode, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(opcolor_red, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(opcolor_green, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(opcolor_blue, buffer, ref bufferPosition, 2);
 
             using (MemoryStream stream = new MemoryStream())
             {
@@ -348,7 +348,7 @@ namespace Peldatro.RecordFileStream
             Parse(buffer, ref bufferPosition);
 
             // Only balance is read; the reserved bytes are always written as zeros.
-            balance = (short)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
+            balance = (short)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 2);
         }
 
         public override byte[] ToByteArray()
@@ -357,7 +357,7 @@ namespace Peldatro.RecordFileStream
             byte[] buffer = new byte[size - headerBuffer.Length];
             int bufferPosition = 0;
 
-            Peldatro.VideoSource.ToolsClass.WriteBytes(balance, buffer, ref bufferPosition, 2);
+            VideoSource.ToolsClass.WriteBytes(balance, buffer, ref bufferPosition, 2);
             System.Buffer.BlockCopy(reserved, 0, buffer, bufferPosition, reserved.Length);
             bufferPosition += reserved.Length;
 
@@ -532,7 +532,7 @@ namespace Peldatro.RecordFileStream
             int bufferPosition = 0;
             Parse(buffer, ref bufferPosition);
 
-            number_of_entries = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
+            number_of_entries = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
             if (number_of_entries > 0)
             {
                 // Each entry needs at least its 8-byte header, so this bounds the count by the
@@ -543,7 +543,7 @@ namespace Peldatro.RecordFileStream
                 drefInfos = new MP4DrefInfo[number_of_entries];
                 for (int i = 0; i < number_of_entries; i++)
                 {
-                    int dataEntrySize = (int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
+                    int dataEntrySize = (int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4);
                     // The 4-byte size has already been consumed, so the rest of the entry,
                     // dataEntrySize minus 4, must fit in what remains. Sizes below 8 are rejected
                     // because they cannot hold the size and type fields.
@@ -571,7 +571,7 @@ namespace Peldatro.RecordFileStream
             byte[] buffer = new byte[4];
             int bufferPosition = 0;
 
-            Peldatro.VideoSource.ToolsClass.WriteBytes(number_of_entries, buffer, ref bufferPosition, 4);
+            VideoSource.ToolsClass.WriteBytes(number_of_entries, buffer, ref bufferPosition, 4);
             using (MemoryStream stream = new MemoryStream())
             {
                 stream.Write(headerBuffer, 0, headerBuffer.Length);

@@ -92,7 +92,7 @@ namespace Peldatro.RecordFileStream
             trackIds = new System.Collections.Generic.List<int>(trefCount);
             for (int i = 0; i < trefCount; i++)
             {
-                trackIds.Add((int)Peldatro.VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4));
+                trackIds.Add((int)VideoSource.ToolsClass.ReadBytes(buffer, ref bufferPosition, 4));
             }
         }
 

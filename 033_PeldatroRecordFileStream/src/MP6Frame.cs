@@ -5,6 +5,7 @@ using VideoSource;
 using Peldatro.CameraStream;
 using Peldatro.BSeries.CamSettings;
 using Peldatro.DirectShowFilterInterfaces;
+using Peldatro.DirectShowFilter;
 using DirectShowLib;
 
 namespace Peldatro.RecordFileStream
@@ -271,7 +272,7 @@ namespace Peldatro.RecordFileStream
                 // disposal and reads do not interleave.
                 lock (isDisposed)
                 {
-                    if (isDisposed)
+                    if ((bool)isDisposed)
                         return 0;
 
                     if (IsStandardVideoFrame)
@@ -291,11 +292,11 @@ namespace Peldatro.RecordFileStream
             {
                 lock (isDisposed)
                 {
-                    if (isDisposed)
+                    if ((bool)isDisposed)
                         return IntPtr.Zero;
 
                     if (IsStandardVideoFrame && base.Frame_Ptr != IntPtr.Zero)
-                        return new IntPtr(((IntPtr)base.Frame_Ptr).ToInt32() + frameHeadLength + extVideoFrameHeadLength);
+                        return (IntPtr)base.Frame_Ptr + frameHeadLength + extVideoFrameHeadLength;
 
                     return base.Frame_Ptr;
                 }
@@ -311,7 +312,7 @@ namespace Peldatro.RecordFileStream
         {
             lock (isDisposed)
             {
-                if (isDisposed)
+                if ((bool)isDisposed)
                     return;
 
                 // Stream-wide settings are copied onto each frame so the frame stays usable on its
@@ -418,7 +419,7 @@ namespace Peldatro.RecordFileStream
         {
             lock (isDisposed)
             {
-                if (isDisposed)
+                if ((bool)isDisposed)
                     return;
 
                 long byteNum = (long)frameHead.nByteNum;
@@ -427,9 +428,7 @@ namespace Peldatro.RecordFileStream
                 if (content == null || contentPtr == IntPtr.Zero || byteNum < 0 || byteNum > content.Length || frameHeadLength + byteNum > frame_length_max)
                     throw new ArgumentOutOfRangeException("content");
 
-                // ToInt32 truncates pointers in a 64-bit process, so this is valid only in 32-bit
-                // processes.
-                IntPtr p = new IntPtr(contentPtr.ToInt32() + frameHeadLength);
+                IntPtr p = contentPtr + frameHeadLength;
                 Marshal.Copy(content, 0, p, (int)byteNum);
                 
                 if (IsVideo)
@@ -460,7 +459,7 @@ namespace Peldatro.RecordFileStream
         {
             lock (isDisposed)
             {
-                if (isDisposed)
+                if ((bool)isDisposed)
                     return null;
 
                 MP6Frame clone = new MP6Frame();

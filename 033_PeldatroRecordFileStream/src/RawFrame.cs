@@ -5,7 +5,7 @@ using VideoSource;
 using DirectShowLib;
 using System.Runtime.InteropServices;
 using Peldatro.FFmpegWrapper;
-using Peldatro.FFmpegWrapper.FFmpeg52;
+using static Peldatro.FFmpegWrapper.FFmpeg52;
 using Peldatro.CameraStream;
 using Peldatro.AudioVideoFormats;
 
@@ -290,9 +290,7 @@ namespace Peldatro.RecordFileStream
                 if (contentPtr == IntPtr.Zero)
                     contentPtr = Marshal.AllocHGlobal(frame_length_max);
 
-                // The copy goes through 32-bit pointer values, so the addresses must fit in an
-                // int.
-                ToolsClass.memcpy(contentPtr.ToInt32(), content_ptr.ToInt32(), content_length);
+                unsafe { Buffer.MemoryCopy((void*)content_ptr, (void*)contentPtr, content_length, content_length); }
 
                 if (full_length > content_length)
                 {
@@ -305,7 +303,7 @@ namespace Peldatro.RecordFileStream
                         int last_index = Video.FillEmptyFrame(this.VideoFormat, buffer, buffer.Length, -1) + 1;
                         if (last_index > 0)
                             Marshal.Copy(buffer, 0,
-                                new IntPtr(contentPtr.ToInt32() + content_length), last_index);
+                                contentPtr + content_length, last_index);
                     }
                 }
 
@@ -539,12 +537,28 @@ namespace Peldatro.RecordFileStream
                     }
 
                     if (this.contentPtr != IntPtr.Zero)
-                        ToolsClass.memcpy(destFrame.contentPtr.ToInt32(), this.contentPtr.ToInt32(), this.length);
+                        unsafe { Buffer.MemoryCopy((void*)this.contentPtr, (void*)destFrame.contentPtr, this.length, this.length); }
                     else if (this.content != null)
                         Marshal.Copy(this.content, 0, destFrame.contentPtr, this.length);
 
                     destFrame.isByteArrValid = false;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Key or delta frame from the content of a frame of the given video format.
+        /// </summary>
+        protected static FrameType GetVideoFrameType(StreamFormat videoFormat, byte[] content)
+        {
+            switch (videoFormat)
+            {
+                case StreamFormat.H264:
+                    return GetH264FrameType(content, content.Length);
+                case StreamFormat.MPEG4:
+                    return GetMpeg4FrameType(content, content.Length);
+                default:
+                    return FrameType.Video;
             }
         }
 

@@ -569,7 +569,7 @@ namespace Peldatro.RecordFileStream
                         }                                                                         
                     }
                     else
-                        log.Warn(String.Format(Messages.Log_MissingFileDetected, fileName));
+                        log.Warn(String.Format(Messages.Log_MissingFileDetected, fileName, fi.FullName));
                 }
                 else
                 {

@@ -8,7 +8,6 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Runtime.ExceptionServices;
 using DirectShowLib;
 using Peldatro.DifferentPublishExceptions;
-using Messages = Peldatro.RecordFileStream.Properties.Messages;
 
 namespace Peldatro.RecordFileStream.Audio
 {

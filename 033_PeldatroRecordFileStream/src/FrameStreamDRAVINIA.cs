@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
+using Peldatro.CameraStream;
+using VideoSource;
+
+namespace Peldatro.RecordFileStream
+{
+    /// <summary>
+    /// Reads a .dravinia record file as the Recorder writes it: DRAVINIA_FILE_HEAD_STORE, then each
+    /// frame as DRAVINIA_FRAME_HEAD_STORE, title data and content; a closed file ends with the frame
+    /// index that the end head points to. A file still being written is indexed by reading it.
+    /// </summary>
+    public class FrameStreamDRAVINIA : FrameStream
+    {
+        private static readonly int fileHeadLength = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE));
+        private static readonly int frameHeadLength = Marshal.SizeOf(typeof(DRAVINIA_FRAME_HEAD_STORE));
+
+        private DRAVINIA_FILE_HEAD fileHead;
+        private DraviniaFrameIndex frameIndex;
+        private bool isIndexStored;
+
+        public FrameStreamDRAVINIA(string fileName, DateTime fileRegistrationTime)
+            : base(fileName, fileRegistrationTime)
+        {
+        }
+
+        public override int VideoEncodeType { get { return fileHead == null ? 0 : fileHead.VideoEncodeType; } }
+
+        public override int AudioEncodeType { get { return fileHead == null ? 0 : fileHead.AudioEncodeType; } }
+
+        public override void Open()
+        {
+            lock (isDisposed)
+            {
+                if (isDisposed || isOpen)
+                    return;
+                DateTime timeStart = DateTime.Now;
+                byte[] buffer = new byte[fileHeadLength];
+                lock (stream)
+                {
+                    stream.Seek(0, SeekOrigin.Begin);
+                    if (Read(buffer, fileHeadLength) != fileHeadLength)
+                        throw new FileHeadReadException(FileFullName);
+                }
+                fileHead = new DRAVINIA_FILE_HEAD(ToStructure<DRAVINIA_FILE_HEAD_STORE>(buffer));
+                firstFramePosition = fileHeadLength;
+                videoResolution = fileHead.Resolution;
+                videoFormat = fileHead.VideoFormat;
+                audioFormat = fileHead.AudioFormat;
+                if (audioFormat != StreamFormat.NONE)
+                    waveFormatEx = fileHead.WaveFormat;
+                foreach (DRAVINIA_STREAM_HEAD streamHead in fileHead.streamHeads)
+                    if (streamHead.storeHead.is_video)
+                        videoFramerate = (int)Math.Round(streamHead.storeHead.fps);
+                ParseFileName();
+
+                DRAVINIA_FILE_HEAD_STORE_END endHead = fileHead.storeHead.end_head;
+                isIndexStored = endHead.frame_index_length > 0 && endHead.frame_index_position >= fileHeadLength &&
+                    endHead.frame_index_position + endHead.frame_index_length <= stream.Length;
+                if (isIndexStored)
+                {
+                    buffer = new byte[endHead.frame_index_length];
+                    lock (stream)
+                    {
+                        stream.Seek(endHead.frame_index_position, SeekOrigin.Begin);
+                        if (Read(buffer, buffer.Length) != buffer.Length)
+                            throw new ReadMetaDataException(FileFullName, new EndOfStreamException());
+                    }
+                    frameIndex = new DraviniaFrameIndex(buffer, 0, buffer.Length, DateTime.MinValue);
+                }
+                else
+                    frameIndex = ScanFrames();
+
+                // the frames carry their own times; the registration time only stands in for none
+                if (frameIndex.Count > 0)
+                {
+                    firstFrameTime = frameIndex[0].Time;
+                    foreach (DraviniaFrameIndexItem item in frameIndex)
+                        if (item.Time > lastFrameTime)
+                            lastFrameTime = item.Time;
+                    duration = (long)(lastFrameTime - firstFrameTime).TotalMilliseconds;
+                }
+                else if (firstFrameTime == DateTime.MinValue)
+                    firstFrameTime = fileInfo.CreationTime;
+                OperationStatistic.AnalizeMetadataDuration = DateTime.Now - timeStart;
+                isOpen = true;
+            }
+        }
+
+        public override bool GetNextFrame(RawFrame frame, FrameType type)
+        {
+            lock (isDisposed)
+                if (isDisposed || frame == null)
+                    return false;
+            byte[] head = new byte[frameHeadLength];
+            lock (stream)
+                while (true)
+                {
+                    long position = stream.Position;
+                    if (stream.Length - position < frameHeadLength || Read(head, frameHeadLength) != frameHeadLength)
+                        return false;
+                    DRAVINIA_FRAME_HEAD_STORE frameHead = ToStructure<DRAVINIA_FRAME_HEAD_STORE>(head);
+                    long next = stream.Position + frameHead.title_data_length + frameHead.content_legth;
+                    // a frame the recorder has not finished writing ends the file for now
+                    if (frameHead.title_data_length < 0 || frameHead.content_legth < 0 || next > stream.Length)
+                    {
+                        stream.Seek(position, SeekOrigin.Begin);
+                        return false;
+                    }
+                    FrameType frameType = (FrameType)frameHead.frame_type;
+                    if (type != FrameType.Any && frameType != type &&
+                        !(type == FrameType.Video && frameType != FrameType.Audio))
+                    {
+                        stream.Seek(next, SeekOrigin.Begin);
+                        continue;
+                    }
+                    object[] titleData = ReadTitleData(frameHead.title_data_length);
+                    byte[] content = new byte[frameHead.content_legth];
+                    Read(content, content.Length);
+                    DateTime frameTime = DateTime.FromBinary(frameHead.timestamp);
+                    frame.Fill(content, this, position, frameType, frameTime);
+                    frame.TitleData = titleData;
+                    frame.StreamId = frameHead.stream_num;
+                    if (frameType != FrameType.Audio)
+                        streamTime = frameTime;
+                    return true;
+                }
+        }
+
+        public override long GetNearIntraPosition(DateTime wantedTime, PositionSeekType type)
+        {
+            lock (isDisposed)
+            {
+                if (isDisposed || frameIndex == null)
+                    return -1;
+                if (!isIndexStored)
+                    frameIndex = ScanFrames();
+                DraviniaFrameIndexItem item = frameIndex.GetItemByTime(wantedTime, type);
+                return item == null || item.FrameType != FrameType.Intra ? -1 : item.Position;
+            }
+        }
+
+        public override List<FrameStatisticItem> GetFrameStatistic()
+        {
+            lock (isDisposed)
+            {
+                if (isDisposed || frameIndex == null)
+                    return null;
+                if (frameStatistic == null || !isIndexStored)
+                {
+                    if (!isIndexStored)
+                        frameIndex = ScanFrames();
+                    List<FrameStatisticItem> statistic = new List<FrameStatisticItem>(frameIndex.Count);
+                    foreach (DraviniaFrameIndexItem item in frameIndex)
+                        statistic.Add(new FrameStatisticItem(item.FrameType, item.Time, (int)item.Position, item.FrameLength, (short)item.StreamNum, FileName));
+                    frameStatistic = statistic;
+                }
+                return frameStatistic;
+            }
+        }
+
+        /// <summary>
+        /// Index of the frames written so far, from their heads.
+        /// </summary>
+        private DraviniaFrameIndex ScanFrames()
+        {
+            DraviniaFrameIndex index = new DraviniaFrameIndex();
+            byte[] head = new byte[frameHeadLength];
+            lock (stream)
+            {
+                long startPosition = stream.Position;
+                long position = firstFramePosition;
+                stream.Seek(position, SeekOrigin.Begin);
+                while (stream.Length - position >= frameHeadLength && Read(head, frameHeadLength) == frameHeadLength)
+                {
+                    DRAVINIA_FRAME_HEAD_STORE frameHead = ToStructure<DRAVINIA_FRAME_HEAD_STORE>(head);
+                    int frameLength = frameHeadLength + frameHead.title_data_length + frameHead.content_legth;
+                    if (frameHead.title_data_length < 0 || frameHead.content_legth < 0 || position + frameLength > stream.Length)
+                        break;
+                    index.AddFrameInfo((FrameType)frameHead.frame_type, position, DateTime.FromBinary(frameHead.timestamp), frameLength, frameHead.stream_num);
+                    position += frameLength;
+                    stream.Seek(position, SeekOrigin.Begin);
+                }
+                stream.Seek(startPosition, SeekOrigin.Begin);
+            }
+            return index;
+        }
+
+        /// <summary>
+        /// The objects the recorder serialized one after another for the frame's title.
+        /// </summary>
+        private object[] ReadTitleData(int length)
+        {
+            if (length == 0)
+                return null;
+            byte[] buffer = new byte[length];
+            Read(buffer, length);
+            List<object> titleData = new List<object>();
+            using (MemoryStream memory = new MemoryStream(buffer))
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                while (memory.Position < memory.Length)
+                    titleData.Add(formatter.Deserialize(memory));
+            }
+            return titleData.ToArray();
+        }
+
+        private int Read(byte[] buffer, int length)
+        {
+            int read = 0, n;
+            while (read < length && (n = stream.Read(buffer, read, length - read)) > 0)
+                read += n;
+            return read;
+        }
+
+        private static T ToStructure<T>(byte[] buffer)
+        {
+            GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+            try
+            {
+                return (T)Marshal.PtrToStructure(pin.AddrOfPinnedObject(), typeof(T));
+            }
+            finally
+            {
+                pin.Free();
+            }
+        }
+    }
+}
