@@ -21,7 +21,7 @@ namespace Peldatro.Camera {
     using Peldatro.CameraStream;
     using Peldatro.DirectShowFilterInterfaces;
     using Peldatro.FFmpegWrapper;
-    using Peldatro.FFmpegWrapper.FFmpeg52;
+    using static Peldatro.FFmpegWrapper.FFmpeg52;
     using Peldatro.MotionDetection;
     using Peldatro.Player;
     using Peldatro.RecordFileStream;
@@ -1518,6 +1518,16 @@ namespace Peldatro.Camera {
             conString.password = opt.password;
         }
 
+        public virtual HHERR_CODE SetUserConfig(IAMUserOptions opt)
+        {
+            return SetUserConfig(new List<IAMUserOptions> { opt });
+        }
+
+        public virtual UserSecurityLevelType GetUserSecurityLevel()
+        {
+            return securityLevel;
+        }
+
         public virtual PTZProtocolConfig GetPTZProtocolConfig()
         {
             return null;
@@ -2107,7 +2117,7 @@ namespace Peldatro.Camera {
 
         public virtual bool IsNeedCloseVideoStream()
         {
-            return _FrameRecived == null && specialParams.StreamDisplayState.HasFlag(StreamDisplayState.ConnectionWhenPlaying);
+            return _FrameRecived == null && specialParams.StreamDisplayState.HasFlag(VideoStreamDisplayState.ConnectionWhenPlaying);
         }
 
         #endregion
@@ -2507,6 +2517,26 @@ namespace Peldatro.Camera {
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The picture of the video stream (GetPicture) in imageFormat, JPEG when null.
+        /// </summary>
+        public virtual int GetImage(ref byte[] imageData, ImageFormat imageFormat = null)
+        {
+            using (var picture = GetPicture())
+            {
+                if (picture == null)
+                {
+                    return (int)HHERR_CODE.ErrorUnkn;
+                }
+                using (var stream = new MemoryStream())
+                {
+                    picture.Save(stream, imageFormat ?? ImageFormat.Jpeg);
+                    imageData = stream.ToArray();
+                }
+            }
+            return (int)HHERR_CODE.HHERR_SUCCESS;
         }
 
         public virtual bool IsPictureCapturingOn

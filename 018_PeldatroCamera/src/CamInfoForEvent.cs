@@ -1,10 +1,9 @@
 using Peldatro.CameraStream;
 using Peldatro.RecordFileStream;
 using OEMResources;
-using SAFE;
-using SAFE.MotionDetection;
+using Peldatro.MotionDetection;
 using VisualComponents.DialogForms;
-using SAFE.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using log4net;
 
 namespace Peldatro.Camera

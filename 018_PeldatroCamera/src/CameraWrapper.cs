@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 
-using SCamera = SAFE.CameraStream;
-using SAFE.CameraStream;
-using SAFE.SAFEHttp;
+using SCamera = Peldatro.CameraStream;
+using Peldatro.CameraStream;
 
 namespace Peldatro.Camera
 {
@@ -124,7 +123,17 @@ namespace Peldatro.Camera
         /// <summary>
         /// Подключена к серверу, к которому подключена камера
         /// </summary>
-        NAT=3
+        NAT=3,
+        Mobile = 4,
+        LAN_IN_WIFI = 5,
+        DefaultHttpBroadcast = 6,
+        cmSocketInformational = 7,
+        // the same methods under the names other driver versions use
+        UNDEFINED = Undefined, Unknown = Undefined, NotDefined = Undefined, NotDetected = Undefined,
+        NotConnected = Undefined, cmNone = Undefined,
+        Ethernet = LAN, ConnectedByLAN = LAN, NetInterface = LAN,
+        WIFI = WiFi, Wifi = WiFi, ConnuectedByWifi = WiFi, WlanInterface = WiFi,
+        PortFordwardProxy = NAT
     } 
 
     /// <summary>
@@ -150,7 +159,13 @@ namespace Peldatro.Camera
 		/// <summary>
 		/// Тревога - входной датчик (ALARM IN)
 		/// </summary>
-		InputDetector
+		InputDetector,
+
+        Button,
+        Output,
+        // the same sources under the names other driver versions use
+        Motion = MotionDetector, MotionAlarm = MotionDetector, MotionDetectionAlarm = MotionDetector,
+        Sensor = InputDetector, Input = InputDetector, InputDetectionAlarm = InputDetector, GpioInputStart = InputDetector
 	};
 
     /// <summary>

@@ -4,7 +4,7 @@ using Peldatro.CameraStream;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Linq;
 using Peldatro.RecordFileStream;
-using SAFE.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using log4net;
 
 namespace Peldatro.Camera

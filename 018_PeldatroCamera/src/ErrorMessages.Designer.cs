@@ -1000,6 +1000,15 @@ namespace Peldatro.Camera {
         }
         
         /// <summary>
+        ///   Ищет локализованную строку, похожую на Ошибка потоковой передачи голоса[TalkProcessException].
+        /// </summary>
+        internal static string TalkProcessException {
+            get {
+                return ResourceManager.GetString("TalkProcessException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Ищет локализованную строку, похожую на Не удалось завершить потоковую передачу голоса[TalkStopException].
         /// </summary>
         internal static string TalkStopException {

@@ -1,6 +1,5 @@
-using Peldatro.DirectShowFilters;
 using VideoSource;
-using SAFE.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using log4net;
 
 namespace Peldatro.Camera

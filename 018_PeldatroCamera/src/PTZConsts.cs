@@ -3,13 +3,12 @@ using DBManager;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using OEMResources;
 using System.Windows.Forms;
-using SAFE;
-using SAFE.DifferentPublishExceptions;
+using Peldatro.DifferentPublishExceptions;
 using log4net;
 using log4net.Config;
 using Peldatro;
 using Helper = Peldatro.Camera.Helpers.CameraHelper;
-using SAFE.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using Peldatro.CameraStream;
 using VisualComponents.DialogForms;
 

@@ -317,7 +317,7 @@ namespace Peldatro.Camera
                 // заполнить таблицы
 
                 //Preset
-                DataSet ds = dbMan.QuerryExecuteSellectWithConnect("select * from Preset where (MACADDRESS=? and CHANNEL=?) order by NumP", mac, cam.conString.channel);
+                DataSet ds = dbMan.QuerryExecuteSellectWithConnect("select * from Preset where (MACADDRESS=? and CHANNEL=?) order by NumP", new object[] { mac, cam.conString.channel });
                 
                 
                 if (ds != null)
@@ -338,7 +338,7 @@ namespace Peldatro.Camera
                 }
                 
                 //Tour
-                ds = dbMan.QuerryExecuteSellectWithConnect("select * from Tour where (MACADDRESS=? and CHANNEL=?) order by NumT", mac, cam.conString.channel);
+                ds = dbMan.QuerryExecuteSellectWithConnect("select * from Tour where (MACADDRESS=? and CHANNEL=?) order by NumT", new object[] { mac, cam.conString.channel });
                 
                 if (ds != null)
                 {
@@ -354,7 +354,7 @@ namespace Peldatro.Camera
                 }//if
                 
                 //PresetTour
-                ds = dbMan.QuerryExecuteSellectWithConnect("select * from PresetTour where (MACADDRESS=? and CHANNEL=?) order by PresetOrder ", mac, cam.conString.channel);
+                ds = dbMan.QuerryExecuteSellectWithConnect("select * from PresetTour where (MACADDRESS=? and CHANNEL=?) order by PresetOrder ", new object[] { mac, cam.conString.channel });
                 if (ds != null)
                 {
                     // Renamed so the PresetTour rows are looked up as "PresetTour".
@@ -574,7 +574,7 @@ namespace Peldatro.Camera
         private ICollection<WasherConfiguration> GetWasherConfiguration()
         {
             var result = dbMan.QuerryExecuteSellectWithConnect(string.Format("select * from {0}",
-                                                                    washerTableName));
+                                                                    washerTableName), null);
 
             var washerList = new List<WasherConfiguration>(result.Tables["Table"].Rows.Count);
 

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
-using Peldatro.Camera.Base;
 using System.Linq;
 
 namespace Peldatro.Camera
 {
-    public delegate void AvailableProfileChanged(ProfileInfo profile, AvailableProfileOperation operation);
     public partial class ProfileSettings : UserControl
     {
         //Событие при изменении доступных профилей

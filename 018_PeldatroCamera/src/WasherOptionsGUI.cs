@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-using SAFE.CameraStream;
+using Peldatro.CameraStream;
 
 namespace Peldatro.Camera
 {

@@ -8,7 +8,7 @@ using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using DBManager;
-using SAFE.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using log4net;
 
 namespace Peldatro.Camera

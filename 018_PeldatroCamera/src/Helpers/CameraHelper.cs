@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using VisualComponents.DialogForms;
 using VideoSource;
-using Peldatro.DirectShowFilters;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Linq;
 

@@ -1,0 +1,360 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Peldatro.AudioFilter;
+using Peldatro.Camera;
+using Peldatro.CameraStream;
+using Peldatro.MotionDetection;
+using Peldatro.RecordFileStream;
+using Schedule;
+using VideoSource;
+using Xunit;
+
+namespace Peldatro.Tests
+{
+    public class CameraTests
+    {
+        /// <summary>
+        /// A camera with no device behind it: only what BaseCamera itself does.
+        /// </summary>
+        private class TestCamera : BaseCamera
+        {
+            public override bool isPanSupported => false;
+            public override bool isTiltSupported => false;
+            public override bool isZoomSupported => false;
+            public override bool isFocusSupported => false;
+            public override bool isBrushSupported => false;
+            public override bool isLampSupported => false;
+            public override bool isEPTZSupported => false;
+            public override void RefreshAvailableProfiles() { }
+            public override bool IsSensorSupport => false;
+            public override bool IsMotionDetectorSupport => false;
+            public override IAMImageOptions GetImageOptions() => null;
+            public override HHERR_CODE SetImageOptions(IAMImageOptions opt) => HHERR_CODE.HHERR_SUCCESS;
+            public override HHERR_CODE SaveImageOptions() => HHERR_CODE.HHERR_SUCCESS;
+            public override HHERR_CODE RollBackImageOptions() => HHERR_CODE.HHERR_SUCCESS;
+            public override IAMNetworkOptions GetNetworkConfig() => null;
+            public override HHERR_CODE SetNetworkConfig(IAMNetworkOptions opt) => HHERR_CODE.HHERR_SUCCESS;
+            public override List<IAMUserOptions> GetUserConfig() => null;
+            public override HHERR_CODE SetUserConfig(List<IAMUserOptions> opt) => HHERR_CODE.HHERR_SUCCESS;
+            public override IAMSysOptions GetSysConfig() => null;
+            public override HHERR_CODE SetSysConfig(IAMSysOptions opt) => HHERR_CODE.HHERR_SUCCESS;
+            public override IAMVideoOptions GetVideoConfig() => null;
+            public override HHERR_CODE SetVideoConfig(IAMVideoOptions opt) => HHERR_CODE.HHERR_SUCCESS;
+            public override HHERR_CODE SetOSDConfig(IAMTextOverlay opt) => HHERR_CODE.HHERR_SUCCESS;
+            public override IAMTextOverlay GetOSDConfig() => null;
+            protected override void SendCameraSettingsChanged(params object[] values) { }
+            public override HHERR_CODE SetDateTime(DateTime dt) => HHERR_CODE.HHERR_SUCCESS;
+            public override HHERR_CODE GetVideoStream() => HHERR_CODE.HHERR_SUCCESS;
+            public override HHERR_CODE FillCamInfo() => HHERR_CODE.HHERR_SUCCESS;
+            public override IAMImageOptions SetDefaultImageSet() => null;
+            public override bool IsAudioEnabled => true;
+            public override bool IsTalkEnabled => false;
+        }
+
+        /// <summary>
+        /// A recorder writing DRAVINIA files the way the drivers' recorders do: through the
+        /// Recorder's own DRAVINIA methods, with the pre-buffer as a list of frames.
+        /// </summary>
+        private class DraviniaRecorder : Recorder
+        {
+            private readonly List<BaseFrame> buffered = new List<BaseFrame>();
+
+            public DraviniaRecorder(IAMCamera camera) : base(camera) { }
+
+            protected override DRAVINIA_STREAM_HEAD_STORE[] Dravinia_Stream_Heads =>
+                new[] { CreateDraviniaStreamHeader(StreamFormat.H264, 25, true), CreateDraviniaStreamHeader(StreamFormat.PCMU, 0, false) };
+
+            protected override void SpecificInitWrittenFile(WrittenFile writtenFile) => OpenDraviniaFile(writtenFile);
+
+            public override void PlaceFrameToPreBuffer(object frameData) => buffered.Add((BaseFrame)((BaseFrame)frameData).Clone());
+
+            protected override void SpecificFlushPreBuffer(WrittenFile writtenFile, int bufferLength)
+            {
+                foreach (var frame in buffered.Take(bufferLength))
+                    WriteFrame(writtenFile, frame);
+                buffered.Clear();
+            }
+
+            public override void WriteFrame(WrittenFile writtenFile, object frameData, object[] titleData)
+            {
+                var frame = (BaseFrame)frameData;
+                WriteDraviniaFrame(writtenFile, frame.Type, frame.FrameTime, frame.Content, frame.Length, 0, (short)(frame.IsAudio ? 1 : 0), titleData);
+            }
+
+            public override void CloseFile(WrittenFile writtenFile) => CloseDraviniaFile(writtenFile);
+        }
+
+        private static BaseFrame Frame(FrameType type, DateTime time, byte[] content, StreamFormat encoding = StreamFormat.H264)
+        {
+            return new BaseFrame { Type = type, FrameTime = time, Content = content, Length = content.Length, EncodingType = encoding };
+        }
+
+        [Fact]
+        public void RecorderWritesThePreBufferAndLaterFramesIntoADraviniaFile()
+        {
+            var camera = new TestCamera();
+            camera.conString.ip = "127.0.0.1";
+            camera.DeviceName = "Door";
+            var recorder = new DraviniaRecorder(camera);
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dravinia");
+            var t = new DateTime(2024, 5, 1, 12, 0, 0);
+            try
+            {
+                recorder.CreatePreBuffer(10);
+                recorder.PlaceFrameToPreBuffer(Frame(FrameType.Video_I, t, new byte[] { 0, 0, 0, 1, 0x65, 1 }));
+                recorder.PlaceFrameToPreBuffer(Frame(FrameType.Video_P, t.AddMilliseconds(40), new byte[] { 0, 0, 0, 1, 0x41, 2 }));
+                recorder.FlushPreBuffer(new WrittenFile(), 2);
+
+                WrittenFile file = recorder.OpenFile(path, ContainerFormat.Dravinia);
+                recorder.FlushPreBuffer(file, 2);
+                recorder.WriteFrame(file, Frame(FrameType.Audio, t.AddMilliseconds(60), new byte[160], StreamFormat.PCMU));
+                recorder.CloseFile(file);
+
+                Assert.Null(file.file);
+                byte[] data = File.ReadAllBytes(path);
+                int begSize = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE_BEG));
+                int frameHeadSize = Marshal.SizeOf(typeof(DRAVINIA_FRAME_HEAD_STORE));
+                var end = ReadStruct<DRAVINIA_FILE_HEAD_STORE_END>(data, begSize);
+                Assert.Equal(2, end.videoFramesTotalCount);
+                Assert.Equal(1, end.audioFramesTotalCount);
+                Assert.Equal(1, end.intraFramesTotalCount);
+                Assert.Equal(t.AddMilliseconds(40), DateTime.FromBinary(end.last_video_frame_timestamp));
+                int headerSize = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE));
+                Assert.Equal(headerSize + 3 * frameHeadSize + 6 + 6 + 160, end.frame_index_position);
+                Assert.Equal(data.Length, end.frame_index_position + end.frame_index_length);
+
+                var first = ReadStruct<DRAVINIA_FRAME_HEAD_STORE>(data, headerSize);
+                Assert.Equal((short)FrameType.Video_I, first.frame_type);
+                Assert.Equal(6, first.content_legth);
+                Assert.Equal(0x65, data[headerSize + frameHeadSize + 4]);
+            }
+            finally
+            {
+                recorder.Dispose();
+                File.Delete(path);
+            }
+        }
+
+        private static T ReadStruct<T>(byte[] data, int offset)
+        {
+            var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
+            try { return (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject() + offset, typeof(T)); }
+            finally { handle.Free(); }
+        }
+
+        [Fact]
+        public void AreasStayInsideTheGridUnderTheCountAndApartUnlessIntersectionIsAllowed()
+        {
+            var config = new MotionDetectorConfig { MonitoredColumnCount = 22, MonitoredRowCount = 18, MonitoredAreaMaxCount = 2 };
+            Assert.True(config.CanAddArea(new Rectangle(0, 0, 10, 10)));
+            Assert.False(config.CanAddArea(new Rectangle(15, 10, 10, 5)));
+            Assert.False(config.CanAddArea(new Rectangle(3, 3, 0, 4)));
+
+            config.MonitoredAreas.Add(new MonitoredArea { Bounds = new Rectangle(0, 0, 10, 10), Sensitivity = 50 });
+            Assert.False(config.CanAddArea(new Rectangle(5, 5, 10, 10)));
+            config.IsAreaIntersectPossible = true;
+            Assert.True(config.CanAddArea(new Rectangle(5, 5, 10, 10)));
+
+            config.MonitoredAreas.Add(new MonitoredArea { Bounds = new Rectangle(12, 0, 5, 5) });
+            Assert.False(config.CanAddArea(new Rectangle(18, 10, 2, 2)));
+
+            var copy = (MotionDetectorConfig)config.Clone();
+            copy.MonitoredAreas[0].Sensitivity = 10;
+            Assert.Equal(50, config.MonitoredAreas[0].Sensitivity);
+            Assert.Equal(config.MonitoredAreas[1], copy.MonitoredAreas[1]);
+        }
+
+        [Fact]
+        public void DetectorScheduleHoldsEveryPeriodAndItsOldNamesAreTheScheduleTaskValues()
+        {
+            var config = new MotionDetectorConfig();
+            Assert.Equal(MotionDetectorConfig.MONITORED_PERIODS_COUNT, config.WeeklySchedule.Count);
+            Assert.All(config.WeeklySchedule.Values, task => Assert.False(task.IsUsed));
+
+            var day = (MotionDetectorDaySchedule)config.WeeklySchedule[2];
+            day.IsUsed = true;
+            day.BeginTime = new DateTime(2000, 1, 1, 8, 0, 0);
+            day.EndTime = new DateTime(2000, 1, 1, 18, 0, 0);
+
+            // DOW 2 is Wednesday; 2024-05-01 is a Wednesday.
+            Assert.Same(day, ScheduleTask.FindFirstSheduleTask(new DateTime(2024, 5, 1, 9, 0, 0), config.WeeklySchedule.Values));
+            Assert.Null(ScheduleTask.FindFirstSheduleTask(new DateTime(2024, 5, 1, 19, 0, 0), config.WeeklySchedule.Values));
+            Assert.Null(ScheduleTask.FindFirstSheduleTask(new DateTime(2024, 5, 2, 9, 0, 0), config.WeeklySchedule.Values));
+        }
+
+        [Fact]
+        public void CamScheduleFillsEmptyDaysFromEverydayAndThenWithAnInactiveInterval()
+        {
+            var schedule = new CamSchedule();
+            var start = new DateTime(1, 1, 1, 8, 0, 0);
+            schedule.Everyday.Add(new ScheduleElement(start, start.AddHours(16), true));
+            schedule.Monday.Add(new ScheduleElement(start, start.AddHours(2), true));
+
+            schedule.FillEveryday();
+            Assert.Single(schedule.Monday);
+            Assert.Equal(start.AddHours(16), schedule.Sunday[0].Finish);
+            Assert.NotSame(schedule.Everyday[0], schedule.Sunday[0]);
+            Assert.Equal(CamSchedule.DayIntervalsMax - 1, schedule.leftSunday);
+
+            var empty = new CamSchedule();
+            empty.FillAllDays();
+            Assert.False(empty.Friday.Single().Active);
+            Assert.Equal(";none;none;none;none;none;none;none", empty.ToString());
+            Assert.Equal("08:00-24:00;08:00-10:00;08:00-24:00;08:00-24:00;08:00-24:00;08:00-24:00;08:00-24:00;08:00-24:00", schedule.ToString());
+        }
+
+        [Fact]
+        public void StoppingAJointlyUsedListenerCanBeCancelledAndTheWorkerRunsUntilStopped()
+        {
+            var listener = new CountingListener(new ConString { ip = "127.0.0.1" });
+            int users = 2;
+            listener.CausedCommand += (s, status, e) =>
+            {
+                if (status == CommandStatus.Stopped) users--;
+                e.Cancel = users > 0;
+            };
+            listener.Start();
+            Assert.True(listener.Running.WaitOne(5000));
+
+            listener.Stop();
+            Assert.True(listener.IsRunning);
+            listener.Stop();
+            Assert.False(listener.IsRunning);
+            Assert.True(listener.Finished.WaitOne(5000));
+        }
+
+        private class CountingListener : AlarmListener
+        {
+            public readonly ManualResetEvent Running = new ManualResetEvent(false);
+            public readonly ManualResetEvent Finished = new ManualResetEvent(false);
+
+            public CountingListener(ConString conString) : base(conString) { }
+
+            public bool IsRunning => isRunning;
+
+            protected override void WorkerThread()
+            {
+                Running.Set();
+                while (isRunning)
+                    Thread.Sleep(10);
+                Finished.Set();
+            }
+        }
+
+        [Fact]
+        public void JointUseElementCountsItsSourcesAndPassesMessagesAsAnArray()
+        {
+            var element = new JointUseElement();
+            var states = new List<RegistrationState>();
+            object[] received = null;
+            element.RegStateElementChanged += (s, e) => states.Add(e.State);
+            element.ReceiveMessages += (s, e) => received = (object[])e.Parameters;
+
+            var source = new object();
+            Assert.True(element.RegElement(source));
+            Assert.False(element.RegElement(source));
+            Assert.Equal(1, element.CountElements);
+            element.SendMessage(source, "Reconnect");
+            Assert.Equal(new object[] { "Reconnect" }, received);
+            Assert.True(element.UnregElement(source));
+            Assert.Equal(2, states.Count);
+            Assert.Equal(RegistrationState.Registration, states[0]);
+            Assert.Equal(RegistrationState.Unregistration, states[1]);
+        }
+
+        private static BaseFrame Sound(DateTime time, short amplitude)
+        {
+            var content = new byte[320];
+            for (int i = 0; i < content.Length; i += 2)
+            {
+                short sample = (short)(i % 4 == 0 ? amplitude : -amplitude);
+                content[i] = (byte)sample;
+                content[i + 1] = (byte)(sample >> 8);
+            }
+            return Frame(FrameType.Audio, time, content, StreamFormat.PCM);
+        }
+
+        [Fact]
+        public void SoundAlarmStartsAfterTheOnDurationAboveTheThresholdAndEndsAfterTheOffDuration()
+        {
+            var detector = new AudioDetectorController
+            {
+                Settings = new AudioDetectorSettings { AutoThreshold = false, Threshold = 50, AlarmOnDuration = 500, AlarmOffDuration = 1000 }
+            };
+            var alarms = new List<bool>();
+            var levels = new List<double>();
+            detector.AudioDetectionAlarm += (s, e) => alarms.Add(e.IsAlarmOn);
+            detector.AudioDetectorSignalGet += (s, e) => levels.Add(e.Level);
+            var t = new DateTime(2024, 5, 1, 12, 0, 0);
+
+            for (int ms = 0; ms <= 400; ms += 100)
+                detector.ProcessFrame(Sound(t.AddMilliseconds(ms), 16384));
+            Assert.Empty(alarms);
+            detector.ProcessFrame(Sound(t.AddMilliseconds(500), 16384));
+            Assert.Equal(new[] { true }, alarms);
+            Assert.InRange(levels[0], 80, 95);
+
+            for (int ms = 600; ms <= 1500; ms += 100)
+                detector.ProcessFrame(Sound(t.AddMilliseconds(ms), 0));
+            Assert.True(detector.IsAlarmOn);
+            detector.ProcessFrame(Sound(t.AddMilliseconds(1600), 0));
+            Assert.Equal(new[] { true, false }, alarms);
+            Assert.Equal(0, levels.Last());
+        }
+
+        [Fact]
+        public void AutomaticThresholdFollowsTheBackgroundAndUndecodableSoundIsIgnored()
+        {
+            var detector = new AudioDetectorController
+            {
+                Settings = new AudioDetectorSettings { AutoThreshold = true, ThresholdBuffer = 20, AutoThresholdSensitivity = 80, AlarmOnDuration = 0 }
+            };
+            var alarms = new List<bool>();
+            detector.AudioDetectionAlarm += (s, e) => alarms.Add(e.IsAlarmOn);
+            var t = new DateTime(2024, 5, 1, 12, 0, 0);
+
+            // A steady background, even a loud one, is no alarm.
+            for (int i = 0; i < 20; i++)
+                detector.ProcessFrame(Sound(t.AddMilliseconds(i * 100), 2000));
+            Assert.Empty(alarms);
+            detector.ProcessFrame(Sound(t.AddMilliseconds(2000), 30000));
+            Assert.Equal(new[] { true }, alarms);
+
+            var aac = new AudioDetectorController();
+            bool signalled = false;
+            aac.AudioDetectorSignalGet += (s, e) => signalled = true;
+            aac.ProcessFrame(Frame(FrameType.Audio, t, new byte[64], StreamFormat.AAC));
+            aac.ProcessFrame(Frame(FrameType.Video_I, t, new byte[64], StreamFormat.PCM));
+            Assert.False(signalled);
+        }
+
+        [Fact]
+        public void WasherValuesTheCameraDoesNotSetTakeTheirDefaults()
+        {
+            var table = new DataTable();
+            foreach (var column in new[] { "WID", "NumP", "washerDelay", "washerDuration", "washerQuanto", "washerInterval", "brushDelay", "brushDuration", "CHANNEL" })
+                table.Columns.Add(column, typeof(int));
+            table.Columns.Add("MACADDRESS");
+            DataRow row = table.Rows.Add(7, 3, 4000, 800, 3, 1500, 2000, 900, 1, "00-11-22-33-44-55");
+            var options = new WasherConfigurationOptions(
+                true, 1, 100, 1, 1, true, 100, 10000, 100, 2500, false, 100, 10000, 100, 500,
+                true, 1, 10, 1, 2, true, 100, 10000, 100, 1000, false, 100, 10000, 100, 3000, true, 100, 10000, 100, 1500);
+
+            WasherConfiguration washer = WasherConfiguration.CreateWasherOptionsFromRow(row, options);
+
+            Assert.Equal(4000, washer.WasherDelay);
+            Assert.Equal(500, washer.WasherDuration);
+            Assert.Equal(3000, washer.BrushDelay);
+            Assert.Equal(900, washer.BrushDuration);
+            Assert.Equal(1u, washer.CHANNEL);
+            Assert.Equal("00-11-22-33-44-55", washer.MACADDRESS);
+        }
+    }
+}
