@@ -25,7 +25,11 @@ namespace Peldatro.Camera
         /// Undefined is a separate state from Stoped, so code that only checks for Started or
         /// Stoped must also handle a stream whose state is not known yet.
         /// </summary>
-        Started, Stoped, Undefined
+        Started, Stoped, Undefined,
+        Stopped = Stoped,
+        /// <summary>The stream was requested from the device and its frames are awaited.</summary>
+        Added,
+        NotConnected
     }
 
     /// <summary>

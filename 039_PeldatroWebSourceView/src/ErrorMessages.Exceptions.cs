@@ -20,19 +20,27 @@ namespace Peldatro.WebSourceView
     public class CameraErrorResponseException : BaseApplicationException
     {
         public CameraErrorResponseException()
-            : base(String.Format(ErrorMessages.CameraErrorResponseException, ""))
+            : base(String.Format(ErrorMessages.CameraErrorResponseException, "", ""))
         { }
 
         public CameraErrorResponseException(string detailText)
-            : base(String.Format(ErrorMessages.CameraErrorResponseException, (detailText.Length == 0) ? "" : ": " + detailText))
+            : base(String.Format(ErrorMessages.CameraErrorResponseException, "", (detailText.Length == 0) ? "" : ": " + detailText))
         { }
 
         public CameraErrorResponseException(Exception inner)
-            : base(String.Format(ErrorMessages.CameraErrorResponseException, ""), inner)
+            : base(String.Format(ErrorMessages.CameraErrorResponseException, "", ""), inner)
         { }
 
         public CameraErrorResponseException(string detailText, Exception inner)
-            : base(String.Format(ErrorMessages.CameraErrorResponseException, (detailText.Length == 0) ? "" : ": " + detailText), inner)
+            : base(String.Format(ErrorMessages.CameraErrorResponseException, "", (detailText.Length == 0) ? "" : ": " + detailText), inner)
+        { }
+
+        public CameraErrorResponseException(ConString connectionParams, string detailText)
+            : this(connectionParams.ip, detailText, null)
+        { }
+
+        public CameraErrorResponseException(string ip, string detailText, Exception inner)
+            : base(String.Format(ErrorMessages.CameraErrorResponseException, ip, (detailText.Length == 0) ? "" : ": " + detailText), inner)
         { }
 
         protected CameraErrorResponseException(SerializationInfo info, StreamingContext context)
@@ -44,12 +52,12 @@ namespace Peldatro.WebSourceView
     /// Исключение, если при обращении к камере возвращается ошибка "401 Unauthorized: You are not authorized. This might be due to incorrect username/password."
     /// </summary>
     [Serializable()]
-    public class CameraUnauthorizedResponseException : BaseApplicationException
+    public class CameraUnauthorizedResponseException : CameraErrorResponseException
     {
-        /// <summary>
-        /// Only the serialization constructor exists, so this type is never created directly in the
-        /// code shown here.
-        /// </summary>
+        public CameraUnauthorizedResponseException(string ip, string detailText, Exception inner)
+            : base(ip, detailText, inner)
+        { }
+
         protected CameraUnauthorizedResponseException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         { }

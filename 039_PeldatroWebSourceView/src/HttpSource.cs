@@ -383,9 +383,9 @@ namespace Peldatro.WebSourceView
         /// <summary>
         /// Creates a GET request for a camera page. Login and password must both be non-empty or
         /// InvalidAuthorizationParametersException is thrown, even when isBasicAuthorization is
-        /// false.
+        /// false. A timeout above 0 (ms) replaces the request's default one.
         /// </summary>
-        public static HttpWebRequest GetWebRequest(string pageAddress, ConString connectingParams, bool isEmptyWebProxy = true, bool isBasicAuthorization = true)
+        public static HttpWebRequest GetWebRequest(string pageAddress, ConString connectingParams, bool isEmptyWebProxy = true, bool isBasicAuthorization = true, int timeout = 0)
         {
             if (connectingParams == null || String.IsNullOrEmpty(connectingParams.login) || String.IsNullOrEmpty(connectingParams.password))
             {
@@ -414,7 +414,20 @@ namespace Peldatro.WebSourceView
                 webRequest.Headers.Add("Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(connectingParams.login + ":" + connectingParams.password)));
             }
 
+            if (timeout > 0)
+            {
+                webRequest.Timeout = timeout;
+            }
+
             return webRequest;
+        }
+
+        /// <summary>
+        /// The timeout is the one requestTimeout gives for the camera's address.
+        /// </summary>
+        public static HttpWebRequest GetWebRequest(string pageAddress, ConString connectingParams, IRequestTimeout requestTimeout, bool isEmptyWebProxy = true, bool isBasicAuthorization = true)
+        {
+            return GetWebRequest(pageAddress, connectingParams, isEmptyWebProxy, isBasicAuthorization, (requestTimeout != null && connectingParams != null) ? requestTimeout.GetRequestTimeoutByIP(connectingParams.ip) : 0);
         }
 
 
@@ -513,7 +526,15 @@ namespace Peldatro.WebSourceView
         /// writes them as raw HTTP/1.0 over a new TCP socket to conString.ip on HttpPort. Returns
         /// "" unless isAnswerRequired is set.
         /// </summary>
-        public static string SendRequestOverSocket(string pageAddress, ConString conString, bool isAnswerRequired = false)
+        public static string SendRequestOverSocket(string pageAddress, ConString conString, IRequestTimeout requestTimeout, bool isAnswerRequired = false)
+        {
+            return SendRequestOverSocket(pageAddress, conString, isAnswerRequired, (requestTimeout != null) ? requestTimeout.GetRequestTimeoutByIP(conString.ip) : 0);
+        }
+
+        /// <summary>
+        /// A timeout above 0 (ms) bounds each send and receive on the socket.
+        /// </summary>
+        public static string SendRequestOverSocket(string pageAddress, ConString conString, bool isAnswerRequired = false, int timeout = 0)
         {
             string respond;
 
@@ -539,6 +560,7 @@ namespace Peldatro.WebSourceView
                     httpSendRequstedParams += "Connection: Keep-Alive\r\n\r\n";
 
                     webSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    webSocket.SendTimeout = webSocket.ReceiveTimeout = timeout;
                     webSocket.Connect(new IPEndPoint(IPAddress.Parse(conString.ip), (int)conString.HttpPort));
 
                     byte[] byteSendRequstedParams = Encoding.ASCII.GetBytes(httpSendRequstedParams);

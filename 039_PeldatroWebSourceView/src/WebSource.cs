@@ -396,7 +396,7 @@ namespace Peldatro.WebSourceView
 			}
 		}
 
-		protected void OnCameraStreamStateChanged(StreamState state, string note)
+		protected void OnCameraStreamStateChanged(StreamState state, string note = "")
 		{
 			CameraStreamStateChangedHandler handler = cameraStreamStateChanged;
 			if (handler != null)

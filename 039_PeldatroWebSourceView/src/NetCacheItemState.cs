@@ -1,0 +1,9 @@
+namespace Peldatro.WebSourceView
+{
+	public enum NetCacheItemState
+	{
+		Requesting,
+		SuccessResponse,
+		FailedResponse
+	}
+}
