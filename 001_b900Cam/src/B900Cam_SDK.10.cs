@@ -3,26 +3,14 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using VideoSource;
-using VideoSource.Format;
-using PELDATRO.Camera;
 using Peldatro.Camera;
-using PELDATRO;
-using PELDATRO.Office;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Data;
 using System.Xml.Serialization;
 using Peldatro.BSeries.CamSettings;
-using PELDATRO.BaseForm.Video;
-using Peldatro.DifferentPublish;
-using Art.AudioInput;
-using Peldatro.CamContainer;
-using PELDATRO.CameraStream;
-using Peldatro.MyMessageBox;
-using Peldatro.Player.Interface;
-using PELDATRO.PlayerNetWork;
+using Peldatro.CameraStream;
 using Peldatro.ApplicationEnviroment;
-using Peldatro.ApplicationEnviroment.PhotoReceive;
 
 using log4net;
 using log4net.Config;
@@ -30,7 +18,7 @@ using System.Net.Sockets;
 
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         /// <summary>
         /// Connects on demand and disconnects in finally only if this call opened the connection. A

@@ -12,7 +12,7 @@ using VideoSource;
 
 namespace b900Cam
 {
-  public partial class B900Cam_SDK : BaseCameraBSeries
+  public partial class B900Cam : BSeriesBaseCamera
   {
     #region IAMCamera Members
 
@@ -296,7 +296,7 @@ namespace b900Cam
         if (ht.Contains(key))
           ts = (ht[key].ToString() == "open");
 
-        mdc.WeeklySchedule = new Hashtable(1);
+        mdc.WeeklySchedule = new Dictionary<int, ScheduleTask>(1);
         mdc.WeeklySchedule[0] = new MotionDetectorDaySchedule(0, bt, et) { IsUsed = ts };
         // разбить строку с зонами детектирования
         for (int i = 0; i < mdc.MonitoredAreaMaxCount; i++)
@@ -646,7 +646,7 @@ namespace b900Cam
 
     public override IAMCamera GetCopyForChannel(UInt32 channel)
     {
-      B900Cam_SDK res = (B900Cam_SDK)this.Clone();
+      B900Cam res = (B900Cam)this.Clone();
       res.conString.channel = channel;
       // имя
       string name = DeviceName;

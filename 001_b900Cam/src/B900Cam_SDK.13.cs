@@ -22,7 +22,7 @@ namespace b900Cam
     /// <summary>
     /// Реализация камеры серии B900
     /// </summary>
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
 
     {
         /// <summary>

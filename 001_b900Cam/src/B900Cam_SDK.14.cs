@@ -13,11 +13,9 @@ namespace b900Cam
     using VideoSource;
     using Peldatro.Camera;
     using Peldatro.Player;
-    using Peldatro.PTZBase;
     using Peldatro.RecordFileStream;
     using Peldatro.BSeries.PlayerSDK;
     using b900Player;
-    using Peldatro.Framework;
     using Peldatro.TemplateRepositor;
 
     using Peldatro.BSeries.CamSettings;
@@ -26,7 +24,7 @@ namespace b900Cam
 
     using Microsoft.ApplicationBlocks.ExceptionManagement;
 
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         #region Common section
 
@@ -950,7 +948,7 @@ namespace b900Cam
 
         public override Object Clone()
         {
-            B900Cam_SDK ret = new B900Cam_SDK();
+            B900Cam ret = new B900Cam();
 
             ret.conString = (ConString)conString.Clone();
             ret._CamID = this._CamID;

@@ -7,21 +7,13 @@ using Peldatro.BSeries.CamSettings;
 using Peldatro.BSeries.Interface;
 using Peldatro.BSeries.PlayerSDK;
 using Peldatro.Camera;
-using Peldatro.Controls;
-using Peldatro.CustomException;
 using Peldatro.DifferentPublishExceptions;
-using Peldatro.Interface.Localization;
-using Peldatro.IO;
 using Peldatro.MotionDetection;
-using Peldatro.Telnet;
 using b900Decoder;
-using b900PlayerCSharp;
-using Peldatro.SIP;
-using PELDATRO;
 
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         /// <summary>
         /// Boxed bool shared by all instances; reads need a cast back to bool.

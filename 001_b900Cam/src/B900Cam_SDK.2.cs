@@ -12,7 +12,7 @@ namespace b900Cam
     using System.Threading;
     using VideoSource;
 
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         #region Two-way sound data
 
@@ -728,7 +728,7 @@ namespace b900Cam
 
 
 
-        public B900Cam_SDK()
+        public B900Cam()
         {
             _ptzCtrl = new PTZ();
             _type = CamType.B900;
@@ -745,7 +745,7 @@ namespace b900Cam
 
 
 
-        public B900Cam_SDK(DeviceInfo camInfo, uint channel)
+        public B900Cam(DeviceInfo camInfo, uint channel)
         {
             this.conString.ip = camInfo.IPAddress;
             this.conString.port = (ushort)camInfo.DataPort;
@@ -791,7 +791,7 @@ namespace b900Cam
 
 
 
-        public B900Cam_SDK(VideoSource.ConString conString, uint channelNum, VideoSource.DVS_MACHINE_TYPE deviceType, Peldatro.Camera.CameraNetworkSettings networkSettings, int deviceID)
+        public B900Cam(VideoSource.ConString conString, uint channelNum, VideoSource.DVS_MACHINE_TYPE deviceType, Peldatro.Camera.CameraNetworkSettings networkSettings, int deviceID)
         {
             this.conString = conString;
             this.channelNum = channelNum;
@@ -827,7 +827,7 @@ namespace b900Cam
             openChannelId = NetClientStartup.instance.GetID();
         }
 
-        #region B900Cam_SDK fields
+        #region B900Cam fields
 
         [NonSerialized]
         IntPtr _hLogon = IntPtr.Zero;

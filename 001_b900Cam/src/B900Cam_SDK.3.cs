@@ -1,13 +1,9 @@
+using Peldatro.DirectShowFilter;
 using Peldatro.BSeries.CamSettings;
-using Peldatro.BSeries.CamSettings.Sockets;
 using Peldatro.BSeries.Interface;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
 using Peldatro.DifferentPublishExceptions;
-using PELDATRO;
-using PELDATRO.ApplicationEnvironment;
-using PELDATRO.TemplateRepository;
-using PELDATRO.Tools;
 using DirectShowLib;
 using log4net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
@@ -25,12 +21,10 @@ using System.Timers;
 using VideoSource;
 using HHAV_INFO = VideoSource.HHAV_INFO;
 using HHERR_CODE = VideoSource.HHERR_CODE;
-using Peldatro.Camera.Streams_And_Frames;
-using Peldatro.Camera.IPSettings;
 
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         private void _reconnectTimer_Tick(Object param, ElapsedEventArgs eea)
         {

@@ -6,21 +6,15 @@ using Peldatro.DifferentPublishExceptions;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using b900Decoder;
 using VideoSource;
-using DebugLog;
-using Peldatro.CircularPTZ;
 using Peldatro.BSeries.CamSettings;
-using Peldatro.Media.Base;
-using Peldatro.Media.Utils;
-using Peldatro.Media.Base.Filters;
 using Peldatro.Camera;
 using System.Drawing.Imaging;
 using Peldatro.CameraStream;
-using Peldatro.Utils;
 using Peldatro.BSeries.PlayerSDK;
 
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         #region Callback handlers
 
@@ -263,9 +257,10 @@ namespace b900Cam
                 // Any active motion or sensor alarm is reported as off, because no further status
                 // can come once the session is lost.
                 if (_motionAlarm || _sensorAlarm)
-                    OnCamAlarmOff(this, new Peldatro.Camera.AlarmStatusChangedArgs(true, true, false,
-                                                                             Peldatro.Camera.AlarmSources.MOTION |
-                                                                             Peldatro.Camera.AlarmSources.SENSOR));
+                {
+                    OnCamAlarmOff(this, new Peldatro.Camera.AlarmStatusChangedArgs(Peldatro.Camera.AlarmType.MotionAlarm, false));
+                    OnCamAlarmOff(this, new Peldatro.Camera.AlarmStatusChangedArgs(Peldatro.Camera.AlarmType.GpioInputStart, false));
+                }
             }
             catch (Exception e)
             {

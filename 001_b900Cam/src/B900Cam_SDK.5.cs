@@ -8,7 +8,7 @@ using VideoSource;
 using Peldatro.BSeries.CamSettings;
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
 
         /// <summary>

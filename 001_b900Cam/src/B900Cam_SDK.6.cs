@@ -12,7 +12,7 @@ using Peldatro.WebSourceView;
 
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : Peldatro.Camera.BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         private static byte Scaling(float value, float initialMaxLim, float finalMaxLim)
         {

@@ -4,19 +4,16 @@ using System.Threading;
 
 using VideoSource;
 using Peldatro.Camera;
-using ExceptionManagement;
 using System.Reflection.Emit;
 using System.Xml.Serialization;
 using System.Net;
 using System.Net.Sockets;
-using Peldatro.Audio;
-using PELDATRO.Svc;
 using log4net;
 using System.Diagnostics.CodeAnalysis;
 
 namespace b900Cam
 {
-    public partial class  B900Cam_SDK : BaseCameraBSeries
+    public partial class  B900Cam : BSeriesBaseCamera
     {
 
         #region Methods

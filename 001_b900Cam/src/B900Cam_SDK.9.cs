@@ -15,7 +15,7 @@ using Peldatro.WebSourceView;
 namespace b900Cam
 {
 
-	public partial class B900Cam_SDK : BaseCameraBSeries
+	public partial class B900Cam : BSeriesBaseCamera
 	{
 		public RTSPConfig GetRTSPConfig()
 		{
@@ -349,7 +349,7 @@ namespace b900Cam
                             {
                                 b900FirmwareVersion kernelVersion;
                                 b900FirmwareVersion webVersion;
-                                B900Cam_SDK.GetFirmwareVersionByWeb(this.conString, out kernelVersion, out webVersion);
+                                B900Cam.GetFirmwareVersionByWeb(this.conString, out kernelVersion, out webVersion);
 
                                 b900FirmwareVersion activexVersion;
                                 // The plug-in version is fetched only when the process was started
@@ -438,8 +438,8 @@ namespace b900Cam
 				{
 					// gotLock is passed by ref, so Exit in the finally runs only if Enter really
 					// took the lock, even if the thread is aborted between the two.
-					Monitor.Enter((lockObject = B900Cam_SDK.firmwareByWebLockObject), ref gotLock);
-					B900Cam_SDK.GetFirmwareVersionByWebOld(connectionString, out kernelVersion, out webVersion);
+					Monitor.Enter((lockObject = B900Cam.firmwareByWebLockObject), ref gotLock);
+					B900Cam.GetFirmwareVersionByWebOld(connectionString, out kernelVersion, out webVersion);
 				}
 				finally
 				{
@@ -450,7 +450,7 @@ namespace b900Cam
 				}
 				return;
 			}
-			B900Cam_SDK.GetFirmwareVersionByWebOld(connectionString, out kernelVersion, out webVersion);
+			B900Cam.GetFirmwareVersionByWebOld(connectionString, out kernelVersion, out webVersion);
 		}
 
 		public static void GetFirmwareVersionByWebOld(ConString conString, out b900FirmwareVersion kernelVersion, out b900FirmwareVersion webVersion)

@@ -22,14 +22,14 @@ using Peldatro.BSeries.PlayerSDK;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
 /// <summary>
-/// Summary description for B900Cam_SDK.
+/// Summary description for B900Cam.
 /// </summary>
 /// <!--___________________________________________________________________________________________________________________-->
 namespace b900Cam
 {
-    #region BSeries.SDK.B900Cam_SDK
+    #region BSeries.SDK.B900Cam
     [Serializable()]
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         private const string B1018FirmwareVersion = @"2\.\d\.\d\.\d\.\d{1,2}\.21";
         public const string B9xx = "B-9xx";

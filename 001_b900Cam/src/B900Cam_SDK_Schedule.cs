@@ -6,11 +6,10 @@ using System.Threading;
 using Peldatro.Player;
 using BSeries = Peldatro.BSeries;
 
-using Peldatro.RecordFileStreamFormat;
 
 namespace b900Cam
 {
-    public partial class B900Cam_SDK : BaseCameraBSeries
+    public partial class B900Cam : BSeriesBaseCamera
     {
         /// <summary>
         /// Reads one weekly schedule kind from the device and returns one CamSchedule per channel.

@@ -10,11 +10,7 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro;
 using Peldatro.Camera;
 using System.Timers;
-using Peldatro.Media;
 using Peldatro.AudioVideoFormats;
-using Peldatro.Camera.Interface.BSeries_3rd;
-using Peldatro.Camera.Interface;
-using Peldatro.Common.Logger;
 
 
 namespace b900Cam

@@ -1,3 +1,4 @@
+using Peldatro.DirectShowFilter;
 using System;
 using System.Collections.Generic;
 using Peldatro.RecordFileStream;

@@ -345,9 +345,9 @@ namespace b900Cam
                 acutancePanel.Visible = enabled;
             }
 
-            if (camera.To<B900Cam_SDK>().IsBx710Series
-                || camera.To<B900Cam_SDK>().DeviceType == B900DeviceType.BW510 || camera.To<B900Cam_SDK>().DeviceType == B900DeviceType.BW520
-                || camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series) || camera.CamModel == "B2250"
+            if (camera.To<B900Cam>().IsBx710Series
+                || camera.To<B900Cam>().DeviceType == B900DeviceType.BW510 || camera.To<B900Cam>().DeviceType == B900DeviceType.BW520
+                || camera.CamModel.ContainsIn(B900Cam.B1210Series) || camera.CamModel == "B2250"
                 || camera.IsIntercom)
             {
                 redPanel.Visible = false;
@@ -374,9 +374,9 @@ namespace b900Cam
 
             // Hue is shown only for the listed models. These are the same ones that hide red and
             // blue, except intercoms, which hide both.
-            if (camera.To<B900Cam_SDK>().IsBx710Series
-                || camera.To<B900Cam_SDK>().DeviceType == B900DeviceType.BW510 || camera.To<B900Cam_SDK>().DeviceType == B900DeviceType.BW520
-                || camera.CamModel == "B2250" || camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series))
+            if (camera.To<B900Cam>().IsBx710Series
+                || camera.To<B900Cam>().DeviceType == B900DeviceType.BW510 || camera.To<B900Cam>().DeviceType == B900DeviceType.BW520
+                || camera.CamModel == "B2250" || camera.CamModel.ContainsIn(B900Cam.B1210Series))
             {
                 huePanel.Visible = enabled;
             }

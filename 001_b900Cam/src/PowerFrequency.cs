@@ -1,5 +1,4 @@
 using System;
-using Peldatro.Device.Configuration;
 
 
 namespace b900Cam

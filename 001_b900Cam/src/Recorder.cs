@@ -1,3 +1,4 @@
+using Peldatro.DirectShowFilter;
 using System;
 using System.IO;
 using System.Collections;
@@ -21,8 +22,8 @@ namespace b900Cam
 {
     public class Recorder : Peldatro.Camera.Recorder
     {
-        private static Type frameHeadType = typeof(VideoSource.HV_FRAME_HEAD);
-        private static int frameHeadLength = Marshal.SizeOf(typeof(VideoSource.HV_FRAME_HEAD));
+        private static Type frameHeadType = typeof(Peldatro.DirectShowFilter.HV_FRAME_HEAD);
+        private static int frameHeadLength = Marshal.SizeOf(typeof(Peldatro.DirectShowFilter.HV_FRAME_HEAD));
         private static Type extVideoFrameHeadType = typeof(Peldatro.BSeries.CamSettings._EXT_FRAME_VIDEO_HEAD);
         private static int extVideoFrameHeadLength = Marshal.SizeOf(typeof(Peldatro.BSeries.CamSettings._EXT_FRAME_VIDEO_HEAD));
         private static Hashtable blockObjects = new Hashtable();
@@ -83,7 +84,7 @@ namespace b900Cam
 
                 VideoSource.HHERR_CODE errid = HHERR_CODE.SUCCEED;
 
-                B900Cam_SDK cam = (B900Cam_SDK)camera;
+                B900Cam cam = (B900Cam)camera;
                 if (cam.hOpenChannel == IntPtr.Zero)
                     errid = camera.GetVideoStream();
                 if (errid != HHERR_CODE.SUCCEED || cam.hOpenChannel == IntPtr.Zero)
@@ -173,7 +174,7 @@ namespace b900Cam
                             throw new CameraStreamReceivingException(camera.conString, "code: " + errid.ToString());
                     }
 
-                    B900Cam_SDK cam = (B900Cam_SDK)camera;
+                    B900Cam cam = (B900Cam)camera;
                     bool jpegSupported = false;
                     HH_CHANNEL_INFO channelInfo = new HH_CHANNEL_INFO();
                     errid = wrapperNetClient.HHNET_ReadChannelInfo(cam.hOpenChannel, out channelInfo);
@@ -789,7 +790,7 @@ namespace b900Cam
         {
             VideoSource.HHERR_CODE errid = HHERR_CODE.SUCCEED;
 
-            B900Cam_SDK cam = (B900Cam_SDK)camera;
+            B900Cam cam = (B900Cam)camera;
             if (cam.hOpenChannel == IntPtr.Zero)
                 errid = camera.GetVideoStream();
             if (errid != HHERR_CODE.SUCCEED || cam.hOpenChannel == IntPtr.Zero)

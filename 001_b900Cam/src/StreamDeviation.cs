@@ -1,4 +1,3 @@
-using Peldatro.Device.Configuration;
 
 
 namespace b900Cam

@@ -13,7 +13,6 @@ using VideoSource;
 using log4net;
 using log4net.Repository.Hierarchy;
 
-using PELDATRO.Player.PlayerModule.AudioModule;
 using b900Cam;
 
 namespace b900Cam

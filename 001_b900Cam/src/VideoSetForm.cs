@@ -11,7 +11,7 @@ namespace b900Cam
 {
     public partial class VideoSetForm : Form
     {
-        private B900Cam_SDK camera;
+        private B900Cam camera;
         public IAMVideoOptions options;
         public IAMSysOptions soptions;
         public IAMAudioOptions aoptions;
@@ -65,7 +65,7 @@ namespace b900Cam
         /// opt must be a VideoOptions, or the cast throws. The limits set here are the ones later
         /// values are checked against; LoadFormOptions raises some of them again per model.
         /// </summary>
-        public VideoSetForm(B900Cam_SDK ConfiguredCamera, IAMVideoOptions opt, IAMSysOptions sopt, IAMAudioOptions aopt,
+        public VideoSetForm(B900Cam ConfiguredCamera, IAMVideoOptions opt, IAMSysOptions sopt, IAMAudioOptions aopt,
             WasherConfiguration washerConfiguration, WasherConfigurationOptions washerConfigurationOptions, ICollection<PresetDescription> PresetNameList)
         {
             camera = ConfiguredCamera;
@@ -77,9 +77,9 @@ namespace b900Cam
             this.Icon = OEMResources.Items.FormIcon;
             fullOpt = (VideoOptions)opt;
             soptions = sopt; aoptions = aopt;
-            if((ConfiguredCamera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) ||
-                ConfiguredCamera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) ||
-                ConfiguredCamera.CamModel.ContainsIn(B900Cam_SDK.B1210Series) ||
+            if((ConfiguredCamera.CamModel.ContainsIn(B900Cam.B2720Series) ||
+                ConfiguredCamera.CamModel.ContainsIn(B900Cam.B2710Series) ||
+                ConfiguredCamera.CamModel.ContainsIn(B900Cam.B1210Series) ||
                 ConfiguredCamera.CamModel.ContainsIn(new string[] {"B2250", "B85-20"})))
             {
                 // These models accept larger key intervals and bitrates than the designer ranges.
@@ -325,8 +325,8 @@ namespace b900Cam
                                         }
                                 }
                             }
-                            else if ((camera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) ||
-                                 camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series)))
+                            else if ((camera.CamModel.ContainsIn(B900Cam.B2720Series) ||
+                                 camera.CamModel.ContainsIn(B900Cam.B2710Series)))
                             {
                                 switch (cbStreamChouse.SelectedIndex)
                                 {
@@ -345,7 +345,7 @@ namespace b900Cam
                                         }
                                 }
                             }
-                            if (camera.CamModel.ContainsIn(B900Cam_SDK.B1710Series))
+                            if (camera.CamModel.ContainsIn(B900Cam.B1710Series))
                             {
                                 switch (cbStreamChouse.SelectedIndex)
                                 {
@@ -383,7 +383,7 @@ namespace b900Cam
                                 numFrameRate.Maximum = 30;
                                 numBitrate.Minimum = 30;
                             }
-                            else if (camera.CamModel.ContainsIn(B900Cam_SDK.B900Megapixel))
+                            else if (camera.CamModel.ContainsIn(B900Cam.B900Megapixel))
                             {
                                 if (camera.IsBx710Series)
                                 {
@@ -473,7 +473,7 @@ namespace b900Cam
                                     }
                                 }
                             }
-                            else if (camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series))
+                            else if (camera.CamModel.ContainsIn(B900Cam.B1210Series))
                             {
                                 if ((object)fullOpt == (object)options)
                                 {
@@ -486,7 +486,7 @@ namespace b900Cam
                                     cbResolution.Items.Add("160x112");
                                 }
                             }
-                            if (camera.CamModel.ContainsIn(B900Cam_SDK.B2980Megapixel))
+                            if (camera.CamModel.ContainsIn(B900Cam.B2980Megapixel))
                             {
                                 switch (cbStreamChouse.SelectedIndex)
                                 {
@@ -525,7 +525,7 @@ namespace b900Cam
                                         }
                                 }
                             }
-                            if (camera.CamModel.ContainsIn(B900Cam_SDK.B9003512CI))
+                            if (camera.CamModel.ContainsIn(B900Cam.B9003512CI))
                             {
                                 cbResolution.Items.Add("704x576");
                                 cbResolution.Items.Add("704x288");
@@ -533,7 +533,7 @@ namespace b900Cam
                                 cbResolution.Items.Add("176x144");
                             }
                             if (camera.CamModel.ContainsIn(new string[] {"B130"}) || 
-                                  camera.CamModel.ContainsIn(B900Cam_SDK.B2970Megapixel))
+                                  camera.CamModel.ContainsIn(B900Cam.B2970Megapixel))
                             {
                                 if (camera.CamModel == "B2.970F" || camera.CamModel == "B2.970")
                                 {
@@ -561,7 +561,7 @@ namespace b900Cam
                                     }
                                 }
                             }
-                            if (camera.CamModel.ContainsIn(B900Cam_SDK.B1000Server))
+                            if (camera.CamModel.ContainsIn(B900Cam.B1000Server))
                             {
                                 if (camera.CamModel == "B-1018")
                                 {
@@ -686,9 +686,9 @@ namespace b900Cam
                         numFrameRate.Value = Math.Max((int)(numFrameRate.Minimum), Math.Min((int)(numFrameRate.Maximum),
                             Convert.ToInt32(options.FrameRate)));
                         numIFrameRate.Value = Convert.ToInt32(options.KeyInterval);
-                        if (camera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) || 
-                            camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) ||
-                            camera.CamModel.ContainsIn(B900Cam_SDK.B1710Series) ||
+                        if (camera.CamModel.ContainsIn(B900Cam.B2720Series) || 
+                            camera.CamModel.ContainsIn(B900Cam.B2710Series) ||
+                            camera.CamModel.ContainsIn(B900Cam.B1710Series) ||
                             camera.CamModel.ContainsIn(new string[] { "B2250", "B85-20" }))
                         {
                             cbQuality.Visible = true;
@@ -778,9 +778,9 @@ namespace b900Cam
                 options.KeyInterval = Convert.ToUInt32(numIFrameRate.Value);
                 options.FrameRate = Convert.ToSingle(numFrameRate.Value);
                 options.Bitrate = Convert.ToUInt32(numBitrate.Value);
-                if (camera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) ||
-                    camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) ||
-                    camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series) ||
+                if (camera.CamModel.ContainsIn(B900Cam.B2720Series) ||
+                    camera.CamModel.ContainsIn(B900Cam.B2710Series) ||
+                    camera.CamModel.ContainsIn(B900Cam.B1210Series) ||
                     camera.CamModel.ContainsIn(new string[] { "B2250", "B85-20" }))
                 {
                     // Quality is the cbQuality index plus one, the inverse of LoadFormOptions.
@@ -939,7 +939,7 @@ namespace b900Cam
         {
             try
             {
-            if (camera.IsNewModel && !camera.CamModel.ContainsIn(new string[] { "B130" }) && !camera.CamModel.ContainsIn(B900Cam_SDK.B2970Megapixel))
+            if (camera.IsNewModel && !camera.CamModel.ContainsIn(new string[] { "B130" }) && !camera.CamModel.ContainsIn(B900Cam.B2970Megapixel))
             {
                 // Values above a control's Maximum throw. Bitrates such as 8192 and 10240 rely on
                 // the 16384 maximum set for new models, and numQuality may not exceed 6 there.
@@ -1032,7 +1032,7 @@ namespace b900Cam
                             }
                     }
                     else
-                        if (camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series))
+                        if (camera.CamModel.ContainsIn(B900Cam.B1210Series))
                         {
                             numFrameRate.Value = 25;
                             cbRateControl.SelectedIndex = 1;
@@ -1068,7 +1068,7 @@ namespace b900Cam
                             }
                         }
                         else
-                            if (camera.CamModel.ContainsIn(B900Cam_SDK.B1710Series))
+                            if (camera.CamModel.ContainsIn(B900Cam.B1710Series))
                             {
                                 numFrameRate.Value = 25;
                                 cbRateControl.SelectedIndex = 1;
@@ -1105,8 +1105,8 @@ namespace b900Cam
                             }
                             else
                             {
-                                if (camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) || 
-                                    camera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) ||
+                                if (camera.CamModel.ContainsIn(B900Cam.B2710Series) || 
+                                    camera.CamModel.ContainsIn(B900Cam.B2720Series) ||
                                     camera.CamModel.ContainsIn(new string[] {"B2250", "B85-20"}))
                                 {
                                     // Index 0 is the main stream and 1 the sub stream; anything
@@ -1202,7 +1202,7 @@ namespace b900Cam
                 }
                 else
                     if (camera.CamModel.ContainsIn(new string[] {"B130"}) || 
-                        camera.CamModel.ContainsIn(B900Cam_SDK.B2970Megapixel))
+                        camera.CamModel.ContainsIn(B900Cam.B2970Megapixel))
                     {
                         if (camera.CamModel == "B2.970F")
                         {
@@ -1284,7 +1284,7 @@ namespace b900Cam
             try
             {
                 if (camera.IsNewModel && !camera.CamModel.ContainsIn(new string[] {"B130"}) &&
-                    !camera.CamModel.ContainsIn(B900Cam_SDK.B2970Megapixel))
+                    !camera.CamModel.ContainsIn(B900Cam.B2970Megapixel))
                 {
                     if (camera.CamModel == "B2250")
                     {
@@ -1357,7 +1357,7 @@ namespace b900Cam
                         cbResolution.SelectedIndex = 0;
                     }
                     else
-                        if (camera.CamModel.ContainsIn(new string[] { "B130" }) || camera.CamModel.ContainsIn(B900Cam_SDK.B2970Megapixel))
+                        if (camera.CamModel.ContainsIn(new string[] { "B130" }) || camera.CamModel.ContainsIn(B900Cam.B2970Megapixel))
                         {
                             if (camera.CamModel == "B2.970F")
                             {
@@ -1413,10 +1413,10 @@ namespace b900Cam
         /// </summary>
         private void btDefaultVideoSettings_Click(object sender, EventArgs e)
         {
-            if (camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) || 
-                camera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) ||
-                camera.CamModel.ContainsIn(B900Cam_SDK.B1710Series) ||
-                camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series) ||
+            if (camera.CamModel.ContainsIn(B900Cam.B2710Series) || 
+                camera.CamModel.ContainsIn(B900Cam.B2720Series) ||
+                camera.CamModel.ContainsIn(B900Cam.B1710Series) ||
+                camera.CamModel.ContainsIn(B900Cam.B1210Series) ||
                 camera.CamModel.ContainsIn(new string[] { "B55-3"}) || 
                 camera.CamModel.ContainsIn(new string[] { "B85-20" }) ||
                 camera.CamModel == "B2250")
@@ -1434,7 +1434,7 @@ namespace b900Cam
                 cbAudioSource.SelectedIndex = 2;
             }
             else
-            if (camera.CamModel.ContainsIn(B900Cam_SDK.B2980Megapixel))
+            if (camera.CamModel.ContainsIn(B900Cam.B2980Megapixel))
             {
                 numIFrameRate.Value = 50;
                 numFrameRate.Value = 25;
@@ -1502,7 +1502,7 @@ namespace b900Cam
         private void cbResolution_SelectedIndexChanged(object sender, EventArgs e)
         {
             if(camera.CamModel == "B2.920" || camera.CamModel == "B2.970" || camera.CamModel == "B2.970F" ||
-                camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) || camera.IsIntercom)
+                camera.CamModel.ContainsIn(B900Cam.B2710Series) || camera.IsIntercom)
             {
                 numFrameRate.Maximum = 30;
             }
@@ -1658,8 +1658,8 @@ namespace b900Cam
                 return;
             }
             voptChanged = true;
-            if (camera.CamModel.ContainsIn(B900Cam_SDK.B2720Series) || camera.CamModel.ContainsIn(B900Cam_SDK.B2710Series) ||
-                camera.CamModel.ContainsIn(B900Cam_SDK.B1710Series) || camera.CamModel.ContainsIn(B900Cam_SDK.B1210Series) ||
+            if (camera.CamModel.ContainsIn(B900Cam.B2720Series) || camera.CamModel.ContainsIn(B900Cam.B2710Series) ||
+                camera.CamModel.ContainsIn(B900Cam.B1710Series) || camera.CamModel.ContainsIn(B900Cam.B1210Series) ||
                 camera.CamModel.ContainsIn(new string[] {"B2250", "B85-20"}))
             {
                 EnableSettingsForRateControl(cbRateControl.SelectedIndex);

@@ -8,22 +8,20 @@ using System.Text.RegularExpressions;
 using Peldatro.Camera;
 using Peldatro.WebSourceView;
 using Peldatro.RecordFileStream;
-using Peldatro.StreamRecorderNamespace;
 using Peldatro.BSeries.CamSettings;
 using Peldatro.BSeries.PlayerSDK;
 
-using LogClasses;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using VideoSource;
 
 
 namespace b900Cam
 {
-	#region class B900Cam_SDK
+	#region class B900Cam
 	/// <summary>
-	/// B900Cam_SDK class
+	/// B900Cam class
 	/// </summary>
-	public partial class B900Cam_SDK : BaseCameraBSeries
+	public partial class B900Cam : BSeriesBaseCamera
 	{
 		#region Расширение базового класса
 		#region датчики и реле
@@ -897,5 +895,5 @@ namespace b900Cam
 		}
 		#endregion
 	}
-	#endregion class B900Cam_SDK
+	#endregion class B900Cam
 }

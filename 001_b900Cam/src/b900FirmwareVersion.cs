@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.Design;
 using System.Linq;
 using Peldatro.Camera;
-using Peldatro.CustomException;
 using Peldatro.DifferentPublishExceptions;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 

@@ -10,7 +10,6 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Text.RegularExpressions;
 using Peldatro.Camera;
 using System.Threading;
-using Peldatro.WebSourceView.Interface;
 
 namespace b900Cam.API
 {

@@ -1,3 +1,4 @@
+using Peldatro.DirectShowFilter;
 using System;
 using System.Diagnostics;
 using System.Net.Sockets;
@@ -13,7 +14,6 @@ using Peldatro.RecordFileStream.Audio;
 using Peldatro.WaveWrapper;
 using VideoSource;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using PELDATRO;
 using b900Decoder;
 
 namespace b900Cam.Audio

@@ -1,5 +1,6 @@
 #region using
 
+using Peldatro.DirectShowFilter;
 using System;
 using System.IO;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Peldatro.DirectShowFilter;
 using System;
 using System.IO;
 using System.Threading;
@@ -11,7 +12,6 @@ using Peldatro.RecordFileStream;
 using Peldatro.BSeries.CamSettings;
 using Peldatro.CameraStream;
 using Peldatro.AVIWrapper;
-using Peldatro.SharpAviExtension;
 using Peldatro.AudioVideoFormats;
 using Peldatro.ApplicationEnviroment;
 using VideoSource;

@@ -1,7 +1,5 @@
 using VideoSource;
 using Peldatro.Camera;
-using Peldatro.Device;
-using Peldatro.BCAM;
 using Peldatro.BSeries;
 
 namespace b900Cam.Support

@@ -1,5 +1,4 @@
 using Peldatro.Camera;
-using PELDATRO;
 
 namespace b900Cam.Support
 {

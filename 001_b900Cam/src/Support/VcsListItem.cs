@@ -1,4 +1,3 @@
-using PELDATRO;
 using VideoSource;
 
 namespace b900Cam.Support

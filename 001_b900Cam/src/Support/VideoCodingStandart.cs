@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Peldatro.Utilities;
 using Peldatro.Camera;
 using VideoSource;
 
