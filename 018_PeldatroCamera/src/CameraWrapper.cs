@@ -87,6 +87,7 @@ namespace Peldatro.Camera
         /// Ревизия ПО совместима с SAFE API
         /// </summary>
         Compatible,
+        CheckFirmwareVersionOK = Compatible,
 
         /// <summary>
         /// Не известно
@@ -186,7 +187,9 @@ namespace Peldatro.Camera
         /// <summary>
         /// Формат безопасного архива навмей
         /// </summary>
-        Dravinia
+        Dravinia,
+        HH_M4V,
+        HH_MP4
     }
 
     /// <summary>

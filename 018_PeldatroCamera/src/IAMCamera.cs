@@ -26,7 +26,7 @@ namespace Peldatro.Camera
         /// Stoped must also handle a stream whose state is not known yet.
         /// </summary>
         Started, Stoped, Undefined,
-        Stopped = Stoped,
+        Stopped = Stoped, Disconnected = Stoped,
         /// <summary>The stream was requested from the device and its frames are awaited.</summary>
         Added,
         NotConnected
@@ -61,7 +61,11 @@ namespace Peldatro.Camera
         /// <summary>
         /// Пользователь может просматривать видеопоток, но и управлять камерой и осуществлять доступ ко всем интерфейсам управления.
         /// </summary>
-        Administrator = 2047
+        Administrator = 2047,
+        Admin = Administrator, admin = Administrator, Accepted = Administrator,
+        User = Viewer, view = Viewer, Watcher = Viewer,
+        оperator = Operator,
+        Invalid = Unknown, pvm = Unknown
     }
 
     /// <summary>

@@ -7,21 +7,17 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Timers;
-using Peldatro.EmailActions;
 using Peldatro.MotionDetection;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
-using Peldatro.NetworkInformation;
 using Peldatro.WebSourceView;
 using VideoSource;
 using System.Linq;
-using Peldatro.NetworkStorage;
 using Microsoft.DirectX.DirectSound;
 using Peldatro.AudioFilter;
-using Module.Camera.Variables;
 using System.Runtime.InteropServices;
 using System.Net.NetworkInformation;
-using Module.ApplicationEnviroment;
+using Peldatro.ApplicationEnviroment;
 using Microsoft.Win32;
 
 namespace Peldatro.NSeries
@@ -827,7 +823,7 @@ namespace Peldatro.NSeries
                 else
                 {
                     log.Warn(Messages.Log_StreamAutoRequest.Set(_conString.ip, _conString.port, _conString.channel, MacAddress != null ? VideoSource.ToolsClass.MacAddressToString(MacAddress) : "---"));
-                    GetVideoStreamWithConnect();
+                    GetVideoStreamWithConnect(TimeSpan.Zero);
                 }
             }
             catch

@@ -6,12 +6,9 @@ using System.Windows.Forms;
 using Peldatro.Camera;
 using Peldatro.DifferentPublishExceptions;
 using Peldatro.MotionDetection;
-using Peldatro.Resources;
 using Peldatro.WebSourceView;
 using log4net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE;
-using SAFE.Resources;
 using VideoSource;
 using Peldatro.ApplicationEnviroment;
 namespace Peldatro.NSeries
@@ -223,7 +220,7 @@ namespace Peldatro.NSeries
 					login = "admin";
 					// The CGI path depends on the login role: operator-level sessions use the
 					// operator path and all others use admin.
-					if (securityLevel == (long)SecurityLevel.Operator)
+					if (securityLevel == UserSecurityLevelType.Operator)
 					{
 						login = "operator";
 					}
@@ -626,7 +623,7 @@ namespace Peldatro.NSeries
 		/// </summary>
 		public override HHERR_CODE SetNetworkConfig(IAMNetworkOptions options)
 		{
-			if (securityLevel < (long)SecurityLevel.Administrator)
+			if (securityLevel < UserSecurityLevelType.Administrator)
 			{
 				throw new PermissionRestrictionException(_conString, securityLevel);
 			}
@@ -664,7 +661,7 @@ namespace Peldatro.NSeries
 		/// </summary>
 		private HHERR_CODE SetLanConfig(IAMNetworkOptions options, bool fullSetting)
 		{
-			if (securityLevel < (long)SecurityLevel.Administrator)
+			if (securityLevel < UserSecurityLevelType.Administrator)
 			{
 				throw new PermissionRestrictionException(_conString, securityLevel);
 			}

@@ -6,33 +6,18 @@ using System.Threading;
 using System.Web;
 using VideoSource;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using System.Speech;
-using System.Speech.Synthesis;
-using Peldatro.Common;
 using System.Windows.Forms;
 using Peldatro.Player;
-using Peldatro.Player.Native;
 using System.Web.Script.Serialization;
 using Peldatro.Camera;
 using Peldatro.UPnP;
-using Peldatro.Audio.Filters;
 using Peldatro.WebSourceView;
 using Peldatro.DifferentPublishExceptions;
 using Peldatro.AudioVideoFormats;
-using Peldatro.Audio.Filters.RxSpeex;
 using Peldatro.FFmpegWrapper;
-using Peldatro.Player.FFmpegWrapper;
 using System.Web.Security;
-using SAFE.AudioSourceAccessor;
 using System.Linq;
-using Peldatro.Data.Constants;
-using Peldatro.Data.Camera;
-using SAFE.Camera;
 using System.Globalization;
-using YamlDotNet.Serialization;
-using YamlDotNet.Serialization.NamingConventions;
-using Peldatro.Data.Camera.Configs;
-using Peldatro.NSeries.Structs;
 
 namespace Peldatro.NSeries  
 

@@ -151,7 +151,7 @@ namespace Peldatro.NSeries
 		private HHERR_CODE SetNOSDConfig(OSDConfig options)
 		{
 			// Callers below level 2047 are refused before any request is sent.
-			if (this.securityLevel < 2047)
+			if ((long)this.securityLevel < 2047)
 				throw new PermissionRestrictionException(_conString, this.securityLevel);
 
 			HHERR_CODE rezult = HHERR_CODE.NO_ERROR;

@@ -458,7 +458,7 @@ namespace Peldatro.NSeries
                     }
                 }
                 
-                if (!frameRateReceived && securityLevel == SecurityLevel.Operator)
+                if (!frameRateReceived && securityLevel == UserSecurityLevelType.Operator)
                     exceptionSource = (exceptionSource.Length == 0 ? "" : exceptionSource + ",") + "FrameRate";
                 curVideoOptions.StreamInfo.Fps = curVideoOptions.FrameRate;
 

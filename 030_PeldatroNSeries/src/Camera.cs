@@ -14,7 +14,6 @@ using Peldatro.UPnP;
 using Peldatro.WebSourceView;
 using log4net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE;
 using VideoSource;
 using OEMResources;
 
@@ -601,10 +600,10 @@ namespace Peldatro.NSeries
             this.conString = new ConString();
             _conString.ip = camInfo.IPAddress;
             // The UPnP serial number is read as the hexadecimal MAC address.
-            _macAddress = camInfo.SerialNumber.HexRepresentation2Byte();
+            _macAddress = ToolsClass.HexRepresentation2Byte(camInfo.SerialNumber);
             DeviceName = camInfo.ModelName;
             // A blank or generic "IP camera" name is replaced by a fixed default name.
-            if (DeviceName.IsNullOrWhiteSpace() || DeviceName == "IP camera")
+            if (string.IsNullOrWhiteSpace(DeviceName) || DeviceName == "IP camera")
                 DeviceName = "IP CMOS camera";
 
             _conString.port = (ushort)camInfo.Port;

@@ -7,6 +7,7 @@ namespace Peldatro.NSeries
     public enum CameraSubtype
     {
         Normal,
-        Megapixel
+        Megapixel,
+        Standard = Normal, N61_63_Normal = Normal, CameraDB = Normal, Modern = Megapixel
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using VideoSource;
-using SAFE;
 using System.Net;
 using Peldatro.WebSourceView;
 using Peldatro.Camera;

@@ -1,5 +1,4 @@
 using System;
-using SAFE;
 using log4net;
 using VideoSource;
 using Peldatro.Camera;

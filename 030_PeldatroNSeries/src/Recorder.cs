@@ -1,10 +1,8 @@
 using System.Drawing.Imaging;
 using VideoSource;
-using SAFE;
 using OEMResources;
 using Peldatro.WebSourceView;
 using Peldatro.Camera;
-using SAFE.AudioVideo;
 
 namespace Peldatro.NSeries
 {

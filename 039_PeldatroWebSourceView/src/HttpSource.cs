@@ -124,6 +124,8 @@ namespace Peldatro.WebSourceView
                 streamSocket.Send(byteParams, byteParams.Length, SocketFlags.None);
 
                 curState = StreamState.Added;
+                lock (openSources)
+                    openSources.Add(this);
                 OnCameraStreamStateChanged(curState, "");
 
                 streamInfo.InitCounts();
@@ -385,6 +387,40 @@ namespace Peldatro.WebSourceView
         /// InvalidAuthorizationParametersException is thrown, even when isBasicAuthorization is
         /// false. A timeout above 0 (ms) replaces the request's default one.
         /// </summary>
+        private static readonly List<HttpSource> openSources = new List<HttpSource>();
+
+        /// <summary>How many HTTP streams of this class are open to the device's address.</summary>
+        public static int GetConnectingCount(IAMCamera device)
+        {
+            lock (openSources)
+            {
+                openSources.RemoveAll(s => s.curState == StreamState.Stopped);
+                return openSources.Count(s => s.connectingParams.ip == device.conString.ip && s.connectingParams.port == device.conString.port);
+            }
+        }
+
+        /// <summary>
+        /// Whether the device's RTSP server is on (General.Network.RTSP.Enabled); isEnable tells
+        /// whether the device has that switch at all.
+        /// </summary>
+        public static bool IsRTSPEnabled(IAMCamera device, out bool isEnable)
+        {
+            CameraResponse response = new CameraResponse(GetWebRequest(ParamAddress(device.conString) + "list&group=General.Network.RTSP.Enabled", device.conString, true, true), device.conString);
+            string value = response["root.general.network.rtsp.enabled"];
+            isEnable = value != null;
+            return value == "1";
+        }
+
+        public static void SetRTSPEnabled(ConString conString, bool on)
+        {
+            new CameraResponse(GetWebRequest(ParamAddress(conString) + "update&General.Network.RTSP.Enabled=" + (on ? "1" : "0"), conString, true, true), conString);
+        }
+
+        private static string ParamAddress(ConString conString)
+        {
+            return "http://" + conString.ip + ((conString.port > 0 && conString.port != 80) ? ":" + conString.port.ToString() : "") + "/cgi-bin/admin/param?action=";
+        }
+
         public static HttpWebRequest GetWebRequest(string pageAddress, ConString connectingParams, bool isEmptyWebProxy = true, bool isBasicAuthorization = true, int timeout = 0)
         {
             if (connectingParams == null || String.IsNullOrEmpty(connectingParams.login) || String.IsNullOrEmpty(connectingParams.password))

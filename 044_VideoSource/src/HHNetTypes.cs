@@ -98,6 +98,8 @@ namespace VideoSource
         public byte statusSensorAlarm;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = constant.MAX_SENSOR_NUM)]
         public byte[] SensorAlarmRec;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = constant.MAX_VIDEO_NUM)]
+        public byte[] MotionAlarmRec;
     }
 
     public struct ALARM_MSG_NOTIFY

@@ -10,6 +10,10 @@ namespace Peldatro.Camera
     [Serializable]
     public class SettingsItemDescription
     {
+        public delegate string GetLocalizedTextDelegate(string name);
+        /// <summary>Looks up the localized text of a settings item by its name (set by the camera family).</summary>
+        public static GetLocalizedTextDelegate GetLocalizedText;
+
         public string group;
         public string groupReal;
         public string name;
