@@ -3,7 +3,7 @@ namespace b900Cam
     /// <summary>
     /// Alarm state
     /// </summary>
-    internal enum AlarmState
+    public enum AlarmState
     {
         /// <summary>
         /// Empty

@@ -3,7 +3,7 @@ namespace b900Cam
     /// <summary>
     /// Alarm type
     /// </summary>
-    internal enum AlarmType
+    public enum AlarmType
     {
         /// <summary>
         /// Motion Detection

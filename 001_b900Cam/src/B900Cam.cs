@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using Peldatro.Camera;
 using VideoSource;
@@ -11,7 +12,7 @@ namespace b900Cam
             : this()
         {
             this.conString = conString;
-            this.camModel = camModel;
+            this._camModel = camModel;
         }
 
         /// <summary>
@@ -67,6 +68,82 @@ namespace b900Cam
         public void UpdateInterDeviceAfterSearching()
         {
             ClarifyChineseDeviceTypeIfNeed();
+        }
+
+        private bool isSensorSupport, isMotionDetectorSupport;
+
+        private string _deviceSeries = string.Empty;
+        private bool _connectedStatus;
+        private bool _motionAlarm, _sensorAlarm;
+        private AlarmStatusChangedHandler _CamAlarmOn, _CamAlarmOff;
+
+        public IntPtr hLogon { get { return _hLogon; } }
+        public IntPtr hOpenChannel { get { return _hOpenChannel; } }
+        public bool IsMainVideoStreamUsed { get { return isMainVideoStreamUsed; } set { isMainVideoStreamUsed = value; } }
+
+        public override bool IsSensorSupport { get { return isSensorSupport; } }
+        public override bool IsMotionDetectorSupport { get { return isMotionDetectorSupport; } }
+        public override bool IsAudioEnabled { get { return isAudioEnabled; } }
+        public override bool IsTalkEnabled { get { return isTalkInfoFilled; } }
+
+        // PTZ sends every pan, tilt, zoom, focus, brush and lamp command; there is no electronic PTZ
+        public override bool isPanSupported { get { return true; } }
+        public override bool isTiltSupported { get { return true; } }
+        public override bool isZoomSupported { get { return true; } }
+        public override bool isFocusSupported { get { return true; } }
+        public override bool isBrushSupported { get { return true; } }
+        public override bool isLampSupported { get { return true; } }
+        public override bool isEPTZSupported { get { return false; } }
+
+        public override void RefreshAvailableProfiles()
+        {
+            GetVideoConfig();
+        }
+
+        protected override void SendCameraSettingsChanged(params object[] values)
+        {
+            SendCameraSettingsChanged(values.OfType<IAMVideoOptions>().FirstOrDefault());
+        }
+
+        public override IAMTextOverlay GetOSDConfig()
+        {
+            IAMVideoOptions opt = GetOSDVideoConfig();
+            TextOverlay overlay = new TextOverlay();
+            overlay.IsVisibleBitrate = opt.BitrateOSD != 0;
+            overlay.IsVisibleDate = opt.DateOSD != 0;
+            overlay.IsVisibleTime = opt.TimeOSD != 0;
+            overlay.IsVisibleTitle = opt.TitleOSD != 0;
+            overlay.IsVisibleWeek = opt.WeekOSD != 0;
+            overlay.Title = opt.Title;
+            return overlay;
+        }
+
+        public override HHERR_CODE SetOSDConfig(IAMTextOverlay overlay)
+        {
+            IAMVideoOptions opt = GetOSDVideoConfig();
+            opt.BitrateOSD = Convert.ToByte(overlay.IsVisibleBitrate);
+            opt.DateOSD = Convert.ToByte(overlay.IsVisibleDate);
+            opt.TimeOSD = Convert.ToByte(overlay.IsVisibleTime);
+            opt.TitleOSD = Convert.ToByte(overlay.IsVisibleTitle);
+            opt.WeekOSD = Convert.ToByte(overlay.IsVisibleWeek);
+            opt.Title = overlay.Title;
+            return SetOSDVideoConfig(opt);
+        }
+
+        protected override void OnMotionDetectorAlarm(object sender, AlarmStatusChangedArgs args)
+        {
+            if (args.IsAlarmOn)
+                OnCamAlarmOn(sender, args);
+            else
+                OnCamAlarmOff(sender, args);
+        }
+
+        protected override void OnInputAlarm(object sender, AlarmStatusChangedArgs args)
+        {
+            if (args.IsAlarmOn)
+                OnCamAlarmOn(sender, args);
+            else
+                OnCamAlarmOff(sender, args);
         }
     }
 }

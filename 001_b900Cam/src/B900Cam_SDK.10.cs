@@ -595,7 +595,7 @@ namespace b900Cam
         /// The transport name drops its enum prefix, so for example NET_PROTOCOL_TCP is reported as
         /// TCP.
         /// </summary>
-        protected override void SendCameraSettingsChanged(IAMVideoOptions options)
+        protected void SendCameraSettingsChanged(IAMVideoOptions options)
         {
             if (options == null)
             {
@@ -871,7 +871,7 @@ namespace b900Cam
             }
 
             // The sensor delay is recorded only after the device accepted the write.
-            base.ProgramSensorDelay = sConfig.AutoClearTime;
+            base.ProgramInputDetectionDelay = sConfig.AutoClearTime;
             return rc;
         }
     }

@@ -9,6 +9,7 @@ using Peldatro.MotionDetection;
 using Peldatro.BSeries.CamSettings;
 using System.Net;
 using VideoSource;
+using Schedule;
 
 namespace b900Cam
 {
@@ -320,7 +321,7 @@ namespace b900Cam
             MonitoredArea cfgArea = new MonitoredArea();
             cfgArea.Bounds = cfgDetArea;
             cfgArea.IsEnabled = true;
-            cfgArea.AlarmDelay = programMotionDelay < 5 ? 5 : programMotionDelay;
+            cfgArea.AlarmDelay = ProgramMotionDetectionDelay < 5 ? 5 : ProgramMotionDetectionDelay;
             cfgArea.Sensitivity = sensitivity;
             mdc.MonitoredAreas.Add(cfgArea);
           }
@@ -492,7 +493,7 @@ namespace b900Cam
                 sysVideoMotion.DetectLevel = ((int)Math.Round(area.Sensitivity / 25f, 0) > 0 ? (int)
                   Math.Round(area.Sensitivity / 25f, 0) : 0);
                 sysVideoMotion.stAlarmLink.AutoClearTime = area.AlarmDelay;
-                ProgramMotionDelay = 5 - area.AlarmDelay;
+                ProgramMotionDetectionDelay = 5 - area.AlarmDelay;
               }
             }
             sysVideoMotion.DetectOpen = Convert.ToInt32(config.DetectorOnOff);

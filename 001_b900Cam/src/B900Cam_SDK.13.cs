@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -45,7 +46,7 @@ namespace b900Cam
                 DeviceType == B900DeviceType.MotionDetect ||
                 DeviceType == B900DeviceType.Easy ||
                 DeviceType == B900DeviceType.RoboMegapixel ||
-                this.camModel == B2250)
+                this._camModel == B2250)
             {
                 MegapixelImageSettingsForm f = new MegapixelImageSettingsForm(this);
 
@@ -257,7 +258,7 @@ namespace b900Cam
         /// Управление параметром линзы (+или -)
         /// </summary>
         /// <param name="plus">(+ если true) </param>
-        public override void LensPlusMinus(bool plus)
+        public void LensPlusMinus(bool plus)
         {
             TW2824_CTRL tw2824_ctrl_lens = new TW2824_CTRL();
 
@@ -460,7 +461,7 @@ namespace b900Cam
 
             //Not to set the title twice 
             if (!isHardwareTitleUsing)
-                GetOSDConfig();
+                GetOSDVideoConfig();
         }
 
         public override void WriteCameraTypeParameters(System.IO.MemoryStream stream)
@@ -471,7 +472,7 @@ namespace b900Cam
             b.Serialize(stream, cameraSpecificParam);
         }
 
-        public override IAMVideoOptions GetOSDConfig()
+        public IAMVideoOptions GetOSDVideoConfig()
         {
             if (isHardwareTitleUsing)
                 return GetVideoConfig();
@@ -489,7 +490,7 @@ namespace b900Cam
             return cameraTitleSettings;
         }
 
-        public override HHERR_CODE SetOSDConfig(IAMVideoOptions opt)
+        public HHERR_CODE SetOSDVideoConfig(IAMVideoOptions opt)
         {
             if (opt != null)
             {
@@ -518,7 +519,7 @@ namespace b900Cam
                     cameraSpecificParam.TitleOSD = opt.TitleOSD;
                     cameraSpecificParam.WeekOSD = opt.WeekOSD;
 
-                    GetOSDConfig();
+                    GetOSDVideoConfig();
                 }
                 return HHERR_CODE.HH_SDK_SUCCESS;
             }

@@ -1,5 +1,6 @@
 namespace b900Cam
 {
+    using Peldatro;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -15,12 +16,10 @@ namespace b900Cam
     using Peldatro.Player;
     using Peldatro.RecordFileStream;
     using Peldatro.BSeries.PlayerSDK;
-    using b900Player;
     using Peldatro.TemplateRepositor;
 
     using Peldatro.BSeries.CamSettings;
     using CamSettings = Peldatro.BSeries.CamSettings;
-    using Microsoft.ExtendedProperties;
 
     using Microsoft.ApplicationBlocks.ExceptionManagement;
 
@@ -319,7 +318,7 @@ namespace b900Cam
                 // The callback delegate is pinned for the whole search so the native side can
                 // still call it; the handle is released in the finally block below.
                 GCHandle fileFoundDelegateHandle = GCHandle.Alloc(arstr.funcSearchRecFileCallback);
-                arstr.dwClientID = (uint)NetClientStartup.instance.GetID();
+                arstr.dwClientID = (uint)NetClientStartup.GetID();
                 try
                 {
                     int subsearchCount = 0;
@@ -556,8 +555,8 @@ namespace b900Cam
             }
             else
             {
-                IAMVideoOptions vOptions = GetOSDConfig();
-                ret = new GroundPlayer(conString, streamInfo, vOptions, IsAudioOn || IsTalkOn, 
+                IAMVideoOptions vOptions = GetOSDVideoConfig();
+                ret = new GroundPlayer(conString, streamInfo, GetOSDConfig(), vOptions, IsAudioOn || IsTalkOn, 
                     (this.SpecialParams.IsImageCropEnabled & CameraSpecialParams.CropImage) == CameraSpecialParams.CropImage,false);
             }
 
@@ -899,11 +898,11 @@ namespace b900Cam
                 {
                     if (camInfo["CamModel"] is System.DBNull)
                     {
-                        this.camModel = "";
+                        this._camModel = "";
                     }
                     else
                     {
-                        this.camModel = ((string)camInfo["CamModel"]);
+                        this._camModel = ((string)camInfo["CamModel"]);
                     }
                 }
 
@@ -929,7 +928,7 @@ namespace b900Cam
                     // above.
                     if ((String)camInfo["Misc"] == Intercom)
                     {
-                        camModel = DS03M;
+                        _camModel = DS03M;
                     }
                 }
                 if (trueStatus == ConStatus.DVR_ONLINE)
@@ -961,7 +960,7 @@ namespace b900Cam
             ret.ChannelName = this.ChannelName;
             ret.IsMainVideoStreamUsed = this.IsMainVideoStreamUsed;
             ret._deviceSeries = this._deviceSeries;
-            ret.camModel = this.camModel;
+            ret._camModel = this._camModel;
 
             if (this.FirmwareVersion != null)
             {

@@ -1,5 +1,6 @@
 namespace b900Cam
 {
+    using Peldatro;
     using Microsoft.ApplicationBlocks.ExceptionManagement;
     using Peldatro.Camera;
     using Peldatro.CameraStream;
@@ -159,12 +160,12 @@ namespace b900Cam
                     else
                         _chineseDeviceType = value;
                     _rebootInterval = SetRebootInterval(_chineseDeviceType);
-                    camModel = CalculateCamModel();
+                    _camModel = CalculateCamModel();
                 }
             }
         }
 
-        public override VideoSource.DVS_MACHINE_TYPE ChineseDeviceType
+        public VideoSource.DVS_MACHINE_TYPE ChineseDeviceType
         {
             get
             {
@@ -320,7 +321,7 @@ namespace b900Cam
                     switch (DeviceType)
                     {
                         case Peldatro.Camera.B900DeviceType._1010:
-                            if (camModel == DS03M)
+                            if (_camModel == DS03M)
                                 result = DS03M;
                             else
                                 result = B9xx;
@@ -526,7 +527,7 @@ namespace b900Cam
         }
 
         /// <summary>
-        /// Get DvsType by camModel
+        /// Get DvsType by _camModel
         /// </summary>
         /// <param name="defaultValue">Specify the Chinese type if you cannot get it</param>
         private VideoSource.DVS_MACHINE_TYPE CamModelToChineseDeviceType(string model, VideoSource.DVS_MACHINE_TYPE defaultValue)
@@ -634,7 +635,7 @@ namespace b900Cam
             }
         }
 
-        public override string DeviceSeries
+        public string DeviceSeries
         {
             get
             {
@@ -730,11 +731,11 @@ namespace b900Cam
 
         public B900Cam()
         {
-            _ptzCtrl = new PTZ();
+            _ptzCtrl = new PTZ(this);
             _type = CamType.B900;
             this.networkSettings.CameraSeries = CamType.B900;
-            this.IsSensorSupport = true;
-            this.IsMotionDetectorSupport = true;
+            this.isSensorSupport = true;
+            this.isMotionDetectorSupport = true;
             NetClientStartup.instance.GetType();
             _connectedStatus = false;
             InitDefaultImageOptions();
@@ -816,15 +817,15 @@ namespace b900Cam
             chineseDeviceType = deviceType;
             this.MacAddress = networkSettings.MACAddress;
             this.NetworkSettings = networkSettings;
-            camModel = this.NetworkSettings.CameraModel;
+            _camModel = this.NetworkSettings.CameraModel;
             this.CamID = deviceID;
             CreateSDKChannelId();
         }
  
         private void CreateSDKChannelId()
         {
-            logonId = NetClientStartup.instance.GetID();
-            openChannelId = NetClientStartup.instance.GetID();
+            logonId = NetClientStartup.GetID();
+            openChannelId = NetClientStartup.GetID();
         }
 
         #region B900Cam fields

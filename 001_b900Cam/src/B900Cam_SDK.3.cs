@@ -1,4 +1,5 @@
 using Peldatro.DirectShowFilter;
+using b900Cam.API;
 using Peldatro.BSeries.CamSettings;
 using Peldatro.BSeries.Interface;
 using Peldatro.Camera;
@@ -426,7 +427,7 @@ namespace b900Cam
             }
         }
 
-        public override void Dispose()
+        protected override void Dispose(bool disposing)
         {
             NetClientStartup.instance.UnRegCam(this);
             if (streamInfo != null)
@@ -486,7 +487,7 @@ namespace b900Cam
                     minVolumeFrameLength = 0;
                 }
             }
-            base.Dispose();
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -883,7 +884,7 @@ namespace b900Cam
 
         #endregion
 
-        public override HHERR_CODE SetOutputPinState(bool close)
+        public override HHERR_CODE SetOutputPinState(bool close, int numberContact = 0)
         {
             bool disconnectFl = false;
             HHERR_CODE errCode = HHERR_CODE.HHERR_CLOSECONNECT;
@@ -957,20 +958,20 @@ namespace b900Cam
             }
         }
 
-        protected override void OnCamAlarmOn(object sender, AlarmStatusChangedArgs arg)
+        protected void OnCamAlarmOn(object sender, AlarmStatusChangedArgs arg)
         {
             try
             {
-                base.OnCamAlarmOn(sender, arg);
-                PTZAlarmEvent(arg.IsMotionAlarmSwitch, arg.IsSensorAlarmSwitch);
-                if (arg.IsSensorAlarmSwitch)
+                if (arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector) base.OnMotionDetectorAlarm(sender, arg); else base.OnInputAlarm(sender, arg);
+                PTZAlarmEvent((arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector), (arg.AlarmSource == Peldatro.Camera.AlarmType.InputDetector));
+                if ((arg.AlarmSource == Peldatro.Camera.AlarmType.InputDetector))
                 {
-                    LastSensorAlarmTime = DateTime.Now;
+                    lastInputDetectionAlarmTime = DateTime.Now;
                     _sensorAlarm = true;
                 }
-                if (arg.IsMotionAlarmSwitch)
+                if ((arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector))
                 {
-                    LastMotionAlarmTime = DateTime.Now;
+                    lastMotionDetectionAlarmTime = DateTime.Now;
                     _motionAlarm = true;
                 }
 
@@ -985,18 +986,18 @@ namespace b900Cam
             }
         }
 
-        protected override void OnCamAlarmOff(object sender, AlarmStatusChangedArgs arg)
+        protected void OnCamAlarmOff(object sender, AlarmStatusChangedArgs arg)
         {
-            base.OnCamAlarmOff(sender, arg);
+            if (arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector) base.OnMotionDetectorAlarm(sender, arg); else base.OnInputAlarm(sender, arg);
             if (_CamAlarmOff != null)
             {
                 try
                 { 
-                    if (arg.IsMotionAlarmSwitch)
+                    if ((arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector))
                     {
                         _motionAlarm = false;
                     }
-                    if (arg.IsSensorAlarmSwitch)
+                    if ((arg.AlarmSource == Peldatro.Camera.AlarmType.InputDetector))
                     {
                         _sensorAlarm = false;
                     }
@@ -1017,7 +1018,7 @@ namespace b900Cam
             // are listed but none match this channel.
             if (str.Contains("No Alarm"))
             {
-                alarmStrFl = new AlarmString(this.conString.channel, alarmType, AlarmState.Disable);
+                alarmStrFl = new AlarmString((int)this.conString.channel, alarmType, AlarmState.Disable);
             }
             else
             {
@@ -1063,11 +1064,11 @@ namespace b900Cam
                 }
 
                 // Only entries for this camera's channel count, and the first of them is used.
-                alarmStringList = alarmStringList.Where(d => d.channel == this.conString.channel).ToList();
+                alarmStringList = alarmStringList.Where(d => d.Channel == this.conString.channel).ToList();
             }
             if (alarmStringList.Count == 0)
             {
-                alarmStrFl = new AlarmString(this.conString.channel, alarmType, AlarmState.Inactive);
+                alarmStrFl = new AlarmString((int)this.conString.channel, alarmType, AlarmState.Inactive);
             }
             else
             {
@@ -1112,9 +1113,9 @@ namespace b900Cam
                     alarm_State_Output.hour = (Byte)dtNow.Hour;
                     alarm_State_Output.minute = (Byte)dtNow.Minute;
                     alarm_State_Output.second = (Byte)dtNow.Second;
-                    if (motionAlarmState.type == AlarmType.MotionDetection)
+                    if (motionAlarmState.Type == AlarmType.MotionDetection)
                     {
-                        if (motionAlarmState.state == AlarmState.Active)
+                        if (motionAlarmState.State == AlarmState.Active)
                         {
                             alarm_State_Output.statusMotionAlarm = 1;
                         }
@@ -1124,9 +1125,9 @@ namespace b900Cam
                         }
                     }
 
-                    if (sensorAlarmState.type == AlarmType.SensorAlarm)
+                    if (sensorAlarmState.Type == AlarmType.SensorAlarm)
                     {
-                        if (sensorAlarmState.state == AlarmState.Active)
+                        if (sensorAlarmState.State == AlarmState.Active)
                         {
                             alarm_State_Output.statusSensorAlarm = 1;
                         }

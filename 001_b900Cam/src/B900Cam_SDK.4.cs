@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Collections;
 using System.Windows.Forms;
@@ -52,10 +53,11 @@ namespace b900Cam
         /// Both outputs start as true and are cleared only when the device reports activity for
         /// this camera. If the query fails they stay true.
         /// </summary>
-        protected override void CheckAlarmStatus(out bool isMotionAlarmSwitch, out bool isSensorAlarmSwitch)
+        protected override void CheckAlarmStatus(out bool isMotionAlarmSwitch, out bool isSensorAlarmSwitch, out bool isAudioAlarmOn)
         {
             isMotionAlarmSwitch = true;
             isSensorAlarmSwitch = true;
+            isAudioAlarmOn = false;
             ALARM_STATUS_OUTPUT st = new ALARM_STATUS_OUTPUT();
             if (this.chineseDeviceType >= DVS_MACHINE_TYPE.DVS_MODEL_HD264_DECODER53 ||
                 (this.chineseDeviceType == DVS_MACHINE_TYPE.DVS_MODEL_SPEED_DOMECAM30 && this.channelNum > 5))
@@ -88,7 +90,7 @@ namespace b900Cam
                 // B1018 reports a bare 1 instead of a channel mask, so it is turned into the bit
                 // for this channel. For example, channel 3 becomes 2^3 = 8. Convert.ToByte throws
                 // for channel 8 or higher.
-                if (camModel == B1018)
+                if (_camModel == B1018)
                 {
                     if (st.statusMotionAlarm == 1)
                         st.statusMotionAlarm = Convert.ToByte(Math.Pow(2, conString.channel));
@@ -99,9 +101,9 @@ namespace b900Cam
                 // channels 0 to 7 fit in the single byte.
                 BitArray data = new BitArray(new byte[] { st.statusMotionAlarm });
                 BitArray data2 = new BitArray(new byte[] { st.statusSensorAlarm });
-                if (data[conString.channel])
+                if (data[(int)conString.channel])
                     isMotionAlarmSwitch = false;
-                if (data2[conString.channel])
+                if (data2[(int)conString.channel])
                     isSensorAlarmSwitch = false;
             }
         }

@@ -38,6 +38,7 @@ namespace b900Cam
                 IAMNetworkOptions netOpt=null;
                 IAMAudioOptions[] audioOpt = new IAMAudioOptions[channelNum];
                 LensConfig lensOpt=null;
+                SettingsItemDescription si_EncoderMode, si_RateControl;
                 List<IAMUserOptions> userOpt = null;
                 DateTime dt=DateTime.MinValue;
                 MailConfig mailOpt=null;
@@ -64,7 +65,7 @@ namespace b900Cam
                 // it applies to every item created from here on, not only to this template.
                 SettingsItemDescription.GetLocalizedText = delegate(string text)
                 {
-                    return Messages.ResourceManager.GetString(text);
+                    return b900Messages.ResourceManager.GetString(text);
                 };
 
 #region Network
@@ -121,7 +122,7 @@ namespace b900Cam
                     template.Add(si);
 
                     si = new SettingsItemDescription(group, "DataPort", SettingsItemTypes.INT, channelNum);
-                    si.defval = netOpt.Port;
+                    si.defval = (int)netOpt.DataPort;
                     si.ruPath = "Подключение.Порт данных";
                     si.enPath = "Connection.Data port";
                     si.maxval = 0xffff;
@@ -377,11 +378,11 @@ namespace b900Cam
                             // The value list has only two entries, H264 at 0 and MJPEG at 1. If
                             // the encoding matches none of the three comparisons, the default
                             // selection stays.
-                            if (((VideoOptions)videoOpt[0]).AltVideoStreamOpt.EncType == VideoFormat.H264HPpQs)
+                            if (((VideoOptions)videoOpt[0]).AltVideoStreamOpt.EncType == VideoSource.VideoFormat.H264HPpQs)
                                 si.selvalIndex = 0;
-                            if (((VideoOptions)videoOpt[0]).AltVideoStreamOpt.EncType == VideoFormat.JPEG)
+                            if (((VideoOptions)videoOpt[0]).AltVideoStreamOpt.EncType == VideoSource.VideoFormat.JPEG)
                                 si.selvalIndex = 1;
-                            if (((VideoOptions)videoOpt[0]).AltVideoStreamOpt.EncType == VideoFormat.MPEG4MPMQs)
+                            if (((VideoOptions)videoOpt[0]).AltVideoStreamOpt.EncType == VideoSource.VideoFormat.MPEG4MPMQs)
                                 si.selvalIndex = 2;
                         }
                         else
@@ -390,11 +391,11 @@ namespace b900Cam
                             {
                                 if (videoOpt[i]!=null)
                                 {
-                                    if (((VideoOptions)videoOpt[i]).AltVideoStreamOpt.EncType == VideoFormat.H264HPpQs)
+                                    if (((VideoOptions)videoOpt[i]).AltVideoStreamOpt.EncType == VideoSource.VideoFormat.H264HPpQs)
                                         si.multiSel[i] = 0;
-                                    if (((VideoOptions)videoOpt[i]).AltVideoStreamOpt.EncType == VideoFormat.JPEG)
+                                    if (((VideoOptions)videoOpt[i]).AltVideoStreamOpt.EncType == VideoSource.VideoFormat.JPEG)
                                         si.multiSel[i] = 1;
-                                    if (((VideoOptions)videoOpt[i]).AltVideoStreamOpt.EncType == VideoFormat.MPEG4MPMQs)
+                                    if (((VideoOptions)videoOpt[i]).AltVideoStreamOpt.EncType == VideoSource.VideoFormat.MPEG4MPMQs)
                                         si.multiSel[i] = 2;
                                 }
                             }
@@ -526,7 +527,7 @@ namespace b900Cam
                         template.Add(si);
 
 
-                        SettingsItemDescription si_EncoderMode = new SettingsItemDescription(group, "AlternateStream.EncoderMode", (DeviceType == Peldatro.Camera.B900DeviceType.NVR) ? SettingsItemTypes.LIST_ARRAY : SettingsItemTypes.LIST, this.channelNum);
+                        si_EncoderMode = new SettingsItemDescription(group, "AlternateStream.EncoderMode", (DeviceType == Peldatro.Camera.B900DeviceType.NVR) ? SettingsItemTypes.LIST_ARRAY : SettingsItemTypes.LIST, this.channelNum);
 
                         si_EncoderMode.SetValues(new string[] { "Quality", "Speed" });
                         si_EncoderMode.SetLocalizedValueNames(new string[] { "Quality", "Speed" });
@@ -534,7 +535,7 @@ namespace b900Cam
                         si_EncoderMode.enPath = "Video.AlternateStream.Encoder Mode";
 
 
-                        SettingsItemDescription si_RateControl = new SettingsItemDescription(group, "AlternateStream.RateControl", (DeviceType == Peldatro.Camera.B900DeviceType.NVR) ? SettingsItemTypes.LIST_ARRAY : SettingsItemTypes.LIST, this.channelNum);
+                        si_RateControl = new SettingsItemDescription(group, "AlternateStream.RateControl", (DeviceType == Peldatro.Camera.B900DeviceType.NVR) ? SettingsItemTypes.LIST_ARRAY : SettingsItemTypes.LIST, this.channelNum);
                         si_RateControl.SetValues(new string[] { "CBR", "VBR" });
                         si_RateControl.ruPath = "Видео.Альтернативный поток.Управление потоком";
                         si_RateControl.enPath = "Video.AlternateStream.Rate control";
@@ -618,11 +619,11 @@ namespace b900Cam
 
                     if (DeviceType != Peldatro.Camera.B900DeviceType.NVR)
                     {
-                        if (((VideoOptions)videoOpt[0]).EncType == VideoFormat.H264HPpQs)
+                        if (((VideoOptions)videoOpt[0]).EncType == VideoSource.VideoFormat.H264HPpQs)
                             si.selvalIndex = 0;
-                        if (((VideoOptions)videoOpt[0]).EncType == VideoFormat.JPEG)
+                        if (((VideoOptions)videoOpt[0]).EncType == VideoSource.VideoFormat.JPEG)
                             si.selvalIndex = 1;
-                        if (((VideoOptions)videoOpt[0]).EncType == VideoFormat.MPEG4MPMQs)
+                        if (((VideoOptions)videoOpt[0]).EncType == VideoSource.VideoFormat.MPEG4MPMQs)
                             si.selvalIndex = 2;
                     }
                     else
@@ -631,11 +632,11 @@ namespace b900Cam
                         {
                             if (videoOpt[i] != null)
                             {
-                                if (((VideoOptions)videoOpt[i]).EncType == VideoFormat.H264HPpQs)
+                                if (((VideoOptions)videoOpt[i]).EncType == VideoSource.VideoFormat.H264HPpQs)
                                     si.multiSel[i] = 0;
-                                if (((VideoOptions)videoOpt[i]).EncType == VideoFormat.JPEG)
+                                if (((VideoOptions)videoOpt[i]).EncType == VideoSource.VideoFormat.JPEG)
                                     si.multiSel[i] = 1;
-                                if (((VideoOptions)videoOpt[i]).EncType == VideoFormat.MPEG4MPMQs)
+                                if (((VideoOptions)videoOpt[i]).EncType == VideoSource.VideoFormat.MPEG4MPMQs)
                                     si.multiSel[i] = 2;
                             }
                         }

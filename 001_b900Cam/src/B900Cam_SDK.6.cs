@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using VideoSource;
 using System.Runtime.InteropServices;
@@ -27,7 +28,7 @@ namespace b900Cam
                 b900ImageOptions iamOpt = new b900ImageOptions();
                 if (IsNew2Model || IsBx710Series || DeviceType == B900DeviceType.IP_Cam_H264 ||
                     DeviceType == B900DeviceType.IP_Cam_EL_H264 || DeviceType == B900DeviceType.IP_Decoder_H264 ||
-                    camModel == B2250)
+                    _camModel == B2250)
                 {
                     VIDEO_IN_CFG_S vin = new VIDEO_IN_CFG_S();
                     ret = ExecNetClient.HHNET_GetServerConfig_New(_hLogon, HHCMD_NET.HH_NET_GET_VIDEOIN_VSENSOR, out vin);
@@ -40,7 +41,7 @@ namespace b900Cam
                         iamOpt.Acutance = Scaling(vin.struViSensor.bySharpness, 255, 100);
 
                         if (DeviceType == B900DeviceType.IP_Cam_EL_H264 || DeviceType == B900DeviceType.IP_Decoder_H264 ||
-                            DeviceType == B900DeviceType.IP_Cam_H264 || camModel == B2250)
+                            DeviceType == B900DeviceType.IP_Cam_H264 || _camModel == B2250)
                         {
                             iamOpt.Red = Scaling(vin.struViSensor.byAwbRed, 255, 100);
                             iamOpt.Green = Scaling(vin.struViSensor.byAwbGreen, 255, 100);
@@ -262,7 +263,7 @@ namespace b900Cam
             }
             if (IsNew2Model || IsBx710Series || this.DeviceType == B900DeviceType.IP_Cam_H264 ||
                 this.DeviceType == B900DeviceType.IP_Cam_EL_H264 || this.DeviceType == B900DeviceType.IP_Decoder_H264 ||
-                (camModel == B2250))
+                (_camModel == B2250))
             {
                 VIDEO_IN_CFG_S vin = _curVIDEO_IN_CFG_S;
                 //from percents to 255
@@ -271,7 +272,7 @@ namespace b900Cam
                 vin.struViSensor.bySharpness = Scaling(f.Acutance, 100, Byte.MaxValue);
 
                 if (this.DeviceType == B900DeviceType.IP_Cam_EL_H264 || this.DeviceType == B900DeviceType.IP_Decoder_H264 ||
-                    (camModel == B2250))
+                    (_camModel == B2250))
                 {
                     vin.struViSensor.byAwbRed = Scaling(f.Red, 100, Byte.MaxValue);
                     vin.struViSensor.byAwbGreen = Scaling(f.Green, 100, Byte.MaxValue);
@@ -290,7 +291,7 @@ namespace b900Cam
 
                 ///Bx710 сохраняет данные сам, причем с применением мгновенно
                 if (IsBx710Series || DeviceType == B900DeviceType.IP_Cam_EL_H264 || DeviceType == B900DeviceType.IP_Decoder_H264
-                    || DeviceType == B900DeviceType.IP_Cam_H264 || (camModel == B2250))
+                    || DeviceType == B900DeviceType.IP_Cam_H264 || (_camModel == B2250))
                 {
                     SendImageOptionsAPI(opt);
                 }
@@ -519,7 +520,7 @@ namespace b900Cam
 
                 if (IsBx710Series || DeviceType == B900DeviceType.IP_Cam_H264 ||
                     DeviceType == B900DeviceType.IP_Cam_EL_H264 || DeviceType == B900DeviceType.IP_Decoder_H264
-                    || (camModel == B2250))
+                    || (_camModel == B2250))
                 {
                     //SET_VIDEOIN_VSENSOR=1005
                     return SetImageOptions(lastImageOptions);

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 
 
+using Peldatro;
 using VideoSource;
 using Peldatro.Camera;
 using System.Reflection.Emit;
@@ -160,7 +161,7 @@ namespace b900Cam
                 case B900DeviceType.B130:
                     // The stored set is copied before it is sent and again before it is returned,
                     // so neither use changes the defaults.
-                    this.SetImageOptions(this.B130DefaultImageSet.Clone());
+                    this.SetImageOptions((IAMImageOptions)this.B130DefaultImageSet.Clone());
                     return (IAMImageOptions)this.B130DefaultImageSet.Clone();
                 case B900DeviceType.B3520:
                     opt = new b900ImageOptions(this.Default3512ImageSet.Brightness,
@@ -213,7 +214,7 @@ namespace b900Cam
         public override IAMNetworkOptions GetNetworkConfig()
         {
             // Non-admin sessions get null here, not an exception, so callers must check for null.
-            if (this.securityLevel != Levels.Admin) return null;
+            if (this.securityLevel != UserSecurityLevelType.Admin) return null;
             VideoSource.IAMNetworkOptions opt = null;
             // Both caches are filled before the comparison below, which reads cachedWifi.IP and
             // cachedLAN.IP.
@@ -264,7 +265,7 @@ namespace b900Cam
                 this.NetworkSettings.MACAddress = this.cachedWifi.MAC;
                 this.NetworkSettings.DNS = this.cachedWifi.DNS;
 
-                this.NetworkSettings.Port = Convert.ToUInt16(opt.Port);
+                this.NetworkSettings.Port = Convert.ToUInt16(opt.DataPort);
                 this.NetworkSettings.WebPort = Convert.ToUInt16(opt.WebPort);
                 this.NetworkSettings.networkFilled = true;
 
@@ -279,7 +280,7 @@ namespace b900Cam
                 this.NetworkSettings.Gateway = opt.Gateway;
                 this.NetworkSettings.Mask = opt.Subnet;
                 this.NetworkSettings.DNS = opt.DNS;
-                this.NetworkSettings.Port = Convert.ToUInt16(opt.Port);
+                this.NetworkSettings.Port = Convert.ToUInt16(opt.DataPort);
                 this.NetworkSettings.WebPort = Convert.ToUInt16(opt.WebPort);
                 this.NetworkSettings.networkFilled = true; 
             }
@@ -294,7 +295,7 @@ namespace b900Cam
                 this.NetworkSettings.Gateway = opt.Gateway;
                 this.NetworkSettings.Mask = opt.Subnet;
                 this.NetworkSettings.DNS = opt.DNS;
-                this.NetworkSettings.Port = Convert.ToUInt16(opt.Port);
+                this.NetworkSettings.Port = Convert.ToUInt16(opt.DataPort);
                 this.NetworkSettings.WebPort = Convert.ToUInt16(opt.WebPort);
                 this.NetworkSettings.networkFilled = true;
             }
@@ -310,7 +311,7 @@ namespace b900Cam
         /// <returns> Код ошибки </returns>
         public override VideoSource.HHERR_CODE SetNetworkConfig(VideoSource.IAMNetworkOptions opt)
         {
-            if (this.securityLevel < Levels.Admin)
+            if (this.securityLevel < UserSecurityLevelType.Admin)
                 throw new PermissionRestrictionException(this._conString);
 
             // The connection method decides the branch below, so it is found first when it is
@@ -410,7 +411,7 @@ namespace b900Cam
         public VideoSource.IAMNetworkOptions GetLanConfig()
         {
             // Non-admin sessions get null rather than an exception.
-            if (this.securityLevel != Levels.Admin) return null;
+            if (this.securityLevel != UserSecurityLevelType.Admin) return null;
             bool connectionPerformed = false;
             // A connection opened here is closed again in the finally block; an existing
             // connection is left open.
@@ -445,7 +446,7 @@ namespace b900Cam
                         opt.IP = VideoSource.ToolsClass.IntToIP(curParams.sysNet.IPAddr);
                         opt.Subnet = VideoSource.ToolsClass.IntToIP(curParams.sysNet.SubNetMask);
                         opt.Gateway = VideoSource.ToolsClass.IntToIP(curParams.sysNet.GateWay);
-                        opt.Port = (int)curParams.sysNet.ComPortNo;
+                        opt.DataPort = (int)curParams.sysNet.ComPortNo;
                         opt.WebPort = (int)curParams.sysNet.WebPortNo;
                         opt.MAC = curParams.sysNet.RT8139MAC;
                         opt.DNS = VideoSource.ToolsClass.IntToIP(curParams.sysNet.DNSHostIP);
@@ -500,7 +501,7 @@ namespace b900Cam
                         opt.IP = VideoSource.ToolsClass.IntToIP(p.sysNet.IPAddr);
                         opt.Subnet = VideoSource.ToolsClass.IntToIP(p.sysNet.SubNetMask);
                         opt.Gateway = VideoSource.ToolsClass.IntToIP(p.sysNet.GateWay);
-                        opt.Port = (int)p.sysNet.ComPortNo;
+                        opt.DataPort = (int)p.sysNet.ComPortNo;
                         opt.WebPort = (int)p.sysNet.WebPortNo;
                         opt.MAC = p.sysNet.RT8139MAC;
                         opt.DNS = VideoSource.ToolsClass.IntToIP(p.sysNet.DNSHostIP);
@@ -610,7 +611,7 @@ namespace b900Cam
                 /*NetSetting*/
                 Peldatro.BSeries.CamSettings.NET_CONFIG p = new Peldatro.BSeries.CamSettings.NET_CONFIG();
                 //основные сетевые параметры
-                p.ComPortNo = (UInt16)opt.Port;
+                p.ComPortNo = (UInt16)opt.DataPort;
                 // The device fields are fixed-size buffers: 17 bytes for passwords and 33 for
                 // names, so longer text is cut, e.g. a 40-character login keeps its first 33.
                 p.DdnsPass = new byte[17];
@@ -638,33 +639,33 @@ namespace b900Cam
                 if (fullSettings)
                 {
                     if (opt.IP != "" && opt.IP != "..." && opt.IP != "0.0.0.0")
-                    { p.IPAddr = VideoSource.ToolsClass.IPtoInt(opt.IP); }
-                    else { p.IPAddr = VideoSource.ToolsClass.IPtoInt(cachedLAN.IP); }
+                    { p.IPAddr = (uint)VideoSource.ToolsClass.IPtoInt(opt.IP); }
+                    else { p.IPAddr = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.IP); }
                         
 
                     if (opt.Gateway != "" && opt.Gateway != "..." && opt.Gateway != "0.0.0.0")
-                    { p.GateWay = VideoSource.ToolsClass.IPtoInt(opt.Gateway); }
-                    else { p.GateWay = VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway); }
+                    { p.GateWay = (uint)VideoSource.ToolsClass.IPtoInt(opt.Gateway); }
+                    else { p.GateWay = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway); }
 
                     //Новые настройки:
 
                     if (opt.Subnet != "" && opt.Subnet != "..." && opt.Subnet !="0.0.0.0")
-                    { p.SubNetMask = VideoSource.ToolsClass.IPtoInt(opt.Subnet); }
-                    else { p.SubNetMask = VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet); }
+                    { p.SubNetMask = (uint)VideoSource.ToolsClass.IPtoInt(opt.Subnet); }
+                    else { p.SubNetMask = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet); }
 
 
 
                     if (opt.DNS != "" && opt.DNS != "...")
-                    { p.DNSHostIP = VideoSource.ToolsClass.IPtoInt(opt.DNS); }
-                    else { p.DNSHostIP = VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS); }
+                    { p.DNSHostIP = (uint)VideoSource.ToolsClass.IPtoInt(opt.DNS); }
+                    else { p.DNSHostIP = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS); }
 
                 }
                 else
                 {
-                    p.IPAddr = VideoSource.ToolsClass.IPtoInt(cachedLAN.IP);
-                    p.GateWay = VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway);
-                    p.SubNetMask = VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet);
-                    p.DNSHostIP = VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS);
+                    p.IPAddr = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.IP);
+                    p.GateWay = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway);
+                    p.SubNetMask = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet);
+                    p.DNSHostIP = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS);
                 }
                 if (opt.DHCPOn) p.DHCP = 1;
                 else p.DHCP = 0;
@@ -678,9 +679,9 @@ namespace b900Cam
                     p.RT8139MAC = _curNetworkOptions.RT8139MAC;
 
                 //The other possible settings
-                p.DdnsIP2 = VideoSource.ToolsClass.IPtoInt(opt.DNS2);//alter DNS
+                p.DdnsIP2 = (uint)VideoSource.ToolsClass.IPtoInt(opt.DNS2);//alter DNS
 
-                p.MultiCastIPAddr = VideoSource.ToolsClass.IPtoInt(opt.MulticastIP);
+                p.MultiCastIPAddr = (uint)VideoSource.ToolsClass.IPtoInt(opt.MulticastIP);
 
 
 
@@ -706,7 +707,7 @@ namespace b900Cam
                 else p.PppoeOpen =0;
 
 
-                p.PppoeIPAddr = VideoSource.ToolsClass.IPtoInt(opt.PPPOEIP);
+                p.PppoeIPAddr = (uint)VideoSource.ToolsClass.IPtoInt(opt.PPPOEIP);
 
                 //PPPOE 重试次数
                 p.PppoeTimes = (byte)opt.PPPOERetries;
@@ -752,14 +753,14 @@ namespace b900Cam
                                     this.conString.ip = opt.IP;
                                 }
                             }
-                        this.conString.port = Convert.ToUInt16(opt.Port);
+                        this.conString.port = Convert.ToUInt16(opt.DataPort);
                         this.conString.HttpPort = Convert.ToUInt16(opt.WebPort);
 
                         if (opt.IP != "" && opt.IP != "..." && opt.IP != "0.0.0.0") this.NetworkSettings.conString.ip = opt.IP;
                         if (opt.Subnet != "" && opt.Subnet != "..." && opt.Subnet != "0.0.0.0") this.NetworkSettings.Mask = opt.Subnet;
                         if (opt.Gateway != "" && opt.Gateway != "..." && opt.Gateway != "0.0.0.0") this.NetworkSettings.Gateway = opt.Gateway;
                         if (opt.DNS != "" && opt.DNS != "...") this.NetworkSettings.DNS = opt.DNS;
-                        this.NetworkSettings.Port = Convert.ToUInt16(opt.Port);
+                        this.NetworkSettings.Port = Convert.ToUInt16(opt.DataPort);
                         this.NetworkSettings.networkFilled = true;
                     
                     }

@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Net;
 using System.Threading;
@@ -614,7 +615,7 @@ namespace b900Cam
 			return null;
 		}
 
-		public override VideoSource.IAMAudioOptions GetAudioConfig()
+		public VideoSource.IAMAudioOptions GetAudioConfig()
 		{
 			bool wasConnect = false;
 			if (this.status != VideoSource.ConStatus.CON_OPEN)
@@ -754,7 +755,7 @@ namespace b900Cam
 			return null;
 		}
 
-		public override VideoSource.HHERR_CODE SetAudioOptions(VideoSource.IAMAudioOptions aOpt)
+		public VideoSource.HHERR_CODE SetAudioOptions(VideoSource.IAMAudioOptions aOpt)
 		{
 			bool wasConnect = false;
 			if (this.status != VideoSource.ConStatus.CON_OPEN)

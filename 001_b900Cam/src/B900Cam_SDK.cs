@@ -155,8 +155,6 @@ namespace b900Cam
         [NonSerialized()]
         private bool audioDecoderCreationCrash;
         [NonSerialized()]
-        public TalkGate Gate;
-        [NonSerialized()]
         private IntPtr minVolumeFrame;
         public bool is_AEC_On;
         private int minVolumeFrameLength; // bytes
@@ -431,7 +429,7 @@ namespace b900Cam
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            ret = ExecNetClient.HHNET_SetServerConfig(this.hLogon, HHCMD_NET.HHCMD_SET_AUDIO_CONFIG, currSysAudio[this.conString.channel], this.conString.channel);
+                            ret = ExecNetClient.HHNET_SetServerConfig(this.hLogon, HHCMD_NET.HHCMD_SET_AUDIO_CONFIG, currSysAudio[this.conString.channel], (int)this.conString.channel);
 
                             if (ret == HHERR_CODE.HHERR_SUCCESS)
                             {
@@ -578,7 +576,7 @@ namespace b900Cam
                         }
                         else
                         {
-                            AUDIO_CONFIG codec = this.GetAudioConfig();
+                            IAMAudioOptions codec = this.GetAudioConfig();
                             if (codec.AudioFormat == StreamFormat.Std_G711_A_law)
                             {
                                 this.TK_Start(1, 1, this.talkInfo);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using VideoSource;
 using Peldatro.Camera;
 using Peldatro.BSeries.CamSettings;
 using System.Threading;

@@ -1,5 +1,6 @@
 namespace b900Cam
 {
+	using Peldatro;
 	using System;
 	using System.Collections;
     using VideoSource;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 
-using AxVSPlayer2Library;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
 using Peldatro;

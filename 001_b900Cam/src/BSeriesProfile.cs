@@ -66,7 +66,7 @@ namespace b900Cam
         /// Формирование профиля камеры из словаря значений. Например, из значений Response.Value
         /// </summary>
         /// <param name="values">Словарь параметров, необходимых для заполнения свойств объекта класса Peldatro.Camera.ProfileInfo</param>
-        public override void CreateProfile(System.Collections.IDictionary values)
+        public virtual void CreateProfile(System.Collections.IDictionary values)
         {
             // ProfileKey is zero-based while the device keys are one-based: profile "0" reads
             // enctype1, resolution1 and so on. A non-numeric key throws FormatException. Keys
@@ -76,9 +76,9 @@ namespace b900Cam
             string valueKey = "enctype" + indexStr;
 
             if (indexStr == "1")
-                this.Name = Messages.MainStream;
+                this.Name = b900Messages.MainStream;
             else if (indexStr == "2")
-                this.Name = Messages.AlternativeStream;
+                this.Name = b900Messages.AlternativeStream;
             else
                 throw (new BedValueException());
 
@@ -161,7 +161,7 @@ namespace b900Cam
         /// Produces a brace block with one "  name: value" line per field that has a value; an
         /// empty profile gives only the braces.
         /// </summary>
-        public override string GetDetailedInformation()
+        public virtual string GetDetailedInformation()
         {
             string template = "  {0}: {1}" + Environment.NewLine;
             StringBuilder profileDetailsBuilder = new StringBuilder(50);
@@ -185,12 +185,12 @@ namespace b900Cam
         }
 
         /// <summary>
-        /// Adds a resolution score to the base sum. An exact match adds the full Resolution weight,
+        /// Scores the resolution: an exact match adds the full Resolution weight,
         /// a larger profile a partial weight, and a smaller one nothing.
         /// </summary>
-        public override uint GetSumPriorityFieldsByParameters(ProfileInfoSearchParams parameters)
+        public virtual uint GetSumPriorityFieldsByParameters(ProfileInfoSearchParams parameters)
         {
-            uint priority = base.GetSumPriorityFieldsByParameters(parameters);
+            uint priority = 0;
             if (profileOptions != null)
             { 
                 ProfileInfoSearchParams.PriorityFields currPriority = parameters.Priority;
@@ -229,10 +229,10 @@ namespace b900Cam
             switch (profileKey)
             { 
                 case "0":
-                    name = Messages.MainStream;
+                    name = b900Messages.MainStream;
                     break;
                 case "1":
-                    name = Messages.AlternativeStream;
+                    name = b900Messages.AlternativeStream;
                     break;
             }
             

@@ -4,6 +4,7 @@ namespace b900Cam
     using System.Collections;
     using System.Collections.Generic;
     using VideoSource;
+    using Peldatro.BSeries.CamSettings;
 
     /// <summary>
     /// Alarm sensor settings held as a list of items. The single-sensor properties read and write

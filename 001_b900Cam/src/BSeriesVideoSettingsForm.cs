@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1523,7 +1524,7 @@ namespace b900Cam
                 {
                     // Activation needs at least one preset, so the checkbox is set back to
                     // unchecked.
-                    MessageBox.Show(Messages.WasherWarring);
+                    MessageBox.Show(b900Messages.WasherWarring);
                     washerActiveComboBox.Checked = false;
                 }
                 else

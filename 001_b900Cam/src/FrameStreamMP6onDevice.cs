@@ -196,7 +196,7 @@ namespace b900Cam
                 Array.Copy(Temp, OpenFileInfo.szOpenMode, Temp.Length);
                 if (ID == 0)
                 {
-                    OpenFileInfo.dwClientID = (uint)NetClientStartup.instance.GetID();
+                    OpenFileInfo.dwClientID = (uint)NetClientStartup.GetID();
                     ID = OpenFileInfo.dwClientID;
                 }
                 OpenFileInfo.dwClientID = (uint)ID;

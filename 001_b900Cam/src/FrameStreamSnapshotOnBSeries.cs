@@ -407,7 +407,7 @@ namespace b900Cam
                     // file.
                     if (ID == 0)
                     {
-                        fileInfo.dwClientID = (uint)NetClientStartup.instance.GetID();
+                        fileInfo.dwClientID = (uint)NetClientStartup.GetID();
                         ID = fileInfo.dwClientID;
                     }
                     fileInfo.dwClientID = (uint)ID;

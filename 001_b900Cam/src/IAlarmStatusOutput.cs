@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using b900Cam.API;
 
 namespace b900Cam
 {

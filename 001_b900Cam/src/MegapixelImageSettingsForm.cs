@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -60,7 +60,7 @@ namespace b900Cam
                 {
                     string name = ((NameAttribute)nameAttribute).Name;
 
-                    string loadString = Messages.ResourceManager.GetString(name);
+                    string loadString = b900Messages.ResourceManager.GetString(name);
                     if (loadString != null)
                     {
                         return loadString;

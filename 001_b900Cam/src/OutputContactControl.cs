@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Peldatro.Camera;
 using VisualComponents;
 
-using b900Cam.NetworkSettings;
 
 namespace b900Cam
 {

@@ -27,6 +27,15 @@ namespace b900Cam
         /// </summary>
         PAN_CTRL nPanCtrl = new PAN_CTRL();
 
+        IAMCamera cam;
+
+        public PTZ(IAMCamera cam)
+        {
+            this.cam = cam;
+        }
+
+        public void Dispose() { }
+
 
         /// <summary>
         /// Фиксация предустановки, если уже есть то будет перезаписана
@@ -34,7 +43,7 @@ namespace b900Cam
         /// <param name="cam"></param>
         /// <param name="id">1-254</param>
         /// <returns></returns>
-        public HHERR_CODE FixedPreset(IAMCamera cam, int id)
+        public HHERR_CODE FixedPreset(int id)
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             // The check uses the exact runtime type, so a subclass of B900Cam is skipped as well.
@@ -65,7 +74,7 @@ namespace b900Cam
         /// <param name="cam"></param>
         /// <param name="id">1-254</param>
         /// <returns></returns>
-        public HHERR_CODE RemovePreset(IAMCamera cam, int id)
+        public HHERR_CODE RemovePreset(int id)
         {
             // Sends nothing and always reports NO_ERROR.
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
@@ -78,7 +87,7 @@ namespace b900Cam
         /// <param name="cam"></param>
         /// <param name="id">1-254</param>
         /// <returns></returns>
-        public VideoSource.HHERR_CODE GoToPreset(IAMCamera cam, int id)
+        public VideoSource.HHERR_CODE GoToPreset(int id)
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -131,7 +140,7 @@ namespace b900Cam
             lastGoToPresetTime = DateTime.Now;
         }
 
-        public VideoSource.HHERR_CODE Up(IAMCamera cam, int speed)
+        public VideoSource.HHERR_CODE Up(int speed)
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -152,7 +161,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE Down(IAMCamera cam, int speed)
+        public HHERR_CODE Down(int speed)
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -170,7 +179,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE Left(IAMCamera cam, int speed)
+        public HHERR_CODE Left(int speed)
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -188,7 +197,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE Right(IAMCamera cam, int speed)
+        public HHERR_CODE Right(int speed)
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -206,7 +215,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopUp(IAMCamera cam)
+        public HHERR_CODE StopUp()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -224,7 +233,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopDown(IAMCamera cam)
+        public HHERR_CODE StopDown()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -242,7 +251,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopLeft(IAMCamera cam)
+        public HHERR_CODE StopLeft()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -260,7 +269,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopRight(IAMCamera cam)
+        public HHERR_CODE StopRight()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -282,13 +291,13 @@ namespace b900Cam
         /// </summary>
         /// <param name="cam"></param>
         /// <returns></returns>
-        public HHERR_CODE Stop(IAMCamera cam)
+        public HHERR_CODE Stop()
         {
             // Only the stop-down code (31) is sent, and it clears isCameraMoving.
-            return StopDown(cam);
+            return StopDown();
         }
 
-        public HHERR_CODE ZoomPlus(IAMCamera cam)
+        public HHERR_CODE ZoomPlus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -308,7 +317,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE ZoomMinus(IAMCamera cam)
+        public HHERR_CODE ZoomMinus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -326,7 +335,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE IrisPlus(IAMCamera cam)
+        public HHERR_CODE IrisPlus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -344,7 +353,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE IrisMinus(IAMCamera cam)
+        public HHERR_CODE IrisMinus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -362,7 +371,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE FocusPlus(IAMCamera cam)
+        public HHERR_CODE FocusPlus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -380,7 +389,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE FocusMinus(IAMCamera cam)
+        public HHERR_CODE FocusMinus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -398,7 +407,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopZoomPlus(IAMCamera cam)
+        public HHERR_CODE StopZoomPlus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -418,7 +427,7 @@ namespace b900Cam
             return result;
         }
 
-        public VideoSource.HHERR_CODE StopZoomMinus(Peldatro.Camera.IAMCamera cam)
+        public VideoSource.HHERR_CODE StopZoomMinus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -436,7 +445,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopIrisPlus(IAMCamera cam)
+        public HHERR_CODE StopIrisPlus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -454,7 +463,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopIrisMinus(IAMCamera cam)
+        public HHERR_CODE StopIrisMinus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -472,7 +481,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopFocusPlus(IAMCamera cam)
+        public HHERR_CODE StopFocusPlus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -490,7 +499,7 @@ namespace b900Cam
             return result;
         }
 
-        public HHERR_CODE StopFocusMinus(IAMCamera cam)
+        public HHERR_CODE StopFocusMinus()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -512,7 +521,7 @@ namespace b900Cam
         /// </summary>
         /// <param name="cam"></param>
         /// <returns></returns>
-        public HHERR_CODE BrushOn(IAMCamera cam)
+        public HHERR_CODE BrushOn()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -534,7 +543,7 @@ namespace b900Cam
         /// </summary>
         /// <param name="cam"></param>
         /// <returns></returns>
-        public HHERR_CODE BrushOff(IAMCamera cam)
+        public HHERR_CODE BrushOff()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -553,7 +562,7 @@ namespace b900Cam
         /// <summary>/// Включить подсветку/// </summary>
         /// <param name="cam"></param>
         /// <returns></returns>
-        public HHERR_CODE LampOn(IAMCamera cam)
+        public HHERR_CODE LampOn()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -578,7 +587,7 @@ namespace b900Cam
         /// </summary>
         /// <param name="cam"></param>
         /// <returns></returns>
-        public HHERR_CODE LampOff(IAMCamera cam)
+        public HHERR_CODE LampOff()
         {
             VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
             if (cam.GetType() == typeof(B900Cam))
@@ -614,12 +623,12 @@ namespace b900Cam
         /// TimeLampOn ms measured from when this object was created.
         /// </summary>
         DateTime lastLampOnTime = DateTime.Now;
-        public HHERR_CODE AutoFocus(IAMCamera cam)
+        public HHERR_CODE AutoFocus()
         {
             // A left move at speed 0 is followed immediately by a stop-left. Both are sent on the
             // calling thread, and NO_ERROR is returned whatever they do.
-            Left(cam, 0);
-            StopLeft(cam);
+            Left(0);
+            StopLeft();
             return HHERR_CODE.NO_ERROR;
         }
     }

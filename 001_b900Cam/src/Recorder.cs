@@ -1,3 +1,4 @@
+using Peldatro;
 using Peldatro.DirectShowFilter;
 using System;
 using System.IO;

@@ -1,5 +1,6 @@
 namespace b900Cam
 {
+    using Peldatro;
     using VideoSource;
 
     public static class TypeControllerExtensions

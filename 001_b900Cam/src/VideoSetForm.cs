@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -113,24 +114,24 @@ namespace b900Cam
             {
                 case 0:
                     {
-                        lbQuality.Text = Messages.Deviation;
-                        cbQuality.Items.Add(Messages.Adaptively);
-                        cbQuality.Items.Add(Messages.Percent10);
-                        cbQuality.Items.Add(Messages.Percent20);
-                        cbQuality.Items.Add(Messages.Percent30);
-                        cbQuality.Items.Add(Messages.Percent40);
-                        cbQuality.Items.Add(Messages.Percent50);
+                        lbQuality.Text = b900Messages.Deviation;
+                        cbQuality.Items.Add(b900Messages.Adaptively);
+                        cbQuality.Items.Add(b900Messages.Percent10);
+                        cbQuality.Items.Add(b900Messages.Percent20);
+                        cbQuality.Items.Add(b900Messages.Percent30);
+                        cbQuality.Items.Add(b900Messages.Percent40);
+                        cbQuality.Items.Add(b900Messages.Percent50);
                         break;
                     }
                 case 1:
                     {
-                        lbQuality.Text = Messages.Quality;
-                        cbQuality.Items.Add(Messages.Best);
-                        cbQuality.Items.Add(Messages.Great);
-                        cbQuality.Items.Add(Messages.Good);
-                        cbQuality.Items.Add(Messages.Standart);
-                        cbQuality.Items.Add(Messages.Average);
-                        cbQuality.Items.Add(Messages.Low);
+                        lbQuality.Text = b900Messages.Quality;
+                        cbQuality.Items.Add(b900Messages.Best);
+                        cbQuality.Items.Add(b900Messages.Great);
+                        cbQuality.Items.Add(b900Messages.Good);
+                        cbQuality.Items.Add(b900Messages.Standart);
+                        cbQuality.Items.Add(b900Messages.Average);
+                        cbQuality.Items.Add(b900Messages.Low);
                         break;
                     }
                 default:
@@ -712,12 +713,12 @@ namespace b900Cam
                             {
                                 cbAudioSource.Items.Clear();
                                 cbAudioSource.Items.AddRange(new object[]{
-                                    Messages.Microphone,
-                                    Messages.Off
+                                    b900Messages.Microphone,
+                                    b900Messages.Off
                                     });
                             }
                             // Load selects audio entries by index, while btOk_Click reads them
-                            // back by text (Messages.Microphone, Messages.Off, anything else as
+                            // back by text (b900Messages.Microphone, b900Messages.Off, anything else as
                             // line-in). Index 0 must therefore stay the microphone entry.
                             if (aoptions.Source == AudioSource.Microphone)
                             {
@@ -757,13 +758,13 @@ namespace b900Cam
         {
             try
             {
-                if (cbAudioSource.SelectedItem.ToString() == Messages.Microphone)
+                if (cbAudioSource.SelectedItem.ToString() == b900Messages.Microphone)
                 {
                     aoptions.Source = AudioSource.Microphone;
                     aoptions.AudioOn = true;
                 }
                 else
-                    if (cbAudioSource.SelectedItem.ToString() == Messages.Off)
+                    if (cbAudioSource.SelectedItem.ToString() == b900Messages.Off)
                     {
                         aoptions.AudioOn = false;
                     }

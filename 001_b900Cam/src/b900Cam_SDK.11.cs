@@ -53,7 +53,7 @@ namespace b900Cam
 			if (ret != VideoSource.HHERR_CODE.HHERR_NONE)
 				throw new Peldatro.Camera.CameraParamsSetException(conString, "SensorConfig");
 
-			ProgramSensorDelay = sConfig.stAlarmLink.AutoClearTime;
+			ProgramInputDetectionDelay = sConfig.stAlarmLink.AutoClearTime;
 
 			return ret;
 		}
@@ -65,7 +65,7 @@ namespace b900Cam
 		/// Получить текущие дату и время (получить текущие дату и время на IP-камере)
 		/// </summary>
 		/// <returns>Объект DateTime</returns>
-		public override DateTime GetDateTime()
+		public DateTime GetDateTime()
 		{
 			DateTime retDT = DateTime.MinValue;
 
@@ -835,7 +835,7 @@ namespace b900Cam
 		#endregion
 
 		#region Обновление данных
-		public override VideoSource.HHERR_CODE UpdateSettings(IAMCamera newSettings)
+		public VideoSource.HHERR_CODE UpdateSettings(IAMCamera newSettings)
 		{
 			if (newSettings == null)
 				return VideoSource.HHERR_CODE.HHERR_LOGIN;
@@ -875,7 +875,7 @@ namespace b900Cam
 						if (this.ptzCtrl != null)
 						{
 							this.BreakTour();
-							this.ptzCtrl.GoToPreset(this, this.ActionOnPTZEvent.GoToIfAlarmNum);
+							this.ptzCtrl.GoToPreset(this.ActionOnPTZEvent.GoToIfAlarmNum);
 						}
 					}
 					else

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Design;
 using System.Linq;
+using Peldatro;
 using Peldatro.Camera;
 using Peldatro.DifferentPublishExceptions;
 using Microsoft.ApplicationBlocks.ExceptionManagement;

@@ -47,6 +47,150 @@ namespace b900Cam {
             }
         }
         
+        internal static string Adaptively {
+            get {
+                return ResourceManager.GetString("Adaptively", resourceCulture);
+            }
+        }
+        
+        internal static string AlternativeStream {
+            get {
+                return ResourceManager.GetString("AlternativeStream", resourceCulture);
+            }
+        }
+        
+        internal static string Average {
+            get {
+                return ResourceManager.GetString("Average", resourceCulture);
+            }
+        }
+        
+        internal static string Best {
+            get {
+                return ResourceManager.GetString("Best", resourceCulture);
+            }
+        }
+        
+        internal static string Deviation {
+            get {
+                return ResourceManager.GetString("Deviation", resourceCulture);
+            }
+        }
+        
+        internal static string Good {
+            get {
+                return ResourceManager.GetString("Good", resourceCulture);
+            }
+        }
+        
+        internal static string Great {
+            get {
+                return ResourceManager.GetString("Great", resourceCulture);
+            }
+        }
+        
+        internal static string Low {
+            get {
+                return ResourceManager.GetString("Low", resourceCulture);
+            }
+        }
+        
+        internal static string MainStream {
+            get {
+                return ResourceManager.GetString("MainStream", resourceCulture);
+            }
+        }
+        
+        internal static string Microphone {
+            get {
+                return ResourceManager.GetString("Microphone", resourceCulture);
+            }
+        }
+        
+        internal static string Off {
+            get {
+                return ResourceManager.GetString("Off", resourceCulture);
+            }
+        }
+        
+        internal static string Percent10 {
+            get {
+                return ResourceManager.GetString("Percent10", resourceCulture);
+            }
+        }
+        
+        internal static string Percent20 {
+            get {
+                return ResourceManager.GetString("Percent20", resourceCulture);
+            }
+        }
+        
+        internal static string Percent30 {
+            get {
+                return ResourceManager.GetString("Percent30", resourceCulture);
+            }
+        }
+        
+        internal static string Percent40 {
+            get {
+                return ResourceManager.GetString("Percent40", resourceCulture);
+            }
+        }
+        
+        internal static string Percent50 {
+            get {
+                return ResourceManager.GetString("Percent50", resourceCulture);
+            }
+        }
+        
+        internal static string Quality {
+            get {
+                return ResourceManager.GetString("Quality", resourceCulture);
+            }
+        }
+        
+        internal static string Standart {
+            get {
+                return ResourceManager.GetString("Standart", resourceCulture);
+            }
+        }
+        
+        internal static string WasherWarring {
+            get {
+                return ResourceManager.GetString("WasherWarring", resourceCulture);
+            }
+        }
+        
+        internal static string B1000_SeriesName {
+            get {
+                return ResourceManager.GetString("B1000_SeriesName", resourceCulture);
+            }
+        }
+        
+        internal static string B101x_Server {
+            get {
+                return ResourceManager.GetString("B101x_Server", resourceCulture);
+            }
+        }
+        
+        internal static string B130_SeriesName {
+            get {
+                return ResourceManager.GetString("B130_SeriesName", resourceCulture);
+            }
+        }
+        
+        internal static string B2_900_Series {
+            get {
+                return ResourceManager.GetString("B2_900_Series", resourceCulture);
+            }
+        }
+        
+        internal static string B900_SeriesName {
+            get {
+                return ResourceManager.GetString("B900_SeriesName", resourceCulture);
+            }
+        }
+        
         /// <summary>
         ///   Looks up a localized string similar to !!!!!!ENG!!!!!!.
         /// </summary>

@@ -370,9 +370,9 @@ namespace b900Cam.Audio
                 ptr = Marshal.AllocHGlobal(buf.Length);
 
 
-                // The login and password go through Functions.EncriptString before being packed.
+                // The login and password go through Peldatro.BSeries.Interface.Functions.EncriptString before being packed.
                 // nSockType 2 is the value this code sends for the talk socket.
-                var acceptHead = new _ACCEPT_HEAD(Functions.EncriptString(conString.login), Functions.EncriptString(conString.password), "")
+                var acceptHead = new _ACCEPT_HEAD(Peldatro.BSeries.Interface.Functions.EncriptString(conString.login), Peldatro.BSeries.Interface.Functions.EncriptString(conString.password), "")
                 {
                     nFlag = 0x4567,
                     nSockType = 2
@@ -515,7 +515,7 @@ namespace b900Cam.Audio
                         int encBytes = 0;
                         if ((in_channels != output_WaveFormat.Channels) || (in_samplePerSec != output_WaveFormat.SamplesPerSecond))
                         {
-                            result_ptr = resampler.ResampleFrame(bufferPtr, length, ref result_bytes);
+                            result_ptr = resampler.ResampleFrame(bufferPtr, length, out result_bytes);
                             encPtr = audioEncoder.EncodeFrame(result_ptr, result_bytes, out encBytes);
                         }
                         else
@@ -529,7 +529,7 @@ namespace b900Cam.Audio
                         {
                             var bytes = new byte[encBytes];
                             Marshal.Copy(encPtr, bytes, 0, encBytes);
-                            SampleQueue sq;
+                            SampleQueue sq = null;
                             bool tookLock = false;
                             try
                             {
@@ -575,7 +575,7 @@ namespace b900Cam.Audio
                     // The whole encodedBuffer is queued with a single permit.
                     if (audioEncoder != null && !closeToken.IsCancellationRequested && audioEncoder.EncodeFrame(buffer, ref encodedBuffer) > 0)
                     {
-                        SampleQueue sq;
+                        SampleQueue sq = null;
                         bool tookLock = false;
                         try
                         {
@@ -592,7 +592,7 @@ namespace b900Cam.Audio
 
                         if (audioEncoder != null && !closeToken.IsCancellationRequested && audioEncoder.EncodeFrame(buffer, ref encodedBuffer) > 0)
                         {
-                            SampleQueue sq;
+                            SampleQueue sq = null;
                             bool tookLock = false;
                             try
                             {
@@ -626,7 +626,7 @@ namespace b900Cam.Audio
                     if (sendSamples.Size > 0)
                     {
                         {
-                            SampleQueue sq;
+                            SampleQueue sq = null;
                             bool tookLock = false;
                             try
                             {

@@ -222,7 +222,7 @@ namespace b900Cam.Support
         /// <param name="camModel">Модель камеры</param>
         /// <param name="firmwareVersion">Версия прошивки для определенных моделей</param>
         /// <returns>Опции камеры</returns>
-        public static AudioOptionsStandart Distribute(string camModel, BSeriesFirmwareVersion firmwareVersion = null)
+        public static AudioOptionsStandart Distribute(string camModel, b900FirmwareVersion firmwareVersion = null)
         {
             // A model matched by no case, or by an empty case, comes back with every flag false,
             // every string null and every number 0. Callers get an options object in which nothing
@@ -657,7 +657,7 @@ namespace b900Cam.Support
                     // This compares for exact equality with one specific version and does not use
                     // a >= threshold as the other firmware checks do. Every other version, and a
                     // null version, takes the full-feature branch.
-                    if (firmwareVersion != null && firmwareVersion == new BSeriesFirmwareVersion("2.2.1.8"))
+                    if (firmwareVersion != null && firmwareVersion == new b900FirmwareVersion("2.2.1.8"))
                     {
                         // For this firmware, format and volumes are unsupported and their lists
                         // and ranges stay unset. Only on/off, source and sampling frequency have

@@ -401,7 +401,7 @@ namespace b900Cam.Support
         /// Builds options by exact, case-sensitive model name; firmwareVersion matters only for
         /// models whose defaults changed between versions, and null picks the newest defaults.
         /// </summary>
-        public static ImageOptionsStandart Distribute(string camModel, BSeriesFirmwareVersion firmwareVersion = null)
+        public static ImageOptionsStandart Distribute(string camModel, b900FirmwareVersion firmwareVersion = null)
         {
             ImageOptionsStandart imageOptions = new ImageOptionsStandart();
 

@@ -59,7 +59,7 @@ namespace b900Cam.Support
         /// <summary>
         /// Ignores camModel and firmwareVersion: every model gets the same limits.
         /// </summary>
-        public static MotionDetectorOptionsStandart Distribute(string camModel, BSeriesFirmwareVersion firmwareVersion = null)
+        public static MotionDetectorOptionsStandart Distribute(string camModel, b900FirmwareVersion firmwareVersion = null)
         {
             MotionDetectorOptionsStandart motionDetectorOptions = new MotionDetectorOptionsStandart();
 

@@ -82,7 +82,7 @@ namespace b900Cam.Support
         /// Стандартные параметры записи для камеры.
         /// </summary>
         /// <param name="camModel">Тип камеры.</param>
-        public static RecordOptionsStandart Distribute(string camModel, BSeriesFirmwareVersion firmwareVersion = null)
+        public static RecordOptionsStandart Distribute(string camModel, b900FirmwareVersion firmwareVersion = null)
         {            
             // The model and firmware arguments are not read. Every camera gets the same time range
             // 1..300, size range 1..160 and defaults 10 and 5.

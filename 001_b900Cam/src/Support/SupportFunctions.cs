@@ -158,7 +158,7 @@ namespace b900Cam.Support
         /// in its own way (see below).
         /// </summary>
         public static
-            SupportFunctions Distribute(string deviceModel, BSeriesFirmwareVersion firmwareVersion = null)
+            SupportFunctions Distribute(string deviceModel, b900FirmwareVersion firmwareVersion = null)
         {
             SupportFunctions supportFunction;
 

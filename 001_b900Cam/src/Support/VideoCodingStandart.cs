@@ -1,3 +1,4 @@
+using Peldatro;
 using System;
 using System.Collections.Generic;
 using Peldatro.Camera;
@@ -288,7 +289,7 @@ namespace b900Cam.Support
             TVSystem tvSystem = TVSystem.PAL_I,
             uint profileIndex = 0,
             VideoResolution mainStreamResolution = null,
-            BSeriesFirmwareVersion firmwareVersion = null)
+            b900FirmwareVersion firmwareVersion = null)
         {
             // Only these three TV systems are mapped. Every per-model switch below assumes one of
             // them, so any other value would leave the resolutions empty.
@@ -1333,7 +1334,7 @@ namespace b900Cam.Support
         public static List<VcsListItem> CreateVcsListForTVSystem(
             TVSystem tvSystem,
             string camModel,
-            BSeriesFirmwareVersion firmwareVersion,
+            b900FirmwareVersion firmwareVersion,
             int profileCount = 2)
         {
             // Only one or two profiles are allowed, which matches the index limit in Distribute.
