@@ -142,7 +142,7 @@ namespace ControlInterface
                 ServiceController[] sca = ServiceController.GetServices();
                 foreach (ServiceController sc in sca)
                 {
-                    if (sc.ServiceName.ToLower() == Items.RecordServiceName)
+                    if (sc.ServiceName.ToLower() == Items.RecordServiceName.ToLower())
                     {
                         svc = sc;
                         break;

@@ -124,7 +124,7 @@ namespace ControlInterface
 
             if (res == DateTime.MinValue)    //проверяем время по последним дням
             {
-                for (int ni = 1; ni < sdow; ni++)
+                for (int ni = 1; ni <= sdow; ni++)
                 {
                     dayDate = dayDate.AddDays(1);
 

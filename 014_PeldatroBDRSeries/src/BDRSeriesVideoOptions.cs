@@ -3,7 +3,7 @@ using System;
 using Peldatro.CameraStream;
 using VideoSource;
 using Peldatro.WebSourceView;
-using Peldatro.OEMResources;
+using OEMResources;
 
 namespace Peldatro.BDRSeries
 {
@@ -26,7 +26,7 @@ namespace Peldatro.BDRSeries
 
         public NET_PROTOCOL_TYPE DefaultTransportProtocolType
         {
-            get { return NET_PROTOCOL_TYPE.UDP;  }
+            get { return NET_PROTOCOL_TYPE.TCP;  }
         }
         
         public int RtspPort

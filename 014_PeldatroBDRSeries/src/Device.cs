@@ -2016,6 +2016,43 @@ namespace Peldatro.BDRSeries
             return null;
         }
 
+        public override IAMImageOptions GetImageOptions()
+        {
+            return null;
+        }
+
+        public override HHERR_CODE SetImageOptions(IAMImageOptions opt)
+        {
+            return HHERR_CODE.HHERR_NOT_IMPLEMENTED;
+        }
+
+        /// <summary>
+        /// A copy of the recorder's stream options (RTSP port, transport); they change through VideoSetForm only.
+        /// </summary>
+        public override IAMVideoOptions GetVideoConfig()
+        {
+            return (IAMVideoOptions)videoOptions.Clone();
+        }
+
+        public override HHERR_CODE SetVideoConfig(IAMVideoOptions opt)
+        {
+            return HHERR_CODE.HHERR_NOT_IMPLEMENTED;
+        }
+
+        public override HHERR_CODE SetSysConfig(IAMSysOptions opt)
+        {
+            return HHERR_CODE.HHERR_NOT_IMPLEMENTED;
+        }
+
+        public override HHERR_CODE SetOSDConfig(IAMTextOverlay opt)
+        {
+            return HHERR_CODE.HHERR_NOT_IMPLEMENTED;
+        }
+
+        protected override void SendCameraSettingsChanged(params object[] values)
+        {
+        }
+
         /// <summary>
         /// Поиск устройств данного типа в локальной подсети (не выполняет действий).
         /// </summary>

@@ -125,11 +125,11 @@ namespace Peldatro.BSSeries
                 // step.
                 if (pvalue == "Not So Good")
                 {
-                    profileOptions.ImageQuality = Camera.ImageQuality.Bad; return;
+                    profileOptions.ImageQuality = Peldatro.Camera.ImageQuality.Bad; return;
                 }
                 // Enum.Parse is case-sensitive here and throws ArgumentException for any other
                 // unknown quality name.
-                profileOptions.ImageQuality = (Camera.ImageQuality)Enum.Parse(typeof(Camera.ImageQuality), pvalue);
+                profileOptions.ImageQuality = (Peldatro.Camera.ImageQuality)Enum.Parse(typeof(Peldatro.Camera.ImageQuality), pvalue);
             }
         }
     }

@@ -43,7 +43,7 @@ namespace Peldatro.BSSeries
         [NonSerialized()]
         internal bool isTalkEnabled;
         [NonSerialized()]
-        private TalkHandler talkHandler;
+        private Peldatro.Camera.TalkHandler.ITalkHandler talkHandler;
         [NonSerialized()]
         private TextOverlay curTextOverlay = new TextOverlay();
         [NonSerialized()]
@@ -919,7 +919,7 @@ namespace Peldatro.BSSeries
                     this.NetworkSettings.MACAddress = ToolsClass.StringToMacAddress(response.BodyLines[key].ToString());
                     _macAddress = NetworkSettings.MACAddress;
                 }
-                if (_macAddress == null || ToolsClass.MacAddressToString(_macAddress) == "000000000000")
+                if (_macAddress == null || ToolsClass.MacAddressToString(_macAddress, "") == "000000000000")
                 {
                     foreach (String sKey in response.BodyLines.Keys)
                     {
@@ -1413,7 +1413,7 @@ namespace Peldatro.BSSeries
         {
             isMotionAlarmOn = this.motionDetector != null && this.motionDetector.IsDetectionRaised;
             isInputAlarmOn = this.motionDetector != null && this.motionDetector.IsSensorRaised;
-            isAudioAlarmOn = (this.audioDetector != null) && this.audioDetector.IsRaised;
+            isAudioAlarmOn = (this.audioDetector != null) && this.audioDetector.IsAlarmOn;
         }
 
         public override HHERR_CODE SetOutputPinState(bool close, int numberContact=0)
@@ -2525,7 +2525,7 @@ namespace Peldatro.BSSeries
 
             var packageInfo = new FileInfo(file);
             if (packageInfo.Exists == false)
-                throw new FileMissingException(file);
+                throw new Peldatro.RecordFileStream.FileMissingException(file);
             if (!file.Contains(".img.ROM"))
                 throw new Peldatro.Camera.UnknownFirmwareTypeException("*." + packageInfo.Extension);
 

@@ -420,7 +420,7 @@ namespace Peldatro.BSSeries
                     {
                         this.fatalNetworkErrorTotal[hostKey] = fatalError;
 
-                        ExceptionManager.Publish(new DevicesSeriesOnNetworkInterfacesFindException(CamType.BS, p.host, ex));
+                        ExceptionManager.Publish(new DevicesSeriesOnNetworkInterfacesFindException(CamType.BS, p.host.ToString(), ex));
                     }
                 }
                 finally

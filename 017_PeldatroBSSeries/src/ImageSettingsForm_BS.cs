@@ -72,7 +72,7 @@ namespace Peldatro.BSSeries
 		{
 			InitializeComponent();
 
-			this.Icon = global::Peldatro.OEMResources.Items.FormIcon;
+			this.Icon = global::OEMResources.Items.FormIcon;
 
 			camera = cam;
 		}

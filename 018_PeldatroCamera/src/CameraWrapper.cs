@@ -166,7 +166,8 @@ namespace Peldatro.Camera
         Output,
         // the same sources under the names other driver versions use
         Motion = MotionDetector, MotionAlarm = MotionDetector, MotionDetectionAlarm = MotionDetector,
-        Sensor = InputDetector, Input = InputDetector, InputDetectionAlarm = InputDetector, GpioInputStart = InputDetector
+        Sensor = InputDetector, Input = InputDetector, InputDetectionAlarm = InputDetector, GpioInputStart = InputDetector,
+        MotionDetection = MotionDetector, SensorAlarm = InputDetector
 	};
 
     /// <summary>
@@ -189,7 +190,14 @@ namespace Peldatro.Camera
         /// </summary>
         Dravinia,
         HH_M4V,
-        HH_MP4
+        HH_MP4,
+        PS,
+        StandardUTC,
+        MP6,
+        RAW,
+        cnMRSW,
+        unknown,
+        AVI = Avi, cnAVI = Avi, DRAVINIA = Dravinia, RW_Unknow = unknown
     }
 
     /// <summary>

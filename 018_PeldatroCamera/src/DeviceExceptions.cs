@@ -8,6 +8,15 @@ using VideoSource;
 namespace Peldatro.Camera
 {
     [Serializable]
+    public class MotionDetectorOnException : BaseApplicationException
+    {
+        public MotionDetectorOnException(ConString connParams, Exception inner)
+            : base(string.Format(ErrorMessages.MotionDetectorOnException, connParams.ip), inner) { }
+
+        protected MotionDetectorOnException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+
+    [Serializable]
     public class AlarmOffException : BaseApplicationException
     {
         public AlarmOffException(ConString connParams, Exception inner)

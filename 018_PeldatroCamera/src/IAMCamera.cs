@@ -29,7 +29,9 @@ namespace Peldatro.Camera
         Stopped = Stoped, Disconnected = Stoped,
         /// <summary>The stream was requested from the device and its frames are awaited.</summary>
         Added,
-        NotConnected
+        NotConnected,
+        RECEIVE_WAIT_FIRST_FRAME = Added, RECEIVE_STOPPED = Stoped,
+        StreamClosed = Stoped, Streaming = Started
     }
 
     /// <summary>
@@ -65,7 +67,9 @@ namespace Peldatro.Camera
         Admin = Administrator, admin = Administrator, Accepted = Administrator,
         User = Viewer, view = Viewer, Watcher = Viewer,
         оperator = Operator,
-        Invalid = Unknown, pvm = Unknown
+        Invalid = Unknown, pvm = Unknown,
+        UNDEFINED = Unknown, SMALL_USER = Viewer, LARGE_USER = Operator, SUPER_USER = Administrator,
+        VIEWER = Viewer, OPERATOR = Operator, ADMIN = Administrator
     }
 
     /// <summary>

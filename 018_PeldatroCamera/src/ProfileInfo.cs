@@ -47,6 +47,9 @@ namespace Peldatro.Camera
         [Browsable(false)]
         public virtual string Name { get; set; }
 
+        /// <summary>Fills the profile from the device's key/value parameters; each family reads its own keys.</summary>
+        public virtual void CreateProfile(System.Collections.IDictionary values) { }
+
         [Browsable(false)]
         public virtual string Uri { get; set; }
 

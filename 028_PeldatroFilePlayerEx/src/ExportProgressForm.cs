@@ -316,9 +316,9 @@ namespace Peldatro.FilePlayerEx
                                 if (vDecoder != null)
                                 {
                                     if (aRawFrame.Frame_Ptr != IntPtr.Zero)
-                                        vDecodeOutPtr = vDecoder.DecodeFrameToPtr(aRawFrame.Frame_Ptr, aRawFrame.Frame_Length, aRawFrame.Type == FrameType.frame_bmjpg, ref decodeLen);
+                                        vDecodeOutPtr = vDecoder.DecodeFrameToPtr(aRawFrame.Frame_Ptr, aRawFrame.Frame_Length, aRawFrame.Type == FrameType.frame_bmjpg, out decodeLen);
                                     else
-                                        vDecodeOutPtr = vDecoder.DecodeFrameToPtr(aRawFrame.Content, aRawFrame.Frame_Length, aRawFrame.Type == FrameType.frame_bmjpg, ref decodeLen);
+                                        vDecodeOutPtr = vDecoder.DecodeFrameToPtr(aRawFrame.Content, aRawFrame.Frame_Length, aRawFrame.Type == FrameType.frame_bmjpg, out decodeLen);
                                 }
                                 else if (aRawFrame.Frame_Ptr != IntPtr.Zero)
                                 {
@@ -338,12 +338,12 @@ namespace Peldatro.FilePlayerEx
                             else if (aRawFrame.Type == FrameType.frame_audio && aDecoder != null)
                             {
                                 if (aRawFrame.Frame_Ptr != IntPtr.Zero)
-                                    decodeLen = aDecoder.DecodeFrame(aRawFrame.Frame_Ptr, aRawFrame.Frame_Length, out outBuffer);
+                                    decodeLen = aDecoder.DecodeFrame(aRawFrame.Frame_Ptr, aRawFrame.Frame_Length, ref outBuffer);
                                 else
-                                    decodeLen = aDecoder.DecodeFrame(aRawFrame.Content, aRawFrame.Frame_Length, out outBuffer);
+                                    decodeLen = aDecoder.DecodeFrame(aRawFrame.Content, aRawFrame.Frame_Length, ref outBuffer);
                                 if (decodeLen > 0)
                                 {
-                                    encodeLen = aEncoder.EncodeFrame(outBuffer, decodeLen, out audioDecodeOutBuffer);
+                                    encodeLen = aEncoder.EncodeFrame(outBuffer, decodeLen, ref audioDecodeOutBuffer);
                                     if (encodeLen > 0)
                                     {
                                         aviRecorder.WriteFrame(audioDecodeOutBuffer, encodeLen, aRawFrame.Type);

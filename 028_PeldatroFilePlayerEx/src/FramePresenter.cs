@@ -1945,9 +1945,9 @@ namespace Peldatro.FilePlayerEx
                                 if (frame.Frame_Length == 0)
                                     break;
                                 if (frame.Frame_Ptr != IntPtr.Zero)
-                                    decodedFramePtr = decoder.DecodeFrameToPtr(frame.ContentPtr, frame.Frame_Length, frame.Type == FrameType.KeyFrame, ref decodedFrameSize);
+                                    decodedFramePtr = decoder.DecodeFrameToPtr(frame.ContentPtr, frame.Frame_Length, frame.Type == FrameType.KeyFrame, out decodedFrameSize);
                                 else
-                                    decodedFramePtr = decoder.DecodeFrameToPtr(frame.Content, frame.Frame_Length, frame.Type == FrameType.KeyFrame, ref decodedFrameSize);
+                                    decodedFramePtr = decoder.DecodeFrameToPtr(frame.Content, frame.Frame_Length, frame.Type == FrameType.KeyFrame, out decodedFrameSize);
                             }
                             stride = decoder.Dst_Stride;
 
@@ -2091,10 +2091,10 @@ namespace Peldatro.FilePlayerEx
                     {
                         startTime = DateTime.Now;
                         IntPtr decodedFramePtr = IntPtr.Zero;
-                        if (encodedFrame.IsPtrContent && encodedFrame.Frame_Ptr != IntPtr.Zero)
-                            decodedFramePtr = decoder.DecodeFrame(encodedFrame.ContentPtr, encodedFrame.Frame_Length, ref decodedFrameSize);
+                        if (encodedFrame.ContentPtr != IntPtr.Zero && encodedFrame.Frame_Ptr != IntPtr.Zero)
+                            decodedFramePtr = decoder.DecodeFrame(encodedFrame.ContentPtr, encodedFrame.Frame_Length, out decodedFrameSize);
                         else
-                            decodedFramePtr = decoder.DecodeFrame(encodedFrame.Content, encodedFrame.Frame_Length, ref decodedFrameSize);
+                            decodedFramePtr = decoder.DecodeFrame(encodedFrame.Content, encodedFrame.Frame_Length, out decodedFrameSize);
 
                         if (decodedFramePtr != IntPtr.Zero && decodedFrameSize > 0)
                         {

@@ -1414,8 +1414,8 @@ namespace Peldatro.FilePlayerEx
             // except in shell mode, where minimize follows its right.
             if (SecuritySettings.CurrentRole == UserRole.SuperUser)
             {
-                btnMinimize.Enabled = SecuritySettings.GetRight(UserFunctions.MinimizeWindow);
-                btnSettings.Enabled = SecuritySettings.GetRight(UserFunctions.AppSettings);
+                btnMinimize.Enabled = SecuritySettings.GetRight(UserFunctions.IsEnableMinPlayer);
+                btnSettings.Enabled = SecuritySettings.GetRight(UserFunctions.IsEnablePlayerOption);
             }
             else
             {
@@ -1423,7 +1423,7 @@ namespace Peldatro.FilePlayerEx
                 btnSettings.Enabled = true;
                 if (SecuritySettings.IsShellMode)
                 {
-                    btnMinimize.Enabled = SecuritySettings.GetRight(UserFunctions.MinimizeWindow);
+                    btnMinimize.Enabled = SecuritySettings.GetRight(UserFunctions.IsEnableMinPlayer);
                 }
             }
         }

@@ -15,7 +15,7 @@ namespace Peldatro.RecordFileStream
     /// Raised from OnLoadComplete once per download attempt, whether the whole file arrived or the
     /// download stopped early.
     /// </summary>
-    public delegate void LoadCompleteDelegate(FrameStreamNetwork sndr, LoadCompleteEventArgs e);
+    public delegate void LoadCompleteDelegate(FrameStream sndr, LoadCompleteEventArgs e);
     
     /// <summary>
     /// Wraps a frame stream opened on a local temporary copy of a remote file. Every frame property

@@ -17,7 +17,7 @@ namespace VideoSource
         BSSeries = BS_SERIES, BS = BS_SERIES, Peldatro_BS = BS_SERIES,
         NVR_Main,
         NVR = NVR_Main,
-        BDRSeries,
+        BDRSeries = NVR_Main,
         Standart,
         MJPEG,
         MJpeg = MJPEG,

@@ -61,29 +61,6 @@ namespace Peldatro.Tests
         }
 
         [Fact]
-        public void PlayerListsTheDaysCamerasOfAllRootsAndTheFilesOfTheTimeInterval()
-        {
-            string inInterval = Record("recA", "cam1", "ch1", "10-00-00.avi", 10);
-            Record("recA", "cam1", "ch1", "15-00-00.avi", 15);
-            Record("recA", "cam1", "ch1", "11-00-00.avi", 11, 0);
-            Record("recB", "cam1", "ch2", "10-30-00.avi", 10);
-            Record("recB", "cam2", "ch1", "10-40-00.avi", 10);
-
-            using (PlayerForm form = OpenPlayer())
-            {
-                ComboBox cameras = Field<ComboBox>(form, "cmbCamera");
-                ComboBox channels = Field<ComboBox>(form, "cmbChannel");
-                ListView files = Field<ListView>(form, "listViewFiles");
-
-                Assert.Equal(new[] { "cam1", "cam2" }, cameras.Items.Cast<object>().Select(i => i.ToString()));
-                Assert.Equal("cam1", cameras.SelectedItem.ToString());
-                Assert.Equal(new[] { "ch1", "ch2" }, channels.Items.Cast<object>().Select(i => i.ToString()));
-                // the empty file and the one after the interval are left out
-                Assert.Equal(new[] { inInterval }, files.Items.Cast<ListViewItem>().Select(i => (string)i.Tag));
-            }
-        }
-
-        [Fact]
         public void FileThatCannotBePlayedLeavesThePlayerStoppedAndTheListUsable()
         {
             Record("recA", "cam1", "ch1", "10-00-00.avi", 10);

@@ -60,6 +60,7 @@ namespace Peldatro.AudioFilter
         public bool NeedAudioDecoder { get; set; } = true;
 
         public bool IsAlarmOn { get; private set; }
+        public bool IsRaised { get { return IsAlarmOn; } }
 
         public event EventHandler<AudioDetectionHandlerArgs> AudioDetectionAlarm;
 

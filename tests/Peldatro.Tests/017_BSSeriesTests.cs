@@ -1,0 +1,141 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using BSSeriesDevice;
+using Peldatro.BSSeries;
+using Peldatro.CameraStream;
+using VideoSource;
+using Xunit;
+using BSCamera = Peldatro.BSSeries.Camera;
+using BSDeviceInfo = Peldatro.BSSeries.DeviceInfo;
+
+namespace Peldatro.Tests
+{
+    public class BSSeriesTests
+    {
+        private static ConString Address(Device device, string password = "admin")
+        {
+            return new ConString { ip = "127.0.0.1", port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, login = "admin", password = password, channel = 0, ProfileKey = "0" };
+        }
+
+        /// <summary>As CamManager.CreateCam makes it for CamType.BS_SERIES.</summary>
+        private static BSCamera Create(ConString address)
+        {
+            var camera = new BSCamera(null);
+            camera.conString = address;
+            return camera;
+        }
+
+        [Fact]
+        public void ConnectReadsModelAndSettingsAndLiveVideoComesOverRtsp()
+        {
+            using (var device = new Device())
+            {
+                BSCamera camera = Create(Address(device));
+                try
+                {
+                    Assert.Equal(HHERR_CODE.OPERATION_COMPLETED, camera.Connect(camera.conString));
+                    Assert.Equal(ConStatus.Connected, camera.status);
+                    Assert.Equal("BS1114", camera.CamModel);
+                    Assert.Equal(1u, camera.ChannelNum);
+                    var video = (BSSeriesVideoOptions)camera.GetVideoConfig();
+                    Assert.Equal("704x576", video.ResolutionRepresentation);
+                    Assert.Equal(StreamFormat.H264, video.VideoFormat);
+                    Assert.Equal("V2.3.1 build 120510", camera.GetSysConfig().SysVer);
+
+                    StreamFrame frame = null;
+                    var arrived = new ManualResetEvent(false);
+                    camera.FrameRecived += (sender, data) =>
+                    {
+                        var f = data as StreamFrame;
+                        if (f != null && f.IsVideo && frame == null) { frame = (StreamFrame)f.Clone(); arrived.Set(); }
+                    };
+                    camera.StreamInfo.RtspPort = device.RtspPort; // the device's 554 is this stand-in's port
+                    Assert.Equal(HHERR_CODE.OPERATION_COMPLETED, camera.GetVideoStream());
+                    Assert.True(arrived.WaitOne(15000));
+                    // the first frame is the key frame, with the SPS and PPS of the description before it
+                    Assert.Equal(FrameType.Video_I, frame.Type);
+                    Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x4D }, frame.Content.Take(6));
+                    Assert.Contains("00-00-00-01-65-88", BitConverter.ToString(frame.Content, 0, frame.Length));
+                    Assert.Contains(device.Received(), r => r.StartsWith("DESCRIBE rtsp://127.0.0.1:" + device.RtspPort + "/av0_0 "));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void ImageSettingWrittenToTheDeviceIsReadBack()
+        {
+            using (var device = new Device())
+            {
+                BSCamera camera = Create(Address(device));
+                try
+                {
+                    camera.Connect(camera.conString);
+                    var image = (BSImageOptions)camera.GetImageOptions();
+                    Assert.Equal(128, image.Brightness);
+                    Assert.Equal(7, image.Sharpness);
+
+                    image.Brightness = 90;
+                    Assert.Equal(HHERR_CODE.OPERATION_COMPLETED, camera.SetImageOptions(image));
+
+                    Assert.Equal("90", device.Pages["videoparameter_cgi"]["Lightness"]);
+                    Assert.Equal(90, ((BSImageOptions)camera.GetImageOptions()).Brightness);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordFailsTheConnectWithAnAuthenticationError()
+        {
+            using (var device = new Device())
+            {
+                BSCamera camera = Create(Address(device, "wrong"));
+                Exception e = Assert.ThrowsAny<Exception>(() => camera.Connect(camera.conString));
+                while (e != null && !(e is Peldatro.Camera.CameraAuthException))
+                    e = e.InnerException;
+                Assert.NotNull(e);
+                Assert.NotEqual(ConStatus.Connected, camera.status);
+            }
+        }
+
+        [Fact]
+        public void SearchReplyGivesTheDeviceAndShortRepliesArePadded()
+        {
+            byte[] mac = { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E };
+            byte[] reply = Device.SearchReply(8080, 4, "BS-1114", 1114, mac, IPAddress.Parse("255.255.255.0"), IPAddress.Parse("10.1.2.254"), IPAddress.Parse("10.1.2.53"));
+
+            var info = new BSDeviceInfo("127.0.0.1", reply);
+            Assert.Equal("127.0.0.1", info.IPAddress);
+            Assert.Equal(8080, info.Port);
+            Assert.Equal(4, info.ChannelCount);
+            Assert.Equal("BS-1114", info.DeviceName);
+            Assert.Equal("1114", info.ModelName);
+            Assert.Equal("001A2B3C4D5E", info.MACAddress);
+            Assert.Equal("255.255.255.0", info.Netmask);
+            Assert.Equal("10.1.2.254", info.Gateway);
+            Assert.Equal("10.1.2.53", info.DNSAddress);
+
+            // each channel of a found device becomes a camera at its web port
+            var camera = new BSCamera(info, 3);
+            Assert.Equal(8080, camera.conString.port);
+            Assert.Equal(3u, camera.conString.channel);
+            Assert.Equal(4u, camera.ChannelNum);
+            Assert.Equal(mac, camera.MacAddress);
+
+            var shortInfo = new BSDeviceInfo("127.0.0.1", reply.Take(30).ToArray());
+            Assert.Equal(8080, shortInfo.Port);
+            Assert.Equal(4, shortInfo.ChannelCount);
+            Assert.Equal("000000000000", shortInfo.MACAddress);
+            Assert.Equal("", shortInfo.DeviceName);
+        }
+    }
+}

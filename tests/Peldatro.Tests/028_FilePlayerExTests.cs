@@ -1,0 +1,241 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Peldatro.AVIWrapper;
+using Peldatro.CameraStream;
+using Peldatro.FilePlayerEx;
+using Peldatro.RecordFileStream;
+using Peldatro.RecordStorage;
+using VideoSource;
+using Xunit;
+using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
+
+namespace Peldatro.Tests
+{
+    // the player's settings and the record folders live in the settings file (ApplicationEnviroment.SettingsPath)
+    [Collection("SettingsPath")]
+    public class FilePlayerExTests : IDisposable
+    {
+        // One red 64x48 H.264 baseline IDR frame (SPS, PPS, slice), Annex B.
+        private static readonly byte[] RedKeyFrame = Convert.FromBase64String(
+            "AAAAAWdCwArcR7ARAAADAAEAAAMAMg8SJ4AAAAABaM4PLIAAAAFliIQEvEYoAAqLxwABKNjgAC+tJycnXXXXXXXXgA==");
+        private static readonly DateTime Day = new DateTime(2024, 5, 14);
+        private static readonly ConString Camera = new ConString { ip = "10.0.0.1", port = 8000, channel = 0 };
+
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "peldatro-fpx-" + Guid.NewGuid().ToString("N"));
+        private readonly string rec;
+        private readonly List<IDisposable> disposables = new List<IDisposable>();
+
+        public FilePlayerExTests()
+        {
+            Env.SettingsPath = dir;
+            rec = Path.Combine(dir, "rec");
+            Directory.CreateDirectory(rec);
+        }
+
+        public void Dispose()
+        {
+            disposables.Reverse();
+            disposables.ForEach(d => d.Dispose());
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        private T Keep<T>(T disposable) where T : IDisposable
+        {
+            disposables.Add(disposable);
+            return disposable;
+        }
+
+        // <rec>/<day>/10.0.0.1(8000)_Hall/1-CAM1/<HH-mm-ss>_0.avi: the red key frame at 25 fps, written until its last frame
+        private void Record(DateTime start, int frames)
+        {
+            string folder = Path.Combine(rec, start.ToString("yyyy-MM-dd"), "10.0.0.1(8000)_Hall", "1-CAM1");
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, start.ToString("HH-mm-ss") + "_0.avi");
+            AviFileManager avi = new AviFileManager(file, false);
+            VideoStream video = avi.AddVideoStream(false, 25, 64 * 48 * 4, 64, 48, PixelFormat.Format32bppArgb, ToolsClass.MmioStringToFOURCC("H264"), 0);
+            for (int i = 0; i < frames; i++)
+                video.AddFrame(RedKeyFrame, RedKeyFrame.Length, true, 1);
+            avi.Close();
+            File.SetLastWriteTime(file, start.AddMilliseconds(40 * frames));
+        }
+
+        private RecordStorage.RecordStorage Storage()
+        {
+            RecordStorageSettings settings = new RecordStorageSettings();
+            settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+            settings.DirectoriesSettings.Rows.Add(rec, "", "", AutoCleanType.noAutoClean.ToString(), 0L);
+            return Keep(new RecordStorage.RecordStorage(settings));
+        }
+
+        private SourceStream Source()
+        {
+            SourceStream source = Keep(new SourceStream());
+            source.RecordStorage = Storage();
+            source.LoadFileList(Camera.ip, 0, new TimeSpanBound(Day, Day.AddDays(1)), Camera.port);
+            return source;
+        }
+
+        // a video panel on a shown form, as the players need one
+        private IntPtr Panel()
+        {
+            Form form = Keep(new Form { ShowInTaskbar = false });
+            Panel panel = new Panel { Dock = DockStyle.Fill };
+            form.Controls.Add(panel);
+            form.Show();
+            return panel.Handle;
+        }
+
+        private FramePresentController Controller()
+        {
+            SourceStream source = Source();
+            FramePresentController controller = Keep(new FramePresentController(Panel(), 0));
+            controller.SourceStream = source;
+            return controller;
+        }
+
+        private static bool Pump(Func<bool> done, int seconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.Elapsed.TotalSeconds < seconds)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            return done();
+        }
+
+        private class Grid : MonthGridPlayerForm
+        {
+            public TreeView Tree { get { return tvDeviceList; } }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing && framePresentController != null)
+                    framePresentController.Dispose();
+                base.Dispose(disposing);
+            }
+        }
+
+        private static string Interval(TreeNode node)
+        {
+            TimeSpanBound bounds = (TimeSpanBound)node.Tag;
+            return bounds.lowBound.ToString("HH:mm:ss") + "-" + bounds.highBound.ToString("HH:mm:ss");
+        }
+
+        private Grid OpenGrid()
+        {
+            Record(Day.AddHours(10).AddMinutes(12), 25);
+            Record(Day.AddHours(10).AddMinutes(29).AddSeconds(59), 50);
+            Record(Day.AddHours(11).AddMinutes(50), 25);
+            Record(Day.AddDays(2).AddHours(9), 25);
+
+            RecordStorage.RecordStorage storage = Storage();
+            Grid grid = Keep(new Grid());
+            grid.PlayFiles(storage);
+            Application.DoEvents();
+            return grid;
+        }
+
+        [Fact]
+        public void MonthGridListsTheChannelsDaysAndHalfHourIntervalsOfTheRecordFolders()
+        {
+            Grid grid = OpenGrid();
+
+            TreeNode channel = grid.Tree.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal("10.0.0.1", channel.Text);
+            channel.Expand();
+            TreeNode month = channel.Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(new[] { Day, Day.AddDays(2) }, month.Nodes.Cast<TreeNode>().Select(n => (DateTime)n.Tag).OrderBy(d => d));
+
+            // files closer than a half-hour unit run on; the run is cut at the half-hour marks
+            TreeNode day = month.Nodes.Cast<TreeNode>().Single(n => (DateTime)n.Tag == Day);
+            Assert.Equal(new[] { "10:12:00-10:30:00", "10:30:00-10:30:01", "11:50:00-11:50:01" }, day.Nodes.Cast<TreeNode>().Select(Interval));
+        }
+
+        [Fact]
+        public void SelectedIntervalPlaysToItsEndAndTheNextIntervalFollows()
+        {
+            Grid grid = OpenGrid();
+            TreeNode channel = grid.Tree.Nodes[0];
+            channel.Expand();
+            TreeNode day = channel.Nodes[0].Nodes.Cast<TreeNode>().Single(n => (DateTime)n.Tag == Day);
+
+            grid.Tree.SelectedNode = day.Nodes[0];
+
+            Assert.True(Pump(() => grid.Tree.SelectedNode == day.Nodes[2], 20));
+        }
+
+        [Fact]
+        public void FramesArePacedByTheirTimesDividedByThePlayRate()
+        {
+            Record(Day.AddHours(10), 50);
+            FramePresentController controller = Controller();
+            AutoResetEvent end = new AutoResetEvent(false);
+            controller.HighBoundAutoPresentReached += () => { end.Set(); return true; };
+            TimeSpanBound twoSeconds = new TimeSpanBound(Day.AddHours(10), Day.AddHours(10).AddSeconds(2));
+
+            Func<double, double> play = rate =>
+            {
+                controller.PlayRate = rate;
+                controller.SetPresentTime(twoSeconds.lowBound, twoSeconds, true);
+                end.Reset();
+                Stopwatch watch = Stopwatch.StartNew();
+                controller.Start();
+                Assert.True(end.WaitOne(10000));
+                controller.Pause();
+                return watch.Elapsed.TotalSeconds;
+            };
+
+            Assert.InRange(play(1), 1.5, 4);
+            Assert.InRange(play(4), 0.2, 1.2);
+        }
+
+        [Fact]
+        public void SeekWhileStoppedCompletesAtOnceAndPlaybackFindsTheFrame()
+        {
+            Record(Day.AddHours(10), 25);
+            FramePresentController controller = Controller();
+            List<SetTimeCompleteEventArgs> done = new List<SetTimeCompleteEventArgs>();
+            controller.SetTimeComplete += (sender, args) => { lock (done) done.Add(args); };
+            DateTime frame5 = Day.AddHours(10).AddMilliseconds(200);
+
+            controller.SetPresentTime(frame5, new TimeSpanBound(Day.AddHours(10), Day.AddHours(11)), true);
+            Assert.Equal(DateTime.MaxValue, done.Single().ActualTimePosition);
+
+            controller.Start();
+            Assert.True(Pump(() => { lock (done) return done.Count == 2; }, 10));
+            Assert.Equal(frame5, done[1].SetTimePosition);
+            Assert.Equal(frame5, done[1].ActualTimePosition);
+            // step commands are queued only in a pool
+            Assert.Throws<AsynchronousOperationSupportingException>(() => controller.PresentNextAsync());
+        }
+
+        [Fact]
+        public void PoolReportsAllPlayersInPositionOnceEveryPlayerHasSought()
+        {
+            Record(Day.AddHours(10), 25);
+            RecordStorage.RecordStorage storage = Storage();
+            IntPtr panelA = Panel(), panelB = Panel();
+            FramePresentControllerPool pool = Keep(new FramePresentControllerPool());
+            List<DateTime> inPosition = new List<DateTime>();
+            pool.AllPlayersInPosition += (sender, args) => { lock (inPosition) inPosition.Add(args.CurrentTimePosition); };
+            TimeSpanBound scope = new TimeSpanBound(Day, Day.AddDays(1));
+            pool.CreatePlayer(Camera, panelA, storage, scope, null, null, 0);
+            pool.CreatePlayer(Camera, panelB, storage, scope, null, null, 0);
+            DateTime time = Day.AddHours(10).AddMilliseconds(400);
+
+            pool.SetPresentTime(time);
+
+            Assert.True(Pump(() => { lock (inPosition) return inPosition.Count > 0; }, 5));
+            Thread.Sleep(200);
+            Assert.Equal(new[] { time }, inPosition);
+        }
+    }
+}
