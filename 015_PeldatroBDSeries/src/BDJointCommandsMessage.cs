@@ -1,7 +1,5 @@
 using System;
 using DirectShowLib;
-using StringResources = OEMResources.Resource;
-using SAFE;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
 namespace Peldatro.BDSeries

@@ -1,8 +1,6 @@
 using Schedule;
 
 using VideoSource;
-using StringResources = OEMResources.Resource;
-using SAFE;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 
 

@@ -40,6 +40,15 @@ namespace Peldatro.BDSeries
         Tilt=2
     }
 
+    /// <summary>
+    /// Result of a PTZ command, returned as the HHERR_CODE of the same value.
+    /// </summary>
+    internal enum CAM_RESULT_CODE
+    {
+        PTZ_OK = VideoSource.HHERR_CODE.HHERR_SUCCESS,
+        PTZ_ERROR = VideoSource.HHERR_CODE.HHERR_FAILURE
+    }
+
     internal enum B89X3218WasherOptionsEnabled
     {
         Yes,

@@ -159,8 +159,8 @@ namespace Peldatro.BDSeries
             }
 
             gbScaleSettings.Enabled = (camera.SpecialParams.IsImageCropEnabled &
-                                       ImageCropState.ImageCropEnabled) == ImageCropState.ImageCropEnabled;
-            if ((camera.SpecialParams.IsImageCropEnabled & ImageCropState.ImageScale) == ImageCropState.ImageScale)
+                                       ImageCrop.streamImageCropSettingSupported) == ImageCrop.streamImageCropSettingSupported;
+            if ((camera.SpecialParams.IsImageCropEnabled & ImageCrop.streamImageCropSupported) == ImageCrop.streamImageCropSupported)
             {
                 rbCrop.Checked = true;
             }

@@ -1,10 +1,9 @@
 using System;
 using VideoSource;
-using SAFE;
 using log4net;
 using System.Net;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE.CameraStream;
+using Peldatro.CameraStream;
 using Schedule;
 using Peldatro.WebSourceView;
 using System.Threading;
@@ -17,10 +16,10 @@ namespace Peldatro.BDSeries
     {
         #region class declaration
         /// <summary>
-        /// Value type: a new instance starts with UPNPOn and NATTraversal false and FriendlyName
-        /// null, so a field the camera did not report keeps that default.
+        /// A new instance starts with UPNPOn and NATTraversal false and FriendlyName null, so a
+        /// field the camera did not report keeps that default.
         /// </summary>
-        public struct UPNPOptions
+        public class UPNPOptions
         {
             public bool UPNPOn;
             public string FriendlyName;
@@ -28,13 +27,13 @@ namespace Peldatro.BDSeries
         }
 
         /// <summary>
-        /// Value type filled by GetEventConfig. Every field starts at false, null or 0, so any
+        /// Filled by GetEventConfig. Every field starts at false, null or 0, so any
         /// optional key the camera omits reads as that default rather than as an error. Event e0
         /// maps to the Input fields, e1 to Motion and e2 to Tamper; on BD75_5 events e3, e4 and e5
         /// map to the Input2, Input3 and Input4 fields instead. Within an event, action a0 fills
         /// OutTrigger, a5 fills the PTZ fields and a6 fills the recording fields.
         /// </summary>
-        public struct EventIOptions
+        public class EventIOptions
         {
             /// <summary>
             /// True when the camera reports the input trigger as "open"; any other reported value
@@ -80,6 +79,8 @@ namespace Peldatro.BDSeries
             public uint TamperMaxNubmer;
 
             //if camera is BD75-5, the InputX is speed dome`s setting.
+            public bool HighInput2;
+            public bool InputRecording2;
             public bool InputOn2;
             public bool InputOutTrigger2;
             public string InputFile2;
@@ -93,6 +94,8 @@ namespace Peldatro.BDSeries
             public uint InputPTZLine2;
             public byte InputPTZTime2;
 
+            public bool HighInput3;
+            public bool InputRecording3;
             public bool InputOn3;
             public bool InputOutTrigger3;
             public string InputFile3;
@@ -106,6 +109,8 @@ namespace Peldatro.BDSeries
             public uint InputPTZLine3;
             public byte InputPTZTime3;
 
+            public bool HighInput4;
+            public bool InputRecording4;
             public bool InputOn4;
             public bool InputOutTrigger4;
             public string InputFile4;

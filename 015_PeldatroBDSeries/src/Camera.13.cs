@@ -43,7 +43,7 @@ namespace Peldatro.BDSeries
         #region Input
         private VideoSource.HHERR_CODE SetInputConfig(byte inputModeSetting)
         {
-            if (securityLevel < (long)SecurityLevel.Auth)
+            if ((long)securityLevel < (long)UserSecurityLevelType.Auth)
                 throw new PermissionRestrictionException(_conString, securityLevel);
 
             VideoSource.HHERR_CODE state = VideoSource.HHERR_CODE.SET_SUCCESSFUL;
@@ -68,7 +68,7 @@ namespace Peldatro.BDSeries
         #endregion
         public override DialogResult ConfigureVideo(IntPtr parent)
         {
-            if (securityLevel < (long)SecurityLevel.Auth)
+            if ((long)securityLevel < (long)UserSecurityLevelType.Auth)
                 throw new PermissionRestrictionException(_conString, securityLevel);
 
             DialogResult result = DialogResult.No;
@@ -87,9 +87,9 @@ namespace Peldatro.BDSeries
                 else if (IsFirmwareSeries_bw20151029NSP)
                     dlgVideoProfile = new VideoSetForm_bw20120628NSA(bdVideoOptions, this);
                 else if (IsNSX)
-                    dlgVideoProfile = new VideoSetForm_NSX(bdVideoOptions, this);
+                    dlgVideoProfile = new VideoSetForm_bw20120628NSA(bdVideoOptions, this);
                 else
-                    dlgVideoProfile = new VideoSetForm(bdVideoOptions, this);
+                    dlgVideoProfile = new VideoSetForm_bw20120628NSA(bdVideoOptions, this);
 
                 dlgVideoProfile.StartPosition = FormStartPosition.CenterParent;
                 result = dlgVideoProfile.ShowDialog(Control.FromHandle(parent));
@@ -107,7 +107,7 @@ namespace Peldatro.BDSeries
 
         public override void ConfigureImage(IntPtr parent)
         {
-            if (securityLevel < (long)SecurityLevel.Auth)
+            if ((long)securityLevel < (long)UserSecurityLevelType.Auth)
                 throw new PermissionRestrictionException(_conString, securityLevel);
 
             ImageSettingsForm dlgImgOpt = new ImageSettingsForm(this);
@@ -559,7 +559,7 @@ namespace Peldatro.BDSeries
 
         public override object Clone()
         {
-            Camera camera = new Camera(null);
+            Camera camera = new Camera((string)null);
             camera.conString = (ConString)this.conString.Clone();
             camera._CamID = this._CamID;
             camera.MacAddress = this.MacAddress;

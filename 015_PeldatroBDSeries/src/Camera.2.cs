@@ -16,32 +16,24 @@ using VideoSource;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro.MotionDetection;
 
-using Peldatro.UserSecurityLevelSets;
 using Peldatro.Camera;
-using Peldatro.CameraPollingScheduleConfiguration;
-
-using Peldatro.SettingsManager;
 
 
-using VideoSource.Native;
+
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Runtime.Serialization;
 
-using Peldatro.Camera.SDP;
-using Peldatro.Camera.CameraStream;
+using Peldatro.SDP;
+using Peldatro.CameraStream;
 
 
-using Peldatro.Camera.Aspects;
 
 using System.Data;
 
-using Peldatro.Import;
 
 using DirectShowLib;
 
-using Peldatro.Camera.CameraSource.Peldatro.BDSeries.Parameters.Device;
-using VideoSource.CameraOptions;
 
 namespace Peldatro.BDSeries
 {
@@ -720,7 +712,7 @@ namespace Peldatro.BDSeries
             // With no listener running, both motion and input read as not raised.
             isMotionAlarmOn = alarmListener != null && alarmListener.IsDetectionRaised;
             isInputAlarmOn = alarmListener != null && alarmListener.IsSensorRaised;
-            isAudioAlarmOn = audioDetector != null && audioDetector.IsRaised;
+            isAudioAlarmOn = audioDetector != null && audioDetector.IsAlarmOn;
         }
 
         /// <summary>

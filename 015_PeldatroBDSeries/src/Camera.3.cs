@@ -7,7 +7,7 @@ using Peldatro.ApplicationEnviroment;
 using System.Linq;
 using VideoSource;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using Safe.DirectShowFilterInterfaces;
+using Peldatro.DirectShowFilterInterfaces;
 using Schedule;
 using System.Windows.Forms;
 using System.Drawing;

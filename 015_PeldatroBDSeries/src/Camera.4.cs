@@ -6,9 +6,9 @@ using System.Runtime.Serialization;
 using System.Threading;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
+using Peldatro.MotionDetection;
 using Peldatro.WebSourceView;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE;
 using VideoSource;
 using System.Windows.Forms;
 

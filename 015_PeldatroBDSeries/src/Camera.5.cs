@@ -7,12 +7,12 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro.Camera;
 
 using VideoSource;
-using WebSourceView;
-using RTSP;
+using Peldatro.WebSourceView;
+using Peldatro.RTSP;
 
 namespace Peldatro.BDSeries
 {
-	public partial class Camera : Peldatro.Camera.BaseCamera, Peldatro.Camera.IJointUseElementProvider, System.Runtime.Serialization.ISerializable
+	public partial class Camera : Peldatro.Camera.BaseCamera, IJointUseElementProvider, System.Runtime.Serialization.ISerializable
     {
 
 		#region Template

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE.MotionDetection;
+using Peldatro.MotionDetection;
 
 namespace Peldatro.BDSeries
 {

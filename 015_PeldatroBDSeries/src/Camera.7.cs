@@ -7,23 +7,17 @@ using VideoSource;
 using Peldatro.WebSourceView;
 using System.Xml.Serialization;
 using System.IO;
-using Peldatro.Common.WorkQueue;
 using Peldatro.Camera;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using AVIWrapper;
-using FFmpegWrapper;
+using Peldatro.AVIWrapper;
+using Peldatro.FFmpegWrapper;
 using DirectShowLib;
 using System.Windows.Forms;
-using Peldatro.NVR.NVRLib.WorkFilters;
-using Peldatro.Common.VideoStream;
-using Peldatro.Common.Player.GraphBuilder;
 using Peldatro.DifferentPublishExceptions;
-using Peldatro.BDSeries.TalkHelpers;
 using System.Threading;
 using WaveLib;
 using Peldatro.NVR;
 using System.Windows;
-using Peldatro.RecordFileStream.TrackSource;
 
 namespace Peldatro.BDSeries
 {

@@ -5,7 +5,7 @@ using VideoSource;
 using Peldatro.WebSourceView;
 using System.Runtime.Serialization;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE.DifferentPublishExceptions;
+using Peldatro.DifferentPublishExceptions;
 using System.Net;
 
 namespace Peldatro.BDSeries

@@ -6,10 +6,10 @@ using VideoSource;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
 using Peldatro.FFmpegWrapper;
-using Peldatro.FFmpegWrapper.FFmpeg52;
+using static Peldatro.FFmpegWrapper.FFmpeg52;
 using Peldatro.Player;
 using Peldatro.AVIWrapper;
-using Peldatro.AVIWrapper.Avi;
+using static Peldatro.AVIWrapper.Avi;
 using Peldatro.DirectDraw;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
@@ -279,7 +279,7 @@ namespace Peldatro.BDSeries
                                 lock (streamFrame)
                                 {
                                     if (this.videoDecoder != null)
-                                        framePtr = (streamFrame.Content.Length == 0) ? IntPtr.Zero : this.videoDecoder.DecodeFrameToPtr(streamFrame.Content, streamFrame.Content.Length, (streamFrame.Type == FrameType.ftIFrame), ref frameSize);
+                                        framePtr = (streamFrame.Content.Length == 0) ? IntPtr.Zero : this.videoDecoder.DecodeFrameToPtr(streamFrame.Content, streamFrame.Content.Length, (streamFrame.Type == FrameType.ftIFrame), out frameSize);
                                 }
                                 if(framePtr == IntPtr.Zero)
                                     continue;
@@ -615,8 +615,8 @@ namespace Peldatro.BDSeries
 
         private void DecoderInitSwsScaleCall(bool OriginalSize) // KLOC:0054
         {
-            Size srcSize = (Size)CamResolution;
-            Size dstSize = (OriginalSize)? (Size)CamResolution : GetLastControllSize();
+            Size srcSize = new Size(CamResolution.Width, CamResolution.Height);
+            Size dstSize = (OriginalSize)? new Size(CamResolution.Width, CamResolution.Height) : GetLastControllSize();
             videoDecoder.InitSwsScale(Point.Empty, srcSize, dstSize.Width, dstSize.Height, videoDecoder.DstPixelFormat, false);
             // A rebuilt scaler needs a fresh I-frame before decoding resumes.
             keyFrameAlreadyRecived = false; // KLOC:0090

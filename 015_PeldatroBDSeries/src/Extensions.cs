@@ -1,4 +1,7 @@
-using Peldatro.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Peldatro.BDSeries
 {
@@ -53,6 +56,29 @@ namespace Peldatro.BDSeries
                     return false;
             }
             return true;
+        }
+
+        public static Match Match(this string input, Regex regex)
+        {
+            return regex.Match(input);
+        }
+
+        public static Match Match(this string input, string pattern)
+        {
+            return Regex.Match(input, pattern);
+        }
+
+        public static bool Is<T>(this object value)
+        {
+            return value is T;
+        }
+
+        /// <summary>
+        /// A new list of clones of the items.
+        /// </summary>
+        public static List<T> Clone<T>(this List<T> items) where T : ICloneable
+        {
+            return items.Select(item => (T)item.Clone()).ToList();
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Peldatro.MotionDetection;
 using Schedule;
-using SAFE.NVR;
+using Peldatro.NVR;
 
 namespace Peldatro.BDSeries
 {

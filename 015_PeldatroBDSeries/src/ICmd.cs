@@ -14,8 +14,8 @@ namespace Peldatro.BDSeries
     /// A null connection produces an empty address in the message instead of a
     /// NullReferenceException, so the error can still be raised before connection details exist.
     /// </summary>
-    public TalkHandlerInitException(ConString connParams) : base(string.Format(ErrorMessages.TalkHandlerInitException, connParams == null ? "" : connParams.ip)) { }
-    public TalkHandlerInitException(ConString connParams, Exception inner) : base(string.Format(ErrorMessages.TalkHandlerInitException, connParams == null ? "" : connParams.ip), inner) { }
+    public TalkHandlerInitException(ConString connParams) : base(string.Format(Exceptions.ErrorMessages.TalkHandlerInitException, connParams == null ? "" : connParams.ip)) { }
+    public TalkHandlerInitException(ConString connParams, Exception inner) : base(string.Format(Exceptions.ErrorMessages.TalkHandlerInitException, connParams == null ? "" : connParams.ip), inner) { }
     /// <summary>
     /// Needed so the exception can be deserialized across boundaries.
     /// </summary>
@@ -25,14 +25,14 @@ namespace Peldatro.BDSeries
   [Serializable]
   public class ParseResolutionException : DifferentPublishExceptions.DifferentPublishException
   {
-    public ParseResolutionException() : base(ErrorMessages.ParseResolutionException)
+    public ParseResolutionException() : base(Exceptions.ErrorMessages.ParseResolutionException)
     {
       // Every constructor sets the publish variant, including deserialization, so a rebuilt
       // exception is published the same way as a new one.
       publishVariant = Peldatro.DifferentPublishExceptions.PublishVariants.standart;
     }
 
-    public ParseResolutionException(Exception inner) : base(ErrorMessages.ParseResolutionException, inner)
+    public ParseResolutionException(Exception inner) : base(Exceptions.ErrorMessages.ParseResolutionException, inner)
     {
       publishVariant = Peldatro.DifferentPublishExceptions.PublishVariants.standart;
     }
@@ -50,8 +50,8 @@ namespace Peldatro.BDSeries
     /// The format string takes the audio format first and the camera address second; a null
     /// connection gives an empty address.
     /// </summary>
-    public UnknownEncodeAudioFormatException(string format, ConString connParams) : base(string.Format(ErrorMessages.UnknownEncodeAudioFormatException, format, connParams == null ? "" : connParams.ip)) { }
-    public UnknownEncodeAudioFormatException(string format, ConString connParams, Exception inner) : base(string.Format(ErrorMessages.UnknownEncodeAudioFormatException, format, connParams == null ? "" : connParams.ip), inner) { }
+    public UnknownEncodeAudioFormatException(string format, ConString connParams) : base(string.Format(Exceptions.ErrorMessages.UnknownEncodeAudioFormatException, format, connParams == null ? "" : connParams.ip)) { }
+    public UnknownEncodeAudioFormatException(string format, ConString connParams, Exception inner) : base(string.Format(Exceptions.ErrorMessages.UnknownEncodeAudioFormatException, format, connParams == null ? "" : connParams.ip), inner) { }
     protected UnknownEncodeAudioFormatException(SerializationInfo info, StreamingContext context) : base(info, context) { }
   }
 
@@ -76,7 +76,7 @@ namespace Peldatro.BDSeries
           // The stream's part boundaries are preceded by two dashes.
           boundaryPrefix = "--";
         }
-        else throw new Camera.CameraParamsReceptionException(connectingParams, "MjpegPort", "");
+        else throw new Peldatro.Camera.CameraParamsReceptionException(connectingParams, "MjpegPort", "");
       }
       catch (Exception e) {
         // Every failure, including a missing port parameter, reaches callers as

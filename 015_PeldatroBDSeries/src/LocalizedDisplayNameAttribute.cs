@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using Peldatro.BDSeries.Resources;
 
 namespace Peldatro.BDSeries
 {

@@ -197,7 +197,7 @@ namespace Peldatro.BDSeries
 		{
 			// Device values are seconds; multiplying by 1000 gives milliseconds, e.g. 2 becomes
 			// 2000. Fields the device does not keep are filled with fixed 1 or 0.
-			return new Peldatro.Camera.WasherConfiguration(wid, numP, b89X3218WasherOptions.WasherOnDelay * 1000, b89X3218WasherOptions.WashingDuration * 1000, 1, 0, b89X3218WasherOptions.WiperOnDelay * 1000, 0, ToolsClass.MacAddressToString(cam.MacAddress), (int)cam.conString.channel);
+			return new Peldatro.Camera.WasherConfiguration { WID = wid, NumP = numP, WasherDelay = b89X3218WasherOptions.WasherOnDelay * 1000, WasherDuration = b89X3218WasherOptions.WashingDuration * 1000, WasherQuanto = 1, WasherInterval = 0, BrushDelay = b89X3218WasherOptions.WiperOnDelay * 1000, BrushDuration = 0, MACADDRESS = ToolsClass.MacAddressToString(cam.MacAddress), CHANNEL = cam.conString.channel };
 		}
         
         private string B89X3218WasherOptionsEnabledToRequestString(B89X3218WasherOptionsEnabled enabled)

@@ -1,5 +1,3 @@
-using Peldatro.BDSeries.Resources;
-
 namespace Peldatro.BDSeries
 {
     /// <summary>

@@ -8,7 +8,7 @@ using Peldatro.WebSourceView;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro.AVIWrapper;
 using Peldatro.FFmpegWrapper;
-using Peldatro.FFmpegWrapper.FFmpeg52;
+using static Peldatro.FFmpegWrapper.FFmpeg52;
 using System.Threading;
 using Peldatro.Camera;
 using Peldatro.DirectShowFilterInterfaces;

@@ -7,13 +7,8 @@ namespace Peldatro.BDSeries
     using System.ComponentModel;
     using System.Drawing;
     using System.Windows.Forms;
-    using Peldatro.BDSeries.CustomControls;
-    using Peldatro.CustomControls;
-    using Peldatro.Resources.Controls;
     using Microsoft.ApplicationBlocks.ExceptionManagement;
     using VideoSource;
-
-    using Camera = Peldatro.BDSeries.BDSeriesAMCamera;
 
     #endregion
 
@@ -103,7 +98,7 @@ namespace Peldatro.BDSeries
         }
 
         /// <summary>
-        /// The cast throws InvalidCastException for any IAMCamera that is not BDSeriesAMCamera. The
+        /// The cast throws InvalidCastException for any IAMCamera that is not a BD-series Camera. The
         /// base settings control goes on TabPages[0], which is tpBaseVideo.
         /// </summary>
         public VideoSetForm_bw20120628NSA(BDSeriesVideoOptions options, Peldatro.Camera.IAMCamera camera)
@@ -593,8 +588,8 @@ namespace Peldatro.BDSeries
                     this.cbFunction3DNR.Items.RemoveAt(4);
                 }
 
-                // An unknown or empty value disables the box, so OK skips writing Function3DNR.
-                switch (this.options.Function3DNR.ToLower())
+                // An unknown or empty value disables the box, so OK skips writing ThreeDNR.
+                switch (this.options.ThreeDNR.ToLower())
                 {
                     case "off":
                         this.cbFunction3DNR.SelectedIndex = 0;
@@ -869,31 +864,31 @@ namespace Peldatro.BDSeries
                     switch (this.cbFunction3DNR.SelectedIndex)
                     {
                         case 0:
-                            this.options.Function3DNR = "off";
+                            this.options.ThreeDNR = "off";
                             break;
                         case 1:
-                            this.options.Function3DNR = "low";
+                            this.options.ThreeDNR = "low";
                             break;
                         case 2:
-                            this.options.Function3DNR = "middle";
+                            this.options.ThreeDNR = "middle";
                             break;
                         case 3:
-                            this.options.Function3DNR = "high";
+                            this.options.ThreeDNR = "high";
                             break;
                         case 4:
-                            this.options.Function3DNR = "spq";
+                            this.options.ThreeDNR = "spq";
                             break;
 
                         case 5:
-                            this.options.Function3DNR = "spq,3dnrlow";
+                            this.options.ThreeDNR = "spq,3dnrlow";
                             break;
 
                         case 6:
-                            this.options.Function3DNR = "spq,3dnrmiddle";
+                            this.options.ThreeDNR = "spq,3dnrmiddle";
                             break;
 
                         case 7:
-                            this.options.Function3DNR = "spq,3dnrhigh";
+                            this.options.ThreeDNR = "spq,3dnrhigh";
                             break;
                     }
                 }

@@ -3,9 +3,8 @@ namespace Peldatro.BDSeries
     using log4net;
     using log4net.Core;
     using Microsoft.ApplicationBlocks.ExceptionManagement;
-    using SAFE;
-    using SAFE.ApplicationEnviroment;
-    using SAFE.VideoSource;
+    using Peldatro.ApplicationEnviroment;
+    using VideoSource;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

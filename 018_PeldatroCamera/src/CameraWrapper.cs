@@ -61,6 +61,8 @@ namespace Peldatro.Camera
         /// Профиль добавлен
         /// </summary>
         ProfileAdded,
+        AddedProfile = ProfileAdded,
+        Order,
 
         /// <summary>
         /// Профиль удалён
@@ -98,6 +100,7 @@ namespace Peldatro.Camera
         /// Ревизия ПО не совместима с SAFE API
         /// </summary>
         Uncompatible,
+        Undefined,
     }
 
     /// <summary>
@@ -217,6 +220,7 @@ namespace Peldatro.Camera
         /// Видеопоток
         /// </summary>
         VideoStream = 1,
+        OpenVideo = VideoStream,
 
         /// <summary>
         /// Детектор движений

@@ -31,7 +31,8 @@ namespace Peldatro.Camera
         Added,
         NotConnected,
         RECEIVE_WAIT_FIRST_FRAME = Added, RECEIVE_STOPPED = Stoped,
-        StreamClosed = Stoped, Streaming = Started
+        StreamClosed = Stoped, Streaming = Started,
+        CONNECT_BREAK = Stoped, Disconnect = Stoped, CONNECT_SUCCESS = Started, GetStreamOccured = NotConnected
     }
 
     /// <summary>
@@ -69,7 +70,10 @@ namespace Peldatro.Camera
         оperator = Operator,
         Invalid = Unknown, pvm = Unknown,
         UNDEFINED = Unknown, SMALL_USER = Viewer, LARGE_USER = Operator, SUPER_USER = Administrator,
-        VIEWER = Viewer, OPERATOR = Operator, ADMIN = Administrator
+        VIEWER = Viewer, OPERATOR = Operator, ADMIN = Administrator,
+        None = Unknown, Undefined = Unknown, USER_SECURITY_LEVEL_NONE = Unknown,
+        Auth = Operator, USER_SECURITY_LEVEL_CONFIG_READ = Operator,
+        Administrators = Administrator, FullAccessRights = Administrator, USER_SECURITY_LEVEL_ALL = Administrator, DIOCtrl = Administrator
     }
 
     /// <summary>
@@ -83,7 +87,9 @@ namespace Peldatro.Camera
         [Name("Off")]
         Off,
         [Name("NotSupport")]
-        NotSupport
+        NotSupport,
+        Unsupported = NotSupport,
+        OLD
     }
 
     /// <summary>

@@ -238,6 +238,8 @@ namespace Peldatro.AVIWrapper
         /// </summary>
         public int CountSamples { get { return Header.Length; } }
 
+        public WaveFormatEx WaveFormat { get { return Format.WaveFormatEx; } }
+
         public void AddFrame(byte[] data, int length, int flags = 0)
         {
             File.WriteChunk(this, data, length, flags | 0x10);

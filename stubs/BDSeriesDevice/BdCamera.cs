@@ -1,0 +1,301 @@
+// Stand-in for a BD-series IP camera (model BD4330, brand www.peldatro.ru) as 015 Peldatro.BDSeries.Camera talks to
+// it, on 127.0.0.1: HTTP with Basic authorization answering /cgi-bin/admin/privacy.cgi ("login:password:1") and
+// /cgi-bin/admin/param.cgi (action=list&group=..: "root.Group.Key=value" lines; action=update&Key=value: "OK"),
+// keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent gives, other CGIs with "OK"; RTSP on the path of
+// each stream (h264, mjpeg) sending H.264 key frames interleaved on the RTSP connection (25 a second); and the search
+// of Peldatro.BDSeries.CameraFinder: a "search" datagram on the search port is answered to the sender's address at
+// ReplyPort with "Key=Value" lines of the camera.
+// Run: mono BDSeriesDevice.exe [httpPort [rtspPort [searchPort [login [password]]]]]  (defaults 8080 8554 6666 admin admin).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace BDSeriesDevice
+{
+    public class BdCamera : IDisposable
+    {
+        private const string Sps = "Z00AH5WoFAFuQA==";
+        private const string Pps = "aO48gA==";
+
+        private readonly TcpListener http, rtsp;
+        private readonly UdpClient search;
+        private readonly string login, password;
+        private readonly List<NetworkStream> monitors = new List<NetworkStream>();
+
+        /// <summary>The camera's parameters by full name ("root.Brand.ProdShortName"), names compared without case.</summary>
+        public readonly Dictionary<string, string> Params = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Request lines received over HTTP and RTSP, e.g. "GET /cgi-bin/admin/privacy.cgi", "PLAY rtsp://...".</summary>
+        public readonly List<string> Requests = new List<string>();
+        /// <summary>Port the search answers go to (the finder's receive port).</summary>
+        public int ReplyPort = 6667;
+
+        public int HttpPort { get { return ((IPEndPoint)http.LocalEndpoint).Port; } }
+        public int RtspPort { get { return ((IPEndPoint)rtsp.LocalEndpoint).Port; } }
+        public int SearchPort { get { return ((IPEndPoint)search.Client.LocalEndPoint).Port; } }
+
+        public BdCamera(string login, string password, int httpPort = 0, int rtspPort = 0, int searchPort = 0)
+        {
+            this.login = login;
+            this.password = password;
+            http = new TcpListener(IPAddress.Loopback, httpPort);
+            rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
+            http.Start();
+            rtsp.Start();
+            search = new UdpClient(new IPEndPoint(IPAddress.Loopback, searchPort));
+            foreach (string line in new[] {
+                "Brand.WebURL=www.peldatro.ru", "Brand.ProdShortName=BD4330", "Network.eth0.MACAddress=00:12:AB:34:CD:56",
+                "Network.HostName=BDCam", "Properties.Firmware.Version=bw20140910NSA", "Network.RTSP.Port=" + RtspPort,
+                "Network.HTTP.MjpegPort=" + HttpPort, "Properties.Image.Format=mjpeg,h264", "Properties.Image.Resolution=1080p,720p,d1,cif",
+                "Properties.Image.MultiStream.TVSystem=0", "Properties.Image.MultiStream.M0=1080p", "Properties.Image.MultiStream.M1=1080p,d1",
+                "Image.I0.Appearance.Resolution=d1,1080p", "Image.I0.Appearance.Compression=30", "Image.I0.Appearance.MjpegQfactor=50",
+                "Image.I0.Appearance.H264Bitrate=4096", "Image.I0.Appearance.H264Compression=30", "Image.I0.RateControl.H264Mode=vbr",
+                "Image.I0.Appearance.Rotation=0", "ImageSource.I0.Video.DetectedType=pal", "Framerate.H264=25", "Framerate.Mjpeg=25",
+                "Frameskip.H264=0", "Frameskip.Mjpeg=0", "ImageSource.I0.Sensor.Exposure=auto", "ImageSource.I0.Sensor.Exposure.MinShutterSpeed=1_50",
+                "ImageSource.I0.Sensor.Exposure.MaxShutterGain=1/30", "ImageSource.I0.Sensor.WhiteBalance=auto",
+                "ImageSource.I0.Sensor.WhiteBalance.Rgain=50", "ImageSource.I0.Sensor.WhiteBalance.Bgain=50", "ImageSource.I0.Sensor.Brightness=50",
+                "ImageSource.I0.Sensor.Contrast=50", "ImageSource.I0.Sensor.Saturation=50", "ImageSource.I0.Sensor.Sharpness=50",
+                "AudioSource.A0.BitRate=ulaw", "Audio.DuplexMode=full", "Input.NbrOfInputs=1", "Output.NbrOfOutputs=1", "Event.E0.Enabled=no",
+                "Network.BootProto=none", "Network.SubnetMask=255.0.0.0", "Network.DefaultRouter=127.0.0.1", "Network.DNSServer1=127.0.0.1",
+                "Network.DNSServer2=", "Network.Port=" + HttpPort, "Network.PPPoE.Username=", "Network.PPPoE.Password=", "Network.PPPoE.IPAddress=",
+                "DDNS.Enabled=no", "DDNS.Provider=DynDNS.org(Dynamic)", "DDNS.HostName=", "DDNS.Login=", "DDNS.Password=" })
+            {
+                int eq = line.IndexOf('=');
+                Params["root." + line.Substring(0, eq)] = line.Substring(eq + 1);
+            }
+            Listen(http, ServeHttp);
+            Listen(rtsp, ServeRtsp);
+            new Thread(ServeSearch) { IsBackground = true }.Start();
+        }
+
+        public string[] Received()
+        {
+            lock (Requests)
+                return Requests.ToArray();
+        }
+
+        private static void Listen(TcpListener listener, Action<TcpClient> serve)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = listener.AcceptTcpClient();
+                        new Thread(() => { try { using (client) serve(client); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        private void ServeHttp(TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            string head = ReadHead(stream);
+            if (head == null)
+                return;
+            string target = head.Substring(0, head.IndexOf("\r\n")).Split(' ')[1];
+            string path = target.Split('?')[0];
+            lock (Requests)
+                Requests.Add("GET " + target);
+
+            string status = "200 OK", body = "OK\r\n";
+            if (!head.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(login + ":" + password))))
+            {
+                status = "401 Unauthorized";
+                body = "Authentication Error: Access denied, authentication error\r\n";
+            }
+            else if (path == "/cgi-bin/admin/eventdata.cgi")
+            {
+                Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\n"));
+                lock (monitors)
+                    monitors.Add(stream);
+                while (stream.ReadByte() >= 0) { }
+                lock (monitors)
+                    monitors.Remove(stream);
+                return;
+            }
+            else if (path == "/cgi-bin/admin/privacy.cgi")
+                body = login + ":" + password + ":1\r\n";
+            else if (path == "/cgi-bin/admin/param.cgi")
+                body = Param(target.Contains("?") ? target.Substring(target.IndexOf('?') + 1) : "");
+            byte[] bytes = Encoding.Default.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: "
+                + Encoding.Default.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body);
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>
+        /// Sends a line to the open event monitors (eventdata.cgi), e.g. "Motion:Level=80;Triggered=1".
+        /// </summary>
+        public void SendEvent(string line)
+        {
+            byte[] bytes = Encoding.ASCII.GetBytes(line + "\r\n");
+            lock (monitors)
+                foreach (NetworkStream monitor in monitors)
+                    Write(monitor, bytes);
+        }
+
+        public int MonitorCount
+        {
+            get { lock (monitors) return monitors.Count; }
+        }
+
+        private string Param(string query)
+        {
+            var pairs = query.Split('&').Where(p => p.Length > 0).Select(p => Uri.UnescapeDataString(p).Split(new[] { '=' }, 2)).ToList();
+            var body = new StringBuilder();
+            lock (Params)
+            {
+                if (pairs.Any(p => p[0] == "action" && p[1] == "update"))
+                {
+                    foreach (var p in pairs.Where(p => p[0] != "action"))
+                        Params["root." + p[0]] = p.Length > 1 ? p[1] : "";
+                    return "OK\r\n";
+                }
+                foreach (string group in pairs.Where(p => p[0] == "group").Select(p => "root." + p[1]))
+                    foreach (var item in Params.Where(i => i.Key.Equals(group, StringComparison.OrdinalIgnoreCase)
+                        || i.Key.StartsWith(group + ".", StringComparison.OrdinalIgnoreCase)))
+                        body.Append(item.Key + "=" + item.Value + "\r\n");
+            }
+            return body.ToString();
+        }
+
+        private void ServeSearch()
+        {
+            try
+            {
+                while (true)
+                {
+                    var from = new IPEndPoint(IPAddress.Any, 0);
+                    byte[] request = search.Receive(ref from);
+                    if (Encoding.ASCII.GetString(request) != "search")
+                        continue;
+                    string reply = "MACAddress=" + Params["root.Network.eth0.MACAddress"] + "\r\nIPAddress=127.0.0.1\r\nPort=" + HttpPort
+                        + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1\r\nDNSAddress=127.0.0.1\r\nModelName=" + Params["root.Brand.ProdShortName"]
+                        + "\r\nProject=IPCAM\r\nUniqueDeviceName=" + Params["root.Network.HostName"] + "\r\n";
+                    byte[] bytes = Encoding.ASCII.GetBytes(reply);
+                    search.Send(bytes, bytes.Length, new IPEndPoint(from.Address, ReplyPort));
+                }
+            }
+            catch (Exception) { }
+        }
+
+        private void ServeRtsp(TcpClient client)
+        {
+            NetworkStream stream = client.GetStream();
+            int channel = 0;
+            string head;
+            while ((head = ReadHead(stream)) != null)
+            {
+                string first = head.Substring(0, head.IndexOf("\r\n"));
+                string method = first.Split(' ')[0];
+                lock (Requests)
+                    Requests.Add(first.Substring(0, first.LastIndexOf(' ')));
+                string reply = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(head, @"CSeq: *(\d+)").Groups[1].Value + "\r\n";
+                if (method == "OPTIONS")
+                    reply += "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER\r\n\r\n";
+                else if (method == "DESCRIBE")
+                {
+                    string url = first.Split(' ')[1];
+                    string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=BD\r\nt=0 0\r\na=control:*\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n"
+                        + "a=fmtp:96 packetization-mode=1;sprop-parameter-sets=" + Sps + "," + Pps + "\r\na=control:trackID=1\r\n";
+                    reply += "Content-Base: " + url + "/\r\nContent-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                }
+                else if (method == "SETUP")
+                {
+                    Match interleaved = Regex.Match(head, @"interleaved=(\d+)");
+                    channel = interleaved.Success ? int.Parse(interleaved.Groups[1].Value) : 0;
+                    reply += "Transport: RTP/AVP/TCP;unicast;interleaved=" + channel + "-" + (channel + 1) + "\r\nSession: 4330;timeout=60\r\n\r\n";
+                }
+                else
+                    reply += "Session: 4330\r\n\r\n";
+                Write(stream, Encoding.ASCII.GetBytes(reply));
+                if (method == "PLAY")
+                    new Thread(() => SendVideo(stream, channel)) { IsBackground = true }.Start();
+                else if (method == "TEARDOWN")
+                    return;
+            }
+        }
+
+        private static void SendVideo(NetworkStream stream, int channel)
+        {
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            try
+            {
+                for (int n = 1; ; n++)
+                {
+                    uint timestamp = (uint)(n * 3600);
+                    Write(stream, Rtp(channel, 3 * n, timestamp, false, Convert.FromBase64String(Sps)));
+                    Write(stream, Rtp(channel, 3 * n + 1, timestamp, false, Convert.FromBase64String(Pps)));
+                    Write(stream, Rtp(channel, 3 * n + 2, timestamp, true, idr));
+                    Thread.Sleep(40);
+                }
+            }
+            catch (Exception) { }
+        }
+
+        private static void Write(NetworkStream stream, byte[] bytes)
+        {
+            lock (stream)
+                stream.Write(bytes, 0, bytes.Length);
+        }
+
+        private static byte[] Rtp(int channel, int sequence, uint timestamp, bool marker, byte[] payload)
+        {
+            byte[] packet = new byte[16 + payload.Length];
+            packet[0] = 0x24;
+            packet[1] = (byte)channel;
+            packet[2] = (byte)((12 + payload.Length) >> 8);
+            packet[3] = (byte)(12 + payload.Length);
+            packet[4] = 0x80;
+            packet[5] = (byte)((marker ? 0x80 : 0) | 96);
+            packet[6] = (byte)(sequence >> 8);
+            packet[7] = (byte)sequence;
+            packet[8] = (byte)(timestamp >> 24);
+            packet[9] = (byte)(timestamp >> 16);
+            packet[10] = (byte)(timestamp >> 8);
+            packet[11] = (byte)timestamp;
+            packet[15] = 1;
+            Buffer.BlockCopy(payload, 0, packet, 16, payload.Length);
+            return packet;
+        }
+
+        /// <summary>
+        /// A request head up to the blank line; interleaved '$' packets (RTCP) from the client are skipped.
+        /// </summary>
+        private static string ReadHead(Stream stream)
+        {
+            var text = new StringBuilder();
+            while (!text.ToString().EndsWith("\r\n\r\n"))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                if (b == '$' && text.Length == 0)
+                {
+                    stream.ReadByte();
+                    int length = (stream.ReadByte() << 8) | stream.ReadByte();
+                    for (int i = 0; i < length; i++)
+                        stream.ReadByte();
+                    continue;
+                }
+                text.Append((char)b);
+            }
+            return text.ToString();
+        }
+
+        public void Dispose()
+        {
+            http.Stop();
+            rtsp.Stop();
+            search.Close();
+        }
+    }
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using BDSeriesDevice;
+using Peldatro.BDSeries;
+using Peldatro.Camera;
+using VideoSource;
+using Xunit;
+
+namespace Peldatro.Tests
+{
+    /// <summary>
+    /// A BD-series camera against the loopback stand-in of the device (stubs/BDSeriesDevice): param
+    /// CGI over HTTP, an H.264 RTSP stream and the UDP search, all on 127.0.0.1.
+    /// </summary>
+    public class BDSeriesTests
+    {
+        private static ConString Address(BdCamera device, string password = "admin")
+        {
+            return new ConString { ip = "127.0.0.1", port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, RtspPort = (ushort)device.RtspPort, login = "admin", password = password, ProfileKey = "0" };
+        }
+
+        [Fact]
+        public void ConnectReadsModelSettingsAndProfilesAndLiveVideoDeliversFrames()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    Assert.Equal(ConStatus.Connected, camera.status);
+                    Assert.Equal("BD4330", camera.CamModel);
+                    var video = (BDSeriesVideoOptions)camera.GetVideoConfig();
+                    Assert.Equal(4096u, video.Bitrate_H264);
+                    Assert.Equal("1920x1080", video.ResolutionRepresentation_H264);
+                    Assert.Equal(new[] { "H264-1", "MJPEG" }, camera.AvailableProfiles.Select(p => p.Name));
+                    Assert.Equal("H264-1", camera.CurrentProfile.Name);
+
+                    int frames = 0;
+                    camera.FrameRecived += (sender, frame) => Interlocked.Increment(ref frames);
+                    camera.GetVideoStream();
+                    for (int i = 0; i < 100 && frames == 0; i++)
+                        Thread.Sleep(100);
+                    Assert.True(frames > 0);
+                    Assert.Contains(device.Received(), r => r.StartsWith("PLAY rtsp://127.0.0.1:" + device.RtspPort + "/h264"));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void CameraOfAnotherBrandIsRefused()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params["root.Brand.WebURL"] = "www.example.com";
+                device.Params["root.Brand.ProdShortName"] = "XY100";
+                var camera = new BDSeries.Camera();
+
+                var e = Assert.Throws<CameraConnectionException>(() => camera.Connect(Address(device)));
+                Assert.IsType<UnknownManufacturerException>(e.InnerException);
+                Assert.Equal(ConStatus.ConnectionError, camera.status);
+            }
+        }
+
+        [Fact]
+        public void SetVideoConfigSendsOnlyTheChangedSettings()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var video = (BDSeriesVideoOptions)camera.GetVideoConfig();
+                    video.WhiteBalance = "manual";
+
+                    camera.SetVideoConfig(video);
+
+                    Assert.Equal("manual", device.Params["root.ImageSource.I0.Sensor.WhiteBalance"]);
+                    Assert.Single(device.Received(), r => r.Contains("action=update"));
+                    Assert.Contains("GET /cgi-bin/admin/param.cgi?action=update&ImageSource.I0.Sensor.WhiteBalance=manual", device.Received());
+                    Assert.False(camera.NeedReconnect);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void ChangedProfileIsWrittenToTheCameraAndNeedsReconnect()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var profiles = camera.AvailableProfiles.Select(p => (ProfileInfo)p.Clone()).ToList();
+                    ((BDProfileInfo)profiles[0]).Resolution = "704x576";
+                    profiles[1].IsEnable = false;
+                    camera.AvailableProfiles = profiles;
+
+                    camera.SetVideoConfig(camera.GetVideoConfig());
+
+                    Assert.Equal("disable,d1", device.Params["root.Image.I0.Appearance.Resolution"]);
+                    Assert.True(camera.NeedReconnect);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void MotionAndInputLinesOfTheEventMonitorRaiseTheAlarms()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params["root.Event.E0.Enabled"] = "yes";
+                var camera = new BDSeries.Camera();
+                var alarms = new System.Collections.Concurrent.BlockingCollection<string>();
+                camera.MotionDetectorAlarm += (sender, args) => alarms.Add("motion " + args.IsAlarmOn);
+                camera.InputAlarm += (sender, args) => alarms.Add("input " + args.IsAlarmOn);
+                try
+                {
+                    camera.Connect(Address(device));
+                    for (int i = 0; i < 100 && device.MonitorCount == 0; i++)
+                        Thread.Sleep(50);
+
+                    device.SendEvent("Motion:Level=3;Triggered=0");
+                    device.SendEvent("Motion:Level=80;Triggered=1");
+                    device.SendEvent("IO:Status=10000000000000;");
+
+                    string alarm;
+                    Assert.True(alarms.TryTake(out alarm, 5000));
+                    Assert.Equal("motion True", alarm);
+                    Assert.True(alarms.TryTake(out alarm, 5000));
+                    Assert.Equal("input True", alarm);
+                    Assert.Contains(device.Received(), r => r.StartsWith("GET /cgi-bin/admin/eventdata.cgi?action=monitor&group=Motion,IO,"));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+    }
+}
