@@ -1,5 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.ExceptionServices;
+using Microsoft.ApplicationBlocks.ExceptionManagement;
+using Peldatro;
+using Peldatro.BSeries.CamSettings;
+using Peldatro.BSeries.PlayerSDK;
+using WaveLib;
 using System.Net;
 using Peldatro.Camera;
 using VideoSource;
@@ -144,6 +151,155 @@ namespace b900Cam
                 OnCamAlarmOn(sender, args);
             else
                 OnCamAlarmOff(sender, args);
+        }
+    
+        public const string B1710SeriesName = "B1710 series";
+
+        /// <summary>
+        /// The device kind, told by the machine type the device reports; kinds the type does not tell stay unknown.
+        /// </summary>
+        public B900DeviceType DeviceType
+        {
+            get
+            {
+                switch (ChineseDeviceType)
+                {
+                    case DVS_MACHINE_TYPE.BRTIPSDK:
+                    case DVS_MACHINE_TYPE.BRT1103HD:
+                    case DVS_MACHINE_TYPE.NT22101:
+                        return B900DeviceType._1085;
+                    case DVS_MACHINE_TYPE.BRT1200H:
+                    case DVS_MACHINE_TYPE.BRT1200HD:
+                    case DVS_MACHINE_TYPE.NT321309:
+                        return B900DeviceType._1090;
+                    case DVS_MACHINE_TYPE.NT14B900:
+                    case DVS_MACHINE_TYPE.NT30B900MV:
+                    case DVS_MACHINE_TYPE.NT31B900DV:
+                    case DVS_MACHINE_TYPE.NT31B900RV:
+                        return B900DeviceType._30_1710;
+                    default:
+                        return B900DeviceType.B900DeviceType_Unknown;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Machine types from the megapixel generation on read and write their settings in the _NEW structures.
+        /// </summary>
+        public bool IsNewModel { get { return chineseDeviceType >= megaPixelFirst; } }
+
+        /// <summary>
+        /// The newer device types (H.264 decoder generation on) keep image settings in VIDEO_IN_CFG_S;
+        /// the B900 and B1000 server lines (B1018 among them) keep them in VIDEO_SIGNAL_CONFIG.
+        /// </summary>
+        public bool IsNew2Model
+        {
+            get
+            {
+                return chineseDeviceType >= DVS_MACHINE_TYPE.DVS_MODEL_HD264_DECODER53 &&
+                    DeviceType != B900DeviceType._1085 && DeviceType != B900DeviceType._1090;
+            }
+        }
+
+        public bool IsB1018 { get { return CamModel == B1018; } }
+
+        public bool IsBx710Series { get { return CamModel.ContainsIn(B1710Series) || CamModel.ContainsIn(B2710Series); } }
+
+        private TimeSpan SetRebootInterval(DVS_MACHINE_TYPE type)
+        {
+            return new TimeSpan(0, 0, 25);
+        }
+
+        private static IEnumerable<b900FirmwareVersion> InitB1710SeriesFirmwareVersions()
+        {
+            // no B1710 firmware outside B1710FirmwareRegex is known
+            return new b900FirmwareVersion[0];
+        }
+
+        private static bool CheckB1710SeriesByFirmware(b900FirmwareVersion version)
+        {
+            return version.IsMatch(B1710FirmwareRegex) || B1710SeriesFirmwareVersions.Contains(version);
+        }
+
+        /// <summary>
+        /// Half-duplex switch of the camera microphone while the operator talks; no meter is attached, so StartOutAudio leaves it off.
+        /// </summary>
+        private MicVolumeMeter VMeter = null;
+
+        /// <summary>
+        /// Starts the talk player with the given input and output wave format tags.
+        /// </summary>
+        private void TK_Start(int inFormatTag, int outFormatTag, HH_TALK_INFO info)
+        {
+            try
+            {
+                WaveFormat inFormat = new WaveFormat();
+                inFormat.wFormatTag = Convert.ToInt16(inFormatTag);
+                inFormat.nChannels = Convert.ToInt16(info.nAudioChannels);
+                inFormat.wBitsPerSample = 16;
+                inFormat.nSamplesPerSec = Convert.ToInt16(info.nAudioSamples);
+                inFormat.nBlockAlign = Convert.ToInt16((inFormat.wBitsPerSample / 8) * inFormat.nChannels);
+                inFormat.nAvgBytesPerSec = inFormat.nBlockAlign * inFormat.nSamplesPerSec;
+                inFormat.cbSize = 0;
+
+                WaveFormat outFormat = new WaveFormat();
+                outFormat.wFormatTag = Convert.ToInt16(outFormatTag);
+                outFormat.nChannels = inFormat.nChannels;
+                outFormat.wBitsPerSample = 16;
+                outFormat.nSamplesPerSec = inFormat.nSamplesPerSec;
+                outFormat.nBlockAlign = inFormat.nBlockAlign;
+                outFormat.nAvgBytesPerSec = inFormat.nAvgBytesPerSec;
+                outFormat.cbSize = 0;
+
+                int ret = wrapperPlayer.HH5PLAYER_TKStart(hTalkPlayer, inFormat, outFormat);
+                if (ret != 0)
+                    throw new SDKFunctionCallException("HH5PLAYER_TKStart", conString.ip, ret.ToString());
+            }
+            catch (Exception ex)
+            {
+                throw new AudioFormatsDenotationException(conString, ex);
+            }
+        }
+
+        /// <summary>
+        /// Talk player capture callback: sends each captured buffer to the camera.
+        /// </summary>
+        [HandleProcessCorruptedStateExceptions]
+        private int callback_HHTalkCBFun(IntPtr pBuffer, int nBufLen, int dwContext, IntPtr pContext)
+        {
+            if (hTalk == IntPtr.Zero)
+                return -1;
+            try
+            {
+                lock (talkLockObject)
+                {
+                    HHERR_CODE ret = wrapperNetClient.HHNET_TalkSend(hTalk, pBuffer, (uint)nBufLen);
+                    if (ret != HHERR_CODE.HHERR_NOERROR)
+                        throw new SDKFunctionCallException("HHNET_TalkSend", conString.ip, ret.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                ExceptionManager.Publish(new TalkHandlerException(_conString, ex));
+                return -1;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Alarm state of the logged-on server: raises alarm on/off for this channel's motion and sensor bits when they change.
+        /// </summary>
+        public void MessageCallBack(int wParam, ALARM_MSG_NOTIFY notify)
+        {
+            if (notify.hLogonServer != _hLogon)
+                return;
+            uint mask = 1u << (int)conString.channel;
+            bool motion = (notify.alarmStatus.statusMotionAlarm & mask) != 0;
+            bool sensor = (notify.alarmStatus.statusSensorAlarm & mask) != 0;
+            if (motion != _motionAlarm)
+                OnMotionDetectorAlarm(this, new AlarmStatusChangedArgs(Peldatro.Camera.AlarmType.MotionDetector, motion));
+            if (sensor != _sensorAlarm)
+                OnInputAlarm(this, new AlarmStatusChangedArgs(Peldatro.Camera.AlarmType.InputDetector, sensor));
         }
     }
 }

@@ -68,6 +68,20 @@ namespace b900Cam
                     StopMessageProcess();
             }
         }
+        public void RegCam(B900Cam cam)
+        {
+            StartMessageProcess();
+            lock (camList)
+            {
+                if (!camList.Contains(cam))
+                    camList.Add(cam);
+            }
+        }
+        public void UnRegCam(B900Cam cam)
+        {
+            lock (camList)
+                camList.Remove(cam);
+        }
         private IEnumerable<IEventObserver> GetRegEventObserverByLogonID(long value)
         {
             lock (eventObserverList)
@@ -203,6 +217,7 @@ namespace b900Cam
         {
             try
             {
+                CamMessageParse(wParam, lParam);
                 if (eventObserverList == null || eventObserverList.Count == 0)
                     return 0;
                 switch ((SDKMessageType)wParam)
@@ -252,6 +267,33 @@ namespace b900Cam
             }
         }
 
+        /// <summary>
+        /// Hands a message to the registered cameras it belongs to.
+        /// </summary>
+        private void CamMessageParse(SDKMessageType wParam, object lParam)
+        {
+            B900Cam[] cams;
+            lock (camList)
+                cams = camList.ToArray();
+            if (lParam is ALARM_MSG_NOTIFY_NEW)
+            {
+                var n = (ALARM_MSG_NOTIFY_NEW)lParam;
+                wParam = (wParam == SDKMessageType.AlarmOutputNew) ? SDKMessageType.AlarmOutput : SDKMessageType.AlarmLost;
+                lParam = new ALARM_MSG_NOTIFY() { hLogonServer = n.hLogonServer, alarmStatus = n.alarmStatus.ConvertToAlarmStatusOutput() };
+            }
+            foreach (B900Cam cam in cams)
+            {
+                if (lParam is ALARM_MSG_NOTIFY && wParam == SDKMessageType.AlarmOutput)
+                    cam.MessageCallBack((int)wParam, (ALARM_MSG_NOTIFY)lParam);
+                else if (lParam is HH_PERCENT_NOTIFY)
+                    cam.MessageCallBack((int)wParam, (HH_PERCENT_NOTIFY)lParam);
+                else if (lParam is HH_CHANNEL_INFO && ((HH_CHANNEL_INFO)lParam).hOpenChannel == cam.hOpenChannel)
+                    cam.MessageCallBack((int)wParam, (HH_CHANNEL_INFO)lParam);
+                else if (lParam is HH_SERVER_INFO && ((HH_SERVER_INFO)lParam).hServer == cam.hLogon)
+                    cam.MessageCallBack((int)wParam, (HH_SERVER_INFO)lParam);
+            }
+        }
+
         private void AlarmMessageParse(SDKMessageType wParam, ALARM_MSG_NOTIFY lParam)
         {
             IEnumerable<IEventObserver> observers = GetRegEventObserverByLogonID(lParam.dwClientID);
@@ -286,6 +328,7 @@ namespace b900Cam
 
         private ManualResetEvent stopEvent;
         private List<IEventObserver> eventObserverList;
+        private readonly List<B900Cam> camList = new List<B900Cam>();
         private ManualResetEvent messageEvent;
         private Queue<SDKMessage> messageQueue;
         private object messageProcessLockObject;
