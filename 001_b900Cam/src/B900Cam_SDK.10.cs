@@ -871,7 +871,7 @@ namespace b900Cam
             }
 
             // The sensor delay is recorded only after the device accepted the write.
-            base.ProgramInputDetectionDelay = sConfig.AutoClearTime;
+            base.ProgramInputDetectionDelay = (ushort)sConfig.AutoClearTime;
             return rc;
         }
     }

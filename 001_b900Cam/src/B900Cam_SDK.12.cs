@@ -493,7 +493,7 @@ namespace b900Cam
                 sysVideoMotion.DetectLevel = ((int)Math.Round(area.Sensitivity / 25f, 0) > 0 ? (int)
                   Math.Round(area.Sensitivity / 25f, 0) : 0);
                 sysVideoMotion.stAlarmLink.AutoClearTime = area.AlarmDelay;
-                ProgramMotionDetectionDelay = 5 - area.AlarmDelay;
+                ProgramMotionDetectionDelay = (ushort)(5 - area.AlarmDelay);
               }
             }
             sysVideoMotion.DetectOpen = Convert.ToInt32(config.DetectorOnOff);

@@ -105,7 +105,7 @@ namespace b900Cam
         {
             // Only administrator sessions may write Wi-Fi settings, since the write changes the
             // camera's address and restarts it.
-            if ((long)securityLevel != (long)SecurityLevel.AdminLevel) throw new PermissionRestrictionException(_conString);
+            if ((long)securityLevel != (long)UserSecurityLevelType.Administrator) throw new PermissionRestrictionException(_conString);
             Boolean doDisconnect = false;
 
             if (status != VideoSource.ConStatus.CONNECTED)

@@ -333,7 +333,7 @@ namespace b900Cam
 						options.SysID = Convert.ToUInt32(param_new.sysID);
 						options.SysInputNum = param_new.sysInputNum;
 						options.SysLanguage = param_new.sysLanguage;
-						options.SysStandart = Convert.ToByte(param_new.sysStandard);
+						options.SysStandart = (VideoSource.TVSystem)Convert.ToByte(param_new.sysStandard);
 						options.SysType = param_new.sysType;
 						UInt32 tmpVer = Convert.ToUInt32(param_new.sysVer);
 
@@ -388,7 +388,7 @@ namespace b900Cam
 						options.SysID = param.sysID;
 						options.SysInputNum = param.sysInputNum;
 						options.SysLanguage = param.sysLanguage;
-						options.SysStandart = param.sysStandard;
+						options.SysStandart = (VideoSource.TVSystem)param.sysStandard;
 						options.SysType = param.sysType;
 						UInt32 tmpVer = Convert.ToUInt32(param.sysVer);
 
@@ -555,7 +555,7 @@ namespace b900Cam
 				dVS.sysID = sOpt.SysID;
 				dVS.sysInputNum = sOpt.SysInputNum;
 				dVS.sysLanguage = sOpt.SysLanguage;
-				dVS.sysStandard = sOpt.SysStandart;
+				dVS.sysStandard = (byte)sOpt.SysStandart;
 				dVS.sysType = sOpt.SysType;
 				dVS.sysVideoFormat = sOpt.SysVideoFormat;
 				var ret = ExecNetClient.HHNET_SetServerConfig(this.hLogon, HHCMD_NET.HHNET_SET_SYS_DVSPARAM, dVS, 0);

@@ -91,6 +91,18 @@ namespace b900Cam
             get { return this.bitflowType; }
             set { this.bitflowType = value; }
         }
+        public virtual byte DateOSD { get; set; }
+        public virtual byte TimeOSD { get; set; }
+        public virtual byte WeekOSD { get; set; }
+        public virtual byte TitleOSD { get; set; }
+        public virtual byte BitrateOSD { get; set; }
+        public virtual string Title { get; set; }
+        public virtual byte Brightness { get; set; }
+        public virtual byte Hue { get; set; }
+        public virtual byte Saturation { get; set; }
+        public virtual byte Contrast { get; set; }
+        public virtual byte Protocol { get; set; }
+        public virtual byte YTAddr { get; set; }
 
         /// <summary>
         /// Defaults are H264 and CBR with an empty resolution; quality, bitrate, frame rate and key

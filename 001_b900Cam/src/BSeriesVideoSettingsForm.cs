@@ -644,7 +644,7 @@ namespace b900Cam
                         {
                             frameRateNUD.Minimum = videoCoding.FramerateMin;
                             frameRateNUD.Maximum = videoCoding.FramerateMax;
-                            frameRateNUD.SetValidateValue(profile.ProfileOptions.FrameRate);
+                            frameRateNUD.SetValidateValue((decimal)profile.ProfileOptions.FrameRate);
                         }
                     }                       
                 }

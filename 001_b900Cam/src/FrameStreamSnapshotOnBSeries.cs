@@ -486,7 +486,7 @@ namespace b900Cam
                         throw new RemoteFileOpeningException(ip, FileFullName, error);
                     }
 
-                    error = ExecNetClient.HHNET_SeekFile(fileHandle, 0, (uint)0);
+                    error = ExecNetClient.HHNET_SeekFile(fileHandle, 0, 0);
                     if (error == HHERR_CODE.HHERR_FILE_SEEKOFF)
                     {
                         throw new RemoteFileOpeningException(ip, FileFullName, error);

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Data;
+using System.Linq;
 using System.Windows.Forms;
 using Peldatro.Camera;
 using VisualComponents;
@@ -261,9 +262,10 @@ namespace b900Cam
         {
             InitializeComponent();
 
-            // Enum.GetValues returns the values sorted by their underlying numbers. The arrows
-            // step through that order, and curIndexTypeContact indexes this array.
-            this.typeContactValues = Enum.GetValues(typeof(TypeContact));
+            // Enum.GetValues returns the values sorted by their underlying numbers, an alias's value
+            // once more; the arrows step through the distinct values in that order, and
+            // curIndexTypeContact indexes this array.
+            this.typeContactValues = Enum.GetValues(typeof(TypeContact)).Cast<TypeContact>().Distinct().ToArray();
 
             // Matches DefaultValue(1), so the designer does not serialize the default.
             this.NumberContact = 1;

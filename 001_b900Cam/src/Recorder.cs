@@ -755,7 +755,7 @@ namespace b900Cam
                         // otherwise, followed by the start time twice, the end time, and the
                         // relative file name.
                         writer.WriteLine(
-                            (this.camera.MotionDetect ? "100 " : "010 ")
+                            (this.camera.IsMotionDetectionAlarmOnRaised ? "100 " : "010 ")
                             + writeBegTime.ToString("yyyy-MM-dd HH:mm:ss")
                             + "                     " + writeBegTime.ToString("yyyy-MM-dd HH:mm:ss")
                             + "                     " + writeEndTime.ToString("yyyy-MM-dd HH:mm:ss")

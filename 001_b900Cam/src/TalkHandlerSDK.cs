@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Peldatro;
 using VideoSource;
 using Peldatro.Camera.TalkHandler;
 using Peldatro.BSeries.PlayerSDK;

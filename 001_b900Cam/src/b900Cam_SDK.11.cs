@@ -53,7 +53,7 @@ namespace b900Cam
 			if (ret != VideoSource.HHERR_CODE.HHERR_NONE)
 				throw new Peldatro.Camera.CameraParamsSetException(conString, "SensorConfig");
 
-			ProgramInputDetectionDelay = sConfig.stAlarmLink.AutoClearTime;
+			ProgramInputDetectionDelay = (ushort)sConfig.stAlarmLink.AutoClearTime;
 
 			return ret;
 		}

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
 
 namespace Peldatro
 {
@@ -41,6 +43,36 @@ namespace Peldatro
         public static bool ContainsIn(this string value, params string[] values)
         {
             return Array.IndexOf(values, value) >= 0;
+        }
+
+        public static bool ContainsIn<T>(this T value, params T[] values)
+        {
+            return Array.IndexOf(values, value) >= 0;
+        }
+
+        /// <summary>Whether the object is disposed; with throwIfDisposed a disposed object throws ObjectDisposedException.</summary>
+        public static bool CheckDisposed(this ICheckDisposable value, bool throwIfDisposed)
+        {
+            if (value.IsDisposed && throwIfDisposed)
+                throw new ObjectDisposedException(value.GetType().Name);
+            return value.IsDisposed;
+        }
+
+        public static Match Match(this string input, string pattern, RegexOptions options)
+        {
+            return Regex.Match(input, pattern, options);
+        }
+
+        /// <summary>True when the value lies within the control's Minimum..Maximum.</summary>
+        public static bool IsValidateValue(this NumericUpDown control, decimal value)
+        {
+            return value >= control.Minimum && value <= control.Maximum;
+        }
+
+        /// <summary>Sets the value, brought within the control's Minimum..Maximum.</summary>
+        public static void SetValidateValue(this NumericUpDown control, decimal value)
+        {
+            control.Value = Math.Min(Math.Max(value, control.Minimum), control.Maximum);
         }
 
         public static bool IsEmpty(this IEnumerable items)

@@ -119,6 +119,19 @@ namespace Peldatro.BDSeries
             get { return streamInfo.Fps; }
             set { streamInfo.Fps = value; }
         }
+
+        public byte BitflowType { get; set; }
+        public byte DateOSD { get; set; }
+        public byte TimeOSD { get; set; }
+        public byte WeekOSD { get; set; }
+        public byte TitleOSD { get; set; }
+        public byte BitrateOSD { get; set; }
+        public string Title { get; set; } = "";
+        public byte Protocol { get; set; }
+        public byte YTAddr { get; set; }
+        public byte Brightness { get { return imageOptions.Brightness; } set { imageOptions.Brightness = value; } }
+        public byte Hue { get { return imageOptions.Hue; } set { imageOptions.Hue = value; } }
+        public byte Saturation { get { return imageOptions.Saturation; } set { imageOptions.Saturation = value; } }
         #endregion
 
         #region Streams

@@ -38,7 +38,19 @@ namespace Peldatro.BSeries.CamSettings
         public UInt16 DdnsMapWebPort;
         public UInt16 DdnsMapDataPort;
         public UInt32 DNSHostIP;
+        public byte ConnectCenter;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 33)]
+        public byte[] ConnectCenterIP;
+        public UInt16 ConnectCenterPort;
+        public byte tcpSendInterval;
+        public byte udpSendInterval;
+        public UInt16 PacketMTU;
+        public byte CaptureMode;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
+        public byte[] CapturePort;
         public UInt32 DdnsIP2;
+        public UInt16 DdnsPortNo2;
+        public byte domainSetState;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 33)]
         public byte[] sysByname;
     }

@@ -22,11 +22,28 @@ namespace Peldatro.BSeries.CamSettings
     [StructLayout(LayoutKind.Sequential, Size = 8)]
     public struct TIME_SEGMENT_NEW
     {
-        public byte bDetectOpen;
+        public Int32 bDetectOpen;
         public byte nBgnHour;
         public byte nBgnMinute;
         public byte nEndHour;
         public byte nEndMinute;
+
+        /// <summary>
+        /// The rows in the old format, always 8; rows the table lacks stay empty.
+        /// </summary>
+        public static TIME_SEGMENT[] ConvertToTimeSegment(TIME_SEGMENT_NEW[] table)
+        {
+            TIME_SEGMENT[] result = new TIME_SEGMENT[8];
+            if (table != null)
+            {
+                for (int i = 0; i < Math.Min(8, table.Length); i++)
+                {
+                    TIME_SEGMENT_NEW ts = table[i];
+                    result[i] = new TIME_SEGMENT { bDetectOpen = (byte)ts.bDetectOpen, nBgnHour = ts.nBgnHour, nBgnMinute = ts.nBgnMinute, nEndHour = ts.nEndHour, nEndMinute = ts.nEndMinute };
+                }
+            }
+            return result;
+        }
     }
 
     /// <summary>
@@ -101,15 +118,7 @@ namespace Peldatro.BSeries.CamSettings
             result.SensorType = (byte)config.SensorType;
             result.AutoClearTime = (Int16)config.stAlarmLink.AutoClearTime;
             result.Output = (byte)config.stAlarmLink.Output;
-            result.tSchTable = new TIME_SEGMENT[8];
-            if (config.tSchTable1 != null)
-            {
-                for (int i = 0; i < Math.Min(8, config.tSchTable1.Length); i++)
-                {
-                    TIME_SEGMENT_NEW ts = config.tSchTable1[i];
-                    result.tSchTable[i] = new TIME_SEGMENT { bDetectOpen = ts.bDetectOpen, nBgnHour = ts.nBgnHour, nBgnMinute = ts.nBgnMinute, nEndHour = ts.nEndHour, nEndMinute = ts.nEndMinute };
-                }
-            }
+            result.tSchTable = TIME_SEGMENT_NEW.ConvertToTimeSegment(config.tSchTable1);
             return result;
         }
 

@@ -66,6 +66,7 @@ namespace Peldatro.BSeries.CamSettings
         public UInt32 nAudioEncodeType;
         public UInt32 nAudioChannels;
         public UInt32 nAudioSamples;
+        public UInt32 nMachineType;
     }
 
     /// <summary>

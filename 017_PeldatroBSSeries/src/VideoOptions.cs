@@ -156,6 +156,13 @@ namespace Peldatro.BSSeries
         #region --Parameter in com. channel--
         public byte BitflowType { get; set; }
 
+        public byte DateOSD { get; set; }
+        public byte TimeOSD { get; set; }
+        public byte WeekOSD { get; set; }
+        public byte TitleOSD { get; set; }
+        public byte BitrateOSD { get; set; }
+        public string Title { get; set; }
+
         public byte Quality { get; set; }
 
         public string FwVersion { get; set; }

@@ -30,7 +30,9 @@ namespace Peldatro.Camera
         Mpeg4,
         H264,
         Mjpeg,
-        H265
+        H265,
+        // the AVI recorders' names
+        AVI_MpegDsDecompressed = Mpeg2, AVI_H264Compressed = H264, AVI_MJpegCompressed = Mjpeg, AVI_H265Compressed = H265
     }
 
     public enum SettingsItemTypes

@@ -101,6 +101,7 @@ namespace Peldatro.Camera
         /// </summary>
         Uncompatible,
         Undefined,
+        Success = Compatible, Warning = Unknown, Error = Uncompatible
     }
 
     /// <summary>
@@ -220,7 +221,7 @@ namespace Peldatro.Camera
         /// Видеопоток
         /// </summary>
         VideoStream = 1,
-        OpenVideo = VideoStream,
+        OpenVideo = VideoStream, GetVideoStream = VideoStream,
 
         /// <summary>
         /// Детектор движений

@@ -82,6 +82,9 @@ namespace Peldatro.Camera
         public CameraStreamReceivingException(ConString connParams, Exception inner)
             : base(string.Format(ErrorMessages.CameraStreamReceivingException, connParams.ip), inner) { }
 
+        public CameraStreamReceivingException(ConString connParams, string details)
+            : base(string.Format(ErrorMessages.CameraStreamReceivingException, connParams.ip) + " " + details) { }
+
         protected CameraStreamReceivingException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 

@@ -32,7 +32,8 @@ namespace Peldatro.Camera
         NotConnected,
         RECEIVE_WAIT_FIRST_FRAME = Added, RECEIVE_STOPPED = Stoped,
         StreamClosed = Stoped, Streaming = Started,
-        CONNECT_BREAK = Stoped, Disconnect = Stoped, CONNECT_SUCCESS = Started, GetStreamOccured = NotConnected
+        CONNECT_BREAK = Stoped, Disconnect = Stoped, CONNECT_SUCCESS = Started, GetStreamOccured = NotConnected,
+        stop = Stoped, NONE = Stoped, start = Started, Play = Started, RECEIVING = Started
     }
 
     /// <summary>
@@ -71,7 +72,7 @@ namespace Peldatro.Camera
         Invalid = Unknown, pvm = Unknown,
         UNDEFINED = Unknown, SMALL_USER = Viewer, LARGE_USER = Operator, SUPER_USER = Administrator,
         VIEWER = Viewer, OPERATOR = Operator, ADMIN = Administrator,
-        None = Unknown, Undefined = Unknown, USER_SECURITY_LEVEL_NONE = Unknown,
+        None = Unknown, Undefined = Unknown, USER_SECURITY_LEVEL_NONE = Unknown, NotChecked = Unknown, SEC_UNKNOWN = Unknown, unknown = Unknown,
         Auth = Operator, USER_SECURITY_LEVEL_CONFIG_READ = Operator,
         Administrators = Administrator, FullAccessRights = Administrator, USER_SECURITY_LEVEL_ALL = Administrator, DIOCtrl = Administrator
     }

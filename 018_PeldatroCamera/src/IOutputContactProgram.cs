@@ -23,7 +23,23 @@ namespace Peldatro.Camera
         Lamp,
         [Title("Open")]
         [Name("Key")]
-        Key
+        Key,
+        // the contact kinds of the B-series settings, with the captions of the types they stand for
+        [Title("Open")]
+        [Name("Key")]
+        NormallyClosed = Key,
+        [Title("Open")]
+        [Name("Barrier")]
+        NormallyOpened = Barrier,
+        [Title("Open")]
+        [Name("Barrier")]
+        ImpulseEnable = Barrier,
+        [Title("TurnOn")]
+        [Name("Alarm")]
+        Virtual = Alarm,
+        [Title("TurnOn")]
+        [Name("Alarm")]
+        ImpulseDisable = Alarm
     }
 
     public interface IOutputContactProgram: ICloneable

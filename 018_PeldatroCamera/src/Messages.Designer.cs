@@ -5,7 +5,7 @@ namespace Peldatro.Camera {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Messages {
+    public class Messages {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -60,6 +60,14 @@ namespace Peldatro.Camera {
         internal static string MaxProfileCount { get { return ResourceManager.GetString("MaxProfileCount", resourceCulture); } }
 
         internal static string MotionDetectorTitle { get { return ResourceManager.GetString("MotionDetectorTitle", resourceCulture); } }
+
+        public static string ProfileKey { get { return ResourceManager.GetString("ProfileKey", resourceCulture); } }
+
+        public static string ProfileName { get { return ResourceManager.GetString("ProfileName", resourceCulture); } }
+
+        public static string Resolution { get { return ResourceManager.GetString("Resolution", resourceCulture); } }
+
+        public static string VideoFormat { get { return ResourceManager.GetString("VideoFormat", resourceCulture); } }
 
         internal static string NeedMaxResolution { get { return ResourceManager.GetString("NeedMaxResolution", resourceCulture); } }
 

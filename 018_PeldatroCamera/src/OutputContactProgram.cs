@@ -48,6 +48,9 @@ namespace Peldatro.Camera
         /// <summary>Признак включения программы</summary>
         public bool Enabled { get; set; }
 
+        /// <summary>Запрашивать подтверждение перед замыканием.</summary>
+        public bool ConfirmClosure { get; set; }
+
         /// <summary>True, если контакт замкнут.</summary>
         public bool Closure { get; set; }
 

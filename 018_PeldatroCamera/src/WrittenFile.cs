@@ -50,6 +50,10 @@ namespace Peldatro.Camera
         private SortedDictionary<int, AudioStream> optionalAudioStreams = new SortedDictionary<int, AudioStream>();
         //результаты тайм - стампа
         public TimeStampStatistic TimeStampStatistic;
+        //время последнего записанного кадра, накопленное расхождение (мс) и число повторов кадра в AVI с фиксированной частотой
+        public DateTime lastFrameTime;
+        public int accumulatedDiscrepancy;
+        public int count;
 
         //<summary>
         //попытаться записать в файл информацию о втором аудио потоке

@@ -85,6 +85,15 @@ namespace Peldatro.RecordFileStream
         protected DateTime lastIntraVideoFrameTime = DateTime.MinValue;
         protected bool isIntraVideoFramesPositionCompleted;
 
+        // copying by SaveFile of the streams on a device: the cancel request (a boxed bool, also
+        // its lock), whether the copied files are then deleted, whether a copy runs, the files it
+        // wrote, and the handler told the percent copied
+        protected object cancelSave = false;
+        protected bool eraseCopied;
+        protected bool isSavingFileNow;
+        protected List<string> backedFileList = new List<string>();
+        protected Action<int> savingProgressHandler;
+
         protected FrameStream()
         {
             OperationStatistic = new FrameStreamOperationStatistic();

@@ -353,6 +353,19 @@ namespace VideoSource
         UInt32 Bitrate { get; set; }
         Byte Quality { get; set; }
         Single FrameRate { get; set; }
+        Byte BitflowType { get; set; }
+        Byte DateOSD { get; set; }
+        Byte TimeOSD { get; set; }
+        Byte WeekOSD { get; set; }
+        Byte TitleOSD { get; set; }
+        Byte BitrateOSD { get; set; }
+        String Title { get; set; }
+        Byte Brightness { get; set; }
+        Byte Hue { get; set; }
+        Byte Saturation { get; set; }
+        Byte Contrast { get; set; }
+        Byte Protocol { get; set; }
+        Byte YTAddr { get; set; }
     }
 
 

@@ -35,15 +35,15 @@ namespace Peldatro.Tests
             return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
-        // <root>/<today>/<camera>/<channel>/<name>, made at the given hour of today (Mono reports the earlier of
-        // the change and write times as the creation time)
+        // <root>/<today>/<camera>/<channel>/<name>, made at the given hour (Mono reports the earlier of the change
+        // and write times as the creation time, so the hour is set on yesterday; only the time of day counts)
         private string Record(string root, string camera, string channel, string name, int hour, int size = 10)
         {
             string folder = Path.Combine(dir, root, DateTime.Today.ToString("yyyy-MM-dd"), camera, channel);
             Directory.CreateDirectory(folder);
             string file = Path.Combine(folder, name);
             File.WriteAllBytes(file, new byte[size]);
-            File.SetLastWriteTime(file, DateTime.Today.AddHours(hour));
+            File.SetLastWriteTime(file, DateTime.Today.AddDays(-1).AddHours(hour));
             return file;
         }
 
@@ -58,6 +58,26 @@ namespace Peldatro.Tests
             form.Show();
             Application.DoEvents();
             return form;
+        }
+
+        [Fact]
+        public void CamerasOfEveryRootAreMergedAndOnlyFilesOfTheTimeIntervalAreListed()
+        {
+            Record("recA", "cam1", "ch1", "a.avi", 10);
+            Record("recB", "cam1", "ch1", "b.avi", 11);
+            Record("recA", "cam1", "ch1", "early.avi", 8);
+            Record("recB", "cam2", "ch1", "late.avi", 13);
+            Record("recB", "cam1", "ch1", "empty.avi", 10, 0);
+
+            using (PlayerForm form = OpenPlayer())
+            {
+                ComboBox cameras = Field<ComboBox>(form, "cmbCamera");
+                Assert.Equal(new[] { "cam1", "cam2" }, cameras.Items.Cast<object>().Select(i => i.ToString()).OrderBy(n => n));
+                cameras.SelectedIndex = cameras.FindStringExact("cam1");
+                Application.DoEvents();
+                ListView files = Field<ListView>(form, "listViewFiles");
+                Assert.Equal(new[] { "a.avi", "b.avi" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(n => n));
+            }
         }
 
         [Fact]

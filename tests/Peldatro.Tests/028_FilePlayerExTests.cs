@@ -5,6 +5,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Peldatro.AVIWrapper;
@@ -13,6 +15,7 @@ using Peldatro.FilePlayerEx;
 using Peldatro.RecordFileStream;
 using Peldatro.RecordStorage;
 using VideoSource;
+using VisualComponents;
 using Xunit;
 using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
 
@@ -236,6 +239,53 @@ namespace Peldatro.Tests
             Assert.True(Pump(() => { lock (inPosition) return inPosition.Count > 0; }, 5));
             Thread.Sleep(200);
             Assert.Equal(new[] { time }, inPosition);
+        }
+
+        [Fact]
+        public void PoolExportWritesTheRecordedFramesOfTheIntervalFromItsNextWholeSecond()
+        {
+            DateTime start = Day.AddHours(10);
+            Record(start, 500);
+            FramePresentControllerPool pool = Keep(new FramePresentControllerPool());
+            int player = pool.CreatePlayer(Camera, Panel(), Storage(), new TimeSpanBound(Day, Day.AddDays(1)), null, null, 0);
+            string file = Path.Combine(dir, "export.avi");
+            Func<Form, string, DateTime> finger = (form, scale) =>
+                ((TimeScale)typeof(ExportForm).GetField(scale, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).CurrentAbsoluteTime;
+            ExportProgressForm progress = null;
+            Stopwatch watch = Stopwatch.StartNew();
+            System.Windows.Forms.Timer timer = Keep(new System.Windows.Forms.Timer { Interval = 100 });
+            // the export dialog's own modal loop runs the progress form and its worker's Invokes
+            timer.Tick += (sender, args) =>
+            {
+                ExportForm form = Application.OpenForms.OfType<ExportForm>().FirstOrDefault(f => f.Visible);
+                // once the dialog has drawn its previews (the wait cursor is gone)
+                if (progress == null && form != null && form.Cursor == Cursors.Default)
+                {
+                    Keep(form);
+                    // as btnExport_Click does once the save dialog gave the file name
+                    progress = Keep(new ExportProgressForm { SourceStream = form.SourceStream, FileFullName = file,
+                        TimeSpanBound = new TimeSpanBound(finger(form, "begTimeScale"), finger(form, "endTimeScale")) });
+                    progress.Show(form);
+                }
+                else if (progress != null && progress.IsDisposed || watch.Elapsed.TotalSeconds > 60)
+                {
+                    timer.Stop();
+                    // ends the export dialog, or a message box left in the way
+                    Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                }
+            };
+            timer.Start();
+
+            pool.Export(player, new TimeSpanBound(start.AddSeconds(5), start.AddSeconds(12)));
+
+            Assert.Equal(DialogResult.OK, progress?.DialogResult);
+            Encoding latin1 = Encoding.GetEncoding(28591);
+            string avi = latin1.GetString(File.ReadAllBytes(file)), frame = latin1.GetString(RedKeyFrame);
+            int count = 0;
+            for (int i = avi.IndexOf(frame, StringComparison.Ordinal); i >= 0; i = avi.IndexOf(frame, i + 1, StringComparison.Ordinal))
+                count++;
+            // the dialog starts on the next whole second: the frames from 6.00 s to 12.00 s
+            Assert.Equal(151, count);
         }
     }
 }

@@ -48,9 +48,11 @@ namespace Peldatro.BSeries.Interface
     }
 
     /// <summary>
-    /// The device's answer to a talk socket: the audio format it sends and expects.
+    /// The device's answer to a talk socket: the audio format it sends and expects; null until
+    /// it has come.
     /// </summary>
-    public struct _LOGON_TALK_INFO
+    [StructLayout(LayoutKind.Sequential)]
+    public class _LOGON_TALK_INFO
     {
         public UInt32 nTalkAudioEncodeType;
         public UInt32 nTalkAudioChannels;

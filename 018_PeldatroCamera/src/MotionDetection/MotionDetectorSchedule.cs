@@ -25,6 +25,10 @@ namespace Peldatro.MotionDetection
             set { StartTime = value; }
         }
 
+        public MotionDetectorDaySchedule()
+        {
+        }
+
         public MotionDetectorDaySchedule(int dayOfWeek, DateTime beginTime, DateTime endTime)
             : base(dayOfWeek, beginTime, endTime)
         {
