@@ -412,7 +412,7 @@ namespace Peldatro.RecordFileStream
 				&& fileDescription["filename"] != DBNull.Value)
 				return
 					(fileDescription["destination"].ToString().Length > 0
-						? (string)fileDescription["destination"] + @"\" : "")
+						? (string)fileDescription["destination"] + System.IO.Path.DirectorySeparatorChar : "")
 					+ ((string)fileDescription["filename"]).Replace(@"\ ", @"\").Replace(@" \", @"\");
 			else
 				return string.Empty;
