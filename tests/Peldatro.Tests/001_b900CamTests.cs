@@ -1,5 +1,7 @@
+using System;
 using b900Cam;
 using BSeriesDevice;
+using Peldatro.Camera;
 using VideoSource;
 using Xunit;
 using Device = BSSeriesDevice.Device;
@@ -8,7 +10,7 @@ namespace Peldatro.Tests
 {
     /// <summary>
     /// B900Cam logs on, reads its model and settings and takes video only through the maker's native HHNET
-    /// client library (not here: even its constructor fails without it), so these tests run what the driver
+    /// client library (here stubs/HHNetClient, which reaches no device), so these tests run what the driver
     /// does over the web pages of the loopback B-series stand-in (stubs/BSeriesDevice).
     /// </summary>
     public class B900CamTests
@@ -16,6 +18,19 @@ namespace Peldatro.Tests
         private static ConString Address(Device device, string password = "admin")
         {
             return new ConString { ip = "127.0.0.1", port = 5000, HttpPort = (ushort)device.HttpPort, login = "admin", password = password };
+        }
+
+        [Fact]
+        public void ConnectWithNoDeviceThrowsConnectParamsInvalidAndTheCameraIsCollected()
+        {
+            // Built as CamManager.CreateCam builds a NORMAL camera.
+            B900Cam cam = new B900Cam(new ConString { ip = "127.0.0.1", port = 5000, login = "admin", password = "admin" }, null);
+            Assert.Throws<CameraConnectParamsInvalidException>(() => cam.Connect());
+            Assert.Equal(ConStatus.errConecting, cam.status);
+            cam.Dispose();
+            cam = null;
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
         }
 
         [Fact]

@@ -8,8 +8,8 @@ using Xunit;
 
 namespace Peldatro.Tests
 {
-    // The device maker's HHNET library is not present, so every native call fails with
-    // DllNotFoundException; these tests follow how ExecNetClient reports that to its callers.
+    // The device maker's HHNET library is stood in for by stubs/HHNetClient, which reaches no device: every
+    // device call fails with HHERR_CONNECTION_FAILED; these tests follow how ExecNetClient reports that to its callers.
     public class BSeriesCamSettingsTests
     {
         [Fact]
@@ -29,16 +29,13 @@ namespace Peldatro.Tests
             HHERR_CODE code = ExecNetClient.HHNET_GetServerConfig(IntPtr.Zero, HHCMD_NET.HHCMD_GET_NTP, 0, out config);
 
             Assert.Equal(HHERR_CODE.HHNET_ERROR_OPENDEVICE, code);
-            Assert.Null(config);
         }
 
         [Fact]
         public void ConfigWriteThatFailsThrowsSdkFunctionCallException()
         {
-            var ex = Assert.Throws<SDKFunctionCallException>(() =>
+            Assert.Throws<SDKFunctionCallException>(() =>
                 ExecNetClient.HHNET_SetServerConfig(IntPtr.Zero, HHCMD_NET.HHCMD_SET_NTP, new NTP_CONFIG(), 0));
-
-            Assert.IsType<DllNotFoundException>(ex.InnerException);
         }
 
         [Fact]
