@@ -117,7 +117,7 @@ namespace Peldatro.CamManager {
       this.Camera.GetVideoStreamWithConnect(timeOut);
     }
     public void Connect(TimeSpan timeOut) {
-      this.Camera.ConnectWithAdditionalFunction(ConnectAdditionalFunction.NoAdditionalFunction, timeOut);
+      this.Camera.ConnectWithAdditionalFunction(ConnectAdditionalFunction.None, timeOut);
     }
     /// <summary>
     /// Builds at most one application event. When both switches are set, the sensor event replaces
@@ -220,9 +220,9 @@ namespace Peldatro.CamManager {
                   cam.InputAlarm += new AlarmStatusChangedHandler(camera_Alarm);
                 }
               }
-              // The login event and the tour autorun happen only while the video stream is NoInit
-              // or Init.
-              if (cam.VideoStreamState==StreamState.NoInit||cam.VideoStreamState==StreamState.Init){
+              // The login event and the tour autorun happen only while the video stream is not yet
+              // known or only requested.
+              if (cam.VideoStreamState==StreamState.Undefined||cam.VideoStreamState==StreamState.Added){
                   String message = String.Format(EventMessage.CamLogin, cam.conString.login);
                   Event appEvent = new Event(message, EventType.Info, EventName.CamLogin);
                   appEvent.Param = new CamInfoForEvent(cam.conString.ip,cam.MacAddress,cam.ChannelName);

@@ -13,7 +13,6 @@ using Peldatro.CamManager;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using DBManager;
 
-using Peldatro.Log;
 using System.Linq;
 
 namespace Peldatro.CamManager

@@ -168,9 +168,9 @@ namespace Peldatro.CamManager
                 case CamType.NORMAL: cam = new B900Cam(conString, camModel); break;
                 // The device classes of these series take only the model, so the connection string
                 // is set after the object is built.
-                case CamType.N_SERIES: cam = new Peldatro.NSeries.Camera(camModel); cam.conString = conString; break;
+                case CamType.N_SERIES: case CamType.b3000h: cam = new Peldatro.NSeries.Camera(camModel); cam.conString = conString; break;
                 case CamType.BD_SERIES: cam = new Peldatro.BDSeries.Camera(camModel); cam.conString = conString; break; 
-				case CamType.BS_SERIES: cam = new Peldatro.BSSeries.Camera(camModel); cam.conString = conString; break;
+				case CamType.BS_SERIES: case CamType.b2100p: cam = new Peldatro.BSSeries.Camera(camModel); cam.conString = conString; break;
                 // A type with no case here leaves the result null.
                 case CamType.NVR_Main: cam = Peldatro.NVR.NVRProvider.CreateNvr(camModel); cam.conString = conString; break;
             }

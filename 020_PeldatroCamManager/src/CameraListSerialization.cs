@@ -543,11 +543,11 @@ namespace Peldatro.CamManager
 
                     if (databaseType == DatabaseTypes.Firebird)
                     {
-                        dbManager.QuerryExecuteVoid("delete from " + tableName + whereCondition);
+                        dbManager.QuerryExecuteVoid("delete from " + tableName + whereCondition, null);
                     }
                     else if (databaseType == DatabaseTypes.SQLServer)
                     {
-                        dbManager.MSSQL_QuerryExecuteVoid("delete from " + tableName + whereCondition);
+                        dbManager.MSSQL_QuerryExecuteVoid("delete from " + tableName + whereCondition, null);
                     }
 
                     if (databaseType == DatabaseTypes.Firebird)
@@ -607,11 +607,11 @@ namespace Peldatro.CamManager
                         fieldNames += Messages.SQLPassword + ", ";
 
                     if (fieldNames != "")
-                        throw new MSSQLInvalidConnectionParameters(fieldNames.Remove(fieldNames.Length - 2));
+                        throw new Peldatro.RecordStorage.MSSQLInvalidConnectionParameters(fieldNames.Remove(fieldNames.Length - 2));
 
                     dbManager = new DBManager.DBManager(dbServer, dbLogin, dbPass);
                     if (dbManager == null)
-                        throw new MSSQLDbManagerCreateException();
+                        throw new Peldatro.RecordStorage.MSSQLDbManagerCreateException();
 
                     dbManager.MSSQL_Connect();
 
@@ -657,12 +657,12 @@ namespace Peldatro.CamManager
                     //создание таблицы
                     dbManager.TransactBegin();
 
-                    int q = dbManager.QuerryExecuteVoid("CREATE GENERATOR GEN_CAMERA");
+                    int q = dbManager.QuerryExecuteVoid("CREATE GENERATOR GEN_CAMERA", null);
                                         
                     // Each step runs only when the previous returned 0, and commit happens only if
                     // both succeeded.
                     if(q == 0)
-                        q = dbManager.QuerryExecuteVoid("SET GENERATOR GEN_CAMERA TO 0");
+                        q = dbManager.QuerryExecuteVoid("SET GENERATOR GEN_CAMERA TO 0", null);
 
                     if (q == 0)
                         dbManager.TransactCommit();                                        
@@ -670,7 +670,7 @@ namespace Peldatro.CamManager
                     dbManager.TransactBegin();
                     // Text replace relies on the exact casing "CameraID INTEGER"; since fieldsList
                     // spells "Integer", the replaced form must match it.
-                    if (dbManager.QuerryExecuteVoid("create table " + tableName + " (" + fieldsList.Replace("CameraID INTEGER", "CameraID INTEGER NOT NULL PRIMARY KEY") + ")") == 0)
+                    if (dbManager.QuerryExecuteVoid("create table " + tableName + " (" + fieldsList.Replace("CameraID INTEGER", "CameraID INTEGER NOT NULL PRIMARY KEY") + ")", null) == 0)
                         dbManager.TransactCommit();
                 }
                 else

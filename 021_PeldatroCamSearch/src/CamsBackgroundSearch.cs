@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using SAFE.CamManager;
+using Peldatro.CamManager;
 using Peldatro.Net;
 
 namespace Peldatro.CamSearch

@@ -71,8 +71,8 @@ namespace Peldatro.CamSearch
 
 		#region METHODS
 
-        public delegate UserMessage CheckConnectionString(ConString conString, CancellationTokenSource connectTokenSource = null);
-        public delegate IAMCamera CreateDevice(ConString conString, CancellationTokenSource connectTokenSource = null);
+        public delegate UserMessage CheckConnectionString(ConString conString);
+        public delegate IAMCamera CreateDevice(ConString conString);
 
 		public ConForm()
 		{
@@ -131,7 +131,7 @@ namespace Peldatro.CamSearch
 			if (value != null)
 			{
 				modelTextBox.Text = value.CamModel;
-				macAddressTextBox.Text = value.MacAddress.MacAddressToString();
+				macAddressTextBox.Text = ToolsClass.MacAddressToString(value.MacAddress);
 				firmwareVersionTextBox.Text = value.FirmwareVersion != null ? value.FirmwareVersion.String : string.Empty;
             }
             else
@@ -410,7 +410,7 @@ namespace Peldatro.CamSearch
                     // With a caller-supplied check the network probes are skipped; a non-empty
                     // message text is shown and, unless it is a question answered with OK, the
                     // connection string is dropped.
-                    UserMessage message = CheckConnectionStringCallback(ConectionString, connectTokenSource);
+                    UserMessage message = CheckConnectionStringCallback(ConectionString);
 
                     if (message.text != String.Empty)
                     {
@@ -419,7 +419,7 @@ namespace Peldatro.CamSearch
                         DialogResult dr = DialogResult.Cancel;
                         MessageBoxButtons mbox = MessageBoxButtons.OK;
 
-                        if ((message.messageType & MessageType.Question) == MessageType.Question == true)
+                        if ((message.messageType & UserMessageType.Question) == UserMessageType.Question == true)
                             mbox = MessageBoxButtons.OKCancel;
 
                         if (IsHandleCreated)
@@ -437,7 +437,7 @@ namespace Peldatro.CamSearch
 
                 if (ConectionString != null)
                 {
-                    IAMCamera device = CreateDeviceCallback == null ? IPRangeSearcher.CreateDevice(ConectionString, connectTokenSource) : CreateDeviceCallback(ConectionString, connectTokenSource);
+                    IAMCamera device = CreateDeviceCallback == null ? IPRangeSearcher.CreateDevice(ConectionString, connectTokenSource) : CreateDeviceCallback(ConectionString);
                     
                     try
                     {

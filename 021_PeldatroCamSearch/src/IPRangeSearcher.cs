@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.NetworkInformation;
 
 using VideoSource;
-using SAFE.Device;
 using Peldatro.NVR;
 using Peldatro.Camera;
 
@@ -190,7 +189,7 @@ namespace Peldatro.CamSearch
               }
             }
             break;
-          case CamType.b900:
+          case CamType.BD_SERIES:
             {
               webRequest = GetWebRequest(
                 string.Format(
@@ -219,7 +218,7 @@ namespace Peldatro.CamSearch
               webRequest = GetWebRequest(
                 string.Format(
                   "http://{0}/cgi-bin/pwdgrp_cgi?action=get&user={1}&pwd={2}",
-                  conString.ip,
+                  conString.Host,
                   conString.login,
                   conString.password),
                 conString);
@@ -286,7 +285,7 @@ namespace Peldatro.CamSearch
             {
               if (!responseString.Contains("<p>") && responseString.Contains("root.brand.prodshortname"))
               {
-                device = Peldatro.CamManager.CamManager.CreateCam(CamType.b900, conString);
+                device = Peldatro.CamManager.CamManager.CreateCam(CamType.BD_SERIES, conString);
                 break;
               }
             }
@@ -350,7 +349,7 @@ namespace Peldatro.CamSearch
               webRequest = GetWebRequest(
                 string.Format(
                   "http://{0}/cgi-bin/pwdgrp_cgi?action=get&user={1}&pwd={2}",
-                  conString.ip,
+                  conString.Host,
                   conString.login,
                   conString.password),
                 conString);
@@ -385,7 +384,7 @@ namespace Peldatro.CamSearch
         {
           if (disposeTokenSource == null || !disposeTokenSource.IsCancellationRequested)
           {
-            try { device = Peldatro.CamManager.CamManager.CreateCam(CamType.bd100s, conString); }
+            try { device = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, conString); }
             catch (System.Threading.ThreadAbortException ex) { return null; }
             catch { }
           }

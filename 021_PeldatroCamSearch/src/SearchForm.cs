@@ -20,7 +20,7 @@ using OEMResources;
 using Peldatro.CamManager;
 using Peldatro.NVR;
 using System.Net.NetworkInformation;
-using Safe.ErrorHandling;
+using Peldatro.ErrorHandling;
 
 
 namespace Peldatro.CamSearch

@@ -3,7 +3,6 @@ using System.Reflection.Emit;
 using System.Windows.Forms.VisualStyles;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using Peldatro.Device;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro.Camera;
 using Peldatro.CamManager;

@@ -1,0 +1,83 @@
+using System;
+using BDSeriesDevice;
+using BSSeriesDevice;
+using Peldatro.Camera;
+using Peldatro.CamSearch;
+using VideoSource;
+using Xunit;
+
+namespace Peldatro.Tests
+{
+    /// <summary>
+    /// The manual add of a device (IPRangeSearcher.CreateDevice, behind ConForm and the service's
+    /// CreateDevice): the family is told from the device's HTTP replies, against the loopback stand-ins.
+    /// </summary>
+    public class CamSearchTests
+    {
+        private static ConString Address(int httpPort)
+        {
+            return new ConString { ip = "127.0.0.1", port = (ushort)httpPort, HttpPort = (ushort)httpPort, login = "admin", password = "admin" };
+        }
+
+        [Fact]
+        public void NSeriesDeviceIsIdentifiedByItsUserListAndLeftDisconnected()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "admin"))
+            {
+                // the network settings read after the model need this key, which the stand-in does not list
+                device.Params["root.General.Network.eth0.DNSAuto"] = "off";
+                IAMCamera camera = IPRangeSearcher.CreateDevice(Address(device.HttpPort));
+                try
+                {
+                    Assert.IsType<NSeries.Camera>(camera);
+                    Assert.Equal("N1000", camera.CamModel);
+                    Assert.Equal("001122334455", ToolsClass.MacAddressToString(camera.MacAddress, ""));
+                    Assert.NotEqual(ConStatus.Connected, camera.status);
+                }
+                finally
+                {
+                    camera.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void BsSeriesDeviceWithFiveUsersIsIdentifiedAtItsOwnHttpPort()
+        {
+            using (var device = new Device())
+            {
+                for (int i = 1; i < 5; i++)
+                    device.Pages["pwdgrp_cgi"]["user" + i + ":pwd:1"] = "";
+                IAMCamera camera = IPRangeSearcher.CreateDevice(Address(device.HttpPort));
+                try
+                {
+                    Assert.IsType<BSSeries.Camera>(camera);
+                    Assert.Equal("BS1114", camera.CamModel);
+                }
+                finally
+                {
+                    camera.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void BdSeriesDeviceIsIdentifiedByItsBrandParameter()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                IAMCamera camera = IPRangeSearcher.CreateDevice(Address(device.HttpPort));
+                try
+                {
+                    Assert.IsType<BDSeries.Camera>(camera);
+                    Assert.Equal("BD4330", camera.CamModel);
+                }
+                finally
+                {
+                    if (camera != null)
+                        camera.Dispose();
+                }
+            }
+        }
+    }
+}
