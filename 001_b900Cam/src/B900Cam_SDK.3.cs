@@ -772,7 +772,7 @@ namespace b900Cam
 
                     try
                     {
-                        ToolsClass.memcpy(chStreamCallbackFrame.ContentPtr.ToInt32(), pStreamData.ToInt32(), contentLength);
+                        ToolsClass.memcpy(chStreamCallbackFrame.ContentPtr, pStreamData, contentLength);
                     }
                     catch (Exception e)
                     {
@@ -798,7 +798,7 @@ namespace b900Cam
                     {
                         chStreamCallbackFrame.pHHAV_INFO = Marshal.AllocHGlobal(hhavInfoLength);
                     }
-                    ToolsClass.memcpy(chStreamCallbackFrame.pHHAV_INFO.ToInt32(), pAVInfo.ToInt32(), hhavInfoLength);
+                    ToolsClass.memcpy(chStreamCallbackFrame.pHHAV_INFO, pAVInfo, hhavInfoLength);
 
                     #endregion
 

@@ -458,8 +458,8 @@ namespace b900Cam
                                     // the last decoded row ends up first. Each row is width * 3
                                     // bytes, so a 640x480 frame moves 480 rows of 1920 bytes.
                                     int stride = this.width * 3;
-                                    int srcPtrValue = resPtr.ToInt32();
-                                    int tgtPtrValue = ((IntPtr)this.ptrFlipBuffer).ToInt32() + (this.height - 1) * stride;
+                                    IntPtr srcPtrValue = resPtr;
+                                    IntPtr tgtPtrValue = (IntPtr)this.ptrFlipBuffer + (this.height - 1) * stride;
 
                                     for (int i = 0; i < this.height; i++)
                                     {

@@ -231,7 +231,7 @@ namespace Peldatro.CameraStream {
                 maxLenght = frameLength;
                 this.contentPtr = Marshal.AllocHGlobal(maxLenght);
             }
-			ToolsClass.memcpy(this.contentPtr.ToInt32(), contentPtr.ToInt32(), length);
+			ToolsClass.memcpy(this.contentPtr, contentPtr, length);
 			isByteArrValid = false;
 		}
 

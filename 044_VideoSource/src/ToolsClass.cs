@@ -111,9 +111,9 @@ namespace VideoSource
             return true;
         }
 
-        public static unsafe void memcpy(int dest, int src, int count)
+        public static unsafe void memcpy(IntPtr dest, IntPtr src, int count)
         {
-            Buffer.MemoryCopy((void*)new IntPtr(src), (void*)new IntPtr(dest), count, count);
+            Buffer.MemoryCopy((void*)src, (void*)dest, count, count);
         }
 
         public static void memset(IntPtr dest, int value, int count)

@@ -101,7 +101,7 @@ namespace VideoSource {
                 // Копируем в новую область предыдущие данные
                 if (queuePtr != IntPtr.Zero) {
                   // Копируем предыдущие данные (при наличии таковых) в новую область
-                  if (queueLength > 0) ToolsClass.memcpy((int) newMemPtr, (int) queuePtr, queueLength);
+                  if (queueLength > 0) ToolsClass.memcpy(newMemPtr, queuePtr, queueLength);
                   // Освобождаем предыдущую область выделенной памяти
                   Marshal.FreeHGlobal(queuePtr);
                 }
@@ -110,7 +110,7 @@ namespace VideoSource {
                 queuePtr = newMemPtr;
               }
               // Копируем новые данные в конец очереди
-              ToolsClass.memcpy((int) new IntPtr(queuePtr.ToInt32() + queueLength), (int) bufferPtr, bufferLength);
+              ToolsClass.memcpy(queuePtr + queueLength, bufferPtr, bufferLength);
               // Рассчитываем новую длину данных
               queueLength += bufferLength;
               // Возвращаем кол-во записанных в буфер байт
@@ -157,14 +157,14 @@ namespace VideoSource {
               // An empty queue or a buffer length of 0 copies nothing and returns 0.
               if (ret > 0) {
                 // Записываем в указанную область данные из начала очереди
-                ToolsClass.memcpy((int) bufferPtr, (int) queuePtr, ret);
+                ToolsClass.memcpy(bufferPtr, queuePtr, ret);
                 // Убираем из очереди данные, которые прочитаны
                 queueLength -= ret;
                 // Оставшиеся данные записываем в начало очереди
                 if (queueLength > 0) {
                   // Source and destination overlap here. The copy works only if ToolsClass.memcpy
                   // copies toward lower addresses.
-                  ToolsClass.memcpy((int) queuePtr, (int) new IntPtr(queuePtr.ToInt32() + ret), queueLength);
+                  ToolsClass.memcpy(queuePtr, queuePtr + ret, queueLength);
                 }
               }
             }

@@ -15,6 +15,32 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ByteQueueHandsBackWhatWasWrittenInOrderAcrossPartialReads()
+        {
+            IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(8);
+            try
+            {
+                using (var queue = new UnmanagedByteQueue())
+                {
+                    System.Runtime.InteropServices.Marshal.Copy(new byte[] { 1, 2, 3, 4, 5 }, 0, buffer, 5);
+                    queue.Write(buffer, 5);
+                    System.Runtime.InteropServices.Marshal.Copy(new byte[] { 6, 7, 8 }, 0, buffer, 3);
+                    queue.Write(buffer, 3);
+                    var read = new byte[8];
+                    Assert.Equal(3, queue.Read(buffer, 3));
+                    System.Runtime.InteropServices.Marshal.Copy(buffer, read, 0, 3);
+                    Assert.Equal(5, queue.Read(buffer, 8));
+                    System.Runtime.InteropServices.Marshal.Copy(buffer, read, 3, 5);
+                    Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, read);
+                }
+            }
+            finally
+            {
+                System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer);
+            }
+        }
+
+        [Fact]
         public void ConStringEqualityComparesEveryConnectionField()
         {
             ConString a = Camera();
