@@ -285,7 +285,7 @@ namespace EventLogger
         {
             try
             {
-                string fold = folder + "\\";
+                string fold = folder + Path.DirectorySeparatorChar;
                 fold.Replace("\\\\", "\\");
                 string file = Path.GetFileNameWithoutExtension(_dbName);
                 file = file + "_copy" + Path.GetExtension(_dbName);

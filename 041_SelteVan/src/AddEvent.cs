@@ -1,8 +1,7 @@
 using System;
 using Peldatro.ApplicationLog;
 using Peldatro.Camera;
-using Peldatro.XMLUtilities;
-using Peldatro.SelteVan;
+using SelteVan;
 
 namespace SelteVan
 {

@@ -9,8 +9,8 @@ using System.Threading;
 using System.Timers;
 using Peldatro.ApplicationEnviroment;
 using DBManager;
+using Peldatro;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
-using SAFE.XFire;
 using VideoSource;
 using Timer = System.Timers.Timer;
 

@@ -15,6 +15,7 @@ using EventLogger;
 
 using ControlInterface;
 
+using Peldatro;
 using Peldatro.Camera;
 using Peldatro.CamManager;
 using System.Diagnostics;
@@ -44,7 +45,7 @@ using Peldatro.CamSearch;
 
 using DBManager;
 
-using ErrorHandling;
+using Configuration = ControlInterface.Configuration;
 
 using Peldatro.ErrorHandling;
 
@@ -60,8 +61,8 @@ namespace SelteVan
 
         [NonSerialized]
         private static RecordServer camRecorder = null;
-        internal static string sysEventLogPath = Application.StartupPath + "\\DB\\SYSLOG.FDB";
-        internal static string settingsArchPath = Application.StartupPath + "\\DB\\" + Items.ShortProductName + "Settings.FDB";
+        internal static string sysEventLogPath => Path.Combine(ApplicationEnviroment.SettingsPath ?? Application.StartupPath, "DB", "SYSLOG.FDB");
+        internal static string settingsArchPath => Path.Combine(ApplicationEnviroment.SettingsPath ?? Application.StartupPath, "DB", Items.ShortProductName + "Settings.FDB");
 
         private static List<Configuration> curConfigs = new List<Configuration>();
         private static object curConfigsLockobject = new object();
@@ -122,9 +123,6 @@ namespace SelteVan
 
         [NonSerialized]
         private static System.Timers.Timer restartTimer = new System.Timers.Timer();
-
-        [NonSerialized]
-        private static System.Windows.Forms.Control restartSynchronizeObject = null;
 
         #endregion
 
@@ -267,13 +265,8 @@ namespace SelteVan
 
             this.InitializeComponent();
 
-            // This object will be used to synchronize the timer.
-            // The control object must be created on the same thread 
-            // that the timer was created on.
-            // This ensures that the timer event and control 
-            // are working on the same thread.
-            restartSynchronizeObject = new Control();
-            restartTimer.SynchronizingObject = restartSynchronizeObject;
+            // The restart timer runs its handler on a pool thread: a Control to synchronize it
+            // never got a window handle to marshal to, and a service has no display for one.
 		}
 
         #endregion
@@ -547,6 +540,15 @@ namespace SelteVan
         }
 
         protected override void OnStop()
+        {
+            // mono-service calls OnStop on the thread that waited for the stop signal, where the
+            // Firebird client hangs closing a database: the stop runs on a thread of its own.
+            Thread stopThread = new Thread(Stop);
+            stopThread.Start();
+            stopThread.Join();
+        }
+
+        private void Stop()
         {
             if (camRecorder != null && camRecorder.RecDirsCount > 0)
             {
@@ -2396,7 +2398,7 @@ namespace SelteVan
 
             if (logger != null)
             {
-                journalArchiveID = logger.CreateDBCopy(System.Windows.Forms.Application.StartupPath + "\\DB\\");
+                journalArchiveID = logger.CreateDBCopy(Path.GetDirectoryName(sysEventLogPath));
             }
 
             return journalArchiveID;

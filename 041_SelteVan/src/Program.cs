@@ -6,7 +6,6 @@ using System.ServiceProcess;
 using System.Collections;
 using System.Configuration;
 using System.Data.SqlClient;
-using Peldatro.XMLUtilities;
 
 namespace SelteVan
 {
@@ -17,10 +16,15 @@ namespace SelteVan
             // The OEM variant is set before the service object is created, so anything the service
             // reads from OEMResources during construction already sees Oem1.
             OEMResources.Items.OemVersion = OEMResources.VersionItems.Oem1;
+            // Under mono-service Application.StartupPath is mono-service's folder, and a service's
+            // working folder is not its own: the DB folder and the files in SelteVan.exe.config stay
+            // beside this exe.
+            string exeFolder = System.IO.Path.GetDirectoryName(typeof(Program).Assembly.Location);
+            System.Environment.CurrentDirectory = exeFolder;
+            Peldatro.ApplicationEnviroment.ApplicationEnviroment.SettingsPath = exeFolder;
             BRService brService = new BRService();
-            // This runtime name differs from the "SelteVan" name the installer registers. The name
-            // set here is the one the running ServiceBase uses.
-            brService.ServiceName = "Safe Record Service";
+            // The same name the installer registers and the client looks for.
+            brService.ServiceName = OEMResources.Items.RecordServiceName;
 
             ServiceBase[] ServicesToRun;
 
@@ -73,8 +77,8 @@ namespace SelteVan
             // 
             // serviceInstaller
             // 
-            this.serviceInstaller.DisplayName = "SelteVan";
-            this.serviceInstaller.ServiceName = "SelteVan";
+            this.serviceInstaller.DisplayName = OEMResources.Items.RecordServiceName;
+            this.serviceInstaller.ServiceName = OEMResources.Items.RecordServiceName;
             this.serviceInstaller.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
             // 
             // ProjectInstaller

@@ -314,7 +314,7 @@ namespace SelteVan
                 else
                 {
                     ipCam.AsyncCallException += new AsyncCallExceptionHandler(ipCam_AsyncCallException);
-                    ipCam.ConnectWithAdditionalFunction(ConnectAdditionalFunction.VideoStreamAndMotionDetector, TimeSpan.Zero);
+                    ipCam.ConnectWithAdditionalFunction(ConnectAdditionalFunction.VideoStream | ConnectAdditionalFunction.MotionDetector, TimeSpan.Zero);
                 }
 
                 // Alarm events are subscribed once per camera, not per directory.
@@ -2141,17 +2141,17 @@ namespace SelteVan
 
         private bool CheckHDDSpace(RecordDirectory rdParam, bool withClear)
         {
-            // spaceLimit / 4 is the threshold in MB. For example, a spaceLimit of 4000 requires
-            // more than 1000 MB free.
+            // spaceLimit / 4 is the threshold in bytes, as spaceLimit is (and the "MB" names
+            // below). For example, the default 4 GB limit requires more than 1 GB free.
             long hddSpaceMin = (long)rdParam.spaceLimit / 4;
 
             long tmpTotalMB, tmpFreeMB, TmpFreeForMeMB = 0;
             try
             {
                 VideoSource.ToolsClass.GetDirFreeSpace(rdParam.recDir,
+                                                       out TmpFreeForMeMB,
                                                        out tmpTotalMB,
-                                                       out tmpFreeMB,
-                                                       out TmpFreeForMeMB);
+                                                       out tmpFreeMB);
             }
             catch (ThreadAbortException)
             {

@@ -150,7 +150,7 @@ namespace SelteVan
                             {
                                 // Also runs when the file is already gone, so records without a
                                 // file are removed too.
-                                videoFileManager.MSSQL_QuerryExecuteVoidWithConnect("delete from VideoArchive where DESTINATION='" + ((string)dr["DESTINATION"]).Replace("'", "''")  + "' and FILENAME='" + filename.Replace("'", "''") + "'");
+                                videoFileManager.MSSQL_QuerryExecuteVoidWithConnect("delete from VideoArchive where DESTINATION='" + ((string)dr["DESTINATION"]).Replace("'", "''")  + "' and FILENAME='" + filename.Replace("'", "''") + "'", null);
                             }
                             catch (ThreadAbortException)
                             {
@@ -168,7 +168,7 @@ namespace SelteVan
                     {
                         long freeMBytes = 0;
                         long usedMBytes = 0, totalMBytes = 0;
-                        VideoSource.ToolsClass.GetDirFreeSpace(rootDir, ref totalMBytes, ref usedMBytes, ref freeMBytes);
+                        freeMBytes = VideoSource.ToolsClass.GetDirFreeSpace(rootDir);
                         // Free space is checked only after each batch, so up to 100 files may be
                         // deleted past the point where the limit was reached.
                         if(freeMBytes > limMB)

@@ -1,11 +1,7 @@
 using System;
 using System.Windows.Forms;
 using VideoSource;
-using VideoImageFilters;
 using ControlInterface;
-using ControlSource;
-using Camera;
-using SAFE.VideoStreamFilters;
 using Peldatro.DifferentPublishExceptions;
 
 namespace SelteVan

@@ -59,7 +59,10 @@ namespace VideoSource
                     bool sqlServerDefined = false;
                     // Enumerating SQL Server sources queries the network and can be slow, so the
                     // caching above matters.
-                    DataTable sqlServerInstances = SqlDataSourceEnumerator.Instance.GetDataSources();
+                    DataTable sqlServerInstances;
+                    // Mono's SqlClient cannot enumerate servers: none is listed.
+                    try { sqlServerInstances = SqlDataSourceEnumerator.Instance.GetDataSources(); }
+                    catch (NotImplementedException) { sqlServerInstances = new DataTable(); }
                     foreach (DataRow row in sqlServerInstances.Rows)
                     {
                         // Only a server reported under this machine's own name counts as the local

@@ -8,13 +8,14 @@ namespace VideoSource
     /// <summary>
     /// Network share and ARP helpers. Shares are reached through the file system here, with the
     /// logon the process already has, and the system ARP table is left to the system, so
-    /// connecting a share checks the folder and the ARP calls change nothing.
+    /// connecting a share checks the folder (a local path needs no connection) and the ARP calls
+    /// change nothing.
     /// </summary>
     public static class Win32NetApi
     {
         public static bool ConnectSharedFolder(string path, string userName, string password, string domain = "")
         {
-            return Directory.Exists(path);
+            return !path.StartsWith(@"\\") || Directory.Exists(path);
         }
 
         public static void DisconnectSharedFolder(string path)

@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.ServiceProcess;
+using ControlInterface;
+using OEMResources;
+using Peldatro.Camera;
+using SelteVan;
+using VideoSource;
+using Xunit;
+using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
+
+namespace Peldatro.Tests
+{
+    // The service in an AppDomain of its own: its state is static, one service a process. Its DB
+    // folder is <dir>/DB; SelteVan.exe.config beside the tests publishes it on the IPC and TCP channels.
+    public class ServiceHost : MarshalByRefObject
+    {
+        private BRService service;
+
+        public void Start(string dir)
+        {
+            Env.SettingsPath = dir;
+            Env.SetAppCulture(new CultureInfo("en-US"), false);
+            // no MSSQL server for the video index here: none is named, so no connection waits
+            Env.WriteAppSettings("dbServer", "");
+            service = new BRService();
+            service.StartService();
+        }
+
+        public void Stop()
+        {
+            service.StopService();
+        }
+
+        public void StoreCamera(int httpPort, string recDir, long spaceLimit, int restartDow, TimeSpan restartAt)
+        {
+            IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.N_SERIES,
+                new ConString { ip = "127.0.0.1", port = 554, HttpPort = (ushort)httpPort, login = "admin", password = "admin" });
+            Configuration configuration = new Configuration(camera, "Gate");
+            configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 5, spaceLimit));
+            AppSettings settings = service.GetAppSettings();
+            settings.restartSchedule[restartDow] = restartAt;
+            settings.restartSchedule.SetEnabling(restartDow, true);
+            try
+            {
+                service.SetAppSettings(settings, new List<Configuration> { configuration });
+            }
+            catch (RecordServerImpossibleExecutionWithoutVideoFileManagerException)
+            {
+                // stored; the recording server needs the video index
+            }
+        }
+
+        public string[] Configurations()
+        {
+            return service.GetConfiguration().SelectMany(c => c.targets.Select(t =>
+                c.Device.type + " " + c.Device.conString.ip + ":" + c.Device.conString.HttpPort + " " + c.Group + " " + t.recDir + " " + t.spaceLimit)).ToArray();
+        }
+
+        public TimeSpan RestartAt(int dow)
+        {
+            RestartSchedule schedule = service.GetAppSettings().restartSchedule;
+            return schedule.GetEnabling(dow) ? schedule[dow] : TimeSpan.MinValue;
+        }
+    }
+
+    [Collection("SettingsPath")]
+    public class SelteVanTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "peldatro-service-" + Guid.NewGuid().ToString("N"));
+        private readonly List<AppDomain> domains = new List<AppDomain>();
+
+        public SelteVanTests()
+        {
+            // the language the service reads here, without a service, comes from <dir>/DB
+            Env.SettingsPath = dir;
+        }
+
+        public void Dispose()
+        {
+            foreach (AppDomain domain in domains)
+                AppDomain.Unload(domain);
+            try { Directory.Delete(dir, true); } catch { }
+        }
+
+        private ServiceHost StartService()
+        {
+            AppDomainSetup setup = new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile
+            };
+            AppDomain domain = AppDomain.CreateDomain("service", null, setup);
+            domains.Add(domain);
+            ServiceHost host = (ServiceHost)domain.CreateInstanceAndUnwrap(typeof(ServiceHost).Assembly.FullName, typeof(ServiceHost).FullName);
+            host.Start(dir);
+            return host;
+        }
+
+        private static int ClosedPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void TheStartedServiceAnswersTheClientOverIpcAndTcp()
+        {
+            ServiceHost host = StartService();
+            TcpChannel tcp = new TcpChannel();
+            try
+            {
+                IControlInterface ipc = RecordServiceContext.ServiceInterface;
+                Assert.NotNull(ipc);
+                Assert.False(ipc.GetStatus());
+                Assert.Empty(ipc.GetConfiguration());
+
+                ChannelServices.RegisterChannel(tcp, false);
+                IControlInterface overTcp = (IControlInterface)Activator.GetObject(typeof(IControlInterface), Items.TCPConnectString);
+                Assert.False(overTcp.GetStatus());
+            }
+            finally
+            {
+                RecordServiceContext.Disable();
+                ChannelServices.UnregisterChannel(tcp);
+                host.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheJournalIsAFirebirdFileInTheDBFolderClosedWithTheExit()
+        {
+            StartService().Stop();
+
+            using (DBManager.DBManager journal = new DBManager.DBManager(Path.Combine(dir, "DB", "SYSLOG.FDB")))
+            {
+                journal.Connect();
+                DataSet ds = (DataSet)journal.QuerryExecuteSellect("select EVNAME from LOG order by ID", null, 15);
+                Assert.Equal("AppExit", ds.Tables[0].Rows.Cast<DataRow>().Last()[0]);
+            }
+        }
+
+        [Fact]
+        public void AStoredCameraAndRestartTimeAreRestoredFromTheSettingsDBOnTheNextStart()
+        {
+            string recDir = Path.Combine(dir, "rec");
+            int httpPort = ClosedPort();
+            ServiceHost first = StartService();
+            first.StoreCamera(httpPort, recDir, 1L << 30, 3, new TimeSpan(4, 30, 0));
+            first.Stop();
+
+            ServiceHost second = StartService();
+            try
+            {
+                // the folder limit is never below 4 GB
+                Assert.Equal(new[] { "N_SERIES 127.0.0.1:" + httpPort + " Gate " + recDir + " " + (4L << 30) }, second.Configurations());
+                Assert.Equal(new TimeSpan(4, 30, 0), second.RestartAt(3));
+                Assert.True(Directory.Exists(recDir));
+            }
+            finally
+            {
+                second.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheConnectionCheckNamesWhatDoesNotAnswer()
+        {
+            BRService service = new BRService();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                ushort open = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
+
+                Assert.Equal(UserMessageType.Error, service.CheckConnectionString(null).messageType);
+                Assert.Equal(UserMessageType.Warning,
+                    service.CheckConnectionString(new ConString { ip = "127.0.0.1", HttpPort = open, port = (ushort)ClosedPort() }).messageType);
+                UserMessage answer = service.CheckConnectionString(new ConString { ip = "127.0.0.1", HttpPort = open, port = open });
+                Assert.Equal(UserMessageType.Info, answer.messageType);
+                Assert.Equal("", answer.text);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void TheUserMessageQueueKeepsTheNewest51()
+        {
+            while (UserMessageStack.GetNextMessage() != null) { }
+            for (int i = 0; i < 60; i++)
+                UserMessageStack.AddMessage(new ConString(), "m" + i, UserMessageType.Info);
+
+            List<string> texts = new List<string>();
+            for (UserMessage message = UserMessageStack.GetNextMessage(); message != null; message = UserMessageStack.GetNextMessage())
+                texts.Add(message.text);
+
+            Assert.Equal(51, texts.Count);
+            Assert.Equal("m9", texts[0]);
+            Assert.Equal("m59", texts[50]);
+        }
+
+        [Fact]
+        public void TheKeyFromTheClientIsWhereTheLicenceCheckReadsIt()
+        {
+            string keyFile = Peldatro.XFire.XFire.KeyFile;
+            Peldatro.XFire.XFire.KeyFile = Path.Combine(dir, "Peldatro.key");
+            Directory.CreateDirectory(dir);
+            try
+            {
+                BRService service = new BRService();
+                Assert.Throws<Peldatro.XFire.KeyFileNotFoundException>(() => service.GetAvalCamNum());
+
+                byte[] key = { 1, 2, 3, 4 };
+                service.WriteKeyFile(0, null, 0);
+                service.WriteKeyFile(1, key, key.Length);
+                service.WriteKeyFile(2, null, 0);
+                Assert.Equal(key, File.ReadAllBytes(Peldatro.XFire.XFire.KeyFile));
+            }
+            finally
+            {
+                Peldatro.XFire.XFire.KeyFile = keyFile;
+            }
+        }
+
+        [Fact]
+        public void TheInstallerRegistersTheNameTheClientLooksFor()
+        {
+            using (ProjectInstaller installer = new ProjectInstaller())
+                Assert.Equal(Items.RecordServiceName, installer.Installers.OfType<ServiceInstaller>().Single().ServiceName);
+        }
+    }
+}
