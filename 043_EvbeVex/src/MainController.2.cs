@@ -6,14 +6,14 @@ using System.Drawing;
 
 using System.ServiceProcess;
 using System.Collections.Generic;
-using SAFE.Logger.Tools;
+using Peldatro;
 
 
 using ControlInterface;
 using VideoSource;
 using Peldatro.AudioFilter;
 
-using Safe.FilePlayer;
+using Peldatro.FilePlayer;
 
 using Peldatro.Camera;
 using SelteVan;
