@@ -25,12 +25,14 @@ namespace Peldatro.Tests
     {
         private BRService service;
 
-        public void Start(string dir)
+        public void Start(string dir, string dbServer = "")
         {
             Env.SettingsPath = dir;
             Env.SetAppCulture(new CultureInfo("en-US"), false);
-            // no MSSQL server for the video index here: none is named, so no connection waits
-            Env.WriteAppSettings("dbServer", "");
+            // the video index server (stubs/MSSQLServer); none named: no connection waits
+            Env.WriteAppSettings("dbServer", dbServer);
+            Env.WriteAppSettings("dbLogin", "sa");
+            Env.WriteAppSettings("dbPass", "pw");
             service = new BRService();
             service.StartService();
         }
@@ -38,25 +40,6 @@ namespace Peldatro.Tests
         public void Stop()
         {
             service.StopService();
-        }
-
-        public void StoreCamera(int httpPort, string recDir, long spaceLimit, int restartDow, TimeSpan restartAt)
-        {
-            IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.N_SERIES,
-                new ConString { ip = "127.0.0.1", port = 554, HttpPort = (ushort)httpPort, login = "admin", password = "admin" });
-            Configuration configuration = new Configuration(camera, "Gate");
-            configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 5, spaceLimit));
-            AppSettings settings = service.GetAppSettings();
-            settings.restartSchedule[restartDow] = restartAt;
-            settings.restartSchedule.SetEnabling(restartDow, true);
-            try
-            {
-                service.SetAppSettings(settings, new List<Configuration> { configuration });
-            }
-            catch (RecordServerImpossibleExecutionWithoutVideoFileManagerException)
-            {
-                // stored; the recording server needs the video index
-            }
         }
 
         public string[] Configurations()
@@ -91,7 +74,7 @@ namespace Peldatro.Tests
             try { Directory.Delete(dir, true); } catch { }
         }
 
-        private ServiceHost StartService()
+        private ServiceHost StartService(string dbServer = "")
         {
             AppDomainSetup setup = new AppDomainSetup
             {
@@ -101,7 +84,7 @@ namespace Peldatro.Tests
             AppDomain domain = AppDomain.CreateDomain("service", null, setup);
             domains.Add(domain);
             ServiceHost host = (ServiceHost)domain.CreateInstanceAndUnwrap(typeof(ServiceHost).Assembly.FullName, typeof(ServiceHost).FullName);
-            host.Start(dir);
+            host.Start(dir, dbServer);
             return host;
         }
 
@@ -152,13 +135,33 @@ namespace Peldatro.Tests
         }
 
         [Fact]
-        public void AStoredCameraAndRestartTimeAreRestoredFromTheSettingsDBOnTheNextStart()
+        public void ACameraTheClientSendsAndTheRestartTimeAreRestoredFromTheSettingsDBOnTheNextStart()
         {
             string recDir = Path.Combine(dir, "rec");
             int httpPort = ClosedPort();
-            ServiceHost first = StartService();
-            first.StoreCamera(httpPort, recDir, 1L << 30, 3, new TimeSpan(4, 30, 0));
-            first.Stop();
+            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
+            {
+                sql.Start();
+                ServiceHost first = StartService("127.0.0.1," + sql.Port);
+                try
+                {
+                    // as the client sends it: the camera crosses the IPC channel by value
+                    IControlInterface service = RecordServiceContext.ServiceInterface;
+                    IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.N_SERIES,
+                        new ConString { ip = "127.0.0.1", port = 554, HttpPort = (ushort)httpPort, login = "admin", password = "admin" });
+                    Configuration configuration = new Configuration(camera, "Gate");
+                    configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 5, 1L << 30));
+                    AppSettings settings = service.GetAppSettings();
+                    settings.restartSchedule[3] = new TimeSpan(4, 30, 0);
+                    settings.restartSchedule.SetEnabling(3, true);
+                    service.SetAppSettings(settings, new List<Configuration> { configuration });
+                }
+                finally
+                {
+                    RecordServiceContext.Disable();
+                    first.Stop();
+                }
+            }
 
             ServiceHost second = StartService();
             try

@@ -41,6 +41,7 @@ namespace Peldatro.AudioFilter
     /// Finds sound in a camera's audio frames (G.711 µ-law/A-law and 16-bit PCM): reports the
     /// level of every frame and raises the alarm by the rules of its Settings.
     /// </summary>
+    [Serializable]
     public class AudioDetectorController
     {
         private const double silenceDb = -60;
@@ -51,7 +52,9 @@ namespace Peldatro.AudioFilter
 
         public AudioDetectorSettings Settings { get; set; } = new AudioDetectorSettings();
 
-        public StreamInfo StreamInfo { get; set; }
+        [NonSerialized]
+        private StreamInfo streamInfo;
+        public StreamInfo StreamInfo { get { return streamInfo; } set { streamInfo = value; } }
 
         /// <summary>
         /// Set when the stream may have changed: the next frame takes the audio format anew (from
@@ -62,8 +65,10 @@ namespace Peldatro.AudioFilter
         public bool IsAlarmOn { get; private set; }
         public bool IsRaised { get { return IsAlarmOn; } }
 
+        [field: NonSerialized]
         public event EventHandler<AudioDetectionHandlerArgs> AudioDetectionAlarm;
 
+        [field: NonSerialized]
         public event AudioDetectorSignalGetHandler AudioDetectorSignalGet;
 
         public void ProcessFrame(object frameData)
