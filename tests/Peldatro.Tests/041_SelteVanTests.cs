@@ -178,6 +178,46 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void APermanentlyRecordedCameraLeavesAFileWithFramesInItsFolderAndItsRowInTheVideoIndex()
+        {
+            string recDir = Path.Combine(dir, "rec");
+            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                sql.Start();
+                ServiceHost host = StartService("127.0.0.1," + sql.Port);
+                try
+                {
+                    IControlInterface service = RecordServiceContext.ServiceInterface;
+                    IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.N_SERIES, new ConString { ip = "127.0.0.1",
+                        port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, RtspPort = (ushort)device.RtspPort, login = "admin", password = "pw", ProfileKey = "0" });
+                    Configuration configuration = new Configuration(camera, "Gate");
+                    configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 0, 1L << 30));
+                    service.SetAppSettings(service.GetAppSettings(), new List<Configuration> { configuration });
+                    service.StartAllRecord();
+
+                    // the headers and the first frames pass the 4 KB the AVI writer keeps before its frames
+                    DateTime deadline = DateTime.Now.AddSeconds(20);
+                    while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
+                        System.Threading.Thread.Sleep(200);
+                    service.StopAllRecord();
+
+                    string file = Directory.GetFiles(recDir, "*", SearchOption.AllDirectories).Single();
+                    Assert.True(new FileInfo(file).Length > 8192);
+                    DataRow row = service.GetVideoArchive().Rows.Cast<DataRow>().Single();
+                    Assert.Equal(file, Path.Combine((string)row["DESTINATION"], (string)row["FILENAME"]));
+                    Assert.Equal(new FileInfo(file).Length, Convert.ToInt64(row["FILESIZE"]));
+                    Assert.Equal("127.0.0.1", row["DEVICEIP"]);
+                }
+                finally
+                {
+                    RecordServiceContext.Disable();
+                    host.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void TheConnectionCheckNamesWhatDoesNotAnswer()
         {
             BRService service = new BRService();
