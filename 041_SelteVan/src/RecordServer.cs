@@ -334,7 +334,7 @@ namespace SelteVan {
                 mgrAppSettings = BRService.SettingsSerializedManager;
                 mgrAppSettings.Connect(BRService.settingsArchPath);
                 DataSet ds = (DataSet)mgrAppSettings.QuerryExecuteSellect("select IP from Cameras where CAMGROUP=?", new object[] { cameraGroup }, 15);
-                dbMgrMSSQL = new DBManager.DBManager();
+                dbMgrMSSQL = new DBManager.DBManager(videoFileManager.SQLServer, videoFileManager.SQLDataBase, videoFileManager.SQLUser, videoFileManager.SQLPass);
                 // This is a separate connection from videoFileManager, opened and disposed for
                 // each rebuild of the group table.
                 dbMgrMSSQL.MSSQL_Connect("Persist Security Info=False;Integrated Security=false;");

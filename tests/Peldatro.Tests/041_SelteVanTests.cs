@@ -208,6 +208,9 @@ namespace Peldatro.Tests
                     Assert.Equal(file, Path.Combine((string)row["DESTINATION"], (string)row["FILENAME"]));
                     Assert.Equal(new FileInfo(file).Length, Convert.ToInt64(row["FILESIZE"]));
                     Assert.Equal("127.0.0.1", row["DEVICEIP"]);
+                    // the archive's cameras by the group they are stored in
+                    Assert.Equal(new[] { "127.0.0.1" }, service.GetCameraListFromVideoArchive("Gate").Rows.Cast<DataRow>().Select(r => (string)r["DEVICEIP"]));
+                    Assert.Empty(service.GetCameraListFromVideoArchive("Hall").Rows);
                 }
                 finally
                 {
