@@ -3,23 +3,11 @@ using System;
 namespace Peldatro.BDSeries
 {
     /// <summary>
-    /// FTP upload settings (EventServers.FTP.F0/F1) and the events that upload: motion (e1),
-    /// tamper (e2) and inputs 1-4 (e0, e3-e5). Server 0 is the first FTP server.
+    /// Which events trigger an FTP upload or a mail, and how each event's action runs (best effort
+    /// duration and interval, frames before and after).
     /// </summary>
-    public class FtpOptions
+    public class EventActionOptions
     {
-        public string FTPAddress { get; set; } = "";
-        public string FTPAddress2 { get; set; } = "";
-        public string FTPLogin { get; set; } = "";
-        public string FTPLogin2 { get; set; } = "";
-        public string FTPPassword { get; set; } = "";
-        public string FTPPassword2 { get; set; } = "";
-        public string FTPPath { get; set; } = "";
-        public string FTPPath2 { get; set; } = "";
-        public ushort FTPPort { get; set; }
-        public ushort FTPPort2 { get; set; }
-        public bool FTPPassive { get; set; }
-        public bool FTPPassive2 { get; set; }
         public bool MotionAlarm { get; set; }
         public bool MotionBestEffort { get; set; }
         public bool TamperAlarm { get; set; }
@@ -31,12 +19,6 @@ namespace Peldatro.BDSeries
         public bool InputBestEffort2 { get; set; }
         public bool InputBestEffort3 { get; set; }
         public bool InputBestEffort4 { get; set; }
-        public byte MotionServer { get; set; }
-        public byte TamperServer { get; set; }
-        public byte InputServer { get; set; }
-        public byte InputServer2 { get; set; }
-        public byte InputServer3 { get; set; }
-        public byte InputServer4 { get; set; }
         public int MotionEffortDuration { get; set; }
         public int InputEffortDuration { get; set; }
         public int InputEffortDuration2 { get; set; }
@@ -60,10 +42,36 @@ namespace Peldatro.BDSeries
     }
 
     /// <summary>
+    /// FTP upload settings (EventServers.FTP.F0/F1) and the events that upload: motion (e1),
+    /// tamper (e2) and inputs 1-4 (e0, e3-e5). Server 0 is the first FTP server.
+    /// </summary>
+    public class FtpOptions : EventActionOptions
+    {
+        public string FTPAddress { get; set; } = "";
+        public string FTPAddress2 { get; set; } = "";
+        public string FTPLogin { get; set; } = "";
+        public string FTPLogin2 { get; set; } = "";
+        public string FTPPassword { get; set; } = "";
+        public string FTPPassword2 { get; set; } = "";
+        public string FTPPath { get; set; } = "";
+        public string FTPPath2 { get; set; } = "";
+        public ushort FTPPort { get; set; }
+        public ushort FTPPort2 { get; set; }
+        public bool FTPPassive { get; set; }
+        public bool FTPPassive2 { get; set; }
+        public byte MotionServer { get; set; }
+        public byte TamperServer { get; set; }
+        public byte InputServer { get; set; }
+        public byte InputServer2 { get; set; }
+        public byte InputServer3 { get; set; }
+        public byte InputServer4 { get; set; }
+    }
+
+    /// <summary>
     /// Mail settings (SMTP group) and the events that send mail, as in FtpOptions. Servers are
     /// numbered from 1.
     /// </summary>
-    public class MailOptions
+    public class MailOptions : EventActionOptions
     {
         public string MailServer { get; set; } = "";
         public string MailServer2 { get; set; } = "";
@@ -76,17 +84,6 @@ namespace Peldatro.BDSeries
         public string ToMailAddress2 { get; set; } = "";
         public ushort MailPort { get; set; }
         public ushort MailPort2 { get; set; }
-        public bool MotionAlarm { get; set; }
-        public bool MotionBestEffort { get; set; }
-        public bool TamperAlarm { get; set; }
-        public bool InputAlarm { get; set; }
-        public bool InputAlarm2 { get; set; }
-        public bool InputAlarm3 { get; set; }
-        public bool InputAlarm4 { get; set; }
-        public bool InputBestEffort { get; set; }
-        public bool InputBestEffort2 { get; set; }
-        public bool InputBestEffort3 { get; set; }
-        public bool InputBestEffort4 { get; set; }
         public byte FirstMotionServer { get; set; }
         public byte SecondMotionServer { get; set; }
         public byte FirstTamperServer { get; set; }
@@ -96,26 +93,6 @@ namespace Peldatro.BDSeries
         public byte FirstInputServer3 { get; set; }
         public byte FirstInputServer4 { get; set; }
         public byte SecondInputServer { get; set; }
-        public int MotionEffortDuration { get; set; }
-        public int InputEffortDuration { get; set; }
-        public int InputEffortDuration2 { get; set; }
-        public int InputEffortDuration3 { get; set; }
-        public int InputEffortDuration4 { get; set; }
-        public byte MotionEffortInterval { get; set; }
-        public byte MotionPreFrame { get; set; }
-        public byte MotionPostFrame { get; set; }
-        public byte InputEffortInterval { get; set; }
-        public byte InputEffortInterval2 { get; set; }
-        public byte InputEffortInterval3 { get; set; }
-        public byte InputEffortInterval4 { get; set; }
-        public byte InputPreFrame { get; set; }
-        public byte InputPreFrame2 { get; set; }
-        public byte InputPreFrame3 { get; set; }
-        public byte InputPreFrame4 { get; set; }
-        public byte InputPostFrame { get; set; }
-        public byte InputPostFrame2 { get; set; }
-        public byte InputPostFrame3 { get; set; }
-        public byte InputPostFrame4 { get; set; }
     }
 
     /// <summary>
