@@ -233,23 +233,8 @@ namespace b900Cam
         {
             try
             {
-                WaveFormat inFormat = new WaveFormat();
-                inFormat.wFormatTag = Convert.ToInt16(inFormatTag);
-                inFormat.nChannels = Convert.ToInt16(info.nAudioChannels);
-                inFormat.wBitsPerSample = 16;
-                inFormat.nSamplesPerSec = Convert.ToInt16(info.nAudioSamples);
-                inFormat.nBlockAlign = Convert.ToInt16((inFormat.wBitsPerSample / 8) * inFormat.nChannels);
-                inFormat.nAvgBytesPerSec = inFormat.nBlockAlign * inFormat.nSamplesPerSec;
-                inFormat.cbSize = 0;
-
-                WaveFormat outFormat = new WaveFormat();
-                outFormat.wFormatTag = Convert.ToInt16(outFormatTag);
-                outFormat.nChannels = inFormat.nChannels;
-                outFormat.wBitsPerSample = 16;
-                outFormat.nSamplesPerSec = inFormat.nSamplesPerSec;
-                outFormat.nBlockAlign = inFormat.nBlockAlign;
-                outFormat.nAvgBytesPerSec = inFormat.nAvgBytesPerSec;
-                outFormat.cbSize = 0;
+                WaveFormat inFormat = TalkHandlerSDK.TalkWaveFormat(inFormatTag, info);
+                WaveFormat outFormat = TalkHandlerSDK.TalkWaveFormat(outFormatTag, info);
 
                 int ret = wrapperPlayer.HH5PLAYER_TKStart(hTalkPlayer, inFormat, outFormat);
                 if (ret != 0)
