@@ -224,7 +224,24 @@ namespace b900Cam
         /// <summary>
         /// Half-duplex switch of the camera microphone while the operator talks; no meter is attached, so StartOutAudio leaves it off.
         /// </summary>
+        [NonSerialized]
         private MicVolumeMeter VMeter = null;
+
+        /// <summary>
+        /// 16-bit PCM layout of the talk channel with the given format tag.
+        /// </summary>
+        private static WaveFormat TalkWaveFormat(int formatTag, HH_TALK_INFO talkInfo)
+        {
+            WaveFormat format = new WaveFormat();
+            format.wFormatTag = Convert.ToInt16(formatTag);
+            format.nChannels = Convert.ToInt16(talkInfo.nAudioChannels);
+            format.wBitsPerSample = 16;
+            format.nSamplesPerSec = Convert.ToInt16(talkInfo.nAudioSamples);
+            format.nBlockAlign = Convert.ToInt16((format.wBitsPerSample / 8) * format.nChannels);
+            format.nAvgBytesPerSec = format.nBlockAlign * format.nSamplesPerSec;
+            format.cbSize = 0;
+            return format;
+        }
 
         /// <summary>
         /// Starts the talk player with the given input and output wave format tags.
@@ -233,8 +250,8 @@ namespace b900Cam
         {
             try
             {
-                WaveFormat inFormat = TalkHandlerSDK.TalkWaveFormat(inFormatTag, info);
-                WaveFormat outFormat = TalkHandlerSDK.TalkWaveFormat(outFormatTag, info);
+                WaveFormat inFormat = TalkWaveFormat(inFormatTag, info);
+                WaveFormat outFormat = TalkWaveFormat(outFormatTag, info);
 
                 int ret = wrapperPlayer.HH5PLAYER_TKStart(hTalkPlayer, inFormat, outFormat);
                 if (ret != 0)

@@ -884,7 +884,7 @@ namespace b900Cam
         private DateTime curTime = DateTime.MinValue;
         private DateTime fileTime = DateTime.MinValue;
         private List<string> singleStreamFiles = new List<string>();
-        private Regex datetimeTemplate = new Regex(@"^(?<month>\d{1,2})\s(?<day>\d{1,2})\,\s(?<year>\d{4})\s*(?<hour>\d{1,2}):(?<minutes>\d{1,2}):(?<seconds>\d{1,2})*", RegexOptions.Compiled);
+        private static Regex datetimeTemplate = new Regex(@"^(?<month>\d{1,2})\s(?<day>\d{1,2})\,\s(?<year>\d{4})\s*(?<hour>\d{1,2}):(?<minutes>\d{1,2}):(?<seconds>\d{1,2})*", RegexOptions.Compiled);
         #endregion
 
         #region Reboot

@@ -153,7 +153,7 @@ namespace b900Cam
                 connectEvent.WaitOne();
                 // A session that is already established is reused. The finally block still adds
                 // one to the user counter.
-                if (this.status == ConStatus.defineChannel)
+                if (this.status == ConStatus.Connected)
                 {
                     return HHERR_CODE.HHERR_NOERROR;
                 }
@@ -237,7 +237,7 @@ namespace b900Cam
                 }
 
                 NetClientStartup.instance.RegCam(this);
-                this.status = ConStatus.defineChannel;
+                this.status = ConStatus.Connected;
                 NeedReconnect = false;
                 NeedReboot = false;
 
@@ -314,7 +314,7 @@ namespace b900Cam
             {
                 // The counter grows only when the session is usable. Disconnect uses it to decide
                 // whether the link is still shared.
-                if (this.status == ConStatus.defineChannel)
+                if (this.status == ConStatus.Connected)
                 {
                     connectionUsingCounter++;
                 }
@@ -348,7 +348,7 @@ namespace b900Cam
                     this._hOpenChannel = IntPtr.Zero;
                     // The native close and the callback release happen only while the session is
                     // established. Otherwise just the handle is forgotten.
-                    if (this.status == ConStatus.defineChannel)
+                    if (this.status == ConStatus.Connected)
                     {
                         errcode = ExecNetClient.HHNET_CloseChannel(tmpHOpenChannel);
                         this.VideoStreamState = StreamState.stop;
@@ -642,10 +642,10 @@ namespace b900Cam
                 }
 
                 // A stream that opens also confirms the session, so the status is brought to
-                // defineChannel.
-                if (this.status != ConStatus.defineChannel)
+                // Connected.
+                if (this.status != ConStatus.Connected)
                 {
-                    this.status = ConStatus.defineChannel;
+                    this.status = ConStatus.Connected;
                 }
                 this.VideoStreamState = StreamState.start;
 						videoStreamStateBeforeReboot = StreamState.start;
@@ -700,7 +700,7 @@ namespace b900Cam
                 if (camResolution.IsEmpty)
                 {
                     // The extended header sits directly after HV_FRAME_HEAD in the frame data.
-                    _EXT_FRAME_VIDEO_HEAD headerExt = (_EXT_FRAME_VIDEO_HEAD)Marshal.PtrToStructure(new IntPtr(pStreamData.ToInt32() + Marshal.SizeOf(typeof(HV_FRAME_HEAD))), typeof(_EXT_FRAME_VIDEO_HEAD));
+                    _EXT_FRAME_VIDEO_HEAD headerExt = (_EXT_FRAME_VIDEO_HEAD)Marshal.PtrToStructure(pStreamData + Marshal.SizeOf(typeof(HV_FRAME_HEAD)), typeof(_EXT_FRAME_VIDEO_HEAD));
 
                     if (headerExt.CheckExtFlag())
                     {
@@ -840,7 +840,7 @@ namespace b900Cam
                                 }
                                 // Only the payload is kept, without the frame header.
                                 byte[] curContent = new byte[frameHead.nByteNum];
-                                Marshal.Copy(new IntPtr(pStreamData.ToInt32() + Marshal.SizeOf(frameHead)), curContent, 0, (int)frameHead.nByteNum);
+                                Marshal.Copy(pStreamData + Marshal.SizeOf(frameHead), curContent, 0, (int)frameHead.nByteNum);
                                 pictureBuffer.Add(curContent);
                             }
                             finally

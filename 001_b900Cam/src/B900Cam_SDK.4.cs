@@ -51,7 +51,7 @@ namespace b900Cam
 
         /// <summary>
         /// Both outputs start as true and are cleared only when the device reports activity for
-        /// this camera. If the query fails they stay true.
+        /// this camera. If the query fails both are false.
         /// </summary>
         protected override void CheckAlarmStatus(out bool isMotionAlarmSwitch, out bool isSensorAlarmSwitch, out bool isAudioAlarmOn)
         {
@@ -73,7 +73,7 @@ namespace b900Cam
                     st = (ALARM_STATUS_OUTPUT)obj;
                 }
                 else
-                { return; }
+                { isMotionAlarmSwitch = isSensorAlarmSwitch = false; return; }
             }
             // With fewer than two channels the status byte is treated as a plain flag, and any
             // nonzero value means the alarm is active.

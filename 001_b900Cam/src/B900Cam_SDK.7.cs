@@ -639,33 +639,33 @@ namespace b900Cam
                 if (fullSettings)
                 {
                     if (opt.IP != "" && opt.IP != "..." && opt.IP != "0.0.0.0")
-                    { p.IPAddr = (uint)VideoSource.ToolsClass.IPtoInt(opt.IP); }
-                    else { p.IPAddr = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.IP); }
+                    { p.IPAddr = VideoSource.ToolsClass.IPtoInt(opt.IP); }
+                    else { p.IPAddr = VideoSource.ToolsClass.IPtoInt(cachedLAN.IP); }
                         
 
                     if (opt.Gateway != "" && opt.Gateway != "..." && opt.Gateway != "0.0.0.0")
-                    { p.GateWay = (uint)VideoSource.ToolsClass.IPtoInt(opt.Gateway); }
-                    else { p.GateWay = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway); }
+                    { p.GateWay = VideoSource.ToolsClass.IPtoInt(opt.Gateway); }
+                    else { p.GateWay = VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway); }
 
                     //Новые настройки:
 
                     if (opt.Subnet != "" && opt.Subnet != "..." && opt.Subnet !="0.0.0.0")
-                    { p.SubNetMask = (uint)VideoSource.ToolsClass.IPtoInt(opt.Subnet); }
-                    else { p.SubNetMask = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet); }
+                    { p.SubNetMask = VideoSource.ToolsClass.IPtoInt(opt.Subnet); }
+                    else { p.SubNetMask = VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet); }
 
 
 
                     if (opt.DNS != "" && opt.DNS != "...")
-                    { p.DNSHostIP = (uint)VideoSource.ToolsClass.IPtoInt(opt.DNS); }
-                    else { p.DNSHostIP = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS); }
+                    { p.DNSHostIP = VideoSource.ToolsClass.IPtoInt(opt.DNS); }
+                    else { p.DNSHostIP = VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS); }
 
                 }
                 else
                 {
-                    p.IPAddr = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.IP);
-                    p.GateWay = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway);
-                    p.SubNetMask = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet);
-                    p.DNSHostIP = (uint)VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS);
+                    p.IPAddr = VideoSource.ToolsClass.IPtoInt(cachedLAN.IP);
+                    p.GateWay = VideoSource.ToolsClass.IPtoInt(cachedLAN.Gateway);
+                    p.SubNetMask = VideoSource.ToolsClass.IPtoInt(cachedLAN.Subnet);
+                    p.DNSHostIP = VideoSource.ToolsClass.IPtoInt(cachedLAN.DNS);
                 }
                 if (opt.DHCPOn) p.DHCP = 1;
                 else p.DHCP = 0;
@@ -679,9 +679,9 @@ namespace b900Cam
                     p.RT8139MAC = _curNetworkOptions.RT8139MAC;
 
                 //The other possible settings
-                p.DdnsIP2 = (uint)VideoSource.ToolsClass.IPtoInt(opt.DNS2);//alter DNS
+                p.DdnsIP2 = VideoSource.ToolsClass.IPtoInt(opt.DNS2);//alter DNS
 
-                p.MultiCastIPAddr = (uint)VideoSource.ToolsClass.IPtoInt(opt.MulticastIP);
+                p.MultiCastIPAddr = VideoSource.ToolsClass.IPtoInt(opt.MulticastIP);
 
 
 
@@ -707,7 +707,7 @@ namespace b900Cam
                 else p.PppoeOpen =0;
 
 
-                p.PppoeIPAddr = (uint)VideoSource.ToolsClass.IPtoInt(opt.PPPOEIP);
+                p.PppoeIPAddr = VideoSource.ToolsClass.IPtoInt(opt.PPPOEIP);
 
                 //PPPOE 重试次数
                 p.PppoeTimes = (byte)opt.PPPOERetries;

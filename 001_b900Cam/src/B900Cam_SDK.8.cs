@@ -142,24 +142,24 @@ namespace b900Cam
             {
                 WF_NET_CONFIG SetConfig = new WF_NET_CONFIG();
                 if (config.IP != "" && config.IP != "..." && config.IP != "0.0.0.0")
-                    SetConfig.ipAddress = (uint)ToolsClass.IPtoInt(config.IP);
+                    SetConfig.ipAddress = ToolsClass.IPtoInt(config.IP);
                 else
-                    SetConfig.ipAddress = (uint)ToolsClass.IPtoInt(cachedWifi.IP);
+                    SetConfig.ipAddress = ToolsClass.IPtoInt(cachedWifi.IP);
 
                 if (config.Subnet != "" && config.Subnet != "..." && config.Subnet != "0.0.0.0")
-                    SetConfig.subMask = (uint)ToolsClass.IPtoInt(config.Subnet);
+                    SetConfig.subMask = ToolsClass.IPtoInt(config.Subnet);
                 else
-                    SetConfig.subMask = (uint)ToolsClass.IPtoInt(cachedWifi.Subnet);
+                    SetConfig.subMask = ToolsClass.IPtoInt(cachedWifi.Subnet);
 
                 if (config.Gateway != "" && config.Gateway != "..." && config.Gateway != "0.0.0.0")
-                    SetConfig.gateWay = (uint)ToolsClass.IPtoInt(config.Gateway);
+                    SetConfig.gateWay = ToolsClass.IPtoInt(config.Gateway);
                 else
-                    SetConfig.gateWay = (uint)ToolsClass.IPtoInt(cachedWifi.Gateway);
+                    SetConfig.gateWay = ToolsClass.IPtoInt(cachedWifi.Gateway);
 
                 if (config.DNS != "" && config.DNS != "...")
-                    SetConfig.dnsIP1 = (uint)ToolsClass.IPtoInt(config.DNS);
+                    SetConfig.dnsIP1 = ToolsClass.IPtoInt(config.DNS);
                 else
-                    SetConfig.dnsIP1 = (uint)ToolsClass.IPtoInt(cachedWifi.DNS);
+                    SetConfig.dnsIP1 = ToolsClass.IPtoInt(cachedWifi.DNS);
 
                 String IP = config.IP;
                 String subnet = config.Subnet;
@@ -191,7 +191,7 @@ namespace b900Cam
                 SetConfig.pswText = new Byte[34/*REGISTER_MAXLEN*/];
                 tmp = ToolsClass.StrToByte(config.Pwd.Substring(0, Math.Min(config.Pwd.Length, (int)34/*REGISTER_MAXLEN*/)));
                 Array.Copy(tmp, SetConfig.pswText, tmp.Length);
-                SetConfig.dnsIP2 = (uint)ToolsClass.IPtoInt(config.DNS2);
+                SetConfig.dnsIP2 = ToolsClass.IPtoInt(config.DNS2);
 
                 // A write is tried up to three times. If all fail, it throws with the last status,
                 // and the catch below wraps that in another set exception.

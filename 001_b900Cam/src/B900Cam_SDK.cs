@@ -172,6 +172,7 @@ namespace b900Cam
         #endregion
 
         #region messaging
+        [NonSerialized]
         private b900Frame chStreamCallbackFrame;
         private int chStreamCallbackFrameContentLength;
         private uint errReconnects;
@@ -257,6 +258,7 @@ namespace b900Cam
 
         #region Firmware
         private int lastProgress;
+        [NonSerialized]
         private System.Timers.Timer firmwareProgressTimer;
         #endregion
 

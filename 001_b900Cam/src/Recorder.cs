@@ -121,6 +121,9 @@ namespace b900Cam
         protected override void SpecificInitWrittenFile(WrittenFile writtenFile)
         {
             this.targetVideoFormat = this.getTargetVideoFormat();
+            // Any container but DRAVINIA and MP6 is written as AVI, as the base recorder does.
+            if (writtenFile.containerFormat != ContainerFormat.DRAVINIA && writtenFile.containerFormat != ContainerFormat.MP6)
+                writtenFile.containerFormat = ContainerFormat.AVI;
             ContainerFormat containerFormat = writtenFile.containerFormat;
             if (containerFormat == ContainerFormat.DRAVINIA)
             {
@@ -402,7 +405,7 @@ namespace b900Cam
                                     // optional extended video head may follow it, and is skipped
                                     // only when its flag check passes, so the AVI stream receives
                                     // the bare encoded data.
-                                    IntPtr frameDataPtr = new IntPtr(frame.ContentPtr.ToInt32() + frameHeadLength);
+                                    IntPtr frameDataPtr = frame.ContentPtr + frameHeadLength;
                                     int frameLength = frame.Length - frameHeadLength;
 
                                     _EXT_FRAME_VIDEO_HEAD extVideoFrameHead =
@@ -410,7 +413,7 @@ namespace b900Cam
 
                                     if (extVideoFrameHead.CheckExtFlag())
                                     {
-                                        frameDataPtr = new IntPtr(frameDataPtr.ToInt32() + extVideoFrameHeadLength);
+                                        frameDataPtr += extVideoFrameHeadLength;
                                         frameLength -= extVideoFrameHeadLength;
                                     }
 
@@ -716,11 +719,12 @@ namespace b900Cam
         {
             switch (containerFormat)
             {
-                // Any format other than AVI gets ".mp6". DRAVINIA files are renamed later in
-                // SpecificInitWrittenFile.
-                default:
+                // MP6 and DRAVINIA get ".mp6" (DRAVINIA files are renamed later in
+                // SpecificInitWrittenFile); any other is written as AVI.
+                case Peldatro.Camera.ContainerFormat.MP6:
+                case Peldatro.Camera.ContainerFormat.DRAVINIA:
                     return ".mp6";
-                case Peldatro.Camera.ContainerFormat.AVI:
+                default:
                     return ".avi";
             }
         }

@@ -344,22 +344,6 @@ namespace b900Cam
         }
 
         /// <summary>
-        /// 16-bit PCM layout of the talk channel with the given format tag.
-        /// </summary>
-        internal static WaveFormat TalkWaveFormat(int formatTag, HH_TALK_INFO talkInfo)
-        {
-            WaveFormat format = new WaveFormat();
-            format.wFormatTag = Convert.ToInt16(formatTag);
-            format.nChannels = Convert.ToInt16(talkInfo.nAudioChannels);
-            format.wBitsPerSample = 16;
-            format.nSamplesPerSec = Convert.ToInt16(talkInfo.nAudioSamples);
-            format.nBlockAlign = Convert.ToInt16((format.wBitsPerSample / 8) * format.nChannels);
-            format.nAvgBytesPerSec = format.nBlockAlign * format.nSamplesPerSec;
-            format.cbSize = 0;
-            return format;
-        }
-
-        /// <summary>
         /// Starts local capture with identical input and output PCM layouts that differ only by
         /// format tag. For example, mono at 8000 samples/s gives nBlockAlign = 2 and
         /// nAvgBytesPerSec = 16000.
@@ -369,10 +353,25 @@ namespace b900Cam
         {
             try
             {
+                WaveFormat inFormat = new WaveFormat();
+                inFormat.wFormatTag = Convert.ToInt16(xInFormatTag);
+                inFormat.nChannels = Convert.ToInt16(talkInfo.nAudioChannels);
+                inFormat.wBitsPerSample = 16;
                 // Convert.ToInt16 throws OverflowException above 32767 samples/s, and that
                 // surfaces as an AudioFormatsDenotationException.
-                WaveFormat inFormat = TalkWaveFormat(xInFormatTag, talkInfo);
-                WaveFormat outFormat = TalkWaveFormat(xOutFormatTag, talkInfo);
+                inFormat.nSamplesPerSec = Convert.ToInt16(talkInfo.nAudioSamples);
+                inFormat.nBlockAlign = Convert.ToInt16((inFormat.wBitsPerSample / 8) * inFormat.nChannels);
+                inFormat.nAvgBytesPerSec = inFormat.nBlockAlign * inFormat.nSamplesPerSec;
+                inFormat.cbSize = 0;
+
+                WaveFormat outFormat = new WaveFormat();
+                outFormat.wFormatTag = Convert.ToInt16(xOutFormatTag);
+                outFormat.nChannels = Convert.ToInt16(talkInfo.nAudioChannels);
+                outFormat.wBitsPerSample = 16;
+                outFormat.nSamplesPerSec = Convert.ToInt16(talkInfo.nAudioSamples);
+                outFormat.nBlockAlign = Convert.ToInt16((outFormat.wBitsPerSample / 8) * outFormat.nChannels);
+                outFormat.nAvgBytesPerSec = outFormat.nBlockAlign * outFormat.nSamplesPerSec;
+                outFormat.cbSize = 0;
 
                 var ret = wrapperPlayer.HH5PLAYER_TKStart(hTalkPlayer, inFormat, outFormat);
                 if (ret != 0)

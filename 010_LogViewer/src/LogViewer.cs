@@ -365,21 +365,20 @@ namespace LogViewer
                     // DataMember "Table" is the default name a data adapter gives the first filled
                     // table.
                     mainData = ds;
-                    // Only the designer columns are shown; each is bound by DataPropertyName
-                    // below.
+                    // Only the designer columns are shown; each is bound by its DataPropertyName.
                     LogView.AutoGenerateColumns = false;
                     System.Windows.Forms.BindingSource ss = new BindingSource();
                     ss.DataSource = ds;
                     ss.DataMember = "Table";
                     
 
-                    LogView.DataSource = ss;
                     LogView.Columns["colEVDate"].DataPropertyName = "EVDATE";
-                    LogView.Columns["colEVType"].DataPropertyName = "EVTYPE";
+                    LogView.Columns["colEVTYPE"].DataPropertyName = "EVTYPE";
                     LogView.Columns["colEVDiscription"].DataPropertyName = "EVDISCRIPTION";
                     LogView.Columns["colEVIPEVName"].DataPropertyName = "EVIPNAME";
                     // colEVID carries the enum name that GetRowType parses to colour each row.
                     LogView.Columns["colEVID"].DataPropertyName = "EVNAME";
+                    LogView.DataSource = ss;
                     dMan.TransactCommit();
                     btSearch.Enabled = true;
                 }

@@ -712,7 +712,7 @@ namespace Peldatro.BDSeries
             // With no listener running, both motion and input read as not raised.
             isMotionAlarmOn = alarmListener != null && alarmListener.IsDetectionRaised;
             isInputAlarmOn = alarmListener != null && alarmListener.IsSensorRaised;
-            isAudioAlarmOn = audioDetector != null && audioDetector.IsAlarmOn;
+            isAudioAlarmOn = audioDetector != null && audioDetector.IsRaised;
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace Peldatro.BDSeries
 
         public NET_PROTOCOL_TYPE transportProtocolType;
         public bool isRTSPUsed = true;
-        public StreamFormat videoFormat;
+        public StreamFormat videoFormat = StreamFormat.UNKNOWN;
         public ushort detectorPort = BDSeriesConstant.motionDetectorSignalPort;
         public List<ScheduleTask[]> motionDetectionScheduleList = new List<ScheduleTask[]>();
         public List<int> programMotionDelayList;

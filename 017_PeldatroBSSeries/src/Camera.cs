@@ -1413,7 +1413,7 @@ namespace Peldatro.BSSeries
         {
             isMotionAlarmOn = this.motionDetector != null && this.motionDetector.IsDetectionRaised;
             isInputAlarmOn = this.motionDetector != null && this.motionDetector.IsSensorRaised;
-            isAudioAlarmOn = (this.audioDetector != null) && this.audioDetector.IsAlarmOn;
+            isAudioAlarmOn = (this.audioDetector != null) && this.audioDetector.IsRaised;
         }
 
         public override HHERR_CODE SetOutputPinState(bool close, int numberContact=0)

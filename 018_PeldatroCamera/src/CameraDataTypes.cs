@@ -45,18 +45,17 @@ namespace Peldatro.Camera
         , MulStr, MulCheck, Schedule
         , MulSchedule,
         // the same kinds under the names other driver versions use
-        enumerated = Enumeration, Enumerated = Enumeration, list = Enumeration, LIST = Enumeration, vals = Enumeration,
-        TypeOneOfMany = Enumeration, StringList = Enumeration,
-        integer = Integer, digit = Integer, TypeInt = Integer, INT = Integer, NUM = Integer, Number = Integer, IntVal = Integer,
-        str = Str, String = Str, STRING = Str, stringE = Str, TypeString = Str, TEXTBOX = Str, STRING_TYPE = Str,
-        STRVALUE = Str, StringVal = Str,
-        check = Checkbox, Check = Checkbox, cbox = Checkbox, BOOLEAN = Checkbox, TypeBool = Checkbox, CHECKBOX = Checkbox,
-        Bool = Checkbox,
-        mulEnum = MulEnum, LIST_ARRAY = MulEnum, MULTLIST = MulEnum, MultipleVals = MulEnum, DeviceList = MulEnum,
-        mulInt = MulInt, INT_ARRAY = MulInt, MULTIVAL = MulInt, VarList = MulInt, DeviceIntVal = MulInt,
-        mulStr = MulStr, STRING_ARRAY = MulStr, MULTTEXT = MulStr, MultipleStrings = MulStr, DeviceStringVal = MulStr,
-        mulCheck = MulCheck, BOOLEAN_ARRAY = MulCheck, MultipleChecks = MulCheck, MULTCHECK = MulCheck, DeviceBool = MulCheck,
-        schedule = Schedule, SCHEDULE = Schedule, TypeCamSchedule = Schedule, VarGridID = Schedule,
-        mulSchedule = MulSchedule, SCHEDULE_ARRAY = MulSchedule, VarGrid = MulSchedule
+        enumerated = Enumeration, Enumerated = Enumeration, list = Enumeration, LIST = Enumeration,
+        TypeOneOfMany = Enumeration,
+        integer = Integer, digit = Integer, TypeInt = Integer, INT = Integer,
+        str = Str, STRING = Str, stringE = Str, TypeString = Str, STRING_TYPE = Str,
+        STRVALUE = Str,
+        check = Checkbox, cbox = Checkbox, BOOLEAN = Checkbox, TypeBool = Checkbox,
+        mulEnum = MulEnum, LIST_ARRAY = MulEnum,
+        mulInt = MulInt, INT_ARRAY = MulInt,
+        mulStr = MulStr, STRING_ARRAY = MulStr,
+        mulCheck = MulCheck, BOOLEAN_ARRAY = MulCheck,
+        schedule = Schedule, SCHEDULE = Schedule, TypeCamSchedule = Schedule,
+        mulSchedule = MulSchedule, SCHEDULE_ARRAY = MulSchedule
     }
 }

@@ -129,16 +129,13 @@ namespace Peldatro.Camera
         /// Подключена к серверу, к которому подключена камера
         /// </summary>
         NAT=3,
-        Mobile = 4,
-        LAN_IN_WIFI = 5,
-        DefaultHttpBroadcast = 6,
-        cmSocketInformational = 7,
+        LAN_IN_WIFI = 4,
+        cmSocketInformational = 5,
         // the same methods under the names other driver versions use
-        UNDEFINED = Undefined, Unknown = Undefined, NotDefined = Undefined, NotDetected = Undefined,
+        UNDEFINED = Undefined, NotDefined = Undefined, NotDetected = Undefined,
         NotConnected = Undefined, cmNone = Undefined,
-        Ethernet = LAN, ConnectedByLAN = LAN, NetInterface = LAN,
-        WIFI = WiFi, Wifi = WiFi, ConnuectedByWifi = WiFi, WlanInterface = WiFi,
-        PortFordwardProxy = NAT
+        ConnectedByLAN = LAN, NetInterface = LAN,
+        WIFI = WiFi, Wifi = WiFi, ConnuectedByWifi = WiFi, WlanInterface = WiFi
     } 
 
     /// <summary>
@@ -167,10 +164,9 @@ namespace Peldatro.Camera
 		InputDetector,
 
         Button,
-        Output,
         // the same sources under the names other driver versions use
         Motion = MotionDetector, MotionAlarm = MotionDetector, MotionDetectionAlarm = MotionDetector,
-        Sensor = InputDetector, Input = InputDetector, InputDetectionAlarm = InputDetector, GpioInputStart = InputDetector,
+        Sensor = InputDetector, InputDetectionAlarm = InputDetector, GpioInputStart = InputDetector,
         MotionDetection = MotionDetector, SensorAlarm = InputDetector
 	};
 
@@ -198,7 +194,6 @@ namespace Peldatro.Camera
         PS,
         StandardUTC,
         MP6,
-        RAW,
         cnMRSW,
         unknown,
         AVI = Avi, cnAVI = Avi, DRAVINIA = Dravinia, RW_Unknow = unknown

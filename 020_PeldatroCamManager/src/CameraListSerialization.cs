@@ -607,11 +607,11 @@ namespace Peldatro.CamManager
                         fieldNames += Messages.SQLPassword + ", ";
 
                     if (fieldNames != "")
-                        throw new Peldatro.RecordStorage.MSSQLInvalidConnectionParameters(fieldNames.Remove(fieldNames.Length - 2));
+                        throw new MSSQLInvalidConnectionParameters(fieldNames.Remove(fieldNames.Length - 2));
 
                     dbManager = new DBManager.DBManager(dbServer, dbLogin, dbPass);
                     if (dbManager == null)
-                        throw new Peldatro.RecordStorage.MSSQLDbManagerCreateException();
+                        throw new MSSQLDbManagerCreateException();
 
                     dbManager.MSSQL_Connect();
 

@@ -71,8 +71,8 @@ namespace Peldatro.CamSearch
 
 		#region METHODS
 
-        public delegate UserMessage CheckConnectionString(ConString conString);
-        public delegate IAMCamera CreateDevice(ConString conString);
+        public delegate UserMessage CheckConnectionString(ConString conString, CancellationTokenSource connectTokenSource = null);
+        public delegate IAMCamera CreateDevice(ConString conString, CancellationTokenSource connectTokenSource = null);
 
 		public ConForm()
 		{
@@ -410,7 +410,7 @@ namespace Peldatro.CamSearch
                     // With a caller-supplied check the network probes are skipped; a non-empty
                     // message text is shown and, unless it is a question answered with OK, the
                     // connection string is dropped.
-                    UserMessage message = CheckConnectionStringCallback(ConectionString);
+                    UserMessage message = CheckConnectionStringCallback(ConectionString, connectTokenSource);
 
                     if (message.text != String.Empty)
                     {
@@ -437,7 +437,7 @@ namespace Peldatro.CamSearch
 
                 if (ConectionString != null)
                 {
-                    IAMCamera device = CreateDeviceCallback == null ? IPRangeSearcher.CreateDevice(ConectionString, connectTokenSource) : CreateDeviceCallback(ConectionString);
+                    IAMCamera device = CreateDeviceCallback == null ? IPRangeSearcher.CreateDevice(ConectionString, connectTokenSource) : CreateDeviceCallback(ConectionString, connectTokenSource);
                     
                     try
                     {

@@ -2,6 +2,6 @@ namespace Peldatro.DeviceStreamReceptionInterface
 {
     public enum RequestType
     {
-        GET = 0,
+        GET,
     }
 }

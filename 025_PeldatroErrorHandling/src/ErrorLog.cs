@@ -244,9 +244,11 @@ namespace Peldatro.ErrorHandling
         /// <param name="protocolReader">Поток чтения файла протокола ошибок</param>
         public static void Show(TemporaryFileReader protocolReader)
         {
-            ErrorLogForm protocolForm = new ErrorLogForm();
-            protocolForm.FormClosed += protocolForm_FormClosed;
-            protocolForm.ShowDialog(protocolReader);
+            using (ErrorLogForm protocolForm = new ErrorLogForm())
+            {
+                protocolForm.FormClosed += protocolForm_FormClosed;
+                protocolForm.ShowDialog(protocolReader);
+            }
         }
 
         /// <summary>
@@ -267,11 +269,13 @@ namespace Peldatro.ErrorHandling
         public static void Show(TemporaryFileReader protocolReader,
             ErrorLogCleanUp elCleanerParam, RefreshErrorLog elRefreshParam)
         {
-            ErrorLogForm protocolForm = new ErrorLogForm();
-            protocolForm.ELCleaner = elCleanerParam;
-            protocolForm.ELRefresh = elRefreshParam;
-            protocolForm.FormClosed += protocolForm_FormClosed;
-            protocolForm.ShowDialog(protocolReader);
+            using (ErrorLogForm protocolForm = new ErrorLogForm())
+            {
+                protocolForm.ELCleaner = elCleanerParam;
+                protocolForm.ELRefresh = elRefreshParam;
+                protocolForm.FormClosed += protocolForm_FormClosed;
+                protocolForm.ShowDialog(protocolReader);
+            }
         }
 
         /// <summary>
@@ -404,7 +408,7 @@ namespace Peldatro.ErrorHandling
                         {
                             try
                             {
-                                DateTime recordDate = Convert.ToDateTime(recordDateString);
+                                DateTime recordDate = DateTime.ParseExact(recordDateString, "dd.MM.yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture);
                                 if (recordDate >= begin && recordDate <= endOfDay)
                                 {
                                     writeLine = false;

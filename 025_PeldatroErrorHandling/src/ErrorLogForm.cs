@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -99,7 +100,7 @@ namespace Peldatro.ErrorHandling
         private void btErrorLogCleanUp_Click(object sender, EventArgs e)
         {
             CleaningResult cr;
-            ErrorLogCleaner elcForm = new ErrorLogCleaner{ StartPosition = FormStartPosition.CenterParent };
+            using (ErrorLogCleaner elcForm = new ErrorLogCleaner{ StartPosition = FormStartPosition.CenterParent })
             if (elcForm.ShowDialog(dtFirstDate, dtLastDate) == DialogResult.OK)
             {
                 try
@@ -281,7 +282,7 @@ namespace Peldatro.ErrorHandling
                             strDetails = ss[1];
                             // dt keeps the last date parsed in the entry. A failed TryParse sets
                             // it back to MinValue.
-                            if (!string.IsNullOrEmpty(strDateTime) && DateTime.TryParse(strDateTime, out dt))
+                            if (!string.IsNullOrEmpty(strDateTime) && DateTime.TryParseExact(strDateTime, "dd.MM.yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
                             {
                                 if (dt > dtLastDate)
                                     dtLastDate = dt;
@@ -310,6 +311,8 @@ namespace Peldatro.ErrorHandling
                                 syncContext.Send((x) =>
                                 {
                                     int iIndex = dgvMain.Rows.Add(new object[] { dt, sb.ToString() });
+                                    dgvMain.Rows[iIndex].Height = TextRenderer.MeasureText(sb.ToString(), dgvMain.DefaultCellStyle.Font,
+                                        new System.Drawing.Size(colDetails.Width, 0), TextFormatFlags.WordBreak).Height + dgvMain.RowTemplate.Height - dgvMain.DefaultCellStyle.Font.Height;
                                     if (chkbxFilter.Checked)
                                     {
                                         if (dt < dtpFrom.Value || dt > dtpTo.Value)

@@ -58,7 +58,7 @@ namespace Peldatro.FFmpegWrapper
         /// </summary>
         /// <param name="codec">The video codec, which encoder creation failed for.</param>
         /// <param name="resolution">The video resolution information.</param>
-        public VideoDecoderCreationException(FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution)
+        public VideoDecoderCreationException(global::FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution)
             : base(string.Format(ErrorMessages.VideoDecoderCreationException, codec, resolution.Representation))
         {
         }
@@ -71,7 +71,7 @@ namespace Peldatro.FFmpegWrapper
         /// <param name="resolution">The video resolution information.</param>
         /// <param name="inner">The exception that is the cause of the current exception,
         /// or a null reference if no inner exception is specified.</param>
-        public VideoDecoderCreationException(FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, Exception inner)
+        public VideoDecoderCreationException(global::FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, Exception inner)
             : base(string.Format(ErrorMessages.VideoDecoderCreationException, codec, resolution.Representation), inner)
         {
         }
@@ -204,7 +204,7 @@ namespace Peldatro.FFmpegWrapper
         /// <param name="codec">The video codec, which encoder creation failed for.</param>
         /// <param name="resolution">The video resolution information.</param>
         /// <param name="frameRate">The frame rate of video.</param>
-        public VideoEncoderCreationException(FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate)
+        public VideoEncoderCreationException(global::FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate)
             : base(string.Format(ErrorMessages.VideoEncoderCreationException, codec, resolution.Representation, frameRate))
         {
         }
@@ -218,7 +218,7 @@ namespace Peldatro.FFmpegWrapper
         /// <param name="frameRate">The frame rate of video.</param>
         /// <param name="inner">The exception that is the cause of the current exception,
         /// or a null reference if no inner exception is specified.</param>
-        public VideoEncoderCreationException(FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate, Exception inner)
+        public VideoEncoderCreationException(global::FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate, Exception inner)
             : base(string.Format(ErrorMessages.VideoEncoderCreationException, codec, resolution.Representation, frameRate), inner)
         {
         }
@@ -303,7 +303,7 @@ namespace Peldatro.FFmpegWrapper
         /// <param name="resolution">The video resolution information.</param>
         /// <param name="frameRate">The frame rate of video.</param>
         /// <param name="gopGroupSize">The distance between two consequetive I-frames within a stream.</param>
-        public VideoEncoderResetException(FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate, int gopGroupSize)
+        public VideoEncoderResetException(global::FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate, int gopGroupSize)
             : base(string.Format(ErrorMessages.VideoEncoderResetException, codec, resolution.Representation, frameRate, gopGroupSize))
         {
             // A failed encoder reset is published as information. The message fills four
@@ -322,7 +322,7 @@ namespace Peldatro.FFmpegWrapper
         /// <param name="gopGroupSize">The distance between two consequetive I-frames within a stream.</param>
         /// <param name="inner">The exception that is the cause of the current exception,
         /// or a null reference if no inner exception is specified.</param>
-        public VideoEncoderResetException(FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate, int gopGroupSize, Exception inner)
+        public VideoEncoderResetException(global::FFmpeg52.CodecID codec, VideoSource.VideoResolution resolution, int frameRate, int gopGroupSize, Exception inner)
             : base(string.Format(ErrorMessages.VideoEncoderResetException, codec, resolution.Representation, frameRate, gopGroupSize), inner)
         {
             // Set the same publish variant as the four-argument constructor, so that adding the

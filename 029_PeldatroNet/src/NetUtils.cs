@@ -328,7 +328,7 @@ namespace Peldatro.Net
       HttpWebRequest request = null;
       try
       {
-        request = (HttpWebRequest)HttpWebRequest.Create(System.Configuration.ConfigurationManager.AppSettings["MyIPRequestUrl"] ?? "http://localhost/ip");
+        request = (HttpWebRequest)HttpWebRequest.Create("http://www.trackip.net/ip");
         request.ProtocolVersion = HttpVersion.Version11;
         request.Method = "GET";
         // An empty WebProxy bypasses any system proxy.

@@ -166,7 +166,7 @@ namespace Peldatro.NSeries
                 if (profiles.Count > 0 && !bodyLines.Keys.Cast<string>().Any(k => k.StartsWith(imagePrefix) || k.StartsWith(profilePrefix)))
                     continue;
                 NProfileInfo profile = new NProfileInfo(key);
-                profile.VideoFormat = cameraSubtype != CameraSubtype.Megapixel && curVideoOptions.VideoFormat != StreamFormat.NONE
+                profile.VideoFormat = cameraSubtype != CameraSubtype.Megapixel && curVideoOptions != null && curVideoOptions.VideoFormat != StreamFormat.NONE
                     ? curVideoOptions.VideoFormat : StreamFormatOf(bodyLines, key);
                 profile.ViewAreaIndex = Convert.ToInt32(key);
                 profile.Name = bodyLines.Contains(profilePrefix + "name") ? (string)bodyLines[profilePrefix + "name"] : "Profile " + key;

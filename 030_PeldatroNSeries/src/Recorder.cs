@@ -30,6 +30,7 @@ namespace Peldatro.NSeries
         /// </summary>
         protected override void SpecificInitWrittenFile(WrittenFile writtenFile)
         {
+            this.streamInfo = ((Camera)this.camera).StreamInfo;
             if (this.camera.status == VideoSource.ConStatus.CON_READY)
             {
                 this.audioVideoParameters = this.streamInfo.GetStreamParameters();

@@ -121,21 +121,6 @@ namespace Peldatro.RecordStorage
     }
 
     [Serializable]
-    public class MSSQLDbManagerCreateException : DifferentPublishException
-    {
-        public MSSQLDbManagerCreateException() : base(ExceptionText.Get("MSSQLDbManagerCreateException")) { }
-        public MSSQLDbManagerCreateException(Exception inner) : base(ExceptionText.Get("MSSQLDbManagerCreateException"), inner) { }
-        protected MSSQLDbManagerCreateException(SerializationInfo info, StreamingContext context) : base(info, context) { }
-    }
-
-    [Serializable]
-    public class MSSQLInvalidConnectionParameters : DifferentPublishException
-    {
-        public MSSQLInvalidConnectionParameters(string emptySettings) : base(ExceptionText.Get("MSSQLInvalidConnectionParameters", emptySettings)) { }
-        protected MSSQLInvalidConnectionParameters(SerializationInfo info, StreamingContext context) : base(info, context) { }
-    }
-
-    [Serializable]
     public class MSSQLFileRegistrationException : DifferentPublishException
     {
         public MSSQLFileRegistrationException(string database, string fileName, Exception inner) : base(ExceptionText.Get("MSSQLFileRegistrationException", database, fileName), inner) { }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using VideoSource;
 
 namespace Peldatro.RTSP
@@ -171,6 +172,42 @@ namespace Peldatro.RTSP
                 return false;
             }
             return true;
+        }
+
+        protected delegate int Joiner(ref byte[] content);
+
+        /// <summary>
+        /// Joins the packets of a checked frame into content with join and empties the frame; a
+        /// failure or an error of the frame marks it lost and gives length 0.
+        /// </summary>
+        protected int Depacketize(ref byte[] content, StreamFormat format, Joiner join)
+        {
+            int length = 0;
+            try
+            {
+                lock (packetQueue)
+                {
+                    if (Check())
+                        length = join(ref content);
+                }
+            }
+            catch (ThreadAbortException) { }
+            catch (Exception ex) { frameError.Add(new FrameDepacketizationException(connParams, format, timestamp, ex)); }
+            finally
+            {
+                lock (packetQueue)
+                {
+                    pushedBytes = 0;
+                    packetQueue.Clear();
+                }
+            }
+
+            if (frameError.Count > 0)
+            {
+                isLost = true;
+                length = 0;
+            }
+            return length;
         }
 
         /// <summary>

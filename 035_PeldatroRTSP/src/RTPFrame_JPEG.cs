@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using VideoSource;
 
 namespace Peldatro.RTSP
@@ -32,71 +31,49 @@ namespace Peldatro.RTSP
 
         public override int GetFrameContent(ref byte[] content)
         {
-            int length = 0;
-            try
+            return Depacketize(ref content, StreamFormat.MJPEG, JoinPicture);
+        }
+
+        private int JoinPicture(ref byte[] content)
+        {
+            MainHeader header = new MainHeader();
+            byte[] tables = null;
+            int restartInterval = 0;
+            using (MemoryStream scan = new MemoryStream((int)pushedBytes))
             {
-                lock (packetQueue)
+                foreach (RTPPacket packet in packetQueue.Values)
                 {
-                    if (Check())
+                    byte[] data = packet.Data;
+                    header.typeSpecific = data[0];
+                    header.fragmentOffset = data[1] << 16 | data[2] << 8 | data[3];
+                    header.type = data[4];
+                    header.q = data[5];
+                    header.width = data[6] * 8;
+                    header.height = data[7] * 8;
+                    int d = 8;
+                    if (header.type >= 64)
                     {
-                        MainHeader header = new MainHeader();
-                        byte[] tables = null;
-                        int restartInterval = 0;
-                        using (MemoryStream scan = new MemoryStream((int)pushedBytes))
-                        {
-                            foreach (RTPPacket packet in packetQueue.Values)
-                            {
-                                byte[] data = packet.Data;
-                                header.typeSpecific = data[0];
-                                header.fragmentOffset = data[1] << 16 | data[2] << 8 | data[3];
-                                header.type = data[4];
-                                header.q = data[5];
-                                header.width = data[6] * 8;
-                                header.height = data[7] * 8;
-                                int d = 8;
-                                if (header.type >= 64)
-                                {
-                                    restartInterval = data[d] << 8 | data[d + 1];
-                                    d += 4;
-                                }
-                                if (header.q >= 128 && header.fragmentOffset == 0)
-                                {
-                                    int tablesLength = data[d + 2] << 8 | data[d + 3];
-                                    tables = new byte[tablesLength];
-                                    Buffer.BlockCopy(data, d + 4, tables, 0, tablesLength);
-                                    d += 4 + tablesLength;
-                                }
-                                scan.Write(data, d, data.Length - d);
-                            }
-
-                            if (tables == null)
-                                tables = MakeTables(header.q);
-                            byte[] picture = BuildHeaders(header, tables, restartInterval, scan);
-                            if (content == null || content.Length < picture.Length)
-                                content = new byte[picture.Length];
-                            Buffer.BlockCopy(picture, 0, content, 0, picture.Length);
-                            length = picture.Length;
-                        }
+                        restartInterval = data[d] << 8 | data[d + 1];
+                        d += 4;
                     }
+                    if (header.q >= 128 && header.fragmentOffset == 0)
+                    {
+                        int tablesLength = data[d + 2] << 8 | data[d + 3];
+                        tables = new byte[tablesLength];
+                        Buffer.BlockCopy(data, d + 4, tables, 0, tablesLength);
+                        d += 4 + tablesLength;
+                    }
+                    scan.Write(data, d, data.Length - d);
                 }
-            }
-            catch (ThreadAbortException) { }
-            catch (Exception ex) { frameError.Add(new FrameDepacketizationException(connParams, StreamFormat.MJPEG, timestamp, ex)); }
-            finally
-            {
-                lock (packetQueue)
-                {
-                    pushedBytes = 0;
-                    packetQueue.Clear();
-                }
-            }
 
-            if (frameError.Count > 0)
-            {
-                isLost = true;
-                length = 0;
+                if (tables == null)
+                    tables = MakeTables(header.q);
+                byte[] picture = BuildHeaders(header, tables, restartInterval, scan);
+                if (content == null || content.Length < picture.Length)
+                    content = new byte[picture.Length];
+                Buffer.BlockCopy(picture, 0, content, 0, picture.Length);
+                return picture.Length;
             }
-            return length;
         }
 
         /// <summary>

@@ -382,11 +382,6 @@ namespace Peldatro.WebSourceView
             }
         }
 
-        /// <summary>
-        /// Creates a GET request for a camera page. Login and password must both be non-empty or
-        /// InvalidAuthorizationParametersException is thrown, even when isBasicAuthorization is
-        /// false. A timeout above 0 (ms) replaces the request's default one.
-        /// </summary>
         private static readonly List<HttpSource> openSources = new List<HttpSource>();
 
         /// <summary>How many HTTP streams of this class are open to the device's address.</summary>
@@ -421,6 +416,11 @@ namespace Peldatro.WebSourceView
             return "http://" + conString.ip + ((conString.port > 0 && conString.port != 80) ? ":" + conString.port.ToString() : "") + "/cgi-bin/admin/param?action=";
         }
 
+        /// <summary>
+        /// Creates a GET request for a camera page. Login and password must both be non-empty or
+        /// InvalidAuthorizationParametersException is thrown, even when isBasicAuthorization is
+        /// false. A timeout above 0 (ms) replaces the request's default one.
+        /// </summary>
         public static HttpWebRequest GetWebRequest(string pageAddress, ConString connectingParams, bool isEmptyWebProxy = true, bool isBasicAuthorization = true, int timeout = 0)
         {
             if (connectingParams == null || String.IsNullOrEmpty(connectingParams.login) || String.IsNullOrEmpty(connectingParams.password))

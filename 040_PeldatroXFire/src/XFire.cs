@@ -10,7 +10,7 @@ namespace Peldatro.XFire
 {
     public class XFire
     {
-        public static string KeyFile = Application.StartupPath + @"\Peldatro.key";
+        public static string KeyFile = Path.Combine(Path.GetDirectoryName(typeof(XFire).Assembly.Location), "Peldatro.key");
 
         private bool _showKeyErrorMessage = true;
 

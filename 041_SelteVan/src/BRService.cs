@@ -265,8 +265,6 @@ namespace SelteVan
 
             this.InitializeComponent();
 
-            // The restart timer runs its handler on a pool thread: a Control to synchronize it
-            // never got a window handle to marshal to, and a service has no display for one.
 		}
 
         #endregion
@@ -315,8 +313,6 @@ namespace SelteVan
             {
                 variableMediacontainer = true;
             }
-
-            GetStartupConfig();
 
             bIsRecording = false;
             bPendingRecording = false;
@@ -508,6 +504,8 @@ namespace SelteVan
                 }
             }
             #endregion
+
+            GetStartupConfig();
 
             #region Запуск таймера самопроверки
 
@@ -1665,6 +1663,7 @@ namespace SelteVan
                 {
                     camRecorder.Dispose();
                     camRecorder = null;
+                    bIsRecording = false;
                 }
 
                 if (newConfigs != null)

@@ -23,7 +23,6 @@ namespace SelteVan
             System.Environment.CurrentDirectory = exeFolder;
             Peldatro.ApplicationEnviroment.ApplicationEnviroment.SettingsPath = exeFolder;
             BRService brService = new BRService();
-            // The same name the installer registers and the client looks for.
             brService.ServiceName = OEMResources.Items.RecordServiceName;
 
             ServiceBase[] ServicesToRun;
@@ -77,8 +76,8 @@ namespace SelteVan
             // 
             // serviceInstaller
             // 
-            this.serviceInstaller.DisplayName = OEMResources.Items.RecordServiceName;
-            this.serviceInstaller.ServiceName = OEMResources.Items.RecordServiceName;
+            this.serviceInstaller.DisplayName = "SelteVan";
+            this.serviceInstaller.ServiceName = "SelteVan";
             this.serviceInstaller.StartType = System.ServiceProcess.ServiceStartMode.Automatic;
             // 
             // ProjectInstaller

@@ -77,13 +77,13 @@ namespace SelteVan {
                 if (msg != "") {
                     // Remove trims the trailing ", ". For example, "Server, Login, " becomes
                     // "Server, Login", naming every empty parameter at once.
-                    throw new Peldatro.RecordStorage.MSSQLInvalidConnectionParameters(msg.Remove(msg.Length - 2));
+                    throw new DBManager.MSSQLInvalidConnectionParameters(msg.Remove(msg.Length - 2));
                 }
 
                 videoFileManager = new DBManager.DBManager((string)ht["dbServer"], (string)ht["dbLogin"], (string)ht["dbPass"]);
 
                 if (videoFileManager == null) {
-                    throw new Peldatro.RecordStorage.MSSQLDbManagerCreateException();
+                    throw new DBManager.MSSQLDbManagerCreateException();
                 }
                 // The first connection is made without a database, so the archive database can be
                 // created if it is absent. The reconnect after setting SQLDataBase makes the table
@@ -105,10 +105,10 @@ namespace SelteVan {
                 // Both creation exceptions are rethrown as they are. Anything else is wrapped once
                 // in MSSQLDbManagerCreateException.
                 throw ex;
-            } catch (Peldatro.RecordStorage.MSSQLDbManagerCreateException ex) {
+            } catch (DBManager.MSSQLDbManagerCreateException ex) {
                 throw ex;
             } catch (Exception ex) {
-                throw new Peldatro.RecordStorage.MSSQLDbManagerCreateException(ex);
+                throw new DBManager.MSSQLDbManagerCreateException(ex);
             }
         }
 
@@ -305,7 +305,7 @@ namespace SelteVan {
                 }
                 // A missing manager is reported as a creation error, which the catch below wraps
                 // in GetVideoArchiveListException with the query text.
-                throw new Peldatro.RecordStorage.MSSQLDbManagerCreateException();
+                throw new DBManager.MSSQLDbManagerCreateException();
             } catch (ThreadAbortException ex) {
                 throw ex;
             } catch (Exception ex) {

@@ -89,7 +89,7 @@ namespace EvbeVex
             InitializeComponent();
             Icon = notifyIcon.Icon = Items.FormIcon;
             TaskTree.TreeViewNodeSorter = tvArchiveFiles.TreeViewNodeSorter = new TaskListNodeSorter();
-            MediaContainerCb.Items.AddRange(Enum.GetValues(typeof(ContainerFormat)).Cast<ContainerFormat>().Distinct()
+            MediaContainerCb.Items.AddRange(new[] { ContainerFormat.Native, ContainerFormat.Avi, ContainerFormat.Dravinia }
                 .Select(f => (object)f.ContainerFormatToString()).ToArray());
             scheduleGrid = new Schedule.Schedule(dgvSchedule, new[] { Messages.Monday, Messages.Tuesday, Messages.Wednesday,
                 Messages.Thursday, Messages.Friday, Messages.Saturday, Messages.Sunday });
@@ -430,8 +430,8 @@ namespace EvbeVex
             if (groupNode == null) return;
             using (ConForm form = new ConForm())
             {
-                form.CheckConnectionStringCallback = SharedEnvironment.ServiceConfig.CheckConnectionString;
-                form.CreateDeviceCallback = SharedEnvironment.ServiceConfig.CreateDevice;
+                form.CheckConnectionStringCallback = (conString, cancel) => SharedEnvironment.ServiceConfig.CheckConnectionString(conString);
+                form.CreateDeviceCallback = (conString, cancel) => SharedEnvironment.ServiceConfig.CreateDevice(conString);
                 if (form.ShowDialog(this) == DialogResult.OK) AddCameras(groupNode, form.DevicesByChannels);
             }
         }
@@ -815,7 +815,7 @@ namespace EvbeVex
         }
 
         /// <summary>
-        /// Opens the player with the selected archive file (an empty player when no file is selected).
+        /// Opens the player with the selected archive file, or with the video index's archive when no file is selected.
         /// </summary>
         private void btPlayer_Click(object sender, EventArgs e)
         {
@@ -837,7 +837,8 @@ namespace EvbeVex
                             MessageBoxButtons.OK, MessageBoxIcon.Information);
                     files.Add(file);
                 }
-                new MonthGridPlayerForm().PlayFiles(files);
+                if (files.Count == 0) new MonthGridPlayerForm().Show();
+                else new MonthGridPlayerForm().PlayFiles(files);
             }
             catch (Exception ex)
             {
@@ -937,6 +938,9 @@ namespace EvbeVex
             {
                 TakeAppSettings();
                 SharedEnvironment.ServiceConfig.SetAppSettings(currentServiceSettings);
+                // the archive player of this client reads the video index server from the client's own settings
+                ApplicationEnviroment.WriteAppSettings(new System.Collections.Hashtable { { "dbServer", currentServiceSettings.dbServer },
+                    { "dbName", currentServiceSettings.dbName }, { "dbLogin", currentServiceSettings.dbLogin }, { "dbPass", currentServiceSettings.dbPass } });
                 isConfOptionsChanged = false;
                 LanguageChangeApply();
             }

@@ -76,7 +76,7 @@ namespace EvbeVex
                                     break;
                                 }
                             }
-                            TaskTree.Nodes.Remove(TaskTree.SelectedNode);
+                            TaskTree.SelectedNode.Remove();
 
                             isConfigChanged = true;
                         }
@@ -106,7 +106,7 @@ namespace EvbeVex
                                     }
                                 }
                             }
-                            TaskTree.Nodes.Remove(TaskTree.SelectedNode);
+                            TaskTree.SelectedNode.Remove();
 
                             isConfigChanged = true;
                         }

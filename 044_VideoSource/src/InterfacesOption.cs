@@ -11,7 +11,7 @@ namespace VideoSource
         Hardware,
         Software,
         CtrlNone = None,
-        Hard = Hardware, CtrlHard = Hardware,
+        CtrlHard = Hardware,
         Soft = Software, CtrlSoft = Software, Xon = Software,
     }
 
@@ -88,7 +88,6 @@ namespace VideoSource
         _SeekNextKeyframe = Right,
         NEAREST = Nearest, KeyFrame_Near = Nearest, CENTER = Nearest, Both = Nearest,
         _SeekNextClosestKeyframe = Nearest,
-        Precise = Accurate,
     }
 
     public enum NAS_FS_TYPE
@@ -179,9 +178,8 @@ namespace VideoSource
         None,
         PAL_I,
         dual,
-        pal = PAL, PAL_B = PAL, TVSYSTEM_PAL = PAL,
+        pal = PAL, PAL_B = PAL,
         ntsc = NTSC, NTSC_M = NTSC,
-        NotDefined = None,
     }
 
     public interface IAMTextOverlay:ICloneable
@@ -209,7 +207,7 @@ namespace VideoSource
         VBR,
         [Name("CBR")]
         CBR,
-        vbr = VBR, VAR = VBR,
+        vbr = VBR,
         cbr = CBR,
     }
 
@@ -284,7 +282,7 @@ namespace VideoSource
         PCM,
         Unknown,
         G729,
-        ADPCM,
+        Adpcm,
         WMV3,
         MJPEG_B,
         Divx,
@@ -306,15 +304,13 @@ namespace VideoSource
         Undefined = Unknown, UNDEFINED = Unknown, NotSupport = Unknown,
         mpeg4 = MPEG4, TEL_VIDEO_TYPE_MPEG4 = MPEG4, FORMAT_MPEG4 = MPEG4, kVideo_MPEG4 = MPEG4,
         IMG_FORMAT_MPEG4 = MPEG4, E_STREAM_MPEG4 = MPEG4, XVID = MPEG4, Xvid = MPEG4, format_bmpeg4 = MPEG4,
-        VFF_BSTREAM = MPEG4,
         mjpeg = MJPEG, Mjpeg = MJPEG, MJPG = MJPEG, MJPEG_A = MJPEG, JPEG = MJPEG, jpeg = MJPEG, MS_JPEG = MJPEG,
         FORMAT_VIDEO_JPEG = MJPEG, TEL_VIDEO_TYPE_MJPEG = MJPEG, kVideo_MJPEG = MJPEG, E_STREAM_MJPEG = MJPEG,
-        MJPEGVideoFormat = MJPEG, format_bmjpg = MJPEG, VFF_NSTREAM = MJPEG,
+        MJPEGVideoFormat = MJPEG, format_bmjpg = MJPEG,
         h264 = H264, X264 = H264, H264VideoFormat = H264, FORMAT_VIDEO_H264 = H264, FORMAT_H264 = H264,
         kVideo_H264 = H264, IMG_FORMAT_H264 = H264, E_STREAM_H264 = H264,
         h264_2 = H264_2,
         h265 = H265, E_STREAM_H265 = H265, kVideo_H265 = H265, IMG_FORMAT_H265 = H265, H265VideoFormat = H265,
-        VFF_EXTBS_STREAM = H265,
         FORMAT_VIDEO_H263 = H263,
         G711A = PCMA, G711_ALaw = PCMA, G711_A = PCMA, ALaw = PCMA, ALAW = PCMA, Alaw = PCMA, alaw = PCMA,
         audio_alaw = PCMA, PCM_ALAW = PCMA, FORMAT_AUDIO_ALAW = PCMA, G711Alaw = PCMA, g711_a = PCMA,
@@ -330,11 +326,11 @@ namespace VideoSource
         AACLATM = AAC, AAC16 = AAC, ACC = AAC, FORMAT_AUDIO_AAC = AAC,
         AudioMP3 = MP3, audio_mp3 = MP3, Mp3 = MP3, FORMAT_AUDIO_MP3 = MP3, MPEG3 = MP3,
         Amr = AMR, kG_Amr = AMR, TEL_AUDIO_TYPE_AMR = AMR,
-        Pcm = PCM, pcm = PCM, PPCM = PCM, LPCM = PCM, WAVE_FORMAT_PCM = PCM, AUDIO_FORMAT_PCM = PCM,
+        Pcm = PCM, pcm = PCM, PPCM = PCM, LPCM = PCM, WAVE_FORMAT_PCM = PCM,
         PCM_S16LE = RawAudio16LE,
         PCM_S16BE = RawAudio16BE, L16 = RawAudio16BE,
         kG_729 = G729, AudioG729 = G729,
-        Adpcm = ADPCM, kADPCM_HHI = ADPCM, WAVE_FORMAT_ADPCM = ADPCM,
+        kADPCM_HHI = Adpcm, WAVE_FORMAT_ADPCM = Adpcm,
         WMA1 = WMAV1, WMA2 = WMAV2,
         Raw = UNCOMPRESSED, RAW = UNCOMPRESSED,
         B900 = BSERIES, BSeriesDecoder1 = BSERIES, format_b900V01 = BSERIES, format_b900A01 = BSERIES,
@@ -386,7 +382,7 @@ namespace VideoSource
         Player_Stoped = 1,
         Player_Started = 0,
         Player_Paused = 2,
-        Unknown = 3,
+        Unknown,
         Play = Player_Started, Playing = Player_Started, PLAYING = Player_Started, Run = Player_Started,
         RUN = Player_Started, Running = Player_Started, PLAYER_STATUS_PLAYING = Player_Started,
         Stopped = Player_Stoped, Stop = Player_Stoped, STOPPED = Player_Stoped, STOP = Player_Stoped,

@@ -234,14 +234,14 @@ namespace VideoSource
         /// <summary>
         /// A dotted address as an integer in network byte order; null or empty gives 0.
         /// </summary>
-        public static int IPtoInt(string ip)
+        public static uint IPtoInt(string ip)
         {
             if (string.IsNullOrEmpty(ip))
                 return 0;
             IPAddress address;
             if (!IPAddress.TryParse(ip, out address) || address.GetAddressBytes().Length != 4)
                 throw new WrongIPAddressException(ip);
-            return BitConverter.ToInt32(address.GetAddressBytes(), 0);
+            return BitConverter.ToUInt32(address.GetAddressBytes(), 0);
         }
 
         public static string IntToIP(long ip)

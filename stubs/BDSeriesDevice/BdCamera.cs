@@ -3,26 +3,22 @@
 // /cgi-bin/admin/param.cgi (action=list&group=..: "root.Group.Key=value" lines; action=update&Key=value: "OK"),
 // keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent gives, other CGIs with "OK"; RTSP on the path of
 // each stream (h264, mjpeg) sending H.264 key frames interleaved on the RTSP connection (25 a second); and the search
-// of Peldatro.BDSeries.CameraFinder: a "search" datagram on the search port is answered to the sender's address at
-// ReplyPort with "Key=Value" lines of the camera.
+// of Peldatro.BDSeries.CameraFinder: a "search" datagram on the search port (on every address, where the finder's
+// broadcast arrives) is answered to the sender's address at ReplyPort with "Key=Value" lines of the camera.
 // Run: mono BDSeriesDevice.exe [httpPort [rtspPort [searchPort [login [password]]]]]  (defaults 8080 8554 6666 admin admin).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
+using StandIns;
 
 namespace BDSeriesDevice
 {
     public class BdCamera : IDisposable
     {
-        private const string Sps = "Z00AH5WoFAFuQA==";
-        private const string Pps = "aO48gA==";
-
         private readonly TcpListener http, rtsp;
         private readonly UdpClient search;
         private readonly string login, password;
@@ -47,7 +43,7 @@ namespace BDSeriesDevice
             rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
             http.Start();
             rtsp.Start();
-            search = new UdpClient(new IPEndPoint(IPAddress.Loopback, searchPort));
+            search = new UdpClient(new IPEndPoint(IPAddress.Any, searchPort));
             foreach (string line in new[] {
                 "Brand.WebURL=www.peldatro.ru", "Brand.ProdShortName=BD4330", "Network.eth0.MACAddress=00:12:AB:34:CD:56",
                 "Network.HostName=BDCam", "Properties.Firmware.Version=bw20140910NSA", "Network.RTSP.Port=" + RtspPort,
@@ -68,8 +64,9 @@ namespace BDSeriesDevice
                 int eq = line.IndexOf('=');
                 Params["root." + line.Substring(0, eq)] = line.Substring(eq + 1);
             }
-            Listen(http, ServeHttp);
-            Listen(rtsp, ServeRtsp);
+            DeviceServer.Listen(http, ServeHttp);
+            DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "4330", url => DeviceServer.H264Sdp("BD"), DeviceServer.SendH264,
+                head => { lock (Requests) Requests.Add(head); }));
             new Thread(ServeSearch) { IsBackground = true }.Start();
         }
 
@@ -79,26 +76,10 @@ namespace BDSeriesDevice
                 return Requests.ToArray();
         }
 
-        private static void Listen(TcpListener listener, Action<TcpClient> serve)
-        {
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        TcpClient client = listener.AcceptTcpClient();
-                        new Thread(() => { try { using (client) serve(client); } catch (Exception) { } }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
-        }
-
         private void ServeHttp(TcpClient client)
         {
             NetworkStream stream = client.GetStream();
-            string head = ReadHead(stream);
+            string head = DeviceServer.ReadHead(stream);
             if (head == null)
                 return;
             string target = head.Substring(0, head.IndexOf("\r\n")).Split(' ')[1];
@@ -114,7 +95,7 @@ namespace BDSeriesDevice
             }
             else if (path == "/cgi-bin/admin/eventdata.cgi")
             {
-                Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\n"));
+                DeviceServer.Write(stream, Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nConnection: close\r\n\r\n"));
                 lock (monitors)
                     monitors.Add(stream);
                 while (stream.ReadByte() >= 0) { }
@@ -139,7 +120,7 @@ namespace BDSeriesDevice
             byte[] bytes = Encoding.ASCII.GetBytes(line + "\r\n");
             lock (monitors)
                 foreach (NetworkStream monitor in monitors)
-                    Write(monitor, bytes);
+                    DeviceServer.Write(monitor, bytes);
         }
 
         public int MonitorCount
@@ -185,110 +166,6 @@ namespace BDSeriesDevice
                 }
             }
             catch (Exception) { }
-        }
-
-        private void ServeRtsp(TcpClient client)
-        {
-            NetworkStream stream = client.GetStream();
-            int channel = 0;
-            string head;
-            while ((head = ReadHead(stream)) != null)
-            {
-                string first = head.Substring(0, head.IndexOf("\r\n"));
-                string method = first.Split(' ')[0];
-                lock (Requests)
-                    Requests.Add(first.Substring(0, first.LastIndexOf(' ')));
-                string reply = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(head, @"CSeq: *(\d+)").Groups[1].Value + "\r\n";
-                if (method == "OPTIONS")
-                    reply += "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER\r\n\r\n";
-                else if (method == "DESCRIBE")
-                {
-                    string url = first.Split(' ')[1];
-                    string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=BD\r\nt=0 0\r\na=control:*\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n"
-                        + "a=fmtp:96 packetization-mode=1;sprop-parameter-sets=" + Sps + "," + Pps + "\r\na=control:trackID=1\r\n";
-                    reply += "Content-Base: " + url + "/\r\nContent-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
-                }
-                else if (method == "SETUP")
-                {
-                    Match interleaved = Regex.Match(head, @"interleaved=(\d+)");
-                    channel = interleaved.Success ? int.Parse(interleaved.Groups[1].Value) : 0;
-                    reply += "Transport: RTP/AVP/TCP;unicast;interleaved=" + channel + "-" + (channel + 1) + "\r\nSession: 4330;timeout=60\r\n\r\n";
-                }
-                else
-                    reply += "Session: 4330\r\n\r\n";
-                Write(stream, Encoding.ASCII.GetBytes(reply));
-                if (method == "PLAY")
-                    new Thread(() => SendVideo(stream, channel)) { IsBackground = true }.Start();
-                else if (method == "TEARDOWN")
-                    return;
-            }
-        }
-
-        private static void SendVideo(NetworkStream stream, int channel)
-        {
-            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
-            try
-            {
-                for (int n = 1; ; n++)
-                {
-                    uint timestamp = (uint)(n * 3600);
-                    Write(stream, Rtp(channel, 3 * n, timestamp, false, Convert.FromBase64String(Sps)));
-                    Write(stream, Rtp(channel, 3 * n + 1, timestamp, false, Convert.FromBase64String(Pps)));
-                    Write(stream, Rtp(channel, 3 * n + 2, timestamp, true, idr));
-                    Thread.Sleep(40);
-                }
-            }
-            catch (Exception) { }
-        }
-
-        private static void Write(NetworkStream stream, byte[] bytes)
-        {
-            lock (stream)
-                stream.Write(bytes, 0, bytes.Length);
-        }
-
-        private static byte[] Rtp(int channel, int sequence, uint timestamp, bool marker, byte[] payload)
-        {
-            byte[] packet = new byte[16 + payload.Length];
-            packet[0] = 0x24;
-            packet[1] = (byte)channel;
-            packet[2] = (byte)((12 + payload.Length) >> 8);
-            packet[3] = (byte)(12 + payload.Length);
-            packet[4] = 0x80;
-            packet[5] = (byte)((marker ? 0x80 : 0) | 96);
-            packet[6] = (byte)(sequence >> 8);
-            packet[7] = (byte)sequence;
-            packet[8] = (byte)(timestamp >> 24);
-            packet[9] = (byte)(timestamp >> 16);
-            packet[10] = (byte)(timestamp >> 8);
-            packet[11] = (byte)timestamp;
-            packet[15] = 1;
-            Buffer.BlockCopy(payload, 0, packet, 16, payload.Length);
-            return packet;
-        }
-
-        /// <summary>
-        /// A request head up to the blank line; interleaved '$' packets (RTCP) from the client are skipped.
-        /// </summary>
-        private static string ReadHead(Stream stream)
-        {
-            var text = new StringBuilder();
-            while (!text.ToString().EndsWith("\r\n\r\n"))
-            {
-                int b = stream.ReadByte();
-                if (b < 0)
-                    return null;
-                if (b == '$' && text.Length == 0)
-                {
-                    stream.ReadByte();
-                    int length = (stream.ReadByte() << 8) | stream.ReadByte();
-                    for (int i = 0; i < length; i++)
-                        stream.ReadByte();
-                    continue;
-                }
-                text.Append((char)b);
-            }
-            return text.ToString();
         }
 
         public void Dispose()

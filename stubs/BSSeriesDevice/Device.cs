@@ -6,19 +6,17 @@
 // (the driver takes live video from port 554, so a client run needs that port, hence root)
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
+using StandIns;
 
 namespace BSSeriesDevice
 {
     public sealed class Device : IDisposable
     {
-        public const string Sps = "Z00AH5WoFAFuQA==", Pps = "aO48gA==";
         public readonly string Login, Password;
         /// <summary>Page name -> its key=value lines (keys as the device writes them); a set merges its query into the page.</summary>
         public readonly Dictionary<string, Dictionary<string, string>> Pages = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
@@ -33,7 +31,7 @@ namespace BSSeriesDevice
             Password = password;
             http = new TcpListener(IPAddress.Loopback, httpPort);
             rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
-            Page("pwdgrp_cgi", login + ":" + password + ":0", "");
+            Page("pwdgrp_cgi", login + ":" + password + ":0", "", "user1:user1:1", "", "user2:user2:1", "", "user3:user3:2", "", "user4:user4:2", "");
             Page("systeminfo_cgi", "softwareversion", "V2.3.1 build 120510", "hostname", "BS-1114", "channelnum", "1", "devicemodel", "BS1114");
             Page("network_cgi", "IPAddress", "127.0.0.1", "Subnetmask", "255.0.0.0", "DefaultRouter", "127.0.0.1", "DNSServer1", "127.0.0.1",
                 "DNSServer2", "127.0.0.1", "WebPort", "80", "DataPort", "5000", "BootProto", "none", "MACAddress", "00:1A:2B:3C:4D:5E", "HostName", "BS-1114");
@@ -47,8 +45,9 @@ namespace BSSeriesDevice
             Page("alarmstate_cgi", "No Alarm", "");
             http.Start();
             rtsp.Start();
-            Loop(http, ServeHttp);
-            Loop(rtsp, ServeRtsp);
+            DeviceServer.Listen(http, ServeHttp);
+            DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "2017", url => DeviceServer.H264Sdp(url.Substring(url.LastIndexOf('/') + 1)),
+                DeviceServer.SendH264, head => Log(head.Substring(0, head.IndexOf('\r')))));
         }
 
         public int HttpPort { get { return ((IPEndPoint)http.LocalEndpoint).Port; } }
@@ -74,46 +73,10 @@ namespace BSSeriesDevice
                 return Requests.ToArray();
         }
 
-        private void Loop(TcpListener listener, Action<TcpClient> serve)
-        {
-            new Thread(() =>
-            {
-                try
-                {
-                    while (!stopped)
-                    {
-                        TcpClient client = listener.AcceptTcpClient();
-                        new Thread(() => { using (client) try { serve(client); } catch (Exception) { } }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
-        }
-
-        private static string ReadHead(Stream stream)
-        {
-            var head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n"))
-            {
-                int b = stream.ReadByte();
-                if (b < 0)
-                    return null;
-                if (b == '$' && head.Length == 0)
-                {
-                    // an interleaved RTCP report from the client: skip it
-                    int channel = stream.ReadByte(), length = (stream.ReadByte() << 8) | stream.ReadByte();
-                    for (int i = 0; i < length; i++) stream.ReadByte();
-                    continue;
-                }
-                head.Append((char)b);
-            }
-            return head.ToString();
-        }
-
         private void ServeHttp(TcpClient client)
         {
             NetworkStream stream = client.GetStream();
-            string head = ReadHead(stream);
+            string head = DeviceServer.ReadHead(stream);
             if (head == null)
                 return;
             string target = head.Split(' ')[1];
@@ -151,104 +114,6 @@ namespace BSSeriesDevice
             byte[] answer = Encoding.Default.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: " + Encoding.Default.GetByteCount(body)
                 + "\r\nConnection: close\r\n\r\n" + body);
             stream.Write(answer, 0, answer.Length);
-        }
-
-        private void ServeRtsp(TcpClient client)
-        {
-            NetworkStream stream = client.GetStream();
-            UdpClient udp = null;
-            IPEndPoint udpTarget = null;
-            Thread sender = null;
-            string head;
-            try
-            {
-                while ((head = ReadHead(stream)) != null)
-                {
-                    string firstLine = head.Substring(0, head.IndexOf('\r'));
-                    Log(firstLine);
-                    string method = firstLine.Split(' ')[0];
-                    string url = firstLine.Split(' ')[1];
-                    string reply = "RTSP/1.0 200 OK\r\nCSeq: " + Regex.Match(head, @"CSeq:\s*(\d+)", RegexOptions.IgnoreCase).Groups[1].Value + "\r\n";
-                    if (method == "OPTIONS")
-                        reply += "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER\r\n\r\n";
-                    else if (method == "DESCRIBE")
-                    {
-                        string sdp = "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=" + url.Substring(url.LastIndexOf('/') + 1) + "\r\nt=0 0\r\na=control:*\r\n"
-                            + "m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\na=framerate:10\r\n"
-                            + "a=fmtp:96 packetization-mode=1;sprop-parameter-sets=" + Sps + "," + Pps + "\r\na=control:trackID=1\r\n";
-                        reply += "Content-Base: " + url.TrimEnd('/') + "/\r\nContent-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
-                    }
-                    else if (method == "SETUP")
-                    {
-                        Match ports = Regex.Match(head, @"client_port=(\d+)");
-                        if (ports.Success)
-                        {
-                            udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-                            udpTarget = new IPEndPoint(IPAddress.Loopback, int.Parse(ports.Groups[1].Value));
-                            int own = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-                            reply += "Transport: RTP/AVP;unicast;client_port=" + ports.Groups[1].Value + ";server_port=" + own + "-" + own + "\r\n";
-                        }
-                        else
-                            reply += "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\n";
-                        reply += "Session: 2017;timeout=60\r\n\r\n";
-                    }
-                    else
-                        reply += "Session: 2017\r\n\r\n";
-                    byte[] bytes = Encoding.ASCII.GetBytes(reply);
-                    lock (stream)
-                        stream.Write(bytes, 0, bytes.Length);
-                    if (method == "PLAY" && sender == null)
-                    {
-                        UdpClient u = udp;
-                        IPEndPoint target = udpTarget;
-                        sender = new Thread(() => Stream(stream, u, target)) { IsBackground = true };
-                        sender.Start();
-                    }
-                    if (method == "TEARDOWN")
-                        break;
-                }
-            }
-            finally
-            {
-                client.Close();
-                if (udp != null)
-                    udp.Close();
-            }
-        }
-
-        /// <summary>H.264 at 10 fps, one NAL a packet: an IDR frame, then nine P frames, and again.</summary>
-        private void Stream(NetworkStream stream, UdpClient udp, IPEndPoint target)
-        {
-            try
-            {
-                for (int n = 0; !stopped; n++)
-                {
-                    byte[] packet = new byte[12 + 16];
-                    packet[0] = 0x80;
-                    packet[1] = 0x80 | 96;
-                    packet[2] = (byte)(n >> 8);
-                    packet[3] = (byte)n;
-                    uint timestamp = (uint)n * 9000;
-                    packet[4] = (byte)(timestamp >> 24);
-                    packet[5] = (byte)(timestamp >> 16);
-                    packet[6] = (byte)(timestamp >> 8);
-                    packet[7] = (byte)timestamp;
-                    packet[11] = 0x17;
-                    packet[12] = (byte)(n % 10 == 0 ? 0x65 : 0x41);
-                    packet[13] = 0x88;
-                    packet[14] = (byte)n;
-                    if (udp != null)
-                        udp.Send(packet, packet.Length, target);
-                    else
-                        lock (stream)
-                        {
-                            stream.Write(new byte[] { (byte)'$', 0, (byte)(packet.Length >> 8), (byte)packet.Length }, 0, 4);
-                            stream.Write(packet, 0, packet.Length);
-                        }
-                    Thread.Sleep(100);
-                }
-            }
-            catch (Exception) { }
         }
 
         /// <summary>

@@ -26,8 +26,7 @@ namespace DirectShowLib
 
     public enum OABool
     {
-        False = 0,
-        True = -1
+        False = 0
     }
 
     public interface IFilterGraph

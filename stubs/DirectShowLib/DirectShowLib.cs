@@ -90,8 +90,6 @@ namespace DirectShowLib
 
     public enum QualityMessageType
     {
-        Famine,
-        Flood
     }
 
     [StructLayout(LayoutKind.Sequential)]

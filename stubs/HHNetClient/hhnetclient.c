@@ -1,24 +1,382 @@
 /* Stands in for the B-series camera maker's network client library HHNetClient.dll (the HHNET_* entry points
-   that 016_PeldatroBSeriesCamSettings/src/wrapperNetClient.cs declares). The device's wire protocol is not in
-   the tree, so this client reaches no device: the library starts, a search finds no server, and every call
-   that would talk to a device fails with HHERR_CONNECTION_FAILED (998, HHNET_ERROR_OPENDEVICE), as for a
-   camera that cannot be reached. Closing or logging off a handle succeeds: this client never hands one out. */
-#include <stddef.h>
+   that 016_PeldatroBSeriesCamSettings/src/wrapperNetClient.cs declares), against the loopback B-series stand-in
+   (stubs/BSeriesDevice). The maker's wire protocol is not in the tree: the two speak a protocol of their own,
+   little-endian over TCP to the camera's data port (BSeriesCamera.cs describes it). A request is int op, int arg,
+   int length, then the bytes; an answer is int code (HHERR_CODE), int length, then the bytes. The device sends the
+   structs as the callers lay them out; this library only fills in its own handles.
+   - logon: a request connection (logon, server info, get and set config) and an alarm connection whose answers go
+     to the message callback as alarm messages (3, ALARM_MSG_NOTIFY) from a thread of the logon;
+   - a channel: a connection of its own, whose answers (HV_FRAME_HEAD and data) go to the stream callback from a
+     thread of the channel; once HHNET_CloseChannel returns, which it does within 2 s, no callback starts;
+   - the search: a "HHNET search" datagram to 127.0.0.1:SEARCH_PORT, each answer to the callback before it returns.
+   Handles count up from 1 and are never reused. A device that cannot be reached gives HHERR_CONNECTION_FAILED (998).
+   Talk, the SD card's record search and files, firmware update and PTZ reach no job here: they fail with 998. */
+#define _GNU_SOURCE
+#include <arpa/inet.h>
+#include <errno.h>
+#include <netinet/in.h>
+#include <poll.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/socket.h>
+#include <time.h>
+#include <unistd.h>
 
 #define HHERR_SUCCESS 0
 #define HHERR_CONNECTION_FAILED 998
+#define SEARCH_PORT 19048
+#define MSG_ALARM 3
+enum { OP_LOGON = 1, OP_SERVER_INFO, OP_GET_CONFIG, OP_SET_CONFIG, OP_OPEN_CHANNEL, OP_WATCH_ALARMS };
 
 typedef void *HANDLE;
+typedef int (*MessageCallback)(void *wParam, void *lParam);
+typedef int (*ServerFindCallback)(void *pServerInfo);
+typedef int (*StreamCallback)(HANDLE hOpenChannel, void *pStreamData, int dwClientID, void *pContext, int encodeVideoType, void *pAVInfo);
+
+typedef struct { unsigned nVideoEncodeType, nVideoHeight, nVideoWidth, nAudioEncodeType, nAudioChannels, nAudioBits, nAudioSamples; } HHAV_INFO;
+typedef struct { HANDLE hServer, hOpenChannel; unsigned nOpenChannelNo, dwClientID; int encodeVideoType; HHAV_INFO avInformation; } HH_CHANNEL_INFO;
+typedef struct { int dwClientID; unsigned nOpenChannel; int protocolType; StreamCallback funcStreamCallback; void *pCallbackContext; } HHOPEN_CHANNEL_INFO;
+typedef struct { HANDLE hLogonServer; unsigned dwClientID; } ALARM_MSG_HEAD;
+typedef struct
+{
+    int DvsType;
+    char Name[32], IPAddress[16], Mask[16], Gateway[16], DNS[16], MulticastIPAddress[16];
+    unsigned char MacAddress[6];
+    unsigned short DataPort, WebPort, MulticastPort;
+    int ChannelTotal, DeviceID;
+} SERVER_FIND_INFO;
+
+typedef struct session
+{
+    struct session *next;
+    HANDLE handle;
+    int fd, watch_fd;          /* logon: requests and alarms; channel: the frames in fd */
+    int client_id, has_thread;
+    pthread_t thread;
+    pthread_mutex_t request_lock, lock;  /* one request at a time; held while a callback runs */
+    volatile int stopping;
+    HHOPEN_CHANNEL_INFO open;  /* channel */
+    HH_CHANNEL_INFO info;
+} session;
+
+static session *sessions;
+static uintptr_t last_handle;
+static pthread_mutex_t sessions_lock = PTHREAD_MUTEX_INITIALIZER;
+static MessageCallback message_callback;
+
+static int write_all(int fd, const void *bytes, size_t count)
+{
+    for (size_t done = 0; done < count;)
+    {
+        ssize_t n = send(fd, (const char *)bytes + done, count - done, MSG_NOSIGNAL);
+        if (n <= 0)
+            return -1;
+        done += n;
+    }
+    return 0;
+}
+
+static int read_all(int fd, void *bytes, size_t count)
+{
+    for (size_t done = 0; done < count;)
+    {
+        ssize_t n = recv(fd, (char *)bytes + done, count - done, 0);
+        if (n <= 0)
+            return -1;
+        done += n;
+    }
+    return 0;
+}
+
+/* One answer: its code, and its bytes (malloc'ed, freed by the caller) and length; 998 when the connection fails. */
+static int read_answer(int fd, char **bytes, int *length)
+{
+    int head[2];
+    *bytes = NULL;
+    if (read_all(fd, head, sizeof head) < 0 || head[1] < 0 || !(*bytes = malloc(head[1] + 1)) || read_all(fd, *bytes, head[1]) < 0)
+    {
+        free(*bytes);
+        *bytes = NULL;
+        return HHERR_CONNECTION_FAILED;
+    }
+    *length = head[1];
+    return head[0];
+}
+
+static int request(int fd, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
+{
+    int head[3] = { op, arg, length };
+    if (write_all(fd, head, sizeof head) < 0 || write_all(fd, payload, length) < 0)
+        return HHERR_CONNECTION_FAILED;
+    return read_answer(fd, answer, answer_length);
+}
+
+/* A connection to ip:port that has passed the request op with the login; -1 and the code otherwise. */
+static int open_connection(const char *ip, unsigned short port, const char *user, const char *pwd, int op, int arg, char **answer, int *answer_length, int *code)
+{
+    struct sockaddr_in address = { .sin_family = AF_INET, .sin_port = htons(port) };
+    char login[96];
+    int length = snprintf(login, sizeof login, "%s%c%s", user ? user : "", 0, pwd ? pwd : "") + 1;
+    if (length > (int)sizeof login)
+        length = sizeof login;
+    int fd = socket(AF_INET, SOCK_STREAM, 0);
+    *code = HHERR_CONNECTION_FAILED;
+    *answer = NULL;
+    if (fd < 0)
+        return -1;
+    if (!ip || inet_pton(AF_INET, ip, &address.sin_addr) != 1 || connect(fd, (struct sockaddr *)&address, sizeof address) < 0
+        || (*code = request(fd, op, arg, login, length, answer, answer_length)) != HHERR_SUCCESS)
+    {
+        free(*answer);
+        *answer = NULL;
+        close(fd);
+        return -1;
+    }
+    return fd;
+}
+
+static session *new_session(int fd)
+{
+    session *s = calloc(1, sizeof *s);
+    s->fd = fd;
+    s->watch_fd = -1;
+    pthread_mutex_init(&s->request_lock, NULL);
+    pthread_mutex_init(&s->lock, NULL);
+    pthread_mutex_lock(&sessions_lock);
+    s->handle = (HANDLE)++last_handle;
+    s->next = sessions;
+    sessions = s;
+    pthread_mutex_unlock(&sessions_lock);
+    return s;
+}
+
+static session *find_session(HANDLE handle, int unlink)
+{
+    pthread_mutex_lock(&sessions_lock);
+    session **p = &sessions;
+    while (*p && (*p)->handle != handle)
+        p = &(*p)->next;
+    session *s = *p;
+    if (s && unlink)
+        *p = s->next;
+    pthread_mutex_unlock(&sessions_lock);
+    return s;
+}
+
+/* The thread of a logon (alarm answers to the message callback) or of a channel (frames to the stream callback). */
+static void *deliver(void *arg)
+{
+    session *s = arg;
+    int fd = s->watch_fd >= 0 ? s->watch_fd : s->fd;
+    char *bytes;
+    int length;
+    while (!s->stopping && read_answer(fd, &bytes, &length) == HHERR_SUCCESS)
+    {
+        pthread_mutex_lock(&s->lock);
+        if (!s->stopping && s->watch_fd >= 0 && message_callback && length >= (int)sizeof(ALARM_MSG_HEAD))
+        {
+            ((ALARM_MSG_HEAD *)bytes)->hLogonServer = s->handle;
+            ((ALARM_MSG_HEAD *)bytes)->dwClientID = s->client_id;
+            message_callback((void *)MSG_ALARM, bytes);
+        }
+        else if (!s->stopping && s->watch_fd < 0 && s->open.funcStreamCallback)
+            s->open.funcStreamCallback(s->handle, bytes, s->open.dwClientID, s->open.pCallbackContext, s->info.encodeVideoType, &s->info.avInformation);
+        pthread_mutex_unlock(&s->lock);
+        free(bytes);
+    }
+    return NULL;
+}
+
+/* Ends the session of a handle: no callback starts once this returns, within 2 s. */
+static int end_session(HANDLE handle)
+{
+    session *s = find_session(handle, 1);
+    if (!s)
+        return HHERR_SUCCESS;
+    struct timespec deadline;
+    clock_gettime(CLOCK_REALTIME, &deadline);
+    deadline.tv_sec += 2;
+    int locked = pthread_equal(s->thread, pthread_self()) ? 0 : pthread_mutex_timedlock(&s->lock, &deadline) == 0;
+    s->stopping = 1;
+    if (locked)
+        pthread_mutex_unlock(&s->lock);
+    shutdown(s->fd, SHUT_RDWR);
+    if (s->watch_fd >= 0)
+        shutdown(s->watch_fd, SHUT_RDWR);
+    if (s->has_thread && (pthread_equal(s->thread, pthread_self()) || pthread_timedjoin_np(s->thread, NULL, &deadline) != 0))
+    {
+        /* the thread is in a callback that has not returned: it ends by itself and keeps the session */
+        pthread_detach(s->thread);
+        return HHERR_SUCCESS;
+    }
+    close(s->fd);
+    if (s->watch_fd >= 0)
+        close(s->watch_fd);
+    pthread_mutex_destroy(&s->request_lock);
+    pthread_mutex_destroy(&s->lock);
+    free(s);
+    return HHERR_SUCCESS;
+}
 
 int HHNET_Startup(HANDLE hNotifyWnd, unsigned nCommandID, unsigned nReserved, int bReserved1, int bReserved2, const char *pLocalIP) { return HHERR_SUCCESS; }
 int HHNET_Cleanup(void) { return HHERR_SUCCESS; }
-int HHNET_MessageCallback(void *pCallback) { return HHERR_SUCCESS; }
-int HHNET_SearchAllServer(unsigned nTimeWait, void *CallBackServerFind) { return HHERR_SUCCESS; }
+
+int HHNET_MessageCallback(void *pCallback)
+{
+    message_callback = (MessageCallback)pCallback;
+    return HHERR_SUCCESS;
+}
+
+int HHNET_SearchAllServer(unsigned nTimeWait, void *CallBackServerFind)
+{
+    struct sockaddr_in device = { .sin_family = AF_INET, .sin_port = htons(SEARCH_PORT), .sin_addr.s_addr = htonl(INADDR_LOOPBACK) };
+    struct timespec now, end;
+    int fd = socket(AF_INET, SOCK_DGRAM, 0);
+    if (fd < 0)
+        return HHERR_CONNECTION_FAILED;
+    sendto(fd, "HHNET search", 12, 0, (struct sockaddr *)&device, sizeof device);
+    clock_gettime(CLOCK_MONOTONIC, &end);
+    end.tv_sec += nTimeWait / 1000;
+    end.tv_nsec += (nTimeWait % 1000) * 1000000L;
+    for (;;)
+    {
+        clock_gettime(CLOCK_MONOTONIC, &now);
+        long wait = (end.tv_sec - now.tv_sec) * 1000 + (end.tv_nsec - now.tv_nsec) / 1000000;
+        struct pollfd p = { .fd = fd, .events = POLLIN };
+        if (wait <= 0 || poll(&p, 1, wait) <= 0)
+            break;
+        /* int machine type, int channels, ushort data port, ushort web port, 6 bytes MAC, the name */
+        unsigned char answer[64] = { 0 };
+        struct sockaddr_in from;
+        socklen_t from_length = sizeof from;
+        ssize_t n = recvfrom(fd, answer, sizeof answer - 1, 0, (struct sockaddr *)&from, &from_length);
+        if (n < 18 || !CallBackServerFind)
+            continue;
+        SERVER_FIND_INFO info = { 0 };
+        memcpy(&info.DvsType, answer, 4);
+        memcpy(&info.ChannelTotal, answer + 4, 4);
+        memcpy(&info.DataPort, answer + 8, 2);
+        memcpy(&info.WebPort, answer + 10, 2);
+        memcpy(info.MacAddress, answer + 12, 6);
+        strncpy(info.Name, (char *)answer + 18, sizeof info.Name - 1);
+        inet_ntop(AF_INET, &from.sin_addr, info.IPAddress, sizeof info.IPAddress);
+        ((ServerFindCallback)CallBackServerFind)(&info);
+    }
+    close(fd);
+    return HHERR_SUCCESS;
+}
 
 int HHNET_LogonServer(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, int clientId, HANDLE *hLogonServer, HANDLE hNotifyWindow)
-{ *hLogonServer = NULL; return HHERR_CONNECTION_FAILED; }
+{
+    char *answer;
+    int length, code;
+    *hLogonServer = NULL;
+    int fd = open_connection(ip, port, user, pwd, OP_LOGON, 0, &answer, &length, &code);
+    if (fd < 0)
+        return code;
+    free(answer);
+    int watch_fd = open_connection(ip, port, user, pwd, OP_WATCH_ALARMS, 0, &answer, &length, &code);
+    if (watch_fd < 0)
+    {
+        close(fd);
+        return code;
+    }
+    free(answer);
+    session *s = new_session(fd);
+    s->watch_fd = watch_fd;
+    s->client_id = clientId;
+    s->has_thread = pthread_create(&s->thread, NULL, deliver, s) == 0;
+    *hLogonServer = s->handle;
+    return HHERR_SUCCESS;
+}
+
+int HHNET_LogoffServer(HANDLE hServer) { return end_session(hServer); }
+
+/* A request on the logon's connection; 998 for a handle that is not a logon. */
+static int logon_request(HANDLE hServer, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
+{
+    session *s = find_session(hServer, 0);
+    *answer = NULL;
+    if (!s || s->watch_fd < 0)
+        return HHERR_CONNECTION_FAILED;
+    pthread_mutex_lock(&s->request_lock);
+    int code = request(s->fd, op, arg, payload, length, answer, answer_length);
+    pthread_mutex_unlock(&s->request_lock);
+    return code;
+}
+
+int HHNET_ReadServerInfo(HANDLE hServer, void *pServerInfo)
+{
+    char *answer;
+    int length, code = logon_request(hServer, OP_SERVER_INFO, 0, NULL, 0, &answer, &length);
+    if (code == HHERR_SUCCESS)
+    {
+        memcpy(pServerInfo, answer, length);
+        *(HANDLE *)pServerInfo = hServer;
+    }
+    free(answer);
+    return code;
+}
+
+int HHNET_GetServerConfig(HANDLE hServer, int cmd, void *pConfigBuf, void *pConfigBufSize, void *pAppend)
+{
+    unsigned channel = pAppend ? *(unsigned *)pAppend : 0;
+    int size = pConfigBufSize ? *(int *)pConfigBufSize : 0;
+    char *answer;
+    int length, code = logon_request(hServer, OP_GET_CONFIG, cmd, &channel, sizeof channel, &answer, &length);
+    if (code == HHERR_SUCCESS)
+        memcpy(pConfigBuf, answer, length < size ? length : size);
+    free(answer);
+    return code;
+}
+
+int HHNET_SetServerConfig(HANDLE hServer, unsigned cmd, void *pConfigBuf, unsigned nConfigBufSize, unsigned dwAppend)
+{
+    char *payload = malloc(sizeof dwAppend + nConfigBufSize), *answer;
+    int length, code;
+    memcpy(payload, &dwAppend, sizeof dwAppend);
+    if (nConfigBufSize)
+        memcpy(payload + sizeof dwAppend, pConfigBuf, nConfigBufSize);
+    code = logon_request(hServer, OP_SET_CONFIG, cmd, payload, sizeof dwAppend + nConfigBufSize, &answer, &length);
+    free(payload);
+    free(answer);
+    return code;
+}
+
 int HHNET_OpenChannel(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *pOpenInfo, HANDLE *hOpenChannel, HANDLE hNotifyWindow)
-{ *hOpenChannel = NULL; return HHERR_CONNECTION_FAILED; }
+{
+    HHOPEN_CHANNEL_INFO *open = pOpenInfo;
+    char *answer;
+    int length, code;
+    *hOpenChannel = NULL;
+    int fd = open_connection(ip, port, user, pwd, OP_OPEN_CHANNEL, open->nOpenChannel, &answer, &length, &code);
+    if (fd < 0)
+        return code;
+    session *s = new_session(fd);
+    s->open = *open;
+    memcpy(&s->info, answer, length < (int)sizeof s->info ? length : (int)sizeof s->info);
+    free(answer);
+    s->info.hOpenChannel = s->handle;
+    s->info.dwClientID = open->dwClientID;
+    s->has_thread = pthread_create(&s->thread, NULL, deliver, s) == 0;
+    *hOpenChannel = s->handle;
+    return HHERR_SUCCESS;
+}
+
+int HHNET_CloseChannel(HANDLE hOpenChannel) { return end_session(hOpenChannel); }
+
+int HHNET_ReadChannelInfo(HANDLE hOpenChannel, void *channelInfo)
+{
+    session *s = find_session(hOpenChannel, 0);
+    if (!s || s->watch_fd >= 0)
+        return HHERR_CONNECTION_FAILED;
+    memcpy(channelInfo, &s->info, sizeof s->info);
+    return HHERR_SUCCESS;
+}
+
 int HHNET_TalkRequsest(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *callback, void *pContext, HANDLE *hTalk, HANDLE hNotifyWindow)
 { *hTalk = NULL; return HHERR_CONNECTION_FAILED; }
 int HHNET_OpenSearchRecInfo(const char *ip, unsigned short port, const char *user, const char *pwd, HANDLE *hSearch)
@@ -30,10 +388,6 @@ int HHNET_OpenFile(const char *ip, unsigned short port, const char *dev, const c
 int HHNET_OpenFileEx(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *pOpenInfo, HANDLE *hFile)
 { *hFile = NULL; return HHERR_CONNECTION_FAILED; }
 
-int HHNET_ReadServerInfo(HANDLE hServer, void *pServerInfo) { return HHERR_CONNECTION_FAILED; }
-int HHNET_ReadChannelInfo(HANDLE hOpenChannel, void *channelInfo) { return HHERR_CONNECTION_FAILED; }
-int HHNET_GetServerConfig(HANDLE hServer, int cmd, void *pConfigBuf, void *pConfigBufSize, void *pAppend) { return HHERR_CONNECTION_FAILED; }
-int HHNET_SetServerConfig(HANDLE hServer, unsigned cmd, void *pConfigBuf, unsigned nConfigBufSize, unsigned dwAppend) { return HHERR_CONNECTION_FAILED; }
 int HHNET_Update(HANDLE hServer, unsigned nUpdateCommand, const char *pFilePath) { return HHERR_CONNECTION_FAILED; }
 int HHNET_TalkReadInfo(HANDLE hTalk, void *talkInfo) { return HHERR_CONNECTION_FAILED; }
 int HHNET_TalkSend(HANDLE hTalk, void *pTalkData, unsigned nDataLen) { return HHERR_CONNECTION_FAILED; }
@@ -46,8 +400,6 @@ int HHNET_EofFile(HANDLE hFile, int *isEnd) { *isEnd = 0; return HHERR_CONNECTIO
 int HHNET_ReadFirstFrame(HANDLE hFile, void *pBuffer, unsigned *validSize, int *unreadSize) { *validSize = 0; *unreadSize = 0; return HHERR_CONNECTION_FAILED; }
 int HHNET_ReadNextFrame(HANDLE hFile, void *pBuffer, unsigned *validSize, int *unreadSize) { *validSize = 0; *unreadSize = 0; return HHERR_CONNECTION_FAILED; }
 
-int HHNET_LogoffServer(HANDLE hServer) { return HHERR_SUCCESS; }
-int HHNET_CloseChannel(HANDLE hOpenChannel) { return HHERR_SUCCESS; }
 int HHNET_TalkStop(HANDLE hTalk) { return HHERR_SUCCESS; }
 int HHNET_CloseSearchRecInfo(HANDLE hSearch) { return HHERR_SUCCESS; }
 int HHNET_CloseFile(HANDLE hFile) { return HHERR_SUCCESS; }

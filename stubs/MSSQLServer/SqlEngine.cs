@@ -1,7 +1,7 @@
 // Part of the SQL Server stand-in: one session's database work. Each database is the SQLite file
 // <name>.db in the data folder. Only the T-SQL forms the project sends are translated (CREATE
 // DATABASE, sys.databases, sysobjects/object_id, INFORMATION_SCHEMA.COLUMNS, sp_statistics, TOP,
-// WITH(NOLOCK), LEFT, the DBManager day/month expressions, 'yyyyMMdd' date literals, multi-column
+// WITH(NOLOCK), CAST(column AS DATETIME), LEFT, the DBManager day/month expressions, 'yyyyMMdd' date literals, multi-column
 // ALTER TABLE ADD/DROP, DROP INDEX ... ON); everything else goes to SQLite as written.
 using System;
 using System.Collections.Generic;
@@ -310,6 +310,7 @@ namespace MSSQLServer
                 "case when instr(c.type, '(') > 0 then cast(substr(c.type, instr(c.type, '(') + 1) as integer) end as CHARACTER_MAXIMUM_LENGTH " +
                 "from sqlite_master t join pragma_table_info(t.name) c where t.type = 'table')", ic);
             s = Regex.Replace(s, @"\bwith\s*\(\s*nolock\s*\)", "", ic);
+            s = Regex.Replace(s, @"\bcast\s*\(\s*([\w.]+)\s+as\s+datetime\s*\)", "$1", ic);
             s = Regex.Replace(s, @"\bleft\s*\(([^,()]+),", "substr($1, 1,", ic);
             s = Regex.Replace(s, @"\bdateadd\(dd,\s*0,\s*datediff\(dd,\s*0,\s*([\w.]+)\)\)", "datetime(date($1))", ic);
             s = Regex.Replace(s, @"\bdateadd\(month,\(\(year\(([\w.]+)\)-1900\)\*12\)\+month\(\1\)-1,0\)", "datetime(date($1, 'start of month'))", ic);

@@ -9,22 +9,22 @@ namespace Microsoft.DirectX.DirectSound
 {
     public enum CooperativeLevel
     {
-        Normal = 1
+        Normal
     }
 
     public enum WaveFormatTag : short
     {
-        Pcm = 1
+        Pcm
     }
 
     public enum BufferPlayFlags
     {
-        Looping = 1
+        Looping
     }
 
     public enum LockFlag
     {
-        None = 0
+        None
     }
 
     public struct WaveFormat

@@ -1,58 +1,96 @@
-using System;
+using System.Threading;
 using b900Cam;
 using BSeriesDevice;
 using Peldatro.Camera;
 using VideoSource;
 using Xunit;
-using Device = BSSeriesDevice.Device;
 
 namespace Peldatro.Tests
 {
     /// <summary>
-    /// B900Cam logs on, reads its model and settings and takes video only through the maker's native HHNET
-    /// client library (here stubs/HHNetClient, which reaches no device), so these tests run what the driver
-    /// does over the web pages of the loopback B-series stand-in (stubs/BSeriesDevice).
+    /// B900Cam logs on, reads its model and settings and takes video through the maker's native HHNET client
+    /// library (here stubs/HHNetClient), which talks to the loopback B-series stand-in (stubs/BSeriesDevice).
     /// </summary>
     public class B900CamTests
     {
-        private static ConString Address(Device device, string password = "admin")
+        private static ConString Address(BSeriesCamera device, string password = "admin")
         {
-            return new ConString { ip = "127.0.0.1", port = 5000, HttpPort = (ushort)device.HttpPort, login = "admin", password = password };
+            return new ConString { ip = "127.0.0.1", port = (ushort)device.DataPort, HttpPort = (ushort)device.Web.HttpPort, login = "admin", password = password };
         }
 
         [Fact]
-        public void ConnectWithNoDeviceThrowsConnectParamsInvalidAndTheCameraIsCollected()
+        public void ACameraOfTypeNormalConnectsAndReadsItsModelAndItsVideoSize()
         {
-            // Built as CamManager.CreateCam builds a NORMAL camera.
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, cam.Connect());
+                Assert.Equal(ConStatus.Connected, cam.status);
+                Assert.Equal(BSeriesCamera.Model, cam.CamModel);
+                IAMVideoOptions video = cam.GetVideoConfig();
+                Assert.Equal(BSeriesCamera.Width, video.ResolutionWidth);
+                Assert.Equal(BSeriesCamera.Height, video.ResolutionHeight);
+                cam.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordIsACameraAuthException()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device, "wrong"));
+                Assert.Throws<CameraAuthException>(() => cam.Connect());
+                Assert.Equal(ConStatus.errConecting, cam.status);
+            }
+        }
+
+        [Fact]
+        public void ConnectWithNoDeviceThrowsConnectParamsInvalid()
+        {
             B900Cam cam = new B900Cam(new ConString { ip = "127.0.0.1", port = 5000, login = "admin", password = "admin" }, null);
             Assert.Throws<CameraConnectParamsInvalidException>(() => cam.Connect());
             Assert.Equal(ConStatus.errConecting, cam.status);
-            cam.Dispose();
-            cam = null;
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
+        }
+
+        [Fact]
+        public void TheSearchFindsTheDeviceWithItsPorts()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                device.AnswerSearch();
+                IAMCamera found = null;
+                var ended = new ManualResetEvent(false);
+                B900Cam.SearchAllCam(500, (cam, param) => found = cam, null, () => ended.Set(), null);
+
+                Assert.True(ended.WaitOne(5000));
+                Assert.Equal("127.0.0.1", found.conString.ip);
+                Assert.Equal(device.DataPort, found.conString.port);
+                Assert.Equal(device.Web.HttpPort, found.conString.HttpPort);
+                Assert.Equal(BSeriesCamera.Model, found.CamModel);
+            }
         }
 
         [Fact]
         public void FirmwareVersionsAreReadFromTheWebPage()
         {
-            using (Device device = BSeriesCamera.Create())
+            using (BSeriesCamera device = new BSeriesCamera())
             {
                 b900FirmwareVersion kernel, web;
                 B900Cam.GetFirmwareVersionByWeb(Address(device), out kernel, out web);
                 Assert.Equal(BSeriesCamera.FirmwareVersion, kernel.String);
                 Assert.Equal(BSeriesCamera.WebVersion, web.String);
-                Assert.Contains("GET /sysinfo.asp HTTP/1.1", device.Received());
+                Assert.Contains("GET /sysinfo.asp HTTP/1.1", device.Web.Received());
             }
         }
 
         [Fact]
         public void B1710FirmwareTakesTheWebVersionFromTheWebInput()
         {
-            using (Device device = BSeriesCamera.Create())
+            using (BSeriesCamera device = new BSeriesCamera())
             {
-                device.Pages["/sysinfo.asp"]["document.outcfg_frm.sys_ver.value"] = "'2.1.0.1.10.18';";
-                device.Pages["/sysinfo.asp"]["$s(\"page_ver\").value"] = "\"9.9.9\";";
+                device.Web.Pages["/sysinfo.asp"]["document.outcfg_frm.sys_ver.value"] = "'2.1.0.1.10.18';";
+                device.Web.Pages["/sysinfo.asp"]["$s(\"page_ver\").value"] = "\"9.9.9\";";
                 b900FirmwareVersion kernel, web;
                 B900Cam.GetFirmwareVersionByWeb(Address(device), out kernel, out web);
                 Assert.Equal("2.1.0.1.10.18", kernel.String);
@@ -63,7 +101,7 @@ namespace Peldatro.Tests
         [Fact]
         public void RejectedLoginIsAGetFirmwareHttpException()
         {
-            using (Device device = BSeriesCamera.Create())
+            using (BSeriesCamera device = new BSeriesCamera())
             {
                 b900FirmwareVersion kernel, web;
                 Assert.Throws<GetFirmwareHttpException>(() => B900Cam.GetFirmwareVersionByWeb(Address(device, "wrong"), out kernel, out web));

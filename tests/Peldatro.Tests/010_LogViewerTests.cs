@@ -67,7 +67,9 @@ namespace Peldatro.Tests
             Field<ComboBox>("cbCamSellect").SelectedItem = "Hall (west)(10.0.0.1)";
 
             Assert.Equal(new[] { 1 }, Search());
-            Assert.Equal("Hall (west) (10.0.0.1)", Field<DataSet>("mainData").Tables[0].Rows[0]["EVIPNAME"]);
+            DataGridViewRow row = Field<DataGridView>("LogView").Rows[0];
+            Assert.Equal(new object[] { new DateTime(2024, 5, 14, 10, 0, 0), "Hall (west) (10.0.0.1)", EnumToStr.TypeToString(EventType.Camera_Motion_Detection), "event 1" },
+                new[] { "colEVDate", "colEVIPEVName", "colEVTYPE", "colEVDiscription" }.Select(c => row.Cells[c].Value));
         }
 
         [Fact]

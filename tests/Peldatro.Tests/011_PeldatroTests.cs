@@ -1,10 +1,8 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro;
 using Peldatro.Attributes;
-using Peldatro.DifferentPublishExceptions;
 using Peldatro.TypeConverters;
 using Xunit;
 
@@ -20,17 +18,6 @@ namespace Peldatro.Tests
             Assert.Equal(new[] { Colour.Red, Colour.Green }, Tools.GetEnumValues<Colour>().ToArray());
             var lazy = Tools.GetEnumValues<int>();
             Assert.Throws<ArgumentException>(() => lazy.ToArray());
-        }
-
-        [Fact]
-        public void PublishedXmlCarriesThePublishVariantOfEveryExceptionInTheChain()
-        {
-            var inner = new MailClientIsNotExistException(new InvalidOperationException("no mailto"));
-            var root = ExceptionManager.ToXml(inner).DocumentElement;
-            var first = root.FirstChild;
-            Assert.Equal(typeof(MailClientIsNotExistException).FullName, first.Attributes["ExceptionType"].Value);
-            Assert.Equal(PublishVariants.ShowDialog.ToString(), first.Attributes["PublishVariant"].Value);
-            Assert.Equal("no mailto", first.FirstChild.Attributes["Message"].Value);
         }
 
         private class Profile

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -155,5 +156,29 @@ namespace Peldatro.Tests
             }
         }
 
+        [Fact]
+        public void ARecordFileTakesTheFrameRateOfTheCamera()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "015_rec_" + Guid.NewGuid().ToString("N") + ".avi");
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var recorder = new BDSeries.Recorder(camera);
+
+                    WrittenFile target = recorder.OpenFile(file, ContainerFormat.Avi);
+                    recorder.CloseFile(target);
+
+                    Assert.Equal(25u, target.TimeStampStatistic.FrameRate);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                    File.Delete(file);
+                }
+            }
+        }
     }
 }

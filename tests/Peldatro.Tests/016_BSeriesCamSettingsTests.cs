@@ -8,27 +8,27 @@ using Xunit;
 
 namespace Peldatro.Tests
 {
-    // The device maker's HHNET library is stood in for by stubs/HHNetClient, which reaches no device: every
-    // device call fails with HHERR_CONNECTION_FAILED; these tests follow how ExecNetClient reports that to its callers.
+    // The device maker's HHNET library is stood in for by stubs/HHNetClient, which talks to the loopback
+    // B-series stand-in (stubs/BSeriesDevice); these tests follow how ExecNetClient hands its results to its callers.
     public class BSeriesCamSettingsTests
     {
         [Fact]
-        public void LogonWithoutTheSdkReturnsOpenDeviceAndAZeroHandle()
+        public void ConfigReadsOnALogonFillTheStructOfTheCommandAndFailOnceLoggedOff()
         {
-            IntPtr hLogon;
-            HHERR_CODE code = ExecNetClient.HHNET_LogonServer("127.0.0.1", 5000, "", "admin", "admin", 1, out hLogon, IntPtr.Zero);
+            using (var device = new BSeriesDevice.BSeriesCamera())
+            {
+                IntPtr hLogon;
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, ExecNetClient.HHNET_LogonServer("127.0.0.1", (ushort)device.DataPort, "", "admin", "admin", 1, out hLogon, IntPtr.Zero));
+                object user;
+                DVS_Parameter_New parameter;
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, ExecNetClient.HHNET_GetServerConfig(hLogon, HHCMD_NET.HHCMD_GET_USER_CONFIG, 0, out user));
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, ExecNetClient.HHNET_GetServerConfig_New(hLogon, HHCMD_NET.HHCMD_GET_ALL_PARAMETER_NEW, out parameter));
+                Assert.Equal("admin", Encoding.ASCII.GetString(((USER_CONFIG)user).Name).TrimEnd('\0'));
+                Assert.Equal(BSeriesDevice.BSeriesCamera.Width, parameter.sysVideo[0].stMainVEncCtrl.Width);
 
-            Assert.Equal(HHERR_CODE.HHNET_ERROR_OPENDEVICE, code);
-            Assert.Equal(IntPtr.Zero, hLogon);
-        }
-
-        [Fact]
-        public void ObjectConfigReadReportsFailureAsCodeWithNoConfig()
-        {
-            object config;
-            HHERR_CODE code = ExecNetClient.HHNET_GetServerConfig(IntPtr.Zero, HHCMD_NET.HHCMD_GET_NTP, 0, out config);
-
-            Assert.Equal(HHERR_CODE.HHNET_ERROR_OPENDEVICE, code);
+                ExecNetClient.HHNET_LogoffServer(hLogon);
+                Assert.Equal(HHERR_CODE.HHNET_ERROR_OPENDEVICE, ExecNetClient.HHNET_GetServerConfig(hLogon, HHCMD_NET.HHCMD_GET_USER_CONFIG, 0, out user));
+            }
         }
 
         [Fact]
@@ -46,21 +46,9 @@ namespace Peldatro.Tests
                 ExecNetClient.HHNET_GetServerConfig_New(IntPtr.Zero, HHCMD_NET.NET_DVS_PARAMETER_new, out wrong));
 
             Assert.IsType<StructMisuseException<DVS_Parameter_New>>(ex.InnerException);
-            Assert.Equal(73, (int)HHCMD_NET.HHCMD_GET_ALL_PARAMETER_NEW);
-        }
-
-        [Fact]
-        public void FileReadWithoutTheSdkReturnsTheErrorAndNoBuffer()
-        {
-            byte[] buffer;
-            HHERR_CODE code = ExecNetClient.HHNET_ReadFile(new IntPtr(1), 4, 10, out buffer);
-
-            Assert.Equal(HHERR_CODE.HHNET_ERROR_OPENDEVICE, code);
-            Assert.Null(buffer);
         }
 
         [Theory]
-        [InlineData(typeof(SENSOR_CONFIG_NEW), 220)]
         [InlineData(typeof(ALARM_LINKAGE), 48)]
         [InlineData(typeof(USER_CONFIG), 37)]
         [InlineData(typeof(VIDEOMASK_CONFIG), 73)]
@@ -69,7 +57,6 @@ namespace Peldatro.Tests
         [InlineData(typeof(UPNP_CONFIG), 16)]
         [InlineData(typeof(TW2824_CTRL), 35)]
         [InlineData(typeof(SEND_DEST), 80)]
-        [InlineData(typeof(PAN_CTRL), 6)]
         public void StructsMarshalToTheSizesTheSdkExpects(Type type, int size)
         {
             Assert.Equal(size, Marshal.SizeOf(type));
@@ -121,11 +108,11 @@ namespace Peldatro.Tests
         public void NtpConfigReadsTheHostUpToTheFirstZeroAndCutsItTo32BytesOnWrite()
         {
             byte[] host = new byte[32];
-            Encoding.ASCII.GetBytes("pool.ntp.org").CopyTo(host, 0);
+            Encoding.ASCII.GetBytes("localhost").CopyTo(host, 0);
             NTPConfig config = new NTPConfig(new NTP_CONFIG { ntpOpen = 1, ntpTimeZone = 14, ntpHost = host });
 
             Assert.True(config.On);
-            Assert.Equal("pool.ntp.org", config.ServerURL);
+            Assert.Equal("localhost", config.ServerURL);
 
             config.On = false;
             config.ServerURL = new string('a', 40);

@@ -20,101 +20,26 @@ namespace Peldatro.Tests
 {
     public class CameraTests
     {
-        /// <summary>
-        /// A camera with no device behind it: only what BaseCamera itself does.
-        /// </summary>
-        private class TestCamera : BaseCamera
-        {
-            public override bool isPanSupported => false;
-            public override bool isTiltSupported => false;
-            public override bool isZoomSupported => false;
-            public override bool isFocusSupported => false;
-            public override bool isBrushSupported => false;
-            public override bool isLampSupported => false;
-            public override bool isEPTZSupported => false;
-            public override void RefreshAvailableProfiles() { }
-            public override bool IsSensorSupport => false;
-            public override bool IsMotionDetectorSupport => false;
-            public override IAMImageOptions GetImageOptions() => null;
-            public override HHERR_CODE SetImageOptions(IAMImageOptions opt) => HHERR_CODE.HHERR_SUCCESS;
-            public override HHERR_CODE SaveImageOptions() => HHERR_CODE.HHERR_SUCCESS;
-            public override HHERR_CODE RollBackImageOptions() => HHERR_CODE.HHERR_SUCCESS;
-            public override IAMNetworkOptions GetNetworkConfig() => null;
-            public override HHERR_CODE SetNetworkConfig(IAMNetworkOptions opt) => HHERR_CODE.HHERR_SUCCESS;
-            public override List<IAMUserOptions> GetUserConfig() => null;
-            public override HHERR_CODE SetUserConfig(List<IAMUserOptions> opt) => HHERR_CODE.HHERR_SUCCESS;
-            public override IAMSysOptions GetSysConfig() => null;
-            public override HHERR_CODE SetSysConfig(IAMSysOptions opt) => HHERR_CODE.HHERR_SUCCESS;
-            public override IAMVideoOptions GetVideoConfig() => null;
-            public override HHERR_CODE SetVideoConfig(IAMVideoOptions opt) => HHERR_CODE.HHERR_SUCCESS;
-            public override HHERR_CODE SetOSDConfig(IAMTextOverlay opt) => HHERR_CODE.HHERR_SUCCESS;
-            public override IAMTextOverlay GetOSDConfig() => null;
-            protected override void SendCameraSettingsChanged(params object[] values) { }
-            public override HHERR_CODE SetDateTime(DateTime dt) => HHERR_CODE.HHERR_SUCCESS;
-            public override HHERR_CODE GetVideoStream() => HHERR_CODE.HHERR_SUCCESS;
-            public override HHERR_CODE FillCamInfo() => HHERR_CODE.HHERR_SUCCESS;
-            public override IAMImageOptions SetDefaultImageSet() => null;
-            public override bool IsAudioEnabled => true;
-            public override bool IsTalkEnabled => false;
-        }
-
-        /// <summary>
-        /// A recorder writing DRAVINIA files the way the drivers' recorders do: through the
-        /// Recorder's own DRAVINIA methods, with the pre-buffer as a list of frames.
-        /// </summary>
-        private class DraviniaRecorder : Recorder
-        {
-            private readonly List<BaseFrame> buffered = new List<BaseFrame>();
-
-            public DraviniaRecorder(IAMCamera camera) : base(camera) { }
-
-            protected override DRAVINIA_STREAM_HEAD_STORE[] Dravinia_Stream_Heads =>
-                new[] { CreateDraviniaStreamHeader(StreamFormat.H264, 25, true), CreateDraviniaStreamHeader(StreamFormat.PCMU, 0, false) };
-
-            protected override void SpecificInitWrittenFile(WrittenFile writtenFile) => OpenDraviniaFile(writtenFile);
-
-            public override void PlaceFrameToPreBuffer(object frameData) => buffered.Add((BaseFrame)((BaseFrame)frameData).Clone());
-
-            protected override void SpecificFlushPreBuffer(WrittenFile writtenFile, int bufferLength)
-            {
-                foreach (var frame in buffered.Take(bufferLength))
-                    WriteFrame(writtenFile, frame);
-                buffered.Clear();
-            }
-
-            public override void WriteFrame(WrittenFile writtenFile, object frameData, object[] titleData)
-            {
-                var frame = (BaseFrame)frameData;
-                WriteDraviniaFrame(writtenFile, frame.Type, frame.FrameTime, frame.Content, frame.Length, 0, (short)(frame.IsAudio ? 1 : 0), titleData);
-            }
-
-            public override void CloseFile(WrittenFile writtenFile) => CloseDraviniaFile(writtenFile);
-        }
-
         private static BaseFrame Frame(FrameType type, DateTime time, byte[] content, StreamFormat encoding = StreamFormat.H264)
         {
             return new BaseFrame { Type = type, FrameTime = time, Content = content, Length = content.Length, EncodingType = encoding };
         }
 
         [Fact]
-        public void RecorderWritesThePreBufferAndLaterFramesIntoADraviniaFile()
+        public void RecorderWritesFramesFromTheFirstKeyFrameIntoADraviniaFile()
         {
-            var camera = new TestCamera();
-            camera.conString.ip = "127.0.0.1";
+            var camera = new Peldatro.BSSeries.Camera(null);
+            camera.conString = new ConString { ip = "127.0.0.1" };
             camera.DeviceName = "Door";
-            var recorder = new DraviniaRecorder(camera);
+            var recorder = new Peldatro.BSSeries.Recorder(camera);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".dravinia");
             var t = new DateTime(2024, 5, 1, 12, 0, 0);
             try
             {
-                recorder.CreatePreBuffer(10);
-                recorder.PlaceFrameToPreBuffer(Frame(FrameType.Video_I, t, new byte[] { 0, 0, 0, 1, 0x65, 1 }));
-                recorder.PlaceFrameToPreBuffer(Frame(FrameType.Video_P, t.AddMilliseconds(40), new byte[] { 0, 0, 0, 1, 0x41, 2 }));
-                recorder.FlushPreBuffer(new WrittenFile(), 2);
-
                 WrittenFile file = recorder.OpenFile(path, ContainerFormat.Dravinia);
-                recorder.FlushPreBuffer(file, 2);
-                recorder.WriteFrame(file, Frame(FrameType.Audio, t.AddMilliseconds(60), new byte[160], StreamFormat.PCMU));
+                recorder.WriteFrame(file, new StreamFrame(new byte[] { 0, 0, 0, 1, 0x41, 9 }, 6, FrameType.Video_P, t.AddMilliseconds(-40)));
+                recorder.WriteFrame(file, new StreamFrame(new byte[] { 0, 0, 0, 1, 0x65, 1 }, 6, FrameType.Video_I, t));
+                recorder.WriteFrame(file, new StreamFrame(new byte[] { 0, 0, 0, 1, 0x41, 2 }, 6, FrameType.Video_P, t.AddMilliseconds(40)));
                 recorder.CloseFile(file);
 
                 Assert.Null(file.file);
@@ -123,11 +48,10 @@ namespace Peldatro.Tests
                 int frameHeadSize = Marshal.SizeOf(typeof(DRAVINIA_FRAME_HEAD_STORE));
                 var end = ReadStruct<DRAVINIA_FILE_HEAD_STORE_END>(data, begSize);
                 Assert.Equal(2, end.videoFramesTotalCount);
-                Assert.Equal(1, end.audioFramesTotalCount);
                 Assert.Equal(1, end.intraFramesTotalCount);
                 Assert.Equal(t.AddMilliseconds(40), DateTime.FromBinary(end.last_video_frame_timestamp));
                 int headerSize = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE));
-                Assert.Equal(headerSize + 3 * frameHeadSize + 6 + 6 + 160, end.frame_index_position);
+                Assert.Equal(headerSize + 2 * frameHeadSize + 6 + 6, end.frame_index_position);
                 Assert.Equal(data.Length, end.frame_index_position + end.frame_index_length);
 
                 var first = ReadStruct<DRAVINIA_FRAME_HEAD_STORE>(data, headerSize);

@@ -24,8 +24,6 @@ namespace Peldatro.Tests
         {
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "admin"))
             {
-                // the network settings read after the model need this key, which the stand-in does not list
-                device.Params["root.General.Network.eth0.DNSAuto"] = "off";
                 IAMCamera camera = IPRangeSearcher.CreateDevice(Address(device.HttpPort));
                 try
                 {
@@ -46,8 +44,6 @@ namespace Peldatro.Tests
         {
             using (var device = new Device())
             {
-                for (int i = 1; i < 5; i++)
-                    device.Pages["pwdgrp_cgi"]["user" + i + ":pwd:1"] = "";
                 IAMCamera camera = IPRangeSearcher.CreateDevice(Address(device.HttpPort));
                 try
                 {

@@ -10,14 +10,14 @@ using Xunit;
 namespace Peldatro.Tests
 {
     // The log is the program's default file (no LogFile setting in the test runner's config).
-    // ErrorLog writes and reads its dates in the program's culture, Russian.
+    // ErrorLog writes its dates in one fixed format; the tests run in a culture that reads dates otherwise.
     public class ErrorHandlingTests : IDisposable
     {
         private readonly CultureInfo culture = Thread.CurrentThread.CurrentCulture;
 
         public ErrorHandlingTests()
         {
-            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
             Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue));
         }
 

@@ -114,25 +114,17 @@ namespace Peldatro.Tests
             return done();
         }
 
-        private class Grid : MonthGridPlayerForm
-        {
-            public TreeView Tree { get { return tvDeviceList; } }
-
-            protected override void Dispose(bool disposing)
-            {
-                if (disposing && framePresentController != null)
-                    framePresentController.Dispose();
-                base.Dispose(disposing);
-            }
-        }
-
         private static string Interval(TreeNode node)
         {
             TimeSpanBound bounds = (TimeSpanBound)node.Tag;
             return bounds.lowBound.ToString("HH:mm:ss") + "-" + bounds.highBound.ToString("HH:mm:ss");
         }
 
-        private Grid OpenGrid()
+        /// <summary>
+        /// The month grid's channel tree. Closing the grid asks the user first, so the player it
+        /// runs is disposed here.
+        /// </summary>
+        private TreeView OpenGrid()
         {
             Record(Day.AddHours(10).AddMinutes(12), 25);
             Record(Day.AddHours(10).AddMinutes(29).AddSeconds(59), 50);
@@ -140,18 +132,17 @@ namespace Peldatro.Tests
             Record(Day.AddDays(2).AddHours(9), 25);
 
             RecordStorage.RecordStorage storage = Storage();
-            Grid grid = Keep(new Grid());
+            MonthGridPlayerForm grid = Keep(new MonthGridPlayerForm());
             grid.PlayFiles(storage);
             Application.DoEvents();
-            return grid;
+            Keep((IDisposable)typeof(MonthGridPlayerForm).GetField("framePresentController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid));
+            return (TreeView)grid.Controls.Find("tvDeviceList", true)[0];
         }
 
         [Fact]
         public void MonthGridListsTheChannelsDaysAndHalfHourIntervalsOfTheRecordFolders()
         {
-            Grid grid = OpenGrid();
-
-            TreeNode channel = grid.Tree.Nodes.Cast<TreeNode>().Single();
+            TreeNode channel = OpenGrid().Nodes.Cast<TreeNode>().Single();
             Assert.Equal("10.0.0.1", channel.Text);
             channel.Expand();
             TreeNode month = channel.Nodes.Cast<TreeNode>().Single();
@@ -165,14 +156,14 @@ namespace Peldatro.Tests
         [Fact]
         public void SelectedIntervalPlaysToItsEndAndTheNextIntervalFollows()
         {
-            Grid grid = OpenGrid();
-            TreeNode channel = grid.Tree.Nodes[0];
+            TreeView tree = OpenGrid();
+            TreeNode channel = tree.Nodes[0];
             channel.Expand();
             TreeNode day = channel.Nodes[0].Nodes.Cast<TreeNode>().Single(n => (DateTime)n.Tag == Day);
 
-            grid.Tree.SelectedNode = day.Nodes[0];
+            tree.SelectedNode = day.Nodes[0];
 
-            Assert.True(Pump(() => grid.Tree.SelectedNode == day.Nodes[2], 20));
+            Assert.True(Pump(() => tree.SelectedNode == day.Nodes[2], 20));
         }
 
         [Fact]

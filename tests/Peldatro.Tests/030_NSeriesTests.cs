@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Peldatro.Camera;
 using Peldatro.NSeries;
@@ -76,6 +78,50 @@ namespace Peldatro.Tests
                 {
                     camera.Disconnect();
                 }
+            }
+        }
+
+        [Fact]
+        public void ARecordFileOpensAfterAReconfigurationThatReconnects()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "030_rec_" + Guid.NewGuid().ToString("N") + ".avi");
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    // the record task takes its recorder before the camera is reconfigured
+                    var recorder = new NSeries.Recorder(camera);
+                    var video = (NSeriesVideoOptions)camera.GetVideoConfig();
+                    video.ResolutionRepresentation = "320x240";
+                    camera.SetVideoConfig(video);
+                    Assert.True(camera.NeedReconnect);
+
+                    WrittenFile target = recorder.OpenFile(file, ContainerFormat.Avi);
+                    Assert.NotNull(target.file);
+                    recorder.CloseFile(target);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                    File.Delete(file);
+                }
+            }
+        }
+
+        [Fact]
+        public void ACameraFromTheServiceListsTheProfilesOfItsDevice()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                // a camera the service has not connected, as remoting carries it to the client
+                var stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, new NSeries.Camera { conString = Address(device) });
+                stream.Position = 0;
+                var received = (NSeries.Camera)new BinaryFormatter().Deserialize(stream);
+
+                Assert.Equal(new[] { "0" }, received.AvailableProfiles.Select(p => p.ProfileKey));
             }
         }
 

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Peldatro.RTSP;
+using StandIns;
 using VideoSource;
 using Xunit;
 
@@ -22,13 +19,13 @@ namespace Peldatro.Tests
             + "m=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000\r\na=control:trackID=2\r\n";
 
         /// <summary>
-        /// A camera on 127.0.0.1 serving one RTSP client; after PLAY it sends the given
-        /// interleaved packets. Reply may answer a request instead of the usual 200.
+        /// A camera on 127.0.0.1 serving RTSP; after PLAY it sends the given interleaved packets.
+        /// Reply may answer a request instead of the usual 200.
         /// </summary>
         private sealed class Camera : IDisposable
         {
             private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            public readonly List<string> Requests = new List<string>();
+            private readonly List<string> requests = new List<string>();
             public string Description = Sdp;
             public Func<string, string> Reply = request => null;
 
@@ -37,97 +34,20 @@ namespace Peldatro.Tests
             public Camera(params byte[][] packets)
             {
                 listener.Start();
-                new Thread(() => Serve(packets)) { IsBackground = true }.Start();
-            }
-
-            private void Serve(byte[][] packets)
-            {
-                try
-                {
-                    using (TcpClient client = listener.AcceptTcpClient())
-                    {
-                        client.ReceiveTimeout = 10000;
-                        NetworkStream stream = client.GetStream();
-                        string request;
-                        while ((request = ReadRequest(stream)) != null)
-                        {
-                            lock (Requests)
-                                Requests.Add(request);
-                            string method = request.Substring(0, request.IndexOf(' '));
-                            string cseq = Regex.Match(request, @"CSeq: (\d+)").Groups[1].Value;
-                            string reply = Reply(request) ?? "RTSP/1.0 200 OK\r\nCSeq: " + cseq + "\r\n" + Headers(method);
-                            byte[] bytes = Encoding.ASCII.GetBytes(reply.Replace("{cseq}", cseq));
-                            stream.Write(bytes, 0, bytes.Length);
-                            if (method == "PLAY")
-                                foreach (byte[] packet in packets)
-                                    stream.Write(packet, 0, packet.Length);
-                        }
-                    }
-                }
-                catch (IOException) { }
-                catch (SocketException) { }
-                catch (ObjectDisposedException) { }
-            }
-
-            private string Headers(string method)
-            {
-                switch (method)
-                {
-                    case "DESCRIBE":
-                        return "Content-Base: rtsp://127.0.0.1:" + Port + "/av0_0/\r\nContent-Type: application/sdp\r\nContent-Length: " + Description.Length + "\r\n\r\n" + Description;
-                    case "SETUP":
-                        return "Transport: RTP/AVP/TCP;unicast;interleaved=0-1\r\nSession: 4711;timeout=60\r\n\r\n";
-                    default:
-                        return "Session: 4711\r\n\r\n";
-                }
-            }
-
-            private static string ReadRequest(NetworkStream stream)
-            {
-                StringBuilder text = new StringBuilder();
-                while (!text.ToString().EndsWith("\r\n\r\n"))
-                {
-                    int b = stream.ReadByte();
-                    if (b < 0)
-                        return null;
-                    text.Append((char)b);
-                }
-                return text.ToString();
+                DeviceServer.Listen(listener, client => DeviceServer.ServeRtsp(client.GetStream(), "4711", url => Description,
+                    (send, channel) => { foreach (byte[] packet in packets) send(packet); }, request => { lock (requests) requests.Add(request); }, request => Reply(request)));
             }
 
             public string[] Received()
             {
-                lock (Requests)
-                    return Requests.ToArray();
+                lock (requests)
+                    return requests.ToArray();
             }
 
             public void Dispose()
             {
                 listener.Stop();
             }
-        }
-
-        /// <summary>
-        /// An RTP packet in an interleaved frame ('$', channel, length).
-        /// </summary>
-        private static byte[] Rtp(int channel, int payloadType, int sequence, uint timestamp, bool marker, params byte[] payload)
-        {
-            byte[] packet = new byte[4 + 12 + payload.Length];
-            packet[0] = 0x24;
-            packet[1] = (byte)channel;
-            packet[2] = (byte)((12 + payload.Length) >> 8);
-            packet[3] = (byte)(12 + payload.Length);
-            packet[4] = 0x80;
-            packet[5] = (byte)((marker ? 0x80 : 0) | payloadType);
-            packet[6] = (byte)(sequence >> 8);
-            packet[7] = (byte)sequence;
-            packet[8] = (byte)(timestamp >> 24);
-            packet[9] = (byte)(timestamp >> 16);
-            packet[10] = (byte)(timestamp >> 8);
-            packet[11] = (byte)timestamp;
-            packet[15] = 7;
-            Buffer.BlockCopy(payload, 0, packet, 16, payload.Length);
-            return packet;
         }
 
         private static RTSPStream Open(Camera camera, string login = "", string password = "")
@@ -163,7 +83,7 @@ namespace Peldatro.Tests
         public void SessionRunsOptionsDescribeSetupPlayAndDeliversVideoAndAudioFrames()
         {
             byte[] audio = Enumerable.Repeat((byte)0xD5, 160).ToArray();
-            using (Camera camera = new Camera(Rtp(0, 96, 1, 3000, true, 0x65, 0x88, 0x84, 0x00), Rtp(2, 8, 1, 160, false, audio)))
+            using (Camera camera = new Camera(DeviceServer.Rtp(0, 96, 1, 3000, true, 0x65, 0x88, 0x84, 0x00), DeviceServer.Rtp(2, 8, 1, 160, false, audio)))
             {
                 SemaphoreSlim audioIncome = new SemaphoreSlim(0, 1000);
                 ConString conString = new ConString { ip = "127.0.0.1" };
@@ -206,11 +126,11 @@ namespace Peldatro.Tests
         public void FragmentedNalUnitIsJoinedAndAMissingFragmentMarksTheFrameLost()
         {
             using (Camera camera = new Camera(
-                Rtp(0, 96, 1, 3000, false, 0x7C, 0x85, 1, 2),
-                Rtp(0, 96, 2, 3000, false, 0x7C, 0x05, 3, 4),
-                Rtp(0, 96, 3, 3000, true, 0x7C, 0x45, 5, 6),
-                Rtp(0, 96, 4, 6000, false, 0x7C, 0x81, 7),
-                Rtp(0, 96, 6, 6000, true, 0x7C, 0x41, 9)))
+                DeviceServer.Rtp(0, 96, 1, 3000, false, 0x7C, 0x85, 1, 2),
+                DeviceServer.Rtp(0, 96, 2, 3000, false, 0x7C, 0x05, 3, 4),
+                DeviceServer.Rtp(0, 96, 3, 3000, true, 0x7C, 0x45, 5, 6),
+                DeviceServer.Rtp(0, 96, 4, 6000, false, 0x7C, 0x81, 7),
+                DeviceServer.Rtp(0, 96, 6, 6000, true, 0x7C, 0x41, 9)))
             using (RTSPStream stream = Open(camera))
             {
                 stream.Start();
@@ -230,7 +150,7 @@ namespace Peldatro.Tests
             // RFC 2435 main header: type 1 (4:2:0), Q 50, 32x16; then scan data in two packets.
             byte[] first = { 0, 0, 0, 0, 1, 50, 4, 2, 0x11, 0x22 };
             byte[] second = { 0, 0, 0, 2, 1, 50, 4, 2, 0x33 };
-            using (Camera camera = new Camera(Rtp(0, 26, 1, 3000, false, first), Rtp(0, 26, 2, 3000, true, second)))
+            using (Camera camera = new Camera(DeviceServer.Rtp(0, 26, 1, 3000, false, first), DeviceServer.Rtp(0, 26, 2, 3000, true, second)))
             {
                 camera.Description = "v=0\r\ns=mjpeg\r\nm=video 0 RTP/AVP 26\r\na=control:trackID=1\r\n";
                 using (RTSPStream stream = Open(camera))
@@ -260,7 +180,7 @@ namespace Peldatro.Tests
 
                 string describe = camera.Received().Last(r => r.StartsWith("DESCRIBE"));
                 string uri = "rtsp://127.0.0.1:" + camera.Port + "/av0_0";
-                string expected = Md5(Md5("admin:cam:1234") + ":abc:" + Md5("DESCRIBE:" + uri));
+                string expected = DeviceServer.Md5(DeviceServer.Md5("admin:cam:1234") + ":abc:" + DeviceServer.Md5("DESCRIBE:" + uri));
                 Assert.Contains("response=\"" + expected + "\"", describe);
                 Assert.Contains("uri=\"" + uri + "\"", describe);
             }
@@ -275,12 +195,6 @@ namespace Peldatro.Tests
                 RTSPSessionOpeningException ex = Assert.Throws<RTSPSessionOpeningException>(() => Open(camera));
                 Assert.IsType<RtspServerResponseCodeNotOKException>(ex.InnerException);
             }
-        }
-
-        private static string Md5(string text)
-        {
-            using (MD5 md5 = MD5.Create())
-                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
         }
     }
 }

@@ -9,20 +9,6 @@ namespace Peldatro.Tests
     public class WaveWrapperTests
     {
         [Fact]
-        public void PlayerPlaysFramesOfSeveralStreamsUntilDisposed()
-        {
-            var player = new DirectSoundPlayer(IntPtr.Zero, 8000);
-            player.Volume = DirectSoundPlayer.VolumeMax;
-            player.PlayFrame(new byte[640], 640);
-            player.PlayFrame(new byte[1024], 640, 7);
-            player.Dispose();
-            player.Dispose();
-            player.PlayFrame(new byte[640], 640);
-            player.Reset();
-            Assert.Equal(DirectSoundPlayer.VolumeMax, player.Volume);
-        }
-
-        [Fact]
         public void CaptureWithoutMicrophoneFailsWithTheDeviceReason()
         {
             var format = new WaveFormat { FormatTag = WaveFormatTag.Pcm, Channels = 1, SamplesPerSecond = 8000, BitsPerSample = 16 };

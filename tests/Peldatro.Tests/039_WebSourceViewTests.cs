@@ -8,6 +8,7 @@ using System.Threading;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
 using Peldatro.WebSourceView;
+using StandIns;
 using VideoSource;
 using Xunit;
 
@@ -16,56 +17,31 @@ namespace Peldatro.Tests
     public class WebSourceViewTests
     {
         /// <summary>
-        /// A one-connection-at-a-time HTTP server on 127.0.0.1: each request gets the reply
-        /// reply(requestText) and the connection is closed. Counts the requests.
+        /// An HTTP server on 127.0.0.1: each request gets the reply reply(requestText) and the
+        /// connection is closed. Counts the requests.
         /// </summary>
         private sealed class LoopbackCamera : IDisposable
         {
             private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            private readonly Thread thread;
             public int Requests;
             public string LastRequest = "";
 
             public LoopbackCamera(Func<string, string> reply)
             {
                 listener.Start();
-                thread = new Thread(() =>
+                DeviceServer.Listen(listener, client =>
                 {
-                    try
-                    {
-                        while (true)
-                        {
-                            using (TcpClient client = listener.AcceptTcpClient())
-                            {
-                                NetworkStream stream = client.GetStream();
-                                string request = ReadHead(stream);
-                                Interlocked.Increment(ref Requests);
-                                LastRequest = request;
-                                byte[] answer = Encoding.ASCII.GetBytes(reply(request));
-                                stream.Write(answer, 0, answer.Length);
-                            }
-                        }
-                    }
-                    catch (Exception) { }
-                }) { IsBackground = true };
-                thread.Start();
+                    NetworkStream stream = client.GetStream();
+                    string request = DeviceServer.ReadHead(stream);
+                    Interlocked.Increment(ref Requests);
+                    LastRequest = request;
+                    DeviceServer.Write(stream, Encoding.ASCII.GetBytes(reply(request)));
+                });
             }
 
             public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
 
             public void Dispose() { listener.Stop(); }
-        }
-
-        private static string ReadHead(NetworkStream stream)
-        {
-            var head = new StringBuilder();
-            while (!head.ToString().EndsWith("\r\n\r\n"))
-            {
-                int b = stream.ReadByte();
-                if (b < 0) break;
-                head.Append((char)b);
-            }
-            return head.ToString();
         }
 
         private static string Reply(string status, string body, string headers = "")
@@ -197,7 +173,7 @@ namespace Peldatro.Tests
                     using (TcpClient client = listener.AcceptTcpClient())
                     {
                         NetworkStream s = client.GetStream();
-                        request = ReadHead(s);
+                        request = DeviceServer.ReadHead(s);
                         byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace; boundary=myboundary\r\n\r\n");
                         s.Write(head, 0, head.Length);
                         for (int i = 0; i < 50; i++)
@@ -236,46 +212,37 @@ namespace Peldatro.Tests
             }
         }
 
-        /// <summary>
-        /// A camera family's recorder as 017 joins it: it takes the stream parameters when a file
-        /// opens and asks for AVI.
-        /// </summary>
-        private class FamilyRecorder : Peldatro.WebSourceView.Recorder
-        {
-            public FamilyRecorder(StreamInfo info) : base(null) { streamInfo = info; }
-
-            protected override void SpecificInitWrittenFile(WrittenFile writtenFile)
-            {
-                audioVideoParameters = streamInfo.GetStreamParameters();
-                SpecificInitWrittenFile(writtenFile, writtenFile.containerFormat);
-            }
-        }
-
         [Fact]
         public void RecordedAviStartsAtTheFirstKeyFrame()
         {
             string file = Path.Combine(Path.GetTempPath(), "039_rec_" + Guid.NewGuid().ToString("N") + ".avi");
-            var info = new StreamInfo(new VideoResolution(320, 240), 25, StreamFormat.MJPEG);
-            var recorder = new FamilyRecorder(info);
-            try
+            using (var device = new BSSeriesDevice.Device())
             {
-                WrittenFile target = recorder.OpenFile(file, ContainerFormat.Avi);
-                DateTime t = DateTime.Now;
-                recorder.WriteFrame(target, new StreamFrame(new byte[] { 0xA1, 0xB2, 0xC3, 0xD4 }, 4, FrameType.P_Frame, t));
-                recorder.WriteFrame(target, new StreamFrame(new byte[] { 0xA4, 0xB5, 0xC6, 0xD7 }, 4, FrameType.IFrame, t.AddMilliseconds(40)));
-                recorder.WriteFrame(target, new StreamFrame(new byte[] { 0xA7, 0xB8, 0xC9, 0xDA }, 4, FrameType.P_Frame, t.AddMilliseconds(80)));
-                recorder.CloseFile(target);
+                var camera = new Peldatro.BSSeries.Camera(null);
+                camera.conString = new ConString { ip = "127.0.0.1", port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, login = "admin", password = "admin", ProfileKey = "0" };
+                try
+                {
+                    camera.Connect(camera.conString);
+                    var recorder = new Peldatro.BSSeries.Recorder(camera);
+                    WrittenFile target = recorder.OpenFile(file, ContainerFormat.Avi);
+                    DateTime t = DateTime.Now;
+                    recorder.WriteFrame(target, new StreamFrame(new byte[] { 0xA1, 0xB2, 0xC3, 0xD4 }, 4, FrameType.P_Frame, t));
+                    recorder.WriteFrame(target, new StreamFrame(new byte[] { 0xA4, 0xB5, 0xC6, 0xD7 }, 4, FrameType.IFrame, t.AddMilliseconds(40)));
+                    recorder.WriteFrame(target, new StreamFrame(new byte[] { 0xA7, 0xB8, 0xC9, 0xDA }, 4, FrameType.P_Frame, t.AddMilliseconds(80)));
+                    recorder.CloseFile(target);
 
-                Assert.Equal(2, recorder.VideoFramesTotal);
-                byte[] avi = File.ReadAllBytes(file);
-                Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
-                Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
-                Assert.Equal(-1, IndexOf(avi, new byte[] { 0xA1, 0xB2, 0xC3, 0xD4 }));
-                Assert.True(IndexOf(avi, new byte[] { 0xA4, 0xB5, 0xC6, 0xD7 }) < IndexOf(avi, new byte[] { 0xA7, 0xB8, 0xC9, 0xDA }));
-            }
-            finally
-            {
-                File.Delete(file);
+                    Assert.Equal(2, recorder.VideoFramesTotal);
+                    byte[] avi = File.ReadAllBytes(file);
+                    Assert.Equal("RIFF", Encoding.ASCII.GetString(avi, 0, 4));
+                    Assert.Equal("AVI ", Encoding.ASCII.GetString(avi, 8, 4));
+                    Assert.Equal(-1, IndexOf(avi, new byte[] { 0xA1, 0xB2, 0xC3, 0xD4 }));
+                    Assert.True(IndexOf(avi, new byte[] { 0xA4, 0xB5, 0xC6, 0xD7 }) < IndexOf(avi, new byte[] { 0xA7, 0xB8, 0xC9, 0xDA }));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                    File.Delete(file);
+                }
             }
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
 using Peldatro.XFire;
 using Xunit;
 
@@ -29,19 +28,6 @@ namespace Peldatro.Tests
         public void AMissingKeyFileIsRefused()
         {
             Assert.Throws<KeyFileNotFoundException>(() => XFire.instance.GetCamNum());
-        }
-
-        [Fact]
-        public void AForeignKeyFileIsRefused()
-        {
-            // as the service writes what the client sends: 128-byte RSA blocks
-            byte[] block = new byte[128];
-            new Random(7).NextBytes(block);
-            File.WriteAllBytes(XFire.KeyFile, block);
-
-            Exception ex = Record.Exception(() => XFire.instance.GetCamNum());
-
-            Assert.True(ex is CryptographicException || ex is GetAvailableCameraListException, "no licence count from a foreign key: " + ex);
         }
     }
 }

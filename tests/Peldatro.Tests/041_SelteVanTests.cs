@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -9,9 +10,13 @@ using System.Net.Sockets;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.ServiceProcess;
+using System.Windows.Forms;
 using ControlInterface;
 using OEMResources;
 using Peldatro.Camera;
+using Peldatro.FilePlayerEx;
+using Peldatro.RecordFileStream;
+using Peldatro.RecordStorage;
 using SelteVan;
 using VideoSource;
 using Xunit;
@@ -181,6 +186,47 @@ namespace Peldatro.Tests
         public void APermanentlyRecordedCameraLeavesAFileWithFramesInItsFolderAndItsRowInTheVideoIndex()
         {
             string recDir = Path.Combine(dir, "rec");
+            WhileRecording(recDir, service =>
+            {
+                // the headers and the first frames pass the 4 KB the AVI writer keeps before its frames
+                DateTime deadline = DateTime.Now.AddSeconds(20);
+                while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
+                    System.Threading.Thread.Sleep(200);
+                service.StopAllRecord();
+
+                string file = Directory.GetFiles(recDir, "*", SearchOption.AllDirectories).Single();
+                Assert.True(new FileInfo(file).Length > 8192);
+                DataRow row = service.GetVideoArchive().Rows.Cast<DataRow>().Single();
+                Assert.Equal(file, Path.Combine((string)row["DESTINATION"], (string)row["FILENAME"]));
+                Assert.Equal(new FileInfo(file).Length, Convert.ToInt64(row["FILESIZE"]));
+                Assert.Equal("127.0.0.1", row["DEVICEIP"]);
+                // the archive's cameras by the group they are stored in
+                Assert.Equal(new[] { "127.0.0.1" }, service.GetCameraListFromVideoArchive("Gate").Rows.Cast<DataRow>().Select(r => (string)r["DEVICEIP"]));
+                Assert.Empty(service.GetCameraListFromVideoArchive("Hall").Rows);
+            });
+        }
+
+        [Fact]
+        public void ASaveWhileRecordingLeavesTheCameraRecording()
+        {
+            WhileRecording(Path.Combine(dir, "rec"), service =>
+            {
+                // the client's "Set": the record server is made anew and recording starts again
+                service.SetAppSettings(service.GetAppSettings());
+
+                DateTime deadline = DateTime.Now.AddSeconds(20);
+                while (DateTime.Now < deadline && !service.GetRuntimeStatus().Any(s => s.bRecord))
+                    System.Threading.Thread.Sleep(200);
+                Assert.True(service.GetStatus());
+                Assert.True(service.GetRuntimeStatus().Single().bRecord);
+                service.StopAllRecord();
+            });
+        }
+
+        // An N-series stand-in camera on permanent recording into recDir, as the client adds it, with the video index
+        // on its stand-in; job gets the service while it records.
+        private void WhileRecording(string recDir, Action<IControlInterface> job)
+        {
             using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
             {
@@ -195,27 +241,69 @@ namespace Peldatro.Tests
                     configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 0, 1L << 30));
                     service.SetAppSettings(service.GetAppSettings(), new List<Configuration> { configuration });
                     service.StartAllRecord();
-
-                    // the headers and the first frames pass the 4 KB the AVI writer keeps before its frames
-                    DateTime deadline = DateTime.Now.AddSeconds(20);
-                    while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
-                        System.Threading.Thread.Sleep(200);
-                    service.StopAllRecord();
-
-                    string file = Directory.GetFiles(recDir, "*", SearchOption.AllDirectories).Single();
-                    Assert.True(new FileInfo(file).Length > 8192);
-                    DataRow row = service.GetVideoArchive().Rows.Cast<DataRow>().Single();
-                    Assert.Equal(file, Path.Combine((string)row["DESTINATION"], (string)row["FILENAME"]));
-                    Assert.Equal(new FileInfo(file).Length, Convert.ToInt64(row["FILESIZE"]));
-                    Assert.Equal("127.0.0.1", row["DEVICEIP"]);
-                    // the archive's cameras by the group they are stored in
-                    Assert.Equal(new[] { "127.0.0.1" }, service.GetCameraListFromVideoArchive("Gate").Rows.Cast<DataRow>().Select(r => (string)r["DEVICEIP"]));
-                    Assert.Empty(service.GetCameraListFromVideoArchive("Hall").Rows);
+                    job(service);
                 }
                 finally
                 {
                     RecordServiceContext.Disable();
                     host.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void ABSeriesCameraRecordedPermanentlyWithTheDefaultContainerLeavesAFileThePlayerDecodes()
+        {
+            string recDir = Path.Combine(dir, "rec");
+            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
+            // a data port below 32768: the file index keeps the port of a record folder as an Int16
+            using (var device = new BSeriesDevice.BSeriesCamera(dataPort: 19050))
+            {
+                sql.Start();
+                ServiceHost host = StartService("127.0.0.1," + sql.Port);
+                try
+                {
+                    IControlInterface service = RecordServiceContext.ServiceInterface;
+                    IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, new ConString { ip = "127.0.0.1",
+                        port = (ushort)device.DataPort, HttpPort = (ushort)device.Web.HttpPort, login = "admin", password = "admin" });
+                    // the container a new camera's configuration has
+                    Configuration configuration = new Configuration(camera, "Gate");
+                    configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "", false, false, false, false, 0, 1L << 30));
+                    service.SetAppSettings(service.GetAppSettings(), new List<Configuration> { configuration });
+                    service.StartAllRecord();
+
+                    DateTime deadline = DateTime.Now.AddSeconds(20);
+                    while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
+                        System.Threading.Thread.Sleep(200);
+                    service.StopAllRecord();
+                }
+                finally
+                {
+                    RecordServiceContext.Disable();
+                    host.Stop();
+                }
+
+                // 028's player on the record folder
+                RecordStorageSettings settings = new RecordStorageSettings();
+                settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+                settings.DirectoriesSettings.Rows.Add(recDir, "", "", AutoCleanType.noAutoClean.ToString(), 0L);
+                using (var storage = new Peldatro.RecordStorage.RecordStorage(settings))
+                using (var source = new SourceStream { RecordStorage = storage })
+                using (var form = new Form { ShowInTaskbar = false })
+                {
+                    source.LoadFileList("127.0.0.1", 0, new TimeSpanBound(DateTime.Today, DateTime.Today.AddDays(1)), (ushort)device.DataPort);
+                    form.Show();
+                    using (var player = new FramePresentController(form.Handle, 0) { SourceStream = source })
+                    {
+                        int presented = 0;
+                        player.NextFramePresent += frame => presented++;
+                        player.SetPresentTime(source.LowTimeBound, new TimeSpanBound(source.LowTimeBound, source.HighTimeBound), true);
+                        player.Start();
+                        for (DateTime end = DateTime.Now.AddSeconds(10); presented == 0 && DateTime.Now < end; System.Threading.Thread.Sleep(10))
+                            Application.DoEvents();
+                        using (Bitmap picture = player.GetPicture())
+                            Assert.Equal(new Size(BSeriesDevice.BSeriesCamera.Width, BSeriesDevice.BSeriesCamera.Height), picture.Size);
+                    }
                 }
             }
         }

@@ -146,6 +146,28 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ADeletedFolderOrCameraLeavesTheTree()
+        {
+            service.Configs = new List<Configuration> { Camera("Hall", "10.0.0.1", "/rec/a", "/rec/b"), Camera("Hall", "10.0.0.2") };
+            Call("GetServiceConfiguration");
+            TreeView tree = Get<TreeView>("TaskTree");
+            TreeNode hall = tree.Nodes["Hall"];
+            using (Timer yes = new Timer { Interval = 200 })   // answers each confirmation
+            {
+                yes.Tick += delegate { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != form).ToList()) f.DialogResult = DialogResult.Yes; };
+                yes.Start();
+                tree.SelectedNode = hall.Nodes["Hall 10.0.0.1:80"].Nodes["/rec/a"];
+                Call("TaskListNodeDelete");
+                tree.SelectedNode = hall.Nodes["Hall 10.0.0.2:80"];
+                Call("TaskListNodeDelete");
+            }
+
+            TreeNode camera = Assert.Single(hall.Nodes.Cast<TreeNode>());
+            Assert.Equal("Hall 10.0.0.1:80", camera.Name);
+            Assert.Equal("/rec/b", Assert.Single(camera.Nodes.Cast<TreeNode>()).Name);
+        }
+
+        [Fact]
         public void RecordButtonsStartAndStopAllRecordingInTheService()
         {
             Click("StartRecordbutton_Click");
@@ -206,8 +228,9 @@ namespace Peldatro.Tests
         }
 
         [Fact]
-        public void ApplicationSettingsAreSentWithTheDatabaseFieldsAsTyped()
+        public void ApplicationSettingsAreSentWithTheDatabaseFieldsAsTypedAndKeptForThePlayer()
         {
+            Peldatro.ApplicationEnviroment.ApplicationEnviroment.WriteAppSettings("dbName", "");
             Call("GetServiceConfiguration");
             Assert.Equal("sql1", Get<ComboBox>("cbDBServer").Text);
             Get<CheckBox>("cbNotifyMsg").Checked = false;
@@ -217,6 +240,7 @@ namespace Peldatro.Tests
 
             Assert.False(service.Settings.messageUserNotify);
             Assert.Equal("Archive", service.Settings.dbName);
+            Assert.Equal("Archive", Peldatro.ApplicationEnviroment.ApplicationEnviroment.ReadAppSettings("dbName"));
             Assert.False(Get<bool>("isConfOptionsChanged"));
         }
 

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using b900Cam.Support;
 using Peldatro;
+using Peldatro.Alarm;
 using Peldatro.AlarmListeners;
 using Peldatro.AlarmListeners.BSeries;
 using Peldatro.Camera;

@@ -409,7 +409,7 @@ namespace b900Cam.API
 		public CameraAPI(string camModel = null) : base(camModel) { }
 		protected CameraAPI(BSeriesBaseCamera value) : base(value) { }
 		public CameraAPI(ConString connectionString) : base(connectionString) { }
-		public CameraAPI(b900Cam.DeviceInfo deviceInfo, uint channel) : base(deviceInfo, channel) { }
+		public CameraAPI(Peldatro.NetworkDeviceInfo.DeviceInfo deviceInfo, uint channel) : base(deviceInfo, channel) { }
 		public CameraAPI(ConString connectionString, uint channelNum, DVS_MACHINE_TYPE deviceType,
 				 CameraNetworkSettings networkSettings, int deviceID) :
 			base(connectionString, channelNum, deviceType, networkSettings, deviceID)

@@ -12,10 +12,13 @@ using VideoSource;
 
 using Peldatro.AudioFilter;
 using Peldatro.Camera;
+using Peldatro.Camera.Interfaces;
 using Peldatro.Camera.NetworkSettings;
 using Peldatro.MotionDetection;
+using Peldatro.MotionDetection.MotionSources;
 using Peldatro.Net;
 using Peldatro.NetworkDeviceInfo;
+using Peldatro.Structure;
 using Peldatro.WebSourceView;
 using Peldatro.BSeries;
 using Peldatro.BSeries.CamSettings;

@@ -11,9 +11,11 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 
 using log4net;
 
+using Peldatro.Threading;
 using Peldatro.Camera;
 using Peldatro.MotionDetection;
 using Peldatro.WebSourceView;
+using Peldatro.BSeries.DataContract;
 using Peldatro.BSeries.Interface;
 
 namespace b900Cam.API

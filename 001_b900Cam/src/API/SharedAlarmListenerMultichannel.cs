@@ -10,6 +10,7 @@ using Microsoft.ApplicationBlocks.ExceptionManagement;
 using System.Text.RegularExpressions;
 using Peldatro.Camera;
 using System.Threading;
+using Peldatro.WebSourceView.Interface;
 
 namespace b900Cam.API
 {

@@ -315,7 +315,7 @@ namespace b900Cam.Mixed
             try
             {
                 // reading current packet properties
-                Peldatro.DirectShowFilter.HV_FRAME_HEAD frameHead = (Peldatro.DirectShowFilter.HV_FRAME_HEAD)Marshal.PtrToStructure(pStreamData, typeof(Peldatro.DirectShowFilter.HV_FRAME_HEAD));
+                VideoSource.HV_FRAME_HEAD frameHead = (VideoSource.HV_FRAME_HEAD)Marshal.PtrToStructure(pStreamData, typeof(VideoSource.HV_FRAME_HEAD));
 
                 if (frameHead.streamFlag != STREAM_FLAG_VIDEO_I && frameHead.streamFlag != STREAM_FLAG_VIDEO_P
                     &&

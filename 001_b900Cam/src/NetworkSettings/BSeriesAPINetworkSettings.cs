@@ -9,6 +9,7 @@ using Peldatro.Camera.NetworkSettings;
 using Peldatro.WebSourceView;
 using VideoSource;
 using Peldatro.Camera;
+using Peldatro.Camera.AudioSettings.B100;
 using b900Cam.API;
 namespace b900Cam.NetworkSettings
 {

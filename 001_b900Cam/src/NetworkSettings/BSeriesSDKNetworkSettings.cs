@@ -1,6 +1,7 @@
 using System;
 
 using Peldatro.Camera;
+using Peldatro.Camera.Utility;
 using Peldatro.Camera.NetworkSettings;
 using Peldatro.BSeries.CamSettings;
 using VideoSource;
@@ -322,13 +323,13 @@ namespace b900Cam.NetworkSettings
                     curValue.dhcpOpen = Convert.ToByte(value.DHCPOn.Value);
 
                 if (value.IPAddress != null)
-                    curValue.ipAddress = (uint)ToolsClass.IPtoInt(value.IPAddress);
+                    curValue.ipAddress = ToolsClass.IPtoInt(value.IPAddress);
 
                 if (value.SubnetMask != null)
-                    curValue.subMask = (uint)ToolsClass.IPtoInt(value.SubnetMask);
+                    curValue.subMask = ToolsClass.IPtoInt(value.SubnetMask);
 
                 if (value.Gateway != null)
-                    curValue.gateWay = (uint)ToolsClass.IPtoInt(value.Gateway);
+                    curValue.gateWay = ToolsClass.IPtoInt(value.Gateway);
 
                 if (value.MacAddress!=null)
                     curValue.macAddress = value.MacAddress;
@@ -352,10 +353,10 @@ namespace b900Cam.NetworkSettings
                 Array.Copy(newValue, curValue.pswText, newValue.Length);
 
                 if (value.DNS1 != null)
-                    curValue.dnsIP1 = (uint)ToolsClass.IPtoInt(value.DNS1);
+                    curValue.dnsIP1 = ToolsClass.IPtoInt(value.DNS1);
 
                 if (value.DNS2 != null)
-                    curValue.dnsIP2 = (uint)ToolsClass.IPtoInt(value.DNS2);
+                    curValue.dnsIP2 = ToolsClass.IPtoInt(value.DNS2);
 
                 if (value.Channel != null)
                     curValue.channel = value.Channel.Value;

@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
 using Peldatro.BSeries.CamSettings;
+using Peldatro.ApplicationEnviroment.Exceptions;
 using Peldatro.DifferentPublishExceptions;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using VideoSource;

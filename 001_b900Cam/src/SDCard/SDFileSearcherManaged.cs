@@ -144,7 +144,7 @@ namespace b900Cam.SDCard
 		if(log.IsDebugEnabled){
 			string recType = "";
 			int fileSize = searchRecord.nRecSize;
-			HIDISK_RECTYPE_EX nRecType = (HIDISK_RECTYPE_EX)searchRecord.nRecType;
+			HIDISK_RECTYPE_EX nRecType = searchRecord.nRecType;
 			if(nRecType.HasFlag(HIDISK_RECTYPE_EX.SD_SNAPSHOT)){
 				recType = HIDISK_RECTYPE_EX.SD_SNAPSHOT.ToString() + ", " + (nRecType ^ HIDISK_RECTYPE_EX.SD_SNAPSHOT).ToString();
 			}else{

@@ -76,7 +76,7 @@ namespace b900Cam.SDK
                     if (value.AlarmLinkage.OutputSwitch)
                         sensorConfig.stAlarmLink.Output = Convert.ToInt32(Math.Pow(2, _conString.channel));
 
-                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DETECT_NEW, sensorConfig, (int)_conString.channel);
+                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DETECT_NEW, sensorConfig, (int)_conString.channel, true);
                 }
                 else
                 {
@@ -101,7 +101,7 @@ namespace b900Cam.SDK
                         sensorConfig.tSchTable[0] = ts;
                     }
 
-                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DETECT, sensorConfig, (int)_conString.channel);
+                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DETECT, sensorConfig, (int)_conString.channel, true);
                 }
 
                 // The local input delay is changed only after the camera accepts the config.
@@ -440,7 +440,7 @@ namespace b900Cam.SDK
                 dvsConfig.sysType = ssOptions.SysType;
                 dvsConfig.sysVideoFormat = ssOptions.SysVideoFormat;
 
-                HHERR_CODE apiCode = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DVSINFO, dvsConfig, 0);
+                HHERR_CODE apiCode = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DVSINFO, dvsConfig, 0, true);
 
                 // Local parameters are updated and the change is announced whatever apiCode
                 // returned, because the code is not checked.
@@ -521,7 +521,7 @@ namespace b900Cam.SDK
                 tdata.minute = (byte)value.Minute;
                 tdata.second = (byte)value.Second;
 
-                SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_DATE, tdata, 0);
+                SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_DATE, tdata, 0, true);
             }
             catch (System.Threading.ThreadAbortException)
             {
@@ -616,7 +616,7 @@ namespace b900Cam.SDK
             {
                 result = LogOn();
 
-                SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_NTP_DEFAULT_CONFIG, value.InternalData, (int)_conString.channel);
+                SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_NTP_DEFAULT_CONFIG, value.InternalData, (int)_conString.channel, true);
             }
             catch (System.Threading.ThreadAbortException)
             {
@@ -710,7 +710,7 @@ namespace b900Cam.SDK
                 str = ToolsClass.StrToByte(value.password);
                 Array.Copy(str, config.Password, str.Length);
 
-                SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_USER_CONFIG, config, 0);
+                SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_USER_CONFIG, config, 0, true);
             }
             catch (System.Threading.ThreadAbortException)
             {
@@ -768,7 +768,7 @@ namespace b900Cam.SDK
                 {
                     // SDKResult holds only the result of the last slot written, so a failure on an
                     // earlier slot is not reported through the return value.
-                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_USER_CONFIG, config[index], index);
+                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_USER_CONFIG, config[index], index, true);
 
                     // When an admin-level entry is written successfully, the connection string's
                     // stored credentials are updated to match, so that later log-ons keep working.

@@ -614,7 +614,7 @@ namespace b900Cam.SDK
                                 break;
                         }
                     }
-                    res = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.NET_COMM_CONFIG, rs485Conf, 0);
+                    res = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.NET_COMM_CONFIG, rs485Conf, 0, true);
                 }
             }
             catch (Exception ex)

@@ -1,14 +1,19 @@
-using Peldatro.DirectShowFilter;
 using System;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Runtime.InteropServices;
 using System.Threading;
 
+using Peldatro.AVIExportAPI;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
+using Peldatro.DeviceStreamReception;
+using Peldatro.ExceptionExtensions;
+using Peldatro.WaveWriter;
 
 using Peldatro.BSeries.CamSettings;
+using Peldatro.BSeries.Interface.CamSettings;
+using Peldatro.BSeries.Interface.CamSettings.SDK;
 
 using Peldatro.ApplicationEnviroment;
 using Microsoft.ApplicationBlocks.ExceptionManagement;

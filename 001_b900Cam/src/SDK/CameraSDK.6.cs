@@ -1,10 +1,14 @@
 using System;
 using System.Threading;
+using Peldatro.Account;
 using Peldatro.BSeries.CamSettings;
 using Peldatro.Camera;
 using VideoSource;
 using Peldatro.Net;
 using Peldatro.DifferentPublishExceptions;
+using Peldatro.BSeries.SDK;
+using Peldatro.WebMonitoring.Config;
+using Peldatro.WebMonitoring.Config.Log;
 
 namespace b900Cam.SDK
 {

@@ -243,7 +243,7 @@ namespace b900Cam.SDK
                 // in finally.
                 isLogged = LogOn();
 
-                HHERR_CODE hr = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHNET_CMD_SET_DEFAULT_PARAMETER, null, 0);
+                HHERR_CODE hr = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHNET_CMD_SET_DEFAULT_PARAMETER, null, 0, true);
                 if (hr != HHERR_CODE.HH_NOERROR)
                 {
                     throw new SDKFunctionCallException("HHNET_SetServerConfig(HHCMD_SET_DEFAULT_PARAMETER)", _conString.ip, hr.ToString());
@@ -537,7 +537,7 @@ namespace b900Cam.SDK
                 try
                 {
                     isLogged = LogOn();
-                    HHERR_CODE hr = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHNET_CMD_SET_BOOT, null, 0);
+                    HHERR_CODE hr = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHNET_CMD_SET_BOOT, null, 0, true);
                     if (hr != HHERR_CODE.HH_NOERROR)
                     {
                         throw new SDKFunctionCallException("HHNET_SetServerConfig", _conString.ip, hr.ToString());

@@ -14,8 +14,11 @@ using System.Windows.Forms;
 using Peldatro.NetworkDeviceInfo;
 using System.Net.Sockets;
 using Peldatro.MotionDetection;
-using Schedule;
+using Peldatro.Dynamic;
+using ASF;
+using Peldatro.Schedule;
 using Peldatro.TemplateRepositor;
+using MPEG;
 using VideoSource;
 
 namespace b900Cam.SDK
@@ -460,7 +463,7 @@ namespace b900Cam.SDK
                         // ret then holds the last result.
                         for (int i = 0; i < 3; i++)
                         {
-                            ret = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HH_SCONFIG_SET_EXT_CONFIG, extInfo, 0);
+                            ret = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HH_SCONFIG_SET_EXT_CONFIG, extInfo, 0, true);
                             if (ret == HHERR_CODE.HHERR_SUCCESS) break;
                         }
 
@@ -873,7 +876,7 @@ namespace b900Cam.SDK
                         // is checked.
                         for (int i = 0; i < 3; i++)
                         {
-                            ret = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HH_SCONFIG_SET_TIMER_RECORD, timRec, 0);
+                            ret = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HH_SCONFIG_SET_TIMER_RECORD, timRec, 0, true);
                             if (ret == HHERR_CODE.HHERR_SUCCESS) break;
                         }
 
@@ -1263,7 +1266,7 @@ namespace b900Cam.SDK
                             // Up to three write attempts. The loop stops at the first success.
                             for (int i = 0; i < 3; i++)
                             {
-                                ret = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HH_SCONFIG_SET_TIMER_SHOOT, shootCfg, 0);
+                                ret = ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HH_SCONFIG_SET_TIMER_SHOOT, shootCfg, 0, true);
                                 if (ret == HHERR_CODE.HHERR_SUCCESS) break;
                             }
 

@@ -1,6 +1,5 @@
 #region using
 
-using Peldatro.DirectShowFilter;
 using System;
 using System.IO;
 using System.Collections.Generic;

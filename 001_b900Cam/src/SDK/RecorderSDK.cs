@@ -1,4 +1,3 @@
-using Peldatro.DirectShowFilter;
 using System;
 using System.IO;
 using System.Threading;
@@ -12,6 +11,7 @@ using Peldatro.RecordFileStream;
 using Peldatro.BSeries.CamSettings;
 using Peldatro.CameraStream;
 using Peldatro.AVIWrapper;
+using Peldatro.SharpAviExtension;
 using Peldatro.AudioVideoFormats;
 using Peldatro.ApplicationEnviroment;
 using VideoSource;

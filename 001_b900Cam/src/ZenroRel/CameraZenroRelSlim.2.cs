@@ -6,6 +6,7 @@ using System.Net;
 using System.Threading;
 using b900Cam.Support;
 using Peldatro.Camera;
+using Peldatro.CommonFunctions;
 using Peldatro.MotionDetection;
 using Peldatro.WebSourceView;
 using log4net;

@@ -8,12 +8,19 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Threading;
 using Peldatro.Camera;
+using Peldatro.Camera.FileDownloader;
 using Peldatro.DeviceStreamReceptionInterface;
+using Peldatro.Events;
 using Peldatro.MotionDetection;
+using Peldatro.SourceViewException;
+using Peldatro.VideoToPlayerInterfaceLibrary;
 using Peldatro.WebSourceView;
 using b900Cam.API;
+using b900Cam.MPEG;
 using b900Cam.Support;
 using b900Decoder;
+using PELDATRO;
+using PELDATRO.DeviceManager;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using VideoSource;
 using LogMessages = Peldatro.VideoToPlayerInterfaceLibrary.LogMessages;
@@ -58,7 +65,7 @@ namespace b900Cam.ZenroRel
         /// </summary>
         /// <param name="deviceInfo"></param>
         /// <param name="channel"></param>
-        public CameraZenroRelSlim(b900Cam.DeviceInfo deviceInfo, uint channel) : base(deviceInfo, channel) { }
+        public CameraZenroRelSlim(Peldatro.NetworkDeviceInfo.DeviceInfo deviceInfo, uint channel) : base(deviceInfo, channel) { }
 
         /// <summary>
         /// Конструктор для серии КАМ

@@ -37,6 +37,8 @@ namespace DBManager.Properties
         internal const string IndexCreatingException = "Cannot create the index on {1} of table {0}.";
         internal const string MissingDatabaseConnectionException = "There is no database connection.";
         internal const string MissingDatabaseNameException = "No database is named for the connection.";
+        internal const string MSSQLDbManagerCreateException = "Unable to connect to the database of the video archive.";
+        internal const string MSSQLInvalidConnectionParameters = "The connection to the database is not set: {0}.";
         internal const string TableExistenceCheckingException = "Cannot check whether table {0} exists in database {1}.";
         internal const string TableIndexesModifyException = "Cannot change the indexes of table {0}.";
         internal const string TableNotFoundException = "Table {0} does not exist.";

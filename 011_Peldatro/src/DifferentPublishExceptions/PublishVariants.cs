@@ -31,7 +31,6 @@ namespace Peldatro.DifferentPublishExceptions
         AuthentificationError,
         HighFrequency,
         Log,
-        LogOnly,
         ToLog,
         toJournal,
         WriteToLog,

@@ -75,23 +75,14 @@ namespace Peldatro.MotionDetection
     /// </summary>
     public enum MotionDetectorState
     {
-        Enabled = 0,
-        Disabled = 1,
-        Scheduled = 2,
-        Stream = 3,
+        Enabled,
+        Disabled,
+        Scheduled,
+        Stream,
         // the same states under the names other driver versions use
         Enable = Enabled, Active = Enabled, MovingState = Enabled,
         Disable = Disabled, Off = Disabled,
         Schedule = Scheduled,
         MovingOdsState = Stream
-    }
-
-    /// <summary>
-    /// Raw alarm state in a camera's alarm message.
-    /// </summary>
-    public enum AlarmState
-    {
-        OFF,
-        ON
     }
 }

@@ -97,20 +97,10 @@ namespace Peldatro.Camera.NetworkSettings
 
     public enum EncryptionTypeWiFi
     {
-        None,
-        WEP,
-        WPA,
-        WPA2
     }
 
     public enum EncryptionModeWiFi
     {
-        Nothing,
-        TKIP,
-        AES,
-        OpenSystem,
-        SharedKey,
-        AutomaticallySelect
     }
 
     [Serializable]

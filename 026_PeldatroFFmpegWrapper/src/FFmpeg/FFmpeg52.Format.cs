@@ -9,9 +9,9 @@ namespace Peldatro.FFmpegWrapper
     public const int MAX_STREAMS = 20;
 
     [Flags]
-    public enum AVSeek { BACKWARD = 1, BYTE = 2, ANY = 4, FRAME = 8 }
+    public enum AVSeek { ANY = 4 }
 
-    public enum URL_Flags { URL_RDONLY = 0, URL_WRONLY = 1, URL_RDWR = 2 }
+    public enum URL_Flags { URL_RDONLY = 0, URL_WRONLY = 1 }
 
     /// <summary>The head of the installed libavformat's AVOutputFormat, copied for each format.</summary>
     [StructLayout(LayoutKind.Sequential)]

@@ -65,7 +65,7 @@ namespace Peldatro.FFmpegWrapper
     [StructLayout(LayoutKind.Sequential)]
     public struct AVPacket
     {
-      public enum Flag { Key = 1, Corrupt = 2 }
+      public enum Flag { Key = 1 }
       public IntPtr buf;
       public long pts, dts;
       public IntPtr data;

@@ -55,3 +55,8 @@ namespace Peldatro.FFmpegWrapper
     }
   }
 }
+
+/// <summary>FFmpeg52 and FFmpeg56 under the global names ExtenderClass and ErrorMessages use.</summary>
+internal class FFmpeg52 : Peldatro.FFmpegWrapper.FFmpeg52 { }
+
+internal class FFmpeg56 : Peldatro.FFmpegWrapper.FFmpeg56 { }

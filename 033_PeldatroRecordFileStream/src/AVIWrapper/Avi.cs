@@ -10,7 +10,6 @@ namespace Peldatro.AVIWrapper
 {
     public enum AviError : uint
     {
-        AVIERR_OK = 0,
         AVIERR_BADFORMAT = 0x80044066,
         AVIERR_BADHANDLE = 0x8004406C,
         AVIERR_FILEREAD = 0x8004406D,

@@ -15,6 +15,7 @@ using VideoSource;
 using Peldatro.WaveWrapper;
 using System.Linq;
 using Peldatro.FFmpegWrapper;
+using Peldatro.LibspeexWrapper;
 using Peldatro.Player;
 
 namespace b900Cam.SDK.Audio

@@ -1,0 +1,200 @@
+// Shared by the stand-in devices of stubs/ and by the tests, linked into each: the server side of a device on
+// this machine. The accept loop, the request head reader, an RTSP session (H.264 over TCP interleaved or UDP),
+// the interleaved RTP packet and MD5 in hex.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+
+namespace StandIns
+{
+    internal static class DeviceServer
+    {
+        /// <summary>The SPS and PPS of the H.264 stream the stand-ins send, in base64 as sprop-parameter-sets has them.</summary>
+        public const string Sps = "Z00AH5WoFAFuQA==", Pps = "aO48gA==";
+
+        /// <summary>
+        /// Serves each client of the started listener on a thread of its own, closing the connection after serve,
+        /// until the listener is stopped.
+        /// </summary>
+        public static void Listen(TcpListener listener, Action<TcpClient> serve)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        TcpClient client = listener.AcceptTcpClient();
+                        new Thread(() => { try { using (client) serve(client); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// A request head up to the blank line, null at the end of the stream; interleaved '$' packets (RTCP) from
+        /// the client before it are skipped.
+        /// </summary>
+        public static string ReadHead(Stream stream)
+        {
+            var head = new StringBuilder();
+            while (!head.ToString().EndsWith("\r\n\r\n"))
+            {
+                int b = stream.ReadByte();
+                if (b < 0)
+                    return null;
+                if (b == '$' && head.Length == 0)
+                {
+                    stream.ReadByte();
+                    int length = (stream.ReadByte() << 8) | stream.ReadByte();
+                    for (int i = 0; i < length; i++)
+                        stream.ReadByte();
+                    continue;
+                }
+                head.Append((char)b);
+            }
+            return head.ToString();
+        }
+
+        /// <summary>
+        /// Answers the requests of one RTSP connection until TEARDOWN or its end: OPTIONS; DESCRIBE with the SDP that
+        /// describe gives for the URL; SETUP of TCP interleaved on the channels asked, or of UDP to the client_port;
+        /// PLAY, which runs play(send, channel) on a thread of its own, send taking interleaved packets; 200 to the
+        /// others. log gets each request head; where reply gives a text for it, that is the answer ({cseq} in it
+        /// becomes the request's CSeq).
+        /// </summary>
+        public static void ServeRtsp(NetworkStream stream, string session, Func<string, string> describe, Action<Action<byte[]>, int> play,
+            Action<string> log, Func<string, string> reply = null)
+        {
+            UdpClient udp = null;
+            IPEndPoint target = null;
+            int channel = 0;
+            string head;
+            try
+            {
+                while ((head = ReadHead(stream)) != null)
+                {
+                    log(head);
+                    string[] first = head.Substring(0, head.IndexOf("\r\n")).Split(' ');
+                    string cseq = Regex.Match(head, @"CSeq:\s*(\d+)", RegexOptions.IgnoreCase).Groups[1].Value;
+                    string answer = reply == null ? null : reply(head);
+                    if (answer == null)
+                    {
+                        answer = "RTSP/1.0 200 OK\r\nCSeq: {cseq}\r\n";
+                        if (first[0] == "OPTIONS")
+                            answer += "Public: OPTIONS, DESCRIBE, SETUP, PLAY, TEARDOWN, GET_PARAMETER\r\n\r\n";
+                        else if (first[0] == "DESCRIBE")
+                        {
+                            string sdp = describe(first[1]);
+                            answer += "Content-Base: " + first[1].TrimEnd('/') + "/\r\nContent-Type: application/sdp\r\nContent-Length: " + sdp.Length + "\r\n\r\n" + sdp;
+                        }
+                        else if (first[0] == "SETUP")
+                        {
+                            Match ports = Regex.Match(head, @"client_port=(\d+)(-\d+)?");
+                            if (ports.Success)
+                            {
+                                udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                                target = new IPEndPoint(IPAddress.Loopback, int.Parse(ports.Groups[1].Value));
+                                int own = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+                                answer += "Transport: RTP/AVP;unicast;client_port=" + ports.Value.Substring(12) + ";server_port=" + own + "-" + (own + 1) + "\r\n";
+                            }
+                            else
+                            {
+                                Match interleaved = Regex.Match(head, @"interleaved=(\d+)");
+                                channel = interleaved.Success ? int.Parse(interleaved.Groups[1].Value) : 0;
+                                answer += "Transport: RTP/AVP/TCP;unicast;interleaved=" + channel + "-" + (channel + 1) + "\r\n";
+                            }
+                            answer += "Session: " + session + ";timeout=60\r\n\r\n";
+                        }
+                        else
+                            answer += "Session: " + session + "\r\n\r\n";
+                    }
+                    Write(stream, Encoding.ASCII.GetBytes(answer.Replace("{cseq}", cseq)));
+                    if (first[0] == "PLAY" && answer.StartsWith("RTSP/1.0 200"))
+                    {
+                        UdpClient u = udp;
+                        IPEndPoint to = target;
+                        Action<byte[]> send = packet =>
+                        {
+                            if (u != null)
+                                u.Client.SendTo(packet, 4, packet.Length - 4, SocketFlags.None, to);
+                            else
+                                Write(stream, packet);
+                        };
+                        int c = channel;
+                        new Thread(() => { try { play(send, c); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    }
+                    else if (first[0] == "TEARDOWN")
+                        return;
+                }
+            }
+            finally
+            {
+                if (udp != null)
+                    udp.Close();
+            }
+        }
+
+        /// <summary>
+        /// H.264 on the channel, 25 frames a second: the SPS, the PPS and a marked IDR slice a frame; until sending fails.
+        /// </summary>
+        public static void SendH264(Action<byte[]> send, int channel)
+        {
+            byte[] sps = Convert.FromBase64String(Sps), pps = Convert.FromBase64String(Pps);
+            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            for (int n = 0; ; n++)
+            {
+                uint timestamp = (uint)(n * 3600);
+                send(Rtp(channel, 96, 3 * n, timestamp, false, sps));
+                send(Rtp(channel, 96, 3 * n + 1, timestamp, false, pps));
+                send(Rtp(channel, 96, 3 * n + 2, timestamp, true, idr));
+                Thread.Sleep(40);
+            }
+        }
+
+        /// <summary>The SDP of one H.264 track (trackID=1) of the stand-ins' stream, named name.</summary>
+        public static string H264Sdp(string name)
+        {
+            return "v=0\r\no=- 1 1 IN IP4 127.0.0.1\r\ns=" + name + "\r\nt=0 0\r\na=control:*\r\nm=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\n"
+                + "a=framerate:25\r\na=fmtp:96 packetization-mode=1;sprop-parameter-sets=" + Sps + "," + Pps + "\r\na=control:trackID=1\r\n";
+        }
+
+        /// <summary>An RTP packet (SSRC 1) in an interleaved frame: '$', the channel, the 16-bit length.</summary>
+        public static byte[] Rtp(int channel, int payloadType, int sequence, uint timestamp, bool marker, params byte[] payload)
+        {
+            byte[] packet = new byte[16 + payload.Length];
+            packet[0] = (byte)'$';
+            packet[1] = (byte)channel;
+            packet[2] = (byte)((12 + payload.Length) >> 8);
+            packet[3] = (byte)(12 + payload.Length);
+            packet[4] = 0x80;
+            packet[5] = (byte)((marker ? 0x80 : 0) | payloadType);
+            packet[6] = (byte)(sequence >> 8);
+            packet[7] = (byte)sequence;
+            for (int i = 0; i < 4; i++)
+                packet[8 + i] = (byte)(timestamp >> (24 - 8 * i));
+            packet[15] = 1;
+            Buffer.BlockCopy(payload, 0, packet, 16, payload.Length);
+            return packet;
+        }
+
+        public static void Write(Stream stream, byte[] bytes)
+        {
+            lock (stream)
+                stream.Write(bytes, 0, bytes.Length);
+        }
+
+        public static string Md5(string text)
+        {
+            using (MD5 md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
+        }
+    }
+}
