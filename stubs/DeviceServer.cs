@@ -1,12 +1,11 @@
 // Shared by the stand-in devices of stubs/ and by the tests, linked into each: the server side of a device on
-// this machine. The accept loop, the request head reader, an RTSP session (H.264 over TCP interleaved or UDP),
-// the interleaved RTP packet and MD5 in hex.
+// this machine. The accept loop, the datagram answer loop, the request head reader, an RTSP session (H.264 over
+// TCP interleaved or UDP), the interleaved RTP packet and MD5 in hex.
 using System;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -32,6 +31,42 @@ namespace StandIns
                     {
                         TcpClient client = listener.AcceptTcpClient();
                         new Thread(() => { try { using (client) serve(client); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>Serves one HTTP request a connection of the started listener: serve gets the stream and the request head.</summary>
+        public static void ListenHttp(TcpListener listener, Action<NetworkStream, string> serve)
+        {
+            Listen(listener, client =>
+            {
+                NetworkStream stream = client.GetStream();
+                string head = ReadHead(stream);
+                if (head != null)
+                    serve(stream, head);
+            });
+        }
+
+        /// <summary>
+        /// Answers each datagram to the socket that reads request: what reply gives is sent from answerer to to(sender),
+        /// on a thread of its own until the socket is closed.
+        /// </summary>
+        public static void AnswerDatagrams(UdpClient socket, string request, UdpClient answerer, Func<IPEndPoint, IPEndPoint> to, Func<byte[]> reply)
+        {
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        IPEndPoint from = null;
+                        if (Encoding.ASCII.GetString(socket.Receive(ref from)) == request)
+                        {
+                            byte[] bytes = reply();
+                            answerer.Send(bytes, bytes.Length, to(from));
+                        }
                     }
                 }
                 catch (Exception) { }
@@ -193,7 +228,7 @@ namespace StandIns
 
         public static string Md5(string text)
         {
-            using (MD5 md5 = MD5.Create())
+            using (var md5 = System.Security.Cryptography.MD5.Create())
                 return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(text)).Select(b => b.ToString("x2")));
         }
     }

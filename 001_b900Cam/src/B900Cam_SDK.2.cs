@@ -747,6 +747,7 @@ namespace b900Cam
 
 
         public B900Cam(DeviceInfo camInfo, uint channel)
+            : this()
         {
             this.conString.ip = camInfo.IPAddress;
             this.conString.port = (ushort)camInfo.DataPort;

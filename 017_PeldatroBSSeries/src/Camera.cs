@@ -1159,7 +1159,7 @@ namespace Peldatro.BSSeries
             HttpWebRequest request = null;
             try
 			{
-                if (securityLevel == UserSecurityLevelType.VIEWER)
+                if (securityLevel <= UserSecurityLevelType.VIEWER)
                     securityLevel = this.GetUserSecurityLevel();
                 if (securityLevel < UserSecurityLevelType.ADMIN)
                     throw new PermissionRestrictionException(this._conString, securityLevel);

@@ -360,14 +360,14 @@ namespace Peldatro.FilePlayerEx
                 // The columns match those read by CreateTimeIntervalNodes and
                 // SourceStream.LoadFileList.
                 DataTable streamFileList = new DataTable();
-                streamFileList.Columns.Add("TIMETAG");
+                streamFileList.Columns.Add("TIMETAG", typeof(DateTime));
                 streamFileList.Columns.Add("DESTINATION");
                 streamFileList.Columns.Add("FILENAME");
                 streamFileList.Columns.Add("FILESIZE");
                 streamFileList.Columns.Add("DEVICEIP");
                 streamFileList.Columns.Add("DEVICETYPE");
                 streamFileList.Columns.Add("MOTIONDETECTION");
-                streamFileList.Columns.Add("CLOSE_TIMETAG");
+                streamFileList.Columns.Add("CLOSE_TIMETAG", typeof(DateTime));
                 streamFileList.Columns.Add("CHANNEL");
                 foreach (String fileName in fileNames)
                 {

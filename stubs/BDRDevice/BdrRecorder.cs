@@ -38,7 +38,7 @@ namespace BDRDevice
             rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
             http.Start();
             rtsp.Start();
-            DeviceServer.Listen(http, ServeHttp);
+            DeviceServer.ListenHttp(http, ServeHttp);
             DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "1207", url => DeviceServer.H264Sdp("BDR"), DeviceServer.SendH264,
                 head => { lock (Requests) Requests.Add(head); }));
         }
@@ -49,12 +49,8 @@ namespace BDRDevice
                 return Requests.ToArray();
         }
 
-        private void ServeHttp(TcpClient client)
+        private void ServeHttp(NetworkStream stream, string head)
         {
-            NetworkStream stream = client.GetStream();
-            string head = DeviceServer.ReadHead(stream);
-            if (head == null)
-                return;
             string[] line = head.Substring(0, head.IndexOf("\r\n")).Split(' ');
             lock (Requests)
                 Requests.Add(line[0] + " " + line[1]);

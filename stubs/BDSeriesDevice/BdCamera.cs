@@ -12,7 +12,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using StandIns;
 
 namespace BDSeriesDevice
@@ -53,7 +52,7 @@ namespace BDSeriesDevice
                 "Image.I0.Appearance.H264Bitrate=4096", "Image.I0.Appearance.H264Compression=30", "Image.I0.RateControl.H264Mode=vbr",
                 "Image.I0.Appearance.Rotation=0", "ImageSource.I0.Video.DetectedType=pal", "Framerate.H264=25", "Framerate.Mjpeg=25",
                 "Frameskip.H264=0", "Frameskip.Mjpeg=0", "ImageSource.I0.Sensor.Exposure=auto", "ImageSource.I0.Sensor.Exposure.MinShutterSpeed=1_50",
-                "ImageSource.I0.Sensor.Exposure.MaxShutterGain=1/30", "ImageSource.I0.Sensor.WhiteBalance=auto",
+                "ImageSource.I0.Sensor.Exposure.MaxShutterGain=30", "ImageSource.I0.Sensor.WhiteBalance=auto",
                 "ImageSource.I0.Sensor.WhiteBalance.Rgain=50", "ImageSource.I0.Sensor.WhiteBalance.Bgain=50", "ImageSource.I0.Sensor.Brightness=50",
                 "ImageSource.I0.Sensor.Contrast=50", "ImageSource.I0.Sensor.Saturation=50", "ImageSource.I0.Sensor.Sharpness=50",
                 "AudioSource.A0.BitRate=ulaw", "Audio.DuplexMode=full", "Input.NbrOfInputs=1", "Output.NbrOfOutputs=1", "Event.E0.Enabled=no",
@@ -64,10 +63,10 @@ namespace BDSeriesDevice
                 int eq = line.IndexOf('=');
                 Params["root." + line.Substring(0, eq)] = line.Substring(eq + 1);
             }
-            DeviceServer.Listen(http, ServeHttp);
+            DeviceServer.ListenHttp(http, ServeHttp);
             DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "4330", url => DeviceServer.H264Sdp("BD"), DeviceServer.SendH264,
                 head => { lock (Requests) Requests.Add(head); }));
-            new Thread(ServeSearch) { IsBackground = true }.Start();
+            DeviceServer.AnswerDatagrams(search, "search", search, from => new IPEndPoint(from.Address, ReplyPort), SearchReply);
         }
 
         public string[] Received()
@@ -76,12 +75,8 @@ namespace BDSeriesDevice
                 return Requests.ToArray();
         }
 
-        private void ServeHttp(TcpClient client)
+        private void ServeHttp(NetworkStream stream, string head)
         {
-            NetworkStream stream = client.GetStream();
-            string head = DeviceServer.ReadHead(stream);
-            if (head == null)
-                return;
             string target = head.Substring(0, head.IndexOf("\r\n")).Split(' ')[1];
             string path = target.Split('?')[0];
             lock (Requests)
@@ -148,24 +143,11 @@ namespace BDSeriesDevice
             return body.ToString();
         }
 
-        private void ServeSearch()
+        private byte[] SearchReply()
         {
-            try
-            {
-                while (true)
-                {
-                    var from = new IPEndPoint(IPAddress.Any, 0);
-                    byte[] request = search.Receive(ref from);
-                    if (Encoding.ASCII.GetString(request) != "search")
-                        continue;
-                    string reply = "MACAddress=" + Params["root.Network.eth0.MACAddress"] + "\r\nIPAddress=127.0.0.1\r\nPort=" + HttpPort
-                        + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1\r\nDNSAddress=127.0.0.1\r\nModelName=" + Params["root.Brand.ProdShortName"]
-                        + "\r\nProject=IPCAM\r\nUniqueDeviceName=" + Params["root.Network.HostName"] + "\r\n";
-                    byte[] bytes = Encoding.ASCII.GetBytes(reply);
-                    search.Send(bytes, bytes.Length, new IPEndPoint(from.Address, ReplyPort));
-                }
-            }
-            catch (Exception) { }
+            return Encoding.ASCII.GetBytes("MACAddress=" + Params["root.Network.eth0.MACAddress"] + "\r\nIPAddress=127.0.0.1\r\nPort=" + HttpPort
+                + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1\r\nDNSAddress=127.0.0.1\r\nModelName=" + Params["root.Brand.ProdShortName"]
+                + "\r\nProject=IPCAM\r\nUniqueDeviceName=" + Params["root.Network.HostName"] + "\r\n");
         }
 
         public void Dispose()

@@ -23,7 +23,7 @@ namespace BSSeriesDevice
         /// <summary>Every HTTP and RTSP request line received.</summary>
         public readonly List<string> Requests = new List<string>();
         private readonly TcpListener http, rtsp;
-        private volatile bool stopped;
+        private UdpClient search, answerer;
 
         public Device(string login = "admin", string password = "admin", int httpPort = 0, int rtspPort = 0)
         {
@@ -45,7 +45,7 @@ namespace BSSeriesDevice
             Page("alarmstate_cgi", "No Alarm", "");
             http.Start();
             rtsp.Start();
-            DeviceServer.Listen(http, ServeHttp);
+            DeviceServer.ListenHttp(http, ServeHttp);
             DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "2017", url => DeviceServer.H264Sdp(url.Substring(url.LastIndexOf('/') + 1)),
                 DeviceServer.SendH264, head => Log(head.Substring(0, head.IndexOf('\r')))));
         }
@@ -73,12 +73,8 @@ namespace BSSeriesDevice
                 return Requests.ToArray();
         }
 
-        private void ServeHttp(TcpClient client)
+        private void ServeHttp(NetworkStream stream, string head)
         {
-            NetworkStream stream = client.GetStream();
-            string head = DeviceServer.ReadHead(stream);
-            if (head == null)
-                return;
             string target = head.Split(' ')[1];
             Log(head.Substring(0, head.IndexOf('\r')));
             var query = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -135,40 +131,32 @@ namespace BSSeriesDevice
             return reply;
         }
 
-        /// <summary>Answers each "SearchServer" datagram sent to the search group with SearchReply, until disposed.</summary>
+        /// <summary>
+        /// Answers each "SearchServer" datagram sent to the search group with SearchReply, until disposed. The group is
+        /// joined on the interface of the default route, where the finder's query from this machine's address comes.
+        /// </summary>
         public void AnswerSearch()
         {
-            var group = IPAddress.Parse("224.188.188.188");
-            var socket = new UdpClient();
-            socket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            socket.Client.Bind(new IPEndPoint(IPAddress.Any, 39048));
-            socket.JoinMulticastGroup(group);
+            search = new UdpClient();
+            search.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            search.Client.Bind(new IPEndPoint(IPAddress.Any, 39048));
+            search.JoinMulticastGroup(IPAddress.Parse("224.188.188.188"));
             // answered from 127.0.0.1, so the finder takes the device for one at 127.0.0.1
-            var answer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            answerer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             byte[] reply = SearchReply(HttpPort, 1, "BS-1114", 1114, new byte[] { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E },
                 IPAddress.Parse("255.0.0.0"), IPAddress.Loopback, IPAddress.Loopback);
-            new Thread(() =>
-            {
-                try
-                {
-                    while (!stopped)
-                    {
-                        IPEndPoint from = null;
-                        if (Encoding.Default.GetString(socket.Receive(ref from)) == "SearchServer")
-                            answer.Send(reply, reply.Length, from);
-                    }
-                }
-                catch (Exception) { }
-                socket.Close();
-                answer.Close();
-            }) { IsBackground = true }.Start();
+            DeviceServer.AnswerDatagrams(search, "SearchServer", answerer, from => from, () => reply);
         }
 
         public void Dispose()
         {
-            stopped = true;
             http.Stop();
             rtsp.Stop();
+            if (search != null)
+            {
+                search.Close();
+                answerer.Close();
+            }
         }
 
         public static void Main(string[] args)

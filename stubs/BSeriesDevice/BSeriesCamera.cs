@@ -70,6 +70,8 @@ namespace BSeriesDevice
 
         public BSeriesCamera(string login = "admin", string password = "admin", int httpPort = 0, int rtspPort = 0, int dataPort = 0)
         {
+            data = new TcpListener(IPAddress.Loopback, dataPort);
+            data.Start();
             Web = new Device(login, password, httpPort, rtspPort);
             Page("systeminfo_cgi", "softwareversion", FirmwareVersion, "devicemodel", Model, "hostname", Model, "channelnum", "1",
                 "standard", "PAL", "deviceid", "1", "zenrorel", "0");
@@ -78,8 +80,6 @@ namespace BSeriesDevice
             // the kernel version in the form of the older models and the web version in both forms (B1710 series: the WEB input)
             Page("/sysinfo.asp", "document.outcfg_frm.sys_ver.value", "'" + FirmwareVersion + "';",
                 "$s(\"page_ver\").value", "\"" + WebVersion + "\";", "<input name=\"WEB\" value", "\"" + WebVersion + "\" />");
-            data = new TcpListener(IPAddress.Loopback, dataPort);
-            data.Start();
 
             DVS_Parameter_New parameter = Zero<DVS_Parameter_New>();
             parameter.dwSize = Marshal.SizeOf(typeof(DVS_Parameter_New));

@@ -65,7 +65,18 @@ typedef struct session
 static session *sessions;
 static uintptr_t last_handle;
 static pthread_mutex_t sessions_lock = PTHREAD_MUTEX_INITIALIZER;
-static MessageCallback message_callback;
+/* The message callback of each start-up not yet cleaned up (one a loaded driver: each AppDomain that loads it
+   starts it); the latest one is called, and a clean-up ends the latest start-up. */
+static MessageCallback message_callbacks[16];
+static int startups;
+
+static MessageCallback message_callback(void)
+{
+    pthread_mutex_lock(&sessions_lock);
+    MessageCallback callback = startups > 0 && startups <= 16 ? message_callbacks[startups - 1] : NULL;
+    pthread_mutex_unlock(&sessions_lock);
+    return callback;
+}
 
 static int write_all(int fd, const void *bytes, size_t count)
 {
@@ -176,11 +187,12 @@ static void *deliver(void *arg)
     while (!s->stopping && read_answer(fd, &bytes, &length) == HHERR_SUCCESS)
     {
         pthread_mutex_lock(&s->lock);
-        if (!s->stopping && s->watch_fd >= 0 && message_callback && length >= (int)sizeof(ALARM_MSG_HEAD))
+        MessageCallback callback = s->watch_fd >= 0 ? message_callback() : NULL;
+        if (!s->stopping && callback && length >= (int)sizeof(ALARM_MSG_HEAD))
         {
             ((ALARM_MSG_HEAD *)bytes)->hLogonServer = s->handle;
             ((ALARM_MSG_HEAD *)bytes)->dwClientID = s->client_id;
-            message_callback((void *)MSG_ALARM, bytes);
+            callback((void *)MSG_ALARM, bytes);
         }
         else if (!s->stopping && s->watch_fd < 0 && s->open.funcStreamCallback)
             s->open.funcStreamCallback(s->handle, bytes, s->open.dwClientID, s->open.pCallbackContext, s->info.encodeVideoType, &s->info.avInformation);
@@ -221,12 +233,31 @@ static int end_session(HANDLE handle)
     return HHERR_SUCCESS;
 }
 
-int HHNET_Startup(HANDLE hNotifyWnd, unsigned nCommandID, unsigned nReserved, int bReserved1, int bReserved2, const char *pLocalIP) { return HHERR_SUCCESS; }
-int HHNET_Cleanup(void) { return HHERR_SUCCESS; }
+int HHNET_Startup(HANDLE hNotifyWnd, unsigned nCommandID, unsigned nReserved, int bReserved1, int bReserved2, const char *pLocalIP)
+{
+    pthread_mutex_lock(&sessions_lock);
+    if (startups < 16)
+        message_callbacks[startups] = NULL;
+    startups++;
+    pthread_mutex_unlock(&sessions_lock);
+    return HHERR_SUCCESS;
+}
+
+int HHNET_Cleanup(void)
+{
+    pthread_mutex_lock(&sessions_lock);
+    if (startups > 0)
+        startups--;
+    pthread_mutex_unlock(&sessions_lock);
+    return HHERR_SUCCESS;
+}
 
 int HHNET_MessageCallback(void *pCallback)
 {
-    message_callback = (MessageCallback)pCallback;
+    pthread_mutex_lock(&sessions_lock);
+    if (startups > 0 && startups <= 16)
+        message_callbacks[startups - 1] = (MessageCallback)pCallback;
+    pthread_mutex_unlock(&sessions_lock);
     return HHERR_SUCCESS;
 }
 

@@ -207,20 +207,10 @@ namespace MSSQLServer
             switch (type)
             {
                 case 0x26: // INTN
-                case 0x68: // BITN
-                case 0x6D: // FLTN
                 case 0x6F: // DATETIMEN
-                case 0x24: // GUID
                     r.ReadByte();
                     length = r.ReadByte();
                     return length == 0 ? DBNull.Value : Fixed(r, type, length);
-                case 0x6A: // DECIMALN
-                case 0x6C: // NUMERICN
-                    r.ReadByte();
-                    r.ReadByte();
-                    byte scale = r.ReadByte();
-                    length = r.ReadByte();
-                    return length == 0 ? DBNull.Value : ReadDecimal(r, length - 1, scale);
                 case 0xE7: // NVARCHAR
                 case 0xA7: // BIGVARCHAR
                 case 0xA5: // BIGVARBINARY
@@ -229,7 +219,6 @@ namespace MSSQLServer
                     byte[] data = max == 0xFFFF ? ReadPlp(r) : ReadShortData(r);
                     return data == null ? DBNull.Value : Bytes(type, data, codePage);
                 case 0x63: // NTEXT
-                case 0x23: // TEXT
                 case 0x22: // IMAGE
                     r.ReadInt32();
                     if (type != 0x22) r.ReadBytes(5);
@@ -268,7 +257,6 @@ namespace MSSQLServer
                 case 0x63:
                     return Encoding.Unicode.GetString(data);
                 case 0xA7:
-                case 0x23:
                     return Encoding.GetEncoding(codePage).GetString(data);
                 default:
                     return data;

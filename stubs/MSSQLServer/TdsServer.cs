@@ -95,7 +95,7 @@ namespace MSSQLServer
 
         private class Session
         {
-            private const byte PacketSqlBatch = 1, PacketRpc = 3, PacketReply = 4, PacketAttention = 6, PacketTransaction = 14, PacketLogin7 = 16, PacketPrelogin = 18;
+            private const byte PacketSqlBatch = 1, PacketRpc = 3, PacketReply = 4, PacketTransaction = 14, PacketLogin7 = 16, PacketPrelogin = 18;
 
             private readonly TdsServer server;
             private readonly TcpClient client;
@@ -145,9 +145,6 @@ namespace MSSQLServer
                                 break;
                             case PacketTransaction:
                                 Transaction(message, w);
-                                break;
-                            case PacketAttention:
-                                w.Done(TokenWriter.DONE, 0x20, 0, 0);
                                 break;
                             default:
                                 w.Error(4002, 16, "The incoming tabular data stream (TDS) protocol stream is incorrect.");

@@ -48,7 +48,7 @@ namespace NSeriesDevice
             };
             foreach (string line in lines)
                 Params["root." + line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
-            DeviceServer.Listen(http, client => HandleHttp(client.GetStream()));
+            DeviceServer.ListenHttp(http, ServeHttp);
             DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "12345678", url => DeviceServer.H264Sdp("live"),
                 DeviceServer.SendH264, head => { lock (requests) requests.Add(head); }));
         }
@@ -72,10 +72,8 @@ namespace NSeriesDevice
             }
         }
 
-        private void HandleHttp(NetworkStream stream)
+        private void ServeHttp(NetworkStream stream, string head)
         {
-            string head = DeviceServer.ReadHead(stream);
-            if (head == null) return;
             lock (requests) requests.Add(head);
             string target = head.Split(' ')[1];
             if (!head.Split(new[] { "\r\n" }, StringSplitOptions.None).Any(h => h == "Authorization: " + authorization))

@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using b900Cam;
 using BSeriesDevice;
@@ -35,6 +37,26 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void TheDevicesMotionAlarmIsRaisedAndNoAlarmOnConnect()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                var alarms = new System.Collections.Concurrent.ConcurrentQueue<string>();
+                cam.MotionDetectorAlarm += (sender, args) => alarms.Enqueue("motion " + args.IsAlarmOn);
+                cam.InputAlarm += (sender, args) => alarms.Enqueue("input " + args.IsAlarmOn);
+                cam.Connect();
+                device.SetAlarm(true, false);
+
+                for (int i = 0; i < 50 && alarms.IsEmpty; i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(300);
+                Assert.Equal(new[] { "motion True" }, alarms);
+                cam.Disconnect();
+            }
+        }
+
+        [Fact]
         public void AWrongPasswordIsACameraAuthException()
         {
             using (BSeriesCamera device = new BSeriesCamera())
@@ -48,7 +70,11 @@ namespace Peldatro.Tests
         [Fact]
         public void ConnectWithNoDeviceThrowsConnectParamsInvalid()
         {
-            B900Cam cam = new B900Cam(new ConString { ip = "127.0.0.1", port = 5000, login = "admin", password = "admin" }, null);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            ushort closedPort = (ushort)((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            B900Cam cam = new B900Cam(new ConString { ip = "127.0.0.1", port = closedPort, login = "admin", password = "admin" }, null);
             Assert.Throws<CameraConnectParamsInvalidException>(() => cam.Connect());
             Assert.Equal(ConStatus.errConecting, cam.status);
         }
@@ -64,6 +90,7 @@ namespace Peldatro.Tests
                 B900Cam.SearchAllCam(500, (cam, param) => found = cam, null, () => ended.Set(), null);
 
                 Assert.True(ended.WaitOne(5000));
+                Assert.Equal(CamType.NORMAL, found.type);
                 Assert.Equal("127.0.0.1", found.conString.ip);
                 Assert.Equal(device.DataPort, found.conString.port);
                 Assert.Equal(device.Web.HttpPort, found.conString.HttpPort);

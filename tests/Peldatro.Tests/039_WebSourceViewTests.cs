@@ -29,10 +29,8 @@ namespace Peldatro.Tests
             public LoopbackCamera(Func<string, string> reply)
             {
                 listener.Start();
-                DeviceServer.Listen(listener, client =>
+                DeviceServer.ListenHttp(listener, (stream, request) =>
                 {
-                    NetworkStream stream = client.GetStream();
-                    string request = DeviceServer.ReadHead(stream);
                     Interlocked.Increment(ref Requests);
                     LastRequest = request;
                     DeviceServer.Write(stream, Encoding.ASCII.GetBytes(reply(request)));

@@ -255,9 +255,12 @@ namespace Peldatro.Tests
         public void ABSeriesCameraRecordedPermanentlyWithTheDefaultContainerLeavesAFileThePlayerDecodes()
         {
             string recDir = Path.Combine(dir, "rec");
+            // a free data port below 32768: the file index keeps the port of a record folder as an Int16
+            BSeriesDevice.BSeriesCamera device = null;
+            for (int port = 19050; device == null; port++)
+                try { device = new BSeriesDevice.BSeriesCamera(dataPort: port); } catch (SocketException) { }
+            using (device)
             using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
-            // a data port below 32768: the file index keeps the port of a record folder as an Int16
-            using (var device = new BSeriesDevice.BSeriesCamera(dataPort: 19050))
             {
                 sql.Start();
                 ServiceHost host = StartService("127.0.0.1," + sql.Port);
