@@ -29,6 +29,7 @@ using System.Text;
 using System.Threading;
 using BSSeriesDevice;
 using Peldatro.BSeries.CamSettings;
+using StandIns;
 using VideoSource;
 
 namespace BSeriesDevice
@@ -106,19 +107,7 @@ namespace BSeriesDevice
             wifi.dwSize = Marshal.SizeOf(typeof(WF_NET_CONFIG));
             wifi.macAddress = Mac;
             Blocks[(int)HHCMD_NET.HHCMD_GET_WFNET] = Bytes(wifi);
-
-            new Thread(() =>
-            {
-                try
-                {
-                    while (!stopped)
-                    {
-                        TcpClient client = data.AcceptTcpClient();
-                        new Thread(() => { using (client) try { Serve(client.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            DeviceServer.Listen(data, client => Serve(client.GetStream()));
         }
 
         public int DataPort { get { return ((IPEndPoint)data.LocalEndpoint).Port; } }
@@ -359,19 +348,7 @@ namespace BSeriesDevice
             byte[] answer = BitConverter.GetBytes((int)DVS_MACHINE_TYPE.NT40B900TN).Concat(BitConverter.GetBytes(1))
                 .Concat(BitConverter.GetBytes((ushort)DataPort)).Concat(BitConverter.GetBytes((ushort)Web.HttpPort)).Concat(Mac)
                 .Concat(Encoding.ASCII.GetBytes(Model)).ToArray();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (!stopped)
-                    {
-                        IPEndPoint from = null;
-                        if (Encoding.ASCII.GetString(search.Receive(ref from)) == "HHNET search")
-                            search.Send(answer, answer.Length, from);
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
+            DeviceServer.AnswerDatagrams(search, "HHNET search", search, from => from, () => answer);
         }
 
         public void Dispose()

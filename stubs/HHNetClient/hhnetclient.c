@@ -13,7 +13,6 @@
    Talk, the SD card's record search and files, firmware update and PTZ reach no job here: they fail with 998. */
 #define _GNU_SOURCE
 #include <arpa/inet.h>
-#include <errno.h>
 #include <netinet/in.h>
 #include <poll.h>
 #include <pthread.h>
@@ -56,7 +55,8 @@ typedef struct session
     int fd, watch_fd;          /* logon: requests and alarms; channel: the frames in fd */
     int client_id, has_thread;
     pthread_t thread;
-    pthread_mutex_t request_lock, lock;  /* one request at a time; held while a callback runs */
+    pthread_mutex_t request_lock;  /* one request at a time */
+    pthread_mutex_t lock;          /* held while a callback runs */
     volatile int stopping;
     HHOPEN_CHANNEL_INFO open;  /* channel */
     HH_CHANNEL_INFO info;
@@ -65,8 +65,8 @@ typedef struct session
 static session *sessions;
 static uintptr_t last_handle;
 static pthread_mutex_t sessions_lock = PTHREAD_MUTEX_INITIALIZER;
-/* The message callback of each start-up not yet cleaned up (one a loaded driver: each AppDomain that loads it
-   starts it); the latest one is called, and a clean-up ends the latest start-up. */
+/* The message callback of each start-up not yet cleaned up (each AppDomain that loads the driver starts the
+   library once); the latest one is called, and a clean-up ends the latest start-up. */
 static MessageCallback message_callbacks[16];
 static int startups;
 
