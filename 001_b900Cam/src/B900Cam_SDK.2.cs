@@ -841,6 +841,12 @@ namespace b900Cam
         System.Runtime.InteropServices.GCHandle GCchStreamCallBack = new System.Runtime.InteropServices.GCHandle();  // expected global (class-level) to prevent Garbage Collection
         [NonSerialized]
         AutoResetEvent connectEvent = new AutoResetEvent(true);
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void RestoreConnectEvent(System.Runtime.Serialization.StreamingContext context)
+        {
+            connectEvent = new AutoResetEvent(true);
+        }
         #endregion
         #region DeviceInformation
         [NonSerialized]

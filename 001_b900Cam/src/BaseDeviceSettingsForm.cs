@@ -5,8 +5,7 @@ namespace b900Cam
     public enum SettingsCategory
     {
         ImageSettings,
-        VideoSettings,
-        Video = VideoSettings
+        Video
     }
 
     /// <summary>

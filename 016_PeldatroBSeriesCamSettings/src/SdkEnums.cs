@@ -1,5 +1,3 @@
-using System;
-
 namespace Peldatro.BSeries.CamSettings
 {
     /// <summary>
@@ -29,30 +27,6 @@ namespace Peldatro.BSeries.CamSettings
     }
 
     /// <summary>
-    /// User level on the UserOptions scale; level 1 is the administrator entry.
-    /// </summary>
-    public enum UserType
-    {
-        USER_ADMIN = 1
-    }
-
-    /// <summary>
-    /// Values of DVS_Parameter.sysVideoFormat.
-    /// </summary>
-    public enum VIDEO_RESOLUTION
-    {
-        _QCIF = 0,
-        _CIF,
-        _2CIF,
-        _4CIF
-    }
-
-    public enum HH_SEEK_TYPE
-    {
-        HH_SEEK_SET = 0
-    }
-
-    /// <summary>
     /// SDK message codes; the same numbers as b900Cam.SDKMessageType (AlarmOutput 3,
     /// UpdateSendPercent 4).
     /// </summary>
@@ -60,19 +34,5 @@ namespace Peldatro.BSeries.CamSettings
     {
         HH_ALARM_STATUS = 3,
         HH_UPLOAD_PERCENT = 4
-    }
-
-    /// <summary>
-    /// Record types of the SD card search. The top bit marks a snapshot.
-    /// </summary>
-    [Flags]
-    public enum HIDISK_RECTYPE_EX : uint
-    {
-        RECTYPE_EX_TIMER_MANUAL_ALARM = 0x07,
-        ALL_REC_TYPE = RECTYPE_EX_TIMER_MANUAL_ALARM,
-        RECTYPE_ALL_EX_THUMB = 0x08,
-        SD_SNAPSHOT = 0x80000000,
-        RECTYPE_EX_SNAP = SD_SNAPSHOT,
-        RECTYPE_ALL_EX_PICTURE = SD_SNAPSHOT | ALL_REC_TYPE
     }
 }

@@ -96,7 +96,7 @@ namespace Peldatro.BSeries.CamSettings
         public byte nOpenChannel;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
         public byte[] rsvd;
-        public HIDISK_RECTYPE_EX nRecType;
+        public UInt32 nRecType;
         public UInt32 tmStart;
         public UInt32 tmEnd;
     }

@@ -533,18 +533,9 @@ namespace Peldatro.BSeries.CamSettings
         HHNET_REQUEST_PIC,
         HHNET_GPS_STATUS,
 
-        // Names of the managed SD card, picture and talk code.
-        HH_SEARCH_REC_FILE = HHNET_REC_SEARCH_FILE,
-        HH_NEW_SEARCH_REC_FILE = HHNET_REC_SEARCH_FILE_NEW,
-        HH_STOP_SEARCH_REC_FILE = HHNET_REC_STOP_SEARCH,
-        eHHNET_CMD_TALK = HHNET_TALKBACK,
-        HH_SEARCH_REC_FILE_EX = 105,
-        HH_REQ_OPENRECFILE,
-        HH_GRAB_IMAGE,
-        CTRL_NETFIN,
-        HHNET_CMD_LOGOUT,
-        eHHNET_CMD_TALK_DATA,
-        CMD_ADD_AUDIO_SAMPLES,
+        // Names of the managed talk code.
+        HHNET_CMD_LOGOUT = 109,
+        CMD_ADD_AUDIO_SAMPLES = 111,
     }
     #endregion
 
@@ -653,14 +644,8 @@ namespace Peldatro.BSeries.CamSettings
         UPDATE_WEBPAGE = 8             , // 更新webpage
         UPDATE_PATHFILE = 9            , // 更新指定路径的文件
         UPDATE_UDX = 16              , // 更新KIT
-        // Names of other firmware-update versions, numbered after UPDATE_UDX.
-        DVS_UPDATE_KERNEL,
-        DVS_UPDATE_THUMBFILE,
-        DVS_UPDATE_WEB,
-        DVS_UPDATE_CONFIG,
-        DVS_UPDATE_HDD,
-        UPDATE_TYPE_PTZ,
-        type_yunTai,
+        // Names of other firmware-update versions.
+        type_yunTai = 23,
         HH_UPDATE_UKEYREMOTER,
         HH_UPDATE_OS,
         HH_UPDATE_WEB,

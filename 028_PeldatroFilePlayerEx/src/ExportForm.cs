@@ -444,7 +444,7 @@ namespace Peldatro.FilePlayerEx
 
         void DrawCurState()
         {
-            if (sourceStream != null)
+            if (framePresenter != null)
             {
                 DrawBegFrame();
                 DrawEndFrame();

@@ -431,9 +431,9 @@ namespace Peldatro.FilePlayerEx
                                 monthNode.Nodes.Add(dayNode);
                             }
 
-                            // The creation time is taken as the start and the last write time as
-                            // the end. MOTIONDETECTION is 0.
-                            streamFileList.Rows.Add(new object[] { fi.CreationTime, fi.DirectoryName, fi.Name, fi.Length, conString.ip, "", 0, fi.LastWriteTime, conString.channel });
+                            // The start time of the name is taken as the start and the last write
+                            // time as the end. MOTIONDETECTION is 0.
+                            streamFileList.Rows.Add(new object[] { beginTime, fi.DirectoryName, fi.Name, fi.Length, conString.ip, "", 0, fi.LastWriteTime, conString.channel });
                         }
                     }
                     catch { }

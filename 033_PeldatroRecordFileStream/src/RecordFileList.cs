@@ -312,9 +312,10 @@ namespace Peldatro.RecordFileStream
 			bool found = false;
 			foreach (DataRow fileDescription in rows)
 			{
-				// Returns the row after the first exact name match, so the result depends on the
-				// current sort direction; the last file or an unknown name gives "".
-				if (found)
+				// Returns the first row after the first exact name match that names another file,
+				// so the result depends on the current sort direction; the last file or an unknown
+				// name gives "".
+				if (found && GetFullFileName(fileDescription) != fileName)
 				{
 					registrationTime = Convert.ToDateTime(fileDescription["timetag"]);
 					return GetFullFileName(fileDescription);

@@ -63,7 +63,7 @@ namespace Microsoft.ApplicationBlocks.ExceptionManagement
         }
 
         /// <summary>Root &lt;ExceptionInformation&gt;, then one nested &lt;Exception&gt; per exception in the chain.</summary>
-        public static XmlDocument ToXml(Exception exception)
+        private static XmlDocument ToXml(Exception exception)
         {
             XmlDocument document = new XmlDocument();
             XmlNode parent = document.AppendChild(document.CreateElement("ExceptionInformation"));

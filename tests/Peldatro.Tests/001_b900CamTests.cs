@@ -1,5 +1,7 @@
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using b900Cam;
 using BSeriesDevice;
@@ -33,6 +35,22 @@ namespace Peldatro.Tests
                 Assert.Equal(BSeriesCamera.Width, video.ResolutionWidth);
                 Assert.Equal(BSeriesCamera.Height, video.ResolutionHeight);
                 cam.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void TheCopyRemotingGivesTheClientDisconnects()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                cam.Disconnect();
+                // the client's copy of the service's camera, which its finalizer disconnects
+                var stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, cam);
+                stream.Position = 0;
+                Assert.Equal(HHERR_CODE.HHERR_NOERROR, ((IAMCamera)new BinaryFormatter().Deserialize(stream)).Disconnect());
             }
         }
 

@@ -142,11 +142,11 @@ namespace Peldatro.Tests
                     device.SendEvent("Motion:Level=80;Triggered=1");
                     device.SendEvent("IO:Status=10000000000000;");
 
-                    string alarm;
-                    Assert.True(alarms.TryTake(out alarm, 5000));
-                    Assert.Equal("motion True", alarm);
-                    Assert.True(alarms.TryTake(out alarm, 5000));
-                    Assert.Equal("input True", alarm);
+                    // The camera raises its alarms through BeginInvoke, so they may come in either order.
+                    string first, second;
+                    Assert.True(alarms.TryTake(out first, 5000));
+                    Assert.True(alarms.TryTake(out second, 5000));
+                    Assert.Equal(new[] { "input True", "motion True" }, new[] { first, second }.OrderBy(a => a));
                     Assert.Contains(device.Received(), r => r.StartsWith("GET /cgi-bin/admin/eventdata.cgi?action=monitor&group=Motion,IO,"));
                 }
                 finally

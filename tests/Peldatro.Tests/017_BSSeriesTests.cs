@@ -94,6 +94,17 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ACameraFromTheServiceAsksItsUserLevelAndReadsItsSettings()
+        {
+            using (var device = new Device())
+            {
+                // as the client's settings form has it: not connected here, its security level not carried over
+                BSCamera camera = Create(Address(device));
+                Assert.Equal("V2.3.1 build 120510", camera.GetSysConfig().SysVer);
+            }
+        }
+
+        [Fact]
         public void WrongPasswordFailsTheConnectWithAnAuthenticationError()
         {
             using (var device = new Device())

@@ -1,6 +1,7 @@
 using System;
-using System.Collections.Specialized;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Threading;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro.DifferentPublishExceptions;
@@ -27,9 +28,17 @@ namespace Peldatro.Tests
             Thread.CurrentThread.CurrentCulture = culture;
         }
 
-        private static void Publish(Exception ex)
+        private static void Publish(string message)
         {
-            new ErrorLogPublisher().Publish(ExceptionManager.ToXml(ex), new NameValueCollection());
+            ErrorLog.NewRecord(new List<string> { "-" + message });
+        }
+
+        // The service's config names ErrorLogPublisher and its own log file; the exception is published where that config is read.
+        private static void PublishInTheService()
+        {
+            ExceptionManager.Publish(new DifferentPublishException("Камера не отвечает", new InvalidOperationException("таймаут")));
+            AppDomain.CurrentDomain.SetData("log", ReadLog());
+            ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue);
         }
 
         private static string ReadLog()
@@ -41,9 +50,14 @@ namespace Peldatro.Tests
         [Fact]
         public void PublishedChain_IsWrittenToTheLog_OuterFirst()
         {
-            Publish(new DifferentPublishException("Камера не отвечает", new InvalidOperationException("таймаут")));
-
-            string log = ReadLog();
+            AppDomain service = AppDomain.CreateDomain("SelteVan", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelteVan.exe.config")
+            });
+            service.DoCallBack(PublishInTheService);
+            string log = (string)service.GetData("log");
+            AppDomain.Unload(service);
             Assert.NotNull(log);
             int outer = log.IndexOf("\t-Камера не отвечает (Метод ");
             int inner = log.IndexOf("\t--таймаут (Метод ");
@@ -53,7 +67,7 @@ namespace Peldatro.Tests
         [Fact]
         public void CleanUpByDays_TakesWholeDays_AndDeletesTheEmptiedLog()
         {
-            Publish(new InvalidOperationException("сегодняшняя ошибка"));
+            Publish("сегодняшняя ошибка");
 
             Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.Today.AddDays(-3), DateTime.Today.AddDays(-1)));
             Assert.Contains("сегодняшняя ошибка", ReadLog());
@@ -66,11 +80,11 @@ namespace Peldatro.Tests
         [Fact]
         public void CleanUpAll_DeletesTheLog_AndTheNextRecordStartsANewOne()
         {
-            Publish(new InvalidOperationException("первая"));
+            Publish("первая");
             Assert.Equal(CleaningResult.Success, ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue));
             Assert.Null(ReadLog());
 
-            Publish(new InvalidOperationException("вторая"));
+            Publish("вторая");
             string log = ReadLog();
             Assert.DoesNotContain("первая", log);
             Assert.Contains("вторая", log);

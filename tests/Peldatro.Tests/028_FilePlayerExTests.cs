@@ -153,6 +153,34 @@ namespace Peldatro.Tests
             Assert.Equal(new[] { "10:12:00-10:30:00", "10:30:00-10:30:01", "11:50:00-11:50:01" }, day.Nodes.Cast<TreeNode>().Select(Interval));
         }
 
+        /// <summary>
+        /// The month grid with a file of frames recorded from 10:00, opened as the client's Files
+        /// tab opens a file. The player it runs is disposed here.
+        /// </summary>
+        private MonthGridPlayerForm PlayRecordedFile(int frames, out string file)
+        {
+            Record(Day.AddHours(10), frames);
+            file = Directory.GetFiles(rec, "*.avi", SearchOption.AllDirectories).Single();
+            // the name the 018 recorder gives (FrameStream.ParseFileName reads no other); the
+            // move, as the recording's last write, leaves Mono's creation time at the present
+            File.Move(file, file = file.Replace("_0.avi", ".avi"));
+            MonthGridPlayerForm grid = Keep(new MonthGridPlayerForm());
+            grid.PlayFiles(new List<string> { file });
+            Keep((IDisposable)typeof(MonthGridPlayerForm).GetField("framePresentController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid));
+            return grid;
+        }
+
+        [Fact]
+        public void AFileFromTheArchiveTreeOpensInTheGridAtItsTimes()
+        {
+            MonthGridPlayerForm grid = PlayRecordedFile(30, out string file);
+
+            TreeNode day = ((TreeView)grid.Controls.Find("tvDeviceList", true)[0]).Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Single();
+            Assert.Equal(Day, day.Tag);
+            // to the millisecond (10:00:01.200)
+            Assert.Equal(File.GetLastWriteTime(file), ((TimeSpanBound)day.Nodes.Cast<TreeNode>().Single().Tag).highBound);
+        }
+
         [Fact]
         public void SelectedIntervalPlaysToItsEndAndTheNextIntervalFollows()
         {
@@ -232,13 +260,13 @@ namespace Peldatro.Tests
             Assert.Equal(new[] { time }, inPosition);
         }
 
-        [Fact]
-        public void PoolExportWritesTheRecordedFramesOfTheIntervalFromItsNextWholeSecond()
+        /// <summary>
+        /// Runs open, which shows the export dialog; once the dialog has drawn its previews, the
+        /// span between its fingers is exported as btnExport_Click does once the save dialog gave
+        /// the file name. Returns the recorded frames found in the file written.
+        /// </summary>
+        private int ExportedFrames(Action open)
         {
-            DateTime start = Day.AddHours(10);
-            Record(start, 500);
-            FramePresentControllerPool pool = Keep(new FramePresentControllerPool());
-            int player = pool.CreatePlayer(Camera, Panel(), Storage(), new TimeSpanBound(Day, Day.AddDays(1)), null, null, 0);
             string file = Path.Combine(dir, "export.avi");
             Func<Form, string, DateTime> finger = (form, scale) =>
                 ((TimeScale)typeof(ExportForm).GetField(scale, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).CurrentAbsoluteTime;
@@ -267,7 +295,7 @@ namespace Peldatro.Tests
             };
             timer.Start();
 
-            pool.Export(player, new TimeSpanBound(start.AddSeconds(5), start.AddSeconds(12)));
+            open();
 
             Assert.Equal(DialogResult.OK, progress?.DialogResult);
             Encoding latin1 = Encoding.GetEncoding(28591);
@@ -275,8 +303,28 @@ namespace Peldatro.Tests
             int count = 0;
             for (int i = avi.IndexOf(frame, StringComparison.Ordinal); i >= 0; i = avi.IndexOf(frame, i + 1, StringComparison.Ordinal))
                 count++;
+            return count;
+        }
+
+        [Fact]
+        public void PoolExportWritesTheRecordedFramesOfTheIntervalFromItsNextWholeSecond()
+        {
+            DateTime start = Day.AddHours(10);
+            Record(start, 500);
+            FramePresentControllerPool pool = Keep(new FramePresentControllerPool());
+            int player = pool.CreatePlayer(Camera, Panel(), Storage(), new TimeSpanBound(Day, Day.AddDays(1)), null, null, 0);
+
             // the dialog starts on the next whole second: the frames from 6.00 s to 12.00 s
-            Assert.Equal(151, count);
+            Assert.Equal(151, ExportedFrames(() => pool.Export(player, new TimeSpanBound(start.AddSeconds(5), start.AddSeconds(12)))));
+        }
+
+        [Fact]
+        public void PlayerOfAFileFromTheArchiveTreeExportsItFromItsNextWholeSecond()
+        {
+            MonthGridPlayerForm grid = PlayRecordedFile(250, out _);
+
+            // the player's export button: the frames from 1.00 s to the file's end at 10 s
+            Assert.Equal(225, ExportedFrames(() => ((Button)grid.Controls.Find("btnSave", true)[0]).PerformClick()));
         }
     }
 }

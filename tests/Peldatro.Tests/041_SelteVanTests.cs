@@ -203,6 +203,9 @@ namespace Peldatro.Tests
                 // the archive's cameras by the group they are stored in
                 Assert.Equal(new[] { "127.0.0.1" }, service.GetCameraListFromVideoArchive("Gate").Rows.Cast<DataRow>().Select(r => (string)r["DEVICEIP"]));
                 Assert.Empty(service.GetCameraListFromVideoArchive("Hall").Rows);
+                // the camera's dates, as the client's Files tab reads them
+                DataTable dates = service.GetDateListForCameraFromVideoArchive(service.GetConfiguration().Single().Device);
+                Assert.Equal(DateTime.Today, Convert.ToDateTime(dates.Rows.Cast<DataRow>().Single()["ARCHDATE"]).Date);
             });
         }
 

@@ -4,24 +4,6 @@ using System.Runtime.InteropServices;
 namespace Peldatro.BSeries.Interface
 {
     /// <summary>
-    /// Socket kinds of the device protocol's accept head (nSockType); the callers also send 2 for
-    /// talk and 5 for picture sockets.
-    /// </summary>
-    public enum SOCK_TYPE : uint
-    {
-        SOCK_FILE,
-        HH_SOCK_WATCH
-    }
-
-    /// <summary>
-    /// streamFlag of HV_FRAME_HEAD; 13 marks an audio frame.
-    /// </summary>
-    public enum StreamFlag : byte
-    {
-        opaque = 13
-    }
-
-    /// <summary>
     /// First block sent on every socket of the device protocol: flag 0x4567, socket kind and the
     /// login.
     /// </summary>
