@@ -35,6 +35,12 @@ namespace Peldatro.BDRSeries
         [NonSerialized()]
         private BDRSeriesVideoOptions videoOptions = new BDRSeriesVideoOptions();
 
+        [System.Runtime.Serialization.OnDeserialized]
+        private void RestoreVideoOptions(System.Runtime.Serialization.StreamingContext context)
+        {
+            videoOptions = new BDRSeriesVideoOptions();
+        }
+
         private CommonDeviceComponent _commonDeviceComponent;
         /// <summary>
         /// The component is created lazily and shared through NVRProvider, keyed by this device.

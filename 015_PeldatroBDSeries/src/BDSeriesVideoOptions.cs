@@ -15,45 +15,14 @@ namespace Peldatro.BDSeries
     /// resolution, rate and ports of the stream live in StreamInfo; the camera keeps one
     /// resolution, frame rate and bitrate a codec (the _H264, _MPEG4, _MJPEG values).
     /// </summary>
-    public class BDSeriesVideoOptions : IAMVideoOptions, ICloneable
+    public class BDSeriesVideoOptions : StreamInfoOptions, IAMVideoOptions, ICloneable
     {
-        private StreamInfo streamInfo = new StreamInfo(new VideoResolution());
         private BDSeriesImageOptions imageOptions = new BDSeriesImageOptions();
-
-        public StreamInfo StreamInfo
-        {
-            get { return streamInfo; }
-            set { streamInfo = value; }
-        }
 
         public BDSeriesImageOptions ImageOptions
         {
             get { return imageOptions; }
             set { imageOptions = value; }
-        }
-
-        public ConString ConString
-        {
-            get { return streamInfo.ConString; }
-            set { streamInfo.ConString = value; }
-        }
-
-        public StreamFormat VideoFormat
-        {
-            get { return streamInfo.VideoFormat; }
-            set { streamInfo.VideoFormat = value; }
-        }
-
-        public StreamFormat AudioFormat
-        {
-            get { return streamInfo.AudioFormat; }
-            set { streamInfo.AudioFormat = value; }
-        }
-
-        public NET_PROTOCOL_TYPE TransportProtocolType
-        {
-            get { return streamInfo.TransportProtocolType; }
-            set { streamInfo.TransportProtocolType = value; }
         }
 
         /// <summary>
@@ -62,18 +31,6 @@ namespace Peldatro.BDSeries
         public NET_PROTOCOL_TYPE DefaultTransportProtocolType
         {
             get { return NET_PROTOCOL_TYPE.NET_PROTOCOL_TCP; }
-        }
-
-        public int Port
-        {
-            get { return streamInfo.Port; }
-            set { streamInfo.Port = value; }
-        }
-
-        public int RtspPort
-        {
-            get { return streamInfo.RtspPort; }
-            set { streamInfo.RtspPort = value; }
         }
 
         public bool RtspEnabled { get; set; }
@@ -86,18 +43,6 @@ namespace Peldatro.BDSeries
         }
 
         #region IAMVideoOptions
-        public int ResolutionWidth
-        {
-            get { return streamInfo.Resolution.Width; }
-            set { streamInfo.Resolution.Width = value; }
-        }
-
-        public int ResolutionHeight
-        {
-            get { return streamInfo.Resolution.Height; }
-            set { streamInfo.Resolution.Height = value; }
-        }
-
         public string ResolutionRepresentation
         {
             get { return streamInfo.Resolution.Representation; }
@@ -113,12 +58,6 @@ namespace Peldatro.BDSeries
         public uint KeyInterval { get; set; }
         public uint Bitrate { get; set; }
         public byte Quality { get; set; }
-
-        public float FrameRate
-        {
-            get { return streamInfo.Fps; }
-            set { streamInfo.Fps = value; }
-        }
 
         public byte BitflowType { get; set; }
         public byte DateOSD { get; set; }

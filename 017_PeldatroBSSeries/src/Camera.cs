@@ -30,6 +30,12 @@ namespace Peldatro.BSSeries
 
         [NonSerialized()]
         private object cameraSourceDiscLockObj = new object();
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void RestoreCameraSourceDiscLockObj(System.Runtime.Serialization.StreamingContext context)
+        {
+            cameraSourceDiscLockObj = new object();
+        }
         [NonSerialized()]
         public WebSourceView.WebSource cameraSource;
         [NonSerialized()]

@@ -181,6 +181,13 @@ namespace Peldatro.Camera {
                                                washerConfiguration;
         [NonSerialized]
         private             bool               washerConfigurationIsInit      = false;
+
+        [System.Runtime.Serialization.OnDeserialized]
+        private void RestoreNonSerializedFields(System.Runtime.Serialization.StreamingContext context)
+        {
+            videoStreamLockObject = new object();
+            ptzController = new PTZControllerDummy();
+        }
         #region PTZ
 
         [NonSerialized]

@@ -353,6 +353,12 @@ namespace Peldatro.NSeries
         [NonSerialized]
         private object cameraSourceDiscLockObj = new object();
 
+        [System.Runtime.Serialization.OnDeserialized]
+        private void RestoreCameraSourceDiscLockObj(System.Runtime.Serialization.StreamingContext context)
+        {
+            cameraSourceDiscLockObj = new object();
+        }
+
         /// <summary>
         /// CamModel
         /// </summary>

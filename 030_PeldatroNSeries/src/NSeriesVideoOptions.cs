@@ -53,14 +53,13 @@ namespace Peldatro.NSeries
     /// per-codec properties read and write the entry of the profile ProfileIndex selects.
     /// </summary>
     [Serializable]
-    public class NSeriesVideoOptions : IAMVideoOptions, ICloneable
+    public class NSeriesVideoOptions : StreamInfoOptions, IAMVideoOptions, ICloneable
     {
         /// <summary>
         /// Values of ImageSource.I0.IR.Type, by the index the settings screen shows.
         /// </summary>
         public static readonly Dictionary<string, int> LedIrLightingTypes = new Dictionary<string, int> { { "led", 0 }, { "ir", 1 } };
 
-        private StreamInfo streamInfo = new StreamInfo(new VideoResolution());
         private NSeriesImageOptions imageOptions = new NSeriesImageOptions();
 
         private string resolution_H264 = "", resolution_MPEG4 = "", resolution_MJPEG = "", resolution_G3PP = "";
@@ -70,52 +69,10 @@ namespace Peldatro.NSeries
         private string bitrate_H264 = "", bitrate_MPEG4 = "", bitrate_MJPEG = "", bitrate_G3PP = "";
         private int quant_H264, quant_MPEG4, quant_MJPEG;
 
-        public StreamInfo StreamInfo
-        {
-            get { return streamInfo; }
-            set { streamInfo = value; }
-        }
-
         public NSeriesImageOptions ImageOptions
         {
             get { return imageOptions; }
             set { imageOptions = value; }
-        }
-
-        public ConString ConString
-        {
-            get { return streamInfo.ConString; }
-            set { streamInfo.ConString = value; }
-        }
-
-        public StreamFormat VideoFormat
-        {
-            get { return streamInfo.VideoFormat; }
-            set { streamInfo.VideoFormat = value; }
-        }
-
-        public StreamFormat AudioFormat
-        {
-            get { return streamInfo.AudioFormat; }
-            set { streamInfo.AudioFormat = value; }
-        }
-
-        public NET_PROTOCOL_TYPE TransportProtocolType
-        {
-            get { return streamInfo.TransportProtocolType; }
-            set { streamInfo.TransportProtocolType = value; }
-        }
-
-        public int Port
-        {
-            get { return streamInfo.Port; }
-            set { streamInfo.Port = value; }
-        }
-
-        public int RtspPort
-        {
-            get { return streamInfo.RtspPort; }
-            set { streamInfo.RtspPort = value; }
         }
 
         public ushort MPEGPort { get; set; }
@@ -133,18 +90,6 @@ namespace Peldatro.NSeries
         #endregion
 
         #region IAMVideoOptions
-        public int ResolutionWidth
-        {
-            get { return streamInfo.Resolution.Width; }
-            set { streamInfo.Resolution.Width = value; }
-        }
-
-        public int ResolutionHeight
-        {
-            get { return streamInfo.Resolution.Height; }
-            set { streamInfo.Resolution.Height = value; }
-        }
-
         public string ResolutionRepresentation
         {
             get { return InProfile(Resolution_Profiles) ? Resolution_Profiles[ProfileIndex].Representation : streamInfo.Resolution.Representation; }
@@ -167,12 +112,6 @@ namespace Peldatro.NSeries
         public uint KeyInterval { get; set; }
         public uint Bitrate { get; set; }
         public byte Quality { get; set; }
-
-        public float FrameRate
-        {
-            get { return streamInfo.Fps; }
-            set { streamInfo.Fps = value; }
-        }
 
         public byte BitflowType { get; set; }
         public byte DateOSD { get; set; }

@@ -12,6 +12,7 @@
 //   5 open channel (arg: stream << 8 | channel, "login\0password\0") -> HH_CHANNEL_INFO (016), then one answer a
 //     frame, HV_FRAME_HEAD (024) and the data, at 10 frames a second until the client closes the connection
 //   6 watch alarms ("login\0password\0") -> 0, then one answer, an ALARM_MSG_NOTIFY (044), at each alarm change
+// A request of any other op (an HTTP request sent to this port) ends the connection.
 // The blocks are the 016/044 structs as Marshal lays them out, so the SDK stand-in only moves bytes.
 // Search: a "HHNET search" datagram to 127.0.0.1:SearchPort is answered with int machine type, int channels,
 // ushort data port, ushort web port, 6 bytes MAC, then the name.
@@ -197,6 +198,8 @@ namespace BSeriesDevice
             {
                 byte[] head = Read(stream, 12);
                 int op = BitConverter.ToInt32(head, 0), arg = BitConverter.ToInt32(head, 4);
+                if (op < Logon || op > WatchAlarms)
+                    return;
                 byte[] payload = Read(stream, BitConverter.ToInt32(head, 8));
                 if (op == Logon || op == OpenChannel || op == WatchAlarms)
                 {
@@ -221,8 +224,6 @@ namespace BSeriesDevice
                     Set(arg, BitConverter.ToInt32(payload, 0), payload.Skip(4).ToArray());
                     Answer(stream, Ok, new byte[0]);
                 }
-                else
-                    Answer(stream, Refused, new byte[0]);
             }
         }
 

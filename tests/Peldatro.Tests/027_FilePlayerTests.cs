@@ -55,6 +55,9 @@ namespace Peldatro.Tests
             Env.WriteAppSettings("begTime", DateTime.Today.AddDays(-3).AddHours(9).ToString());
             Env.WriteAppSettings("endTime", DateTime.Today.AddDays(-3).AddHours(12).ToString());
             PlayerForm form = new PlayerForm();
+            // the form leaves the key filter in FormClosing, which disposing it here does not raise
+            form.Disposed += (s, e) => Peldatro.ApplicationEnviroment.MessageFilter.ShorticutPressedEvent -=
+                (Peldatro.ApplicationEnviroment.ShorticutPressed)Delegate.CreateDelegate(typeof(Peldatro.ApplicationEnviroment.ShorticutPressed), form, "MessageFilter_ShorticutPressedEvent");
             form.Show();
             Application.DoEvents();
             return form;
