@@ -54,20 +54,6 @@ namespace Peldatro.BDSeries
         /// </summary>
         public string PossibleResolution { get; set; } = "";
 
-        public bool ResolutionRotation { get { return false; } }
-        public uint KeyInterval { get; set; }
-        public uint Bitrate { get; set; }
-        public byte Quality { get; set; }
-
-        public byte BitflowType { get; set; }
-        public byte DateOSD { get; set; }
-        public byte TimeOSD { get; set; }
-        public byte WeekOSD { get; set; }
-        public byte TitleOSD { get; set; }
-        public byte BitrateOSD { get; set; }
-        public string Title { get; set; } = "";
-        public byte Protocol { get; set; }
-        public byte YTAddr { get; set; }
         public byte Brightness { get { return imageOptions.Brightness; } set { imageOptions.Brightness = value; } }
         public byte Hue { get { return imageOptions.Hue; } set { imageOptions.Hue = value; } }
         public byte Saturation { get { return imageOptions.Saturation; } set { imageOptions.Saturation = value; } }
@@ -233,8 +219,9 @@ namespace Peldatro.BDSeries
         {
             if (target == null)
                 target = new BDSeriesVideoOptions();
-            foreach (FieldInfo field in typeof(BDSeriesVideoOptions).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
-                field.SetValue(target, field.GetValue(this));
+            foreach (Type type in new[] { typeof(BDSeriesVideoOptions), typeof(StreamInfoOptions) })
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    field.SetValue(target, field.GetValue(this));
         }
 
         public object Clone()

@@ -5,7 +5,8 @@ namespace Peldatro.CameraStream
 {
     /// <summary>
     /// Camera video options whose stream values live in a StreamInfo: these properties read and
-    /// write the current StreamInfo object, so setting StreamInfo changes them all.
+    /// write the current StreamInfo object, so setting StreamInfo changes them all. The other
+    /// values of IAMVideoOptions here are only kept as they are set.
     /// </summary>
     [Serializable]
     public abstract class StreamInfoOptions
@@ -71,5 +72,20 @@ namespace Peldatro.CameraStream
             get { return streamInfo.Fps; }
             set { streamInfo.Fps = value; }
         }
+
+        public bool ResolutionRotation { get { return false; } }
+        public uint KeyInterval { get; set; }
+        public uint Bitrate { get; set; }
+        public byte Quality { get; set; }
+
+        public byte BitflowType { get; set; }
+        public byte DateOSD { get; set; }
+        public byte TimeOSD { get; set; }
+        public byte WeekOSD { get; set; }
+        public byte TitleOSD { get; set; }
+        public byte BitrateOSD { get; set; }
+        public string Title { get; set; } = "";
+        public byte Protocol { get; set; }
+        public byte YTAddr { get; set; }
     }
 }

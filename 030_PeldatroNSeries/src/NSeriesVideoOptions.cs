@@ -107,21 +107,6 @@ namespace Peldatro.NSeries
             set { Set(PossibleResolution_Profiles, ref possibleResolution, value); }
         }
 
-        public bool ResolutionRotation { get { return false; } }
-
-        public uint KeyInterval { get; set; }
-        public uint Bitrate { get; set; }
-        public byte Quality { get; set; }
-
-        public byte BitflowType { get; set; }
-        public byte DateOSD { get; set; }
-        public byte TimeOSD { get; set; }
-        public byte WeekOSD { get; set; }
-        public byte TitleOSD { get; set; }
-        public byte BitrateOSD { get; set; }
-        public string Title { get; set; } = "";
-        public byte Protocol { get; set; }
-        public byte YTAddr { get; set; }
         public byte Brightness { get { return imageOptions.Brightness; } set { imageOptions.Brightness = value; } }
         public byte Hue { get { return imageOptions.Hue; } set { imageOptions.Hue = value; } }
         public byte Saturation { get { return imageOptions.Saturation; } set { imageOptions.Saturation = value; } }
