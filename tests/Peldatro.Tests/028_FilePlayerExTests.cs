@@ -270,6 +270,18 @@ namespace Peldatro.Tests
             string file = Path.Combine(dir, "export.avi");
             Func<Form, string, DateTime> finger = (form, scale) =>
                 ((TimeScale)typeof(ExportForm).GetField(scale, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).CurrentAbsoluteTime;
+            // the screen at the middle of a preview panel
+            Func<Form, string, Color> preview = (form, panel) =>
+            {
+                Control control = (Control)typeof(ExportForm).GetField(panel, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                using (Bitmap pixel = new Bitmap(1, 1))
+                using (Graphics graphics = Graphics.FromImage(pixel))
+                {
+                    graphics.CopyFromScreen(control.PointToScreen(new Point(control.Width / 2, control.Height / 2)), Point.Empty, pixel.Size);
+                    return pixel.GetPixel(0, 0);
+                }
+            };
+            Color[] previews = null;
             ExportProgressForm progress = null;
             Stopwatch watch = Stopwatch.StartNew();
             System.Windows.Forms.Timer timer = Keep(new System.Windows.Forms.Timer { Interval = 100 });
@@ -281,6 +293,7 @@ namespace Peldatro.Tests
                 if (progress == null && form != null && form.Cursor == Cursors.Default)
                 {
                     Keep(form);
+                    previews = new[] { preview(form, "begVideoPanel"), preview(form, "endVideoPanel") };
                     // as btnExport_Click does once the save dialog gave the file name
                     progress = Keep(new ExportProgressForm { SourceStream = form.SourceStream, FileFullName = file,
                         TimeSpanBound = new TimeSpanBound(finger(form, "begTimeScale"), finger(form, "endTimeScale")) });
@@ -298,6 +311,8 @@ namespace Peldatro.Tests
             open();
 
             Assert.Equal(DialogResult.OK, progress?.DialogResult);
+            // both previews show the red frame
+            Assert.All(previews, color => Assert.True(color.R > 192 && color.G < 64, color.ToString()));
             Encoding latin1 = Encoding.GetEncoding(28591);
             string avi = latin1.GetString(File.ReadAllBytes(file)), frame = latin1.GetString(RedKeyFrame);
             int count = 0;

@@ -10,7 +10,7 @@ namespace Peldatro.DirectDraw
     /// <summary>
     /// Shows decoded 32-bit BGRA frames on a WinForms control with GDI+ (in place of the Direct3D
     /// surface): ShowFrame copies the frame into a back buffer and the control's UI thread draws
-    /// the source rectangle of it into the destination rectangle.
+    /// the source rectangle of it into the destination rectangle, at once when ShowFrame runs on it.
     /// </summary>
     public class RGBDirect3DDisplay : BaseDisplay, IDisposable
     {
@@ -107,7 +107,10 @@ namespace Peldatro.DirectDraw
             }
             try
             {
-                target.BeginInvoke(new MethodInvoker(Present));
+                if (target.InvokeRequired)
+                    target.BeginInvoke(new MethodInvoker(Present));
+                else
+                    Present();
             }
             catch (InvalidOperationException)
             {
