@@ -11,7 +11,6 @@ using System.Threading;
 using Peldatro.AudioFilter;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
-using Peldatro.ErrorHandling;
 using Peldatro.MotionDetection;
 using Peldatro.RecordFileStream;
 using Schedule;
@@ -283,10 +282,9 @@ namespace Peldatro.Tests
             Assert.Equal("00-11-22-33-44-55", washer.MACADDRESS);
         }
 
-        // The client's copies of the service's cameras, where the service's config publishes what goes wrong into its error log.
+        // The client's copies of the service's cameras.
         private static void DisconnectAndDisposeTheClientsCopies()
         {
-            ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue);
             foreach (BaseCamera camera in new BaseCamera[] { new Peldatro.BSSeries.Camera(null), new Peldatro.NSeries.Camera(), new Peldatro.BDRSeries.Device() })
             {
                 camera.conString = new ConString { ip = "127.0.0.1" };
@@ -297,28 +295,12 @@ namespace Peldatro.Tests
                 copy.Disconnect();
                 copy.Dispose();
             }
-            using (TemporaryFileReader log = ErrorLog.GetProtocol())
-                AppDomain.CurrentDomain.SetData("log", log == null ? null : log.ReadToEnd());
-            ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue);
         }
 
         [Fact]
         public void TheClientsCopiesOfTheServicesCamerasDisconnectAndDisposeWithNothingPublished()
         {
-            AppDomain service = AppDomain.CreateDomain("SelteVan", null, new AppDomainSetup
-            {
-                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
-                ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelteVan.exe.config")
-            });
-            try
-            {
-                service.DoCallBack(DisconnectAndDisposeTheClientsCopies);
-                Assert.Null(service.GetData("log"));
-            }
-            finally
-            {
-                AppDomain.Unload(service);
-            }
+            Assert.Null(ErrorHandlingTests.LogOfTheService(DisconnectAndDisposeTheClientsCopies));
         }
     }
 }

@@ -33,12 +33,42 @@ namespace Peldatro.Tests
             ErrorLog.NewRecord(new List<string> { "-" + message });
         }
 
-        // The service's config names ErrorLogPublisher and its own log file; the exception is published where that config is read.
-        private static void PublishInTheService()
+        // The service's config names ErrorLogPublisher and its own log file: the work runs where that config is read,
+        // on an empty log, and what it leaves in the log is returned.
+        internal static string LogOfTheService(CrossAppDomainDelegate work)
+        {
+            AppDomain service = AppDomain.CreateDomain("SelteVan", null, new AppDomainSetup
+            {
+                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
+                ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelteVan.exe.config")
+            });
+            try
+            {
+                service.DoCallBack(CleanUp);
+                service.DoCallBack(work);
+                service.DoCallBack(TakeLog);
+                return (string)service.GetData("log");
+            }
+            finally
+            {
+                AppDomain.Unload(service);
+            }
+        }
+
+        private static void CleanUp()
+        {
+            ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue);
+        }
+
+        private static void TakeLog()
+        {
+            AppDomain.CurrentDomain.SetData("log", ReadLog());
+            CleanUp();
+        }
+
+        private static void PublishAChain()
         {
             ExceptionManager.Publish(new DifferentPublishException("Камера не отвечает", new InvalidOperationException("таймаут")));
-            AppDomain.CurrentDomain.SetData("log", ReadLog());
-            ErrorLog.CleanUpProtocol(DateTime.MinValue, DateTime.MaxValue);
         }
 
         private static string ReadLog()
@@ -50,14 +80,7 @@ namespace Peldatro.Tests
         [Fact]
         public void PublishedChain_IsWrittenToTheLog_OuterFirst()
         {
-            AppDomain service = AppDomain.CreateDomain("SelteVan", null, new AppDomainSetup
-            {
-                ApplicationBase = AppDomain.CurrentDomain.BaseDirectory,
-                ConfigurationFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SelteVan.exe.config")
-            });
-            service.DoCallBack(PublishInTheService);
-            string log = (string)service.GetData("log");
-            AppDomain.Unload(service);
+            string log = LogOfTheService(PublishAChain);
             Assert.NotNull(log);
             int outer = log.IndexOf("\t-Камера не отвечает (Метод ");
             int inner = log.IndexOf("\t--таймаут (Метод ");
