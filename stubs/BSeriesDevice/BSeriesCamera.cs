@@ -18,7 +18,8 @@
 // ushort data port, ushort web port, 6 bytes MAC, then the name.
 // Video: a group of H.264 Annex-B pictures (176x144, a white square moving over grey), made once with 026's
 // VideoEncoder; the I frame carries _EXT_FRAME_VIDEO_HEAD (016) with the size and rate.
-// Run: mono BSeriesDevice.exe [httpPort=8080] [rtspPort=554] [login=admin] [password=admin] [dataPort=5000]
+// Run: mono BSeriesDevice.exe [httpPort=8080] [rtspPort=554] [login=admin] [password=admin] [dataPort=5000]; each line on its
+// input sets the motion and input alarm it names ("motion", "input", "motion input"; any other line clears them).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -368,8 +369,10 @@ namespace BSeriesDevice
             Func<int, string, string> arg = (i, def) => args.Length > i ? args[i] : def;
             var camera = new BSeriesCamera(arg(2, "admin"), arg(3, "admin"), int.Parse(arg(0, "8080")), int.Parse(arg(1, "554")), int.Parse(arg(4, "5000")));
             camera.AnswerSearch();
-            Console.WriteLine("B-series stand-in: HTTP 127.0.0.1:{0}, RTSP 127.0.0.1:{1}, data 127.0.0.1:{2}, search UDP 127.0.0.1:{3}; Ctrl+C stops it.",
-                camera.Web.HttpPort, camera.Web.RtspPort, camera.DataPort, SearchPort);
+            Console.WriteLine("B-series stand-in: HTTP 127.0.0.1:{0}, RTSP 127.0.0.1:{1}, data 127.0.0.1:{2}, search UDP 127.0.0.1:{3}; "
+                + "a line sets the alarms it names (motion, input; none clears them); Ctrl+C stops it.", camera.Web.HttpPort, camera.Web.RtspPort, camera.DataPort, SearchPort);
+            for (string line; (line = Console.ReadLine()) != null;)
+                camera.SetAlarm(line.Contains("motion"), line.Contains("input"));
             Thread.Sleep(Timeout.Infinite);
         }
     }
