@@ -145,7 +145,7 @@ namespace Peldatro.ApplicationEnviroment
 				lock (defaultLanguage)
 				{
 					// Unsupported cultures are replaced by the default rather than rejected.
-					appCulture = supportedCultures.Contains(appCultureParam) ? appCultureParam : defaultLanguage;	
+					appCulture = supportedCultures.FirstOrDefault(c => c.Equals(appCultureParam)) ?? defaultLanguage;	
 					
 					if (isSave)
 					{

@@ -116,6 +116,7 @@ namespace Peldatro.BDSeries
 								break;
 						}
 						config.State = state;
+						config.IsDetectorOn = state == MotionDetectorState.Enabled;
 					}
 					var motionDetectionScheduleList = cameraTypeSpecificParameters.motionDetectionScheduleList;
 					//Расписания

@@ -1141,6 +1141,7 @@ namespace SelteVan
                 case AlarmType.MotionDetector:
                     eventType = args.IsAlarmOn ? ExternalEventType.RecordByMotionStart : ExternalEventType.RecordByMotionStop;
                     break;
+                case AlarmType.InputDetector:
                 case AlarmType.Button:
                     eventType = args.IsAlarmOn ? ExternalEventType.RecordByInputStart : ExternalEventType.RecordByInputStop;
                     break;

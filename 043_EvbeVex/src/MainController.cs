@@ -873,6 +873,7 @@ namespace EvbeVex
                 if (ShowName.ShowDialog() == DialogResult.OK)
                 {
                     Conf.Device.ChannelName = ShowName.ChangeName;
+                    isConfigChanged = true;
                     //Обновляем
                     UpdateTextInTaskTree();
                 }

@@ -1,4 +1,4 @@
-// Stand-in for a BD-series IP camera (model BD4330, brand www.peldatro.ru) as 015 Peldatro.BDSeries.Camera talks to
+// Stand-in for a BD-series IP camera (model BD4330, brand www.peldatro.ru, its motion detector on) as 015 Peldatro.BDSeries.Camera talks to
 // it, on 127.0.0.1: HTTP with Basic authorization answering /cgi-bin/admin/privacy.cgi ("login:password:1") and
 // /cgi-bin/admin/param.cgi (action=list&group=..: "root.Group.Key=value" lines; action=update&Key=value: "OK"),
 // keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent gives, other CGIs with "OK"; RTSP on the path of
@@ -56,6 +56,7 @@ namespace BDSeriesDevice
                 "ImageSource.I0.Sensor.WhiteBalance.Rgain=50", "ImageSource.I0.Sensor.WhiteBalance.Bgain=50", "ImageSource.I0.Sensor.Brightness=50",
                 "ImageSource.I0.Sensor.Contrast=50", "ImageSource.I0.Sensor.Saturation=50", "ImageSource.I0.Sensor.Sharpness=50",
                 "AudioSource.A0.BitRate=ulaw", "Audio.DuplexMode=full", "Input.NbrOfInputs=1", "Output.NbrOfOutputs=1", "Event.E0.Enabled=no",
+                "Motion.Sensitivity=50", "Motion.DetectionLevel=50", "Event.E1.Enabled=yes",
                 "Network.BootProto=none", "Network.SubnetMask=255.0.0.0", "Network.DefaultRouter=127.0.0.1", "Network.DNSServer1=127.0.0.1",
                 "Network.DNSServer2=", "Network.Port=" + HttpPort, "Network.PPPoE.Username=", "Network.PPPoE.Password=", "Network.PPPoE.IPAddress=",
                 "DDNS.Enabled=no", "DDNS.Provider=DynDNS.org(Dynamic)", "DDNS.HostName=", "DDNS.Login=", "DDNS.Password=" })

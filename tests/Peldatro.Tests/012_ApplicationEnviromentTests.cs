@@ -56,8 +56,14 @@ namespace Peldatro.Tests
                 Assert.Equal("pl-PL", Env.AppCulture.Name);
                 Assert.Equal("pl-PL", Env.ReadAppSettings("languageName"));
 
-                Env.SetAppCulture(new CultureInfo("en-US"), true);
+                // as the client's choice reaches the service: a culture that crossed remoting
+                var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                var stream = new MemoryStream();
+                formatter.Serialize(stream, new CultureInfo("en-US"));
+                stream.Position = 0;
+                Env.SetAppCulture((CultureInfo)formatter.Deserialize(stream), true);
                 Assert.Equal("en-US", Env.AppCulture.Name);
+                Assert.Equal("EN", "en".ToUpper(Env.AppCulture));
                 Assert.Equal("en-US", Env.ReadAppSettings("languageName"));
             }
             finally

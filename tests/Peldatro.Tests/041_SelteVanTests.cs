@@ -230,18 +230,24 @@ namespace Peldatro.Tests
         // on its stand-in; job gets the service while it records.
         private void WhileRecording(string recDir, Action<IControlInterface> job)
         {
-            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+                WhileRecording(CamType.N_SERIES, new ConString { ip = "127.0.0.1", port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort,
+                    RtspPort = (ushort)device.RtspPort, login = "admin", password = "pw", ProfileKey = "0" },
+                    new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 0, 1L << 30), job);
+        }
+
+        // The camera of that type at conString recording into target.
+        private void WhileRecording(CamType type, ConString conString, RecordDirectory target, Action<IControlInterface> job)
+        {
+            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
             {
                 sql.Start();
                 ServiceHost host = StartService("127.0.0.1," + sql.Port);
                 try
                 {
                     IControlInterface service = RecordServiceContext.ServiceInterface;
-                    IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.N_SERIES, new ConString { ip = "127.0.0.1",
-                        port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, RtspPort = (ushort)device.RtspPort, login = "admin", password = "pw", ProfileKey = "0" });
-                    Configuration configuration = new Configuration(camera, "Gate");
-                    configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "gate", false, false, false, false, 0, 1L << 30));
+                    Configuration configuration = new Configuration(Peldatro.CamManager.CamManager.CreateCam(type, conString), "Gate");
+                    configuration.targets.Add(target);
                     service.SetAppSettings(service.GetAppSettings(), new List<Configuration> { configuration });
                     service.StartAllRecord();
                     job(service);
@@ -252,6 +258,27 @@ namespace Peldatro.Tests
                     host.Stop();
                 }
             }
+        }
+
+        [Theory]
+        [InlineData("Motion:Level=80;Triggered=1", true, false)]
+        [InlineData("IO:Status=1;", false, true)]
+        public void AMotionOrInputAlarmOfABDSeriesCameraStartsTheRecordingOfTheFolderWithThatRule(string eventLine, bool bRMD, bool bRAI)
+        {
+            using (var device = new BDSeriesDevice.BdCamera("admin", "admin"))
+                WhileRecording(CamType.BD_SERIES, new ConString { ip = "127.0.0.1", port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, login = "admin", password = "admin" },
+                    new RecordDirectory(Path.Combine(dir, "rec"), "", "", 10, "", bRMD, bRAI, false, false, 0, 1L << 30), service =>
+                {
+                    for (int i = 0; i < 100 && device.MonitorCount == 0; i++)
+                        System.Threading.Thread.Sleep(100);
+                    Assert.False(service.GetRuntimeStatus().Single().bRecord);
+                    device.SendEvent(eventLine);
+                    DateTime deadline = DateTime.Now.AddSeconds(10);
+                    while (DateTime.Now < deadline && !service.GetRuntimeStatus().Single().bRecord)
+                        System.Threading.Thread.Sleep(200);
+                    Assert.True(service.GetRuntimeStatus().Single().bRecord);
+                    service.StopAllRecord();
+                });
         }
 
         [Fact]
