@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using VideoSource;
 
 namespace Peldatro.RTSP
@@ -17,47 +16,31 @@ namespace Peldatro.RTSP
 
         public override int GetFrameContent(ref byte[] content)
         {
+            return Depacketize(ref content, StreamFormat.AAC, JoinUnits);
+        }
+
+        private int JoinUnits(ref byte[] content)
+        {
             int index = 0;
-            lock (packetQueue)
+            if (content == null || content.Length < pushedBytes)
+                content = new byte[pushedBytes];
+
+            foreach (RTPPacket packet in packetQueue.Values)
             {
                 try
                 {
-                    if (Check())
+                    byte[] data = packet.Data;
+                    int headersLength = (data[0] << 8 | data[1]) / 8;
+                    int d = 2 + headersLength;
+                    for (int h = 2; h + 1 < 2 + headersLength; h += 2)
                     {
-                        if (content == null || content.Length < pushedBytes)
-                            content = new byte[pushedBytes];
-
-                        foreach (RTPPacket packet in packetQueue.Values)
-                        {
-                            try
-                            {
-                                byte[] data = packet.Data;
-                                int headersLength = (data[0] << 8 | data[1]) / 8;
-                                int d = 2 + headersLength;
-                                for (int h = 2; h + 1 < 2 + headersLength; h += 2)
-                                {
-                                    int size = (data[h] << 8 | data[h + 1]) >> 3;
-                                    Buffer.BlockCopy(data, d, content, index, size);
-                                    index += size;
-                                    d += size;
-                                }
-                            }
-                            catch (Exception ex) { frameError.Add(new AACRTPPacketParsingException(connParams, packet.SequenceNumber, packet.Timestamp, ex)); }
-                        }
+                        int size = (data[h] << 8 | data[h + 1]) >> 3;
+                        Buffer.BlockCopy(data, d, content, index, size);
+                        index += size;
+                        d += size;
                     }
                 }
-                catch (ThreadAbortException) { }
-                finally
-                {
-                    pushedBytes = 0;
-                    packetQueue.Clear();
-                }
-            }
-
-            if (frameError.Count > 0)
-            {
-                isLost = true;
-                index = 0;
+                catch (Exception ex) { frameError.Add(new AACRTPPacketParsingException(connParams, packet.SequenceNumber, packet.Timestamp, ex)); }
             }
             return index;
         }

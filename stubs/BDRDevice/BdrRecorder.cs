@@ -1,9 +1,12 @@
 // Stand-in for a BDR network video recorder (model bdr16v) as 014 Peldatro.BDRSeries.Device talks to it,
 // on 127.0.0.1: HTTP with a Digest challenge, flat JSON replies ("Code":"success") and /sysconfig.xml;
 // RTSP CH{NN}M / CH{NN}D sending H.264 key frames interleaved on the RTSP connection (25 a second).
+// Its archive is the record of when each channel streamed: /datasearch/getpblist lists it by time, a playback
+// started on a key it handed out at a recorded time is sent on CH{NN}MPB (the same pictures as live).
 // Run: mono BDRDevice.exe [httpPort [rtspPort [login [password]]]]  (defaults 8080 8554 Admin 123456).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -27,6 +30,11 @@ namespace BDRDevice
         /// <summary>Replies that replace the usual JSON of a path, e.g. "/information/sys_info_get" -> "{\"Code\":\"error\"}".</summary>
         public readonly Dictionary<string, string> Bodies = new Dictionary<string, string>();
 
+        /// <summary>The archive: the spans (start, end) each channel streamed, by channel.</summary>
+        private readonly Dictionary<int, List<DateTime[]>> record = new Dictionary<int, List<DateTime[]>>();
+        /// <summary>The playback keys handed out, with the time each plays from (null until started).</summary>
+        private readonly Dictionary<string, DateTime?> playbacks = new Dictionary<string, DateTime?>();
+
         public int HttpPort { get { return ((IPEndPoint)http.LocalEndpoint).Port; } }
         public int RtspPort { get { return ((IPEndPoint)rtsp.LocalEndpoint).Port; } }
 
@@ -39,8 +47,19 @@ namespace BDRDevice
             http.Start();
             rtsp.Start();
             DeviceServer.ListenHttp(http, ServeHttp);
-            DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "1207", url => DeviceServer.H264Sdp("BDR"), DeviceServer.SendH264,
-                head => { lock (Requests) Requests.Add(head); }));
+            DeviceServer.Listen(rtsp, client =>
+            {
+                Match source = null;
+                DeviceServer.ServeRtsp(client.GetStream(), "1207", url => DeviceServer.H264Sdp("BDR"), (send, channel) => Stream(source, send, channel),
+                    head => { lock (Requests) Requests.Add(head); },
+                    head =>
+                    {
+                        if (!head.StartsWith("DESCRIBE "))
+                            return null;
+                        source = Regex.Match(head, @"^\S+ \S*/CH(\d+)[MD](PB)?");
+                        return IsPlayable(source) ? null : "RTSP/1.0 404 Not Found\r\nCSeq: {cseq}\r\n\r\n";
+                    });
+            });
         }
 
         public string[] Received()
@@ -63,7 +82,11 @@ namespace BDRDevice
             else
             {
                 string path = line[1].Split('?')[0], body;
-                reply = Reply("200 OK", "application/json", Bodies.TryGetValue(path, out body) ? body : Json(path), "Set-Cookie: webversion=13.33c.854; path=/\r\n");
+                var query = line[1].Split('?').Skip(1).SelectMany(q => q.Split('&')).Select(q => q.Split('=')).Where(q => q.Length == 2)
+                    .ToDictionary(q => q[0], q => Uri.UnescapeDataString(q[1]));
+                if (!Bodies.TryGetValue(path, out body))
+                    body = path == "/datasearch/getpblist" ? Archive(query) : Json(path, query);
+                reply = Reply("200 OK", "application/json", body, "Set-Cookie: webversion=13.33c.854; path=/\r\n");
             }
             byte[] bytes = Encoding.UTF8.GetBytes(reply);
             stream.Write(bytes, 0, bytes.Length);
@@ -82,7 +105,7 @@ namespace BDRDevice
                 && p["response"] == DeviceServer.Md5(ha1 + ":" + Nonce + ":" + p["nc"] + ":" + p["cnonce"] + ":auth:" + ha2);
         }
 
-        private string Json(string path)
+        private string Json(string path, Dictionary<string, string> query)
         {
             var values = new Dictionary<string, string> { { "Code", "success" } };
             switch (path)
@@ -99,7 +122,7 @@ namespace BDRDevice
                     break;
                 case "/information/authority_get":
                     values["ACC-1"] = "2";
-                    values["ACC-2"] = "15";
+                    values["ACC-2"] = "30";
                     break;
                 case "/network/network_info_get":
                     values["NETMASK"] = "255.255.255.0";
@@ -110,8 +133,83 @@ namespace BDRDevice
                 case "/network/dhcpchk":
                     values["DHCP"] = "disable";
                     break;
+                case "/datasearch/playback_authority_register":
+                    lock (record)
+                    {
+                        values["KEY"] = "PB" + (playbacks.Count + 1);
+                        playbacks[values["KEY"]] = null;
+                    }
+                    break;
+                case "/datasearch/playback_start":
+                    DateTime clock;
+                    lock (record)
+                        if (playbacks.ContainsKey(query["KEY"]) && DateTime.TryParseExact(query["PBtime"], "yy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out clock)
+                            && record.Keys.Any(ch => Recorded(ch, clock)))
+                            playbacks[query["KEY"]] = clock;
+                        else
+                            values["Code"] = "error";
+                    break;
+                case "/datasearch/playback_stop":
+                    lock (record)
+                        if (playbacks.ContainsKey(query["KEY"]))
+                            playbacks[query["KEY"]] = null;
+                        else
+                            values["Code"] = "error";
+                    break;
             }
             return "{" + string.Join(",", values.Select(v => "\"" + v.Key + "\":\"" + v.Value + "\"")) + "}";
+        }
+
+        /// <summary>The spans of the channel recorded between startime and endtime, "yyyyMMddHHmmss;seconds" each, comma-separated.</summary>
+        private string Archive(Dictionary<string, string> query)
+        {
+            DateTime from = DateTime.ParseExact(query["startime"], "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            DateTime to = DateTime.ParseExact(query["endtime"], "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            List<DateTime[]> spans;
+            lock (record)
+                if (!record.TryGetValue(int.Parse(query["Channel"]), out spans))
+                    return "";
+            lock (spans)
+                return string.Join(",", spans.Where(s => s[0] < to && s[1] > from)
+                    .Select(s => s[0].ToString("yyyyMMddHHmmss") + ";" + (int)Math.Ceiling((s[1] - s[0]).TotalSeconds)));
+        }
+
+        private bool Recorded(int channel, DateTime clock)
+        {
+            List<DateTime[]> spans;
+            if (!record.TryGetValue(channel, out spans))
+                return false;
+            lock (spans)
+                return spans.Any(s => s[0] <= clock && clock < s[1]);
+        }
+
+        /// <summary>A live stream (CH{NN}M/D) is always there; a playback (CH{NN}MPB) once one is started at a recorded time of the channel.</summary>
+        private bool IsPlayable(Match source)
+        {
+            if (!source.Success || !source.Groups[2].Success)
+                return true;
+            lock (record)
+                return playbacks.Values.Any(clock => clock.HasValue && Recorded(int.Parse(source.Groups[1].Value), clock.Value));
+        }
+
+        /// <summary>Sends the stream: live video is added to the channel's record while it is sent.</summary>
+        private void Stream(Match source, Action<byte[]> send, int channel)
+        {
+            if (source == null || !source.Success || source.Groups[2].Success)
+            {
+                DeviceServer.SendH264(send, channel);
+                return;
+            }
+            DateTime now = DateTime.Now;
+            var span = new[] { now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond)), now };
+            int number = int.Parse(source.Groups[1].Value);
+            List<DateTime[]> spans;
+            lock (record)
+                if (!record.TryGetValue(number, out spans))
+                    record[number] = spans = new List<DateTime[]>();
+            lock (spans)
+                spans.Add(span);
+            DeviceServer.SendH264(packet => { send(packet); lock (spans) span[1] = DateTime.Now; }, channel);
         }
 
         private string SysConfig()

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Threading;
 using BDRDevice;
 using Peldatro.BDRSeries;
 using Peldatro.Camera;
 using Peldatro.CameraStream;
+using Peldatro.RecordFileStream;
 using VideoSource;
 using Xunit;
 
@@ -49,7 +52,7 @@ namespace Peldatro.Tests
                 Assert.Equal("255.255.255.0", network.Subnet);
                 Assert.False(network.DHCPOn);
                 Assert.Equal(recorder.HttpPort, network.WebPort);
-                // ACC-1 = 2: admin rights on the channels of ACC-2 = 15 (1..3).
+                // ACC-1 = 2: admin rights on the channels of ACC-2 = 30 (1..4).
                 Assert.Equal(UserSecurityLevelType.SUPER_USER, device.SecurityLevel);
 
                 recorder.Bodies["/information/authority_get"] = "{\"Code\":\"success\",\"ACC-1\":\"4\",\"ACC-2\":\"15\"}";
@@ -76,6 +79,37 @@ namespace Peldatro.Tests
                 Assert.Equal(StreamFormat.H264, device.StreamInfo.VideoFormat);
                 Assert.Contains(recorder.Received(), r => r.StartsWith("PLAY rtsp://127.0.0.1:" + recorder.RtspPort + "/CH01M"));
                 device.CloseVideoStream();
+            }
+        }
+
+        [Fact]
+        public void ArchiveOfAStreamedChannelIsListedAndPlayedBack()
+        {
+            using (var recorder = new BdrRecorder("Admin", "123456"))
+            using (var device = new Device())
+            {
+                var live = new ManualResetEvent(false);
+                device.FrameRecived += (sender, data) => live.Set();
+                device.Connect(At(recorder));
+                DateTime begin = DateTime.Now;
+                device.GetVideoStream();
+                Assert.True(live.WaitOne(10000));
+                device.CloseVideoStream();
+
+                List<FrameStream> streams;
+                DataTable found;
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, device.GetFrameStreams(new TimeSpanBound(begin.AddMinutes(-1), DateTime.Now.AddMinutes(1)), out streams, out found, false));
+                DataRow row = Assert.Single(found.Rows.Cast<DataRow>());
+                Assert.Equal((short)1, row["CHANNEL"]);
+
+                var playback = new PlaybackRTSPSource(device);
+                playback.StreamInfo.RtspPort = recorder.RtspPort; // the recorder's 554 is this stand-in's port
+                var played = new ManualResetEvent(false);
+                playback.NewFrame += (sender, frame) => { if (frame.IsVideo) played.Set(); };
+                playback.Start((DateTime)row["TIMETAG"]);
+                try { Assert.True(played.WaitOne(10000)); }
+                finally { playback.Stop(); }
+                Assert.Contains(recorder.Received(), r => r.StartsWith("PLAY rtsp://127.0.0.1:" + recorder.RtspPort + "/CH01MPB"));
             }
         }
 
