@@ -10,7 +10,7 @@ namespace Peldatro.DirectShow
     /// controlHandle (IMediaEventEx.SetNotifyWindow), and each one raises GraphNotifyHandlers on
     /// the thread that created the filter.
     /// </summary>
-    public class GraphMessageFilter : NativeWindow
+    public class GraphMessageFilter : Control
     {
         private const int WM_GRAPHNOTIFY = 0x8001;
 
@@ -20,7 +20,7 @@ namespace Peldatro.DirectShow
 
         public GraphMessageFilter()
         {
-            CreateHandle(new CreateParams());
+            // A control with no parent, so its window is never shown.
             controlHandle = Handle;
         }
 

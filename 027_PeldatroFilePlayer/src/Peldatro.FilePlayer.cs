@@ -545,21 +545,24 @@ namespace Peldatro.FilePlayer
                                         }
                                         else
                                         {
-                                            Marshal.ReleaseComObject(outPin);
+                                            if (Marshal.IsComObject(outPin))
+                                                Marshal.ReleaseComObject(outPin);
                                         }
                                     }
                                 }
 
                                 // Every enumerated pin is released, whatever its direction, to
                                 // balance the reference that Next returned.
-                                Marshal.ReleaseComObject(ppins[0]);
+                                if (Marshal.IsComObject(ppins[0]))
+                                    Marshal.ReleaseComObject(ppins[0]);
                             }
                         }
 
                         if (enumPins != null && Marshal.IsComObject(enumPins))
                             Marshal.ReleaseComObject(enumPins);
 
-                        Marshal.ReleaseComObject(filter);
+                        if (Marshal.IsComObject(filter))
+                            Marshal.ReleaseComObject(filter);
                     }
                 }
 
@@ -571,7 +574,8 @@ namespace Peldatro.FilePlayer
 
                 foreach (IBaseFilter filter in fList)
                 {
-                    Marshal.ReleaseComObject(filter);
+                    if (Marshal.IsComObject(filter))
+                        Marshal.ReleaseComObject(filter);
                 }
 
                 // The graph must hold at least the source, the grabber and two renderer-side
@@ -642,11 +646,11 @@ namespace Peldatro.FilePlayer
                 }
             finally
             {
-                if (pinA != null)
+                if (pinA != null && Marshal.IsComObject(pinA))
                     Marshal.ReleaseComObject(pinA);
-                if (pinB != null)
+                if (pinB != null && Marshal.IsComObject(pinB))
                     Marshal.ReleaseComObject(pinB);
-                if (pinOut != null)
+                if (pinOut != null && Marshal.IsComObject(pinOut))
                     Marshal.ReleaseComObject(pinOut);
             }
 		}
@@ -993,25 +997,29 @@ namespace Peldatro.FilePlayer
 			// came from.
 			if (videoPosition != null)
 			{
-				Marshal.ReleaseComObject(videoPosition);
+				if (Marshal.IsComObject(videoPosition))
+					Marshal.ReleaseComObject(videoPosition);
 				videoPosition = null;
 			}
 
 			if (frameStep != null)
 			{
-				Marshal.ReleaseComObject(frameStep);
+				if (Marshal.IsComObject(frameStep))
+					Marshal.ReleaseComObject(frameStep);
 				frameStep = null;
 			}
 
 			if (basicVideo != null)
 			{
-				Marshal.ReleaseComObject(basicVideo);
+				if (Marshal.IsComObject(basicVideo))
+					Marshal.ReleaseComObject(basicVideo);
 				basicVideo = null;
 			}
 
 			if (mediaSeeking != null)
 			{
-				Marshal.ReleaseComObject(mediaSeeking);
+				if (Marshal.IsComObject(mediaSeeking))
+					Marshal.ReleaseComObject(mediaSeeking);
 				mediaSeeking = null;
 			}
 
@@ -1021,7 +1029,8 @@ namespace Peldatro.FilePlayer
 				// wrapper.
 				if (pictureGrabber.grabberFilter != null)
 				{
-					Marshal.ReleaseComObject(pictureGrabber.grabberFilter);
+					if (Marshal.IsComObject(pictureGrabber.grabberFilter))
+						Marshal.ReleaseComObject(pictureGrabber.grabberFilter);
 					pictureGrabber.grabberFilter = null;
 				}
 				pictureGrabber.Dispose();
@@ -1030,7 +1039,8 @@ namespace Peldatro.FilePlayer
 
 			if (sourceSettings != null)
 			{
-				Marshal.ReleaseComObject(sourceSettings);
+				if (Marshal.IsComObject(sourceSettings))
+					Marshal.ReleaseComObject(sourceSettings);
 				sourceSettings = null;
 			}
 

@@ -1355,6 +1355,8 @@ namespace Peldatro.FilePlayer
 
 		protected override void Dispose(bool disposing)
 		{
+			// A form disposed without being closed leaves the key filter here.
+			MessageFilter.ShorticutPressedEvent -= new ShorticutPressed(MessageFilter_ShorticutPressedEvent);
 			if (disposing && (components != null))
 			{
 				components.Dispose();

@@ -174,7 +174,8 @@ namespace Peldatro.FilePlayer
 				IBaseFilter[] filter = new IBaseFilter[1];
 				while (enumFilters.Next(1, filter, IntPtr.Zero) == 0)
 					filters.Add(filter[0]);
-				Marshal.ReleaseComObject(enumFilters);
+				if (Marshal.IsComObject(enumFilters))
+					Marshal.ReleaseComObject(enumFilters);
 			}
 
 			return filters;
@@ -200,7 +201,7 @@ namespace Peldatro.FilePlayer
 			if (eventControl != null)
 			{
 				eventControl.GraphNotifyHandlers -= OnGraphNotify;
-				eventControl.DestroyHandle();
+				eventControl.Dispose();
 				eventControl = null;
 			}
 
@@ -210,8 +211,8 @@ namespace Peldatro.FilePlayer
 				displayControl = null;
 			}
 
-			// All the interfaces are one COM object, released once.
-			if (graphBuilder != null)
+			// All the interfaces are one object, released once when it is a COM object.
+			if (graphBuilder != null && Marshal.IsComObject(graphBuilder))
 				Marshal.ReleaseComObject(graphBuilder);
 
 			graphBuilder = null;

@@ -15,6 +15,9 @@ namespace Peldatro.FilePlayerEx
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            // A form disposed without being closed stops its player here.
+            if (disposing && framePresentController != null)
+                framePresentController.Dispose();
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -1,6 +1,6 @@
 // Stand-in for DirectShow.NET (DirectShowLib), the managed interop for Windows' DirectShow media host:
 // only the members this product calls. The data classes keep DirectShowLib's layouts (they are real,
-// portable data); the interfaces are plain, as no DirectShow graph runs off Windows.
+// portable data); the interfaces are plain, and the graph and its filters (DirectShowLib.Graph.cs) are managed.
 using System;
 using System.Runtime.InteropServices;
 
@@ -232,12 +232,6 @@ namespace DirectShowLib
     {
         int SampleCB(double SampleTime, IMediaSample pSample);
         int BufferCB(double SampleTime, IntPtr pBuffer, int BufferLen);
-    }
-
-    /// <summary>DirectShow's Sample Grabber coclass; off Windows it cannot be created.</summary>
-    [ComImport, Guid("C1F400A0-3F08-11d3-9F0B-006008039E37")]
-    public class SampleGrabber
-    {
     }
 
     public static class DsError

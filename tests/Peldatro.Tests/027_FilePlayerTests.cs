@@ -1,13 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using Peldatro.AVIWrapper;
 using Peldatro.DirectShowFilterInterfaces;
 using Peldatro.FilePlayer;
 using Peldatro.RecordStorage;
+using VideoSource;
 using VisualComponents;
 using Xunit;
 using Env = Peldatro.ApplicationEnviroment.ApplicationEnviroment;
@@ -55,9 +59,6 @@ namespace Peldatro.Tests
             Env.WriteAppSettings("begTime", DateTime.Today.AddDays(-3).AddHours(9).ToString());
             Env.WriteAppSettings("endTime", DateTime.Today.AddDays(-3).AddHours(12).ToString());
             PlayerForm form = new PlayerForm();
-            // the form leaves the key filter in FormClosing, which disposing it here does not raise
-            form.Disposed += (s, e) => Peldatro.ApplicationEnviroment.MessageFilter.ShorticutPressedEvent -=
-                (Peldatro.ApplicationEnviroment.ShorticutPressed)Delegate.CreateDelegate(typeof(Peldatro.ApplicationEnviroment.ShorticutPressed), form, "MessageFilter_ShorticutPressedEvent");
             form.Show();
             Application.DoEvents();
             return form;
@@ -94,9 +95,50 @@ namespace Peldatro.Tests
                 form.GetType().GetMethod("listViewFiles_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(form, new object[] { files, EventArgs.Empty });
 
-                // no DirectShow here: the graph is not built, the failure is published
+                // the file is no AVI: the graph is not built, the failure is published
                 Assert.Null(Field<FileVideoGraph>(form, "curVideoGraph"));
                 Assert.True(files.Enabled);
+            }
+        }
+
+        [Fact]
+        public void RecordedFilePlaysPausesSeeksAndStopsWithTheLengthOfTheFile()
+        {
+            // an AVI as the recorder writes it: 100 frames at 25 fps
+            string file = Record("recA", "cam1", "ch1", "10-00-00.avi", 10);
+            AviFileManager avi = new AviFileManager(file, false);
+            VideoStream video = avi.AddVideoStream(false, 25, 64 * 48 * 4, 64, 48, PixelFormat.Format32bppArgb, ToolsClass.MmioStringToFOURCC("H264"), 0);
+            for (int i = 0; i < 100; i++)
+                video.AddFrame(new byte[16], 16, true, 1);
+            avi.Close();
+            File.SetLastWriteTime(file, DateTime.Today.AddDays(-1).AddHours(10));
+
+            using (PlayerForm form = OpenPlayer())
+            {
+                ListView files = Field<ListView>(form, "listViewFiles");
+                form.GetType().GetMethod("listViewFiles_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form, new object[] { files, EventArgs.Empty });
+                FileVideoGraph graph = Field<FileVideoGraph>(form, "curVideoGraph");
+                Assert.Equal(PlayerStatus.PLAYING, graph.Status);
+                Assert.Equal("00:00:04", Field<Label>(form, "lblTotalTime").Text);
+
+                Thread.Sleep(300);
+                Field<Button>(form, "btnPause").PerformClick();
+                double paused = graph.CurrentTime;
+                Assert.InRange(paused, 0.3, 4);
+                Thread.Sleep(200);
+                Assert.Equal(paused, graph.CurrentTime);
+
+                // the slider is in hundredths of a second
+                Field<TrackBar>(form, "trckBar").Value = 350;
+                Assert.Equal(3.5, graph.CurrentTime, 3);
+                Field<Button>(form, "btnStart").PerformClick();
+                Thread.Sleep(200);
+                Assert.InRange(graph.CurrentTime, 3.6, 4);
+
+                Field<Button>(form, "btnStop").PerformClick();
+                Assert.Null(Field<FileVideoGraph>(form, "curVideoGraph"));
+                Assert.Equal(PlayerStatus.STOPPED, graph.Status);
             }
         }
 

@@ -121,8 +121,7 @@ namespace Peldatro.Tests
         }
 
         /// <summary>
-        /// The month grid's channel tree. Closing the grid asks the user first, so the player it
-        /// runs is disposed here.
+        /// The month grid's channel tree.
         /// </summary>
         private TreeView OpenGrid()
         {
@@ -135,7 +134,6 @@ namespace Peldatro.Tests
             MonthGridPlayerForm grid = Keep(new MonthGridPlayerForm());
             grid.PlayFiles(storage);
             Application.DoEvents();
-            Keep((IDisposable)typeof(MonthGridPlayerForm).GetField("framePresentController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid));
             return (TreeView)grid.Controls.Find("tvDeviceList", true)[0];
         }
 
@@ -155,7 +153,7 @@ namespace Peldatro.Tests
 
         /// <summary>
         /// The month grid with a file of frames recorded from 10:00, opened as the client's Files
-        /// tab opens a file. The player it runs is disposed here.
+        /// tab opens a file.
         /// </summary>
         private MonthGridPlayerForm PlayRecordedFile(int frames, out string file)
         {
@@ -166,7 +164,6 @@ namespace Peldatro.Tests
             File.Move(file, file = file.Replace("_0.avi", ".avi"));
             MonthGridPlayerForm grid = Keep(new MonthGridPlayerForm());
             grid.PlayFiles(new List<string> { file });
-            Keep((IDisposable)typeof(MonthGridPlayerForm).GetField("framePresentController", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(grid));
             return grid;
         }
 
