@@ -347,15 +347,15 @@ namespace b900Cam
                     // than H.264 or H.265 is treated as MPEG-4.
                     if (((VideoOptions)vOpt).EncType == VideoSource.VideoFormat.VIDEO_ENC_H264)
                     {
-                        this.streamInfo.VideoFormat = StreamFormat.IMG_FORMAT_H264;
+                        this.streamInfo.VideoFormat = StreamFormat.H264;
                     }
                     else if (((VideoOptions)vOpt).EncType == VideoSource.VideoFormat.VIDEO_ENC_H265)
                     {
-                        this.streamInfo.VideoFormat = StreamFormat.IMG_FORMAT_H265;
+                        this.streamInfo.VideoFormat = StreamFormat.H265;
                     }
                     else
                     {
-                        this.streamInfo.VideoFormat = StreamFormat.IMG_FORMAT_MPEG4;
+                        this.streamInfo.VideoFormat = StreamFormat.MPEG4;
                     }
 
                     configVideo_New.stMinVEncCtrl.BitflowType = ((VideoOptions)vOpt).AltVideoStreamOpt.BitflowType;

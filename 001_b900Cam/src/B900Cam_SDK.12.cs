@@ -29,7 +29,7 @@ namespace b900Cam
       // проверка прав
       if (securityLevel == UserSecurityLevelType.Undefined)
         securityLevel = GetUserSecurityLevel();
-      if (securityLevel != UserSecurityLevelType.Operator)
+      if (securityLevel < UserSecurityLevelType.Operator)
         throw new PermissionRestrictionException(_conString);
       // локальные переменные
       MotionDetectorConfig mdc = null;

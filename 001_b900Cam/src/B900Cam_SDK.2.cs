@@ -719,7 +719,8 @@ namespace b900Cam
         {
             get
             {
-                return VideoSource.StreamFormat.MPEG4;
+                // H.264 where the stream's frames (ChStreamCallback) or the video settings name it
+                return streamInfo.VideoFormat == VideoSource.StreamFormat.H264 ? VideoSource.StreamFormat.H264 : VideoSource.StreamFormat.MPEG4;
             }
         }
         #endregion
@@ -739,7 +740,7 @@ namespace b900Cam
             NetClientStartup.instance.GetType();
             _connectedStatus = false;
             InitDefaultImageOptions();
-            this.streamInfo.VideoFormat = VideoSource.StreamFormat.JPEG;
+            this.streamInfo.VideoFormat = VideoSource.StreamFormat.MJPEG;
             _rebootInterval = SetRebootInterval(chineseDeviceType);
             CreateSDKChannelId();
         }

@@ -709,6 +709,7 @@ namespace b900Cam
                         // frame tries again.
                         if (headerExt.szFrameInfo.nVideoWidth > 100 || headerExt.szFrameInfo.nVideoHeight > 100)
                             camResolution = new VideoResolution((int)headerExt.szFrameInfo.nVideoWidth, (int)headerExt.szFrameInfo.nVideoHeight);
+                        streamInfo.VideoFormat = headerExt.szFrameInfo.nVideoEncodeType == (int)VideoSource.VideoFormat.H264 ? VideoSource.StreamFormat.H264 : VideoSource.StreamFormat.MPEG4;
                     }
                     else
                     {
@@ -989,18 +990,19 @@ namespace b900Cam
         protected void OnCamAlarmOff(object sender, AlarmStatusChangedArgs arg)
         {
             if (arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector) base.OnMotionDetectorAlarm(sender, arg); else base.OnInputAlarm(sender, arg);
+            // cleared as OnCamAlarmOn sets them, whether or not CamAlarmOff has a handler
+            if ((arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector))
+            {
+                _motionAlarm = false;
+            }
+            if ((arg.AlarmSource == Peldatro.Camera.AlarmType.InputDetector))
+            {
+                _sensorAlarm = false;
+            }
             if (_CamAlarmOff != null)
             {
                 try
                 { 
-                    if ((arg.AlarmSource == Peldatro.Camera.AlarmType.MotionDetector))
-                    {
-                        _motionAlarm = false;
-                    }
-                    if ((arg.AlarmSource == Peldatro.Camera.AlarmType.InputDetector))
-                    {
-                        _sensorAlarm = false;
-                    }
                     _CamAlarmOff(sender, arg);
                 }
                 catch (Exception exc)

@@ -1437,9 +1437,9 @@ namespace b900Cam
                         {
                             for (int j = 0; j < audioOpt.Length; j++)
                             {
-                                if (audioOpt[j].AudioFormat == StreamFormat.AAC_ADTS)
+                                if (audioOpt[j].AudioFormat == StreamFormat.AAC)
                                     si.multiSel[j] = 2;
-                                else if(audioOpt[j].AudioFormat ==StreamFormat.G711U)
+                                else if(audioOpt[j].AudioFormat ==StreamFormat.PCMU)
                                     si.multiSel[j]=0;
                                 else
                                     si.multiSel[j]=1;
@@ -1447,7 +1447,7 @@ namespace b900Cam
                         }
                         else
                         {
-                            if (audioOpt[0].AudioFormat == StreamFormat.AAC_ADTS)
+                            if (audioOpt[0].AudioFormat == StreamFormat.AAC)
                                 si.selvalIndex = 2;
                             else if (audioOpt[0].AudioFormat == StreamFormat.G726)
                                 si.selvalIndex = 1;

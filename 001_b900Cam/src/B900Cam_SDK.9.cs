@@ -650,15 +650,15 @@ namespace b900Cam
                         // other branches report Unknown for types other than 3.
                         if (audioConfig.Type == 1)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G726_32;
+                            options.AudioFormat = VideoSource.StreamFormat.G726;
                         }
                         else if (audioConfig.Type == 7)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G711_A;
+                            options.AudioFormat = VideoSource.StreamFormat.PCMA;
                         }
                         else
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G711_U;
+                            options.AudioFormat = VideoSource.StreamFormat.PCMU;
                         }
                     }
                 }
@@ -669,15 +669,15 @@ namespace b900Cam
                     {
                         if (audioConfig.Type == 1)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G726_32;
+                            options.AudioFormat = VideoSource.StreamFormat.G726;
                         }
                         else if (audioConfig.Type == 7)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G711_A;
+                            options.AudioFormat = VideoSource.StreamFormat.PCMA;
                         }
                         else if (audioConfig.Type == 3)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G711_U;
+                            options.AudioFormat = VideoSource.StreamFormat.PCMU;
                         }
                         else
                         {
@@ -695,15 +695,15 @@ namespace b900Cam
                         audioConfig = param.sysAudio[this.conString.channel];
                         if (audioConfig.Type == 1)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G726_32;
+                            options.AudioFormat = VideoSource.StreamFormat.G726;
                         }
                         else if (audioConfig.Type == 7)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G711_A;
+                            options.AudioFormat = VideoSource.StreamFormat.PCMA;
                         }
                         else if (audioConfig.Type == 3)
                         {
-                            options.AudioFormat = VideoSource.StreamFormat.G711_U;
+                            options.AudioFormat = VideoSource.StreamFormat.PCMU;
                         }
                         else
                         {
@@ -792,15 +792,15 @@ namespace b900Cam
 					bVector[mask2] = true;
 				}
 				audio_CONFIG.SampleBitrate = aOpt.SamplingFreq;
-				if (aOpt.AudioFormat == VideoSource.StreamFormat.G711_U)
+				if (aOpt.AudioFormat == VideoSource.StreamFormat.PCMU)
 				{
 					audio_CONFIG.Type = 3;
 				}
-				else if (aOpt.AudioFormat == VideoSource.StreamFormat.G711_A)
+				else if (aOpt.AudioFormat == VideoSource.StreamFormat.PCMA)
 				{
 					audio_CONFIG.Type = 7;
 				}
-				else if (aOpt.AudioFormat == VideoSource.StreamFormat.G726_32)
+				else if (aOpt.AudioFormat == VideoSource.StreamFormat.G726)
 				{
 					audio_CONFIG.Type = 1;
 				}

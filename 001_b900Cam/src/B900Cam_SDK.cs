@@ -534,13 +534,13 @@ namespace b900Cam
                         AllocMinVolumeFrame(1324);
                         switch (GetAudioConfig().AudioFormat)
                         {
-                            case StreamFormat.Std_G711_A_law:
+                            case StreamFormat.PCMA:
                                 ToolsClass.memset(minVolumeFrame, 0, 1324);
                                 break;
                             case StreamFormat.PPCM:
                                 ToolsClass.memset(minVolumeFrame, 255, 1324);
                                 break;
-                            case StreamFormat.G721:
+                            case StreamFormat.G726:
                                 ToolsClass.memset(minVolumeFrame, 85, 1324);
                                 break;
                         }
@@ -579,12 +579,12 @@ namespace b900Cam
                         else
                         {
                             IAMAudioOptions codec = this.GetAudioConfig();
-                            if (codec.AudioFormat == StreamFormat.Std_G711_A_law)
+                            if (codec.AudioFormat == StreamFormat.PCMA)
                             {
                                 this.TK_Start(1, 1, this.talkInfo);
                             }
 
-                            if (codec.AudioFormat == StreamFormat.G721)
+                            if (codec.AudioFormat == StreamFormat.G726)
                             {
                                 this.TK_Start(3, 3, this.talkInfo);
                             }
@@ -612,6 +612,7 @@ namespace b900Cam
                         this.isAudioEnabled = true;
                     }
 
+                    isTalkOn = true;
                     ret = 0;
                 }
                 catch (AccessViolationException ex)
@@ -632,6 +633,31 @@ namespace b900Cam
                 ret = -1;
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Ends the talk StartOutAudio started (it calls this first as well): the talk player, whose capture callback
+        /// sends to the device, then the device's talk session.
+        /// </summary>
+        public override int StopOutAudio()
+        {
+            turnOnThreadExistCT.Cancel();
+            turnOffThreadExistCT.Cancel();
+            if (hTalkPlayer != IntPtr.Zero)
+            {
+                wrapperPlayer.HH5PLAYER_TKStop(hTalkPlayer);
+                wrapperPlayer.HH5PLAYER_TKRelease(hTalkPlayer);
+                hTalkPlayer = IntPtr.Zero;
+            }
+            if (hTalk != IntPtr.Zero)
+            {
+                ExecNetClient.HHNET_TalkStop(hTalk);
+                hTalk = IntPtr.Zero;
+            }
+            if (gch_HHTalkCBDelegate.IsAllocated)
+                gch_HHTalkCBDelegate.Free();
+            isTalkOn = false;
+            return 0;
         }
 
         #endregion [.Output audio.]

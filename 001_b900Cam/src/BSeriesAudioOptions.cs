@@ -131,7 +131,7 @@ namespace b900Cam
 
             // G.711 uses 8 bits per sample, so 8000 Hz gives 64000 bps. G.726 uses 2 bits, so 8000
             // Hz gives 16000. Other formats take the device's "audiobitrate" value.
-            if (audioOptions.AudioFormat.ContainsIn(new StreamFormat[] { StreamFormat.G711A, StreamFormat.G711U }))
+            if (audioOptions.AudioFormat.ContainsIn(new StreamFormat[] { StreamFormat.PCMA, StreamFormat.PCMU }))
                 audioOptions.AudioBitrate = (uint)audioOptions.SamplingFreq * 8;
             else if (audioOptions.AudioFormat == StreamFormat.G726)
                 audioOptions.audioBitrate = (uint)audioOptions.SamplingFreq * 2;
@@ -171,9 +171,9 @@ namespace b900Cam
                 case "G.726":
                     return StreamFormat.G726;
                 case "G.711A":
-                    return StreamFormat.G711A;
+                    return StreamFormat.PCMA;
                 case "G.711U":
-                    return StreamFormat.G711U;
+                    return StreamFormat.PCMU;
                 default:
                     return StreamFormat.Unknown;
             }
@@ -190,9 +190,9 @@ namespace b900Cam
                     return "AAC";
                 case VideoSource.StreamFormat.G726:
                     return "G.726";
-                case VideoSource.StreamFormat.G711A:
+                case VideoSource.StreamFormat.PCMA:
                     return "G.711A";
-                case VideoSource.StreamFormat.G711U:
+                case VideoSource.StreamFormat.PCMU:
                     return "G.711U";
                 default:
                     return "";

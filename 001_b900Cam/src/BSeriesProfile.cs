@@ -86,11 +86,11 @@ namespace b900Cam
             if (values.Contains(valueKey))
             {
                 if (values[valueKey].ToString() == "MJPEG")
-                    profileOptions.VideoFormat = StreamFormat.MJPEGVideoFormat;
+                    profileOptions.VideoFormat = StreamFormat.MJPEG;
                 else if (values[valueKey].ToString() == "H.264")
-                    profileOptions.VideoFormat = StreamFormat.H264VideoFormat;
+                    profileOptions.VideoFormat = StreamFormat.H264;
 				else if (values[valueKey].ToString() == "H.265")
-					profileOptions.VideoFormat = StreamFormat.H265VideoFormat;
+					profileOptions.VideoFormat = StreamFormat.H265;
             }
 
             valueKey = "resolutionlist" + indexStr;

@@ -241,7 +241,7 @@ namespace b900Cam
         {
            // Combo items are the enum names taken from the available lists, so formats are
            // compared by GetName() text.
-           return value.ToString() == StreamFormat.h264.GetName();
+           return value.ToString() == StreamFormat.H264.GetName();
         }
 
         /// <summary>
@@ -251,7 +251,7 @@ namespace b900Cam
         /// <returns>True - if video format is H265; othewise - false</returns>
         private bool isVideoFormatH265(string value)
         {
-            return value.ToString() == StreamFormat.h265.GetName();
+            return value.ToString() == StreamFormat.H265.GetName();
         }                
         
         /// <summary>
@@ -261,7 +261,7 @@ namespace b900Cam
         /// <returns>True - if video format is MJPEG; othewise - false</returns>
         private bool isVideoFormatMJPEG(string value)
         {
-            return value.ToString() == StreamFormat.jpeg.GetName();
+            return value.ToString() == StreamFormat.MJPEG.GetName();
         }
 
         /// <summary>
@@ -271,8 +271,8 @@ namespace b900Cam
         /// <returns>True - if video format is H264 or H265; othewise - false</returns>
         private bool isVideoFormatH26x(string value)
         {
-            return value.ToString() == StreamFormat.h264.GetName() ||
-                   value.ToString() == StreamFormat.h265.GetName();
+            return value.ToString() == StreamFormat.H264.GetName() ||
+                   value.ToString() == StreamFormat.H265.GetName();
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace b900Cam
 
                 // G.711 A-law is limited to 8000 Hz, and snygofra16khz to 32000 Hz, whenever the
                 // device lists that rate. Any other format gets the full list.
-                if (audioFormat == StreamFormat.g711_a && samplingRateItems.Contains(rate8KHz))
+                if (audioFormat == StreamFormat.PCMA && samplingRateItems.Contains(rate8KHz))
                 {
                     samplingRateComboBox.Items.Add(rate8KHz);
                     // When called from audioFormatComboBox_SelectionChange, initMode is off, so
@@ -1202,7 +1202,7 @@ namespace b900Cam
 
             if (isVideoFormatH264(videoFormatComboBox.SelectedItem.ToString()))
             {
-                curProfile.ProfileOptions.VideoFormat = StreamFormat.h264;                
+                curProfile.ProfileOptions.VideoFormat = StreamFormat.H264;                
                 // MJPEG hides the key-frame and rate-control panels below. H.264 and H.265 show
                 // them when the standard supports them.
                 iFrameRatePanel.Visible = curVideoCodingParams.FramerateSupported;                                
@@ -1213,7 +1213,7 @@ namespace b900Cam
             }
             else if(isVideoFormatH265(videoFormatComboBox.SelectedItem.ToString()))
             {
-                curProfile.ProfileOptions.VideoFormat = StreamFormat.h265;
+                curProfile.ProfileOptions.VideoFormat = StreamFormat.H265;
                 iFrameRatePanel.Visible = curVideoCodingParams.FramerateSupported;
                 rateControlPanel.Visible = curVideoCodingParams.RateControlSupported;
                 Tuple<Control, bool> qualitySettings = rateControlSettingsForVideoFormat(curProfile.ProfileOptions.RateControl);
@@ -1222,7 +1222,7 @@ namespace b900Cam
             }
             else if (isVideoFormatMJPEG(videoFormatComboBox.SelectedItem.ToString()))
             {
-                curProfile.ProfileOptions.VideoFormat = StreamFormat.jpeg;                
+                curProfile.ProfileOptions.VideoFormat = StreamFormat.MJPEG;                
                 iFrameRatePanel.Visible = false;
                 rateControlPanel.Visible = false;
                 Tuple<Control, bool> qualitySettings = rateControlSettingsForVideoFormat(curProfile.ProfileOptions.RateControl);

@@ -71,16 +71,17 @@ namespace b900Cam
         public void RegCam(B900Cam cam)
         {
             StartMessageProcess();
+            // by reference: a camera equals another of the same device (BaseCamera.Equals), which the service keeps after a new configuration
             lock (camList)
             {
-                if (!camList.Contains(cam))
+                if (!camList.Any(c => ReferenceEquals(c, cam)))
                     camList.Add(cam);
             }
         }
         public void UnRegCam(B900Cam cam)
         {
             lock (camList)
-                camList.Remove(cam);
+                camList.RemoveAll(c => ReferenceEquals(c, cam));
         }
         private IEnumerable<IEventObserver> GetRegEventObserverByLogonID(long value)
         {
@@ -174,6 +175,7 @@ namespace b900Cam
                     case (int)SDKMessageType.AlarmOutput:
                         structType = typeof(ALARM_MSG_NOTIFY);
                         break;
+                    case (int)SDKMessageType.UpdateSendPercent:
                     case (int)SDKMessageType.UpdateSavePercent:
                         structType = typeof(HH_PERCENT_NOTIFY);
                         break;

@@ -160,10 +160,10 @@ namespace b900Cam
 
                 switch (streamInfo.AudioFormat)
                 {
-                    case StreamFormat.AudioG711:
+                    case StreamFormat.PCMA:
                         inFormatTag = 1;
                         break;
-                    case StreamFormat.AudioG726:
+                    case StreamFormat.G726:
                         inFormatTag = 3;
                         break;
                     case StreamFormat.AudioG729:

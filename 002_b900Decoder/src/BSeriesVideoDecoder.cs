@@ -30,7 +30,7 @@ namespace b900Decoder
 			{
 				if (_nativeDecoder == null)
 				{
-					if (nativeVideoFormat != StreamFormat.E_STREAM_H265)
+					if (nativeVideoFormat != StreamFormat.H265)
 					{
 						_nativeDecoder = new Decoder(resolution.Width, resolution.Height, 2);
 					}
@@ -205,24 +205,24 @@ namespace b900Decoder
 						ptrDecodedFrame = nativeDecoder.DecodeOneVideoFrame(ptrEncodeFrame, encodeFrameSize, avInfo_ptr);
 						if (ptrDecodedFrame != IntPtr.Zero)
 						{
-							if (nativeVideoFormat == StreamFormat.E_STREAM_H265)
+							if (nativeVideoFormat == StreamFormat.H265)
 							{
 								rgbFrameData[0] = ptrDecodedFrame;
 								capturedFrame[0] =
 									rgbToYuvConvertor.ConvertFrame(rgbFrameData, rgbFrameLinesize);
-								capturedFrame[1] = new IntPtr(capturedFrame[0].ToInt32()
-									+ resolution.Width * resolution.Height);
-								capturedFrame[2] = new IntPtr(capturedFrame[0].ToInt32()
-									+ resolution.Width * resolution.Height * 5 / 4);
+								capturedFrame[1] = capturedFrame[0]
+									+ resolution.Width * resolution.Height;
+								capturedFrame[2] = capturedFrame[0]
+									+ resolution.Width * resolution.Height * 5 / 4;
 								ptrDecodedFrame = capturedFrame[0];
 							}
 							else
 							{
 								capturedFrame[0] = ptrDecodedFrame;
-								capturedFrame[1] = new IntPtr(capturedFrame[0].ToInt32()
-									+ resolution.Width * resolution.Height);
-								capturedFrame[2] = new IntPtr(capturedFrame[0].ToInt32()
-									+ resolution.Width * resolution.Height * 5 / 4);
+								capturedFrame[1] = capturedFrame[0]
+									+ resolution.Width * resolution.Height;
+								capturedFrame[2] = capturedFrame[0]
+									+ resolution.Width * resolution.Height * 5 / 4;
 							}
 
 							decodedFrameSize = (capturedFrameLinesize[0]
@@ -263,8 +263,7 @@ namespace b900Decoder
 
 			_EXT_FRAME_VIDEO_HEAD extframe = new _EXT_FRAME_VIDEO_HEAD();
 			extframe
-				= (_EXT_FRAME_VIDEO_HEAD)Marshal.PtrToStructure(new IntPtr(
-				ptrEncodeFrame.ToInt32() + Marshal.SizeOf(typeof(HV_FRAME_HEAD))),
+				= (_EXT_FRAME_VIDEO_HEAD)Marshal.PtrToStructure(ptrEncodeFrame + Marshal.SizeOf(typeof(HV_FRAME_HEAD)),
 				typeof(_EXT_FRAME_VIDEO_HEAD));
 			if (extframe.CheckExtFlag()) 
 			{
@@ -274,13 +273,13 @@ namespace b900Decoder
 
                 switch (extframe.szFrameInfo.nVideoEncodeType)
                 {
-                    case 0: nativeVideoFormat = StreamFormat.E_STREAM_MPEG4; break;
-                    case 1: nativeVideoFormat = StreamFormat.E_STREAM_H264; break;
-                    case 2: nativeVideoFormat = StreamFormat.E_STREAM_MJPEG; break;
+                    case 0: nativeVideoFormat = StreamFormat.MPEG4; break;
+                    case 1: nativeVideoFormat = StreamFormat.H264; break;
+                    case 2: nativeVideoFormat = StreamFormat.MJPEG; break;
                     case 5: nativeVideoFormat = StreamFormat.E_STREAM_M3G; break;
                     case 3:
-                    case 4: nativeVideoFormat = StreamFormat.E_STREAM_H265; break;
-                    default: nativeVideoFormat = StreamFormat.E_STREAM_H264; break;
+                    case 4: nativeVideoFormat = StreamFormat.H265; break;
+                    default: nativeVideoFormat = StreamFormat.H264; break;
 				}
 			}
 			isExtensionCompleted = true;

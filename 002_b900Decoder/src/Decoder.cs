@@ -170,7 +170,7 @@ namespace b900Decoder
 			{
 				case (int)HH_OUTFORMAT.OUTFORMAT_RGB24: length = this.videoWidth * videoHeight * 10; break;
 				case (int)HH_OUTFORMAT.OUTFORMAT_YUV422: length = this.videoWidth * videoHeight * 2; break;
-				case (int)HH_OUTFORMAT.OUTFORMAT_YUV420: length = this.videoWidth * videoHeight; break;
+				case (int)HH_OUTFORMAT.OUTFORMAT_YUV420: length = this.videoWidth * videoHeight * 3 / 2; break;
 			}
 
 			if (ptrOutBuffer == IntPtr.Zero)

@@ -74,10 +74,10 @@ namespace Peldatro.SDP
                                     ParseMpeg4Generic(attrubute.Value);
                                     break;
                                 case "PCMA":
-                                    mediaFormat = StreamFormat.G711_ALaw;
+                                    mediaFormat = StreamFormat.PCMA;
                                     break;
                                 case "PCMU":
-                                    mediaFormat = StreamFormat.G711_ULaw;
+                                    mediaFormat = StreamFormat.PCMU;
                                     break;
                                 case "L16":
                                     mediaFormat = StreamFormat.L16;
@@ -119,10 +119,10 @@ namespace Peldatro.SDP
                     {
                         // Static RTP payload numbers: 0 is PCMU and 8 is PCMA.
                         case 0:
-                            mediaFormat = StreamFormat.G711_ULaw;
+                            mediaFormat = StreamFormat.PCMU;
                             break;
                         case 8:
-                            mediaFormat = StreamFormat.G711_ALaw;
+                            mediaFormat = StreamFormat.PCMA;
                             break;
                         default:
                             SDPAttribute attribute = sdpMedia.FindAttribute( "rtpmap" );
@@ -310,9 +310,9 @@ namespace Peldatro.SDP
         /// </summary>
         public static int GetPayloadType(StreamFormat format)
         {
-            if (format == StreamFormat.G711_ULaw)
+            if (format == StreamFormat.PCMU)
                 return 0;
-            if (format == StreamFormat.G711_ALaw)
+            if (format == StreamFormat.PCMA)
                 return 8;
             if (format == StreamFormat.RtpData)
                 return 98;

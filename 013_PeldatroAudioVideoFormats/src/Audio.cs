@@ -107,14 +107,14 @@ namespace Peldatro.AudioVideoFormats
 		{
 			switch (format)
 			{
-				case StreamFormat.audio_aac:
+				case StreamFormat.AAC:
 					return AACCore.GetUnitSamples(framePtr, frameLength, extraData);
 
 				case StreamFormat.audio_mp3:
 					return MP3Core.GetUnitSamples(framePtr, frameLength, extraData);
 
-				case StreamFormat.audio_alaw:
-				case StreamFormat.audio_ulaw:
+				case StreamFormat.PCMA:
+				case StreamFormat.PCMU:
 					return G711Core.GetUnitSamples(framePtr, frameLength, extraData);
 
 				default:
@@ -126,14 +126,14 @@ namespace Peldatro.AudioVideoFormats
 		{
 			switch (format)
 			{
-				case StreamFormat.audio_aac:
+				case StreamFormat.AAC:
 					return AACCore.GetUnitSamples(frameContent, frameLength, offset, extraData);
 
 				case StreamFormat.audio_mp3:
 					return MP3Core.GetUnitSamples(frameContent, frameLength, offset, extraData);
 
-				case StreamFormat.audio_alaw:
-				case StreamFormat.audio_ulaw:
+				case StreamFormat.PCMA:
+				case StreamFormat.PCMU:
 					return G711Core.GetUnitSamples(frameContent, frameLength, offset, extraData);
 
 				default:
@@ -153,11 +153,11 @@ namespace Peldatro.AudioVideoFormats
 		{
 			switch (format)
 			{
-				case StreamFormat.audio_alaw:
-				case StreamFormat.audio_ulaw:
+				case StreamFormat.PCMA:
+				case StreamFormat.PCMU:
 					return G711Core.FillEmptyFrame(format, buffer, length, offset);
 
-				case StreamFormat.audio_aac:
+				case StreamFormat.AAC:
 					return AACCore.FillEmptyFrame(buffer, length, offset);
 
 				default:

@@ -64,10 +64,10 @@ namespace Peldatro.BDSeries
 
             switch (streamFormat)
             {
-                case StreamFormat.Ulaw:
+                case StreamFormat.PCMU:
                     cbAudioFormat.SelectedItem = "G.711 (ulaw)";
                     break;
-                case StreamFormat.Alaw:
+                case StreamFormat.PCMA:
                     cbAudioFormat.SelectedItem = "G.711 (alaw)";
                     break;
                 case StreamFormat.Pcm:
@@ -114,11 +114,11 @@ namespace Peldatro.BDSeries
 
             if (sFormat.Contains("ulaw"))
             {
-                format = StreamFormat.Ulaw;
+                format = StreamFormat.PCMU;
             }
             else if (sFormat.Contains("alaw"))
             {
-                format = StreamFormat.Alaw;
+                format = StreamFormat.PCMA;
             }
             else if (sFormat.Contains("G.726"))
             {

@@ -74,7 +74,7 @@ namespace Peldatro.BDSeries
             get
             {
                 // False for an empty profile list. Disabled MJPEG profiles do not count.
-                return profileSettings1.NewAvailableProfiles.Any(p => p.IsEnable && p.VideoFormat == StreamFormat.Mjpeg);
+                return profileSettings1.NewAvailableProfiles.Any(p => p.IsEnable && p.VideoFormat == StreamFormat.MJPEG);
             }
         }
 

@@ -111,7 +111,7 @@ namespace Peldatro.BDSeries
                     {
                         string resStr;
 
-                        resStr = videoOptions.ResolutionParam[StreamFormat.h264];
+                        resStr = videoOptions.ResolutionParam[StreamFormat.H264];
                         if (resStr.Length > 0)
                         {
                             VideoResolution resolution = VideoResolution.GetResolutionByName(resStr, videoOptions.TVSystem);
@@ -125,14 +125,14 @@ namespace Peldatro.BDSeries
                                 // An H.264 resolution that cannot be mapped makes H.264 unusable
                                 // as the selected format, so the selection falls back to MPEG4.
                                 // The MPEG4 check below may move it again.
-                                if (videoOptions.VideoFormat == StreamFormat.h264)
+                                if (videoOptions.VideoFormat == StreamFormat.H264)
                                 {
-                                    videoOptions.VideoFormat = StreamFormat.mpeg4;
+                                    videoOptions.VideoFormat = StreamFormat.MPEG4;
                                 }
                             }
                         }
 
-                        resStr = videoOptions.ResolutionParam[StreamFormat.mpeg4];
+                        resStr = videoOptions.ResolutionParam[StreamFormat.MPEG4];
                         if (resStr.Length > 0)
                         {
                             VideoResolution resolution = VideoResolution.GetResolutionByName(resStr, videoOptions.TVSystem);
@@ -151,15 +151,15 @@ namespace Peldatro.BDSeries
                         // after the H.264 step, which may itself have moved H.264 to MPEG4, so a
                         // selection can pass through both steps and end on MJPEG.
                         if (videoOptions.ResolutionRepresentation_MPEG4 == VideoResolution.UndefinedRepresentation
-                            && videoOptions.VideoFormat == StreamFormat.mpeg4)
+                            && videoOptions.VideoFormat == StreamFormat.MPEG4)
                         {
                             if (videoOptions.ResolutionRepresentation_H264 != VideoResolution.UndefinedRepresentation)
-                                videoOptions.VideoFormat = StreamFormat.h264;
+                                videoOptions.VideoFormat = StreamFormat.H264;
                             else
-                                videoOptions.VideoFormat = StreamFormat.mjpeg;
+                                videoOptions.VideoFormat = StreamFormat.MJPEG;
                         }
 
-                        resStr = videoOptions.ResolutionParam[StreamFormat.mjpeg];
+                        resStr = videoOptions.ResolutionParam[StreamFormat.MJPEG];
                         if (resStr.Length > 0)
                         {
                             VideoResolution resolution = VideoResolution.GetResolutionByName(resStr, videoOptions.TVSystem);
@@ -174,9 +174,9 @@ namespace Peldatro.BDSeries
                                 // selected before. If neither resolved, the selection stays as it
                                 // was.
                                 if (videoOptions.ResolutionRepresentation_H264 != VideoResolution.UndefinedRepresentation)
-                                    videoOptions.VideoFormat = StreamFormat.h264;
+                                    videoOptions.VideoFormat = StreamFormat.H264;
                                 else if (videoOptions.ResolutionRepresentation_MPEG4 != VideoResolution.UndefinedRepresentation)
-                                    videoOptions.VideoFormat = StreamFormat.mpeg4;
+                                    videoOptions.VideoFormat = StreamFormat.MPEG4;
                             }
                         }
 
@@ -193,7 +193,7 @@ namespace Peldatro.BDSeries
 
                     // The overall resolution follows whichever stream format the steps above left
                     // selected. A format not listed here leaves the previous value in place.
-                    if (videoOptions.VideoFormat == StreamFormat.h264)
+                    if (videoOptions.VideoFormat == StreamFormat.H264)
                     {
                         videoOptions.ResolutionRepresentation = videoOptions.ResolutionRepresentation_H264;
                     }
@@ -201,11 +201,11 @@ namespace Peldatro.BDSeries
                     {
                         videoOptions.ResolutionRepresentation = videoOptions.ResolutionRepresentation_H264_2;
                     }
-                    else if (videoOptions.VideoFormat == StreamFormat.mpeg4)
+                    else if (videoOptions.VideoFormat == StreamFormat.MPEG4)
                     {
                         videoOptions.ResolutionRepresentation = videoOptions.ResolutionRepresentation_MPEG4;
                     }
-                    else if (videoOptions.VideoFormat == StreamFormat.mjpeg)
+                    else if (videoOptions.VideoFormat == StreamFormat.MJPEG)
                     {
                         videoOptions.ResolutionRepresentation = videoOptions.ResolutionRepresentation_MJPEG;
                     }
@@ -235,14 +235,14 @@ namespace Peldatro.BDSeries
                 }
                 // Only the rate control mode of the currently selected format is read. For MJPEG
                 // and other formats, RateControl keeps its previous value.
-                if (videoOptions.VideoFormat == StreamFormat.h264)
+                if (videoOptions.VideoFormat == StreamFormat.H264)
                 {
                     if (response.BodyLines.ContainsKey("root.image.i0.ratecontrol.h264mode"))
                     {
                         videoOptions.RateControl = (string)response.BodyLines["root.image.i0.ratecontrol.h264mode"];
                     }
                 }
-                else if (videoOptions.VideoFormat == StreamFormat.mpeg4)
+                else if (videoOptions.VideoFormat == StreamFormat.MPEG4)
                 {
                     if (response.BodyLines.ContainsKey("root.image.i0.ratecontrol.mpeg4mode"))
                     {
@@ -394,18 +394,18 @@ namespace Peldatro.BDSeries
                 // instead. MPEG4 always uses the skip count.
                 if (videoOptions.MaxFrameRate > 0)
                 {
-                    if (videoOptions.VideoFormat == StreamFormat.h264)
+                    if (videoOptions.VideoFormat == StreamFormat.H264)
                     {
                         if (videoOptions.FrameRate_h264_1 == 0)
                             videoOptions.FrameRate = videoOptions.GetFrameRateBySkipFrame(videoOptions.FrameSkip_H264, this.CamModel);
                         else
                             videoOptions.FrameRate = videoOptions.FrameRate_h264_1;
                     }
-                    else if (videoOptions.VideoFormat == StreamFormat.mpeg4)
+                    else if (videoOptions.VideoFormat == StreamFormat.MPEG4)
                     {
                         videoOptions.FrameRate = videoOptions.GetFrameRateBySkipFrame(videoOptions.FrameSkip_MPEG4, this.CamModel);
                     }
-                    else if (videoOptions.VideoFormat == StreamFormat.mjpeg)
+                    else if (videoOptions.VideoFormat == StreamFormat.MJPEG)
                     {
                         if (videoOptions.FrameRate_mjpeg == 0)
                             videoOptions.FrameRate = videoOptions.GetFrameRateBySkipFrame(videoOptions.FrameSkip_MJPEG, this.CamModel);
@@ -493,12 +493,12 @@ namespace Peldatro.BDSeries
                     string resStr = response.BodyLines["root.audiosource.a0.bitrate"].ToString();
                     if (resStr == "ulaw")
                     {
-                        videoOptions.AudioFormat = StreamFormat.ulaw;
+                        videoOptions.AudioFormat = StreamFormat.PCMU;
                         videoOptions.AudioBitrate = 64000;
                     }
                     else if (resStr == "alaw")
                     {
-                        videoOptions.AudioFormat = StreamFormat.alaw;
+                        videoOptions.AudioFormat = StreamFormat.PCMA;
                         videoOptions.AudioBitrate = 64000;
                     }
                     else if (resStr.Contains("L16"))
@@ -508,19 +508,19 @@ namespace Peldatro.BDSeries
                     }
                     else if (resStr.Contains("aac"))
                     {
-                        videoOptions.AudioFormat = StreamFormat.aac;
+                        videoOptions.AudioFormat = StreamFormat.AAC;
                         videoOptions.AudioBitrate = Convert.ToUInt32(resStr.Substring(4));
                     }
                     else
                     {
-                        videoOptions.AudioFormat = StreamFormat.g726;
+                        videoOptions.AudioFormat = StreamFormat.G726;
                         videoOptions.AudioBitrate = Convert.ToUInt32(resStr);
                     }
                 }
                 // On this model, a reply that set no audio format gets ulaw as the default.
                 if (this.CamModel == BD4330DM && videoOptions.AudioFormat == StreamFormat.None)
                 {
-                    videoOptions.AudioFormat = StreamFormat.ulaw;
+                    videoOptions.AudioFormat = StreamFormat.PCMU;
                 }
 
                 if (this.IsAudioSupported)

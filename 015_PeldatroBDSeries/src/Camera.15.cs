@@ -17,10 +17,10 @@ namespace Peldatro.BDSeries
         /// </summary>
         private static readonly Tuple<StreamFormat, string, string>[] profileStreams =
         {
-            Tuple.Create(StreamFormat.h264, "H264-1", "h264"),
+            Tuple.Create(StreamFormat.H264, "H264-1", "h264"),
             Tuple.Create(StreamFormat.h264_2, "H264-2", "h264_2"),
-            Tuple.Create(StreamFormat.mpeg4, "MPEG4", "mpeg4"),
-            Tuple.Create(StreamFormat.jpeg, "MJPEG", "mjpeg")
+            Tuple.Create(StreamFormat.MPEG4, "MPEG4", "mpeg4"),
+            Tuple.Create(StreamFormat.MJPEG, "MJPEG", "mjpeg")
         };
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Peldatro.BDSeries
                     {
                         Name = stream.Item2,
                         Uri = format,
-                        VideoFormat = stream.Item1 == StreamFormat.jpeg ? StreamFormat.MJPEG : stream.Item1 == StreamFormat.mpeg4 ? StreamFormat.MPEG4 : StreamFormat.H264,
+                        VideoFormat = stream.Item1 == StreamFormat.MJPEG ? StreamFormat.MJPEG : stream.Item1 == StreamFormat.MPEG4 ? StreamFormat.MPEG4 : StreamFormat.H264,
                         TVFormat = tvSystem,
                         MinBitrate = 64,
                         MaxBitrate = 8192
@@ -137,7 +137,7 @@ namespace Peldatro.BDSeries
                 if (!profile.IsEnable)
                     continue;
                 query += "&Framerate." + format + "=" + profile.Framerate.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                if (stream.Item1 == StreamFormat.jpeg)
+                if (stream.Item1 == StreamFormat.MJPEG)
                     query += "&Image.I0.Appearance.MjpegQfactor=" + profile.MjpegQFactor;
                 else
                     query += "&Image.I0.Appearance." + format + "Bitrate=" + profile.Bitrate + "&Image.I0.RateControl." + format + "Mode=" + profile.RateControl.ToString().ToLower();

@@ -534,12 +534,12 @@ namespace Peldatro.BDSeries
 											// "G726" selects G.726 and "a-law" selects A-law. Any
 											// other value gives u-law.
 											if (sid.values[sid.selvalIndex] == "G726")
-												videoOptions.AudioFormat = StreamFormat.G_726;
+												videoOptions.AudioFormat = StreamFormat.G726;
 											else
 												if (sid.values[sid.selvalIndex] == "a-law")
-													videoOptions.AudioFormat = StreamFormat.G711_ALaw;
+													videoOptions.AudioFormat = StreamFormat.PCMA;
 												else
-													videoOptions.AudioFormat = StreamFormat.G711_ULaw;
+													videoOptions.AudioFormat = StreamFormat.PCMU;
 											break;
 										case "AudioBitrate":
 											// The audio bitrate item also sets the codec. For
@@ -550,18 +550,18 @@ namespace Peldatro.BDSeries
 											if (sid.values[sid.selvalIndex] == "u-law")
 											{
 												videoOptions.AudioBitrate = 64000;
-												videoOptions.AudioFormat = StreamFormat.G711_ULaw;
+												videoOptions.AudioFormat = StreamFormat.PCMU;
 											}
 											else
 												if (sid.values[sid.selvalIndex] == "a-law")
 												{
 													videoOptions.AudioBitrate = 64000;
-													videoOptions.AudioFormat = StreamFormat.G711_ALaw;
+													videoOptions.AudioFormat = StreamFormat.PCMA;
 												}
 												else
 												{
 													videoOptions.AudioBitrate = Convert.ToUInt32(sid.values[sid.selvalIndex]);
-													videoOptions.AudioFormat = StreamFormat.G_726;
+													videoOptions.AudioFormat = StreamFormat.G726;
 												}
 											break;
 										case "AudioMode":

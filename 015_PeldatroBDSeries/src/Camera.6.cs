@@ -449,7 +449,7 @@ namespace Peldatro.BDSeries
                     // (a-law).
                     if ((pvideoOptions as BDSeriesVideoOptions).AudioBitrate == 64000)
                     {
-                        if ((pvideoOptions as BDSeriesVideoOptions).AudioFormat == VideoSource.StreamFormat.alaw)
+                        if ((pvideoOptions as BDSeriesVideoOptions).AudioFormat == VideoSource.StreamFormat.PCMA)
                             sitd.selvalIndex = 5;
                         else
                             sitd.selvalIndex = 4;
@@ -622,9 +622,9 @@ namespace Peldatro.BDSeries
                         sitd.values[2] = "MJPEG";
                         // On BD3070, any format other than h264 or mpeg4 falls through to MJPEG at
                         // index 2.
-                        if ((pvideoOptions as BDSeriesVideoOptions).VideoFormat == VideoSource.StreamFormat.h264)
+                        if ((pvideoOptions as BDSeriesVideoOptions).VideoFormat == VideoSource.StreamFormat.H264)
                             sitd.selvalIndex = 0;
-                        else if ((pvideoOptions as BDSeriesVideoOptions).VideoFormat == VideoSource.StreamFormat.mpeg4)
+                        else if ((pvideoOptions as BDSeriesVideoOptions).VideoFormat == VideoSource.StreamFormat.MPEG4)
                             sitd.selvalIndex = 1;
                         else
                             sitd.selvalIndex = 2;
@@ -636,7 +636,7 @@ namespace Peldatro.BDSeries
                         sitd.values[1] = "MJPEG";
                         // On the two-format models, anything other than h264 selects MJPEG at
                         // index 1.
-                        if ((pvideoOptions as BDSeriesVideoOptions).VideoFormat == VideoSource.StreamFormat.h264)
+                        if ((pvideoOptions as BDSeriesVideoOptions).VideoFormat == VideoSource.StreamFormat.H264)
                             sitd.selvalIndex = 0;
                         else
                             sitd.selvalIndex = 1;

@@ -28,10 +28,11 @@ namespace Peldatro.BDSeries
             if (curVideoOptions != null && curVideoOptions.ImageOptions != null)
             {
                 // This snapshot is what RollBackImageOptions restores. Note that the return below
-                // still dereferences curVideoOptions when it is null.
+                // still dereferences curVideoOptions when it is null. It returns a copy for the
+                // caller to change, which SendImageOptions2Camera compares with the cached options.
                 previousImageOptions = (BDSeriesImageOptions)curVideoOptions.ImageOptions.Clone();
             }
-            return curVideoOptions.ImageOptions;
+            return (IAMImageOptions)curVideoOptions.ImageOptions.Clone();
         }
 
 
@@ -419,7 +420,7 @@ namespace Peldatro.BDSeries
         /// </returns>
         public override int StartOutAudio()
         {
-            // Talk starts only while status is ConStatus.NotConnection and no handler exists.
+            // Talk starts only while status is ConStatus.NotConnection (connected) and no handler exists.
             // Otherwise it returns -1.
             if (status != ConStatus.NotConnection || talkHandler != null)
                 return -1;

@@ -23,9 +23,9 @@ namespace Peldatro.BDSeries
 			{
 				// The layout is jpeg, [mpeg4,] h264, [h264_2]; without mpeg4 every later format
 				// moves down one index, so "a,b,c" means jpeg=a, h264=b, h264_2=c.
-				if (format == VideoSource.StreamFormat.jpeg) return values[0];
-				if (format == VideoSource.StreamFormat.mpeg4) return IsMPEG4Support ? values[1] : "";
-				if (format == VideoSource.StreamFormat.h264) return IsMPEG4Support ? values[2] : values[1];
+				if (format == VideoSource.StreamFormat.MJPEG) return values[0];
+				if (format == VideoSource.StreamFormat.MPEG4) return IsMPEG4Support ? values[1] : "";
+				if (format == VideoSource.StreamFormat.H264) return IsMPEG4Support ? values[2] : values[1];
 				// h264_2 is read only when there are more than three values, and an empty string
 				// comes back otherwise.
 				if (format == VideoSource.StreamFormat.h264_2 && values.Count() > 3) return IsMPEG4Support ? values[3] : values[2];
@@ -33,10 +33,10 @@ namespace Peldatro.BDSeries
 			}
 			set
 			{
-				if (format == VideoSource.StreamFormat.jpeg) values[0] = value;
+				if (format == VideoSource.StreamFormat.MJPEG) values[0] = value;
 				// Setting mpeg4 does nothing when mpeg4 is not in the format list.
-				if (format == VideoSource.StreamFormat.mpeg4 && IsMPEG4Support) values[1] = value;
-				if (format == VideoSource.StreamFormat.h264)
+				if (format == VideoSource.StreamFormat.MPEG4 && IsMPEG4Support) values[1] = value;
+				if (format == VideoSource.StreamFormat.H264)
 				{
 					if (IsMPEG4Support)
 						values[2] = value;

@@ -26,8 +26,8 @@ namespace Peldatro.BSSeries
             	// work.
             	if (AudioFormat == StreamFormat.AAC) return StreamFormat.AAC.ToString();
             	if (AudioFormat == StreamFormat.G726) return "G.726";
-            	if (AudioFormat == StreamFormat.G711A) return "G.711A";
-            	if (AudioFormat == StreamFormat.G711U) return "G.711U";
+            	if (AudioFormat == StreamFormat.PCMA) return "G.711A";
+            	if (AudioFormat == StreamFormat.PCMU) return "G.711U";
             	
             	return AudioFormat.ToString();
             }
@@ -37,8 +37,8 @@ namespace Peldatro.BSSeries
             	// falls back to NULL.
             	if (value == StreamFormat.AAC.ToString()) AudioFormat = StreamFormat.AAC;
             	else if (value == "G.726") AudioFormat = StreamFormat.G726;
-            	else if (value == "G.711A") AudioFormat = StreamFormat.G711A;
-            	else if (value == "G.711U") AudioFormat = StreamFormat.G711U;
+            	else if (value == "G.711A") AudioFormat = StreamFormat.PCMA;
+            	else if (value == "G.711U") AudioFormat = StreamFormat.PCMU;
             }
         }
         #endregion

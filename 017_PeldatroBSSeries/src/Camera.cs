@@ -451,6 +451,8 @@ namespace Peldatro.BSSeries
                 string key = "channelnum";
                 if (response.BodyLines.Contains(key))
                     ChannelNum = Convert.ToByte(response.BodyLines[key].ToString());
+                if (response.BodyLines.Contains("softwareversion"))
+                    FirmwareVersion = new Peldatro.Camera.FirmwareVersion(response.BodyLines["softwareversion"].ToString());
             }
             catch (ThreadAbortException tae)
             {
@@ -1894,13 +1896,13 @@ namespace Peldatro.BSSeries
             {
                 resultParametrString = parametrString;
                 string videoTypeString = string.Empty;
-                if (newVideoOptions.VideoFormat == StreamFormat.FORMAT_H264)
+                if (newVideoOptions.VideoFormat == StreamFormat.H264)
                 {
                     videoTypeString = "H.264";
                 }
-                else if (newVideoOptions.VideoFormat == StreamFormat.FORMAT_MPEG4)
+                else if (newVideoOptions.VideoFormat == StreamFormat.MPEG4)
                 {
-                    videoTypeString = StreamFormat.FORMAT_MPEG4.ToString();
+                    videoTypeString = StreamFormat.MPEG4.ToString();
                 }
 
                 result += string.Format(resultParametrString, channel, videoTypeString);

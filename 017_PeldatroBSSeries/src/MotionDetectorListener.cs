@@ -352,8 +352,8 @@ namespace Peldatro.BSSeries
                     definition.State = MotionDetectorState.Enable;
                 }
                 
-                // Keys are matched in lower case, so "MotionArea1_X=10" is found as
-                // "motionarea1_x" with value 10.
+                // Keys are matched in lower case, so "DetectArea1_x=10" (as the set below writes it)
+                // is found as "detectarea1_x" with value 10.
                 Regex valueRegex = new Regex(@"(\w+)=(\d+)");
                 var matches = valueRegex.Matches(response.BodyLinesStr.ToLower());
                 // Areas 1 to 4. x, y, width and height are declared outside the loop, so a key
@@ -372,22 +372,22 @@ namespace Peldatro.BSSeries
                         {
                             sensitivity = Convert.ToInt32(value);
                         }
-                        condition = string.Format("motionarea{0}_x", i);
+                        condition = string.Format("detectarea{0}_x", i);
                         if((name == condition))
                         {
                             x = Convert.ToInt32(value);
                         }
-                        condition = string.Format("motionarea{0}_y", i);
+                        condition = string.Format("detectarea{0}_y", i);
                         if ((name == condition))
                         {
                             y = Convert.ToInt32(value);
                         }
-                        condition = string.Format("motionarea{0}_w", i);
+                        condition = string.Format("detectarea{0}_w", i);
                         if ((name == condition))
                         {
                             width= Convert.ToInt32(value);
                         }
-                        condition = string.Format("motionarea{0}_h", i);
+                        condition = string.Format("detectarea{0}_h", i);
                         if ((name == condition))
                         {
                             height = Convert.ToInt32(value);

@@ -75,7 +75,7 @@ namespace Peldatro.Camera
             Name = EmptyParameter;
             Uri = EmptyParameter;
             ViewAreaIndex = 0;
-            VideoFormat = StreamFormat.MS_JPEG;
+            VideoFormat = StreamFormat.MJPEG;
         }
 
         /// <summary>

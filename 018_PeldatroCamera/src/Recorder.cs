@@ -520,13 +520,13 @@ namespace Peldatro.Camera
                 // UnsuppotedAudioFormatException, which the outer catch wraps.
                 switch (format)
                 {
-                    case StreamFormat.PCM_Audio_Alaw:
+                    case StreamFormat.PCMA:
                         wFormatTag = DirectShowConstants.AUDIO_ALAW_FORMATTAG;
                         break;
-                    case StreamFormat.PCM_Audio_Ulaw:
+                    case StreamFormat.PCMU:
                         wFormatTag = DirectShowConstants.AUDIO_ULAW_FORMATTAG;
                         break;
-                    case StreamFormat.PCM_Audio_726:
+                    case StreamFormat.G726:
                         wFormatTag = DirectShowConstants.AUDIO_G726_FORMATTAG;
                         break;
 
@@ -728,7 +728,7 @@ namespace Peldatro.Camera
             header.fps = fps;
             
             // The Unicode encoding uses 2 bytes per character, so the 10-byte field holds 5
-            // characters. For example, "PCM_Audio_Alaw" is stored as "PCM_A".
+            // characters. For example, "UNCOMPRESSED" is stored as "UNCOM".
             header.format = System.Text.Encoding.Unicode.GetBytes(format);
 
             //Resize format field length up to 10 with zero addition

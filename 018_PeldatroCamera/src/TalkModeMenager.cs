@@ -20,14 +20,14 @@ namespace Peldatro.Camera
 
                 // For MJpeg cameras both AAC and G726 block two-way audio, so one message lists
                 // both.
-                if ((type == CamType.MJpeg) && ((StreamFormat == StreamFormat.ACC) || (StreamFormat == StreamFormat.G726)))
+                if ((type == CamType.MJpeg) && ((StreamFormat == StreamFormat.AAC) || (StreamFormat == StreamFormat.G726)))
                 {
                     NotSupportedMessag = string.Format(Messages.TalkModeIsNotSupported, "AAC, G726");
                 }
                 else if (type == CamType.VOD)
                 {
                     // VOD cameras get a message naming only the format actually in use.
-                    if (StreamFormat == StreamFormat.ACC)
+                    if (StreamFormat == StreamFormat.AAC)
                     {
                         NotSupportedMessag = string.Format(Messages.TalkModeIsNotSupported, "AAC");
                     }

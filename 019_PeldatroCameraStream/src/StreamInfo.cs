@@ -411,10 +411,10 @@ namespace Peldatro.CameraStream
                     return StreamFormat.MJPEG;
                 case "alaw":
                 case "pcma":
-                    return StreamFormat.ALAW;
+                    return StreamFormat.PCMA;
                 case "ulaw":
                 case "pcmu":
-                    return StreamFormat.ULAW;
+                    return StreamFormat.PCMU;
                 default:
                     if (formatName.Length > 3 && formatName.ToLower().Substring(0, 4) == "g726")
                         return StreamFormat.G726;
@@ -458,13 +458,13 @@ namespace Peldatro.CameraStream
             WaveFormatEx waveFormat = null;
             switch (audioFormat)
             {
-                case StreamFormat.ALAW:
-                case StreamFormat.ULAW:
+                case StreamFormat.PCMA:
+                case StreamFormat.PCMU:
                     waveFormat = new WaveFormatEx();
                     waveFormat.nChannels = 1;
                     waveFormat.nSamplesPerSec = audioSamplesPerSec != 0 ? audioSamplesPerSec : 8000;
                     waveFormat.wBitsPerSample = 8;
-                    if (audioFormat == StreamFormat.ALAW)
+                    if (audioFormat == StreamFormat.PCMA)
                         waveFormat.wFormatTag = (short)DirectShowConstants.AUDIO_ALAW_FORMATTAG;
                     else
                         waveFormat.wFormatTag = (short)DirectShowConstants.AUDIO_ULAW_FORMATTAG;

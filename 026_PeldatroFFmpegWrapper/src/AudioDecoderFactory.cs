@@ -18,13 +18,13 @@ namespace Peldatro.FFmpegWrapper
       {
         // G.711 and G.726 take their format from the stream parameters, including bits per sample
         // and format tag.
-        case StreamFormat.AudioG711Mulaw: // "G.711"
+        case StreamFormat.PCMU: // "G.711"
           audioDecoder = new AudioDecoder(FFmpeg52.CodecID.CODEC_ID_PCM_MULAW, avParameters.audioFormatTag, avParameters.audioSamplesPerSec, avParameters.audioBitsPerSample, avParameters.audioChannels);
           break;
-        case StreamFormat.AudioG711:
+        case StreamFormat.PCMA:
           audioDecoder = new AudioDecoder(FFmpeg52.CodecID.CODEC_ID_PCM_ALAW, avParameters.audioFormatTag, avParameters.audioSamplesPerSec, avParameters.audioBitsPerSample, avParameters.audioChannels);
           break;
-        case StreamFormat.AudioG726:
+        case StreamFormat.G726:
           audioDecoder = new AudioDecoder(FFmpeg52.CodecID.CODEC_ID_ADPCM_G726, avParameters.audioFormatTag, avParameters.audioSamplesPerSec, avParameters.audioBitsPerSample, avParameters.audioChannels);
           break;
         // MP3, AAC and big-endian PCM take bitrate and rate from the stream info; only AAC and PCM
@@ -32,7 +32,7 @@ namespace Peldatro.FFmpegWrapper
         case StreamFormat.AudioMP3:
           audioDecoder = new AudioDecoder(FFmpeg52.CodecID.CODEC_ID_MP3, streamInfo.AudioBitrate, streamInfo.AudioSamplesPerSec, streamInfo.AudioChannels);
           break;
-        case StreamFormat.AudioAAC:
+        case StreamFormat.AAC:
           audioDecoder = new AudioDecoder(FFmpeg52.CodecID.CODEC_ID_AAC, streamInfo.AudioBitrate, streamInfo.AudioSamplesPerSec, streamInfo.AudioChannels, streamInfo.AudioCodecExtraData);
           break;
         case StreamFormat.Audio88506:

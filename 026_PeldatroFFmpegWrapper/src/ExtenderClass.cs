@@ -104,7 +104,7 @@ namespace Peldatro.FFmpegWrapper
                 // case, so the same input returns CODEC_ID_NONE there.
                 case VideoSource.StreamFormat.H265:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_H265;
-                case VideoSource.StreamFormat.JPEG:
+                case VideoSource.StreamFormat.MJPEG:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_MJPEG;
                 case VideoSource.StreamFormat.MP3:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_MP3;
@@ -112,9 +112,9 @@ namespace Peldatro.FFmpegWrapper
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_MPEG2VIDEO;
                 case VideoSource.StreamFormat.MPEG4:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_MPEG4;
-                case VideoSource.StreamFormat.PCM_ALAW:
+                case VideoSource.StreamFormat.PCMA:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_PCM_ALAW;
-                case VideoSource.StreamFormat.PCM_MULAW:
+                case VideoSource.StreamFormat.PCMU:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_PCM_MULAW;
                 case VideoSource.StreamFormat.PCM_S16BE:
                     return global::FFmpeg56.AVCodecID.AV_CODEC_ID_PCM_S16BE;
@@ -163,7 +163,7 @@ namespace Peldatro.FFmpegWrapper
                     return global::FFmpeg52.CodecID.CODEC_ID_H263;
                 case VideoSource.StreamFormat.H264:
                     return global::FFmpeg52.CodecID.CODEC_ID_H264;
-                case VideoSource.StreamFormat.JPEG:
+                case VideoSource.StreamFormat.MJPEG:
                     return global::FFmpeg52.CodecID.CODEC_ID_MJPEG;
                 case VideoSource.StreamFormat.MP3:
                     return global::FFmpeg52.CodecID.CODEC_ID_MP3;
@@ -171,9 +171,9 @@ namespace Peldatro.FFmpegWrapper
                     return global::FFmpeg52.CodecID.CODEC_ID_MPEG2VIDEO;
                 case VideoSource.StreamFormat.MPEG4:
                     return global::FFmpeg52.CodecID.CODEC_ID_MPEG4;
-                case VideoSource.StreamFormat.PCM_ALAW:
+                case VideoSource.StreamFormat.PCMA:
                     return global::FFmpeg52.CodecID.CODEC_ID_PCM_ALAW;
-                case VideoSource.StreamFormat.PCM_MULAW:
+                case VideoSource.StreamFormat.PCMU:
                     return global::FFmpeg52.CodecID.CODEC_ID_PCM_MULAW;
                 case VideoSource.StreamFormat.PCM_S16BE:
                     return global::FFmpeg52.CodecID.CODEC_ID_PCM_S16BE;
@@ -221,7 +221,7 @@ namespace Peldatro.FFmpegWrapper
                 case global::FFmpeg52.CodecID.CODEC_ID_H264:
                     return VideoSource.StreamFormat.H264;
                 case global::FFmpeg52.CodecID.CODEC_ID_MJPEG:
-                    return VideoSource.StreamFormat.JPEG;
+                    return VideoSource.StreamFormat.MJPEG;
                 case global::FFmpeg52.CodecID.CODEC_ID_MP3:
                     return VideoSource.StreamFormat.MP3;
                 case global::FFmpeg52.CodecID.CODEC_ID_MPEG2VIDEO:
@@ -229,9 +229,9 @@ namespace Peldatro.FFmpegWrapper
                 case global::FFmpeg52.CodecID.CODEC_ID_MPEG4:
                     return VideoSource.StreamFormat.MPEG4;
                 case global::FFmpeg52.CodecID.CODEC_ID_PCM_ALAW:
-                    return VideoSource.StreamFormat.PCM_ALAW;
+                    return VideoSource.StreamFormat.PCMA;
                 case global::FFmpeg52.CodecID.CODEC_ID_PCM_MULAW:
-                    return VideoSource.StreamFormat.PCM_MULAW;
+                    return VideoSource.StreamFormat.PCMU;
                 case global::FFmpeg52.CodecID.CODEC_ID_PCM_S16BE:
                     return VideoSource.StreamFormat.PCM_S16BE;
                 case global::FFmpeg52.CodecID.CODEC_ID_PCM_S16LE:
@@ -302,7 +302,7 @@ namespace Peldatro.FFmpegWrapper
                     return VideoSource.ToolsClass.MmioStringToFOURCC("H263", 0);
                 case VideoSource.StreamFormat.H264:
                     return VideoSource.ToolsClass.MmioStringToFOURCC("H264", 0);
-                case VideoSource.StreamFormat.JPEG:
+                case VideoSource.StreamFormat.MJPEG:
                     return VideoSource.ToolsClass.MmioStringToFOURCC("JPEG", 0);
                 // MPEG4 is written as XVID, the same as in the codec ID overload.
                 case VideoSource.StreamFormat.MPEG4:

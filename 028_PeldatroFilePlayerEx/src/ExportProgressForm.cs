@@ -212,14 +212,14 @@ namespace Peldatro.FilePlayerEx
                     {
                         vDecoder = new b900Decoder.BSeriesVideoDecoder(aRawFrame.VideoEncodeType, aRawFrame.Resolution, Peldatro.FFmpegWrapper.FFmpeg52.PixelFormat.PIX_FMT_YUV420P);
                         vEncoder = new VideoEncoder(Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_MPEG4, aRawFrame.Resolution.Width, aRawFrame.Resolution.Height, false);
-                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.format_bmjpg);
+                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.MJPEG);
                     }
-                    else if (aRawFrame.VideoFormat == StreamFormat.format_bmpeg4)
+                    else if (aRawFrame.VideoFormat == StreamFormat.MPEG4)
                     {
                         // MPEG-4 source is re-encoded without a decoder. Its Frame_Ptr goes
                         // straight to the encoder, so frames held only in Content are skipped.
                         vEncoder = new VideoEncoder(Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_MPEG4, aRawFrame.Resolution.Width, aRawFrame.Resolution.Height, aRawFrame.FFmpegPixelFormat);
-                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.format_bmjpg);
+                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.MJPEG);
                     }
                     else
                         streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(aRawFrame.VideoFormat);

@@ -240,7 +240,7 @@ namespace Peldatro.NSeries
 
 			// When MPEG4 is the active format, the generic fields hold its values. Otherwise the
 			// MPEG4-specific copies are compared and sent.
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MPEG4)
+			if (options.VideoFormat == StreamFormat.MPEG4)
 			{
 				if (options.Bitrate != curVideoOptions.Bitrate)
 				{
@@ -252,7 +252,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MPEG4.RateControl.TargetBitrate=" + options.Bitrate_string_MPEG4;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MPEG4)
+			if (options.VideoFormat == StreamFormat.MPEG4)
 			{
 				if (options.RateControl != curVideoOptions.RateControl)
 				{
@@ -265,7 +265,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MPEG4.RateControl.Mode=" + options.RateControl_MPEG4;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MPEG4)
+			if (options.VideoFormat == StreamFormat.MPEG4)
 			{
 				if (options.FrameRate != curVideoOptions.FrameRate)
 				{
@@ -277,7 +277,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MPEG4.FPS=" + options.FrameRate_MPEG4;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MPEG4)
+			if (options.VideoFormat == StreamFormat.MPEG4)
 			{
 				if (options.KeyInterval != curVideoOptions.KeyInterval)
 				{
@@ -289,7 +289,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MPEG4.PCount=" + options.KeyInterval_MPEG4;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MPEG4)
+			if (options.VideoFormat == StreamFormat.MPEG4)
 			{
 				if (options.ResolutionRepresentation != curVideoOptions.ResolutionRepresentation)
 				{
@@ -314,7 +314,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MJPEG.Compression=" + options.CompressionLevel;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MJPEG)
+			if (options.VideoFormat == StreamFormat.MJPEG)
 			{
 				if (options.Bitrate != curVideoOptions.Bitrate)
 				{
@@ -326,7 +326,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MJPEG.RateControl.TargetBitrate=" + options.Bitrate_string_MJPEG;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MJPEG)
+			if (options.VideoFormat == StreamFormat.MJPEG)
 			{
 				if (options.RateControl != curVideoOptions.RateControl)
 				{
@@ -338,7 +338,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MJPEG.RateControl.Mode=" + options.RateControl_MJPEG;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MJPEG)
+			if (options.VideoFormat == StreamFormat.MJPEG)
 			{
 				if (options.FrameRate != curVideoOptions.FrameRate)
 				{
@@ -350,7 +350,7 @@ namespace Peldatro.NSeries
 				strRet += "&Image.I0.MJPEG.FPS=" + options.FrameRate_MJPEG;
 			}
 
-			if (options.VideoFormat == StreamFormat.TEL_VIDEO_TYPE_MJPEG)
+			if (options.VideoFormat == StreamFormat.MJPEG)
 			{
 				if (options.ResolutionRepresentation != curVideoOptions.ResolutionRepresentation)
 				{
@@ -629,10 +629,10 @@ namespace Peldatro.NSeries
 			{
 				switch (changed.AudioFormat)
 				{					
-					case StreamFormat.TEL_AUDIO_TYPE_G711U:
+					case StreamFormat.PCMU:
 						sb.AppendFormat("&Audio.AudioSource.A0.AudioEncoding={0}", "g.711_u-law");
 						break;
-					case StreamFormat.TEL_AUDIO_TYPE_G711A:
+					case StreamFormat.PCMA:
 						sb.AppendFormat("&Audio.AudioSource.A0.AudioEncoding={0}", "g.711_a-law");
 						break;
 					case StreamFormat.TEL_AUDIO_TYPE_AMR:

@@ -827,12 +827,12 @@ namespace Peldatro.NSeries
                     // the name list must stay the same length and in the same order.
                     if ((int)cameraSubtype == (int)CameraSubtype.Standard)
                     {
-                        sd.SetValues(new string[] { StreamFormat.G711Ulaw.ToString(), StreamFormat.G711Alaw.ToString() });
+                        sd.SetValues(new string[] { StreamFormat.PCMU.ToString(), StreamFormat.PCMA.ToString() });
                         sd.SetValueNames(new string[] { "G.711 u-law", "G.711 a-law" });
                     }
                     else
                     {
-                        sd.SetValues(new string[] { StreamFormat.G711Ulaw.ToString(), StreamFormat.G711Alaw.ToString(), StreamFormat.G726.ToString(), StreamFormat.Off.ToString() });
+                        sd.SetValues(new string[] { StreamFormat.PCMU.ToString(), StreamFormat.PCMA.ToString(), StreamFormat.G726.ToString(), StreamFormat.Off.ToString() });
                         sd.SetValueNames(new string[] { "G.711 u-law", "G.711 a-law", "AMR", Messages.Off });
                     }
 

@@ -17,8 +17,8 @@ namespace Peldatro.NSeries
 	{
 		/// <summary>
 		/// Clones the current image settings before handing them out, so RollBackImageOptions can
-		/// restore the state as it was when the editor opened. The object returned is the live one,
-		/// not the clone.
+		/// restore the state as it was when the editor opened. The object returned is another
+		/// clone, which the editor changes and SendImageOptions2Camera compares with the live one.
 		/// </summary>
 		public override IAMImageOptions GetImageOptions()
 		{
@@ -26,7 +26,7 @@ namespace Peldatro.NSeries
 			{
 				previousImageOptions = (NSeriesImageOptions)curVideoOptions.ImageOptions.Clone();
 			}
-			return curVideoOptions.ImageOptions;
+			return (IAMImageOptions)curVideoOptions.ImageOptions.Clone();
 		}
 
 		/// <summary>

@@ -44,18 +44,18 @@ namespace Peldatro.NSeries
                 {
                     string audioEncoding = ((string)response.BodyLines["root.audio.audiosource.a0.audioencoding"]).ToLower();
                     if (audioEncoding.Contains("u-law"))
-                        curVideoOptions.AudioFormat = StreamFormat.Ulaw;
+                        curVideoOptions.AudioFormat = StreamFormat.PCMU;
                     else if (audioEncoding.Contains("a-law"))
-                        curVideoOptions.AudioFormat = StreamFormat.Alaw;
+                        curVideoOptions.AudioFormat = StreamFormat.PCMA;
                     else if (audioEncoding.Contains("amr"))
                         curVideoOptions.AudioFormat = StreamFormat.Amr;
                     else if (audioEncoding.Contains("off"))
                         curVideoOptions.AudioFormat = StreamFormat.NoneAudio;
                     else if (audioEncoding.Contains("g711"))
-                        curVideoOptions.AudioFormat = StreamFormat.Ulaw;
+                        curVideoOptions.AudioFormat = StreamFormat.PCMU;
                 }
                 else if (curVideoOptions.AudioFormat == StreamFormat.NoneAudio)
-                    curVideoOptions.AudioFormat = StreamFormat.Ulaw;
+                    curVideoOptions.AudioFormat = StreamFormat.PCMU;
 
                 // on/off
                 if (response.BodyLines.ContainsKey("root.streamprofile.i0.audio.enabled"))

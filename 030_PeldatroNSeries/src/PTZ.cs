@@ -525,7 +525,7 @@ namespace Peldatro.NSeries
             HHERR_CODE answerCode = HHERR_CODE.HHERR_NOERROR; ;
             try
             {
-                string queryString = "http://" + connectionString.ip + @"/cgi-bin/operator/ptzset?" + requestText;
+                string queryString = "http://" + connectionString.Host + @"/cgi-bin/operator/ptzset?" + requestText;
 
                 request = HttpSource.GetWebRequest(queryString, connectionString, true, true);
 
@@ -559,7 +559,7 @@ namespace Peldatro.NSeries
             HHERR_CODE answerCode = HHERR_CODE.HHERR_NOERROR; ;
             try
             {
-                string queryString = "http://" + connectionString.ip + @"/cgi-bin/operator/ptzconfig?" + requestText;
+                string queryString = "http://" + connectionString.Host + @"/cgi-bin/operator/ptzconfig?" + requestText;
 
                 request = HttpSource.GetWebRequest(queryString, connectionString, true, true);
 

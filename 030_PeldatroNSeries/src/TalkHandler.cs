@@ -25,7 +25,7 @@ namespace Peldatro.NSeries
         /// 2000 bytes is 1000 samples, 125 ms of sound.
         /// </summary>
         private int samplesSize = 2000;
-        private AVFormats.StreamFormat outAudioFormat = AVFormats.StreamFormat.G711a;
+        private AVFormats.StreamFormat outAudioFormat = AVFormats.StreamFormat.PCMA;
         private SampleQueue capturedSamples;
         private AudioEncoder audioEncoder;
         private IAMCamera camera;
@@ -160,7 +160,7 @@ namespace Peldatro.NSeries
 
                 Array.Copy(this.bytePostfix, 0, postBuffer, this.bytePrefix.Length + content.Length, this.bytePostfix.Length);
 
-                string webPath = string.Format("http://{0}/cgi-bin/{1}/transmit", camera.conString.ip, user);
+                string webPath = string.Format("http://{0}/cgi-bin/{1}/transmit", camera.conString.Host, user);
                 webRequest = HttpSource.GetWebRequest(webPath, camera.conString, true, true);
                 webRequest.Method = "POST";
                 webRequest.ContentType = "multipart/form-data; boundary=--myboundary";

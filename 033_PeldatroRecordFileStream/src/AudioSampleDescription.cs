@@ -99,7 +99,7 @@ namespace Peldatro.RecordFileStream
 			// Only MP4A gets an extension here; other formats serialise with none.
 			switch (format)
 			{
-				case VideoSource.StreamFormat.MP4A:
+				case VideoSource.StreamFormat.AAC:
 					mediaSampleDescriptionExtension = new Peldatro.RecordFileStream.SampleDescriptionEsds();
 					break;
 			}

@@ -32,10 +32,10 @@ namespace Peldatro.RecordFileStream
                     return StreamFormat.G726;
 
                 else if (WaveFormat.wFormatTag == DirectShowConstants.AUDIO_ALAW_FORMATTAG)
-                    return StreamFormat.ALAW;
+                    return StreamFormat.PCMA;
 
                 else if (WaveFormat.wFormatTag == DirectShowConstants.AUDIO_ULAW_FORMATTAG)
-                    return StreamFormat.ULAW;
+                    return StreamFormat.PCMU;
 
                 else if (WaveFormat.wFormatTag == DirectShowConstants.AUDIO_MP3_FORMATTAG)
                     return StreamFormat.MPEG3;

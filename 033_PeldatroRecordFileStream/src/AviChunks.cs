@@ -311,7 +311,7 @@ namespace Peldatro.RecordFileStream
         this.IndexEntries = new List<AVIINDEXENTRY>();
 
         int offset = 0;
-        int length, flags = 0, count = (videoFormat == StreamFormat.X264 ? 100 : videoFormat == StreamFormat.XVID ? 32 : 8);
+        int length, flags = 0, count = (videoFormat == StreamFormat.H264 ? 100 : videoFormat == StreamFormat.MPEG4 ? 32 : 8);
         byte[] buffer = new byte[count];
 
         while (offset < this.contentSize - 4)
@@ -335,14 +335,14 @@ namespace Peldatro.RecordFileStream
           {
             switch (videoFormat)
             {
-              case StreamFormat.XVID:
+              case StreamFormat.MPEG4:
                 frameType = BaseFrame.GetMpeg4FrameType(buffer, buffer.Length);
                 if (frameType == FrameType.NONE && chunkLength == StreamStatistic.MinimumVideoFrameSizeLimit)
                 {
                   frameType = FrameType.P;
                 }
                 break;
-              case StreamFormat.X264:
+              case StreamFormat.H264:
                 frameType = BaseFrame.GetH264FrameType(buffer, buffer.Length);
                 break;
             }
@@ -548,7 +548,7 @@ namespace Peldatro.RecordFileStream
         foreach (AVIINDEXENTRY indexEntry in this.IndexEntries)
         {
           resultList.Add(new FrameStatisticItem(
-                            indexEntry.id.Substring(2, 2) == "wb" ? FrameType.AUDIO : (indexEntry.flags & 0x10) == 0x10 || videoFormat == StreamFormat.MJPG ? FrameType.I : FrameType.P,
+                            indexEntry.id.Substring(2, 2) == "wb" ? FrameType.AUDIO : (indexEntry.flags & 0x10) == 0x10 || videoFormat == StreamFormat.MJPEG ? FrameType.I : FrameType.P,
                             DateTime.MinValue,
                             initOffset + indexEntry.chunkOffset,
                             indexEntry.chunkLength,

@@ -30,7 +30,7 @@ namespace Peldatro.RecordFileStream
                 else if (AviStreamInfo.fccHandler == Formats.FOURCC_H265)
                     return StreamFormat.H265;
                 else if (AviStreamInfo.fccHandler == Formats.FOURCC_XVID)
-                    return StreamFormat.XVID;
+                    return StreamFormat.MPEG4;
                 else if (AviStreamInfo.fccHandler == Formats.FOURCC_MJPG || AviStreamInfo.fccHandler == Formats.FOURCC_JPEG)
                     return StreamFormat.MJPEG;
                 else if (AviStreamInfo.fccHandler == Formats.FOURCC_WMV1)

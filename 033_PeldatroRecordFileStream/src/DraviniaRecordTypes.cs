@@ -168,11 +168,11 @@ namespace Peldatro.RecordFileStream
                             waveFormatEx.nSamplesPerSec = streamHead.storeHead.audio_samples_per_sec;
                             waveFormatEx.nBlockAlign = (short)(Math.Ceiling((double)waveFormatEx.wBitsPerSample / 8) * waveFormatEx.nChannels);
 
-                            if (streamHead.Format == StreamFormat.G711_ALAW)
+                            if (streamHead.Format == StreamFormat.PCMA)
                             {
                                 waveFormatEx.wFormatTag = (short)(DirectShowConstants.AUDIO_ALAW_FORMATTAG);
                             }
-                            else if (streamHead.Format == StreamFormat.G711_ULAW)
+                            else if (streamHead.Format == StreamFormat.PCMU)
                             {
                                 waveFormatEx.wFormatTag = (short)(DirectShowConstants.AUDIO_ULAW_FORMATTAG);
                             }

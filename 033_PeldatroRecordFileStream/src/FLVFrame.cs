@@ -130,10 +130,10 @@ namespace Peldatro.RecordFileStream
 					waveFormat.nBlockAlign = (short) (Math.Ceiling(waveFormat.wBitsPerSample/8d)*waveFormat.nChannels);
 					switch (AudioFormat)
 					{
-						case StreamFormat.G711_ALaw:
+						case StreamFormat.PCMA:
 							waveFormat.wFormatTag = (short) DirectShowConstants.AUDIO_ALAW_FORMATTAG;
 							break;
-						case StreamFormat.G711_uLaw:
+						case StreamFormat.PCMU:
 							waveFormat.wFormatTag = (short) DirectShowConstants.AUDIO_ULAW_FORMATTAG;
 							break;
 						case StreamFormat.G726:
@@ -267,7 +267,7 @@ namespace Peldatro.RecordFileStream
 			// Only these formats can be stored, and any other format throws below.
 			if (format == StreamFormat.MPEG4 || format == StreamFormat.MP3 || format == StreamFormat.NONE
 			    || format == StreamFormat.H264 || format == StreamFormat.AAC ||
-				format == StreamFormat.G711_uLaw || format == StreamFormat.G711_ALaw)
+				format == StreamFormat.PCMU || format == StreamFormat.PCMA)
 			{
 				if (tag == null)
 					tag = new FLV_FRAME_HEAD();
@@ -545,8 +545,8 @@ namespace Peldatro.RecordFileStream
 					tag_data = (byte) (((frameType == FrameType.INTRA_VIDEO_FRAME || frameType == FrameType.H264H) ? 1 << 4 : 2 << 4)
 					                   | (byte) FrameStreamFLV.GetFLVVideoCodecByFormat(format));
 					break;
-				case StreamFormat.G711_ALaw:
-				case StreamFormat.G711_uLaw:
+				case StreamFormat.PCMA:
+				case StreamFormat.PCMU:
 					// G711Audio всегда 16kHz in 20ms frame and Tlv.G711Duration = 80
 					// G711Audio не содержит SoundRate
 					tag_data = (byte) ((FrameStreamFLV.GetFLVAudioCodecByFormat(format) << 4) |

@@ -276,8 +276,8 @@ namespace Peldatro.RecordFileStream
                         if (riffChunk != null)
                         {
                             StreamFormat audioFormat = audioStream.Format;
-                            if (audioFormat == StreamFormat.AAC16 || 
-                                audioFormat == StreamFormat.AACLATM)
+                            if (audioFormat == StreamFormat.AAC || 
+                                audioFormat == StreamFormat.AAC)
                                 audioStream.FrameSize = -1;
                             else
                                 audioStream.FrameSize = riffChunk.GetAudioFrameSize(audioStream.StreamId);

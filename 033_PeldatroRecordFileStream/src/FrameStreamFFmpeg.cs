@@ -87,11 +87,11 @@ namespace Peldatro.RecordFileStream
 					if (waveFormatEx.wFormatTag == 0)
 						switch (AudioFormat)
 						{
-							case StreamFormat.G711_A:
+							case StreamFormat.PCMA:
 								waveFormatEx.wFormatTag = (Int16)DirectShowConstants.AUDIO_ALAW_FORMATTAG;
 								break;
 
-							case StreamFormat.G711_U:
+							case StreamFormat.PCMU:
 								waveFormatEx.wFormatTag = (Int16)DirectShowConstants.AUDIO_ULAW_FORMATTAG;
 								break;
 

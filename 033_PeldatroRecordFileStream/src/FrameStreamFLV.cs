@@ -66,11 +66,11 @@ namespace Peldatro.RecordFileStream {
           // Block align is whole bytes per sample times channels. 16-bit stereo gives 2 * 2 = 4.
           waveFormatEx.nBlockAlign = (short)(Math.Ceiling((double)waveFormatEx.wBitsPerSample / 8) * waveFormatEx.nChannels);
 
-          if (AudioFormat == StreamFormat.FORMAT_AUDIO_ALAW)
+          if (AudioFormat == StreamFormat.PCMA)
             waveFormatEx.wFormatTag = (short)DirectShowConstants.AUDIO_ALAW_FORMATTAG;
-          else if (AudioFormat == StreamFormat.FORMAT_AUDIO_ULAW)
+          else if (AudioFormat == StreamFormat.PCMU)
             waveFormatEx.wFormatTag = (short)DirectShowConstants.AUDIO_ULAW_FORMATTAG;
-          else if (AudioFormat == StreamFormat.FORMAT_AUDIO_G726)
+          else if (AudioFormat == StreamFormat.G726)
             waveFormatEx.wFormatTag = (short)DirectShowConstants.AUDIO_G726_FORMATTAG;
           else if (AudioFormat == StreamFormat.FORMAT_AUDIO_MP3)
             waveFormatEx.wFormatTag = (short)DirectShowConstants.AUDIO_MP3_FORMATTAG;
@@ -318,7 +318,7 @@ namespace Peldatro.RecordFileStream {
 
       //Поток параметров видео
       FLVFrame videoCodecFrame = null;
-      if (streamInfo.VideoFormat == StreamFormat.FORMAT_VIDEO_H264 && streamInfo.VideoCodecExtraData != null) {
+      if (streamInfo.VideoFormat == StreamFormat.H264 && streamInfo.VideoCodecExtraData != null) {
         VideoSampleDescriptionAvcC decoderSpecificInfo = new VideoSampleDescriptionAvcC();
         decoderSpecificInfo.DecoderSpecificInfo = streamInfo.VideoCodecExtraData;
 
@@ -332,7 +332,7 @@ namespace Peldatro.RecordFileStream {
 
       //Поток параметров аудио
       FLVFrame audioCodecFrame = null;
-      if (streamInfo.AudioFormat == StreamFormat.FORMAT_AUDIO_AAC && streamInfo.AudioCodecExtraData != null) {
+      if (streamInfo.AudioFormat == StreamFormat.AAC && streamInfo.AudioCodecExtraData != null) {
         audioCodecFrame = new FLVFrame();
         audioCodecFrame.Fill(0, 0, FrameType.FRAME_AUDIO_CODECEXTRADATA, streamInfo.AudioFormat, 0, 0, streamInfo.AudioCodecExtraData, DateTime.MinValue, 0, streamInfo.AudioCodecExtraData.Length);
       }
@@ -866,10 +866,10 @@ namespace Peldatro.RecordFileStream {
     public static StreamFormat GetFormatByFLVVideoCodec(int flvVideoCodecId) {
       switch (flvVideoCodecId) {
         case 2: return StreamFormat.FORMAT_VIDEO_H263;
-        case 3: return StreamFormat.FORMAT_VIDEO_JPEG;
+        case 3: return StreamFormat.MJPEG;
         case 4: return StreamFormat.FORMAT_UNKNOWN;
         case 5: return StreamFormat.FORMAT_UNKNOWN;
-        case 7: return StreamFormat.FORMAT_VIDEO_H264;
+        case 7: return StreamFormat.H264;
       }
 
       return StreamFormat.FORMAT_NONE;
@@ -883,9 +883,9 @@ namespace Peldatro.RecordFileStream {
     public static int GetFLVVideoCodecByFormat(StreamFormat format) {
       switch (format) {
         case StreamFormat.FORMAT_VIDEO_H263: return 2;
-        case StreamFormat.FORMAT_VIDEO_JPEG: return 3;
+        case StreamFormat.MJPEG: return 3;
         case StreamFormat.FORMAT_UNKNOWN: return 4;
-        case StreamFormat.FORMAT_VIDEO_H264: return 7;
+        case StreamFormat.H264: return 7;
       }
 
       return -1;
@@ -899,9 +899,9 @@ namespace Peldatro.RecordFileStream {
     public static StreamFormat GetFormatByFLVAudioCodec(int flvAudioCodecId) {
       switch (flvAudioCodecId) {
         case 2: return StreamFormat.FORMAT_AUDIO_MP3;
-        case 7: return StreamFormat.FORMAT_AUDIO_ALAW;
-        case 8: return StreamFormat.FORMAT_AUDIO_ULAW;
-        case 10: return StreamFormat.FORMAT_AUDIO_AAC;
+        case 7: return StreamFormat.PCMA;
+        case 8: return StreamFormat.PCMU;
+        case 10: return StreamFormat.AAC;
       }
 
       return StreamFormat.FORMAT_NONE;
@@ -914,9 +914,9 @@ namespace Peldatro.RecordFileStream {
     /// <returns>Идентификатор формата аудио кодека FLV.</returns>
     public static int GetFLVAudioCodecByFormat(StreamFormat format) {
       switch (format) {
-        case StreamFormat.FORMAT_AUDIO_ALAW: return 7;
-        case StreamFormat.FORMAT_AUDIO_ULAW: return 8;
-        case StreamFormat.FORMAT_AUDIO_AAC: return 10;
+        case StreamFormat.PCMA: return 7;
+        case StreamFormat.PCMU: return 8;
+        case StreamFormat.AAC: return 10;
         case StreamFormat.FORMAT_AUDIO_MP3: return 2;
       }
 

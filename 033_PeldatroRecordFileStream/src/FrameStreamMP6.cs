@@ -84,7 +84,7 @@ namespace Peldatro.RecordFileStream
                 if (extAudioFrameHead.CheckExtFlag())
                 {
                     VideoSource.StreamFormat nativeAudioFormat = NativeAudioFormat;
-                    if (nativeAudioFormat == StreamFormat.kAAC)
+                    if (nativeAudioFormat == StreamFormat.AAC)
                         return 30;
                     else
                         return 25;
@@ -190,17 +190,17 @@ namespace Peldatro.RecordFileStream
                     switch (extVideoFrameHead.szFrameInfo.nVideoEncodeType)
                     {
                         case 0: return StreamFormat.UnknownStream;
-                        case 1: return StreamFormat.kVideo_MPEG4;
-                        case 2: return StreamFormat.kVideo_H264;
-                        case 5: return StreamFormat.kVideo_H265;
+                        case 1: return StreamFormat.MPEG4;
+                        case 2: return StreamFormat.H264;
+                        case 5: return StreamFormat.H265;
                         case 3:
-                        case 4: return StreamFormat.kVideo_MJPEG;
+                        case 4: return StreamFormat.MJPEG;
                         default: return StreamFormat.CameraDefinedFormat;
                     }
                 else if (fileHead.majorVideoType >= 16 && fileHead.majorVideoType <= 30)   //Тип видео - MP4
-                    return StreamFormat.kVideo_MPEG4;
+                    return StreamFormat.MPEG4;
                 else
-                    return StreamFormat.kVideo_H264;
+                    return StreamFormat.H264;
             }
         }
         public override VideoSource.StreamFormat AudioFormat
@@ -231,9 +231,9 @@ namespace Peldatro.RecordFileStream
                     case 1:        // P1_ADPCM
                         return StreamFormat.kADPCM_HHI;
                     case 5:        // P1_ULAW
-                        return StreamFormat.kG711u;
+                        return StreamFormat.PCMU;
                     case 8:        // P1_AAC
-                        return StreamFormat.kAAC;
+                        return StreamFormat.AAC;
                 }
                 return StreamFormat.CameraDefinedFormat;
             }

@@ -82,11 +82,11 @@ namespace Peldatro.RecordFileStream
                     {
                         switch (Format)
                         {
-                            case VideoSource.StreamFormat.ALaw:
+                            case VideoSource.StreamFormat.PCMA:
                                 result.wFormatTag = (short)Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_ALAW_FORMATTAG;
                                 break;
 
-                            case VideoSource.StreamFormat.ULaw:
+                            case VideoSource.StreamFormat.PCMU:
                                 result.wFormatTag = (short)Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_ULAW_FORMATTAG;
                                 break;
 
@@ -98,7 +98,7 @@ namespace Peldatro.RecordFileStream
                                 result.wFormatTag = (short)Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_MP3_FORMATTAG;
                                 break;
 
-                            case VideoSource.StreamFormat.AudioAAC:
+                            case VideoSource.StreamFormat.AAC:
                                 result.wFormatTag = (short)Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_AAC_FORMATTAG;
                                 break;
                         }
@@ -185,7 +185,7 @@ namespace Peldatro.RecordFileStream
             {
                 switch (Format)
                 {
-                    case VideoSource.StreamFormat.MJPEG_A:
+                    case VideoSource.StreamFormat.MJPEG:
                     case VideoSource.StreamFormat.MJPEG_B:
                     case VideoSource.StreamFormat.MPEG4:
                     case VideoSource.StreamFormat.H264:
@@ -204,9 +204,9 @@ namespace Peldatro.RecordFileStream
             {
                 switch (Format)
                 {
-                    case VideoSource.StreamFormat.ALaw:
-                    case VideoSource.StreamFormat.ULaw:
-                    case VideoSource.StreamFormat.AudioAAC:
+                    case VideoSource.StreamFormat.PCMA:
+                    case VideoSource.StreamFormat.PCMU:
+                    case VideoSource.StreamFormat.AAC:
                     case VideoSource.StreamFormat.AudioMP3: return true;
                     default: return false;
                 }
@@ -356,12 +356,12 @@ namespace Peldatro.RecordFileStream
                 case "avc1": return VideoSource.StreamFormat.H264;
                 case "mp4v": return VideoSource.StreamFormat.MPEG4;
                 case "mjpa":
-                case "mjpb": return VideoSource.StreamFormat.MJPEG_A;
+                case "mjpb": return VideoSource.StreamFormat.MJPEG;
                 case "raw": return VideoSource.StreamFormat.RAW;
-                case "alaw": return VideoSource.StreamFormat.ALaw;
-                case "ulaw": return VideoSource.StreamFormat.ULaw;
+                case "alaw": return VideoSource.StreamFormat.PCMA;
+                case "ulaw": return VideoSource.StreamFormat.PCMU;
                 case ".mp3": return VideoSource.StreamFormat.AudioMP3;
-                case "mp4a": return VideoSource.StreamFormat.AudioAAC;
+                case "mp4a": return VideoSource.StreamFormat.AAC;
             }
 
             // return undefined otherwise
@@ -381,10 +381,10 @@ namespace Peldatro.RecordFileStream
                 case VideoSource.StreamFormat.H264: return "avc1";
                 case VideoSource.StreamFormat.MPEG4: return "mp4v";
 
-                case VideoSource.StreamFormat.ALaw: return "alaw";
-                case VideoSource.StreamFormat.ULaw: return "ulaw";
+                case VideoSource.StreamFormat.PCMA: return "alaw";
+                case VideoSource.StreamFormat.PCMU: return "ulaw";
                 case VideoSource.StreamFormat.AudioMP3: return ".mp3";
-                case VideoSource.StreamFormat.AudioAAC: return "mp4a";
+                case VideoSource.StreamFormat.AAC: return "mp4a";
             }
 
             // return default otherwise

@@ -457,15 +457,15 @@ namespace Peldatro.RecordFileStream
             switch (format)
             {
                 case StreamFormat.Divx:
-                case StreamFormat.Xvid:
+                case StreamFormat.MPEG4:
                     component_subtype = System.Text.Encoding.Default.GetBytes("vide");
                     component_name = "VideoHandler";
                     break;
 
-                case StreamFormat.Aac:
+                case StreamFormat.AAC:
                 case StreamFormat.Mp3:
-                case StreamFormat.G711u:
-                case StreamFormat.G711a:
+                case StreamFormat.PCMU:
+                case StreamFormat.PCMA:
                     component_subtype = System.Text.Encoding.Default.GetBytes("soun");
                     component_name = "AudioHandler";
                     break;

@@ -786,9 +786,15 @@ namespace Peldatro.RecordStorage
 
                             if (frm.IsDeletedFiles)
                             {
-                                SQL_FS_HelpClass.DeleteFolderFromSQL(videoFilesRegistrationDbManager, deletingFolder);
-                                cleanersList[i].Dispose();
-                                cleanersList.RemoveAt(i);
+                                if (videoFilesRegistrationDbManager != null)
+                                    SQL_FS_HelpClass.DeleteFolderFromSQL(videoFilesRegistrationDbManager, deletingFolder);
+                                // only the folders cleaned automatically have a cleaner (AssignCleaners)
+                                AutoCleaner cleaner = cleanersList.Find(c => c.Folder == deletingFolder);
+                                if (cleaner != null)
+                                {
+                                    cleaner.Dispose();
+                                    cleanersList.Remove(cleaner);
+                                }
                             }
 
                             // The grid row and the settings row are removed at the same index to

@@ -1299,10 +1299,10 @@ namespace Peldatro.RecordStorage
                                     string[] subDirs2 = Directory.GetDirectories(dirA);
                                     foreach (string dirB in subDirs2)
                                     {
-                                        if (dirB.IndexOf("(") != -1)
+                                        string deviceFolder = Path.GetFileName(dirB);
+                                        if (deviceFolder.IndexOf("(") != -1)
                                         {
-                                            string deviceIP = dirB.Substring(dirB.LastIndexOf("\\") + 1,
-                                            				  dirB.IndexOf("(") - dirB.LastIndexOf("\\") - 1);
+                                            string deviceIP = deviceFolder.Substring(0, deviceFolder.IndexOf("("));
                                             string[] subDirs3 = Directory.GetDirectories(dirB);
 
                                             foreach (string dirC in subDirs3)

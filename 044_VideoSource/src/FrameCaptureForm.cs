@@ -167,7 +167,7 @@ namespace VideoSource
                             fileName = DateTime.Now.ToString("yyyy-MM-dd") + "_" + DateTime.Now.ToString("HH-mm-ss") + ".jpg";
                         try
                         {
-                            string fullFileName = pictureDirectory + @"\" + fileName;
+                            string fullFileName = Path.Combine(pictureDirectory, fileName);
 
                             // Formats whose name contains 32, such as Format32bppArgb, are saved
                             // directly; others are first redrawn into a new bitmap of the same

@@ -235,7 +235,8 @@ namespace VideoSource
 
     /// <summary>
     /// Values follow declaration order (NONE 0 through E_STREAM_M3G 45; the other names share the
-    /// value of the format they name) and are stored as numbers when serialized, so inserting or
+    /// value of the format they name, but a format a recorder writes has one name, which ToString
+    /// gives and a DRAVINIA header keeps) and are stored as numbers when serialized, so inserting or
     /// reordering members changes the meaning of saved data. They also differ from VideoFormat:
     /// H264 is 3 here and 1 there, and H265 is 26 here and 5 there, so convert by name, not by cast.
     /// </summary>
@@ -302,28 +303,8 @@ namespace VideoSource
         NO_STREAM = NONE, Off = NONE, Default = NONE,
         UNKNOWN = Unknown, unknown = Unknown, FORMAT_UNKNOWN = Unknown, UnknownStream = Unknown,
         Undefined = Unknown, UNDEFINED = Unknown, NotSupport = Unknown,
-        mpeg4 = MPEG4, TEL_VIDEO_TYPE_MPEG4 = MPEG4, FORMAT_MPEG4 = MPEG4, kVideo_MPEG4 = MPEG4,
-        IMG_FORMAT_MPEG4 = MPEG4, E_STREAM_MPEG4 = MPEG4, XVID = MPEG4, Xvid = MPEG4, format_bmpeg4 = MPEG4,
-        mjpeg = MJPEG, Mjpeg = MJPEG, MJPG = MJPEG, MJPEG_A = MJPEG, JPEG = MJPEG, jpeg = MJPEG, MS_JPEG = MJPEG,
-        FORMAT_VIDEO_JPEG = MJPEG, TEL_VIDEO_TYPE_MJPEG = MJPEG, kVideo_MJPEG = MJPEG, E_STREAM_MJPEG = MJPEG,
-        MJPEGVideoFormat = MJPEG, format_bmjpg = MJPEG,
-        h264 = H264, X264 = H264, H264VideoFormat = H264, FORMAT_VIDEO_H264 = H264, FORMAT_H264 = H264,
-        kVideo_H264 = H264, IMG_FORMAT_H264 = H264, E_STREAM_H264 = H264,
         h264_2 = H264_2,
-        h265 = H265, E_STREAM_H265 = H265, kVideo_H265 = H265, IMG_FORMAT_H265 = H265, H265VideoFormat = H265,
         FORMAT_VIDEO_H263 = H263,
-        G711A = PCMA, G711_ALaw = PCMA, G711_A = PCMA, ALaw = PCMA, ALAW = PCMA, Alaw = PCMA, alaw = PCMA,
-        audio_alaw = PCMA, PCM_ALAW = PCMA, FORMAT_AUDIO_ALAW = PCMA, G711Alaw = PCMA, g711_a = PCMA,
-        G711a = PCMA, G711_ALAW = PCMA, Std_G711_A_law = PCMA, PCM_Audio_Alaw = PCMA,
-        TEL_AUDIO_TYPE_G711A = PCMA, AudioG711 = PCMA,
-        G711U = PCMU, G711_ULaw = PCMU, G711_U = PCMU, Ulaw = PCMU, ULaw = PCMU, ULAW = PCMU, ulaw = PCMU,
-        audio_ulaw = PCMU, PCM_MULAW = PCMU, FORMAT_AUDIO_ULAW = PCMU, G711Ulaw = PCMU, G711_uLaw = PCMU,
-        G711u = PCMU, G711_ULAW = PCMU, kG711u = PCMU, PCM_Audio_Ulaw = PCMU, TEL_AUDIO_TYPE_G711U = PCMU,
-        AudioG711Mulaw = PCMU,
-        G726_32 = G726, G_726 = G726, g726 = G726, AudioG726 = G726, FORMAT_AUDIO_G726 = G726,
-        PCM_Audio_726 = G726, G721 = G726,
-        AudioAAC = AAC, audio_aac = AAC, kAAC = AAC, aac = AAC, Aac = AAC, AAC_ADTS = AAC, MP4A = AAC,
-        AACLATM = AAC, AAC16 = AAC, ACC = AAC, FORMAT_AUDIO_AAC = AAC,
         AudioMP3 = MP3, audio_mp3 = MP3, Mp3 = MP3, FORMAT_AUDIO_MP3 = MP3, MPEG3 = MP3,
         Amr = AMR, kG_Amr = AMR, TEL_AUDIO_TYPE_AMR = AMR,
         Pcm = PCM, pcm = PCM, PPCM = PCM, LPCM = PCM, WAVE_FORMAT_PCM = PCM,

@@ -1,17 +1,24 @@
 // Stand-in for a BD-series IP camera (model BD4330, brand www.peldatro.ru, its motion detector on) as 015 Peldatro.BDSeries.Camera talks to
-// it, on 127.0.0.1: HTTP with Basic authorization answering /cgi-bin/admin/privacy.cgi ("login:password:1") and
+// it, on 127.0.0.1: HTTP with Basic authorization of the users it keeps, answering /cgi-bin/admin/userinfo.cgi
+// ("name:password" lines), /cgi-bin/admin/privacy.cgi (a "Username:Dido:Camset:Talk:Listen" head, then a line a
+// user, "admin:1:1:1:1"), /cgi-bin/admin/pwdgrp.cgi (action=add|update|remove&user=&pwd=&sgrp=dido:camctrl:talk:listen),
 // /cgi-bin/admin/param.cgi (action=list&group=..: "root.Group.Key=value" lines; action=update&Key=value: "OK"),
-// keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent gives, other CGIs with "OK"; RTSP on the path of
+// /cgi-bin/date.cgi?system_hostname= (its Network.HostName), /cgi-bin/admin/date.cgi (action=set&year=..&second=;
+// action=get: its clock, "Dec 14, 2026 10:11:12"), keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent
+// gives, other CGIs with "OK"; the talk RTP packets on UDP TalkPort (7878, where the driver sends them when the
+// stream names no port), their sound kept; RTSP on the path of
 // each stream (h264, mjpeg) sending H.264 key frames interleaved on the RTSP connection (25 a second); and the search
 // of Peldatro.BDSeries.CameraFinder: a "search" datagram on the search port (on every address, where the finder's
 // broadcast arrives) is answered to the sender's address at ReplyPort with "Key=Value" lines of the camera.
 // Run: mono BDSeriesDevice.exe [httpPort [rtspPort [searchPort [login [password]]]]]  (defaults 8080 8554 6666 admin admin).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using StandIns;
 
 namespace BDSeriesDevice
@@ -19,9 +26,13 @@ namespace BDSeriesDevice
     public class BdCamera : IDisposable
     {
         private readonly TcpListener http, rtsp;
-        private readonly UdpClient search;
-        private readonly string login, password;
+        private readonly UdpClient search, talk;
         private readonly List<NetworkStream> monitors = new List<NetworkStream>();
+        private readonly MemoryStream talkSound = new MemoryStream();
+        private TimeSpan clock;
+
+        /// <summary>The users by name: their password and groups ("dido:camctrl:talk:listen").</summary>
+        public readonly Dictionary<string, string[]> Users = new Dictionary<string, string[]>();
 
         /// <summary>The camera's parameters by full name ("root.Brand.ProdShortName"), names compared without case.</summary>
         public readonly Dictionary<string, string> Params = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -34,10 +45,9 @@ namespace BDSeriesDevice
         public int RtspPort { get { return ((IPEndPoint)rtsp.LocalEndpoint).Port; } }
         public int SearchPort { get { return ((IPEndPoint)search.Client.LocalEndPoint).Port; } }
 
-        public BdCamera(string login, string password, int httpPort = 0, int rtspPort = 0, int searchPort = 0)
+        public BdCamera(string login, string password, int httpPort = 0, int rtspPort = 0, int searchPort = 0, int talkPort = 7878)
         {
-            this.login = login;
-            this.password = password;
+            Users[login] = new[] { password, "dido:camctrl:talk:listen" };
             http = new TcpListener(IPAddress.Loopback, httpPort);
             rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
             http.Start();
@@ -59,7 +69,27 @@ namespace BDSeriesDevice
                 "Motion.Sensitivity=50", "Motion.DetectionLevel=50", "Event.E1.Enabled=yes",
                 "Network.BootProto=none", "Network.SubnetMask=255.0.0.0", "Network.DefaultRouter=127.0.0.1", "Network.DNSServer1=127.0.0.1",
                 "Network.DNSServer2=", "Network.Port=" + HttpPort, "Network.PPPoE.Username=", "Network.PPPoE.Password=", "Network.PPPoE.IPAddress=",
-                "DDNS.Enabled=no", "DDNS.Provider=DynDNS.org(Dynamic)", "DDNS.HostName=", "DDNS.Login=", "DDNS.Password=" })
+                "DDNS.Enabled=no", "DDNS.Provider=DynDNS.org(Dynamic)", "DDNS.HostName=", "DDNS.Login=", "DDNS.Password=",
+                "Event.E2.Enabled=no", "Input.I0.Trig=open", "Output.O0.Trig=open", "Time.SynSource=NTP", "Time.TimeZone=GMT",
+                "Time.NTP.Server=", "Time.NTP.Update=0", "SMTP.FromEmail=", "SMTP.MailServer1=", "SMTP.MailServer1Port=25",
+                "SMTP.MailServer1.EmailTo=", "SMTP.MailServer2=", "SMTP.MailServer2Port=25", "SMTP.MailServer2.EmailTo=", "SMTP.Authentication.A1.Username=", "SMTP.Authentication.A1.Password=",
+                "SMTP.Authentication.A2.Username=", "SMTP.Authentication.A2.Password=", "Network.RTP.R0.VideoAddress=0.0.0.0",
+                "Network.RTP.R0.AudioAddress=0.0.0.0", "Network.RTP.R0.MpegVideoPort=0", "Network.RTP.R0.H264VideoPort=0",
+                "Network.RTP.R0.H264VideoPort2=0", "Network.RTP.R0.MjpegVideoPort=0", "Network.RTP.R0.AudioPort=0", "Network.RTP.R0.TTL=15",
+                "Image.I0.Text.String=", "Image.I0.Text.TextEnabled=no", "Image.I0.Text.DateEnabled=no", "Image.I0.Text.ClockEnabled=no",
+                "Image.I0.Text.Color=white", "Image.I0.Text.BGColor=black", "Network.UPnP.Enabled=no", "Network.UPnP.FriendlyName=BDCam",
+                "Network.UPnP.NATTraversal.Enabled=no", "Recording.R0.Enabled=no", "Recording.R0.StartTime=00:00",
+                "Recording.R0.Duration=24:00", "Recording.R0.WeekDays=127" }
+                // the FTP servers (EventServers) and the actions of the input (E0), motion (E1) and tamper (E2) events
+                .Concat(new[] { "F0", "F1" }.SelectMany(f => new[] { "Address=", "Login=", "Password=", "UploadPath=", "Port=21", "Passive=no" }
+                    .Select(k => "EventServers.FTP." + f + "." + k)))
+                .Concat(new[] { "E0", "E1", "E2" }.SelectMany(e => new[] { "FileName=", "Suffix=0", "MaxSequenceNumber=0", "A0.Enabled=no",
+                    "A1.Enabled=no", "A1.Server=F0", "A2.Enabled=no", "A2.EmailTo=", "A2.EmailTo2=", "A3.Enabled=no", "A3.Server=F0",
+                    "A4.Enabled=no", "A4.EmailTo=", "A4.EmailTo2=", "A3.IncludeBestEffort=no", "A3.PreFrame=0", "A3.PostFrame=0",
+                    "A3.BestEffortDuration=0", "A3.BestEffortInterval=1", "A4.IncludeBestEffort=no", "A4.PreFrame=0", "A4.PostFrame=0",
+                    "A4.BestEffortDuration=0", "A4.BestEffortInterval=1", "A5.Enabled=no", "A5.Function=0", "A5.FunctionLine=0",
+                    "A5.DwellTime=0", "A6.Enabled=no", "A6.PreTime=0", "A6.BestEffortInterval=1" }
+                    .Select(k => "Event." + e + "." + (k.StartsWith("A") ? "Actions." : "") + k))))
             {
                 int eq = line.IndexOf('=');
                 Params["root." + line.Substring(0, eq)] = line.Substring(eq + 1);
@@ -68,7 +98,27 @@ namespace BDSeriesDevice
             DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "4330", url => DeviceServer.H264Sdp("BD"), DeviceServer.SendH264,
                 head => { lock (Requests) Requests.Add(head); }));
             DeviceServer.AnswerDatagrams(search, "search", search, from => new IPEndPoint(from.Address, ReplyPort), SearchReply);
+            talk = new UdpClient();
+            talk.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            talk.Client.Bind(new IPEndPoint(IPAddress.Loopback, talkPort));
+            new Thread(() =>
+            {
+                try
+                {
+                    for (IPEndPoint from = null; ; )
+                    {
+                        byte[] packet = talk.Receive(ref from);
+                        int header = 12 + 4 * (packet[0] & 0x0F);
+                        lock (talkSound)
+                            talkSound.Write(packet, header, Math.Max(0, packet.Length - header));
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
         }
+
+        /// <summary>The sound of the talk packets received so far, as the driver encoded it.</summary>
+        public byte[] Talk { get { lock (talkSound) return talkSound.ToArray(); } }
 
         public string[] Received()
         {
@@ -84,7 +134,14 @@ namespace BDSeriesDevice
                 Requests.Add("GET " + target);
 
             string status = "200 OK", body = "OK\r\n";
-            if (!head.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(login + ":" + password))))
+            var query = new Dictionary<string, string>();
+            foreach (string p in (target.Contains("?") ? target.Substring(target.IndexOf('?') + 1) : "").Split('&').Where(p => p.Contains("=")))
+                query[p.Substring(0, p.IndexOf('='))] = Uri.UnescapeDataString(p.Substring(p.IndexOf('=') + 1).Replace('+', ' '));
+            Func<string, string> arg = name => query.ContainsKey(name) ? query[name] : "";
+            bool authorized;
+            lock (Users)
+                authorized = Users.Any(u => head.Contains("Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(u.Key + ":" + u.Value[0]))));
+            if (!authorized)
             {
                 status = "401 Unauthorized";
                 body = "Authentication Error: Access denied, authentication error\r\n";
@@ -99,11 +156,33 @@ namespace BDSeriesDevice
                     monitors.Remove(stream);
                 return;
             }
+            else if (path == "/cgi-bin/admin/userinfo.cgi")
+                lock (Users)
+                    body = string.Concat(Users.Select(u => u.Key + ":" + u.Value[0] + "\r\n"));
             else if (path == "/cgi-bin/admin/privacy.cgi")
-                body = login + ":" + password + ":1\r\n";
+                lock (Users)
+                    body = "Username:Dido:Camset:Talk:Listen\r\n" + string.Concat(Users.Select(u => u.Key + string.Concat(
+                        new[] { "dido", "camctrl", "talk", "listen" }.Select(g => u.Value[1].Split(':').Contains(g) ? ":1" : ":0")) + "\r\n"));
+            else if (path == "/cgi-bin/admin/pwdgrp.cgi")
+                lock (Users)
+                {
+                    string user = arg("user");
+                    if (arg("action") == "remove")
+                        Users.Remove(user);
+                    else if (arg("action") == "add" || Users.ContainsKey(user))
+                        Users[user] = new[] { arg("pwd"), query.ContainsKey("sgrp") || !Users.ContainsKey(user) ? arg("sgrp") : Users[user][1] };
+                }
+            else if (path == "/cgi-bin/date.cgi" && query.ContainsKey("system_hostname"))
+                lock (Params)
+                    Params["root.Network.HostName"] = arg("system_hostname");
+            else if (path == "/cgi-bin/admin/date.cgi" && arg("action") == "set")
+                clock = new DateTime(int.Parse(arg("year")), int.Parse(arg("month")), int.Parse(arg("day")), int.Parse(arg("hour")),
+                    int.Parse(arg("minute")), int.Parse(arg("second"))) - DateTime.Now;
+            else if (path == "/cgi-bin/admin/date.cgi")
+                body = (DateTime.Now + clock).ToString("MMM d, yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "\r\n";
             else if (path == "/cgi-bin/admin/param.cgi")
                 body = Param(target.Contains("?") ? target.Substring(target.IndexOf('?') + 1) : "");
-            byte[] bytes = Encoding.Default.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: "
+            byte[] bytes = Encoding.Default.GetBytes("HTTP/1.1 " + status + (authorized ? "" : "\r\nWWW-Authenticate: Basic realm=\"BD\"") + "\r\nContent-Type: text/plain\r\nContent-Length: "
                 + Encoding.Default.GetByteCount(body) + "\r\nConnection: close\r\n\r\n" + body);
             stream.Write(bytes, 0, bytes.Length);
         }
@@ -156,6 +235,7 @@ namespace BDSeriesDevice
             http.Stop();
             rtsp.Stop();
             search.Close();
+            talk.Close();
         }
     }
 }

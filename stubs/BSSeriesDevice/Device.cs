@@ -1,5 +1,8 @@
 // Stand-in for a BS-series camera (the device 017 Peldatro.BSSeries drives), listening on 127.0.0.1:
-// the `<name>_cgi?action=get|set&user=&pwd=` pages (key=value lines, "OK" on set), the RTSP stream
+// the `<name>_cgi?action=get|set&user=&pwd=` pages (key=value lines, "OK" on set; another action, as ptz_cgi's
+// moves and domecontrol_cgi's presets have, is kept in the page with its values; ptzsetting_cgi is one
+// "[PTZ Setting] HSpeed=.. VSpeed=.." line; systeminfo_cgi's hostname is network_cgi's HostName), restart_cgi,
+// hardfactorydefault_cgi (the pages as they were made) and upgrade_cgi (the POSTed image kept in Firmware), the RTSP stream
 // av{channel}_{profile} (H.264 over UDP or TCP interleaved), and, when run as a program, the answer
 // to the "SearchServer" multicast query (224.188.188.188:39048) as a JBNV_SERVER_MSG_DATA reply.
 // Run: mono BSSeriesDevice.exe [httpPort=8080] [rtspPort=554] [login=admin] [password=admin]
@@ -23,7 +26,11 @@ namespace BSSeriesDevice
         /// <summary>Every HTTP and RTSP request line received.</summary>
         public readonly List<string> Requests = new List<string>();
         private readonly TcpListener http, rtsp;
+        private readonly Dictionary<string, Dictionary<string, string>> defaults;
         private UdpClient search, answerer;
+
+        /// <summary>The firmware image last uploaded.</summary>
+        public byte[] Firmware { get; private set; }
 
         public Device(string login = "admin", string password = "admin", int httpPort = 0, int rtspPort = 0)
         {
@@ -32,7 +39,7 @@ namespace BSSeriesDevice
             http = new TcpListener(IPAddress.Loopback, httpPort);
             rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
             Page("pwdgrp_cgi", login + ":" + password + ":0", "", "user1:user1:1", "", "user2:user2:1", "", "user3:user3:2", "", "user4:user4:2", "");
-            Page("systeminfo_cgi", "softwareversion", "V2.3.1 build 120510", "hostname", "BS-1114", "channelnum", "1", "devicemodel", "BS1114");
+            Page("systeminfo_cgi", "softwareversion", "V2.3.1 build 120510", "channelnum", "1", "devicemodel", "BS1114");
             Page("network_cgi", "IPAddress", "127.0.0.1", "Subnetmask", "255.0.0.0", "DefaultRouter", "127.0.0.1", "DNSServer1", "127.0.0.1",
                 "DNSServer2", "127.0.0.1", "WebPort", "80", "DataPort", "5000", "BootProto", "none", "MACAddress", "00:1A:2B:3C:4D:5E", "HostName", "BS-1114");
             Page("ddns_cgi", "DDNSSwitch", "close", "Domain", "", "DdnsName", "", "DdnsPass", "", "Provider", "", "ServerPort", "0");
@@ -42,7 +49,18 @@ namespace BSSeriesDevice
                 "NormalBitrate1", "2048", "ImageQuality1", "Best", "EncType2", "H.264", "Resolution2", "352*288", "FrameRate2", "15",
                 "BitflowType2", "VBR", "KeyInterval2", "50", "NormalBitrate2", "512", "ImageQuality2", "Good");
             Page("videoparameter_cgi", "Lightness", "128", "Contrast", "128", "Saturation", "128", "Sharpness", "7", "Hue", "128");
+            Page("motion_cgi", new[] { "MotionSwitch", "open", "Sensitivity", "50" }.Concat(Enumerable.Range(1, 4).SelectMany(i => new[] {
+                "DetectArea" + i + "_x", i == 1 ? "64" : "0", "DetectArea" + i + "_y", i == 1 ? "48" : "0", "DetectArea" + i + "_w", i == 1 ? "256" : "0",
+                "DetectArea" + i + "_h", i == 1 ? "192" : "0" })).Concat(new[] { "Time1Switch", "open", "Time1_BgnHour", "0", "Time1_BgnMinute", "0",
+                "Time1_EndHour", "23", "Time1_EndMinute", "59" }).ToArray());
             Page("alarmstate_cgi", "No Alarm", "");
+            Page("alarmoutstate_cgi", "state", "on");
+            Page("date_cgi", "year", "2012", "month", "5", "day", "10", "hour", "12", "minute", "0", "second", "0");
+            Page("ptzsetting_cgi", "HSpeed", "32", "VSpeed", "32");
+            Page("com_cgi", "address1", "1", "baudrate1", "9600", "databits1", "8", "stopbits1", "1", "checktype1", "None", "flowctrl1", "Xon/Xoff");
+            Page("ptz_cgi");
+            Page("domecontrol_cgi");
+            defaults = Pages.ToDictionary(p => p.Key, p => new Dictionary<string, string>(p.Value, StringComparer.OrdinalIgnoreCase));
             http.Start();
             rtsp.Start();
             DeviceServer.ListenHttp(http, ServeHttp);
@@ -53,7 +71,8 @@ namespace BSSeriesDevice
         public int HttpPort { get { return ((IPEndPoint)http.LocalEndpoint).Port; } }
         public int RtspPort { get { return ((IPEndPoint)rtsp.LocalEndpoint).Port; } }
 
-        private void Page(string name, params string[] pairs)
+        /// <summary>Makes the page of that name, its key=value lines from the pairs (a key with an empty value is a line of its own).</summary>
+        public void Page(string name, params string[] pairs)
         {
             var page = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i + 1 < pairs.Length; i += 2)
@@ -92,20 +111,39 @@ namespace BSSeriesDevice
                 status = "401 Unauthorized";
                 body = "Authentication Error: Access denied, authentication error\r\n";
             }
+            else if (name == "restart_cgi")
+                body = "OK\r\n";
+            else if (name == "hardfactorydefault_cgi")
+            {
+                foreach (var p in defaults)
+                    Pages[p.Key] = new Dictionary<string, string>(p.Value, StringComparer.OrdinalIgnoreCase);
+                body = "OK\r\n";
+            }
+            else if (name == "upgrade_cgi")
+            {
+                var length = System.Text.RegularExpressions.Regex.Match(head, @"Content-Length:\s*(\d+)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                byte[] image = new byte[length.Success ? int.Parse(length.Groups[1].Value) : 0];
+                for (int read = 0, n; read < image.Length && (n = stream.Read(image, read, image.Length - read)) > 0; read += n) { }
+                Firmware = image;
+                body = "OK\r\n";
+            }
             else if (!Pages.TryGetValue(name, out page))
                 body = "Request failed\r\n";
             else
                 lock (page)
                 {
                     string action;
-                    if (query.TryGetValue("action", out action) && action == "set")
+                    if (query.TryGetValue("action", out action) && action != "get")
                     {
-                        foreach (var pair in query.Where(p => !new[] { "action", "user", "pwd", "channel" }.Contains(p.Key.ToLower())))
+                        foreach (var pair in query.Where(p => !new[] { "user", "pwd", "channel" }.Contains(p.Key.ToLower()) && !(action == "set" && p.Key == "action")))
                             page[pair.Key] = pair.Value;
                         body = "OK\r\n";
                     }
+                    else if (name == "ptzsetting_cgi")
+                        body = "[PTZ Setting] " + string.Join(" ", page.Select(p => p.Key + "=" + p.Value)) + "\r\n";
                     else
-                        body = string.Concat(page.Select(p => p.Value == "" && !p.Key.Contains("=") ? p.Key + "\r\n" : p.Key + "=" + p.Value + "\r\n"));
+                        body = string.Concat(page.Select(p => p.Value == "" && !p.Key.Contains("=") ? p.Key + "\r\n" : p.Key + "=" + p.Value + "\r\n"))
+                            + (name == "systeminfo_cgi" && Pages.ContainsKey("network_cgi") ? "hostname=" + Pages["network_cgi"]["HostName"] + "\r\n" : "");
                 }
             byte[] answer = Encoding.Default.GetBytes("HTTP/1.1 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: " + Encoding.Default.GetByteCount(body)
                 + "\r\nConnection: close\r\n\r\n" + body);
@@ -143,9 +181,8 @@ namespace BSSeriesDevice
             search.JoinMulticastGroup(IPAddress.Parse("224.188.188.188"));
             // answered from 127.0.0.1, so the finder takes the device for one at 127.0.0.1
             answerer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-            byte[] reply = SearchReply(HttpPort, 1, "BS-1114", 1114, new byte[] { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E },
-                IPAddress.Parse("255.0.0.0"), IPAddress.Loopback, IPAddress.Loopback);
-            DeviceServer.AnswerDatagrams(search, "SearchServer", answerer, from => from, () => reply);
+            DeviceServer.AnswerDatagrams(search, "SearchServer", answerer, from => from, () => SearchReply(HttpPort, 1, Pages["network_cgi"]["HostName"], 1114,
+                new byte[] { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E }, IPAddress.Parse("255.0.0.0"), IPAddress.Loopback, IPAddress.Loopback));
         }
 
         public void Dispose()

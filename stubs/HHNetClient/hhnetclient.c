@@ -8,9 +8,16 @@
      to the message callback as alarm messages (3, ALARM_MSG_NOTIFY) from a thread of the logon;
    - a channel: a connection of its own, whose answers (HV_FRAME_HEAD and data) go to the stream callback from a
      thread of the channel; once HHNET_CloseChannel returns, which it does within 2 s, no callback starts;
-   - the search: a "HHNET search" datagram to 127.0.0.1:SEARCH_PORT, each answer to the callback before it returns.
-   Handles count up from 1 and are never reused. A device that cannot be reached gives HHERR_CONNECTION_FAILED (998).
-   Talk, the SD card's record search and files, firmware update and PTZ reach no job here: they fail with 998. */
+   - the search: a "HHNET search" datagram to 127.0.0.1:SEARCH_PORT, each answer to the callback before it returns;
+   - a firmware update: the file read at the call and sent in parts on a connection of its own by a thread of the
+     update, its progress to the message callback (4, HH_PERCENT_NOTIFY: 0-100, -1 when the upload fails);
+   - the SD card: a record search (a connection; each record the device lists for the date, channel and times goes
+     to the callback before HHNET_SearchRecFile returns) and a record file (the device's record fetched at the open;
+     reads, seeks and frames are then taken from it here);
+   - talk: a connection whose HHNET_TalkSend each reach the device; the device sends no sound back on it.
+   PTZ is a set config (HHNET_GET_SET_PAN_CTRL), which the device keeps like any block.
+   Handles count up from 1 and are never reused. A device that cannot be reached, or does not answer a request
+   within ANSWER_SECONDS, gives HHERR_CONNECTION_FAILED (998). */
 #define _GNU_SOURCE
 #include <arpa/inet.h>
 #include <netinet/in.h>
@@ -21,14 +28,23 @@
 #include <stdlib.h>
 #include <string.h>
 #include <sys/socket.h>
+#include <sys/time.h>
 #include <time.h>
 #include <unistd.h>
 
 #define HHERR_SUCCESS 0
+#define HHERR_FAILURE 1
 #define HHERR_CONNECTION_FAILED 998
+#define HHERR_NETOPEN_FILE_END 1006
 #define SEARCH_PORT 19048
+#define ANSWER_SECONDS 5
+#define UPLOAD_PART 65536
 #define MSG_ALARM 3
-enum { OP_LOGON = 1, OP_SERVER_INFO, OP_GET_CONFIG, OP_SET_CONFIG, OP_OPEN_CHANNEL, OP_WATCH_ALARMS };
+#define MSG_UPLOAD_PERCENT 4
+enum { OP_LOGON = 1, OP_SERVER_INFO, OP_GET_CONFIG, OP_SET_CONFIG, OP_OPEN_CHANNEL, OP_WATCH_ALARMS, OP_UPDATE, OP_SEARCH_RECORDS,
+    OP_OPEN_FILE, OP_TALK, OP_TALK_DATA };
+/* a session: a logon or a channel (told apart by watch_fd), a record search, a record file or a talk */
+enum { KIND_LOGON_OR_CHANNEL, KIND_SEARCH, KIND_FILE, KIND_TALK };
 
 typedef void *HANDLE;
 typedef int (*MessageCallback)(void *wParam, void *lParam);
@@ -39,6 +55,23 @@ typedef struct { unsigned nVideoEncodeType, nVideoHeight, nVideoWidth, nAudioEnc
 typedef struct { HANDLE hServer, hOpenChannel; unsigned nOpenChannelNo, dwClientID; int encodeVideoType; HHAV_INFO avInformation; } HH_CHANNEL_INFO;
 typedef struct { int dwClientID; unsigned nOpenChannel; int protocolType; StreamCallback funcStreamCallback; void *pCallbackContext; } HHOPEN_CHANNEL_INFO;
 typedef struct { HANDLE hLogonServer; unsigned dwClientID; } ALARM_MSG_HEAD;
+typedef struct { HANDLE hLogon; unsigned dwClientID; int dwPercent; } HH_PERCENT_NOTIFY;
+typedef struct { unsigned nAudioEncodeType, nAudioChannels, nAudioSamples, nMachineType; } HH_TALK_INFO;
+typedef struct { char szFileName[260]; } HH_FILE_INFO;
+typedef struct
+{
+    unsigned dwClientID;
+    unsigned char recType;
+    char szTime1[6], szTime2[6], szDir[261];
+    void (*funcSearchRecFileCallback)(unsigned dwClientID, void *pRecFile);
+} HH_SEARCH_REC_FILE;
+typedef struct
+{
+    unsigned dwClientID, dwSocketTimeOut;
+    char szOpenMode[5], szDeviceName[33];
+    struct { char szServerIP[129], szUserName[17], szUserPassword[17], szFileName[260]; } hhFile;
+    unsigned dwFileSize;
+} HHOPEN_FILE_INFO;
 typedef struct
 {
     int DvsType;
@@ -60,6 +93,12 @@ typedef struct session
     volatile int stopping;
     HHOPEN_CHANNEL_INFO open;  /* channel */
     HH_CHANNEL_INFO info;
+    int kind;
+    char ip[16], user[64], pwd[64];  /* logon: the address and login, for an update's connection */
+    unsigned short port;
+    char *file;                /* record file: its bytes, its size and the read position */
+    long file_size, position;
+    HH_TALK_INFO talk;
 } session;
 
 static session *sessions;
@@ -120,9 +159,13 @@ static int read_answer(int fd, char **bytes, int *length)
 static int request(int fd, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
 {
     int head[3] = { op, arg, length };
-    if (write_all(fd, head, sizeof head) < 0 || write_all(fd, payload, length) < 0)
-        return HHERR_CONNECTION_FAILED;
-    return read_answer(fd, answer, answer_length);
+    *answer = NULL;
+    int code = write_all(fd, head, sizeof head) < 0 || write_all(fd, payload, length) < 0 ? HHERR_CONNECTION_FAILED
+        : read_answer(fd, answer, answer_length);
+    /* a late answer would be taken for the next request's: a connection that failed is not used again */
+    if (code == HHERR_CONNECTION_FAILED && !*answer)
+        shutdown(fd, SHUT_RDWR);
+    return code;
 }
 
 /* A connection to ip:port that has passed the request op with the login; -1 and the code otherwise. */
@@ -138,6 +181,10 @@ static int open_connection(const char *ip, unsigned short port, const char *user
     *answer = NULL;
     if (fd < 0)
         return -1;
+    /* a device that does not connect, take or answer within ANSWER_SECONDS fails the call (the send limit is the connect's) */
+    struct timeval limit = { .tv_sec = ANSWER_SECONDS }, none = { 0 };
+    setsockopt(fd, SOL_SOCKET, SO_RCVTIMEO, &limit, sizeof limit);
+    setsockopt(fd, SOL_SOCKET, SO_SNDTIMEO, &limit, sizeof limit);
     if (!ip || inet_pton(AF_INET, ip, &address.sin_addr) != 1 || connect(fd, (struct sockaddr *)&address, sizeof address) < 0
         || (*code = request(fd, op, arg, login, length, answer, answer_length)) != HHERR_SUCCESS)
     {
@@ -146,6 +193,9 @@ static int open_connection(const char *ip, unsigned short port, const char *user
         close(fd);
         return -1;
     }
+    /* frames and alarms come when the device has them */
+    if (op == OP_OPEN_CHANNEL || op == OP_WATCH_ALARMS)
+        setsockopt(fd, SOL_SOCKET, SO_RCVTIMEO, &none, sizeof none);
     return fd;
 }
 
@@ -229,6 +279,7 @@ static int end_session(HANDLE handle)
         close(s->watch_fd);
     pthread_mutex_destroy(&s->request_lock);
     pthread_mutex_destroy(&s->lock);
+    free(s->file);
     free(s);
     return HHERR_SUCCESS;
 }
@@ -319,6 +370,10 @@ int HHNET_LogonServer(const char *ip, unsigned short port, const char *dev, cons
     session *s = new_session(fd);
     s->watch_fd = watch_fd;
     s->client_id = clientId;
+    snprintf(s->ip, sizeof s->ip, "%s", ip);
+    snprintf(s->user, sizeof s->user, "%s", user ? user : "");
+    snprintf(s->pwd, sizeof s->pwd, "%s", pwd ? pwd : "");
+    s->port = port;
     s->has_thread = pthread_create(&s->thread, NULL, deliver, s) == 0;
     *hLogonServer = s->handle;
     return HHERR_SUCCESS;
@@ -326,17 +381,22 @@ int HHNET_LogonServer(const char *ip, unsigned short port, const char *dev, cons
 
 int HHNET_LogoffServer(HANDLE hServer) { return end_session(hServer); }
 
-/* A request on the logon's connection; 998 for a handle that is not a logon. */
-static int logon_request(HANDLE hServer, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
+/* A request on the connection of a session of that kind; 998 for a handle that is not one. */
+static int session_request(HANDLE handle, int kind, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
 {
-    session *s = find_session(hServer, 0);
+    session *s = find_session(handle, 0);
     *answer = NULL;
-    if (!s || s->watch_fd < 0)
+    if (!s || s->kind != kind || (kind == KIND_LOGON_OR_CHANNEL && s->watch_fd < 0))
         return HHERR_CONNECTION_FAILED;
     pthread_mutex_lock(&s->request_lock);
     int code = request(s->fd, op, arg, payload, length, answer, answer_length);
     pthread_mutex_unlock(&s->request_lock);
     return code;
+}
+
+static int logon_request(HANDLE hServer, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
+{
+    return session_request(hServer, KIND_LOGON_OR_CHANNEL, op, arg, payload, length, answer, answer_length);
 }
 
 int HHNET_ReadServerInfo(HANDLE hServer, void *pServerInfo)
@@ -408,29 +468,243 @@ int HHNET_ReadChannelInfo(HANDLE hOpenChannel, void *channelInfo)
     return HHERR_SUCCESS;
 }
 
-int HHNET_TalkRequsest(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *callback, void *pContext, HANDLE *hTalk, HANDLE hNotifyWindow)
-{ *hTalk = NULL; return HHERR_CONNECTION_FAILED; }
+/* A session of a kind on a connection that has passed the logon (op) with the login; its handle, or the code. */
+static int open_session(const char *ip, unsigned short port, const char *user, const char *pwd, int op, int kind, HANDLE *handle, char **answer, int *length)
+{
+    int code, fd = open_connection(ip, port, user, pwd, op, 0, answer, length, &code);
+    *handle = NULL;
+    if (fd < 0)
+        return code;
+    session *s = new_session(fd);
+    s->kind = kind;
+    *handle = s->handle;
+    return HHERR_SUCCESS;
+}
+
+typedef struct { HANDLE logon; unsigned client_id, command; char ip[16], user[64], pwd[64]; unsigned short port; char *bytes; long size; } upload;
+
+static void upload_percent(upload *u, int percent)
+{
+    HH_PERCENT_NOTIFY notify = { u->logon, u->client_id, percent };
+    MessageCallback callback = message_callback();
+    if (callback)
+        callback((void *)MSG_UPLOAD_PERCENT, &notify);
+}
+
+/* The thread of an update: the file in parts of UPLOAD_PART (int offset, int size, the bytes), the percent after each. */
+static void *send_update(void *arg)
+{
+    upload *u = arg;
+    char *answer;
+    int length, code, percent = 0;
+    int fd = open_connection(u->ip, u->port, u->user, u->pwd, OP_LOGON, 0, &answer, &length, &code);
+    free(answer);
+    for (long done = 0; fd >= 0 && percent >= 0 && (done < u->size || done == 0);)
+    {
+        int part = u->size - done < UPLOAD_PART ? u->size - done : UPLOAD_PART;
+        char *payload = malloc(8 + part);
+        int head[2] = { (int)done, (int)u->size };
+        memcpy(payload, head, sizeof head);
+        memcpy(payload + 8, u->bytes + done, part);
+        code = request(fd, OP_UPDATE, u->command, payload, 8 + part, &answer, &length);
+        free(payload);
+        free(answer);
+        done += part;
+        percent = code != HHERR_SUCCESS ? -1 : u->size ? (int)(done * 100 / u->size) : 100;
+        upload_percent(u, percent);
+        if (!u->size)
+            break;
+    }
+    if (fd < 0)
+        upload_percent(u, -1);
+    else
+        close(fd);
+    free(u->bytes);
+    free(u);
+    return NULL;
+}
+
+int HHNET_Update(HANDLE hServer, unsigned nUpdateCommand, const char *pFilePath)
+{
+    session *s = find_session(hServer, 0);
+    FILE *file = pFilePath ? fopen(pFilePath, "rb") : NULL;
+    if (!s || s->kind != KIND_LOGON_OR_CHANNEL || s->watch_fd < 0 || !file)
+    {
+        if (file)
+            fclose(file);
+        return !s || s->watch_fd < 0 ? HHERR_CONNECTION_FAILED : HHERR_FAILURE;
+    }
+    upload *u = calloc(1, sizeof *u);
+    fseek(file, 0, SEEK_END);
+    u->size = ftell(file);
+    rewind(file);
+    u->bytes = malloc(u->size + 1);
+    u->size = fread(u->bytes, 1, u->size, file);
+    fclose(file);
+    u->logon = hServer;
+    u->client_id = s->client_id;
+    u->command = nUpdateCommand;
+    memcpy(u->ip, s->ip, sizeof u->ip);
+    memcpy(u->user, s->user, sizeof u->user);
+    memcpy(u->pwd, s->pwd, sizeof u->pwd);
+    u->port = s->port;
+    pthread_t thread;
+    if (pthread_create(&thread, NULL, send_update, u) != 0)
+    {
+        free(u->bytes);
+        free(u);
+        return HHERR_FAILURE;
+    }
+    pthread_detach(thread);
+    return HHERR_SUCCESS;
+}
+
 int HHNET_OpenSearchRecInfo(const char *ip, unsigned short port, const char *user, const char *pwd, HANDLE *hSearch)
-{ *hSearch = NULL; return HHERR_CONNECTION_FAILED; }
+{
+    char *answer;
+    int length, code = open_session(ip, port, user, pwd, OP_LOGON, KIND_SEARCH, hSearch, &answer, &length);
+    free(answer);
+    return code;
+}
+
+/* The device lists its records of the date and channel of szDir ("#yyyy-MM-dd\ipcam\<channel from 1>") that overlap
+   szTime1-szTime2 ("HH:mm"), one HH_FILE_INFO each; each goes to the callback. */
+int HHNET_SearchRecFile(HANDLE hSearch, void *pSearchRecFile)
+{
+    HH_SEARCH_REC_FILE *search = pSearchRecFile;
+    char *answer;
+    int length, code = session_request(hSearch, KIND_SEARCH, OP_SEARCH_RECORDS, 0, &search->recType,
+        sizeof search->recType + sizeof search->szTime1 + sizeof search->szTime2 + sizeof search->szDir, &answer, &length);
+    for (int i = 0; code == HHERR_SUCCESS && search->funcSearchRecFileCallback && (i + 1) * (int)sizeof(HH_FILE_INFO) <= length; i++)
+        search->funcSearchRecFileCallback(search->dwClientID, answer + i * sizeof(HH_FILE_INFO));
+    free(answer);
+    return code;
+}
+
+int HHNET_OpenFile(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *pOpenInfo, HANDLE *hFile)
+{
+    HHOPEN_FILE_INFO *open = pOpenInfo;
+    char *answer;
+    int length, code = open_session(ip, port, user, pwd, OP_LOGON, KIND_FILE, hFile, &answer, &length);
+    free(answer);
+    answer = NULL;
+    if (code == HHERR_SUCCESS)
+        code = session_request(*hFile, KIND_FILE, OP_OPEN_FILE, 0, open->hhFile.szFileName, strnlen(open->hhFile.szFileName, sizeof open->hhFile.szFileName), &answer, &length);
+    session *s = code == HHERR_SUCCESS ? find_session(*hFile, 0) : NULL;
+    if (!s)
+    {
+        free(answer);
+        end_session(*hFile);
+        *hFile = NULL;
+        return code;
+    }
+    s->file = answer;
+    s->file_size = length;
+    open->dwFileSize = length;
+    return HHERR_SUCCESS;
+}
+
+static session *file_session(HANDLE hFile)
+{
+    session *s = find_session(hFile, 0);
+    return s && s->kind == KIND_FILE ? s : NULL;
+}
+
+/* count elements of size bytes from the position; readCount is the bytes read */
+int HHNET_ReadFile(HANDLE hFile, unsigned count, unsigned size, void *pBuffer, unsigned *readCount)
+{
+    session *s = file_session(hFile);
+    *readCount = 0;
+    if (!s)
+        return HHERR_CONNECTION_FAILED;
+    long n = (long)count * size < s->file_size - s->position ? (long)count * size : s->file_size - s->position;
+    memcpy(pBuffer, s->file + s->position, n);
+    s->position += n;
+    *readCount = n;
+    return HHERR_SUCCESS;
+}
+
+int HHNET_SeekFile(HANDLE hFile, int offset, int origin)
+{
+    session *s = file_session(hFile);
+    if (!s)
+        return HHERR_CONNECTION_FAILED;
+    long position = offset + (origin == SEEK_CUR ? s->position : origin == SEEK_END ? s->file_size : 0);
+    if (position < 0 || position > s->file_size)
+        return HHERR_FAILURE;
+    s->position = position;
+    return HHERR_SUCCESS;
+}
+
+int HHNET_TellFile(HANDLE hFile, int *pos)
+{
+    session *s = file_session(hFile);
+    *pos = s ? s->position : 0;
+    return s ? HHERR_SUCCESS : HHERR_CONNECTION_FAILED;
+}
+
+int HHNET_EofFile(HANDLE hFile, int *isEnd)
+{
+    session *s = file_session(hFile);
+    *isEnd = s && s->position >= s->file_size;
+    return s ? HHERR_SUCCESS : HHERR_CONNECTION_FAILED;
+}
+
+/* The frame at the position (HV_FRAME_HEAD, its int byte count at 4, and the data); HHERR_NETOPEN_FILE_END after the last. */
+int HHNET_ReadNextFrame(HANDLE hFile, void *pBuffer, unsigned *validSize, int *unreadSize)
+{
+    session *s = file_session(hFile);
+    unsigned data = 0;
+    *validSize = 0;
+    *unreadSize = s ? s->file_size - s->position : 0;
+    if (!s)
+        return HHERR_CONNECTION_FAILED;
+    if (s->file_size - s->position >= 12)
+        memcpy(&data, s->file + s->position + 4, sizeof data);
+    if (s->file_size - s->position < 12 || data > s->file_size - s->position - 12)
+        return HHERR_NETOPEN_FILE_END;
+    memcpy(pBuffer, s->file + s->position, 12 + data);
+    s->position += 12 + data;
+    *validSize = 12 + data;
+    *unreadSize = s->file_size - s->position;
+    return HHERR_SUCCESS;
+}
+
+int HHNET_TalkRequsest(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *callback, void *pContext, HANDLE *hTalk, HANDLE hNotifyWindow)
+{
+    char *answer;
+    int length, code = open_session(ip, port, user, pwd, OP_TALK, KIND_TALK, hTalk, &answer, &length);
+    session *s = code == HHERR_SUCCESS ? find_session(*hTalk, 0) : NULL;
+    if (s)
+        memcpy(&s->talk, answer, length < (int)sizeof s->talk ? length : (int)sizeof s->talk);
+    free(answer);
+    return code;
+}
+
+int HHNET_TalkReadInfo(HANDLE hTalk, void *talkInfo)
+{
+    session *s = find_session(hTalk, 0);
+    if (!s || s->kind != KIND_TALK)
+        return HHERR_CONNECTION_FAILED;
+    memcpy(talkInfo, &s->talk, sizeof s->talk);
+    return HHERR_SUCCESS;
+}
+
+int HHNET_TalkSend(HANDLE hTalk, void *pTalkData, unsigned nDataLen)
+{
+    char *answer;
+    int length, code = session_request(hTalk, KIND_TALK, OP_TALK_DATA, 0, pTalkData, nDataLen, &answer, &length);
+    free(answer);
+    return code;
+}
+
+int HHNET_TalkStop(HANDLE hTalk) { return end_session(hTalk); }
+int HHNET_CloseSearchRecInfo(HANDLE hSearch) { return end_session(hSearch); }
+int HHNET_CloseFile(HANDLE hFile) { return end_session(hFile); }
+
 int HHNET_OpenSearchRecInfoEx(const char *ip, unsigned short port, const char *user, const char *pwd, HANDLE *hSearch, unsigned *bSupportNew)
 { *hSearch = NULL; *bSupportNew = 0; return HHERR_CONNECTION_FAILED; }
-int HHNET_OpenFile(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *pOpenInfo, HANDLE *hFile)
-{ *hFile = NULL; return HHERR_CONNECTION_FAILED; }
 int HHNET_OpenFileEx(const char *ip, unsigned short port, const char *dev, const char *user, const char *pwd, void *pOpenInfo, HANDLE *hFile)
 { *hFile = NULL; return HHERR_CONNECTION_FAILED; }
-
-int HHNET_Update(HANDLE hServer, unsigned nUpdateCommand, const char *pFilePath) { return HHERR_CONNECTION_FAILED; }
-int HHNET_TalkReadInfo(HANDLE hTalk, void *talkInfo) { return HHERR_CONNECTION_FAILED; }
-int HHNET_TalkSend(HANDLE hTalk, void *pTalkData, unsigned nDataLen) { return HHERR_CONNECTION_FAILED; }
-int HHNET_SearchRecFile(HANDLE hSearch, void *pSearchRecFile) { return HHERR_CONNECTION_FAILED; }
 int HHNET_SearchRecFileEX(HANDLE hSearch, void *pSearchRecFile) { return HHERR_CONNECTION_FAILED; }
-int HHNET_ReadFile(HANDLE hFile, unsigned count, unsigned size, void *pBuffer, unsigned *readCount) { *readCount = 0; return HHERR_CONNECTION_FAILED; }
-int HHNET_SeekFile(HANDLE hFile, int offset, int origin) { return HHERR_CONNECTION_FAILED; }
-int HHNET_TellFile(HANDLE hFile, int *pos) { *pos = 0; return HHERR_CONNECTION_FAILED; }
-int HHNET_EofFile(HANDLE hFile, int *isEnd) { *isEnd = 0; return HHERR_CONNECTION_FAILED; }
 int HHNET_ReadFirstFrame(HANDLE hFile, void *pBuffer, unsigned *validSize, int *unreadSize) { *validSize = 0; *unreadSize = 0; return HHERR_CONNECTION_FAILED; }
-int HHNET_ReadNextFrame(HANDLE hFile, void *pBuffer, unsigned *validSize, int *unreadSize) { *validSize = 0; *unreadSize = 0; return HHERR_CONNECTION_FAILED; }
-
-int HHNET_TalkStop(HANDLE hTalk) { return HHERR_SUCCESS; }
-int HHNET_CloseSearchRecInfo(HANDLE hSearch) { return HHERR_SUCCESS; }
-int HHNET_CloseFile(HANDLE hFile) { return HHERR_SUCCESS; }

@@ -1,9 +1,13 @@
 // Stand-in for Managed DirectX 1.1 DirectSound (Microsoft.DirectX.DirectSound): only the members this
 // product calls. A null sound device: playback buffers take what is written and stay silent, and the
-// host lists no capture device. No type named Buffer, so callers' System.Buffer stays reachable.
+// host lists one capture device, a quiet microphone: a started capture buffer fills with silence in real
+// time and signals its notification positions as it passes them. No type named Buffer, so callers'
+// System.Buffer stays reachable.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading;
+using Microsoft.Win32.SafeHandles;
 
 namespace Microsoft.DirectX.DirectSound
 {
@@ -119,12 +123,17 @@ namespace Microsoft.DirectX.DirectSound
         {
         }
 
+        private readonly CaptureBuffer capture;
+
         public Notify(CaptureBuffer buffer)
         {
+            capture = buffer;
         }
 
         public void SetNotificationPositions(BufferPositionNotify[] positions, int count)
         {
+            if (capture != null)
+                capture.Positions = positions;
         }
 
         public void Dispose()
@@ -134,13 +143,18 @@ namespace Microsoft.DirectX.DirectSound
 
     public struct DeviceInformation
     {
+        internal DeviceInformation(Guid driverGuid)
+        {
+            DriverGuid = driverGuid;
+        }
+
         public Guid DriverGuid { get; }
     }
 
-    /// <summary>The capture devices of this host: none.</summary>
+    /// <summary>The capture devices of this host: one microphone.</summary>
     public class CaptureDevicesCollection : IEnumerable
     {
-        private readonly List<DeviceInformation> devices = new List<DeviceInformation>();
+        private readonly List<DeviceInformation> devices = new List<DeviceInformation> { new DeviceInformation(new Guid("6f1e2d3c-0000-4000-8000-000000000001")) };
 
         public int Count { get { return devices.Count; } }
 
@@ -162,12 +176,54 @@ namespace Microsoft.DirectX.DirectSound
 
     public class CaptureBuffer
     {
+        private readonly int size, bytesPerSecond;
+        private Timer timer;
+        private DateTime started;
+        private long done;
+
         public CaptureBuffer(CaptureBufferDescription desc, Capture parent)
         {
+            WaveFormat f = desc.Format;
+            size = desc.BufferBytes;
+            bytesPerSecond = f.AverageBytesPerSecond > 0 ? f.AverageBytesPerSecond : f.SamplesPerSecond * f.Channels * f.BitsPerSample / 8;
         }
 
+        internal BufferPositionNotify[] Positions { get; set; }
+
+        /// <summary>
+        /// Captures from now on: every 20 ms the bytes of the time gone by are taken, and each notification position
+        /// passed is signalled. The timer holds the buffer weakly and ends once the buffer is no longer used.
+        /// </summary>
         public void Start(bool looping)
         {
+            started = DateTime.UtcNow;
+            var self = new WeakReference(this);
+            timer = new Timer(state =>
+            {
+                var buffer = (CaptureBuffer)self.Target;
+                if (buffer == null)
+                    ((Timer)state).Dispose();
+                else
+                    buffer.Capture();
+            });
+            timer.Change(20, 20);
+        }
+
+        private void Capture()
+        {
+            long now = (long)((DateTime.UtcNow - started).TotalSeconds * bytesPerSecond);
+            BufferPositionNotify[] positions = Positions;
+            if (positions != null && size > 0)
+                foreach (BufferPositionNotify p in positions)
+                {
+                    long passed = done - done % size + p.Offset;
+                    if (passed < done)
+                        passed += size;
+                    if (passed < now)
+                        using (var e = new EventWaitHandle(false, EventResetMode.AutoReset) { SafeWaitHandle = new SafeWaitHandle(p.EventNotifyHandle, false) })
+                            e.Set();
+                }
+            done = now;
         }
 
         public Array Read(int bufferStartingLocation, Type returnedDataType, LockFlag flag, params int[] ranks)

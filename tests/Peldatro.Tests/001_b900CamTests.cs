@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using b900Cam;
 using BSeriesDevice;
@@ -39,18 +42,21 @@ namespace Peldatro.Tests
         }
 
         [Fact]
-        public void TheCopyRemotingGivesTheClientDisconnects()
+        public void AVideoSettingWrittenIsReadBackByAFreshCamera()
         {
             using (BSeriesCamera device = new BSeriesCamera())
             {
                 IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
                 cam.Connect();
+                IAMVideoOptions video = cam.GetVideoConfig();
+                video.FrameRate = 5;
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, cam.SetVideoConfig(video));
                 cam.Disconnect();
-                // the client's copy of the service's camera, which its finalizer disconnects
-                var stream = new MemoryStream();
-                new BinaryFormatter().Serialize(stream, cam);
-                stream.Position = 0;
-                Assert.Equal(HHERR_CODE.HHERR_NOERROR, ((IAMCamera)new BinaryFormatter().Deserialize(stream)).Disconnect());
+
+                IAMCamera fresh = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                fresh.Connect();
+                Assert.Equal(5, (int)fresh.GetVideoConfig().FrameRate);
+                fresh.Disconnect();
             }
         }
 
@@ -150,6 +156,73 @@ namespace Peldatro.Tests
             {
                 b900FirmwareVersion kernel, web;
                 Assert.Throws<GetFirmwareHttpException>(() => B900Cam.GetFirmwareVersionByWeb(Address(device, "wrong"), out kernel, out web));
+            }
+        }
+
+        [Fact]
+        public void AFirmwareUploadReachesTheDeviceWithItsProgressToTheEnd()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".uoc");
+            File.WriteAllBytes(file, Enumerable.Range(0, 200000).Select(i => (byte)i).ToArray());
+            using (BSeriesCamera device = new BSeriesCamera())
+                try
+                {
+                    IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                    cam.Connect();
+                    var finished = new ManualResetEventSlim();
+                    cam.FileUploadFinished += (sender, path, ok) => finished.Set();
+                    cam.UpdateFirmware(file);
+                    Assert.True(finished.Wait(10000));
+                    Assert.Equal(100, cam.GetUploadProgress(file));
+                    Assert.Equal(File.ReadAllBytes(file), device.Uploads[(int)Peldatro.BSeries.CamSettings.UPDATE_TYPE.HH_UPDATE_APP]);
+                    cam.Disconnect();
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+        }
+
+        [Fact]
+        public void TheFrameStreamsOfASpanTheDeviceStreamedHoldItsFrames()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                DateTime start = DateTime.Now;
+                cam.GetVideoStream();
+                Thread.Sleep(2000);
+                cam.CloseVideoStream();
+                List<Peldatro.RecordFileStream.FrameStream> streams;
+                DataTable descriptor;
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, cam.GetFrameStreams(new TimeSpanBound(start.AddMinutes(-1), DateTime.Now.AddMinutes(1)), out streams, out descriptor, false));
+                Peldatro.RecordFileStream.FrameStream stream = Assert.Single(streams);
+                int frames = 0;
+                using (var frame = Peldatro.RecordFileStream.FrameStreamMP6.GetEmptyFrame())
+                    for (bool more = stream.GetFirstFrame(frame, Peldatro.CameraStream.FrameType.Undetermined); more; more = stream.GetNextFrame(frame, Peldatro.CameraStream.FrameType.Undetermined))
+                        frames++;
+                Assert.InRange(frames, 10, 100);
+                stream.Dispose();
+                cam.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void TalkReachesTheDeviceUntilItIsStopped()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                Assert.Equal(0, cam.StartOutAudio());
+                Thread.Sleep(500);
+                cam.StopOutAudio();
+                long heard = device.TalkBytes;
+                Thread.Sleep(300);
+                Assert.True(heard > 0);
+                Assert.Equal(heard, device.TalkBytes);
+                cam.Disconnect();
             }
         }
     }

@@ -53,7 +53,7 @@ namespace Peldatro.Tests
         public void StaticAndG726AudioPayloadsAreRecognised()
         {
             AudioMedia alaw = new AudioMedia(Parse("m=audio 0 RTP/AVP 8\r\n").FindMedia("audio"));
-            Assert.Equal(StreamFormat.G711_ALaw, alaw.Format);
+            Assert.Equal(StreamFormat.PCMA, alaw.Format);
 
             AudioMedia g726 = new AudioMedia(Parse("m=audio 0 RTP/AVP 98\r\na=rtpmap:98 G726-24/8000\r\n").FindMedia("audio"));
             Assert.Equal(StreamFormat.RtpData, g726.Format);

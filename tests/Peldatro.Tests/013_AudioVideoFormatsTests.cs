@@ -22,22 +22,22 @@ namespace Peldatro.Tests
         [Fact]
         public void AudioFrameSamplesFollowTheCodecHeaders()
         {
-            Assert.Equal(1024, Audio.UnitSamples(StreamFormat.audio_aac, new byte[8], 8, 0, new byte[] { 0x12, 0x10 }));
-            Assert.Equal(960, Audio.UnitSamples(StreamFormat.audio_aac, new byte[8], 8, 0, new byte[] { 0x12, 0x14 }));
+            Assert.Equal(1024, Audio.UnitSamples(StreamFormat.AAC, new byte[8], 8, 0, new byte[] { 0x12, 0x10 }));
+            Assert.Equal(960, Audio.UnitSamples(StreamFormat.AAC, new byte[8], 8, 0, new byte[] { 0x12, 0x14 }));
             Assert.Equal(1152, Audio.UnitSamples(StreamFormat.audio_mp3, new byte[] { 0xFF, 0xFB, 0x90, 0x64 }, 4));
             Assert.Equal(576, Audio.UnitSamples(StreamFormat.audio_mp3, new byte[] { 0xFF, 0xF3, 0x90, 0x64 }, 4));
-            Assert.Equal(160, Audio.UnitSamples(StreamFormat.audio_alaw, new byte[160], 160));
+            Assert.Equal(160, Audio.UnitSamples(StreamFormat.PCMA, new byte[160], 160));
         }
 
         [Fact]
         public void EmptyAudioFramesAreSilence()
         {
             byte[] alaw = new byte[10];
-            Assert.Equal(9, Audio.FillEmptyFrame(StreamFormat.audio_alaw, alaw, alaw.Length, 0));
+            Assert.Equal(9, Audio.FillEmptyFrame(StreamFormat.PCMA, alaw, alaw.Length, 0));
             Assert.All(alaw, b => Assert.Equal(0xD5, b));
 
             byte[] aac = new byte[10];
-            Assert.Equal(5, Audio.FillEmptyFrame(StreamFormat.audio_aac, aac, aac.Length, 2));
+            Assert.Equal(5, Audio.FillEmptyFrame(StreamFormat.AAC, aac, aac.Length, 2));
             Assert.Equal(WindowSequence.ONLY_LONG_SEQUENCE, AACCore.ParseFrame(aac.Skip(2).ToArray(), 8));
         }
 

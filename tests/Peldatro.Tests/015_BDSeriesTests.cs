@@ -55,6 +55,67 @@ namespace Peldatro.Tests
             }
         }
 
+        // The motion detector settings (018 MotionDetectorSetting.Show, the client's motion detector button) show
+        // the camera's zones over its live picture, which the camera's player gives.
+        [Fact]
+        public void MotionDetectorSettingsOpenOverTheLivePicture()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    Peldatro.MotionDetection.ConfigForm opened = null;
+                    using (var timer = new System.Windows.Forms.Timer { Interval = 200 })
+                    {
+                        timer.Tick += (sender, e) =>
+                        {
+                            opened = System.Windows.Forms.Application.OpenForms.OfType<Peldatro.MotionDetection.ConfigForm>().FirstOrDefault(f => f.Visible);
+                            if (opened != null)
+                            {
+                                timer.Stop();
+                                opened.Close();
+                            }
+                        };
+                        timer.Start();
+                        MotionDetectorSetting.Show(camera);
+                    }
+                    Assert.NotNull(opened);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void ChangedAdminPasswordIsTheOneTheCameraLogsOnWith()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var users = camera.GetUserConfig();
+                    Assert.Equal("admin", users[0].username);
+                    users[0].password = "newpw";
+                    Assert.Equal(HHERR_CODE.HHERR_OK, camera.SetUserConfig(users));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+                var fresh = new BDSeries.Camera();
+                fresh.Connect(Address(device, "newpw"));
+                Assert.Equal(7, fresh.GetUserConfig()[0].level);
+                fresh.Disconnect();
+                Assert.Throws<CameraConnectionException>(() => new BDSeries.Camera().Connect(Address(device)));
+            }
+        }
+
         [Fact]
         public void CameraOfAnotherBrandIsRefused()
         {

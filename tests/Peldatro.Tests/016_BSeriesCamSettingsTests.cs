@@ -154,7 +154,7 @@ namespace Peldatro.Tests
             InitPlayerSDK sdk = InitPlayerSDK.Instance;
             sdk.RegisterPlayerIDForCamera(1016, 3);
 
-            Assert.False(InitPlayerSDK.isSDKInit);
+            Assert.True(InitPlayerSDK.isSDKInit);
             Assert.Equal(3, sdk.GetPlayerIDForCamera(1016));
             Assert.Equal(-1, sdk.GetPlayerIDForCamera(-1016));
         }

@@ -105,6 +105,27 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void DeviceNameWrittenIsReadBackByAFreshCamera()
+        {
+            using (var device = new Device())
+            {
+                BSCamera camera = Create(Address(device));
+                try
+                {
+                    camera.Connect(camera.conString);
+                    var options = (IAMSysOptions)camera.GetSysConfig().Clone();
+                    options.SysName = "Hall";
+                    Assert.Equal(HHERR_CODE.OPERATION_COMPLETED, camera.SetSysConfig(options));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+                Assert.Equal("Hall", Create(Address(device)).GetSysConfig().SysName);
+            }
+        }
+
+        [Fact]
         public void WrongPasswordFailsTheConnectWithAnAuthenticationError()
         {
             using (var device = new Device())

@@ -282,12 +282,16 @@ namespace Peldatro.Tests
             Assert.Equal("00-11-22-33-44-55", washer.MACADDRESS);
         }
 
-        // The client's copies of the service's cameras.
-        private static void DisconnectAndDisposeTheClientsCopies()
+        // The client's copy of a service's camera of that type, in the service's AppDomain.
+        [Serializable]
+        private class ClientsCopy
         {
-            foreach (BaseCamera camera in new BaseCamera[] { new Peldatro.BSSeries.Camera(null), new Peldatro.NSeries.Camera(), new Peldatro.BDRSeries.Device() })
+            public CamType Type;
+            public string Model;
+
+            public void DisconnectAndDispose()
             {
-                camera.conString = new ConString { ip = "127.0.0.1" };
+                IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(Type, new ConString { ip = "127.0.0.1" }, Model);
                 var stream = new MemoryStream();
                 new BinaryFormatter().Serialize(stream, camera);
                 stream.Position = 0;
@@ -297,10 +301,14 @@ namespace Peldatro.Tests
             }
         }
 
-        [Fact]
-        public void TheClientsCopiesOfTheServicesCamerasDisconnectAndDisposeWithNothingPublished()
+        [Theory]
+        [InlineData(CamType.NORMAL, null)]
+        [InlineData(CamType.BS_SERIES, null)]
+        [InlineData(CamType.N_SERIES, null)]
+        [InlineData(CamType.NVR_Main, "bdr16v")]
+        public void TheClientsCopyOfAServicesCameraDisconnectsAndDisposesWithNothingPublished(CamType type, string model)
         {
-            Assert.Null(ErrorHandlingTests.LogOfTheService(DisconnectAndDisposeTheClientsCopies));
+            Assert.Null(ErrorHandlingTests.LogOfTheService(new ClientsCopy { Type = type, Model = model }.DisconnectAndDispose));
         }
     }
 }

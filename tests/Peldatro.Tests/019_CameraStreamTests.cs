@@ -121,7 +121,7 @@ namespace Peldatro.Tests
             Assert.Equal(8000, format.nSamplesPerSec);
             Assert.Equal(4000, format.nAvgBytesPerSec);
             Assert.Equal(StreamFormat.G726, StreamInfo.GetFormatByName("G726-32"));
-            Assert.Equal(StreamFormat.ALAW, StreamInfo.GetFormatByName("PCMA"));
+            Assert.Equal(StreamFormat.PCMA, StreamInfo.GetFormatByName("PCMA"));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using BDSeriesDevice;
 using BSSeriesDevice;
 using Peldatro.Camera;
@@ -73,6 +74,22 @@ namespace Peldatro.Tests
                     if (camera != null)
                         camera.Dispose();
                 }
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordForABdSeriesDeviceEndsInSecondsWithNoCamera()
+        {
+            // the last try logs the B-series SDK on to the device's HTTP port, which takes the request and never answers
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                ConString address = Address(device.HttpPort);
+                address.password = "wrong";
+                IAMCamera camera = null;
+                var creation = new Thread(() => camera = IPRangeSearcher.CreateDevice(address)) { IsBackground = true };
+                creation.Start();
+                Assert.True(creation.Join(TimeSpan.FromSeconds(30)), "CreateDevice still runs after 30 s");
+                Assert.Null(camera);
             }
         }
     }

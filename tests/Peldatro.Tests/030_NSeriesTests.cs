@@ -53,26 +53,39 @@ namespace Peldatro.Tests
         }
 
         [Fact]
-        public void ChangedImageSettingIsSentAsOneUpdate()
+        public void ImageSettingsChangedAsTheDialogDoesAreKeptOnSaveAndPutBackOnRollBack()
         {
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
             {
+                Func<string, string> reaches = value =>
+                {
+                    for (int i = 0; i < 50 && device.Params["root.ImageSource.I0.Sensor.Brightness"] != value; i++)
+                        Thread.Sleep(100);
+                    return device.Params["root.ImageSource.I0.Sensor.Brightness"];
+                };
                 var camera = new NSeries.Camera();
                 camera.Connect(Address(device));
                 try
                 {
-                    var image = (NSeriesImageOptions)camera.GetImageOptions();
+                    // ImageSettingsForm: the options it gets, a moved slider, its timer's set, OK's save
+                    var image = camera.GetImageOptions();
                     Assert.Equal(50, image.Brightness);
-                    Assert.True(image.IsBrightnessSupported);
-                    Assert.False(image.IsHueSupported);
-                    // The options handed out are the live ones: a changed copy is what gets sent.
-                    var changed = (NSeriesImageOptions)image.Clone();
-                    changed.Brightness = 70;
-                    camera.SetImageOptions(changed);
-                    for (int i = 0; i < 50 && device.Params["root.ImageSource.I0.Sensor.Brightness"] != "70"; i++)
-                        Thread.Sleep(100);
-                    Assert.Equal("70", device.Params["root.ImageSource.I0.Sensor.Brightness"]);
-                    Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/admin/param?action=update&ImageSource.I0.Sensor.Brightness=70 "));
+                    image.Brightness = 70;
+                    Assert.Equal(HHERR_CODE.SUCCESS, camera.SetImageOptions(image));
+                    Assert.Equal("70", reaches("70"));
+                    Assert.Equal(HHERR_CODE.SUCCESS, camera.SaveImageOptions());
+                    var fresh = new NSeries.Camera();
+                    fresh.Connect(Address(device));
+                    try { Assert.Equal(70, fresh.GetImageOptions().Brightness); }
+                    finally { fresh.Disconnect(); }
+
+                    // Cancel: the value moved while the dialog was open goes back
+                    image = camera.GetImageOptions();
+                    image.Brightness = 30;
+                    Assert.Equal(HHERR_CODE.SUCCESS, camera.SetImageOptions(image));
+                    Assert.Equal("30", reaches("30"));
+                    Assert.Equal(HHERR_CODE.SUCCESS, camera.RollBackImageOptions());
+                    Assert.Equal("70", reaches("70"));
                 }
                 finally
                 {
@@ -145,6 +158,58 @@ namespace Peldatro.Tests
                 // Every user level is tried before the login counts as wrong.
                 Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/operator/param?action=list"));
                 Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/view/param?action=list"));
+            }
+        }
+
+        [Fact]
+        public void PresetsReachAPtzCameraOnItsPort()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                // a PTZ camera: the driver makes its controller when the PTZ group has speeds
+                device.Params["root.PTZ.Speed.PanSpeed"] = "1";
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    IAMPTZ ptz = camera.ptzCtrl;
+                    Assert.Equal(HHERR_CODE.HHERR_SUCCESS, ptz.FixedPreset(2));
+                    Assert.Equal(HHERR_CODE.HHERR_SUCCESS, ptz.GoToPreset(2));
+                    Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/operator/ptzconfig?setserverpresetname=Preset_2 "));
+                    Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/operator/ptzset?gotoserverpresetname=Preset_2 "));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void PasswordChangedByTheHelperIsTheOneTheCameraLogsOnWith()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                // a message box that a failure shows is closed, so that the test ends
+                var closer = new System.Windows.Forms.Timer { Interval = 500 };
+                closer.Tick += (sender, e) => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                closer.Start();
+                try
+                {
+                    string password = "newpw";
+                    Assert.True(Peldatro.Camera.Helpers.CameraHelper.ChangePasswordForCamera(camera, ref password, 15, "[a-zA-Z0-9]"));
+                }
+                finally
+                {
+                    closer.Dispose();
+                    camera.Disconnect();
+                }
+                var fresh = new NSeries.Camera();
+                fresh.Connect(Address(device, "newpw"));
+                fresh.Disconnect();
+                Assert.ThrowsAny<Exception>(() => new NSeries.Camera().Connect(Address(device)));
             }
         }
 

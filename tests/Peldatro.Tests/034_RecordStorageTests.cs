@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Peldatro.RecordStorage;
@@ -120,6 +121,38 @@ namespace Peldatro.Tests
 
                 Assert.Matches("^" + Regex.Escape(rec + "\\" + DateTime.Now.ToString("yyyy-MM-dd") + "\\10.0.0.1(8000)_Hall\\2-CAM2\\")
                     + @"\d\d-\d\d-\d\d_2\.avi$", name);
+            }
+        }
+
+        // The record storage form's synchronization (the sync button, SynchronizationForm's Synchronize) registers
+        // a recorded file that the video index lacks, under the camera's address and channel of its folders.
+        [Fact]
+        public void SynchronizationRegistersARecordedFileUnderItsCameraAddressAndChannel()
+        {
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "2-CAM2", "13-45-07_1.avi");
+            using (var server = new MSSQLServer.TdsServer(null, "sa", "pw"))
+            {
+                server.Start();
+                RecordStorageSettings settings = FileSystemSettings(AutoCleanType.noAutoClean, 0);
+                settings.FileRegistrationType = FileRegistrationType.MS_SQL;
+                settings.DbServer = "127.0.0.1," + server.Port;
+                settings.DbLogin = "sa";
+                settings.DbPass = "pw";
+                using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(settings))
+                {
+                    object form = typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                    DBManager.DBManager db = (DBManager.DBManager)form.GetType().GetMethod("GetDBManager", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                    object[] args = { db, new[] { rec }, new[] { "" }, new[] { "" }, 0, 0 };
+                    form.GetType().Assembly.GetType("Peldatro.RecordStorage.SynchronizationForm")
+                        .GetMethod("Synchronize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+
+                    Assert.Equal(1, args[4]);
+                    DataRow row = Assert.Single(SQL_FS_HelpClass.GetFilesListFromSQL(db).Rows.Cast<DataRow>());
+                    Assert.Equal("13-45-07_1.avi", row["FILENAME"]);
+                    Assert.Equal("10.0.0.1", row["DEVICEIP"]);
+                    Assert.Equal((short)1, row["CHANNEL"]);
+                    Assert.Equal((short)1, row["MOTIONDETECTION"]);
+                }
             }
         }
 

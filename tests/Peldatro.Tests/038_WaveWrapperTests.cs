@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using Microsoft.DirectX.DirectSound;
 using Peldatro.WaveWrapper;
 using Xunit;
@@ -9,13 +10,21 @@ namespace Peldatro.Tests
     public class WaveWrapperTests
     {
         [Fact]
-        public void CaptureWithoutMicrophoneFailsWithTheDeviceReason()
+        public void CaptureHandsEachChunkToTheQueueAndTheHandler()
         {
             var format = new WaveFormat { FormatTag = WaveFormatTag.Pcm, Channels = 1, SamplesPerSecond = 8000, BitsPerSample = 16 };
-            var ex = Assert.Throws<SoundCapturerInitException>(() => new DirectSoundCapturer(format, new SampleQueue(4096), 0, 0));
-            Assert.IsType<AudioInputDevicesNotFoundException>(ex.InnerException);
-            Assert.Contains("DirectSoundCapturer", ex.Message);
-            Assert.Throws<AudioInputDevicesNotFoundException>(() => DirectSoundCapturer.ControlCaptureDevicesIsExist());
+            var queue = new SampleQueue(65536);
+            var chunk = new ManualResetEvent(false);
+            int size = 0;
+            var capturer = new DirectSoundCapturer(format, queue, 1024, 4);
+            capturer.ProcessCapturedBuffer += (sender, buffer) => { size = buffer.Length; chunk.Set(); };
+            try
+            {
+                Assert.True(chunk.WaitOne(5000));
+                Assert.Equal(1024, size);
+                Assert.True(queue.Size >= 1024);
+            }
+            finally { capturer.Dispose(); }
         }
 
         [Fact]

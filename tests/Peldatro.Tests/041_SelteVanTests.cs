@@ -188,10 +188,7 @@ namespace Peldatro.Tests
             string recDir = Path.Combine(dir, "rec");
             WhileRecording(recDir, service =>
             {
-                // the headers and the first frames pass the 4 KB the AVI writer keeps before its frames
-                DateTime deadline = DateTime.Now.AddSeconds(20);
-                while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
-                    System.Threading.Thread.Sleep(200);
+                WaitForAFileWithFrames(recDir);
                 service.StopAllRecord();
 
                 string file = Directory.GetFiles(recDir, "*", SearchOption.AllDirectories).Single();
@@ -224,6 +221,26 @@ namespace Peldatro.Tests
                 Assert.True(service.GetRuntimeStatus().Single().bRecord);
                 service.StopAllRecord();
             });
+        }
+
+        // Waits at most 20 s for a file in recDir whose headers and first frames pass the 4 KB the AVI writer keeps before its frames.
+        private static void WaitForAFileWithFrames(string recDir)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(20);
+            while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
+                System.Threading.Thread.Sleep(200);
+        }
+
+        // A B-series stand-in camera with a free data port below 32768 (the file index keeps the port of a record folder as an Int16).
+        private static BSeriesDevice.BSeriesCamera NewBSeriesDevice()
+        {
+            for (int port = 19050; ; port++)
+                try { return new BSeriesDevice.BSeriesCamera(dataPort: port); } catch (SocketException) { }
+        }
+
+        private static ConString Address(BSeriesDevice.BSeriesCamera device)
+        {
+            return new ConString { ip = "127.0.0.1", port = (ushort)device.DataPort, HttpPort = (ushort)device.Web.HttpPort, login = "admin", password = "admin" };
         }
 
         // An N-series stand-in camera on permanent recording into recDir, as the client adds it, with the video index
@@ -285,36 +302,14 @@ namespace Peldatro.Tests
         public void ABSeriesCameraRecordedPermanentlyWithTheDefaultContainerLeavesAFileThePlayerDecodes()
         {
             string recDir = Path.Combine(dir, "rec");
-            // a free data port below 32768: the file index keeps the port of a record folder as an Int16
-            BSeriesDevice.BSeriesCamera device = null;
-            for (int port = 19050; device == null; port++)
-                try { device = new BSeriesDevice.BSeriesCamera(dataPort: port); } catch (SocketException) { }
-            using (device)
-            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
+            using (var device = NewBSeriesDevice())
             {
-                sql.Start();
-                ServiceHost host = StartService("127.0.0.1," + sql.Port);
-                try
+                // the container a new camera's configuration has
+                WhileRecording(CamType.NORMAL, Address(device), new RecordDirectory(recDir, "", "", 10, "", false, false, false, false, 0, 1L << 30), service =>
                 {
-                    IControlInterface service = RecordServiceContext.ServiceInterface;
-                    IAMCamera camera = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, new ConString { ip = "127.0.0.1",
-                        port = (ushort)device.DataPort, HttpPort = (ushort)device.Web.HttpPort, login = "admin", password = "admin" });
-                    // the container a new camera's configuration has
-                    Configuration configuration = new Configuration(camera, "Gate");
-                    configuration.targets.Add(new RecordDirectory(recDir, "", "", 10, "", false, false, false, false, 0, 1L << 30));
-                    service.SetAppSettings(service.GetAppSettings(), new List<Configuration> { configuration });
-                    service.StartAllRecord();
-
-                    DateTime deadline = DateTime.Now.AddSeconds(20);
-                    while (DateTime.Now < deadline && !Directory.EnumerateFiles(recDir, "*", SearchOption.AllDirectories).Any(f => new FileInfo(f).Length > 8192))
-                        System.Threading.Thread.Sleep(200);
+                    WaitForAFileWithFrames(recDir);
                     service.StopAllRecord();
-                }
-                finally
-                {
-                    RecordServiceContext.Disable();
-                    host.Stop();
-                }
+                });
 
                 // 028's player on the record folder
                 RecordStorageSettings settings = new RecordStorageSettings();
@@ -326,7 +321,7 @@ namespace Peldatro.Tests
                 {
                     source.LoadFileList("127.0.0.1", 0, new TimeSpanBound(DateTime.Today, DateTime.Today.AddDays(1)), (ushort)device.DataPort);
                     form.Show();
-                    using (var player = new FramePresentController(form.Handle, 0) { SourceStream = source })
+                    using (var player = new FramePresentController(form.Handle, 0) { SourceStream = source, IsAudioOn = true })
                     {
                         int presented = 0;
                         player.NextFramePresent += frame => presented++;
@@ -337,6 +332,17 @@ namespace Peldatro.Tests
                         using (Bitmap picture = player.GetPicture())
                             Assert.Equal(new Size(BSeriesDevice.BSeriesCamera.Width, BSeriesDevice.BSeriesCamera.Height), picture.Size);
                     }
+
+                    // its sound as 028 plays it: the camera's G.711 tone decoded to 16-bit PCM
+                    source.GetNearIntraFrame(source.LowTimeBound);
+                    Peldatro.RecordFileStream.RawFrame sound = source.GetNextFrame(Peldatro.CameraStream.FrameType.Audio);
+                    Assert.NotNull(sound);
+                    byte[] pcm = new byte[sound.Frame_Length];
+                    if (sound.Frame_Ptr != IntPtr.Zero)
+                        System.Runtime.InteropServices.Marshal.Copy(sound.ContentPtr, pcm, 0, pcm.Length);
+                    else
+                        Buffer.BlockCopy(sound.Content, 0, pcm, 0, pcm.Length);
+                    Assert.Contains(Enumerable.Range(0, pcm.Length / 2).Select(i => BitConverter.ToInt16(pcm, i * 2)), sample => Math.Abs(sample) > 1000);
                 }
             }
         }

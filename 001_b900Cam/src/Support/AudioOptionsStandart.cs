@@ -287,7 +287,7 @@ namespace b900Cam.Support
                     options.SetSupportedValue(true, false, true, false, false, true, true);
                     options.sourceAvailable = AudioSource.MIC1N.GetName();
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000";
                     options.audioInVolumeMin = 0;
@@ -303,7 +303,7 @@ namespace b900Cam.Support
                     options.SetSupportedValue(true, false, true, false, true, true, true);
                     options.sourceAvailable = AudioSource.MIC1N.GetName();
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
                     options.audioInVolumeMax = 15;
@@ -318,7 +318,7 @@ namespace b900Cam.Support
                     options.SetSupportedValue(true, false, true, false, false, true, true);
                     options.sourceAvailable = AudioSource.MIC1N.GetName();
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.samplingFreqAvailable = "8000";
                     options.audioInVolumeMin = 0;
                     options.audioInVolumeMax = 15;
@@ -332,7 +332,7 @@ namespace b900Cam.Support
                     options.SetSupportedValue(true, false, true, false, false, true, true);
                     options.sourceAvailable = AudioSource.MIC1N.GetName();
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000";
                     options.audioInVolumeMin = 0;
@@ -347,7 +347,7 @@ namespace b900Cam.Support
                     options.SetSupportedValue(true, false, true, false, false, true, true);
                     options.sourceAvailable = AudioSource.MIC1N.GetName();
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000";
                     options.audioInVolumeMin = 0;
@@ -365,7 +365,7 @@ namespace b900Cam.Support
                 case "B12C":
                     options.SetSupportedValue(true, true, true, false, true, true, true);
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -402,7 +402,7 @@ namespace b900Cam.Support
                     options.SetSupportedValue(true, true, true, false, true, true, false);
                     options.sourceAvailable = AudioSource.MIC1F.GetName();
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -420,7 +420,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -437,7 +437,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -462,7 +462,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -484,7 +484,7 @@ namespace b900Cam.Support
                         options.SetSupportedValue(true, false, true, false, false, true, true);
                         options.sourceAvailable = AudioSource.MIC1F.GetName();
                         options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                            StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                            StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                         options.audioBitrateAvailable = "16000";
                         options.samplingFreqAvailable = "8000";
                         options.audioInVolumeMin = 0;
@@ -501,7 +501,7 @@ namespace b900Cam.Support
                         options.sourceAvailable = AudioSource.MIC1F.GetName();
                         // This is a single-entry list, so any format default other than 0 would
                         // point past the end.
-                        options.audioFormatAvailable = StreamFormat.G711U.GetName();
+                        options.audioFormatAvailable = StreamFormat.PCMU.GetName();
                         options.audioBitrateAvailable = "16000";
                         options.samplingFreqAvailable = "8000";
                         options.audioInVolumeMin = 0;
@@ -525,7 +525,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000";
                     options.audioInVolumeMin = 0;
@@ -544,7 +544,7 @@ namespace b900Cam.Support
 					options.SetSupportedValue(false, false, true, false, false, true, true);
 					options.sourceAvailable = AudioSource.MIC1F.GetName();
 					options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-						StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+						StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
 					// No bitrate list is set, so audioBitrateAvailable stays null for these
 					// models.
 					options.samplingFreqAvailable = "8000";
@@ -577,7 +577,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     // This model offers three sampling rates, 8000, 16000 and 32000. A
                     // samplingFreqDefault of 0 selects 8000.
@@ -596,7 +596,7 @@ namespace b900Cam.Support
                     // The format list has a fourth entry, AAC. Any index that refers to AAC is
                     // only valid for models that build this four-item list.
                     options.audioFormatAvailable = string.Format("{0};{1};{2};{3}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName(),
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName(),
                         StreamFormat.AAC.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;16000;32000";
@@ -619,7 +619,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -638,7 +638,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2};{3}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName(),
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName(),
                         StreamFormat.AAC.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
@@ -676,7 +676,7 @@ namespace b900Cam.Support
                         options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                         options.audioFormatAvailable = string.Format("{0};{1};{2};{3}", StreamFormat.PCM.GetName(),
-                            StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName(),
+                            StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName(),
                             StreamFormat.AAC.GetName());
                         options.audioBitrateAvailable = "16000";
                         options.samplingFreqAvailable = "8000;32000";
@@ -695,7 +695,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2};{3}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName(),
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName(),
                         StreamFormat.AAC.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;16000;32000";
@@ -713,7 +713,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     options.audioBitrateAvailable = "16000";
                     options.samplingFreqAvailable = "8000;32000";
                     options.audioInVolumeMin = 0;
@@ -736,7 +736,7 @@ namespace b900Cam.Support
                     options.sourceAvailable = string.Format("{0};{1}", AudioSource.MIC1F.GetName(),
                             AudioSource.MIC1N.GetName());
                     options.audioFormatAvailable = string.Format("{0};{1};{2}", StreamFormat.PCM.GetName(),
-                        StreamFormat.G711U.GetName(), StreamFormat.G711A.GetName());
+                        StreamFormat.PCMU.GetName(), StreamFormat.PCMA.GetName());
                     // Bitrate and sampling frequency are unsupported here. These lists are set to
                     // empty strings rather than left null, unlike most other unsupported lists in
                     // this table.

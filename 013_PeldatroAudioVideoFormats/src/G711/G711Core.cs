@@ -34,11 +34,11 @@ namespace Peldatro.AudioVideoFormats.G711
 			byte fillValue = 0x00;
 			switch (audioFormat)
 			{
-				case StreamFormat.audio_alaw:
+				case StreamFormat.PCMA:
 					fillValue = silenceALAW;
 					break;
 
-				case StreamFormat.audio_ulaw:
+				case StreamFormat.PCMU:
 					fillValue = silenceULAW;
 					break;
 

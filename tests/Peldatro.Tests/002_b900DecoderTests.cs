@@ -1,0 +1,70 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+using b900Cam;
+using b900Decoder;
+using BSeriesDevice;
+using Peldatro.Camera;
+using VideoSource;
+using Xunit;
+using PixelFormat = Peldatro.FFmpegWrapper.FFmpeg52.PixelFormat;
+
+namespace Peldatro.Tests
+{
+    /// <summary>
+    /// BSeriesVideoDecoder (the players' decoder of B-series frames) over the maker's decoder library (here
+    /// stubs/HH5KDecoder, on FFmpeg), fed a frame as B900Cam hands it on from the B-series stand-in.
+    /// </summary>
+    public class BSeriesDecoderTests
+    {
+        [Fact]
+        public void AKeyFrameOfTheCameraIsDecodedToAPictureOfItsSize()
+        {
+            byte[] key = null;
+            var arrived = new ManualResetEvent(false);
+            ENCODE_VIDEO_TYPE encodeType = ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_NONE;
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, new ConString { ip = "127.0.0.1",
+                    port = (ushort)device.DataPort, HttpPort = (ushort)device.Web.HttpPort, login = "admin", password = "admin" });
+                cam.FrameRecived += (sender, data) =>
+                {
+                    b900Frame frame = (b900Frame)data;
+                    if (key == null && frame.streamFlag == constant.FRAME_FLAG_VI)
+                    {
+                        byte[] bytes = new byte[frame.Length];
+                        Marshal.Copy(frame.ContentPtr, bytes, 0, bytes.Length);
+                        encodeType = frame.videoType;
+                        key = bytes;
+                        arrived.Set();
+                    }
+                };
+                cam.Connect();
+                cam.GetVideoStream();
+                Assert.True(arrived.WaitOne(10000));
+                cam.Disconnect();
+            }
+
+            IntPtr encoded = Marshal.AllocHGlobal(key.Length);
+            try
+            {
+                Marshal.Copy(key, 0, encoded, key.Length);
+                using (var decoder = new BSeriesVideoDecoder((int)encodeType, new VideoResolution(BSeriesCamera.Width, BSeriesCamera.Height), PixelFormat.PIX_FMT_BGR24))
+                {
+                    int size;
+                    IntPtr picture = decoder.DecodeFrameToPtr(encoded, key.Length, true, out size);
+                    Assert.NotEqual(IntPtr.Zero, picture);
+                    Assert.Equal(BSeriesCamera.Width * BSeriesCamera.Height * 3, size);
+                    // the grey the stand-in's square moves over, in each of blue, green and red
+                    byte[] corner = new byte[3];
+                    Marshal.Copy(picture, corner, 0, 3);
+                    Assert.All(corner, c => Assert.InRange(c, 100, 160));
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(encoded);
+            }
+        }
+    }
+}
