@@ -20,6 +20,7 @@
    within ANSWER_SECONDS, gives HHERR_CONNECTION_FAILED (998). */
 #define _GNU_SOURCE
 #include <arpa/inet.h>
+#include <errno.h>
 #include <netinet/in.h>
 #include <poll.h>
 #include <pthread.h>
@@ -122,6 +123,8 @@ static int write_all(int fd, const void *bytes, size_t count)
     for (size_t done = 0; done < count;)
     {
         ssize_t n = send(fd, (const char *)bytes + done, count - done, MSG_NOSIGNAL);
+        if (n < 0 && errno == EINTR)
+            continue;
         if (n <= 0)
             return -1;
         done += n;
@@ -134,6 +137,9 @@ static int read_all(int fd, void *bytes, size_t count)
     for (size_t done = 0; done < count;)
     {
         ssize_t n = recv(fd, (char *)bytes + done, count - done, 0);
+        /* Mono's collector stops threads with signals, which interrupt a socket call that has a time limit */
+        if (n < 0 && errno == EINTR)
+            continue;
         if (n <= 0)
             return -1;
         done += n;
@@ -328,7 +334,10 @@ int HHNET_SearchAllServer(unsigned nTimeWait, void *CallBackServerFind)
         clock_gettime(CLOCK_MONOTONIC, &now);
         long wait = (end.tv_sec - now.tv_sec) * 1000 + (end.tv_nsec - now.tv_nsec) / 1000000;
         struct pollfd p = { .fd = fd, .events = POLLIN };
-        if (wait <= 0 || poll(&p, 1, wait) <= 0)
+        int ready = wait > 0 ? poll(&p, 1, wait) : 0;
+        if (ready < 0 && errno == EINTR)
+            continue;
+        if (ready <= 0)
             break;
         /* int machine type, int channels, ushort data port, ushort web port, 6 bytes MAC, the name */
         unsigned char answer[64] = { 0 };
