@@ -201,6 +201,24 @@ namespace StandIns
                 + "a=framerate:25\r\na=fmtp:96 packetization-mode=1;sprop-parameter-sets=" + Sps + "," + Pps + "\r\na=control:trackID=1\r\n";
         }
 
+        /// <summary>
+        /// A microphone's sound in G.711 mu-law (8000 Hz, mono): the given number of samples of a 500 Hz tone, each a G.711 code
+        /// (sign, 3 bits of exponent, 4 of mantissa, inverted).
+        /// </summary>
+        public static byte[] Tone(int samples)
+        {
+            byte[] sound = new byte[samples];
+            for (int i = 0; i < samples; i++)
+            {
+                int sample = (int)(8000 * Math.Sin(2 * Math.PI * 500 * i / 8000)), sign = sample < 0 ? 0x80 : 0;
+                int magnitude = Math.Abs(sample) + 0x84, exponent = 7;
+                while (exponent > 0 && (magnitude & (0x4000 >> (7 - exponent))) == 0)
+                    exponent--;
+                sound[i] = (byte)~(sign | exponent << 4 | (magnitude >> (exponent + 3)) & 0x0F);
+            }
+            return sound;
+        }
+
         /// <summary>An RTP packet (SSRC 1) in an interleaved frame: '$', the channel, the 16-bit length.</summary>
         public static byte[] Rtp(int channel, int payloadType, int sequence, uint timestamp, bool marker, params byte[] payload)
         {

@@ -2099,6 +2099,7 @@ namespace Peldatro.BSSeries
                 {
                     MotionDetection.MotionDetectorConfig iConfig = new MotionDetection.MotionDetectorConfig();
                     iConfig.State = iThresholds.IsSheduleIntervalEnable ? iThresholds.State : MotionDetectorState.Off;
+                    iConfig.IsDetectorOn = iConfig.State == MotionDetectorState.Enable;
                     iConfig.ScheduleOnOff = iThresholds.isSheduleEnabled;
                     iConfig.IsScheduleEnabled = false;
                     iConfig.MonitoredRowCount = 576;   //PAL BS Series

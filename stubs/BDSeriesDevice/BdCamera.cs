@@ -1,4 +1,4 @@
-// Stand-in for a BD-series IP camera (model BD4330, brand www.peldatro.ru, its motion detector on) as 015 Peldatro.BDSeries.Camera talks to
+// Stand-in for a BD-series IP camera (model BD4330, brand www.peldatro.ru, its motion detector on, with one zone) as 015 Peldatro.BDSeries.Camera talks to
 // it, on 127.0.0.1: HTTP with Basic authorization of the users it keeps, answering /cgi-bin/admin/userinfo.cgi
 // ("name:password" lines), /cgi-bin/admin/privacy.cgi (a "Username:Dido:Camset:Talk:Listen" head, then a line a
 // user, "admin:1:1:1:1"), /cgi-bin/admin/pwdgrp.cgi (action=add|update|remove&user=&pwd=&sgrp=dido:camctrl:talk:listen),
@@ -7,7 +7,8 @@
 // action=get: its clock, "Dec 14, 2026 10:11:12"), keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent
 // gives, other CGIs with "OK"; the talk RTP packets on UDP TalkPort (7878, where the driver sends them when the
 // stream names no port), their sound kept; RTSP on the path of
-// each stream (h264, mjpeg) sending H.264 key frames interleaved on the RTSP connection (25 a second); and the search
+// each stream (h264, mjpeg) sending H.264 key frames interleaved on the RTSP connection (25 a second) and the sound of
+// its microphone (a 500 Hz tone in G.711 mu-law, 8000 Hz, as AudioSource.A0.BitRate says, 40 ms a packet); and the search
 // of Peldatro.BDSeries.CameraFinder: a "search" datagram on the search port (on every address, where the finder's
 // broadcast arrives) is answered to the sender's address at ReplyPort with "Key=Value" lines of the camera.
 // Run: mono BDSeriesDevice.exe [httpPort [rtspPort [searchPort [login [password]]]]]  (defaults 8080 8554 6666 admin admin).
@@ -18,6 +19,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using StandIns;
 
@@ -67,6 +69,7 @@ namespace BDSeriesDevice
                 "ImageSource.I0.Sensor.Contrast=50", "ImageSource.I0.Sensor.Saturation=50", "ImageSource.I0.Sensor.Sharpness=50",
                 "AudioSource.A0.BitRate=ulaw", "Audio.DuplexMode=full", "Input.NbrOfInputs=1", "Output.NbrOfOutputs=1", "Event.E0.Enabled=no",
                 "Motion.Sensitivity=50", "Motion.DetectionLevel=50", "Event.E1.Enabled=yes",
+                "Motion.M0.Enabled=yes", "Motion.M0.Left=5", "Motion.M0.Top=5", "Motion.M0.Right=20", "Motion.M0.Bottom=15",
                 "Network.BootProto=none", "Network.SubnetMask=255.0.0.0", "Network.DefaultRouter=127.0.0.1", "Network.DNSServer1=127.0.0.1",
                 "Network.DNSServer2=", "Network.Port=" + HttpPort, "Network.PPPoE.Username=", "Network.PPPoE.Password=", "Network.PPPoE.IPAddress=",
                 "DDNS.Enabled=no", "DDNS.Provider=DynDNS.org(Dynamic)", "DDNS.HostName=", "DDNS.Login=", "DDNS.Password=",
@@ -95,8 +98,13 @@ namespace BDSeriesDevice
                 Params["root." + line.Substring(0, eq)] = line.Substring(eq + 1);
             }
             DeviceServer.ListenHttp(http, ServeHttp);
-            DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "4330", url => DeviceServer.H264Sdp("BD"), DeviceServer.SendH264,
-                head => { lock (Requests) Requests.Add(head); }));
+            DeviceServer.Listen(rtsp, client => DeviceServer.ServeRtsp(client.GetStream(), "4330", url => DeviceServer.H264Sdp("BD")
+                + "m=audio 0 RTP/AVP 0\r\na=rtpmap:0 PCMU/8000\r\na=control:trackID=2\r\n", (send, channel) =>
+                {
+                    // the sound on the channel of the last track set up (the audio, listed after the video), the pictures on the first
+                    new Thread(() => { try { SendSound(send, channel); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    DeviceServer.SendH264(send, 0);
+                }, head => { lock (Requests) Requests.Add(head); }));
             DeviceServer.AnswerDatagrams(search, "search", search, from => new IPEndPoint(from.Address, ReplyPort), SearchReply);
             talk = new UdpClient();
             talk.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -211,8 +219,9 @@ namespace BDSeriesDevice
             {
                 if (pairs.Any(p => p[0] == "action" && p[1] == "update"))
                 {
+                    // a detector's sensitivity and detection level are shared by its areas: set through its first area, kept as the detector's
                     foreach (var p in pairs.Where(p => p[0] != "action"))
-                        Params["root." + p[0]] = p.Length > 1 ? p[1] : "";
+                        Params["root." + Regex.Replace(p[0], @"^(Motion\d*)\.M0\.(Sensitivity|DetectionLevel)$", "$1.$2")] = p.Length > 1 ? p[1] : "";
                     return "OK\r\n";
                 }
                 foreach (string group in pairs.Where(p => p[0] == "group").Select(p => "root." + p[1]))
@@ -221,6 +230,20 @@ namespace BDSeriesDevice
                         body.Append(item.Key + "=" + item.Value + "\r\n");
             }
             return body.ToString();
+        }
+
+        /// <summary>
+        /// The microphone's sound as AudioSource.A0.BitRate says (G.711 mu-law, 8000 Hz, mono): a 500 Hz tone, 320 samples
+        /// (40 ms) an RTP packet of payload type 0, until sending fails.
+        /// </summary>
+        private static void SendSound(Action<byte[]> send, int channel)
+        {
+            byte[] sound = DeviceServer.Tone(320);
+            for (int n = 0; ; n++)
+            {
+                send(DeviceServer.Rtp(channel, 0, n, (uint)(n * sound.Length), true, sound));
+                Thread.Sleep(40);
+            }
         }
 
         private byte[] SearchReply()

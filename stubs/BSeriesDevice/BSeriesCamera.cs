@@ -163,6 +163,8 @@ namespace BSeriesDevice
         }
 
         public int DataPort { get { return ((IPEndPoint)data.LocalEndpoint).Port; } }
+        /// <summary>The clients watching the alarms.</summary>
+        public int Watchers { get { lock (watchers) return watchers.Count; } }
 
         /// <summary>A struct with every array at its marshalled length, all zero.</summary>
         private static T Zero<T>()
@@ -352,8 +354,8 @@ namespace BSeriesDevice
         }
 
         /// <summary>
-        /// The sound of a frame's time, as the HHAV_INFO says (G.711 mu-law, 8000 Hz, mono): a 500 Hz tone, each sample
-        /// a G.711 code (sign, 3 bits of exponent, 4 of mantissa, inverted), after HV_FRAME_HEAD with the audio flag.
+        /// The sound of a frame's time, as the HHAV_INFO says (G.711 mu-law, 8000 Hz, mono): a 500 Hz tone after HV_FRAME_HEAD
+        /// with the audio flag.
         /// </summary>
         private static byte[] SoundFrame(uint timestamp)
         {
@@ -363,14 +365,7 @@ namespace BSeriesDevice
             frame[3] = (byte)STREAM_TYPE.HZ_AUDIO_FRAME_G711U;
             BitConverter.GetBytes(samples).CopyTo(frame, 4);
             BitConverter.GetBytes(timestamp).CopyTo(frame, 8);
-            for (int i = 0; i < samples; i++)
-            {
-                int sample = (int)(8000 * Math.Sin(2 * Math.PI * 500 * i / 8000)), sign = sample < 0 ? 0x80 : 0;
-                int magnitude = Math.Min(Math.Abs(sample), 32635) + 0x84, exponent = 7;
-                while (exponent > 0 && (magnitude & (0x4000 >> (7 - exponent))) == 0)
-                    exponent--;
-                frame[12 + i] = (byte)~(sign | exponent << 4 | (magnitude >> (exponent + 3)) & 0x0F);
-            }
+            DeviceServer.Tone(samples).CopyTo(frame, 12);
             return frame;
         }
 

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Threading;
 using BSSeriesDevice;
 using Peldatro.BSSeries;
 using Peldatro.CameraStream;
+using Peldatro.MotionDetection;
 using VideoSource;
 using Xunit;
 using BSCamera = Peldatro.BSSeries.Camera;
@@ -122,6 +125,43 @@ namespace Peldatro.Tests
                     camera.Disconnect();
                 }
                 Assert.Equal("Hall", Create(Address(device)).GetSysConfig().SysName);
+            }
+        }
+
+        // The motion dialog (018 MotionDetectorSetting) shows what GetMotionDetectorConfigList reads (the device's motion
+        // switch is on) and saves its list with SetMotionDetectorConfigList: the sensitivity and zones written are what a fresh camera reads.
+        [Fact]
+        public void MotionDetectorConfigWrittenIsReadBackByAFreshCamera()
+        {
+            using (var device = new Device())
+            {
+                BSCamera camera = Create(Address(device));
+                try
+                {
+                    camera.Connect(camera.conString);
+                    var config = camera.GetMotionDetectorConfigList().Single();
+                    Assert.True(config.IsDetectorOn);
+                    config.MonitoredAreas[0].Sensitivity = 60;
+                    config.MonitoredAreas.Add(new MonitoredArea { Bounds = new Rectangle(400, 300, 160, 120), IsEnabled = true, Sensitivity = 60 });
+                    camera.SetMotionDetectorConfigList(new List<MotionDetectorConfig> { config });
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+                BSCamera fresh = Create(Address(device));
+                try
+                {
+                    fresh.Connect(fresh.conString);
+                    var read = fresh.GetMotionDetectorConfigList().Single();
+                    Assert.True(read.IsDetectorOn);
+                    Assert.Equal(new[] { new Rectangle(64, 48, 256, 192), new Rectangle(400, 300, 160, 120) }, read.MonitoredAreas.Select(a => a.Bounds));
+                    Assert.All(read.MonitoredAreas, a => Assert.Equal(60, a.Sensitivity));
+                }
+                finally
+                {
+                    fresh.Disconnect();
+                }
             }
         }
 

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -337,6 +338,50 @@ namespace Peldatro.Tests
 
             // the player's export button: the frames from 1.00 s to the file's end at 10 s
             Assert.Equal(225, ExportedFrames(() => ((Button)grid.Controls.Find("btnSave", true)[0]).PerformClick()));
+        }
+
+        [Fact]
+        public void ADraviniaFileRecordedFromACameraWithSoundPlaysWithItsSound()
+        {
+            // a BD camera with a microphone (G.711); its HTTP port names the record folder, which 034 keeps in an Int16
+            BDSeriesDevice.BdCamera device = null;
+            for (int port = 18080; device == null; port++)
+                try { device = new BDSeriesDevice.BdCamera("admin", "admin", port); } catch (SocketException) { }
+            ushort httpPort = (ushort)device.HttpPort;
+            using (device)
+            {
+                var camera = CamManager.CamManager.CreateCam(CamType.BD_SERIES, new ConString { ip = "127.0.0.1", port = httpPort, HttpPort = httpPort,
+                    RtspPort = (ushort)device.RtspPort, login = "admin", password = "admin", ProfileKey = "0" });
+                camera.Connect();
+                // as the service does for a camera recorded with its sound
+                camera.StartAudio();
+                var recorder = camera.GetRecorder();
+                camera.GetVideoStream();
+                var file = recorder.OpenFile(rec, "", Peldatro.Camera.ContainerFormat.Dravinia);
+                Peldatro.Camera.FrameRecivedHandler write = (sender, frame) => { lock (file) recorder.WriteFrame(file, frame); };
+                camera.FrameRecived += write;
+                Thread.Sleep(2000);
+                camera.FrameRecived -= write;
+                lock (file) recorder.CloseFile(file);
+                camera.Disconnect();
+            }
+
+            SourceStream source = Keep(new SourceStream());
+            source.RecordStorage = Storage();
+            source.LoadFileList("127.0.0.1", 0, new TimeSpanBound(DateTime.Today, DateTime.Today.AddDays(1)), httpPort);
+            int sounds = 0;
+            using (FramePresentController player = new FramePresentController(Panel(), 0) { SourceStream = source, IsAudioOn = true })
+            {
+                player.NextFramePresent += frame => { if (frame.Type == FrameType.Audio) Interlocked.Increment(ref sounds); };
+                player.SetPresentTime(source.LowTimeBound, new TimeSpanBound(source.LowTimeBound, source.HighTimeBound), true);
+                player.Start();
+                Assert.True(Pump(() => sounds > 0, 10));
+            }
+
+            // the camera's tone as the player decodes it for the sound output
+            source.GetNearIntraFrame(source.LowTimeBound);
+            var pcm = Keep(new FramePresenter(Panel())).DecodeAudioFrame(source.GetNextFrame(FrameType.Audio));
+            Assert.Contains(Enumerable.Range(0, pcm.DataSize / 2).Select(i => BitConverter.ToInt16(pcm.Content, i * 2)), sample => Math.Abs(sample) > 1000);
         }
     }
 }

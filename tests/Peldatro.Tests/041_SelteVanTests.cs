@@ -299,6 +299,30 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void TwoMotionAlarmsOfABSeriesCameraInARowEachStartTheRecordingOfTheFolderWithTheMotionRule()
+        {
+            using (var device = NewBSeriesDevice())
+                WhileRecording(CamType.NORMAL, Address(device), new RecordDirectory(Path.Combine(dir, "rec"), "", "", 10, "", true, false, false, false, 0, 1L << 30), service =>
+                {
+                    for (int i = 0; i < 100 && device.Watchers == 0; i++)
+                        System.Threading.Thread.Sleep(100);
+                    for (int alarm = 0; alarm < 2; alarm++)
+                    {
+                        // the alarm on, then off: the recording stops after the post-buffer
+                        foreach (bool motion in new[] { true, false })
+                        {
+                            device.SetAlarm(motion, false);
+                            DateTime deadline = DateTime.Now.AddSeconds(30);
+                            while (DateTime.Now < deadline && service.GetRuntimeStatus().Single().bRecord != motion)
+                                System.Threading.Thread.Sleep(200);
+                            Assert.Equal(motion, service.GetRuntimeStatus().Single().bRecord);
+                        }
+                    }
+                    service.StopAllRecord();
+                });
+        }
+
+        [Fact]
         public void ABSeriesCameraRecordedPermanentlyWithTheDefaultContainerLeavesAFileThePlayerDecodes()
         {
             string recDir = Path.Combine(dir, "rec");

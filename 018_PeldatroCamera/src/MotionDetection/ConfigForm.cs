@@ -26,6 +26,7 @@ namespace Peldatro.MotionDetection
         private bool isFilling;
         private Point? dragStart;
         private Rectangle dragRect;
+        private readonly List<Panel> borderLines = new List<Panel>();
 
         public ConfigForm()
         {
@@ -33,7 +34,7 @@ namespace Peldatro.MotionDetection
             ClientSize = new Size(800, 520);
             StartPosition = FormStartPosition.CenterParent;
 
-            var top = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 34 };
+            var top = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true };
             top.Controls.AddRange(new Control[] { detectorBox, detectorOnBox, stateBox,
                 new Label { Text = Messages.Sensitivity, AutoSize = true }, sensitivityBox,
                 new Label { Text = Messages.Threshold, AutoSize = true }, thresholdBox,
@@ -54,7 +55,7 @@ namespace Peldatro.MotionDetection
             alarmDelayBox.ValueChanged += (s, e) => SetAreaValues();
             areaList.SelectedIndexChanged += (s, e) => FillAreaValues();
             areaList.KeyDown += areaList_KeyDown;
-            videoPanel.Paint += videoPanel_Paint;
+            videoPanel.Resize += (s, e) => ShowBorders();
             videoPanel.MouseDown += (s, e) => { dragStart = e.Location; dragRect = Rectangle.Empty; };
             videoPanel.MouseMove += videoPanel_MouseMove;
             videoPanel.MouseUp += videoPanel_MouseUp;
@@ -92,9 +93,9 @@ namespace Peldatro.MotionDetection
         public void UpdateBorders()
         {
             if (InvokeRequired)
-                BeginInvoke(new MethodInvoker(videoPanel.Invalidate));
+                BeginInvoke(new MethodInvoker(ShowBorders));
             else
-                videoPanel.Invalidate();
+                ShowBorders();
         }
 
         private MotionDetectorConfig Current
@@ -124,7 +125,7 @@ namespace Peldatro.MotionDetection
                 areaList.Items.Add(area.Bounds);
             if (areaList.Items.Count > 0)
                 areaList.SelectedIndex = areaList.Items.Count - 1;
-            videoPanel.Invalidate();
+            ShowBorders();
         }
 
         private void FillAreaValues()
@@ -163,13 +164,29 @@ namespace Peldatro.MotionDetection
             }
         }
 
+        /// <summary>
+        /// Where the picture is on the video panel: the player fits the whole picture (ResolutionWidth x
+        /// ResolutionHeight) into the panel with its aspect kept, centred. The detector grid covers the picture.
+        /// </summary>
+        private RectangleF PictureArea
+        {
+            get
+            {
+                if (ResolutionWidth <= 0 || ResolutionHeight <= 0)
+                    return videoPanel.ClientRectangle;
+                float scale = Math.Min((float)videoPanel.Width / ResolutionWidth, (float)videoPanel.Height / ResolutionHeight);
+                return new RectangleF((videoPanel.Width - ResolutionWidth * scale) / 2, (videoPanel.Height - ResolutionHeight * scale) / 2,
+                    ResolutionWidth * scale, ResolutionHeight * scale);
+            }
+        }
+
         private SizeF CellSize
         {
             get
             {
                 var config = Current;
-                return new SizeF((float)videoPanel.Width / Math.Max(1, config.MonitoredColumnCount),
-                                 (float)videoPanel.Height / Math.Max(1, config.MonitoredRowCount));
+                return new SizeF(PictureArea.Width / Math.Max(1, config.MonitoredColumnCount),
+                                 PictureArea.Height / Math.Max(1, config.MonitoredRowCount));
             }
         }
 
@@ -178,7 +195,7 @@ namespace Peldatro.MotionDetection
             if (dragStart == null || Current == null) return;
             var start = dragStart.Value;
             dragRect = Rectangle.FromLTRB(Math.Min(start.X, e.X), Math.Min(start.Y, e.Y), Math.Max(start.X, e.X), Math.Max(start.Y, e.Y));
-            videoPanel.Invalidate();
+            ShowBorders();
         }
 
         private void videoPanel_MouseUp(object sender, MouseEventArgs e)
@@ -187,8 +204,9 @@ namespace Peldatro.MotionDetection
             dragStart = null;
             if (config == null || dragRect.IsEmpty) return;
             var cell = CellSize;
-            var bounds = Rectangle.FromLTRB((int)(dragRect.Left / cell.Width), (int)(dragRect.Top / cell.Height),
-                (int)Math.Ceiling(dragRect.Right / cell.Width), (int)Math.Ceiling(dragRect.Bottom / cell.Height));
+            var drawn = RectangleF.FromLTRB(dragRect.Left - PictureArea.X, dragRect.Top - PictureArea.Y, dragRect.Right - PictureArea.X, dragRect.Bottom - PictureArea.Y);
+            var bounds = Rectangle.FromLTRB((int)Math.Floor(drawn.Left / cell.Width), (int)Math.Floor(drawn.Top / cell.Height),
+                (int)Math.Ceiling(drawn.Right / cell.Width), (int)Math.Ceiling(drawn.Bottom / cell.Height));
             bounds.Intersect(new Rectangle(0, 0, config.MonitoredColumnCount, config.MonitoredRowCount));
             dragRect = Rectangle.Empty;
             if (config.CanAddArea(bounds))
@@ -206,19 +224,42 @@ namespace Peldatro.MotionDetection
             FillAreas();
         }
 
-        private void videoPanel_Paint(object sender, PaintEventArgs e)
+        /// <summary>
+        /// Shows the area borders (and the one being drawn) as thin child controls of the video panel: the player
+        /// draws the picture on the panel itself, which would cover borders painted there.
+        /// </summary>
+        private void ShowBorders()
         {
+            var frames = new List<KeyValuePair<Rectangle, Color>>();
             var config = Current;
-            if (config == null) return;
-            var cell = CellSize;
-            foreach (var area in config.MonitoredAreas)
+            if (config != null)
             {
-                var b = area.Bounds;
-                e.Graphics.DrawRectangle(area.IsEnabled ? Pens.Lime : Pens.Gray,
-                    b.X * cell.Width, b.Y * cell.Height, b.Width * cell.Width - 1, b.Height * cell.Height - 1);
+                var cell = CellSize;
+                foreach (var area in config.MonitoredAreas)
+                    frames.Add(new KeyValuePair<Rectangle, Color>(Rectangle.Round(new RectangleF(PictureArea.X + area.Bounds.X * cell.Width, PictureArea.Y + area.Bounds.Y * cell.Height,
+                        area.Bounds.Width * cell.Width, area.Bounds.Height * cell.Height)), area.IsEnabled ? Color.Lime : Color.Gray));
             }
             if (!dragRect.IsEmpty)
-                e.Graphics.DrawRectangle(Pens.Yellow, dragRect);
+                frames.Add(new KeyValuePair<Rectangle, Color>(dragRect, Color.Yellow));
+            int n = 0;
+            foreach (var frame in frames)
+            {
+                var r = frame.Key;
+                foreach (var side in new[] { new Rectangle(r.X, r.Y, r.Width, 1), new Rectangle(r.X, r.Bottom - 1, r.Width, 1),
+                    new Rectangle(r.X, r.Y, 1, r.Height), new Rectangle(r.Right - 1, r.Y, 1, r.Height) })
+                {
+                    if (n == borderLines.Count)
+                    {
+                        borderLines.Add(new Panel());
+                        videoPanel.Controls.Add(borderLines[n]);
+                    }
+                    borderLines[n].Bounds = side;
+                    borderLines[n].BackColor = frame.Value;
+                    borderLines[n++].Visible = true;
+                }
+            }
+            for (; n < borderLines.Count; n++)
+                borderLines[n].Visible = false;
         }
     }
 }
