@@ -390,12 +390,19 @@ int HHNET_LogonServer(const char *ip, unsigned short port, const char *dev, cons
 
 int HHNET_LogoffServer(HANDLE hServer) { return end_session(hServer); }
 
+/* The session of a handle if it is of that kind, else NULL. */
+static session *session_of(HANDLE handle, int kind)
+{
+    session *s = find_session(handle, 0);
+    return s && s->kind == kind ? s : NULL;
+}
+
 /* A request on the connection of a session of that kind; 998 for a handle that is not one. */
 static int session_request(HANDLE handle, int kind, int op, int arg, const void *payload, int length, char **answer, int *answer_length)
 {
-    session *s = find_session(handle, 0);
+    session *s = session_of(handle, kind);
     *answer = NULL;
-    if (!s || s->kind != kind || (kind == KIND_LOGON_OR_CHANNEL && s->watch_fd < 0))
+    if (!s || (kind == KIND_LOGON_OR_CHANNEL && s->watch_fd < 0))
         return HHERR_CONNECTION_FAILED;
     pthread_mutex_lock(&s->request_lock);
     int code = request(s->fd, op, arg, payload, length, answer, answer_length);
@@ -535,9 +542,9 @@ static void *send_update(void *arg)
 
 int HHNET_Update(HANDLE hServer, unsigned nUpdateCommand, const char *pFilePath)
 {
-    session *s = find_session(hServer, 0);
+    session *s = session_of(hServer, KIND_LOGON_OR_CHANNEL);
     FILE *file = pFilePath ? fopen(pFilePath, "rb") : NULL;
-    if (!s || s->kind != KIND_LOGON_OR_CHANNEL || s->watch_fd < 0 || !file)
+    if (!s || s->watch_fd < 0 || !file)
     {
         if (file)
             fclose(file);
@@ -613,16 +620,10 @@ int HHNET_OpenFile(const char *ip, unsigned short port, const char *dev, const c
     return HHERR_SUCCESS;
 }
 
-static session *file_session(HANDLE hFile)
-{
-    session *s = find_session(hFile, 0);
-    return s && s->kind == KIND_FILE ? s : NULL;
-}
-
 /* count elements of size bytes from the position; readCount is the bytes read */
 int HHNET_ReadFile(HANDLE hFile, unsigned count, unsigned size, void *pBuffer, unsigned *readCount)
 {
-    session *s = file_session(hFile);
+    session *s = session_of(hFile, KIND_FILE);
     *readCount = 0;
     if (!s)
         return HHERR_CONNECTION_FAILED;
@@ -635,7 +636,7 @@ int HHNET_ReadFile(HANDLE hFile, unsigned count, unsigned size, void *pBuffer, u
 
 int HHNET_SeekFile(HANDLE hFile, int offset, int origin)
 {
-    session *s = file_session(hFile);
+    session *s = session_of(hFile, KIND_FILE);
     if (!s)
         return HHERR_CONNECTION_FAILED;
     long position = offset + (origin == SEEK_CUR ? s->position : origin == SEEK_END ? s->file_size : 0);
@@ -647,14 +648,14 @@ int HHNET_SeekFile(HANDLE hFile, int offset, int origin)
 
 int HHNET_TellFile(HANDLE hFile, int *pos)
 {
-    session *s = file_session(hFile);
+    session *s = session_of(hFile, KIND_FILE);
     *pos = s ? s->position : 0;
     return s ? HHERR_SUCCESS : HHERR_CONNECTION_FAILED;
 }
 
 int HHNET_EofFile(HANDLE hFile, int *isEnd)
 {
-    session *s = file_session(hFile);
+    session *s = session_of(hFile, KIND_FILE);
     *isEnd = s && s->position >= s->file_size;
     return s ? HHERR_SUCCESS : HHERR_CONNECTION_FAILED;
 }
@@ -662,7 +663,7 @@ int HHNET_EofFile(HANDLE hFile, int *isEnd)
 /* The frame at the position (HV_FRAME_HEAD, its int byte count at 4, and the data); HHERR_NETOPEN_FILE_END after the last. */
 int HHNET_ReadNextFrame(HANDLE hFile, void *pBuffer, unsigned *validSize, int *unreadSize)
 {
-    session *s = file_session(hFile);
+    session *s = session_of(hFile, KIND_FILE);
     unsigned data = 0;
     *validSize = 0;
     *unreadSize = s ? s->file_size - s->position : 0;
@@ -692,8 +693,8 @@ int HHNET_TalkRequsest(const char *ip, unsigned short port, const char *dev, con
 
 int HHNET_TalkReadInfo(HANDLE hTalk, void *talkInfo)
 {
-    session *s = find_session(hTalk, 0);
-    if (!s || s->kind != KIND_TALK)
+    session *s = session_of(hTalk, KIND_TALK);
+    if (!s)
         return HHERR_CONNECTION_FAILED;
     memcpy(talkInfo, &s->talk, sizeof s->talk);
     return HHERR_SUCCESS;
