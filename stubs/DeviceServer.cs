@@ -14,8 +14,26 @@ namespace StandIns
 {
     internal static class DeviceServer
     {
-        /// <summary>The SPS and PPS of the H.264 stream the stand-ins send, in base64 as sprop-parameter-sets has them.</summary>
-        public const string Sps = "Z00AH5WoFAFuQA==", Pps = "aO48gA==";
+        /// <summary>
+        /// The SPS and PPS of the H.264 stream the stand-ins send, in base64 as sprop-parameter-sets has them, and its one
+        /// picture's IDR slice: colour bars, 1280x720, made once with FFmpeg's libx264.
+        /// </summary>
+        public const string Sps = "Z01AH9wFAFuwEQAAAwABAAADAAIPGDOA", Pps = "aO4ESyA=", Picture = ""
+            + "ZYiEBL/+9q78yxrCyVLh1Ze7NR8uhJcvxOSxSFzXDxY8z9PN94IAFqHLhtuIfINpoR7Ss1NUJ+lvBR00AEcZziharyMYRa5lcgmDqQsP/qr3UDP3"
+            + "GVTRz2LpfqUlbcj8UAhlqWe1f4OSjlEfcbYgmBZIA5HlxZrw7ZEdWYA9WrmxSNuZY7WoDv8cwgzOLY25w98rY4OaK5lb81vUShytoYiCZD/GKq+9"
+            + "VqrBBc5Qts0XGesB38B7egtpTVXyn0KcagRbRsdu1RfiNI5EI05PjzhvBrX+emQG0v+sGhwbf04N/isCouVTVsFR6lknHUSG3j59w0XrsZjgx+Ut"
+            + "pm8SJcXzMqMaFni5y9ms5ezu8mzl7NZy9nXjbNjWblxrQGd2cvZrOXs5w85cazcuNZ+kWzl7NZy9nGNrOXs1nL2cY2s5ezWcvZxrazl7NZy9mEt7"
+            + "OXs1nL2YS6cuNZuXGsxqJy41m5cazGo3LjWblxrMamcuNZuXGsxrty41m5cazGunLjWblxrMa5s5ezWcvZhOezl7NZy9mE82bGs3LjWY13Zy9ms5"
+            + "e0OyWSvS5KU1S/nA2smves7g/DIqxHGtaa9856BALWUyyVt33LlwhhfqT+OrA9c21O4+BNng6xKs4vpM184DTiQfmKEvY9ThG9nMurHdBY9Q4Y37"
+            + "hYU/xtlvhCgmcAMlc8uvSaa9Nhu7jkdlEWYkQhYlY+1vL9yH4lWWwaaGGxIE/6X5Rjvrq1XFf09qnBIkscFuaK5Nt9kzh5wfXWAVL/CEt5h/COpg"
+            + "tDazMC2OIHuqhb1NfZOB/RAQcAzlNMrz3PdBRspwOiBgM7P/QFzEMH6Go/R6jkuxqHawit8r0a8aqB70li9fERVHkNwz+X5AAFklcSEnjPB+WwBE"
+            + "d1v4WoBeVc4XYsPTly3VGlUnG388oNZ0BgZQWuTXgVq3ISJ+9OaRguhd/SGdl/0kCUs6OZbntx8KiAgh8QewCcxvaAQARfPBpj/8husQilVc3NVm"
+            + "M2otV7DqtUMzyx5Q2W/3JrN5Auhbx4NzCT6DWd0n4f7J0YFl1JZMU5fAH+7/TdlW9ICmptRi43DxxqfAzpyRc3ASSUaGRrxBCkf05Eq8u27eFvU1"
+            + "m1extdzpxg68sy+zkRYo8glKPx/UvuRd2UYswT1g4ea1l+xTziyi/qceUyMMX6rYXV+TUgxkfoZ3N17RWKg7xPTk6QQjhyjY1b9EhFp0mLFOiXEt"
+            + "NMmxDcwpMJ5AKSNcBnsMvVdV97l7mmgb8qqEFlr00g5oyvx6/nR/1e7imNDLdkao1haAmpQfZvqtAHRuTtDf2Etm7tBleA4L2iwhHePiWgEacZFO"
+            + "Rd17OBEX8vsTBbTqQmNGKNxiM+noFLqEusHzqp5yvyjkLgLRKQ3V0+eZC+knGCXeNTpoUKT7xmyAsIWp7cY0rewulCFw5kuGwE0LD0qO+8E/GZYJ"
+            + "Jss+9vsizaL2WwfIn0O2Eqy1XihWuFQiif7QBQA/VtKkXWGrDV8ddD/2ic05LaND2j7hMun9xhffW4rPu8UvEiOVvyx8rNy3tV785zMY91BJHBJI"
+            + "LtEP/s1WPVxqhSEFqPUv+fSBQOUGwiLkxSVzALeAAAADAAE2AAOUAAtgADTAAO4ABPwAHUAAsQAEbABDwQ==";
 
         /// <summary>
         /// Serves each client of the started listener on a thread of its own, closing the connection after serve,
@@ -183,7 +201,7 @@ namespace StandIns
         public static void SendH264(Action<byte[]> send, int channel)
         {
             byte[] sps = Convert.FromBase64String(Sps), pps = Convert.FromBase64String(Pps);
-            byte[] idr = { 0x65, 0x88, 0x84, 0x00, 0x33, 0xFF };
+            byte[] idr = Convert.FromBase64String(Picture);
             for (int n = 0; ; n++)
             {
                 uint timestamp = (uint)(n * 3600);

@@ -20,6 +20,8 @@ namespace b900Decoder
             int ptr_size = Marshal.SizeOf(avInfo);
             avInfo_ptr = Marshal.AllocHGlobal(ptr_size);
             Marshal.StructureToPtr(avInfo, avInfo_ptr, true);
+            // the input buffer the base's Init allocates, which its byte[] DecodeFrame(.., out int) copies into
+            inBufferPtr = Marshal.AllocHGlobal(inBufferMaxLength);
             this.nativeDecoder = new Decoder(0);
         }
         public override int DecodeFrame(byte[] encodeSamples, int encodeSamplesLength, ref byte[] buffer)

@@ -66,5 +66,22 @@ namespace Peldatro.Tests
                 Marshal.FreeHGlobal(encoded);
             }
         }
+
+        [Fact]
+        public void TheCamerasSoundHandedOverAsAnArrayIsDecodedTo16BitPcm()
+        {
+            // G.711 mu-law (HH_AUDIO_ENCODER 7) as a recording's frames hold it, through the overload 028's player calls
+            byte[] mulaw = new byte[800];
+            for (int i = 0; i < mulaw.Length; i++)
+                mulaw[i] = (byte)(i % 2 == 0 ? 0x20 : 0xA0);
+            using (var decoder = new BSeriesAudioDecoder(7, 8000, 16, 1))
+            {
+                int size;
+                IntPtr pcm = decoder.DecodeFrame(mulaw, mulaw.Length, out size);
+                Assert.NotEqual(IntPtr.Zero, pcm);
+                Assert.Equal(mulaw.Length * 2, size);
+                Assert.InRange(Math.Abs((int)Marshal.ReadInt16(pcm)), 1000, 32767);
+            }
+        }
     }
 }
