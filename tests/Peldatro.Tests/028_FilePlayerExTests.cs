@@ -358,9 +358,15 @@ namespace Peldatro.Tests
                 var recorder = camera.GetRecorder();
                 camera.GetVideoStream();
                 var file = recorder.OpenFile(rec, "", Peldatro.Camera.ContainerFormat.Dravinia);
-                Peldatro.Camera.FrameRecivedHandler write = (sender, frame) => { lock (file) recorder.WriteFrame(file, frame); };
+                int written = 0;
+                Peldatro.Camera.FrameRecivedHandler write = (sender, frame) =>
+                {
+                    lock (file) recorder.WriteFrame(file, frame);
+                    if (((BaseFrame)frame).IsAudio) Interlocked.Increment(ref written);
+                };
                 camera.FrameRecived += write;
-                Thread.Sleep(2000);
+                // 2 s of sound (40 ms frames)
+                Assert.True(Pump(() => written >= 50, 10));
                 camera.FrameRecived -= write;
                 lock (file) recorder.CloseFile(file);
                 camera.Disconnect();
