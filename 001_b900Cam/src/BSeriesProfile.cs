@@ -115,9 +115,8 @@ namespace b900Cam
             valueKey = "bitflowtype" + indexStr;
             if (values.Contains(valueKey))
             {
-                // Enum.Parse is case-sensitive and throws ArgumentException for a name not in
-                // RateControl.
-                profileOptions.RateControl = (RateControl)Enum.Parse(typeof(RateControl), values[valueKey].ToString());
+                // Enum.Parse throws ArgumentException for a name not in RateControl (any case).
+                profileOptions.RateControl = (RateControl)Enum.Parse(typeof(RateControl), values[valueKey].ToString(), true);
             }
             valueKey = "priority" + indexStr;
             if (values.Contains(valueKey))

@@ -163,7 +163,7 @@ namespace b900Cam
             // whether the standard supports it. A megapixel camera in VBR uses deviation; every
             // other case uses quality.
             Tuple<Control, bool> retVal = new Tuple<Control, bool>(qualityPanel, curVideoCodingParams.QualitySupported);
-            if (isMegaPixelCamera && rateControl == RateControl.vbr)
+            if (isMegaPixelCamera && rateControl == RateControl.VBR)
             {
                 retVal = new Tuple<Control, bool>(deviationPanel, curVideoCodingParams.DeviationSupported);
             }
@@ -179,11 +179,11 @@ namespace b900Cam
             {
                 switch (rateControl)
                 {
-                    case RateControl.cbr:
+                    case RateControl.CBR:
                         qualityPanel.Visible = curVideoCodingParams.QualitySupported;
                         deviationPanel.Visible = false;
                         break;
-                    case RateControl.vbr:
+                    case RateControl.VBR:
                         deviationPanel.Visible = curVideoCodingParams.DeviationSupported;
                         qualityPanel.Visible = false;
                         isQuality = false;
@@ -370,7 +370,7 @@ namespace b900Cam
                 {
                     // The rate-control default set above has already updated RateControl through
                     // its handler, so this branch follows the new mode.
-                    if (isMegaPixelCamera && curProfile.ProfileOptions.RateControl == RateControl.vbr)
+                    if (isMegaPixelCamera && curProfile.ProfileOptions.RateControl == RateControl.VBR)
                     {
                         deviationComboBox.SelectedIndex = curVideoCodingParams.QualityDefault;
                     }

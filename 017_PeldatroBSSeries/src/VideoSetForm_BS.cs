@@ -242,8 +242,11 @@ namespace Peldatro.BSSeries
 
         private void btCancel_Click(object sender, EventArgs e)
         {
+            // The controls wrote into the profile's own options, so these are put back before the
+            // profile is made current again (which copies them into the camera's current options).
+            BSSeriesVideoOptions profileOptions = oldProfile.ProfileOptions;
+            oldIAMVideoOptions.CopyTo(ref profileOptions);
             camera.CurrentProfile = oldProfile;
-            oldProfile.ProfileOptions.RateControl = oldIAMVideoOptions.RateControl;
         }
     }
 }

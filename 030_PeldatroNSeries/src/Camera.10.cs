@@ -311,7 +311,7 @@ namespace Peldatro.NSeries
 
 			if (options.CompressionLevel != curVideoOptions.CompressionLevel)
 			{
-				strRet += "&Image.I0.MJPEG.Compression=" + options.CompressionLevel;
+				strRet += "&Image.I0.Appearance.Compression=" + options.CompressionLevel;
 			}
 
 			if (options.VideoFormat == StreamFormat.MJPEG)

@@ -81,18 +81,23 @@ namespace Peldatro.NVR
 		}
 
 		/// <summary>
-		/// Not serialized, so after deserialization this list is null and AddChannel, RemoveChannel
-		/// and Reset would throw until it is recreated.
+		/// Not serialized: a copy made by deserialization starts with no channels.
 		/// </summary>
 		[NonSerialized]
 		private List<ChannelListItem> channels = new List<ChannelListItem>();
 
 		/// <summary>
-		/// Also not serialized; after deserialization the setters that lock on it would throw until
-		/// it is recreated.
+		/// Also not serialized; a deserialized copy gets a new one.
 		/// </summary>
 		[NonSerialized]
 		private object syncObject = new object();
+
+		[System.Runtime.Serialization.OnDeserialized]
+		private void RestoreNonSerializedFields(System.Runtime.Serialization.StreamingContext context)
+		{
+			channels = new List<ChannelListItem>();
+			syncObject = new object();
+		}
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="CommonDeviceComponent"/> class.

@@ -16,7 +16,7 @@ namespace Peldatro.RecordStorage
         private TextBox tbLogin = new TextBox();
         private TextBox tbPassword = new TextBox { UseSystemPasswordChar = true };
 
-        public bool IsDirectorySelected { get; private set; }
+        public bool IsDirectorySelected { get { return DialogResult == DialogResult.OK && FullDirectoryPath.Length != 0; } }
         public string FullDirectoryPath { get { return tbPath.Text.Trim(); } }
         public string UserLogin { get { return tbLogin.Text; } }
         public string UserPassword { get { return tbPassword.Text; } }
@@ -49,7 +49,6 @@ namespace Peldatro.RecordStorage
             }
             Button btOk = new Button { Text = "OK", Location = new Point(232, ClientSize.Height - 32), DialogResult = DialogResult.OK };
             Button btCancel = new Button { Text = "Cancel", Location = new Point(313, ClientSize.Height - 32), DialogResult = DialogResult.Cancel };
-            btOk.Click += delegate { IsDirectorySelected = FullDirectoryPath.Length != 0; };
             Controls.AddRange(new Control[] { btOk, btCancel });
             AcceptButton = btOk;
             CancelButton = btCancel;

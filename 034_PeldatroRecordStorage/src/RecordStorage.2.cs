@@ -911,7 +911,8 @@ namespace Peldatro.RecordStorage
                 frm.ShowDialog();
                 if (frm.IsFolderSelected)
                 {
-                    SQL_FS_HelpClass.GetFilesListFromSQL(videoFilesRegistrationDbManager);
+                    if (videoFilesRegistrationDbManager != null)
+                        SQL_FS_HelpClass.GetFilesListFromSQL(videoFilesRegistrationDbManager);
                     for (int i = 0; i < dirsDataGridView.Rows.Count; i++)
                     {
                         if ((bool)dirsDataGridView.Rows[i].Cells[0].Value)
@@ -1108,8 +1109,8 @@ namespace Peldatro.RecordStorage
                                     detailNoAutoCleanRadioButton.Checked = true;
                                     break;
                             }
-                            detailMemUsedNumericUpDown.Value = nudFBParametr;
-                            detailMemFreeNumericUpDown.Value = nudTBParametr;
+                            detailMemFreeNumericUpDown.Value = nudFBParametr;
+                            detailMemUsedNumericUpDown.Value = nudTBParametr;
                             detailDaysNumericUpDown.Value = nudDayParametr;
                             // предоставлять возможность удалять, если список папок содержит хотя бы две строки
                             if (dirsDataGridView.Rows.Count > 1)
@@ -1188,6 +1189,8 @@ namespace Peldatro.RecordStorage
             try
             {
                 NumericUpDown nudAutoCleaner = sender as NumericUpDown;
+                // Only the box of the chosen clean type holds the parameter; the others are filled on selection.
+                if (!nudAutoCleaner.Enabled) return;
                 // The value is stored as a decimal in the AUTO_CLEAR_PARAMETER column of the
                 // current row. Save is enabled only when the text differs.
                 if (dirsDataGridView.CurrentRow != null && dirsDataGridView.CurrentRow.Index != -1)

@@ -92,6 +92,8 @@ namespace Peldatro.RecordStorage
                     continue;
                 SQL_FS_HelpClass.AddFileToSQL(dbManager, fileName, (RecordType)Convert.ToInt32(row["MOTIONDETECTION"]),
                     row["DEVICEIP"].ToString(), Convert.ToInt32(row["CHANNEL"]) - 1);
+                // a file on disk is a finished record: closed as the recorder closes it
+                SQL_FS_HelpClass.UpdateSizeAndTimeFileFromSQL(dbManager, fileName);
                 added++;
             }
         }

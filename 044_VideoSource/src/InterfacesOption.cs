@@ -207,8 +207,6 @@ namespace VideoSource
         VBR,
         [Name("CBR")]
         CBR,
-        vbr = VBR,
-        cbr = CBR,
     }
 
     /// <summary>

@@ -125,7 +125,8 @@ namespace BSeriesDevice
             Web.Page("systeminfo_cgi", "softwareversion", FirmwareVersion, "devicemodel", Model, "hostname", Model, "channelnum", "1",
                 "standard", "PAL", "deviceid", "1", "zenrorel", "0");
             Web.Page("motion_cgi", "MotionSwitch", "open", "Sensitivity", "3", "Time1Switch", "open", "Time1_BgnHour", "8",
-                "Time1_BgnMinute", "0", "Time1_EndHour", "20", "Time1_EndMinute", "30");
+                "Time1_BgnMinute", "0", "Time1_EndHour", "20", "Time1_EndMinute", "30", "DetectArea0_x", "320", "DetectArea0_y", "180",
+                "DetectArea0_w", "640", "DetectArea0_h", "360");
             // the kernel version in the form of the older models and the web version in both forms (B1710 series: the WEB input)
             Web.Page("/sysinfo.asp", "document.outcfg_frm.sys_ver.value", "'" + FirmwareVersion + "';",
                 "$s(\"page_ver\").value", "\"" + WebVersion + "\";", "<input name=\"WEB\" value", "\"" + WebVersion + "\" />");

@@ -165,6 +165,31 @@ namespace Peldatro.Tests
             }
         }
 
+        // The video dialog edits the current profile's options as its controls change; Cancel puts the camera's back
+        [Fact]
+        public void VideoDialogCancelledLeavesTheCameraWithTheDeviceSettings()
+        {
+            using (var device = new Device())
+            {
+                BSCamera camera = Create(Address(device));
+                try
+                {
+                    camera.Connect(camera.conString);
+                    using (var dialog = new VideoSetForm_BS(camera))
+                    {
+                        dialog.Show();
+                        ((System.Windows.Forms.NumericUpDown)dialog.Controls.Find("numFrameRate", true)[0]).Value = 12;
+                        ((System.Windows.Forms.Button)dialog.Controls.Find("btCancel", true)[0]).PerformClick();
+                    }
+                    Assert.Equal(25f, camera.GetVideoConfig().FrameRate);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
         [Fact]
         public void WrongPasswordFailsTheConnectWithAnAuthenticationError()
         {

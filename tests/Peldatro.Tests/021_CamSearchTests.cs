@@ -1,5 +1,10 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
+using System.Windows.Forms;
+using BDRDevice;
 using BDSeriesDevice;
 using BSSeriesDevice;
 using Peldatro.Camera;
@@ -74,6 +79,51 @@ namespace Peldatro.Tests
                     if (camera != null)
                         camera.Dispose();
                 }
+            }
+        }
+
+        // The client's search dialog with the devices the service found, which reach it by value: a BD camera is taken
+        // as it is, a BDR recorder by its channels.
+        [Fact]
+        public void SearchDialogReturnsTheFoundCameraAndTheRecordersChannels()
+        {
+            using (var bd = new BdCamera("admin", "admin"))
+            using (var bdr = new BdrRecorder("Admin", "123456"))
+            {
+                IAMCamera camera = CamManager.CamManager.CreateCam(CamType.BD_SERIES, Address(bd.HttpPort));
+                var recorderAddress = new ConString { ip = "127.0.0.1", port = (ushort)bdr.HttpPort, HttpPort = (ushort)bdr.HttpPort, channel = 1, login = "Admin", password = "123456" };
+                IAMCamera recorder = CamManager.CamManager.CreateCam(CamType.NVR_Main, recorderAddress, "bdr16v");
+                // as the service's search leaves them
+                camera.Connect();
+                camera.Disconnect();
+                recorder.Connect();
+                recorder.Disconnect();
+                // the dialog shows the last search of this process instead of searching: none here
+                ((System.Collections.IList)typeof(CamManager.CamManager).GetField("_lastFindedCamList",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+                using (var form = new SearchForm(SearchForm.defaultSearchTime, false, (found, used, time) =>
+                    found.AddRange(new[] { camera, recorder }.Select(Copy))))
+                {
+                    form.Show();
+                    Button ok = (Button)form.Controls.Find("btOk", true).Single();
+                    for (DateTime end = DateTime.Now.AddSeconds(20); !ok.Enabled && DateTime.Now < end; Thread.Sleep(10))
+                        Application.DoEvents();
+                    ok.PerformClick();
+
+                    Assert.Equal(new[] { "BD4330 0", "bdr16v 1", "bdr16v 2", "bdr16v 3", "bdr16v 4" },
+                        form.CamList.Select(c => c.CamModel + " " + c.conString.channel).OrderBy(c => c));
+                }
+            }
+        }
+
+        private static IAMCamera Copy(IAMCamera camera)
+        {
+            var formatter = new BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, camera);
+                stream.Position = 0;
+                return (IAMCamera)formatter.Deserialize(stream);
             }
         }
 

@@ -94,6 +94,28 @@ namespace Peldatro.Tests
             }
         }
 
+        // VideoSetForm's quality (MJPEG under VBR) is the compression level that SetVideoConfig writes and a fresh camera reads
+        [Fact]
+        public void VideoQualitySavedIsReadBackByAFreshCamera()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    var video = (NSeriesVideoOptions)camera.GetVideoConfig();
+                    video.CompressionLevel = 75;
+                    camera.SetVideoConfig(video);
+                }
+                finally { camera.Disconnect(); }
+                var fresh = new NSeries.Camera();
+                fresh.Connect(Address(device));
+                try { Assert.Equal(75u, ((NSeriesVideoOptions)fresh.GetVideoConfig()).CompressionLevel); }
+                finally { fresh.Disconnect(); }
+            }
+        }
+
         [Fact]
         public void ARecordFileOpensAfterAReconfigurationThatReconnects()
         {

@@ -152,7 +152,26 @@ namespace Peldatro.Tests
                     Assert.Equal("10.0.0.1", row["DEVICEIP"]);
                     Assert.Equal((short)1, row["CHANNEL"]);
                     Assert.Equal((short)1, row["MOTIONDETECTION"]);
+                    Assert.Single(SQL_FS_HelpClass.GetArchiveChannelsFromSQL(db, rec).Rows);
                 }
+            }
+        }
+
+        // Opening the form selects the folder and fills the auto clean boxes: its parameter shows in the box of its
+        // clean type and is saved back unchanged.
+        [Fact]
+        public void OpeningTheFormKeepsTheFoldersCleanParameter()
+        {
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.freeSpace, 500)))
+            {
+                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                storage.RecordStorageFormShow();
+                System.Windows.Forms.Application.DoEvents();
+                var box = (System.Windows.Forms.NumericUpDown)typeof(RecordStorageForm).GetField("detailMemFreeNumericUpDown", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Assert.Equal(500m, box.Value);
+                form.SaveChanges();
+                storage.RecordStorageFormClose();
+                Assert.Equal(500L, Convert.ToInt64(storage.Settings.DirectoriesSettings.Rows[0]["AUTO_CLEAR_PARAMETER"]));
             }
         }
 
