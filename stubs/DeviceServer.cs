@@ -1,7 +1,8 @@
 // Shared by the stand-in devices of stubs/ and by the tests, linked into each: the server side of a device on
-// this machine. The accept loop, the datagram answer loop, the request head reader, an RTSP session (H.264 over
-// TCP interleaved or UDP), the interleaved RTP packet and MD5 in hex.
+// this machine. The accept loop, the datagram answer loop, the request head reader, a request target's query, an
+// RTSP session (H.264 over TCP interleaved or UDP), the interleaved RTP packet and MD5 in hex.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -254,6 +255,16 @@ namespace StandIns
             packet[15] = 1;
             Buffer.BlockCopy(payload, 0, packet, 16, payload.Length);
             return packet;
+        }
+
+        /// <summary>The key=value pairs after the '?' of a request target, keys in any case; keys and values unescaped, '+' a space.</summary>
+        public static Dictionary<string, string> Query(string target)
+        {
+            var query = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            int q = target.IndexOf('?');
+            foreach (string pair in (q < 0 ? "" : target.Substring(q + 1)).Split('&').Where(p => p.Contains("=")))
+                query[Uri.UnescapeDataString(pair.Substring(0, pair.IndexOf('=')))] = Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1).Replace('+', ' '));
+            return query;
         }
 
         public static void Write(Stream stream, byte[] bytes)

@@ -41,11 +41,11 @@ namespace Peldatro.BDSeries
     {
       get
       {
-        return colorLevel;
+        return saturation;
       }
       set
       {
-        colorLevel = value;
+        saturation = value;
       }
     }
     public bool IsColorLevelSupported
@@ -87,11 +87,11 @@ namespace Peldatro.BDSeries
     }
 
     /// <summary>
-    /// Saturation and hue are passed as zero here; callers set them afterwards if needed.
+    /// The colour level is the saturation; hue is passed as zero here and callers set it afterwards if needed.
     /// </summary>
     public BDSeriesImageOptions(byte brightness, byte colorLevel, byte contrast, byte sharpness) : base(brightness, 0, 0, contrast)
     {
-      this.colorLevel = colorLevel;
+      this.saturation = colorLevel;
       this.sharpness = sharpness;
     }
 

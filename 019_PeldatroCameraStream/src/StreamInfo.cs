@@ -536,6 +536,7 @@ namespace Peldatro.CameraStream
             switch (format)
             {
                 case StreamFormat.MPEG4:
+                case StreamFormat.format_bmjpg:
                     return ToolsClass.MmioStringToFOURCC("XVID", 0);
                 case StreamFormat.H264:
                     return ToolsClass.MmioStringToFOURCC("H264", 0);

@@ -206,20 +206,20 @@ namespace Peldatro.FilePlayerEx
                     //Видео
                     streamParams.videoWidth = aRawFrame.Resolution.Width;
                     streamParams.videoHeight = aRawFrame.Resolution.Height;
-                    // B-series video is decoded to YUV420P and re-encoded as MPEG-4, which the
-                    // AVI names by the MPEG-4 compression.
+                    // B-series video is decoded to YUV420P and re-encoded as MPEG-4. The AVI
+                    // compression is taken from format_bmjpg.
                     if (aRawFrame.VideoFormat == StreamFormat.format_b900V01)
                     {
                         vDecoder = new b900Decoder.BSeriesVideoDecoder(aRawFrame.VideoEncodeType, aRawFrame.Resolution, Peldatro.FFmpegWrapper.FFmpeg52.PixelFormat.PIX_FMT_YUV420P);
                         vEncoder = new VideoEncoder(Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_MPEG4, aRawFrame.Resolution.Width, aRawFrame.Resolution.Height, false);
-                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.MPEG4);
+                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.format_bmjpg);
                     }
-                    else if (aRawFrame.VideoFormat == StreamFormat.MPEG4)
+                    else if (aRawFrame.VideoFormat == StreamFormat.format_bmpeg4)
                     {
                         // MPEG-4 source is re-encoded without a decoder. Its Frame_Ptr goes
                         // straight to the encoder, so frames held only in Content are skipped.
                         vEncoder = new VideoEncoder(Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_MPEG4, aRawFrame.Resolution.Width, aRawFrame.Resolution.Height, aRawFrame.FFmpegPixelFormat);
-                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.MPEG4);
+                        streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(StreamFormat.format_bmjpg);
                     }
                     else
                         streamParams.videoCompression = StreamInfo.GetVideoCompressionByFormat(aRawFrame.VideoFormat);

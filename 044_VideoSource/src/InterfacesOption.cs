@@ -232,7 +232,7 @@ namespace VideoSource
     };
 
     /// <summary>
-    /// Values follow declaration order (NONE 0 through E_STREAM_M3G 45; the other names share the
+    /// Values follow declaration order (NONE 0 through format_bmpeg4 47; the other names share the
     /// value of the format they name, but a format a recorder writes has one name, which ToString
     /// gives and a DRAVINIA header keeps) and are stored as numbers when serialized, so inserting or
     /// reordering members changes the meaning of saved data. They also differ from VideoFormat:
@@ -297,6 +297,8 @@ namespace VideoSource
         snygofra16khz,
         Audio88506,
         E_STREAM_M3G,
+        format_bmjpg,
+        format_bmpeg4,
         None = NONE, FORMAT_NONE = NONE, NoneAudio = NONE, AudioNone = NONE, NoneVideoFormat = NONE,
         NO_STREAM = NONE, Off = NONE, Default = NONE,
         UNKNOWN = Unknown, unknown = Unknown, FORMAT_UNKNOWN = Unknown, UnknownStream = Unknown,

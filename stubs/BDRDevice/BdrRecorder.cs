@@ -82,8 +82,7 @@ namespace BDRDevice
             else
             {
                 string path = line[1].Split('?')[0], body;
-                var query = line[1].Split('?').Skip(1).SelectMany(q => q.Split('&')).Select(q => q.Split('=')).Where(q => q.Length == 2)
-                    .ToDictionary(q => q[0], q => Uri.UnescapeDataString(q[1]));
+                var query = DeviceServer.Query(line[1]);
                 if (!Bodies.TryGetValue(path, out body))
                     body = path == "/datasearch/getpblist" ? Archive(query) : Json(path, query);
                 reply = Reply("200 OK", "application/json", body, "Set-Cookie: webversion=13.33c.854; path=/\r\n");

@@ -66,7 +66,7 @@ namespace BDSeriesDevice
                 "Frameskip.H264=0", "Frameskip.Mjpeg=0", "ImageSource.I0.Sensor.Exposure=auto", "ImageSource.I0.Sensor.Exposure.MinShutterSpeed=1_50",
                 "ImageSource.I0.Sensor.Exposure.MaxShutterGain=30", "ImageSource.I0.Sensor.WhiteBalance=auto",
                 "ImageSource.I0.Sensor.WhiteBalance.Rgain=50", "ImageSource.I0.Sensor.WhiteBalance.Bgain=50", "ImageSource.I0.Sensor.Brightness=50",
-                "ImageSource.I0.Sensor.Contrast=50", "ImageSource.I0.Sensor.Saturation=50", "ImageSource.I0.Sensor.Sharpness=50",
+                "ImageSource.I0.Sensor.Contrast=50", "ImageSource.I0.Sensor.ColorLevel=50", "ImageSource.I0.Sensor.Sharpness=50",
                 "AudioSource.A0.BitRate=ulaw", "Audio.DuplexMode=full", "Input.NbrOfInputs=1", "Output.NbrOfOutputs=1", "Event.E0.Enabled=no",
                 "Motion.Sensitivity=50", "Motion.DetectionLevel=50", "Event.E1.Enabled=yes",
                 "Motion.M0.Enabled=yes", "Motion.M0.Left=5", "Motion.M0.Top=5", "Motion.M0.Right=20", "Motion.M0.Bottom=15",
@@ -142,9 +142,7 @@ namespace BDSeriesDevice
                 Requests.Add("GET " + target);
 
             string status = "200 OK", body = "OK\r\n";
-            var query = new Dictionary<string, string>();
-            foreach (string p in (target.Contains("?") ? target.Substring(target.IndexOf('?') + 1) : "").Split('&').Where(p => p.Contains("=")))
-                query[p.Substring(0, p.IndexOf('='))] = Uri.UnescapeDataString(p.Substring(p.IndexOf('=') + 1).Replace('+', ' '));
+            var query = DeviceServer.Query(target);
             Func<string, string> arg = name => query.ContainsKey(name) ? query[name] : "";
             bool authorized;
             lock (Users)

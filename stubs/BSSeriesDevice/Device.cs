@@ -96,10 +96,8 @@ namespace BSSeriesDevice
         {
             string target = head.Split(' ')[1];
             Log(head.Substring(0, head.IndexOf('\r')));
-            var query = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            var query = DeviceServer.Query(target);
             int q = target.IndexOf('?');
-            foreach (string pair in (q < 0 ? "" : target.Substring(q + 1)).Split('&').Where(p => p.Contains("=")))
-                query[Uri.UnescapeDataString(pair.Substring(0, pair.IndexOf('=')))] = Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1));
             string name = (q < 0 ? target : target.Substring(0, q)).Replace("/cgi-bin/", "");
             string basic = "Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(Login + ":" + Password));
             string user, pwd;

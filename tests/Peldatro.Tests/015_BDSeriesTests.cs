@@ -39,6 +39,7 @@ namespace Peldatro.Tests
                     Assert.Equal("1920x1080", video.ResolutionRepresentation_H264);
                     Assert.Equal(new[] { "H264-1", "MJPEG" }, camera.AvailableProfiles.Select(p => p.Name));
                     Assert.Equal("H264-1", camera.CurrentProfile.Name);
+                    Assert.Equal(50, camera.GetImageOptions().Saturation); // the image dialog's saturation is the colour level
 
                     int frames = 0;
                     camera.FrameRecived += (sender, frame) => Interlocked.Increment(ref frames);

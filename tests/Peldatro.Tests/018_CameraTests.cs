@@ -96,6 +96,14 @@ namespace Peldatro.Tests
             Assert.Equal(config.MonitoredAreas[1], copy.MonitoredAreas[1]);
         }
 
+        // An N camera gives no motion configuration: the list holds one null entry, which "Detector on" leaves alone.
+        [Fact]
+        public void DetectorOnLeavesAMissingConfigurationAlone()
+        {
+            using (var form = new ConfigForm { ConfigList = new List<MotionDetectorConfig> { null } })
+                form.Controls.OfType<System.Windows.Forms.FlowLayoutPanel>().SelectMany(p => p.Controls.OfType<System.Windows.Forms.CheckBox>()).Single().Checked = true;
+        }
+
         [Fact]
         public void DetectorScheduleHoldsEveryPeriodAndItsOldNamesAreTheScheduleTaskValues()
         {

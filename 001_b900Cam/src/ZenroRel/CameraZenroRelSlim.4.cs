@@ -416,7 +416,7 @@ namespace b900Cam.ZenroRel
                         {
                             tmpItem.multiSel[i] = 2;
                         }
-                        else if (allChanAudio[i].AudioFormat == StreamFormat.PCMU)
+                        else if (allChanAudio[i].AudioFormat == StreamFormat.G711U)
                         {
                             tmpItem.multiSel[i] = 1;
                         }
@@ -438,7 +438,7 @@ namespace b900Cam.ZenroRel
                     {
                         tmpItem.selvalIndex = 2;
                     }
-                    else if (allChanAudio[0].AudioFormat == StreamFormat.PCMU)
+                    else if (allChanAudio[0].AudioFormat == StreamFormat.G711U)
                     {
                         tmpItem.selvalIndex = 1;
                     }

@@ -48,7 +48,7 @@ namespace Peldatro.MotionDetection
             CancelButton = cancel;
 
             detectorBox.SelectedIndexChanged += (s, e) => FillDetector();
-            detectorOnBox.CheckedChanged += (s, e) => { if (!isFilling) Current.IsDetectorOn = detectorOnBox.Checked; };
+            detectorOnBox.CheckedChanged += (s, e) => { if (!isFilling && Current != null) Current.IsDetectorOn = detectorOnBox.Checked; };
             stateBox.SelectedIndexChanged += (s, e) => { if (!isFilling && stateBox.SelectedItem != null) Current.State = (MotionDetectorState)stateBox.SelectedItem; };
             sensitivityBox.ValueChanged += (s, e) => SetAreaValues();
             thresholdBox.ValueChanged += (s, e) => SetAreaValues();
