@@ -23,7 +23,7 @@ namespace Peldatro.CameraStream
         protected byte[] content;
         protected IntPtr contentPtr = IntPtr.Zero;
         protected int length;
-        protected bool isByteArrValid = true;
+        protected bool isByteArrValid;
         protected StreamFormat videoFormat;
 
         public virtual FrameType Type

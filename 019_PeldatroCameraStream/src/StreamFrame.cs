@@ -64,7 +64,7 @@ namespace Peldatro.CameraStream
 
         public StreamFrame(byte[] content, int length, FrameType type, DateTime frameTime)
         {
-            this.content = content;
+            Content = content;
             this.length = frameLength = length;
             this.type = type;
             this.frameTime = frameTime;
@@ -72,7 +72,7 @@ namespace Peldatro.CameraStream
 
         public StreamFrame(byte[] content, int length, FrameType type, uint timeStamp)
         {
-            this.content = content;
+            Content = content;
             this.length = frameLength = length;
             this.type = type;
             this.timeStamp = timeStamp;
@@ -80,7 +80,7 @@ namespace Peldatro.CameraStream
 
         public StreamFrame(byte[] content, string mediaType, int length, uint timeStamp, DateTime frameTime)
         {
-            this.content = content;
+            Content = content;
             SetDescriptor(mediaType, length, timeStamp, null, frameTime);
         }
 

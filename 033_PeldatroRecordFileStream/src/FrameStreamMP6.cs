@@ -73,7 +73,9 @@ namespace Peldatro.RecordFileStream
         public uint firstAudioFrameTimestamp = 0;
         public uint maxAudioFrameTimestamp = 0;
 
-        private int videoTimestampPerSec;
+        // The ticks a second CalculateVideoFrameRate gives with nothing to go on; a stream on the device (001
+        // FrameStreamMP6onDevice) never runs it.
+        private int videoTimestampPerSec = 25;
         public int VideoTimestampPerSec => videoTimestampPerSec;
         public int AudioTimestampPerSec
         {

@@ -16,7 +16,8 @@
 //   7 update (arg UPDATE_TYPE, int offset, int size, the bytes) -> 0; the file, once all there, is kept (Uploads)
 //   8 search records (HH_SEARCH_REC_FILE from recType to szDir) -> an HH_FILE_INFO a record of the date and channel of
 //     szDir ("#yyyy-MM-dd\ipcam\1") that overlaps szTime1-szTime2 ("HH:mm"): "R010 ", the start, the end at 85, the path
-//   9 open file (the path) -> the record: "HHDV" MP6_FILE_HEAD (024), then the frames as the channel sent them
+//   9 open file (the path) -> the record: "HHDV" MP6_FILE_HEAD (024) of the stream's HHAV_INFO, then the frames as the channel
+//     sent them
 //  10 talk ("login\0password\0") -> HH_TALK_INFO (016); 11 talk data (the sound) -> 0, the bytes counted (TalkBytes)
 // PTZ is a set config of HHNET_GET_SET_PAN_CTRL (a PAN_CTRL): the device keeps the last one and hands it back.
 // The records (SD card): each channel connection's frames, a new record at the first I frame after a minute; the oldest
@@ -26,7 +27,9 @@
 // Search: a "HHNET search" datagram to 127.0.0.1:SearchPort is answered with int machine type, int channels,
 // ushort data port, ushort web port, 6 bytes MAC, then the name.
 // Video: a group of H.264 Annex-B pictures (1280x720, a size 001 lists for a B2720: a white square moving over grey),
-// made once with FFmpeg's libx264; the I frame carries _EXT_FRAME_VIDEO_HEAD (016) with the size and rate.
+// made once with FFmpeg's libx264; the I frame carries _EXT_FRAME_VIDEO_HEAD (016) with the size and rate, a sound frame
+// _EXT_FRAME_AUDIO_HEAD. A frame head's time stamp counts the device clock's (the machine's uptime) ticks of 40 ms (25 a
+// second, as 033's MP6 reader counts them), an extension head's its milliseconds.
 // Run: mono BSeriesDevice.exe [httpPort=8080] [rtspPort=554] [login=admin] [password=admin] [dataPort=5000]; each line on its
 // input sets the motion and input alarm it names ("motion", "input", "motion input"; any other line clears them).
 using System;
@@ -338,13 +341,13 @@ namespace BSeriesDevice
             for (uint n = 0; !stopped; n++)
             {
                 byte[] picture = Pictures[n % Pictures.Length];
-                ext.nTimestamp = n * 1000 / FrameRate;
+                ext.nTimestamp = (uint)Environment.TickCount;
                 byte[] body = n % Pictures.Length == 0 ? ToolsClass.StructToByte(ext).Concat(picture).ToArray() : picture;
                 byte[] frame = new byte[12 + body.Length];
                 frame[2] = 1;
                 frame[3] = (byte)(n % Pictures.Length == 0 ? STREAM_TYPE.HZ_VIDEO_FRAME_I : STREAM_TYPE.HZ_VIDEO_FRAME_P);
                 BitConverter.GetBytes(body.Length).CopyTo(frame, 4);
-                BitConverter.GetBytes(ext.nTimestamp).CopyTo(frame, 8);
+                BitConverter.GetBytes(ext.nTimestamp / 40).CopyTo(frame, 8);
                 body.CopyTo(frame, 12);
                 if (n % Pictures.Length == 0 && (record == null || DateTime.Now - record.Start >= TimeSpan.FromMinutes(1)))
                     record = NewRecord();
@@ -356,17 +359,19 @@ namespace BSeriesDevice
 
         /// <summary>
         /// The sound of a frame's time, as the HHAV_INFO says (G.711 mu-law, 8000 Hz, mono): a 500 Hz tone after HV_FRAME_HEAD
-        /// with the audio flag.
+        /// with the audio flag and _EXT_FRAME_AUDIO_HEAD (mu-law is 5 in the numbering 033's MP6 reader gives it).
         /// </summary>
-        private static byte[] SoundFrame(uint timestamp)
+        private static byte[] SoundFrame(uint milliseconds)
         {
-            const int samples = 8000 / FrameRate;
-            byte[] frame = new byte[12 + samples];
+            var ext = new _EXT_FRAME_AUDIO_HEAD { nStartFlag = 0x06070809, nVer = 1, nLength = (ushort)Marshal.SizeOf(typeof(_EXT_FRAME_AUDIO_HEAD)), nEndFlag = 0x0A0B0C0D,
+                nTimestamp = milliseconds, szFrameInfo = new EXT_FRAME_AUDIO { nAudioEncodeType = 5, nAudioChannels = 1, nAudioBits = 16, nAudioSamples = 8000, szReserve = new byte[2] } };
+            byte[] body = ToolsClass.StructToByte(ext).Concat(DeviceServer.Tone(8000 / FrameRate)).ToArray();
+            byte[] frame = new byte[12 + body.Length];
             frame[2] = 1;
             frame[3] = (byte)STREAM_TYPE.HZ_AUDIO_FRAME_G711U;
-            BitConverter.GetBytes(samples).CopyTo(frame, 4);
-            BitConverter.GetBytes(timestamp).CopyTo(frame, 8);
-            DeviceServer.Tone(samples).CopyTo(frame, 12);
+            BitConverter.GetBytes(body.Length).CopyTo(frame, 4);
+            BitConverter.GetBytes(milliseconds / 40).CopyTo(frame, 8);
+            body.CopyTo(frame, 12);
             return frame;
         }
 
@@ -382,8 +387,10 @@ namespace BSeriesDevice
         {
             DateTime now = DateTime.Now;
             var record = new Record { Start = now, End = now, Path = string.Format(@"\mnt\sd\{0:yyyy-MM-dd}\ipcam1\{0:HH_mm_ssff}.264", now) };
-            // MP6_FILE_HEAD: "HHDV", video H.264 (1), sound G.711 mu-law (5)
-            record.Data.Write(Encoding.ASCII.GetBytes("HHDV").Concat(new byte[] { 1, 0, 5, 0 }).Concat(new byte[8]).ToArray(), 0, 16);
+            // MP6_FILE_HEAD as 001's Recorder writes it from the HHAV_INFO: "HHDV", the video encode type twice, the sound's in two bytes
+            HHAV_INFO av = AvInfo();
+            record.Data.Write(Encoding.ASCII.GetBytes("HHDV").Concat(new[] { (byte)av.nVideoEncodeType, (byte)av.nVideoEncodeType,
+                (byte)(av.nAudioEncodeType >> 8), (byte)av.nAudioEncodeType }).Concat(new byte[8]).ToArray(), 0, 16);
             lock (Records)
             {
                 Records.Add(record);

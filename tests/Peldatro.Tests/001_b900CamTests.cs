@@ -198,13 +198,86 @@ namespace Peldatro.Tests
                 DataTable descriptor;
                 Assert.Equal(HHERR_CODE.HHERR_SUCCESS, cam.GetFrameStreams(new TimeSpanBound(start.AddMinutes(-1), DateTime.Now.AddMinutes(1)), out streams, out descriptor, false));
                 Peldatro.RecordFileStream.FrameStream stream = Assert.Single(streams);
-                int frames = 0;
-                using (var frame = Peldatro.RecordFileStream.FrameStreamMP6.GetEmptyFrame())
-                    for (bool more = stream.GetFirstFrame(frame, Peldatro.CameraStream.FrameType.Undetermined); more; more = stream.GetNextFrame(frame, Peldatro.CameraStream.FrameType.Undetermined))
-                        frames++;
-                Assert.InRange(frames, 10, 100);
+                stream.Open();
+                // the pictures and the sound, 10 a second, each at its time from the record's start (its name's second)
+                foreach (var kind in new[] { Peldatro.CameraStream.FrameType.Video, Peldatro.CameraStream.FrameType.Audio })
+                {
+                    var times = new List<DateTime>();
+                    using (var frame = Peldatro.RecordFileStream.FrameStreamMP6.GetEmptyFrame())
+                        for (bool more = stream.GetFirstFrame(frame, kind); more; more = stream.GetNextFrame(frame, kind))
+                        {
+                            Assert.Equal(kind == Peldatro.CameraStream.FrameType.Video, frame.IsVideo);
+                            times.Add(frame.FrameTime);
+                            // the first picture, a key frame, decodes (002, as 028's player hands it) at the stream's size
+                            if (times.Count == 1 && frame.IsVideo)
+                                using (var decoder = new b900Decoder.BSeriesVideoDecoder(frame.VideoEncodeType, frame.Resolution, Peldatro.FFmpegWrapper.FFmpeg52.PixelFormat.PIX_FMT_BGR24))
+                                {
+                                    int size;
+                                    Assert.NotEqual(IntPtr.Zero, decoder.DecodeFrameToPtr(frame.ContentPtr, frame.Frame_Length, true, out size));
+                                    Assert.Equal(BSeriesCamera.Width * BSeriesCamera.Height * 3, size);
+                                }
+                        }
+                    Assert.InRange(times.Count, 10, 30);
+                    Assert.InRange(times[0], start.AddSeconds(-1), start.AddSeconds(1));
+                    Assert.InRange((times.Last() - times[0]).TotalSeconds, 1, 2.5);
+                    Assert.True(times.Zip(times.Skip(1), (earlier, later) => later > earlier).All(later => later));
+                }
                 stream.Dispose();
                 cam.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void ADraviniaRecordingWithSoundKeepsItsPPicturesAsVideo()
+        {
+            string rec = Path.Combine(Path.GetTempPath(), "peldatro-b900-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                int pictures = 0, written;
+                using (BSeriesCamera device = new BSeriesCamera())
+                {
+                    IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                    cam.Connect();
+                    // as the service records a camera with its sound
+                    cam.StartAudio();
+                    IAMRecorder recorder = cam.GetRecorder();
+                    cam.GetVideoStream();
+                    WrittenFile file = recorder.OpenFile(rec, "", ContainerFormat.Dravinia);
+                    // the pictures from the first key frame on, where the recorder starts the file
+                    FrameRecivedHandler write = (sender, data) =>
+                    {
+                        b900Frame frame = (b900Frame)data;
+                        lock (file)
+                        {
+                            recorder.WriteFrame(file, frame);
+                            if (frame.IsVideo && (pictures > 0 || frame.streamFlag == constant.FRAME_FLAG_VI))
+                                pictures++;
+                        }
+                    };
+                    cam.FrameRecived += write;
+                    for (int i = 0; i < 100 && pictures < 25; i++)
+                        Thread.Sleep(100);
+                    cam.FrameRecived -= write;
+                    lock (file)
+                    {
+                        recorder.CloseFile(file);
+                        written = pictures;
+                    }
+                    cam.Disconnect();
+                }
+
+                var stream = Peldatro.RecordFileStream.SourceStream.CreateFrameStream(new FileInfo(Directory.GetFiles(rec, "*.dravinia", SearchOption.AllDirectories).Single()), DateTime.Now, true);
+                var read = new List<Peldatro.CameraStream.FrameType>();
+                var blank = stream.GetFrameBlank();
+                for (bool more = stream.GetFirstFrame(blank, Peldatro.CameraStream.FrameType.Video); more; more = stream.GetNextFrame(blank, Peldatro.CameraStream.FrameType.Video))
+                    read.Add(blank.Type);
+                stream.Dispose();
+                Assert.Equal(written, read.Count);
+                Assert.Contains(Peldatro.CameraStream.FrameType.P, read);
+            }
+            finally
+            {
+                try { Directory.Delete(rec, true); } catch { }
             }
         }
 
