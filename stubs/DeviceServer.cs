@@ -127,7 +127,7 @@ namespace StandIns
         public static void ServeRtsp(NetworkStream stream, string session, Func<string, string> describe, Action<Action<byte[]>, int> play,
             Action<string> log, Func<string, string> reply = null)
         {
-            UdpClient udp = null;
+            UdpClient udp = null, rtcp = null;
             IPEndPoint target = null;
             int channel = 0;
             string head;
@@ -155,9 +155,10 @@ namespace StandIns
                             if (ports.Success)
                             {
                                 udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+                                rtcp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)); // takes the client's reports
                                 target = new IPEndPoint(IPAddress.Loopback, int.Parse(ports.Groups[1].Value));
                                 int own = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
-                                answer += "Transport: RTP/AVP;unicast;client_port=" + ports.Value.Substring(12) + ";server_port=" + own + "-" + (own + 1) + "\r\n";
+                                answer += "Transport: RTP/AVP;unicast;client_port=" + ports.Value.Substring(12) + ";server_port=" + own + "-" + ((IPEndPoint)rtcp.Client.LocalEndPoint).Port + "\r\n";
                             }
                             else
                             {
@@ -193,6 +194,8 @@ namespace StandIns
             {
                 if (udp != null)
                     udp.Close();
+                if (rtcp != null)
+                    rtcp.Close();
             }
         }
 

@@ -128,11 +128,11 @@ namespace b900Cam
             // example, a call 1000 ms after the previous send sleeps 1500 ms. While
             // lastGoToPresetTime is still DateTime.MinValue the elapsed time is huge, the result
             // is negative, and there is no wait.
-            int ms = (int)Math.Ceiling(2500 - (DateTime.Now - lastGoToPresetTime).TotalMilliseconds);
+            double ms = Math.Ceiling(2500 - (DateTime.Now - lastGoToPresetTime).TotalMilliseconds);
             if (ms > 0)
             {
                 //Если идет движение сейчас по поресетам то ожидать 2500 миллисекунд
-                Thread.Sleep(ms);
+                Thread.Sleep((int)ms);
             }
             ExecNetClient.HHNET_SetServerConfig(portCam.hLogon, HHCMD_NET.HHNET_GET_SET_PAN_CTRL, nPanCtrl, (uint)Marshal.SizeOf(typeof(PAN_CTRL)), 0);
             // The timestamp is taken after the send, so the 2500 ms gap is counted from when the

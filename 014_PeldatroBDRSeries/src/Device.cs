@@ -39,6 +39,7 @@ namespace Peldatro.BDRSeries
         private void RestoreVideoOptions(System.Runtime.Serialization.StreamingContext context)
         {
             videoOptions = new BDRSeriesVideoOptions();
+            awaitReconnectEvent = new ManualResetEventSlim(false);
         }
 
         private CommonDeviceComponent _commonDeviceComponent;
@@ -1430,6 +1431,7 @@ namespace Peldatro.BDRSeries
             dev.commonDeviceComponent = null;
 
             dev.CamModel = this.CamModel;
+            dev.ChannelNum = this.ChannelNum;
 
             if (this.cameraTypeSpecificParameters != null) dev.cameraTypeSpecificParameters = (DeviceTypeSpecificStoredParameters)this.cameraTypeSpecificParameters.Clone();
 

@@ -858,6 +858,9 @@ namespace Peldatro.RTSP
             isDisposed = true;
             if (getParameterTimer != null)
                 getParameterTimer.Dispose();
+            // No report follows the TEARDOWN; the participants stop before the socket under their reader closes: the reader
+            // ends at the next packet, the reply or the server's close.
+            RTCPSendEnabled = false;
             if (rtspSocket != null && session != null)
             {
                 try
@@ -865,12 +868,6 @@ namespace Peldatro.RTSP
                     isInterleavedReading = true;
                     SendRequest("TEARDOWN", contentBase ?? url, "");
                 }
-                catch { }
-            }
-            if (rtspSocket != null)
-            {
-                // The interleaved reader then gets no more data and stops at once.
-                try { rtspSocket.Shutdown(SocketShutdown.Both); }
                 catch { }
             }
             if (audioParticipant != null && audioParticipant != videoParticipant)

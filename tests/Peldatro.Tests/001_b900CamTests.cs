@@ -298,5 +298,26 @@ namespace Peldatro.Tests
                 cam.Disconnect();
             }
         }
+
+        [Fact]
+        public void APresetMoveOfAFreshCameraReachesTheDeviceAtOnce()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                cam.ptzCtrl.GoToPreset(3);
+                byte[] block = null;
+                for (int i = 0; i < 20 && block == null; i++)
+                {
+                    Thread.Sleep(100);
+                    lock (device.Blocks)
+                        device.Blocks.TryGetValue(BSeriesCamera.Key((int)Peldatro.BSeries.CamSettings.HHCMD_NET.HHNET_GET_SET_PAN_CTRL, 0), out block);
+                }
+                cam.Disconnect();
+                // PAN_CTRL: PanCmd 20 (go to preset), Data1 the preset
+                Assert.Equal(new byte[] { 20, 3 }, block.Skip(3).Take(2));
+            }
+        }
     }
 }

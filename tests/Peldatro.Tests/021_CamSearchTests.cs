@@ -116,6 +116,32 @@ namespace Peldatro.Tests
             }
         }
 
+        // The client's add by address: ConForm takes the device the service creates, which reaches it by value, and hands
+        // back a recorder by the channels it lists.
+        [Fact]
+        public void AddByAddressHandsBackTheRecordersChannels()
+        {
+            using (var bdr = new BdrRecorder("Admin", "123456"))
+            using (var form = new ConForm(new ConString { ip = "127.0.0.1", port = (ushort)bdr.HttpPort, HttpPort = (ushort)bdr.HttpPort, login = "Admin", password = "123456" }))
+            {
+                form.CheckConnectionStringCallback = (address, cancel) => new UserMessage();
+                form.CreateDeviceCallback = (address, cancel) =>
+                {
+                    // the service's device stays in the service: only its copy is in this process
+                    using (IAMCamera device = IPRangeSearcher.CreateDevice(address))
+                        return Copy(device);
+                };
+                form.Show();
+                ((Button)form.Controls.Find("connectButton", true).Single()).PerformClick();
+                Button ok = (Button)form.Controls.Find("okButton", true).Single();
+                for (DateTime end = DateTime.Now.AddSeconds(30); !ok.Enabled && DateTime.Now < end; Thread.Sleep(10))
+                    Application.DoEvents();
+
+                Assert.Equal(new[] { "1 of 4", "2 of 4", "3 of 4", "4 of 4" },
+                    form.DevicesByChannels.Select(c => c.conString.channel + " of " + c.ChannelNum));
+            }
+        }
+
         private static IAMCamera Copy(IAMCamera camera)
         {
             var formatter = new BinaryFormatter();

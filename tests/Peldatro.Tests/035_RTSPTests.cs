@@ -122,6 +122,22 @@ namespace Peldatro.Tests
             }
         }
 
+        private static void StopAStream()
+        {
+            using (Camera camera = new Camera(DeviceServer.Rtp(0, 96, 1, 3000, true, 0x65, 0x88, 0x84, 0x00)))
+            using (RTSPStream stream = Open(camera))
+            {
+                stream.Start();
+                TakeVideoFrames(stream, 1);
+            }
+        }
+
+        [Fact]
+        public void AStreamStoppedPublishesNothing()
+        {
+            Assert.Null(ErrorHandlingTests.LogOfTheService(StopAStream));
+        }
+
         [Fact]
         public void FragmentedNalUnitIsJoinedAndAMissingFragmentMarksTheFrameLost()
         {
