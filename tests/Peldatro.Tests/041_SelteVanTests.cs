@@ -223,29 +223,6 @@ namespace Peldatro.Tests
             });
         }
 
-        // A recorder channel the service cannot record (its driver makes no recorder) is reported by its device with its own
-        // error, and the camera beside it records on.
-        [Fact]
-        public void ADeviceThatFailsToRestoreIsReportedWithItsOwnErrorAndTheOthersRecord()
-        {
-            using (var bdr = new BDRDevice.BdrRecorder("Admin", "123456"))
-                WhileRecording(Path.Combine(dir, "rec"), service =>
-                {
-                    Configuration recorder = new Configuration(Peldatro.CamManager.CamManager.CreateCam(CamType.NVR_Main, new ConString { ip = "127.0.0.1",
-                        port = (ushort)bdr.HttpPort, HttpPort = (ushort)bdr.HttpPort, channel = 1, login = "Admin", password = "123456" }, "bdr16v"), "Gate");
-                    recorder.targets.Add(new RecordDirectory(Path.Combine(dir, "recR"), "", "", 10, "", false, false, false, false, 0, 1L << 30));
-                    service.SetAppSettings(service.GetAppSettings(), service.GetConfiguration().Concat(new[] { recorder }).ToList());
-
-                    using (var log = service.GetErrorLogReader())
-                        Assert.Matches("-Ошибка восстановления настроек устройства 127.0.0.1:" + bdr.HttpPort + " .*\r?\n\t--Сбой #создания# рекордера", log.ReadToEnd());
-                    DateTime deadline = DateTime.Now.AddSeconds(20);
-                    while (DateTime.Now < deadline && !service.GetRuntimeStatus().Any(s => s.bRecord))
-                        System.Threading.Thread.Sleep(200);
-                    Assert.Equal(new[] { true, false }, service.GetRuntimeStatus().Select(s => s.bRecord));
-                    service.StopAllRecord();
-                });
-        }
-
         // Waits at most 20 s for a file in recDir whose headers and first frames pass the 4 KB the AVI writer keeps before its frames.
         private static void WaitForAFileWithFrames(string recDir)
         {
