@@ -68,6 +68,15 @@ namespace StandIns
             });
         }
 
+        /// <summary>A UDP socket on port of every address that other stand-ins may take too (a broadcast reaches each).</summary>
+        public static UdpClient SharedUdp(int port)
+        {
+            var socket = new UdpClient();
+            socket.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            socket.Client.Bind(new IPEndPoint(IPAddress.Any, port));
+            return socket;
+        }
+
         /// <summary>
         /// Answers each datagram to the socket that reads request: what reply gives is sent from answerer to to(sender),
         /// on a thread of its own until the socket is closed.

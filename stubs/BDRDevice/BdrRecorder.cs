@@ -3,7 +3,8 @@
 // RTSP CH{NN}M / CH{NN}D sending H.264 key frames interleaved on the RTSP connection (25 a second).
 // Its archive is the record of when each channel streamed: /datasearch/getpblist lists it by time, a playback
 // started on a key it handed out at a recorded time is sent on CH{NN}MPB (the same pictures as live).
-// Run: mono BDRDevice.exe [httpPort [rtspPort [login [password]]]]  (defaults 8080 8554 Admin 123456).
+// It answers the search of Peldatro.BDSeries.CameraFinder as the BD-series stand-in does, as a recorder ("Project=NVR").
+// Run: mono BDRDevice.exe [httpPort [rtspPort [login [password [searchPort]]]]]  (defaults 8080 8554 Admin 123456 6666).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,9 +23,12 @@ namespace BDRDevice
         private const string Nonce = "5b2d1c7e";
 
         private readonly TcpListener http, rtsp;
+        private readonly UdpClient search;
         private readonly string login, password;
 
         public string Model = "bdr16v";
+        /// <summary>Port the search answers go to (the finder's receive port).</summary>
+        public int ReplyPort = 6667;
         /// <summary>Request lines received over HTTP and RTSP, e.g. "GET /auth/login", "PLAY rtsp://...".</summary>
         public readonly List<string> Requests = new List<string>();
         /// <summary>Replies that replace the usual JSON of a path, e.g. "/information/sys_info_get" -> "{\"Code\":\"error\"}".</summary>
@@ -37,8 +41,9 @@ namespace BDRDevice
 
         public int HttpPort { get { return ((IPEndPoint)http.LocalEndpoint).Port; } }
         public int RtspPort { get { return ((IPEndPoint)rtsp.LocalEndpoint).Port; } }
+        public int SearchPort { get { return ((IPEndPoint)search.Client.LocalEndPoint).Port; } }
 
-        public BdrRecorder(string login, string password, int httpPort = 0, int rtspPort = 0)
+        public BdrRecorder(string login, string password, int httpPort = 0, int rtspPort = 0, int searchPort = 0)
         {
             this.login = login;
             this.password = password;
@@ -60,6 +65,10 @@ namespace BDRDevice
                         return IsPlayable(source) ? null : "RTSP/1.0 404 Not Found\r\nCSeq: {cseq}\r\n\r\n";
                     });
             });
+            search = DeviceServer.SharedUdp(searchPort);
+            DeviceServer.AnswerDatagrams(search, "search", search, from => new IPEndPoint(from.Address, ReplyPort), () => Encoding.ASCII.GetBytes(
+                "MACAddress=00:12:AB:34:CD:57\r\nIPAddress=127.0.0.1\r\nPort=" + HttpPort + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1"
+                + "\r\nDNSAddress=127.0.0.1\r\nModelName=" + Model + "\r\nProject=NVR\r\nUniqueDeviceName=" + Model + "\r\n"));
         }
 
         public string[] Received()
@@ -116,7 +125,7 @@ namespace BDRDevice
                     break;
                 case "/information/sys_info_get":
                     values["SW"] = "3.0.12";
-                    values["MAC"] = "0012AB34CD56";
+                    values["MAC"] = "0012AB34CD57";
                     values["MODEL"] = Model;
                     break;
                 case "/information/authority_get":
@@ -232,6 +241,7 @@ namespace BDRDevice
         {
             http.Stop();
             rtsp.Stop();
+            search.Close();
         }
     }
 }

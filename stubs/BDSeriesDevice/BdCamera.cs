@@ -54,7 +54,7 @@ namespace BDSeriesDevice
             rtsp = new TcpListener(IPAddress.Loopback, rtspPort);
             http.Start();
             rtsp.Start();
-            search = new UdpClient(new IPEndPoint(IPAddress.Any, searchPort));
+            search = DeviceServer.SharedUdp(searchPort);
             foreach (string line in new[] {
                 "Brand.WebURL=www.peldatro.ru", "Brand.ProdShortName=BD4330", "Network.eth0.MACAddress=00:12:AB:34:CD:56",
                 "Network.HostName=BDCam", "Properties.Firmware.Version=bw20140910NSA", "Network.RTSP.Port=" + RtspPort,
