@@ -223,6 +223,28 @@ namespace Peldatro.Tests
             });
         }
 
+        // A recorder channel the service cannot record (its driver makes no recorder) fails to restore alone: the save goes
+        // through and the camera beside it records on.
+        [Fact]
+        public void ADeviceThatFailsToRestoreLeavesTheOthersRecording()
+        {
+            using (var bdr = new BDRDevice.BdrRecorder("Admin", "123456"))
+                WhileRecording(Path.Combine(dir, "rec"), service =>
+                {
+                    // a channel of the recorder as the client's add by address hands it over
+                    Configuration recorder = new Configuration(service.CreateDevice(new ConString { ip = "127.0.0.1", port = (ushort)bdr.HttpPort,
+                        HttpPort = (ushort)bdr.HttpPort, login = "Admin", password = "123456" }).GetCopyForChannel(1), "Gate");
+                    recorder.targets.Add(new RecordDirectory(Path.Combine(dir, "recR"), "", "", 10, "", false, false, false, false, 0, 1L << 30));
+                    service.SetAppSettings(service.GetAppSettings(), service.GetConfiguration().Concat(new[] { recorder }).ToList());
+
+                    DateTime deadline = DateTime.Now.AddSeconds(20);
+                    while (DateTime.Now < deadline && !service.GetRuntimeStatus().Any(s => s.bRecord))
+                        System.Threading.Thread.Sleep(200);
+                    Assert.Equal(new[] { true, false }, service.GetRuntimeStatus().Select(s => s.bRecord));
+                    service.StopAllRecord();
+                });
+        }
+
         // Waits at most 20 s for a file in recDir whose headers and first frames pass the 4 KB the AVI writer keeps before its frames.
         private static void WaitForAFileWithFrames(string recDir)
         {
