@@ -61,6 +61,11 @@ namespace SelteVan
 
         [NonSerialized]
         private static RecordServer camRecorder = null;
+        /// <summary>
+        /// An attachment of the settings database held from OnStart to Stop (see OnStart).
+        /// </summary>
+        [NonSerialized]
+        private static DBManager.DBManager settingsKeeper = null;
         internal static string sysEventLogPath => Path.Combine(ApplicationEnviroment.SettingsPath ?? Application.StartupPath, "DB", "SYSLOG.FDB");
         internal static string settingsArchPath => Path.Combine(ApplicationEnviroment.SettingsPath ?? Application.StartupPath, "DB", Items.ShortProductName + "Settings.FDB");
 
@@ -373,6 +378,14 @@ namespace SelteVan
 
             #region Работа с БД
 
+            // The camera threads, the remoting calls and this thread each attach the settings database and detach it
+            // again; the embedded Firebird 3 engine spins for ever in a detach that closes the database while another
+            // thread attaches it (that attach and every later one then wait), so one attachment stays open until Stop.
+            if (settingsKeeper == null)
+            {
+                settingsKeeper = SettingsSerializedManager;
+            }
+
             DBManager.DBManager settingsManager = null;
 
             Exception ex = null;
@@ -611,6 +624,12 @@ namespace SelteVan
                 }
 
                 logger = null;
+            }
+
+            if (settingsKeeper != null)
+            {
+                settingsKeeper.Dispose();
+                settingsKeeper = null;
             }
         }
 

@@ -140,6 +140,24 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ThreadsAttachingAndDetachingTheSettingsDBAtOnceWhileTheServiceRunsAllGoOn()
+        {
+            // as the cameras' threads saving their settings during a save: the embedded engine spins for ever in a
+            // detach that closes the database under another thread's attach, unless the service holds it open
+            ServiceHost host = StartService();
+            string settings = Path.Combine(dir, "DB", Items.ShortProductName + "Settings.FDB");
+            System.Threading.Thread[] threads = Enumerable.Range(0, 2).Select(i => new System.Threading.Thread(() =>
+            {
+                for (DateTime end = DateTime.Now.AddSeconds(5); DateTime.Now < end; )
+                    using (DBManager.DBManager db = new DBManager.DBManager(settings))
+                        db.Connect();
+            }) { IsBackground = true }).ToArray();
+            Array.ForEach(threads, t => t.Start());
+            Assert.All(threads, t => Assert.True(t.Join(30000)));
+            host.Stop();
+        }
+
+        [Fact]
         public void ACameraTheClientSendsAndTheRestartTimeAreRestoredFromTheSettingsDBOnTheNextStart()
         {
             string recDir = Path.Combine(dir, "rec");
