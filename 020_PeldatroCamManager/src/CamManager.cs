@@ -172,7 +172,7 @@ namespace Peldatro.CamManager
                 case CamType.BD_SERIES: cam = new Peldatro.BDSeries.Camera(camModel); cam.conString = conString; break; 
 				case CamType.BS_SERIES: case CamType.b2100p: cam = new Peldatro.BSSeries.Camera(camModel); cam.conString = conString; break;
                 // A type with no case here leaves the result null.
-                case CamType.NVR_Main: cam = Peldatro.NVR.NVRProvider.CreateNvr(camModel); cam.conString = conString; break;
+                case CamType.NVR_Main: cam = Peldatro.NVR.NVRProvider.CreateNvr(camModel); cam.conString = conString; cam.CamModel = camModel; break;
             }
             return cam;
         }

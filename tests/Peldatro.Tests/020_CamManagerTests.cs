@@ -26,13 +26,13 @@ namespace Peldatro.Tests
                 var conString = new ConString { ip = "127.0.0.1", port = 8081, login = "admin", password = "admin" };
                 return new[] { CamType.NORMAL, CamType.N_SERIES, CamType.b3000h, CamType.BD_SERIES, CamType.BS_SERIES, CamType.b2100p, CamType.NVR_Main, CamType.MJPEG }
                     .Select(type => CamManager.CamManager.CreateCam(type, conString, type == CamType.NVR_Main ? "bdr16v" : null))
-                    .Select(cam => cam == null ? "none" : cam.GetType().FullName + " " + cam.conString.Host)
+                    .Select(cam => cam == null ? "none" : cam.GetType().FullName + " " + cam.conString.Host + (cam.type == CamType.BDRSeries ? " " + cam.CamModel : ""))
                     .ToArray();
             }
         }
 
         [Fact]
-        public void CreateCamReturnsTheFamilysClassAtTheAddressForEachType()
+        public void CreateCamReturnsTheFamilysClassAtTheAddressForEachTypeAndTheRecorderWithItsStoredModel()
         {
             AppDomain domain = AppDomain.CreateDomain("create", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
             try
@@ -42,7 +42,7 @@ namespace Peldatro.Tests
                 {
                     "b900Cam.B900Cam 127.0.0.1:8081", "Peldatro.NSeries.Camera 127.0.0.1:8081", "Peldatro.NSeries.Camera 127.0.0.1:8081",
                     "Peldatro.BDSeries.Camera 127.0.0.1:8081", "Peldatro.BSSeries.Camera 127.0.0.1:8081", "Peldatro.BSSeries.Camera 127.0.0.1:8081",
-                    "Peldatro.BDRSeries.Device 127.0.0.1:8081", "none"
+                    "Peldatro.BDRSeries.Device 127.0.0.1:8081 bdr16v", "none"
                 }, create.Run());
             }
             finally
