@@ -77,6 +77,14 @@ namespace StandIns
             return socket;
         }
 
+        /// <summary>The answer of a BD-series device to the search: project IPCAM for a camera, NVR for a recorder.</summary>
+        public static byte[] SearchAnswer(string mac, int httpPort, string model, string project, string name)
+        {
+            return Encoding.ASCII.GetBytes("MACAddress=" + mac + "\r\nIPAddress=127.0.0.1\r\nPort=" + httpPort
+                + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1\r\nDNSAddress=127.0.0.1\r\nModelName=" + model
+                + "\r\nProject=" + project + "\r\nUniqueDeviceName=" + name + "\r\n");
+        }
+
         /// <summary>
         /// Answers each datagram to the socket that reads request: what reply gives is sent from answerer to to(sender),
         /// on a thread of its own until the socket is closed.

@@ -21,6 +21,7 @@ namespace BDRDevice
     {
         private const string Realm = "BDR";
         private const string Nonce = "5b2d1c7e";
+        private const string Mac = "00:12:AB:34:CD:57";
 
         private readonly TcpListener http, rtsp;
         private readonly UdpClient search;
@@ -66,9 +67,8 @@ namespace BDRDevice
                     });
             });
             search = DeviceServer.SharedUdp(searchPort);
-            DeviceServer.AnswerDatagrams(search, "search", search, from => new IPEndPoint(from.Address, ReplyPort), () => Encoding.ASCII.GetBytes(
-                "MACAddress=00:12:AB:34:CD:57\r\nIPAddress=127.0.0.1\r\nPort=" + HttpPort + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1"
-                + "\r\nDNSAddress=127.0.0.1\r\nModelName=" + Model + "\r\nProject=NVR\r\nUniqueDeviceName=" + Model + "\r\n"));
+            DeviceServer.AnswerDatagrams(search, "search", search, from => new IPEndPoint(from.Address, ReplyPort),
+                () => DeviceServer.SearchAnswer(Mac, HttpPort, Model, "NVR", Model));
         }
 
         public string[] Received()
@@ -125,7 +125,7 @@ namespace BDRDevice
                     break;
                 case "/information/sys_info_get":
                     values["SW"] = "3.0.12";
-                    values["MAC"] = "0012AB34CD57";
+                    values["MAC"] = Mac.Replace(":", "");
                     values["MODEL"] = Model;
                     break;
                 case "/information/authority_get":

@@ -246,9 +246,8 @@ namespace BDSeriesDevice
 
         private byte[] SearchReply()
         {
-            return Encoding.ASCII.GetBytes("MACAddress=" + Params["root.Network.eth0.MACAddress"] + "\r\nIPAddress=127.0.0.1\r\nPort=" + HttpPort
-                + "\r\nNetmask=255.0.0.0\r\nGateway=127.0.0.1\r\nDNSAddress=127.0.0.1\r\nModelName=" + Params["root.Brand.ProdShortName"]
-                + "\r\nProject=IPCAM\r\nUniqueDeviceName=" + Params["root.Network.HostName"] + "\r\n");
+            return DeviceServer.SearchAnswer(Params["root.Network.eth0.MACAddress"], HttpPort, Params["root.Brand.ProdShortName"], "IPCAM",
+                Params["root.Network.HostName"]);
         }
 
         public void Dispose()
