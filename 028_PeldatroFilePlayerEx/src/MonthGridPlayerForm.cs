@@ -1596,7 +1596,7 @@ namespace Peldatro.FilePlayerEx
                     if (timeSpanBound.lowBound < timeScope.lowBound) timeSpanBound.lowBound = timeScope.lowBound;
                     if (timeSpanBound.highBound > timeScope.highBound) timeSpanBound.highBound = timeScope.highBound;
                 }
-                DataTable dataTable = recordStorage.GetVideoArchive("", "", "", conString.ip, (int)conString.channel, timeSpanBound, (ushort)0);
+                DataTable dataTable = recordStorage.GetVideoArchive("", "", "", conString.ip, (int)conString.channel, timeSpanBound, conString.port);
                 CreateTimeIntervalNodes(nodes, dataTable, day);
             }
         }
@@ -1888,7 +1888,7 @@ namespace Peldatro.FilePlayerEx
                     string ip = ((ConString)curNode.Parent.Parent.Parent.Tag).ip;
                     int channel = (int)((ConString)curNode.Parent.Parent.Parent.Tag).channel;
                     // Fetches everything from that interval's start until now.
-                    DataTable files = recordStorage.GetVideoArchive("", "", "", ip, channel, new TimeSpanBound(timeSpanBound.lowBound, DateTime.Now), (ushort)0);
+                    DataTable files = recordStorage.GetVideoArchive("", "", "", ip, channel, new TimeSpanBound(timeSpanBound.lowBound, DateTime.Now), ((ConString)curNode.Parent.Parent.Parent.Tag).port);
                     if (files != null && files.Rows.Count > 0)
                     {
                         if (this.InvokeRequired)

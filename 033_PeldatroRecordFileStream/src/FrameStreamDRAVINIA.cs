@@ -17,10 +17,14 @@ namespace Peldatro.RecordFileStream
     {
         private static readonly int fileHeadLength = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE));
         private static readonly int frameHeadLength = Marshal.SizeOf(typeof(DRAVINIA_FRAME_HEAD_STORE));
+        // the end head, which the recorder writes after DRAVINIA_FILE_HEAD_STORE_BEG when it closes the file
+        private static readonly int endHeadOffset = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE_BEG));
+        private static readonly int endHeadLength = Marshal.SizeOf(typeof(DRAVINIA_FILE_HEAD_STORE_END));
 
         private DRAVINIA_FILE_HEAD fileHead;
         private DraviniaFrameIndex frameIndex;
         private bool isIndexStored;
+        private long framesEnd = long.MaxValue;
 
         public FrameStreamDRAVINIA(string fileName, DateTime fileRegistrationTime)
             : base(fileName, fileRegistrationTime)
@@ -58,8 +62,7 @@ namespace Peldatro.RecordFileStream
                 ParseFileName();
 
                 DRAVINIA_FILE_HEAD_STORE_END endHead = fileHead.storeHead.end_head;
-                isIndexStored = endHead.frame_index_length > 0 && endHead.frame_index_position >= fileHeadLength &&
-                    endHead.frame_index_position + endHead.frame_index_length <= stream.Length;
+                isIndexStored = IsIndexStored(endHead);
                 if (isIndexStored)
                 {
                     buffer = new byte[endHead.frame_index_length];
@@ -99,13 +102,13 @@ namespace Peldatro.RecordFileStream
             lock (stream)
                 while (true)
                 {
-                    long position = stream.Position;
-                    if (stream.Length - position < frameHeadLength || Read(head, frameHeadLength) != frameHeadLength)
+                    long position = stream.Position, end = FramesEnd();
+                    if (end - position < frameHeadLength || Read(head, frameHeadLength) != frameHeadLength)
                         return false;
                     DRAVINIA_FRAME_HEAD_STORE frameHead = ToStructure<DRAVINIA_FRAME_HEAD_STORE>(head);
                     long next = stream.Position + frameHead.title_data_length + frameHead.content_legth;
                     // a frame the recorder has not finished writing ends the file for now
-                    if (frameHead.title_data_length < 0 || frameHead.content_legth < 0 || next > stream.Length)
+                    if (frameHead.title_data_length < 0 || frameHead.content_legth < 0 || next > end)
                     {
                         stream.Seek(position, SeekOrigin.Begin);
                         return false;
@@ -171,14 +174,14 @@ namespace Peldatro.RecordFileStream
             byte[] head = new byte[frameHeadLength];
             lock (stream)
             {
-                long startPosition = stream.Position;
+                long startPosition = stream.Position, end = FramesEnd();
                 long position = firstFramePosition;
                 stream.Seek(position, SeekOrigin.Begin);
-                while (stream.Length - position >= frameHeadLength && Read(head, frameHeadLength) == frameHeadLength)
+                while (end - position >= frameHeadLength && Read(head, frameHeadLength) == frameHeadLength)
                 {
                     DRAVINIA_FRAME_HEAD_STORE frameHead = ToStructure<DRAVINIA_FRAME_HEAD_STORE>(head);
                     int frameLength = frameHeadLength + frameHead.title_data_length + frameHead.content_legth;
-                    if (frameHead.title_data_length < 0 || frameHead.content_legth < 0 || position + frameLength > stream.Length)
+                    if (frameHead.title_data_length < 0 || frameHead.content_legth < 0 || position + frameLength > end)
                         break;
                     index.AddFrameInfo((FrameType)frameHead.frame_type, position, DateTime.FromBinary(frameHead.timestamp), frameLength, frameHead.stream_num);
                     position += frameLength;
@@ -187,6 +190,35 @@ namespace Peldatro.RecordFileStream
                 stream.Seek(startPosition, SeekOrigin.Begin);
             }
             return index;
+        }
+
+        private bool IsIndexStored(DRAVINIA_FILE_HEAD_STORE_END endHead)
+        {
+            return endHead.frame_index_length > 0 && endHead.frame_index_position >= fileHeadLength &&
+                endHead.frame_index_position + endHead.frame_index_length <= stream.Length;
+        }
+
+        /// <summary>
+        /// Where the frames end: at the stored frame index, which the recorder appends when it closes
+        /// the file (also after this stream has opened it), else at the end of the file. Called under
+        /// the stream's lock.
+        /// </summary>
+        private long FramesEnd()
+        {
+            if (framesEnd == long.MaxValue)
+            {
+                byte[] buffer = new byte[endHeadLength];
+                long position = stream.Position;
+                stream.Seek(endHeadOffset, SeekOrigin.Begin);
+                if (Read(buffer, endHeadLength) == endHeadLength)
+                {
+                    DRAVINIA_FILE_HEAD_STORE_END endHead = ToStructure<DRAVINIA_FILE_HEAD_STORE_END>(buffer);
+                    if (IsIndexStored(endHead))
+                        framesEnd = endHead.frame_index_position;
+                }
+                stream.Seek(position, SeekOrigin.Begin);
+            }
+            return Math.Min(stream.Length, framesEnd);
         }
 
         /// <summary>
