@@ -118,27 +118,26 @@ static MessageCallback message_callback(void)
     return callback;
 }
 
-static int write_all(int fd, const void *bytes, size_t count)
+/* Sends (out) or reads count bytes within the socket's own time limit (SO_SNDTIMEO, SO_RCVTIMEO; none: no limit),
+   counted once for the whole: Mono's collector stops threads with signals, which interrupt the wait, and a socket call
+   taken up again would start a fresh limit. */
+static int transfer(int fd, void *bytes, size_t count, int out)
 {
+    struct timeval limit = { 0 };
+    socklen_t size = sizeof limit;
+    struct timespec start, now;
+    getsockopt(fd, SOL_SOCKET, out ? SO_SNDTIMEO : SO_RCVTIMEO, &limit, &size);
+    long span = limit.tv_sec * 1000L + (limit.tv_usec + 999) / 1000;
+    clock_gettime(CLOCK_MONOTONIC, &start);
     for (size_t done = 0; done < count;)
     {
-        ssize_t n = send(fd, (const char *)bytes + done, count - done, MSG_NOSIGNAL);
-        if (n < 0 && errno == EINTR)
-            continue;
-        if (n <= 0)
-            return -1;
-        done += n;
-    }
-    return 0;
-}
-
-static int read_all(int fd, void *bytes, size_t count)
-{
-    for (size_t done = 0; done < count;)
-    {
-        ssize_t n = recv(fd, (char *)bytes + done, count - done, 0);
-        /* Mono's collector stops threads with signals, which interrupt a socket call that has a time limit */
-        if (n < 0 && errno == EINTR)
+        clock_gettime(CLOCK_MONOTONIC, &now);
+        long left = span - (now.tv_sec - start.tv_sec) * 1000L - (now.tv_nsec - start.tv_nsec) / 1000000;
+        struct pollfd p = { .fd = fd, .events = out ? POLLOUT : POLLIN };
+        int ready = poll(&p, 1, !span ? -1 : left > 0 ? (int)left : 0);
+        ssize_t n = ready <= 0 ? -1 : out ? send(fd, (char *)bytes + done, count - done, MSG_NOSIGNAL | MSG_DONTWAIT)
+            : recv(fd, (char *)bytes + done, count - done, MSG_DONTWAIT);
+        if (n < 0 && (ready < 0 ? errno == EINTR : ready > 0 && (errno == EINTR || errno == EAGAIN)))
             continue;
         if (n <= 0)
             return -1;
@@ -152,7 +151,7 @@ static int read_answer(int fd, char **bytes, int *length)
 {
     int head[2];
     *bytes = NULL;
-    if (read_all(fd, head, sizeof head) < 0 || head[1] < 0 || !(*bytes = malloc(head[1] + 1)) || read_all(fd, *bytes, head[1]) < 0)
+    if (transfer(fd, head, sizeof head, 0) < 0 || head[1] < 0 || !(*bytes = malloc(head[1] + 1)) || transfer(fd, *bytes, head[1], 0) < 0)
     {
         free(*bytes);
         *bytes = NULL;
@@ -166,7 +165,7 @@ static int request(int fd, int op, int arg, const void *payload, int length, cha
 {
     int head[3] = { op, arg, length };
     *answer = NULL;
-    int code = write_all(fd, head, sizeof head) < 0 || write_all(fd, payload, length) < 0 ? HHERR_CONNECTION_FAILED
+    int code = transfer(fd, head, sizeof head, 1) < 0 || transfer(fd, (void *)payload, length, 1) < 0 ? HHERR_CONNECTION_FAILED
         : read_answer(fd, answer, answer_length);
     /* a late answer would be taken for the next request's: a connection that failed is not used again */
     if (code == HHERR_CONNECTION_FAILED && !*answer)
