@@ -135,9 +135,13 @@ static int transfer(int fd, void *bytes, size_t count, int out)
         long left = span - (now.tv_sec - start.tv_sec) * 1000L - (now.tv_nsec - start.tv_nsec) / 1000000;
         struct pollfd p = { .fd = fd, .events = out ? POLLOUT : POLLIN };
         int ready = poll(&p, 1, !span ? -1 : left > 0 ? (int)left : 0);
-        ssize_t n = ready <= 0 ? -1 : out ? send(fd, (char *)bytes + done, count - done, MSG_NOSIGNAL | MSG_DONTWAIT)
+        if (ready < 0 && errno == EINTR)
+            continue;
+        if (ready <= 0)
+            return -1;
+        ssize_t n = out ? send(fd, (char *)bytes + done, count - done, MSG_NOSIGNAL | MSG_DONTWAIT)
             : recv(fd, (char *)bytes + done, count - done, MSG_DONTWAIT);
-        if (n < 0 && (ready < 0 ? errno == EINTR : ready > 0 && (errno == EINTR || errno == EAGAIN)))
+        if (n < 0 && (errno == EINTR || errno == EAGAIN))
             continue;
         if (n <= 0)
             return -1;
