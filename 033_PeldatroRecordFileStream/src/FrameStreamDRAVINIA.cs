@@ -141,7 +141,11 @@ namespace Peldatro.RecordFileStream
                     return -1;
                 if (!isIndexStored)
                     frameIndex = ScanFrames();
-                DraviniaFrameIndexItem item = frameIndex.GetItemByTime(wantedTime, type);
+                // the index moves to a key picture for Left, Right and Nearest only: any other type seeks the nearest one,
+                // and past the last frame, where the index finds none, the last one before (as the AVI stream does)
+                PositionSeekType seekType = type == PositionSeekType.Left || type == PositionSeekType.Right ? type : PositionSeekType.Nearest;
+                DraviniaFrameIndexItem item = frameIndex.GetItemByTime(wantedTime, seekType) ??
+                    (seekType == PositionSeekType.Nearest ? frameIndex.GetItemByTime(wantedTime, PositionSeekType.Left) : null);
                 return item == null || item.FrameType != FrameType.Intra ? -1 : item.Position;
             }
         }

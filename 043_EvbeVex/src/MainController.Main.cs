@@ -1082,6 +1082,17 @@ namespace EvbeVex
                 e.Cancel = true;
                 return;
             }
+            // the players are windows of their own: each is closed here (it asks its exit question and stops its
+            // playback threads), and a player left open keeps the client open
+            foreach (Form player in Application.OpenForms.OfType<MonthGridPlayerForm>().ToArray())
+            {
+                player.Close();
+                if (!player.IsDisposed)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
             if ((isConfigChanged || isConfOptionsChanged) && SharedEnvironment.ServiceConfig != null &&
                 MessageBox.Show(Messages.ConfigChangedMessage, Messages.ConfigChangedCaption, MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
                 StoreConfiguration(false);

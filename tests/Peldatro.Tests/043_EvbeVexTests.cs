@@ -279,6 +279,31 @@ namespace Peldatro.Tests
             Assert.Same(service.Configs[0], node.Parent.Parent.Parent.Tag);
         }
 
+        private class Player : Peldatro.FilePlayerEx.MonthGridPlayerForm
+        {
+            public int Closings;
+            public bool Refuse;
+            protected override void OnLoad(EventArgs e) { }
+            protected override void OnFormClosing(FormClosingEventArgs e) { Closings++; e.Cancel = Refuse; }
+        }
+
+        // The exit closes the open player through its own close (its exit question), and the client stays when the player does.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheExitClosesTheOpenPlayerOrStaysWithIt(bool refuse)
+        {
+            Player player = new Player { Refuse = refuse };
+            player.Show();
+            FormClosingEventArgs exit = new FormClosingEventArgs(CloseReason.UserClosing, false);
+            Call("MainController_FormClosing", form, exit);
+
+            Assert.Equal(1, player.Closings);
+            Assert.Equal(!refuse, player.IsDisposed);
+            Assert.Equal(refuse, exit.Cancel);
+            player.Dispose();
+        }
+
         [Fact]
         public void TheStateListTellsWhyACameraRecords()
         {
