@@ -73,6 +73,7 @@ namespace Peldatro.RecordFileStream
                             throw new ReadMetaDataException(FileFullName, new EndOfStreamException());
                     }
                     frameIndex = new DraviniaFrameIndex(buffer, 0, buffer.Length, DateTime.MinValue);
+                    framesEnd = endHead.frame_index_position;
                 }
                 else
                     frameIndex = ScanFrames();
