@@ -77,18 +77,7 @@ namespace Peldatro.RecordFileStream
                 }
                 else
                     frameIndex = ScanFrames();
-
-                // the frames carry their own times; the registration time only stands in for none
-                if (frameIndex.Count > 0)
-                {
-                    firstFrameTime = frameIndex[0].Time;
-                    foreach (DraviniaFrameIndexItem item in frameIndex)
-                        if (item.Time > lastFrameTime)
-                            lastFrameTime = item.Time;
-                    duration = (long)(lastFrameTime - firstFrameTime).TotalMilliseconds;
-                }
-                else if (firstFrameTime == DateTime.MinValue)
-                    firstFrameTime = fileInfo.CreationTime;
+                SetFrameTimes();
                 OperationStatistic.AnalizeMetadataDuration = DateTime.Now - timeStart;
                 isOpen = true;
             }
@@ -141,7 +130,10 @@ namespace Peldatro.RecordFileStream
                 if (isDisposed || frameIndex == null)
                     return -1;
                 if (!isIndexStored)
+                {
                     frameIndex = ScanFrames();
+                    SetFrameTimes();
+                }
                 // the index moves to a key picture for Left, Right and Nearest only: any other type seeks the nearest one,
                 // and past the last frame, where the index finds none, the last one before (as the AVI stream does)
                 PositionSeekType seekType = type == PositionSeekType.Left || type == PositionSeekType.Right ? type : PositionSeekType.Nearest;
@@ -160,7 +152,10 @@ namespace Peldatro.RecordFileStream
                 if (frameStatistic == null || !isIndexStored)
                 {
                     if (!isIndexStored)
+                    {
                         frameIndex = ScanFrames();
+                        SetFrameTimes();
+                    }
                     List<FrameStatisticItem> statistic = new List<FrameStatisticItem>(frameIndex.Count);
                     foreach (DraviniaFrameIndexItem item in frameIndex)
                         statistic.Add(new FrameStatisticItem(item.FrameType, item.Time, (int)item.Position, item.FrameLength, (short)item.StreamNum, FileName));
@@ -168,6 +163,24 @@ namespace Peldatro.RecordFileStream
                 }
                 return frameStatistic;
             }
+        }
+
+        /// <summary>
+        /// The first and last frame times and the duration of the frames indexed: the frames carry their own times, and
+        /// the registration time only stands in for none.
+        /// </summary>
+        private void SetFrameTimes()
+        {
+            if (frameIndex.Count > 0)
+            {
+                firstFrameTime = frameIndex[0].Time;
+                foreach (DraviniaFrameIndexItem item in frameIndex)
+                    if (item.Time > lastFrameTime)
+                        lastFrameTime = item.Time;
+                duration = (long)(lastFrameTime - firstFrameTime).TotalMilliseconds;
+            }
+            else if (firstFrameTime == DateTime.MinValue)
+                firstFrameTime = fileInfo.CreationTime;
         }
 
         /// <summary>

@@ -14,6 +14,7 @@
 // Run: mono BDSeriesDevice.exe [httpPort [rtspPort [searchPort [login [password]]]]]  (defaults 8080 8554 6666 admin admin).
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -232,15 +233,17 @@ namespace BDSeriesDevice
 
         /// <summary>
         /// The microphone's sound as AudioSource.A0.BitRate says (G.711 mu-law, 8000 Hz, mono): a 500 Hz tone, 320 samples
-        /// (40 ms) an RTP packet of payload type 0, until sending fails.
+        /// (40 ms) an RTP packet of payload type 0, until sending fails. Each packet leaves at its timestamp's time from the
+        /// stream's start, as a device's sound clock keeps time.
         /// </summary>
         private static void SendSound(Action<byte[]> send, int channel)
         {
             byte[] sound = DeviceServer.Tone(320);
+            Stopwatch clock = Stopwatch.StartNew();
             for (int n = 0; ; n++)
             {
                 send(DeviceServer.Rtp(channel, 0, n, (uint)(n * sound.Length), true, sound));
-                Thread.Sleep(40);
+                Thread.Sleep((int)Math.Max(0, (n + 1) * 40 - clock.ElapsedMilliseconds));
             }
         }
 
