@@ -3,6 +3,7 @@
 // RTSP session (H.264 over TCP interleaved or UDP), the interleaved RTP packet and MD5 in hex.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -223,13 +224,14 @@ namespace StandIns
         {
             byte[] sps = Convert.FromBase64String(Sps), pps = Convert.FromBase64String(Pps);
             byte[] idr = Convert.FromBase64String(Picture);
+            Stopwatch clock = Stopwatch.StartNew();
             for (int n = 0; ; n++)
             {
                 uint timestamp = (uint)(n * 3600);
                 send(Rtp(channel, 96, 3 * n, timestamp, false, sps));
                 send(Rtp(channel, 96, 3 * n + 1, timestamp, false, pps));
                 send(Rtp(channel, 96, 3 * n + 2, timestamp, true, idr));
-                Thread.Sleep(40);
+                Thread.Sleep((int)Math.Max(0, (n + 1) * 40 - clock.ElapsedMilliseconds));
             }
         }
 

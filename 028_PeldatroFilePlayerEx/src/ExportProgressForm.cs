@@ -188,7 +188,7 @@ namespace Peldatro.FilePlayerEx
                     // before the export starts.
                     this.progressMode = false;
                     this.sourceStream.FramerateProgress += new SourceStream.FramerateProgressHandler(sourceStream_FramerateProgress);
-                    streamParams.videoFrameRate = (int)this.sourceStream.CalculateVideoFrameRate(this.timeSpanBound);
+                    streamParams.videoFrameRate = (int)Math.Round(this.sourceStream.CalculateVideoFrameRate(this.timeSpanBound));
                     // A zero rate is raised to 1 so the AVI video stream is always given a
                     // positive rate.
                     if (streamParams.videoFrameRate == 0)
