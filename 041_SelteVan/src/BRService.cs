@@ -576,9 +576,12 @@ namespace SelteVan
 
             selfCheckTimer.Stop();
 
+            // Mono's TcpChannel.StopListening starts the TCP connection pool's collector thread and aborts it at once: started
+            // without this thread's ExecutionContext (its culture), the abort cannot land in an AsyncLocal callback (FailFast)
             try
             {
                 IChannel[] currentChannels = ChannelServices.RegisteredChannels;
+                using (ExecutionContext.SuppressFlow())
                 foreach (IChannel channel in currentChannels)
                 {
                     ChannelServices.UnregisterChannel(channel);
