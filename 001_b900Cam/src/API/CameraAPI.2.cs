@@ -725,6 +725,8 @@ namespace b900Cam.API
                 
                 request = HttpSource.GetWebRequest(strUrl, _conString, NetworkTimeouts, true);
                 response = new CameraResponse(request);
+                if ((response.ResponseCode != HttpStatusCode.OK) || (response.BodyLinesStr.IndexOf("Request failed") >= 0))
+                    throw new InvalidOperationException("Setting fail");
                 SetTVSystem(sysInfo.SysStandart);
                 
                 UpdateParams(sysInfo.Clone());
