@@ -93,6 +93,7 @@ namespace b900Cam.API
                 // still needs writing, so a retry resends only those.
                 bool[,] vidReboot = new bool[profileCount, channelNum];
                 bool vidConfigFail = false;
+                bool groupReadFail = false;
                 // Keyed by profile index 0 or 1. Each value holds one options object per channel,
                 // and the dictionary is filled the first time either video group is met.
                 Dictionary<int,BSeriesVideoOptions[]> vidOptions = null;
@@ -213,7 +214,7 @@ namespace b900Cam.API
                                 }
                                 progress += 5;
                             }
-                            catch { }
+                            catch { groupReadFail = true; }
                             #endregion
                             break;
                         case "Connection.":
@@ -613,7 +614,7 @@ namespace b900Cam.API
                                 // other groups.
                                 progress += 20;
                             }
-                            catch { }
+                            catch { groupReadFail = true; }
                             #endregion
                             break;
                         case "Image.":
@@ -877,7 +878,7 @@ namespace b900Cam.API
                                 }
                                 progress += 10;
                             }
-                            catch { }
+                            catch { groupReadFail = true; }
                             #endregion
                             break;
                         case "OSD.":
@@ -1543,10 +1544,11 @@ namespace b900Cam.API
                 else
                     awaitReconnectEvent.Reset();
 
-                // After both passes, any section that is still pending makes the load fail.
+                // After both passes, any section that is still pending, or a time, video or image
+                // group that could not be fully processed, makes the load fail.
                 // Listeners receive false before the exception is thrown, and progress has already
                 // reached 100.
-                if (sysReboot || dtReboot || ntpReboot || netReboot || rtspReboot || vidConfigFail || imgReboot[channelNum] || txtReboot[channelNum] || audReboot[channelNum] || userReboot)
+                if (sysReboot || dtReboot || ntpReboot || netReboot || rtspReboot || vidConfigFail || imgReboot[channelNum] || txtReboot[channelNum] || audReboot[channelNum] || userReboot || groupReadFail)
                 {
                     OnTemplateLoadingFinished(this, false);
                     OnFileUploadFinished(this, templateName, false);
