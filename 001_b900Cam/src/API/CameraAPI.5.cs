@@ -324,7 +324,7 @@ namespace b900Cam.API
 				}
 			isReconnecting = isereboot;
 			if (isereboot)
-				DisconnectAndStartWaitingForAvialability(RebootInterval, ConnectInterval);
+				DisconnectAndStartWaitingForAvialability(rebootInterval, connectInterval);
 		}
 
 		public override object Clone()
