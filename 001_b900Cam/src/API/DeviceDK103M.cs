@@ -82,15 +82,18 @@ namespace b900Cam.API
 		public override void CloseOutputContact(int numberContact = 0)
 		{
 			bool isAuto = _isMultiUserMode;
+			bool audioStartedHere = false;
 			try
 			{
 				if (_isMultiUserMode && !isTalkEnabled)  // Для get-запроса нужно включить звук
 				{
+					audioStartedHere = true;
 					StartOutAudio(true);
 					Thread.Sleep(1000);
 				}
 				base.CloseOutputContact(numberContact);
-				StopOutAudio();
+				if (audioStartedHere)
+					StopOutAudio();
 			}
 			finally
 			{
