@@ -140,23 +140,28 @@ namespace b900Cam.API
                     Stream respStream = response.GetResponseStream();
                     using (StreamReader reader = new StreamReader(respStream, Encoding.UTF8))
                     {
+                        AlarmString alarmMotionDetector = new AlarmString((Int32)conString.channel, 0, AlarmType.HTTP_MOTION, Peldatro.MotionDetection.AlarmState.OFF);
+                        AlarmString alarmSensor = new AlarmString((Int32)conString.channel, 0, AlarmType.HTTP_SENSOR, Peldatro.MotionDetection.AlarmState.OFF);
                         while (!reader.EndOfStream && isRunning)
                         {
                             string outputString = reader.ReadLine();
 
-                            AlarmString alarmMotionDetector = new AlarmString((Int32)conString.channel, 0, AlarmType.HTTP_MOTION, Peldatro.MotionDetection.AlarmState.OFF);
-                            AlarmString alarmSensor = new AlarmString((Int32)conString.channel, 0, AlarmType.HTTP_SENSOR, Peldatro.MotionDetection.AlarmState.OFF);
                             // Если включен детектор и заданы зоны детектирования, то разбираем строку на предмет получения статуса детектора
                             if (motionDetectorConfig != null && motionDetectorConfig.IsDetectorOn &&
                                 motionDetectorConfig.MonitoredAreas != null && motionDetectorConfig.MonitoredAreas.Count > 0)
                             {
-                                alarmMotionDetector = parseAlarmState(outputString, AlarmType.HTTP_MOTION, motionAlarmRegex);
+                                AlarmString lineMotion = parseAlarmState(outputString, AlarmType.HTTP_MOTION, motionAlarmRegex);
+                                if (lineMotion.State == Peldatro.MotionDetection.AlarmState.ON)
+                                    alarmMotionDetector = lineMotion;
                             }
                             // Если включен детектор входов
                             if (sensorConfig != null && sensorConfig.IsSensorOn)
                             {
-                                alarmSensor = parseAlarmState(outputString, AlarmType.HTTP_SENSOR, sensorAlarmRegex);
+                                AlarmString lineSensor = parseAlarmState(outputString, AlarmType.HTTP_SENSOR, sensorAlarmRegex);
+                                if (lineSensor.State == Peldatro.MotionDetection.AlarmState.ON)
+                                    alarmSensor = lineSensor;
                             }
+                        }
                             ALARM_STATUS_OUTPUT alarmStatus = new ALARM_STATUS_OUTPUT();
                             var now = DateTime.Now;
                             alarmStatus.year = (byte)(now.Year & 0x0F);
@@ -211,7 +216,6 @@ namespace b900Cam.API
                                     alarmOffCopy(this, alarmStatus);
                                 }
                             }
-                        }
                     }
                     Thread.Sleep(requestsSendingInterval);
                 }
@@ -229,7 +233,8 @@ namespace b900Cam.API
                 }
                 finally
                 {
-                    ClearAlarmStatus();
+                    if (!isRunning)
+                        ClearAlarmStatus();
                     if (request != null)
                     {
                         request.Abort();
