@@ -214,6 +214,7 @@ namespace b900Cam.API
             ALARM_STATUS_OUTPUT off = CreateAlarmStatusOutput(now);
             foreach (AlarmString item in alarmStrings)
             {
+                if (item.Channel >= 8 * sizeof(byte)) continue; // канал не помещается в байтовую маску
                 int chBitValue = 0x1 << item.Channel;
                 if (item.Type == AlarmType.Motion)
                 {
@@ -254,7 +255,7 @@ namespace b900Cam.API
         {
             // Если строка содержит "No Alarm" выходим немедленно.
             if (inputString.Contains("No Alarm")) return;
-            Match match = motionAlarmRegex.Match(inputString);
+            foreach (Match match in motionAlarmRegex.Matches(inputString))
             if (match.Length != 0 && match.Groups.Count >= 4 && match.Groups[1].Length != 0 && match.Groups[3].Length != 0)
             {
                 // Группа 1 = виртуальный канал камеры.
