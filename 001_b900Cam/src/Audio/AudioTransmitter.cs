@@ -389,7 +389,7 @@ namespace b900Cam.Audio
                 // short one, is then taken as the talk info.
                 while (bytes_read == 0 && stage++ < 50)
                 {
-                    bytes_read = sendStream.Read(buf, 0, buf.Length);
+                    bytes_read = sendStream.DataAvailable ? sendStream.Read(buf, 0, buf.Length) : 0;
                     if (bytes_read==0) Thread.Sleep(5);
                 }
                 
@@ -429,7 +429,7 @@ namespace b900Cam.Audio
                 // starting the next one.
                 while (ns.DataAvailable) 
                     ns.Read(myReadBuffer, 0, myReadBuffer.Length);
-                ns.EndRead(ar);
+                if (ns.EndRead(ar) == 0) return;
                 sendStream.BeginRead(myReadBuffer, 0, myReadBuffer.Length, EmptyReadCallBack, sendStream);
             }
             catch (Exception exp)

@@ -623,7 +623,7 @@ namespace b900Cam.SDK.Audio
                                 {
                                     if (sendSamples.Space < encodedBuffer.Length)
                                     {
-                                        sendSamples.Delete(sendSamples.Space - encodedBuffer.Length);
+                                        sendSamples.Delete(encodedBuffer.Length - sendSamples.Space);
                                     }
                                     sendSamples.Write(encodedBuffer, 0, encodedBuffer.Length);
                                 }
