@@ -424,6 +424,11 @@ namespace b900Cam
     /// <exception cref="PermissionRestrictionException">Не хватает прав на выполнение метода</exception>
     public override void SetMotionDetectorConfig(MotionDetectorConfig config)
     {
+      // проверка прав
+      if (securityLevel == UserSecurityLevelType.Undefined)
+        securityLevel = GetUserSecurityLevel();
+      if (securityLevel < UserSecurityLevelType.Operator)
+        throw new PermissionRestrictionException(_conString);
       bool _isTempLogon = false;
       if (this.status != ConStatus.Connected)
       {
