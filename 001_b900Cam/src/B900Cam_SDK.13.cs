@@ -114,6 +114,8 @@ namespace b900Cam
             LensConfig conf = new LensConfig();
             try
             {
+                if (!_curImageOptionsInit)
+                    GetImageOptions();
                 if (_curImageOptionsInit)
                 {
                     int channelRaw = (_curImageOptions.ChannelNum & 0xF0);
@@ -128,10 +130,6 @@ namespace b900Cam
                     {
                         conf.IsAGCSupport = true;
                     }
-                }
-                else
-                {
-                    GetImageOptions();
                 }
 
                 //Device-specific config setting
@@ -232,7 +230,7 @@ namespace b900Cam
                     if (conf.SlowShutterSpeed != -1)
                     {
                         vsc.Brightness = Convert.ToByte(conf.SlowShutter);
-                        vsc.Hue = (byte)(conf.SlowShutterSpeed);
+                        vsc.Hue = (byte)Math.Round(conf.SlowShutterSpeed * 255f / 100, 0);
 
                         err = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_ASSIST, vsc, 80 + (int)this.conString.channel);
                         if (err != HHERR_CODE.HH_SDK_SUCCESS) throw new SDKFunctionCallException("SetLensControlConfig", this.conString.ip, err.ToString());
@@ -410,6 +408,15 @@ namespace b900Cam
 
             try
             {
+                // A camera that was not connected gets its status back, unless it was connected
+                // meanwhile.
+                if (!_needConnectFl && !_needGetVideoStreamFl)
+                {
+                    if (this.status == ConStatus.Reboot)
+                        this.status = _beforeRebootStatus;
+                    awaitReconnectEvent.Set();
+                    return;
+                }
                 if (_needConnectFl && _needGetVideoStreamFl)
                 {
                     this.status = ConStatus.Connecting;
@@ -810,11 +817,12 @@ namespace b900Cam
 
         public void SetDeviceID(uint DeviceID)
         {
+            IntPtr devLogon = IntPtr.Zero;
             
             try
             {
                 ExecNetClient.HHNET_LogonServer(conString.ip, conString.port, "", conString.login,
-                    conString.password, 0, out _hLogon, IntPtr.Zero);
+                    conString.password, 0, out devLogon, IntPtr.Zero);
 
                 TW2824_CTRL ctrl = new TW2824_CTRL();
 
@@ -827,7 +835,7 @@ namespace b900Cam
                 for (int i = 2; i < 8; i++)
                     ctrl.nReserved[i] = 0xCCCCCCCCU;
 
-                HHERR_CODE err = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_TW2824, ctrl, 0);
+                HHERR_CODE err = ExecNetClient.HHNET_SetServerConfig(devLogon, HHCMD_NET.HHCMD_SET_TW2824, ctrl, 0);
 
                 if (err != HHERR_CODE.HH_SDK_SUCCESS)
                     throw new SDKFunctionCallException("HHCMD_SET_TW2824", this.conString.ip, err.ToString());
@@ -840,8 +848,8 @@ namespace b900Cam
             }
             finally
             {
-                if (hLogon != IntPtr.Zero)
-                    ExecNetClient.HHNET_LogoffServer(hLogon);
+                if (devLogon != IntPtr.Zero)
+                    ExecNetClient.HHNET_LogoffServer(devLogon);
             }
         }
 
