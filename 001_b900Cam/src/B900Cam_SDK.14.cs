@@ -109,10 +109,10 @@ namespace b900Cam
                             throw new UnknownFirmwareTypeException("*."+ fi.Extension);
                     }
 
-                    // The connection is set up here for any status except DVR_OFFLINE, and
+                    // A temporary connection is set up here when the status is DVR_OFFLINE, and
                     // _tmpConnectFl records it. Upload only starts when a logon handle exists;
                     // otherwise nothing is sent and no error is raised.
-                    if (this.status != ConStatus.DVR_OFFLINE)
+                    if (this.status == ConStatus.DVR_OFFLINE)
                     {
                         Connect();
                         _tmpConnectFl = true;
