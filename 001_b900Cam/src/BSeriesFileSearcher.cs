@@ -163,6 +163,7 @@ namespace b900Cam
                     // Files held open on the device from the previous day are closed before the
                     // next day is searched.
                     FrameStreamMP6onDevice.CloseAllFiles(conString.ip);
+                    filesFoundNow = 0;
                     var span = intervals[i];
                     // update search structure
                     UpdateSearchRecFileStruct(ref hhRecFileObj, span);
@@ -231,6 +232,8 @@ namespace b900Cam
                 err = ExecNetClient.HHNET_SearchRecFile(hSearch, hhsrf);
                 if (err == HHERR_CODE.HHERR_NOERROR)
                     break;
+                ExecNetClient.HHNET_CloseSearchRecInfo(hSearch);
+                hSearch = IntPtr.Zero;
                 var ret = ExecNetClient.HHNET_OpenSearchRecInfoEx(conString.ip
                         , conString.port, conString.login, conString.password, ref hSearch, ref foNew);
                 if (ret != HHERR_CODE.HHERR_NOERROR)
@@ -618,6 +621,8 @@ namespace b900Cam
                 if (err == HHERR_CODE.HHERR_NOERROR 
                     || err == HHERR_CODE.HHERR_NOFILE) //camera answered to this request!!!
                     break;
+                ExecNetClient.HHNET_CloseSearchRecInfo(hSearch);
+                hSearch = IntPtr.Zero;
                 var ret = ExecNetClient.HHNET_OpenSearchRecInfoEx(conString.ip
                         , conString.port, conString.login, conString.password, ref hSearch, ref foNew);
                 if (ret != HHERR_CODE.HHERR_NOERROR)
