@@ -110,6 +110,18 @@ namespace b900Cam
             // Both guards are raised so that loading values into each pair neither re-enters the
             // handlers nor marks the settings as changed.
             numValueSet = trackValueSet = true;
+
+            // A repeated call finds the range already narrowed, so it is widened to the byte range
+            // first.
+            brightnessNUD.Maximum = (decimal)(brightnessTrackBar.Maximum = byte.MaxValue);
+            contrastNUD.Maximum = (decimal)(contrastTrackBar.Maximum = byte.MaxValue);
+            saturationNUD.Maximum = (decimal)(saturationTrackBar.Maximum = byte.MaxValue);
+            acutanceNUD.Maximum = (decimal)(acutanceTrackBar.Maximum = byte.MaxValue);
+            wbRedNUD.Maximum = (decimal)(wbRedTrackBar.Maximum = byte.MaxValue);
+            wbGreenNUD.Maximum = (decimal)(wbGreenTrackBar.Maximum = byte.MaxValue);
+            wbBlueNUD.Maximum = (decimal)(wbBlueTrackBar.Maximum = byte.MaxValue);
+            gammaNUD.Maximum = (decimal)(gammaTrackBar.Maximum = byte.MaxValue);
+            hueNUD.Maximum = (decimal)(hueTrackBar.Maximum = byte.MaxValue);
             
             brightnessNUD.Value = brightnessTrackBar.Value = currentImageSettings.Brightness;
             contrastNUD.Value = contrastTrackBar.Value = currentImageSettings.Contrast;
@@ -123,7 +135,7 @@ namespace b900Cam
 
             numValueSet = trackValueSet = false;
 
-            // Values are assigned above while the designer maximum of 255 still holds, so any byte
+            // Values are assigned above while the maximum of 255 holds, so any byte
             // fits. Assigning a Value above Maximum throws in both controls, so the range is
             // narrowed only afterwards.
             brightnessNUD.Maximum = (decimal)(brightnessTrackBar.Maximum = (int)this.maxValueParam);
