@@ -33,6 +33,7 @@ namespace b900Cam
                 }
                 else
                 {
+                    imageCrop = value;
                     imageCropChanged = false;
                 }
             }
@@ -65,6 +66,7 @@ namespace b900Cam
                 }
                 else
                 {
+                    videoStreamDisplayState = value;
                     videoStreamDisplayStateChanged = false;
                 }
             }
@@ -119,8 +121,11 @@ namespace b900Cam
                     transportProtocol = value;
                     TransportProtocolChanged = true;
                 }
-                else 
+                else
+                {
+                    transportProtocol = value;
                     TransportProtocolChanged = false;
+                }
             }
         }
 
