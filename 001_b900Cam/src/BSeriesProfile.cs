@@ -195,7 +195,7 @@ namespace b900Cam
                 ProfileInfoSearchParams.PriorityFields currPriority = parameters.Priority;
                 VideoResolution requirementResolution = parameters.Resolution;
  
-                if (requirementResolution != null)
+                if (requirementResolution != null && profileOptions.Resolution != null)
                 {
                     VideoResolution profileResolution = this.ProfileOptions.Resolution;
                     if (profileResolution == requirementResolution)
