@@ -835,6 +835,10 @@ namespace b900Cam
             {
                 Microsoft.ApplicationBlocks.ExceptionManagement.ExceptionManager.Publish(ex);
             }
+            finally
+            {
+                initMode = false;
+            }
         }
 
         /// <summary>
@@ -1104,6 +1108,10 @@ namespace b900Cam
             {
                 Microsoft.ApplicationBlocks.ExceptionManagement.ExceptionManager.Publish(ex);
             }
+            finally
+            {
+                initMode = false;
+            }
         }
 
 
@@ -1187,7 +1195,7 @@ namespace b900Cam
                     curProfile = (BSeriesProfile)BSeriesSettings.Profiles[i];
                     // The position i is the profile index expected by getCurrentVideoCodingParams;
                     // 0 is the main profile.
-                    curVideoCodingParams = getCurrentVideoCodingParams(i, BSeriesSettings.SystemOptions.SysStandart);
+                    curVideoCodingParams = getCurrentVideoCodingParams(i, BSeriesSettings.SystemOptions != null ? BSeriesSettings.SystemOptions.SysStandart : TVSystem.PAL);
                     break;
                 }
             }
