@@ -15,8 +15,7 @@ namespace b900Cam
         private SENSOR_CONFIG_NEW[] channelConfigNew = new SENSOR_CONFIG_NEW[4];
         private bool isNewConfig;
         /// <summary>
-        /// Always four entries, whatever the length of the array passed in, so a channel index
-        /// above 3 cannot be recorded here.
+        /// One entry per channel of the array passed in to the constructor.
         /// </summary>
         private bool[] configChangedStatus = new bool[4];
 
@@ -67,6 +66,7 @@ namespace b900Cam
             // The caller's array is kept by reference, so later changes made through
             // SetChannelConfig are also seen by the caller.
             channelConfig = config;
+            configChangedStatus = new bool[config.Length];
             isNewConfig = false;
         }
 
@@ -78,6 +78,7 @@ namespace b900Cam
         public ChannelSensorConfig(SENSOR_CONFIG_NEW[] config)
         {
             channelConfigNew = config;
+            configChangedStatus = new bool[config.Length];
             isNewConfig = true;
         }
 
@@ -102,9 +103,8 @@ namespace b900Cam
         /// <param name="conf">Конфигурация видеодатчика</param>
         public void SetChannelConfig(uint channel, SENSOR_CONFIG conf)
         {
-            // The bound is checked against the old-format array even in NEW mode. When the NEW
-            // constructor was used, that array is still the four-element default.
-            if (channel < channelConfig.Length)
+            // The bound is checked against the array of the format in use.
+            if (channel < ChannelCount)
             {
                 if (isNewConfig)
                 {
