@@ -109,15 +109,18 @@ namespace b900Cam
             if (!ContainsEventObserver(value)) AddEventObserver(value);
             try
             {
-                // Если по данному порту (хосту) уже открыт альтернативный канал передачи данных. Использовать его.
-                JointUseElement jointElement = GetJointElement(value);
-                if (jointElement == null)
+                lock (dicJointElements)
                 {
-                    // Создать новый альтернативный канал при помощи вызова метода
-                    jointElement = CreateJointElement(value);
-                    jointElement.Parameters = CreateAlarmListener(createCallBack);
+                    // Если по данному порту (хосту) уже открыт альтернативный канал передачи данных. Использовать его.
+                    JointUseElement jointElement = GetJointElement(value);
+                    if (jointElement == null)
+                    {
+                        // Создать новый альтернативный канал при помощи вызова метода
+                        jointElement = CreateJointElement(value);
+                        jointElement.Parameters = CreateAlarmListener(createCallBack);
+                    }
+                    jointElement.RegElement(value);
                 }
-                jointElement.RegElement(value);
             }
             catch
             {
@@ -169,7 +172,7 @@ namespace b900Cam
         {
             lock (dicEventObservers)
                 if (dicEventObservers.ContainsKey(value))
-                    return dicEventObservers[value];
+                    return new List<IEventObserver>(dicEventObservers[value]);
             return new List<IEventObserver>();
         }
         #endregion
