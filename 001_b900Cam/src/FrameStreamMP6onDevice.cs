@@ -1179,10 +1179,10 @@ namespace b900Cam
         public override void Dispose()
         {
             base.Dispose();
-            // Closes only while a remote handle is open, or in temp mode once the local stream is
-            // gone.
+            // Closes only while a remote handle is open, or in temp mode while the local stream is
+            // open.
             if (fileHandle != IntPtr.Zero && !tempFileMode ||
-                tempFileMode && stream == null)
+                tempFileMode && stream != null)
             {
                 CloseFile();
             }
@@ -1512,6 +1512,7 @@ namespace b900Cam
                     backedFileList.Add(destPath);
 
                     savedPos = (int)filePosition;
+                    Seek(0);
 
                     while (!eofFile)
                     {
@@ -1633,7 +1634,8 @@ namespace b900Cam
 
             // Local copies are laid out as storageDir\ip\channel\yyyy-MM-dd\name. CloseFile's
             // cleanup walks these same three folder levels.
-            string fullName = ip.ToString() + @"\" + channel.ToString() + @"\" + fileTime.ToString("yyyy-MM-dd") + @"\" + FileName;
+            string dirName = ip.ToString() + @"\" + channel.ToString() + @"\" + fileTime.ToString("yyyy-MM-dd") + @"\";
+            string fullName = dirName + FileName.Replace('_', '-');
             bool CanCopy = true;
 
             if (File.Exists(storageDir + fullName))
@@ -1657,9 +1659,17 @@ namespace b900Cam
                     ToolsClass.GetDirFreeSpace(storageDir, out FreeBytesAvailable, out TotalNumberOfBytes, out TotalNumberOfFreeBytes);
                 }
 
-                // The copy goes through SaveFile with an empty suffix, so the local name matches
-                // the remote name.
-                SaveFile(storageDir + fullName, "");
+                // The copy goes through SaveFile with an empty suffix, so the local name is the
+                // remote name with dashes in place of underscores.
+                tempFileMode = false;
+                try
+                {
+                    SaveFile(storageDir + dirName, "");
+                }
+                finally
+                {
+                    tempFileMode = true;
+                }
 
                 hasCreatedTemp = true;
             }
