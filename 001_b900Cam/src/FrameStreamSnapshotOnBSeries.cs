@@ -202,7 +202,7 @@ namespace b900Cam
             // empty, so other streams' cached files survive. Each level is rechecked after its
             // children are pruned, so branches that were emptied in this pass also go.
             DirectoryInfo storage = new DirectoryInfo(storageDir);
-            DirectoryInfo[] cur = storage.GetDirectories();
+            DirectoryInfo[] cur = storage.Exists ? storage.GetDirectories() : null;
             DirectoryInfo[] temp;
             
             if (cur != null)
@@ -275,8 +275,11 @@ namespace b900Cam
                     try
                     {
                         // The decoded image is copied into a new Bitmap. The Image.FromFile object
-                        // itself is not disposed here.
-                        return new Bitmap(Image.FromFile(tempName, true));
+                        // itself is disposed here, so the cached file is released.
+                        using (Image loaded = Image.FromFile(tempName, true))
+                        {
+                            return new Bitmap(loaded);
+                        }
                     }
                     catch (ThreadAbortException e)
                     {
