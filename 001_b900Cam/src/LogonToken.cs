@@ -69,28 +69,31 @@ namespace b900Cam
 		{
 			try
 			{
-				HHERR_CODE erro;
-				IntPtr hLogon;
-				if (this.HLogon == IntPtr.Zero)
+				lock (_syncRoot)
 				{
-					return true;
-				}
-				lock (Peldatro.BSeries.CamSettings.ExecNetClient.GetLockableObj(this.HLogon))
-				{
-					erro = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_LogoffServer(this.HLogon);
-					if (erro != HHERR_CODE.HHNETERR_0)
+					HHERR_CODE erro;
+					IntPtr hLogon;
+					if (this.HLogon == IntPtr.Zero)
 					{
-						return false;
+						return _refCnt == 0 || LogOn();
 					}
+					lock (Peldatro.BSeries.CamSettings.ExecNetClient.GetLockableObj(this.HLogon))
+					{
+						erro = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_LogoffServer(this.HLogon);
+						if (erro != HHERR_CODE.HHNETERR_0)
+						{
+							return false;
+						}
 
-					for (int i = 0; i < 3; i++)
-					{
-						erro = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_LogonServer(_conString.ip, _conString.port, "", _conString.login, _conString.password, (int)this.LogonId, out hLogon, IntPtr.Zero);
-						this.HLogon = hLogon;
-						if (erro == HHERR_CODE.HHNETERR_0)
-							break;
+						for (int i = 0; i < 3; i++)
+						{
+							erro = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_LogonServer(_conString.ip, _conString.port, "", _conString.login, _conString.password, (int)this.LogonId, out hLogon, IntPtr.Zero);
+							this.HLogon = hLogon;
+							if (erro == HHERR_CODE.HHNETERR_0)
+								break;
+						}
+						return erro == HHERR_CODE.HHNETERR_0;
 					}
-					return erro == HHERR_CODE.HHNETERR_0;
 				}
 			}
 			catch
