@@ -18,6 +18,7 @@ namespace b900Cam
         System.Timers.Timer UpdateImageSettingsTimer = new System.Timers.Timer();
         private bool InitMode = false;
         private bool ValuesChanged = false;
+        private bool TimerSendFailed = false;
         private b900ImageOptions CurImageSettings;
         private IAMCamera camera;
         private bool trackValueSet = false;
@@ -285,6 +286,7 @@ namespace b900Cam
         /// </summary>
         void UpdateImageSettingsTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
+            if (!Visible) return;
             // Stopped for the length of the call and restarted in finally, so a slow camera reply
             // cannot stack ticks up. The timer keeps running after a failed send.
             UpdateImageSettingsTimer.Stop();
@@ -301,11 +303,13 @@ namespace b900Cam
                     // Cleared before the send, so a failed send is not retried until another value
                     // changes. The error is only published.
                     ValuesChanged = false;
+                    TimerSendFailed = true;
                     HHERR_CODE errCode = camera.SetImageOptions(CurImageSettings);
                     if (errCode != HHERR_CODE.HHERR_NOERROR)
                     {
                         throw new Exception("Error code=" + errCode.ToString());
                     }
+                    TimerSendFailed = false;
                 }
             }
             catch (Exception ex)
@@ -397,9 +401,11 @@ namespace b900Cam
 
         private void ImageSettingsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            UpdateImageSettingsTimer.Stop();
+            UpdateImageSettingsTimer.Elapsed -= UpdateImageSettingsTimer_Elapsed;
             // dr starts as Cancel and only OK changes it, so closing with the title-bar button
             // also rolls the camera back.
-            if (dr == DialogResult.Cancel)
+            if (dr == DialogResult.Cancel && camera != null && (camera.status == ConStatus.Connected))
             {
                 try
                 {
@@ -425,7 +431,7 @@ namespace b900Cam
             {
                 HHERR_CODE errCode = HHERR_CODE.HHERR_NOERROR;
 
-                if (ValuesChanged)
+                if (ValuesChanged || TimerSendFailed)
                 {
                     if (CurImageSettings != null)
                     {
