@@ -1134,10 +1134,10 @@ namespace Peldatro.BSSeries
                 result += string.Format(macro, newNetWorkOptions.DDNSDomainName);
             macro = "&DdnsName={0}";
             if (curNetworkOptions.DDNSRegname != newNetWorkOptions.DDNSRegname)
-                result += string.Format(macro, newNetWorkOptions.DDNSRegname);
+                result += string.Format(macro, Uri.EscapeDataString(newNetWorkOptions.DDNSRegname ?? ""));
             macro = "&DdnsPass={0}";
             if (curNetworkOptions.DDNSPass != newNetWorkOptions.DDNSPass)
-                result += string.Format(macro, newNetWorkOptions.DDNSPass);
+                result += string.Format(macro, Uri.EscapeDataString(newNetWorkOptions.DDNSPass ?? ""));
             macro = "&Provider={0}";
             if (curNetworkOptions.DDNSProvider != newNetWorkOptions.DDNSProvider)
                 result += string.Format(macro, newNetWorkOptions.DDNSProvider);

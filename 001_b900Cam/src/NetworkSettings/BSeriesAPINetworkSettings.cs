@@ -419,11 +419,11 @@ namespace b900Cam.NetworkSettings
                 if (value.Enabled != this.lteSettingsCache.Enabled)
                     requestUrl += string.Format("&LteSwitch={0}", value.Enabled ? "open" : "close");
                 if (value.AccessPointName != null && value.AccessPointName != this.lteSettingsCache.AccessPointName)
-                    requestUrl += string.Format("&AccessPointName={0}", value.AccessPointName);
+                    requestUrl += string.Format("&AccessPointName={0}", Uri.EscapeDataString(value.AccessPointName));
                 if (value.Login != null && value.Login != this.lteSettingsCache.Login)
-                    requestUrl += string.Format("&UserName={0}", value.Login);
+                    requestUrl += string.Format("&UserName={0}", Uri.EscapeDataString(value.Login));
                 if (value.Password != null && value.Password != this.lteSettingsCache.Password)
-                    requestUrl += string.Format("&Password={0}", value.Password);
+                    requestUrl += string.Format("&Password={0}", Uri.EscapeDataString(value.Password));
 
                 request = Peldatro.WebSourceView.HttpSource.GetWebRequest(requestUrl, base.ConnectionString, (VideoSource.IRequestTimeout)NetworkTimeouts, true, true);
                 resp = new CameraResponse(request, null);
@@ -503,9 +503,9 @@ namespace b900Cam.NetworkSettings
                 if (value.ServerURL != null && value.ServerURL != this.vpnSettingsCache.ServerURL)
                     requestUrl += string.Format("&VpnServer={0}", value.ServerURL);
                 if (value.UserName != null && value.UserName != this.vpnSettingsCache.UserName)
-                    requestUrl += string.Format("&VpnName={0}", value.UserName);
+                    requestUrl += string.Format("&VpnName={0}", Uri.EscapeDataString(value.UserName));
                 if (value.Password != null && value.Password != this.vpnSettingsCache.Password)
-                    requestUrl += string.Format("&VpnPwd={0}", value.Password);
+                    requestUrl += string.Format("&VpnPwd={0}", Uri.EscapeDataString(value.Password));
 
                 request = Peldatro.WebSourceView.HttpSource.GetWebRequest(requestUrl, base.ConnectionString, (VideoSource.IRequestTimeout)NetworkTimeouts, true, true);
                 resp = new CameraResponse(request, null);
@@ -585,12 +585,12 @@ namespace b900Cam.NetworkSettings
             try
             {
                 string requestUrl = string.Format("http://{0}/cgi-bin/{1}?action={2}&user={3}&pwd={4}", base.ConnectionString.HttpHost, "ddns_cgi", "set", base.ConnectionString.login, base.ConnectionString.password);
-                if (value.Provider != null && value.Provider != this.ddnsSettingsCache.Provider)
+                if (value.Provider != null && (value.Provider != this.ddnsSettingsCache.Provider || value.Enabled != this.ddnsSettingsCache.Enabled))
                     requestUrl += string.Format("&Provider={0}", value.Enabled ? value.Provider : "NULL");
                 if (value.UserName != null && value.UserName != this.ddnsSettingsCache.UserName)
-                    requestUrl += string.Format("&DdnsName={0}", value.UserName);
+                    requestUrl += string.Format("&DdnsName={0}", Uri.EscapeDataString(value.UserName));
                 if (value.Password != null && value.Password != this.ddnsSettingsCache.Password)
-                    requestUrl += string.Format("&DdnsPass={0}", value.Password);
+                    requestUrl += string.Format("&DdnsPass={0}", Uri.EscapeDataString(value.Password));
                 if (value.DomainName != null && value.DomainName != this.ddnsSettingsCache.DomainName)
                     requestUrl += string.Format("&Domain={0}", value.DomainName);
                 if (value.ServerURL != null && value.ServerURL != this.ddnsSettingsCache.ServerURL)
