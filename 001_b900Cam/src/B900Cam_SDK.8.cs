@@ -180,14 +180,12 @@ namespace b900Cam
                 SetConfig.type = config.Type;
                 SetConfig.macAddress = new Byte[config.MAC.Length];
                 Array.Copy(config.MAC, SetConfig.macAddress, config.MAC.Length);
-                // The lengths are taken from the full strings while the buffers hold at most 34
-                // bytes. A string longer than 255 characters makes Convert.ToByte throw, which
-                // ends up as a set exception.
-                SetConfig.ssidLen = Convert.ToByte(config.SSID.Length);
+                // The lengths are those of the stored parts, at most 34 bytes each.
+                SetConfig.ssidLen = Convert.ToByte(Math.Min(config.SSID.Length, 34));
                 SetConfig.ssidName = new Byte[34/*REGISTER_MAXLEN*/];
                 Byte[] tmp = ToolsClass.StrToByte(config.SSID.Substring(0, Math.Min(config.SSID.Length, (int)34/*REGISTER_MAXLEN*/)));
                 Array.Copy(tmp, SetConfig.ssidName, tmp.Length);
-                SetConfig.pswLen = Convert.ToByte(config.Pwd.Length);
+                SetConfig.pswLen = Convert.ToByte(Math.Min(config.Pwd.Length, 34));
                 SetConfig.pswText = new Byte[34/*REGISTER_MAXLEN*/];
                 tmp = ToolsClass.StrToByte(config.Pwd.Substring(0, Math.Min(config.Pwd.Length, (int)34/*REGISTER_MAXLEN*/)));
                 Array.Copy(tmp, SetConfig.pswText, tmp.Length);

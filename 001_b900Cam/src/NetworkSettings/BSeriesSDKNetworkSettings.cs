@@ -335,18 +335,18 @@ namespace b900Cam.NetworkSettings
                     curValue.macAddress = value.MacAddress;
 
                 // SSID and Password are required: a null value throws here and is reported as a
-                // set error. The length byte holds the full string length, so a string over 255
-                // characters makes Convert.ToByte overflow.
-                curValue.ssidLen = Convert.ToByte(value.SSID.Length);
+                // set error. The length byte holds the length of the stored part, at most 34
+                // characters.
+                curValue.ssidLen = Convert.ToByte(Math.Min(value.SSID.Length, 34));
                 // A fresh zeroed 34-byte buffer replaces the old name, so no tail of a longer
                 // previous SSID survives after the new bytes.
                 curValue.ssidName = new byte[34];
                 // At most 34 characters are encoded. For example, a 40-character SSID keeps only
-                // its first 34, while its length byte still says 40.
+                // its first 34, and its length byte says 34.
                 byte[] newValue = ToolsClass.StrToByte(value.SSID.Substring(0, Math.Min(value.SSID.Length, 34)));
                 Array.Copy(newValue, curValue.ssidName, newValue.Length);
 
-                curValue.pswLen = Convert.ToByte(value.Password.Length);
+                curValue.pswLen = Convert.ToByte(Math.Min(value.Password.Length, 34));
                 // The password uses the same 34-byte zeroed buffer and truncation as the SSID.
                 curValue.pswText = new byte[34];
                 newValue = ToolsClass.StrToByte(value.Password.Substring(0, Math.Min(value.Password.Length, 34)));
