@@ -583,6 +583,8 @@ namespace b900Cam
             // confirmClosureCheckBox
             // 
             resources.ApplyResources(this.confirmClosureCheckBox, "confirmClosureCheckBox");
+            this.confirmClosureCheckBox.Checked = true;
+            this.confirmClosureCheckBox.CheckState = System.Windows.Forms.CheckState.Checked;
             this.confirmClosureCheckBox.Name = "confirmClosureCheckBox";
             this.confirmClosureCheckBox.UseVisualStyleBackColor = true;
             this.confirmClosureCheckBox.CheckedChanged += new System.EventHandler(this.ConfirmClosureCheckBox_CheckedChanged);
