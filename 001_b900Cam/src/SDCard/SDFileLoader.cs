@@ -276,6 +276,9 @@ namespace b900Cam.SDCard
                     if (lockTaken)
                         Monitor.Exit(_downloadTimerLock);
                 }
+                var requestEvent = _downloadRequestEvent;
+                if (requestEvent != null)
+                    requestEvent.Set();
                 // More than 80 percent counts as the full file. With TotalBytes 1000000, 850000
                 // downloaded reports 1000000, while 700000 reports 700000.
                 OnLoadComplete(DownloadedBytes > TotalBytes * 0.8 ? TotalBytes : DownloadedBytes);
