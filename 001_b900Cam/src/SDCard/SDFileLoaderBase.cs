@@ -157,9 +157,9 @@ namespace b900Cam.SDCard
 
         /// <summary>
         /// Bytes the file already holds from an earlier partial download are skipped. The counter
-        /// runs ahead, and the chunk is written only once it passes the file's position. For
+        /// runs ahead, and only the part of a chunk past the file's position is written. For
         /// example, with 1000 bytes on disk and 600-byte chunks, the first chunk (counter 600) is
-        /// dropped and the second (counter 1200) is written whole.
+        /// dropped and only the last 200 bytes of the second (counter 1200) are written.
         /// </summary>
         protected void WriteLocalTmpFile(byte[] bytesToWrite, int length)
         {
@@ -172,7 +172,8 @@ namespace b900Cam.SDCard
                     {
                         return;
                     }
-                    this.tmpFileWriter.Write(bytesToWrite, 0, length);
+                    int skip = (int) Math.Max(0L, this.tmpFileWriteStream.Position - (this.currentlyDownloadedBytes - length));
+                    this.tmpFileWriter.Write(bytesToWrite, skip, length - skip);
                     this.DownloadedBytes = this.currentlyDownloadedBytes;
                     if (this.log.IsDebugEnabled)
                     {
