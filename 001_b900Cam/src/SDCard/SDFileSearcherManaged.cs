@@ -212,6 +212,11 @@ public class SDFileSearcherB9xxManaged : SDFileSearcherManaged
 
         }
         catch (ThreadAbortException){ }
+        catch (SDKResponseCodeException ex) // no video file in the interval is not an error
+        {
+            if(ex.ErrorCode != HHERR_CODE.HHERR_NO_VIDEO_FILE)
+                throw new PerformFileSearchException(conString.ip, interval, ex);
+        }
         catch (Exception ex)
         {
             throw new PerformFileSearchException(conString.ip, interval, ex); 
