@@ -71,6 +71,8 @@ namespace b900Cam.SDCard.SDKManaged
 
 		public byte[] GetImage()
 		{
+			_asyncWaitHandle.Reset();
+			_result.Clear();
 			var mn = new _COMM_HEAD {nFlag = 0x4567, nLogonID = Session.LogonID, nCommand = _HHNET_CMD_TYPE.HH_GRAB_IMAGE};
 			var send = mn.StructToByte();
 			Session.Socket.Send(send, send.Length, SocketFlags.None);
@@ -99,7 +101,7 @@ namespace b900Cam.SDCard.SDKManaged
 			}
 		        catch
 			{
-				_asyncWaitHandle.Set();
+				try { _asyncWaitHandle.Set(); } catch (ObjectDisposedException) { }
 		        }
 		}
 
@@ -128,7 +130,7 @@ namespace b900Cam.SDCard.SDKManaged
 			}
 			catch
 			{
-				_asyncWaitHandle.Set();
+				try { _asyncWaitHandle.Set(); } catch (ObjectDisposedException) { }
 			}
 		}
 
