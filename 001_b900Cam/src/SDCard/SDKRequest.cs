@@ -274,6 +274,8 @@ namespace b900Cam.SDCard
             #endregion
             try
             {
+                Response = null;
+                _getResponseInternalException = null;
                 // Messages built on this thread, including pool threads, use the application
                 // culture.
                 Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture = ApplicationEnviroment.AppCulture;
