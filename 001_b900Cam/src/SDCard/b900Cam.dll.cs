@@ -301,13 +301,12 @@ namespace b900Cam.SDCard
 
                 if (fileFinishTime != fileCreateTime)
                 {
-                    // recordTime is computed but never written back, so a finish time that differs
-                    // from the start is kept as parsed even when it is earlier or more than an
-                    // hour later. TimeSpan.Hours is also only the hours component, so a gap of
-                    // exactly one day has Hours 0.
-                    if ((recordTime.Hours > 1) || (recordTime.Ticks == 0))  //Strange problem - when file start time is 10:30:00 finish time is 09:30:00
+                    // A finish time that is earlier than the start or more than an hour later is
+                    // replaced by a one-minute span.
+                    if ((recordTime.TotalHours > 1) || (recordTime.Ticks <= 0))  //Strange problem - when file start time is 10:30:00 finish time is 09:30:00
                     {
                         recordTime = new TimeSpan(0, 1, 0);
+                        fileFinishTime = fileCreateTime.Add(recordTime);
                     }
                 }
                 else
@@ -412,13 +411,15 @@ namespace b900Cam.SDCard
 
                 // Call SDK-function to get file list from camera archive
                 int reconnectionCount = 0;
-                // Up to three attempts. After each failure the session is reopened into hSearch,
-                // so the old handle is overwritten without being closed.
+                // Up to three attempts. After each failure the old session is closed and a new
+                // one is opened into hSearch.
                 while (reconnectionCount++ < 3)
                 {
                     callResult = ExecNetClient.HHNET_SearchRecFile(hSearch, submitInfo);
                     if (callResult != VideoSource.HHERR_CODE.HHERR_NOERROR)
                     {
+                        ExecNetClient.HHNET_CloseSearchRecInfo(hSearch);
+                        hSearch = IntPtr.Zero;
                         bool isNewSearchSupported = false;
                         VideoSource.HHERR_CODE res = ExecNetClient.HHNET_OpenSearchRecInfoEx(conString.ip, conString.port,
                             conString.login, conString.password, out hSearch, out isNewSearchSupported);
@@ -432,6 +433,11 @@ namespace b900Cam.SDCard
                     {
                         break;
                     }
+                }
+
+                if (callResult != VideoSource.HHERR_CODE.HHERR_NOERROR)
+                {
+                    throw new SDKResponseCodeException(conString.ip, (int)conString.port, callResult);
                 }
 
                 if (callResult == VideoSource.HHERR_CODE.HHERR_NOERROR)
@@ -696,11 +702,15 @@ namespace b900Cam.SDCard
 
                 if (fileFinishTime != fileCreateTime)
                 {
-                    // Same rule as the newer searcher: recordTime is not used after this check,
-                    // and equal start and finish times become a one-minute span.
-                    if ((recordTime.Hours > 1) || (recordTime.Ticks == 0))  //Strange problem - when file start time is 10:30:00 finish time is 09:30:00
+                    // A finish time earlier than the start becomes a one-minute span, and equal
+                    // start and finish times do as well.
+                    if ((recordTime.Hours > 1) || (recordTime.Ticks <= 0))  //Strange problem - when file start time is 10:30:00 finish time is 09:30:00
                     {
                         recordTime = new TimeSpan(0, 1, 0);
+                        if (fileFinishTime < fileCreateTime)
+                        {
+                            fileFinishTime = fileCreateTime.Add(recordTime);
+                        }
                     }
                 }
                 else
