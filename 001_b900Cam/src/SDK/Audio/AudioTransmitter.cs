@@ -412,7 +412,8 @@ namespace b900Cam.SDK.Audio
                 {
                     stream.Read(myReadBuffer, 0, myReadBuffer.Length);
                 }
-                stream.EndRead(ar);
+                if (stream.EndRead(ar) == 0)
+                    return;
                 sendStream.BeginRead(myReadBuffer, 0, myReadBuffer.Length, this.EmptyReadCallBack, sendStream);
             }
             catch(Exception ex)
@@ -546,7 +547,7 @@ namespace b900Cam.SDK.Audio
                                 if (sendSamples.Space < encData.Length)
                                 {
                                     // Frees room in the full ring before writing the new data.
-                                    sendSamples.Delete(sendSamples.Space - encData.Length);
+                                    sendSamples.Delete(encData.Length - sendSamples.Space);
                                 }
                                 sendSamples.Write(encData, 0, encData.Length);
                             }
@@ -604,7 +605,7 @@ namespace b900Cam.SDK.Audio
                             {
                                 if (sendSamples.Space < encodedBuffer.Length)
                                 {
-                                    sendSamples.Delete(sendSamples.Space - encodedBuffer.Length);
+                                    sendSamples.Delete(encodedBuffer.Length - sendSamples.Space);
                                 }
                                 sendSamples.Write(encodedBuffer, 0, encodedBuffer.Length);
                             }
