@@ -442,10 +442,13 @@ namespace b900Cam.SDK
 
                 HHERR_CODE apiCode = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_DVSINFO, dvsConfig, 0, true);
 
-                // Local parameters are updated and the change is announced whatever apiCode
-                // returned, because the code is not checked.
-                UpdateParams(ssOptions.Clone());
-                SendCameraSettingsChanged(ssOptions);
+                // Local parameters are updated and the change is announced only when the camera
+                // accepted the config.
+                if (apiCode == HHERR_CODE.HHERR_OK)
+                {
+                    UpdateParams(ssOptions.Clone());
+                    SendCameraSettingsChanged(ssOptions);
+                }
             }
             catch (System.Threading.ThreadAbortException)
             {
@@ -766,13 +769,15 @@ namespace b900Cam.SDK
 
                 for (int index = 0; index < config.Length; index++)
                 {
-                    // SDKResult holds only the result of the last slot written, so a failure on an
-                    // earlier slot is not reported through the return value.
-                    SDKResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_USER_CONFIG, config[index], index, true);
+                    // SDKResult keeps the first failure among the slots written, so an earlier
+                    // failure is still reported through the return value.
+                    HHERR_CODE slotResult = Peldatro.BSeries.CamSettings.ExecNetClient.HHNET_SetServerConfig(HLogon, HHCMD_NET.HHCMD_SET_USER_CONFIG, config[index], index, true);
+                    if (SDKResult == HHERR_CODE.HHERR_OK)
+                        SDKResult = slotResult;
 
                     // When an admin-level entry is written successfully, the connection string's
                     // stored credentials are updated to match, so that later log-ons keep working.
-                    if (value.Count > index && value[index].level == (int)Peldatro.BSeries.CamSettings.UserType.USER_ADMIN && SDKResult == HHERR_CODE.HHERR_OK)
+                    if (value.Count > index && value[index].level == (int)Peldatro.BSeries.CamSettings.UserType.USER_ADMIN && slotResult == HHERR_CODE.HHERR_OK)
                         UpdateUserOptionsInConString(value[index]);
                 }
             }
