@@ -615,6 +615,10 @@ namespace b900Cam.SDK
                         }
                     }
                     res = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.NET_COMM_CONFIG, rs485Conf, 0, true);
+                    if (res == HHERR_CODE.NO_ERROR && rs232 != null)
+                    {
+                        res = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.NET_COMM_CONFIG, rs232Conf, 1, true);
+                    }
                 }
             }
             catch (Exception ex)
@@ -827,8 +831,11 @@ namespace b900Cam.SDK
             catch (Exception ex)
             {
                 // Marking the camera Disconnected lets the next call fall through the Disconnected
-                // case above and try again.
-                status = ConStatus.Disconnected;
+                // case above and try again. A camera that was not ready keeps its status.
+                if (!(ex is GetVideoStreamFromUnconnectedDeviceException))
+                {
+                    status = ConStatus.Disconnected;
+                }
 
                 CloseVideoStream();
 
