@@ -720,9 +720,12 @@ namespace b900Cam
                     }
 
                     IAMVideoOptions camVidOpt = new VideoOptions();
-                    ((VideoOptions)camVidOpt).FrameRate = (float)headerExt.szFrameInfo.nFrameRate;
                     ((VideoOptions)camVidOpt).ResolutionRepresentation = camResolution.Representation;
-                    ((VideoOptions)camVidOpt).EncType = (VideoSource.VideoFormat)(int)headerExt.szFrameInfo.nVideoEncodeType;
+                    if (headerExt.CheckExtFlag())
+                    {
+                        ((VideoOptions)camVidOpt).FrameRate = (float)headerExt.szFrameInfo.nFrameRate;
+                        ((VideoOptions)camVidOpt).EncType = (VideoSource.VideoFormat)(int)headerExt.szFrameInfo.nVideoEncodeType;
+                    }
                     SendCameraSettingsChanged(camVidOpt);
                 }
 

@@ -62,9 +62,12 @@ namespace b900Cam.SDK
                     }
 
                     BSeriesVideoOptions settings = new BSeriesVideoOptions();
-                    settings.FrameRate = extHead.szFrameInfo.nFrameRate;
                     settings.ResolutionRepresentation = camResolution.Representation;
-                    settings.VideoFormat = ((VideoFormat)extHead.szFrameInfo.nVideoEncodeType).ToStreamFormat();
+                    if (extHead.CheckExtFlag())
+                    {
+                        settings.FrameRate = extHead.szFrameInfo.nFrameRate;
+                        settings.VideoFormat = ((VideoFormat)extHead.szFrameInfo.nVideoEncodeType).ToStreamFormat();
+                    }
                     
                     // Runs once per resolution discovery, so listeners learn the stream parameters
                     // from the first frame handled here.
