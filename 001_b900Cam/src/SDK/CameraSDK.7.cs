@@ -249,8 +249,19 @@ namespace b900Cam.SDK
                     throw new SDKFunctionCallException("HHNET_SetServerConfig(HHCMD_SET_DEFAULT_PARAMETER)", _conString.ip, hr.ToString());
                 }
                 
-                // After the reset, the stored connection string becomes the factory defaults.
-                _conString = GetDefaultConnectOptions().DefaultConString;
+                // After the reset, the stored connection string becomes the factory defaults. When
+                // the network settings were kept, only the login and password do.
+                ConString defConString = GetDefaultConnectOptions().DefaultConString;
+                if (isNetworkSettingsNotChange)
+                {
+                    _conString = (ConString)_conString.Clone();
+                    _conString.login = defConString.login;
+                    _conString.password = defConString.password;
+                }
+                else
+                {
+                    _conString = defConString;
+                }
 
                 // Device info must be read again. Network settings count as filled only when the
                 // caller says they were not changed.
