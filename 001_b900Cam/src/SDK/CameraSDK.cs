@@ -762,9 +762,9 @@ namespace b900Cam.SDK
                     if (value.SlowShutterSpeed != -1)
                     {
                         opt.Brightness = Convert.ToByte(value.SlowShutter);
-                        // The value is sent raw, while GetLensControlConfig returns it as a
-                        // percent of 255, so a value read back is not on the scale written here.
-                        opt.Hue = (byte)(value.SlowShutterSpeed);
+                        // The value is a percent of 255, as GetLensControlConfig returns it, and
+                        // is mapped back onto 0..255 here.
+                        opt.Hue = (byte)Math.Round((float)((float)value.SlowShutterSpeed / 100.0f * 255.0f), 0);
                         retCode = ExecNetClient.HHNET_SetServerConfig(hLogon, HHCMD_NET.HHCMD_SET_VIDEO_SIGNAL_CONFIG,
                             opt, 0x50 + (int)_conString.channel, true);
                         if (retCode != HHERR_CODE.HHERR_NOERROR)
