@@ -932,7 +932,7 @@ namespace b900Cam.SDK
 
                     }
                 }
-                catch { }
+                catch { _conString.channel = cameraId; }
                 #endregion
 
                 #region Lens
@@ -1739,7 +1739,7 @@ namespace b900Cam.SDK
                         descriptions.Add(item);
                     }
                 }
-                catch { }
+                catch { _conString.channel = cameraId; }
                 #endregion
 
                 #region OSD
@@ -2269,7 +2269,7 @@ namespace b900Cam.SDK
                         descriptions.Add(item);
                     }
                 }
-                catch { }
+                catch { _conString.channel = cameraId; }
                 #endregion
 
                 #region Users
