@@ -1028,8 +1028,6 @@ namespace b900Cam.SDK
 
             if (frameStatistic == null)
             {
-                frameStatistic = new List<FrameStatisticItem>();
-
                 lock (fileLocker)
                 {
                     //saving prior file position
@@ -1037,6 +1035,8 @@ namespace b900Cam.SDK
 
                     if (!Seek(firstFramePosition))
                         return null;
+
+                    frameStatistic = new List<FrameStatisticItem>();
 
                     MP6Frame frame = new MP6Frame();
 
@@ -1393,6 +1393,7 @@ namespace b900Cam.SDK
                     backedFileList.Add(destPath);
 
                     prePosition = (int)filePosition;
+                    Seek(0);
 
                     // read stream from source
                     while (!llast)
