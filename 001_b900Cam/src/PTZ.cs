@@ -81,6 +81,7 @@ namespace b900Cam
             return result;
         }
         DateTime lastGoToPresetTime = DateTime.MinValue;
+        readonly object goToPresetLock = new object();
         /// <summary>
         /// Перейти на предустановку
         /// </summary>
@@ -113,9 +114,9 @@ namespace b900Cam
             ArrayList paramList = (ArrayList)methodParam;
 
             B900Cam portCam = (B900Cam)paramList[0];
-            // nPanCtrl is one instance field reused by every command, including those run from the
-            // worker thread and the lamp task. Every method sets all six fields before sending, so
-            // no value from an earlier command is relied on.
+            // This runs on its own thread, so it fills its own block rather than the nPanCtrl field
+            // shared with every other command.
+            PAN_CTRL nPanCtrl = new PAN_CTRL();
             nPanCtrl.ChannelNo = (byte)(portCam.conString.channel);
             nPanCtrl.COMMNo = 0;
             nPanCtrl.PanType = 0xFF;
@@ -128,16 +129,19 @@ namespace b900Cam
             // example, a call 1000 ms after the previous send sleeps 1500 ms. While
             // lastGoToPresetTime is still DateTime.MinValue the elapsed time is huge, the result
             // is negative, and there is no wait.
-            double ms = Math.Ceiling(2500 - (DateTime.Now - lastGoToPresetTime).TotalMilliseconds);
-            if (ms > 0)
+            lock (goToPresetLock)
             {
-                //Если идет движение сейчас по поресетам то ожидать 2500 миллисекунд
-                Thread.Sleep((int)ms);
+                double ms = Math.Ceiling(2500 - (DateTime.Now - lastGoToPresetTime).TotalMilliseconds);
+                if (ms > 0)
+                {
+                    //Если идет движение сейчас по поресетам то ожидать 2500 миллисекунд
+                    Thread.Sleep((int)ms);
+                }
+                ExecNetClient.HHNET_SetServerConfig(portCam.hLogon, HHCMD_NET.HHNET_GET_SET_PAN_CTRL, nPanCtrl, (uint)Marshal.SizeOf(typeof(PAN_CTRL)), 0);
+                // The timestamp is taken after the send, so the 2500 ms gap is counted from when the
+                // previous command actually went out, not from when it was requested.
+                lastGoToPresetTime = DateTime.Now;
             }
-            ExecNetClient.HHNET_SetServerConfig(portCam.hLogon, HHCMD_NET.HHNET_GET_SET_PAN_CTRL, nPanCtrl, (uint)Marshal.SizeOf(typeof(PAN_CTRL)), 0);
-            // The timestamp is taken after the send, so the 2500 ms gap is counted from when the
-            // previous command actually went out, not from when it was requested.
-            lastGoToPresetTime = DateTime.Now;
         }
 
         public VideoSource.HHERR_CODE Up(int speed)

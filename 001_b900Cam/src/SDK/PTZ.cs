@@ -26,6 +26,7 @@ namespace b900Cam.SDK
         PAN_CTRL nPanCtrl;
         readonly CameraSDK device;
         DateTime lastGoToPresetTime = DateTime.MinValue;
+        readonly object goToPresetLock = new object();
         /// <summary>
         /// This starts at construction time, so a LampOff called within TimeLampOn of creating the
         /// object is also delayed.
@@ -70,7 +71,7 @@ namespace b900Cam.SDK
         /// <summary>
         /// This returns HHERR_NOERROR at once, before anything is sent. The move runs on its own
         /// thread, which may sleep to keep preset moves at least 2.5 s apart. Each call starts a
-        /// separate thread, so several quick calls can wake close together and send in any order.
+        /// separate thread; the threads send one at a time, though not necessarily in call order.
         /// </summary>
         public HHERR_CODE GoToPreset(int id)
         {
@@ -100,9 +101,9 @@ namespace b900Cam.SDK
                 ArrayList arguments = (System.Collections.ArrayList)methodParam;
                 CameraSDK device = (CameraSDK)arguments[0];
 
-                // nPanCtrl is a field shared with every other command, and this runs on a
-                // background thread. The field writes here can interleave with a direction or stop
-                // command issued from the caller's thread meanwhile.
+                // This runs on a background thread, so it fills its own block rather than the
+                // nPanCtrl field shared with every other command.
+                PAN_CTRL nPanCtrl = new PAN_CTRL();
                 nPanCtrl.ChannelNo = (byte)device.conString.channel;
                 nPanCtrl.COMMNo = 0;
                 nPanCtrl.PanType = 255;
@@ -117,19 +118,22 @@ namespace b900Cam.SDK
                 // up. For example, a call 900 ms after the previous one sleeps 1600 ms, and a call
                 // 3 s later gets a negative value and goes straight through. The first call
                 // measures from DateTime.MinValue, so it never waits.
-                int waitMillisecond = (int)Math.Ceiling(2500 - (DateTime.Now - lastGoToPresetTime).TotalMilliseconds);
-                if (waitMillisecond > 0)
+                lock (goToPresetLock)
                 {
-                    Thread.Sleep(waitMillisecond);
+                    int waitMillisecond = (int)Math.Ceiling(2500 - (DateTime.Now - lastGoToPresetTime).TotalMilliseconds);
+                    if (waitMillisecond > 0)
+                    {
+                        Thread.Sleep(waitMillisecond);
+                    }
+                    ExecNetClient.HHNET_SetServerConfig(device.HLogon,
+                                                        HHCMD_NET.HHNET_PTZ_GO_CTRL,
+                                                        nPanCtrl,
+                                                        (uint)Marshal.SizeOf(typeof(PAN_CTRL)), 0);
+                    
+                    // The timestamp is taken after the send, so the 2.5 s spacing counts from when the
+                    // previous command actually went out, not from when it was requested.
+                    lastGoToPresetTime = DateTime.Now;
                 }
-                ExecNetClient.HHNET_SetServerConfig(device.HLogon,
-                                                    HHCMD_NET.HHNET_PTZ_GO_CTRL,
-                                                    nPanCtrl,
-                                                    (uint)Marshal.SizeOf(typeof(PAN_CTRL)), 0);
-                
-                // The timestamp is taken after the send, so the 2.5 s spacing counts from when the
-                // previous command actually went out, not from when it was requested.
-                lastGoToPresetTime = DateTime.Now;
             }
             catch (ThreadAbortException)
             {
