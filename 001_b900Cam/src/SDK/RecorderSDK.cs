@@ -474,7 +474,7 @@ namespace b900Cam.SDK
 		}
 		private void WriteAudioFrame(AudioStream audioStream, Writer aviWriter, b900Frame frame)
 		{
-			if (frame != null)
+			if (frame != null && audioDecoder != null)
 			{
 				byte[] buf = new byte[1]; int size = 0;
 				if (frame.ContentPtr != IntPtr.Zero)
