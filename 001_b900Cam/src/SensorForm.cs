@@ -911,9 +911,11 @@ namespace b900Cam
             uint currentCh = (uint)SensorMainTab.SelectedIndex;
 
             // The current page is read back into a config so that the same fill methods can copy
-            // it to the other pages. A channel 1 delay above 99 throws when it is written into
+            // it to the other pages. A channel 1 delay above 99 is lowered to the limit of
             // channels 2 to 4, whose pickers stop at 99.
             SENSOR_CONFIG currentChConfig = MakeConfigFromPage(currentCh);
+            if (currentChConfig.AutoClearTime > numCh2Delay.Maximum)
+                currentChConfig.AutoClearTime = Convert.ToInt16(numCh2Delay.Maximum);
 
             // Targets are counted by Camera.ChannelNum, not by Config.ChannelCount. Channels above
             // 3 match no case in the fill methods and are left untouched. Nothing reaches Config
