@@ -1239,7 +1239,7 @@ namespace b900Cam.Support
                             else
                             {
                                 vcs.resolutionAvailable = "704x576;704x288;352x288;176x144";
-                                vcs.SetDefaultValue(0, 0, 3, 1, 256, 1, 50);
+                                vcs.SetDefaultValue(0, 0, 1, 1, 256, 1, 50);
                             }
                             break;
                         case TVSystem.NTSC_M:
@@ -1252,7 +1252,7 @@ namespace b900Cam.Support
                             else
                             {
                                 vcs.resolutionAvailable = "704x480;704x240;352x240;176x112";
-                                vcs.SetDefaultValue(0, 0, 3, 1, 256, 1, 50);
+                                vcs.SetDefaultValue(0, 0, 1, 1, 256, 1, 50);
                             }
                             break;
                     }
