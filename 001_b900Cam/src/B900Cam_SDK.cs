@@ -617,14 +617,17 @@ namespace b900Cam
                 }
                 catch (AccessViolationException ex)
                 {
+                    try { this.StopOutAudio(); } catch { }
                     throw new SDKFunctionCallException("StartOutAudio", this.conString.ip, ((System.Exception)(ex)).Message);
                 }
                 catch (TalkInitException)
                 {
+                    try { this.StopOutAudio(); } catch { }
                     throw;
                 }
                 catch (Exception ex)
                 {
+                    try { this.StopOutAudio(); } catch { }
                     throw new TalkInitException(this._conString, ex);
                 }
             }

@@ -178,12 +178,14 @@ namespace b900Cam
                 ExceptionManager.Publish(new SDKFunctionCallException("TalkHandlerSDK.Start", _conString.ip, "", avex,
                                                                       Peldatro.DifferentPublishExceptions.PublishVariants.
                                                                           WriteToLog));
+                try { Stop(); } catch { }
                 throw new TalkInitException(_conString, avex, false);
             }
             catch (Exception ex)
             {
                 // The third argument is true only when the SDK message reports that the device is
                 // already talking.
+                try { Stop(); } catch { }
                 throw new TalkInitException(_conString, ex, ex.Message.Contains("HHERR_IS_TALKING"));
             }
         }
@@ -225,6 +227,7 @@ namespace b900Cam
                 _hHTalkCBDelegate = null;
                 if (gch_HHTalkCBDelegate.IsAllocated)
                     gch_HHTalkCBDelegate.Free();
+                audioDecoderCreationCrash = false;
 
                 if (audioDecoder != null)
                 {
