@@ -888,7 +888,10 @@ namespace b900Cam.ZenroRel
                 request = HttpSource.GetWebRequest(httpMessage, _conString, (IRequestTimeout)NetworkTimeouts, true, true);
                 response = new CameraResponse(request, null, 0, true);
 
-                // The reply is checked only for the restart notice, not for status or a rejection.
+                if (response.ResponseCode != HttpStatusCode.OK || response.BodyLinesStr.IndexOf("Request failed") >= 0)
+                    throw new RequestFailedException(httpMessage);
+
+                // The reply is then checked for the restart notice.
                 // The reconnect itself is left to SetNetworkConfig.
                 if (status == ConStatus.Connected && response.BodyLinesStr.IndexOf("Device is rebooting") >= 0)
                     _needReboot = true;
