@@ -1420,11 +1420,9 @@ namespace b900Cam.ZenroRel
                     if (toMotion)
                     {
                         errors.Remove("save.motion");
-                        // Unlike the other setters, this result is not checked. The flag is
-                        // cleared unconditionally, so motion settings are never retried on the
-                        // second pass unless the call throws.
-                        SetMotionDetectorConfig((MotionDetectorConfig)motionConfig);
-                        toMotion = false;
+                        // As with the other setters, the flag is cleared only when the result is 0,
+                        // so motion settings are retried on the second pass otherwise.
+                        toMotion = !(SetMotionDetectorConfig((MotionDetectorConfig)motionConfig) == 0);
                         RebootDelay(needReconnect, "motion");
                     }
                 }
@@ -1512,6 +1510,8 @@ namespace b900Cam.ZenroRel
                     }
                 }
             }
+            if (!isFatalError && (toNetworkStorage || toDateTime || toNTPConfig || toImageConfig || toRecord || toRecordOnline || toImageOverlay || toScheduleMotion || toScheduleInput || toSchedulePeriodic || toLocalStorage || toMotion || changedResolution || toAudio || toRtspConfig || toUser))
+                errors["save.result"] = new InvalidOperationException("The camera returned a non-zero result code for one or more settings.");
             // The reconnect event is set again only if it was set on entry. The one-millisecond
             // Wait at the start only samples its state, and this line restores that state after
             // the writes.
