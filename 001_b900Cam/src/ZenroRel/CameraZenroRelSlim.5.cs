@@ -309,16 +309,16 @@ namespace b900Cam.ZenroRel
             try
             {
                 String url = String.Format("http://{0}/cgi-bin/{1}?action={2}", _conString.HttpHost, "nas_cgi", "set");
-                url += String.Format("&Type={0}", networkStorageOptions.Type);
-                url += String.Format("&Host={0}", networkStorageOptions.Host);
-                url += String.Format("&Path={0}", networkStorageOptions.Path);
-                url += String.Format("&Password={0}", networkStorageOptions.Password);
+                url += String.Format("&Type={0}", Uri.EscapeDataString(networkStorageOptions.Type ?? String.Empty));
+                url += String.Format("&Host={0}", Uri.EscapeDataString(networkStorageOptions.Host ?? String.Empty));
+                url += String.Format("&Path={0}", Uri.EscapeDataString(networkStorageOptions.Path ?? String.Empty));
+                url += String.Format("&Password={0}", Uri.EscapeDataString(networkStorageOptions.Password ?? String.Empty));
                 // The CIFS credentials are sent only for a CIFS type, matching what
                 // GetNetworkStorageConfig reads back.
                 if (networkStorageOptions.Type.ToLower() == "cifs")
                 {
-                    url += String.Format("&User={0}", networkStorageOptions.Login);
-                    url += String.Format("&Workgroup={0}", networkStorageOptions.Workgroup);
+                    url += String.Format("&User={0}", Uri.EscapeDataString(networkStorageOptions.Login ?? String.Empty));
+                    url += String.Format("&Workgroup={0}", Uri.EscapeDataString(networkStorageOptions.Workgroup ?? String.Empty));
                 }
 
                 request = HttpSource.GetWebRequest(url, _conString, NetworkTimeouts, true, true);
