@@ -103,18 +103,18 @@ namespace b900Cam.ZenroRel
         private int tiltSpeed;
 
         /// <summary>
-        /// The setter and the getter each scale by MaxSpeed/100, so a value does not read back
-        /// unchanged: with MaxSpeed 64, setting 50 stores 32 and reading gives 20.
+        /// The setter scales by MaxSpeed/100 and the getter reverses that scaling: with MaxSpeed 64,
+        /// setting 50 stores 32 and reading gives 50.
         /// </summary>
         public int TiltSpeed
         {
-            get { return (int)(tiltSpeed * MaxSpeed / 100.00); }
+            get { return (int)Math.Ceiling(tiltSpeed * 100.00 / MaxSpeed); }
             private set { tiltSpeed = (int)(value * MaxSpeed / 100.00); }
         }
 
         public int PanSpeed
         {
-            get { return (int)(panSpeed * MaxSpeed / 100.00); }
+            get { return (int)Math.Ceiling(panSpeed * 100.00 / MaxSpeed); }
             private set { panSpeed = (int)(value * MaxSpeed / 100.00); }
         }
 
@@ -517,7 +517,7 @@ namespace b900Cam.ZenroRel
             // MinCommandTime ms to finish before it is aborted.
             isRunning = false;
             sendCommandSemaphore.Release();
-            if (this.ptzCommandThread.ThreadState != ThreadState.Unstarted && !this.ptzCommandThread.Join(MinCommandTime))
+            if (this.ptzCommandThread != null && this.ptzCommandThread.ThreadState != ThreadState.Unstarted && !this.ptzCommandThread.Join(MinCommandTime))
                 this.ptzCommandThread.Abort();
             this.ptzCommandThread = null;
         }
