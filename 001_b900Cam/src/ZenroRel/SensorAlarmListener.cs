@@ -116,10 +116,15 @@ public class SensorAlarmListener : AlarmListener
           // Начинем чтение.
           using (StreamReader reader = new StreamReader(stream, Encoding.UTF8))
           {
+            // The sensor counts as on when any line of the response reports it, so another alarm's
+            // line does not switch it off.
+            var sensorString = new SensorString(0, AlarmState.Off);
             while (!reader.EndOfStream && isRunning)
             {
               string s = reader.ReadLine();
-              var sensorString = parseSensorString(s);
+              if (parseSensorString(s).State == AlarmState.On)
+                sensorString = new SensorString(0, AlarmState.On);
+            }
               //Заполняем структуру статуса.
               ALARM_STATUS_OUTPUT status = new ALARM_STATUS_OUTPUT();
               DateTime t = DateTime.Now;
@@ -165,7 +170,6 @@ public class SensorAlarmListener : AlarmListener
                   }
                 }
               }
-            }
           }
           // The pause runs only after a response has been read to the end; on an exception the
           // loop retries immediately unless the error was a WebException.
@@ -200,9 +204,9 @@ public class SensorAlarmListener : AlarmListener
           {
             resp.Close();
           }
-          // Runs after every poll, so isSensorRaised is always false when the next response starts
-          // and SensorOn can fire again at each poll while the alarm persists.
-          ClearAlarmStatus();
+          // Clears the flag only when the listener stops, so a restart begins with no alarm raised.
+          if (!isRunning)
+            ClearAlarmStatus();
         }
       }
     }
