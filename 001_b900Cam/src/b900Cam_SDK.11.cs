@@ -164,7 +164,7 @@ namespace b900Cam
 			dVSDate.year = (byte)(dt.Year % 100);
 			dVSDate.month = (byte)dt.Month;
 			dVSDate.day = (byte)dt.Day;
-			dVSDate.week = (byte)((int)dt.DayOfWeek - 1);
+			dVSDate.week = (byte)(((int)dt.DayOfWeek + 6) % 7);
 			dVSDate.hour = (byte)dt.Hour;
 			dVSDate.minute = (byte)dt.Minute;
 			dVSDate.second = (byte)dt.Second;
@@ -646,10 +646,15 @@ namespace b900Cam
 						dVSoBJ.sysVideo[conString.channel].YTAddr = (short)info.DeviceAddress;
 						if (this.ChannelNum > 1)
 						{
-							for (int chan = 0; chan < this.ChannelNum; chan++)
+							for (int chan = 0; chan < this.ChannelNum && ret == HHERR_CODE.HHERR_NONE; chan++)
+							{
 								dVSoBJ.sysVideo[chan].YTAddr = Convert.ToInt16(info.DevicesAddresses[chan]);
+								if (chan != (int)conString.channel)
+									ret = ExecNetClient.HHNET_SetServerConfig(_hLogon, HHCMD_NET.HHNET_SET_VIDEO_NEW, dVSoBJ.sysVideo[chan], chan);
+							}
 						}
-						ret = ExecNetClient.HHNET_SetServerConfig(_hLogon, HHCMD_NET.HHNET_SET_VIDEO_NEW, dVSoBJ.sysVideo[conString.channel], (int)conString.channel);
+						if (ret == HHERR_CODE.HHERR_NONE)
+							ret = ExecNetClient.HHNET_SetServerConfig(_hLogon, HHCMD_NET.HHNET_SET_VIDEO_NEW, dVSoBJ.sysVideo[conString.channel], (int)conString.channel);
 
 						com_config1 = dVSoBJ.sysCom[0];
 						com_config2 = dVSoBJ.sysCom[1];
@@ -820,6 +825,7 @@ namespace b900Cam
 		{
 			if (_tmpConnectFl)
 				Disconnect();
+			_tmpConnectFl = false;
 
 			_uploadPath = "";
 			this.FileUploadFinished -= new FileUploadFinishedHandler(B900Cam_FileUploadFinished);
