@@ -208,7 +208,7 @@ namespace DBManager
                 {
                     // Create folder if needed
                     string folder = Path.GetDirectoryName(databaseName);
-                    if (!Directory.Exists(folder))
+                    if (!String.IsNullOrEmpty(folder) && !Directory.Exists(folder))
                     {
                         Directory.CreateDirectory(folder);
                     }
@@ -726,7 +726,7 @@ namespace DBManager
             }
 
             // Автоматическое переподключение после определенного времени
-            if ((AutoReconnect && (DateTime.Now - LastAccessTime).Hours > 5) || _fConMSSQL == null)
+            if ((AutoReconnect && (DateTime.Now - LastAccessTime).TotalHours > 5) || _fConMSSQL == null)
             {
                 MSSQL_Reconnect();
             }
@@ -1016,7 +1016,7 @@ namespace DBManager
             }
 
             // Автоматическое переподключение после определенного времени
-            if ((AutoReconnect && (DateTime.Now - LastAccessTime).Hours > 5) || _fConMSSQL == null)
+            if ((AutoReconnect && (DateTime.Now - LastAccessTime).TotalHours > 5) || _fConMSSQL == null)
             {
                 MSSQL_Reconnect();
             }
@@ -1458,7 +1458,7 @@ namespace DBManager
                         break;
 
                     case DatabaseTypes.MySQL_Net:
-                        // Соединение создается в MySqlHelper
+                        // Соединение создается ниже
                         break;
 
                     case DatabaseTypes.NONE:
@@ -1491,13 +1491,17 @@ namespace DBManager
 
                     case DatabaseTypes.MySQL_Net:
                     {
-                        // MySqlHelper opens its own connection from the connection string. The
-                        // return value is the affected row count, or the LAST_INSERT_ID result
-                        // when getAutoIncrementId is true.
-                        returnValue = MySql.Data.MySqlClient.MySqlHelper.ExecuteNonQuery(csbMSSQL.ToString(), MSSQL_ParamParser_MySql_UpdateCommandText(queryText), MSSQL_ParamParser_MySql_CreateParameters(param, null));
-                        if (getAutoIncrementId)
+                        // Both statements run on one connection opened here from the connection
+                        // string. The return value is the affected row count, or the
+                        // LAST_INSERT_ID result when getAutoIncrementId is true.
+                        using (MySqlConnection mySqlCn = new MySqlConnection(csbMSSQL.ToString()))
                         {
-                            returnValue = Convert.ToInt32(MySql.Data.MySqlClient.MySqlHelper.ExecuteScalar(csbMSSQL.ToString(), "SELECT LAST_INSERT_ID();"));
+                            mySqlCn.Open();
+                            returnValue = MySql.Data.MySqlClient.MySqlHelper.ExecuteNonQuery(mySqlCn, MSSQL_ParamParser_MySql_UpdateCommandText(queryText), MSSQL_ParamParser_MySql_CreateParameters(param, null));
+                            if (getAutoIncrementId)
+                            {
+                                returnValue = Convert.ToInt32(MySql.Data.MySqlClient.MySqlHelper.ExecuteScalar(mySqlCn, "SELECT LAST_INSERT_ID();"));
+                            }
                         }
                         break;
                     }
@@ -2660,6 +2664,10 @@ namespace DBManager
 
                         // The changes run inside a transaction, but MySQL commits DDL statements
                         // implicitly, so there a failure part-way can leave earlier steps applied.
+                        if (_fConMSSQL.State == ConnectionState.Closed)
+                        {
+                            _fConMSSQL.Open();
+                        }
                         MSSQL_TransactBegin();
 
                         // Выполнение запроса по добавлению/удалению/изменению столбцов и изменению движка
@@ -3283,7 +3291,7 @@ namespace DBManager
         /// <summary>
         /// needReCreate starts false, so the existing index is always checked. An index with the
         /// same columns in the same order is kept. Different columns cause a drop and a re-create.
-        /// A different column count falls through to a plain create.
+        /// A different column count is handled the same way.
         /// </summary>
         public void MSSQL_CreateIndex(string tableName, string indexName, string indexFields)
         {
@@ -3318,6 +3326,10 @@ namespace DBManager
                                     // индекс уже определен - нечего не делаем
                                     return;
                                 }
+                            }
+                            else
+                            {
+                                needReCreate = true;
                             }
                         }
                     }
@@ -3523,6 +3535,10 @@ namespace DBManager
                          }
                      }
 
+                     if (_fConMSSQL.State == ConnectionState.Closed)
+                     {
+                         _fConMSSQL.Open();
+                     }
                      MSSQL_TransactBegin();
 
                      string dropedIndexes = "";
@@ -4001,10 +4017,11 @@ namespace DBManager
                     else if ((FieldType)_type[i] == FieldType.VARCHAR)
                     {
 
-                        string str = _par[i] as string;
-                        if (str != null)
+                        _com.Parameters.Add("@p" + count.ToString(), System.Data.SqlDbType.VarChar);
+                        if (_par[i] == null)
                         {
-                            _com.Parameters.Add("@p" + count.ToString(), System.Data.SqlDbType.VarChar);
+                            _com.Parameters["@p" + count.ToString()].Value = DBNull.Value;
+                            continue;
                         }
                     }
                     _com.Parameters["@p" + count.ToString()].Value = _par[i];
@@ -4075,10 +4092,11 @@ namespace DBManager
                         _com.Parameters.Add("p" + count.ToString(), System.Data.Odbc.OdbcType.Image);
                     else if ((FieldType)_type[i] == FieldType.VARCHAR)
                     {
-                        string str = _par[i] as string;
-                        if (str != null)
+                        _com.Parameters.Add("p" + count.ToString(), System.Data.Odbc.OdbcType.Char);
+                        if (_par[i] == null)
                         {
-                            _com.Parameters.Add("p" + count.ToString(), System.Data.Odbc.OdbcType.Char);
+                            _com.Parameters["p" + count.ToString()].Value = DBNull.Value;
+                            continue;
                         }
                     }
                     _com.Parameters["p" + count.ToString()].Value = _par[i];
