@@ -16,7 +16,7 @@ namespace EventLogger
 
         /// <summary>
         /// The queue, the connection and ClosingFl are static, so every Logger instance shares
-        /// them; ClosingFl is never set back to false in this class.
+        /// them; ClosingFl is set back to false when a new Logger is created.
         /// </summary>
         static Queue<IAMAppEvent> queue = new Queue<IAMAppEvent>();
         static DBManager.DBManager dMan = new DBManager.DBManager();
@@ -35,6 +35,7 @@ namespace EventLogger
             // Reconnects because CreateDB always disconnects before it returns.
             dMan.Connect(_dbName);
             
+            ClosingFl = false;
             LoggerWriter = new Thread(WriteMessage);           /// Çŕďóńę ďîňîęŕ Writer
             LoggerWriter.Start();
             VideoSource.AppEvents.AppEventOccur += new AppEvent(AppEvents_AppEventOccur);
@@ -116,7 +117,7 @@ namespace EventLogger
                 // through Dispose().
                 if (disposing)
                 {
-                    LogCleaner.LogCleaner.instance.Dispose();
+                    LogCleaner.LogCleaner.instance.Stop();
                     if (LoggerWriter != null)
                     {
                         // The flag must be set before Join, because the writer loop exits only
@@ -124,6 +125,8 @@ namespace EventLogger
                         // has written its exit record.
                         ClosingFl = true;
                         LoggerWriter.Join();	/// Îćčäŕĺě çŕâĺđřĺíč˙ Ďîňîęŕ çŕďčńč ńîáűňčé (WriteMessage)
+                        // A later Logger subscribes its own handler, so each event is queued once.
+                        VideoSource.AppEvents.AppEventOccur -= new AppEvent(AppEvents_AppEventOccur);
                         if (dMan != null)
                             dMan.Disconnect();
                     }
