@@ -155,6 +155,8 @@ namespace Peldatro.TemplateRepositor
 
 		public void LoadFromRepository(List<XmlNode> parameters, ref string model, ref string firmware, Guid id, ref bool isProtected, ref string pwdHash)
 		{
+			DirectoryInfo extractDir = null;
+			StreamReader sr = null;
 			try
 			{
 				Process zip7 = new Process();
@@ -165,7 +167,7 @@ namespace Peldatro.TemplateRepositor
 				// A fresh random subfolder keeps this extraction apart from earlier ones, so the
 				// single file read below is the one just unpacked.
 				string extractFolder = Path.GetTempPath()+Path.GetRandomFileName()+"\\";
-				DirectoryInfo extractDir = new DirectoryInfo(extractFolder);
+				extractDir = new DirectoryInfo(extractFolder);
 				extractDir.Create();
 
 				zip7.StartInfo.Arguments="e"+
@@ -191,7 +193,7 @@ namespace Peldatro.TemplateRepositor
 
                 // The header is read in the order SaveToRepository wrote it: model, firmware, id,
                 // protection flag, password hash. Parameter lines start only after these five.
-                StreamReader sr = new StreamReader(templateFile);
+                sr = new StreamReader(templateFile);
                 model = sr.ReadLine();
                 firmware=sr.ReadLine();
                 // This assigns only the local copy of id, because the parameter is passed by value
@@ -281,10 +283,29 @@ namespace Peldatro.TemplateRepositor
 				 // filled in so far.
 				 ExceptionManager.Publish(error);
 			}
+			finally
+			{
+				try
+				{
+					if (sr != null)
+					{
+						sr.Close();
+					}
+					if (extractDir != null && extractDir.Exists)
+					{
+						extractDir.Delete(true);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}
 		}
 
 		public void LoadParamsFromRepository(List<SettingsItemDescription> parameters, ref string model, ref string firmware, Guid id, ref bool isProtected, ref string pwdHash)
 		{
+			DirectoryInfo extractDir = null;
+			StreamReader sr = null;
 			try
 			{
 				Process zip7 = new Process();
@@ -293,7 +314,7 @@ namespace Peldatro.TemplateRepositor
 				zip7.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
 				string extractFolder = Path.GetTempPath() + Path.GetRandomFileName() + "\\";
-				DirectoryInfo extractDir = new DirectoryInfo(extractFolder);
+				extractDir = new DirectoryInfo(extractFolder);
 				extractDir.Create();
 
 				zip7.StartInfo.Arguments = "e" +
@@ -314,7 +335,7 @@ namespace Peldatro.TemplateRepositor
 				FileInfo[] files = extractDir.GetFiles();
 				string parameterFile = files[0].FullName;
 
-                StreamReader sr = new StreamReader(parameterFile);
+                sr = new StreamReader(parameterFile);
                 model = sr.ReadLine();
                 firmware = sr.ReadLine();
                 id = new Guid(sr.ReadLine());
@@ -375,6 +396,23 @@ namespace Peldatro.TemplateRepositor
             catch (Exception error)
             {
                 ExceptionManager.Publish(error);
+            }
+            finally
+            {
+                try
+                {
+                    if (sr != null)
+                    {
+                        sr.Close();
+                    }
+                    if (extractDir != null && extractDir.Exists)
+                    {
+                        extractDir.Delete(true);
+                    }
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
