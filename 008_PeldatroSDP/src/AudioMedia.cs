@@ -128,9 +128,9 @@ namespace Peldatro.SDP
                             SDPAttribute attribute = sdpMedia.FindAttribute( "rtpmap" );
                             if ( ( attribute != null ) && ( attribute.Value.Length > 0 ) )
                             {
-                                // Value still starts with the payload number, so str[0] is for
-                                // example "97 X", not the bare codec name.
-                                String[] str = attribute.Value.Split(new char[]{'/'}, StringSplitOptions.RemoveEmptyEntries);
+                                // The payload number before the first space is skipped, so str[0]
+                                // is the bare codec name.
+                                String[] str = attribute.Value.Substring(attribute.Value.IndexOf(' ') + 1).Split(new char[]{'/'}, StringSplitOptions.RemoveEmptyEntries);
                                 if ((str.Length > 0) && (str[0] != null))
                                 {
                                     mediaFormat = Peldatro.CameraStream.StreamInfo.GetFormatByName(str[0]);
