@@ -93,8 +93,8 @@ namespace Peldatro.SDP
 
 			if ( isProperty )
 			{
-				// Keeps the unstripped text, so a trailing CR or LF stays in the key.
-				keyvalue.Key = stringToParse;
+				// Uses the stripped first line, so no trailing CR or LF stays in the key.
+				keyvalue.Key = sLine;
 			}
 			else
 			{
@@ -130,8 +130,8 @@ namespace Peldatro.SDP
 				// For "96 mpeg4-generic/16000/2" this adds payload-type 96, encoding-name
 				// mpeg4-generic, clock-rate 16000 and encoding-parameters 2.
 				case "rtpmap":
-					// These are appended after any parsed parameters, so ToString writes them back
-					// out as well.
+					// These are appended after any parsed parameters; ToString does not write them
+					// back out.
 					if ( Value.Length > 0 )
 					{
 						string[] str = Value.Split( new char[2] { ' ', '/'}, StringSplitOptions.RemoveEmptyEntries );
@@ -165,24 +165,36 @@ namespace Peldatro.SDP
 				return sdp.ToString();
 			}
 
-			// Parameters are written as key and value with no '=' between them.
+			// Parameters are written as key=value, separated by ';'.
 			sdp.AppendFormat( "{0}:{1}", keyvalue.Key, keyvalue.Value );
 
-			if ( optionalAttributes.Count != 0 )
+			List<AttributeKeyValue> printed = new List<AttributeKeyValue>();
+			foreach ( AttributeKeyValue kv in optionalAttributes )
+			{
+				if ( keyvalue.Key != "rtpmap" || !IsRtpmapDerivedKey( kv.Key ) )
+					printed.Add( kv );
+			}
+
+			if ( printed.Count != 0 )
 				sdp.Append(" ");
 
 			int i = 0;
-			foreach ( AttributeKeyValue keyval in optionalAttributes )
+			foreach ( AttributeKeyValue keyval in printed )
 			{
 				sdp.AppendFormat("{0}", keyval.Key) ;
 				if ((keyval.Value != null) &&(keyval.Value.Length > 0))
-                    sdp.AppendFormat("{0}", keyval.Value);
+                    sdp.AppendFormat("={0}", keyval.Value);
 				i++;
-				if ( i < optionalAttributes.Count )
+				if ( i < printed.Count )
 					sdp.Append(";");
 			}
 			sdp.AppendFormat("{0}", ParserHelper.CarriageReturnLineFeed);
 			return sdp.ToString();
+		}
+
+		private static bool IsRtpmapDerivedKey( string key )
+		{
+			return key == "payload-type" || key == "encoding-name" || key == "clock-rate" || key == "encoding-parameters";
 		}
 
 
