@@ -63,7 +63,7 @@ namespace Peldatro.SDP
 		}
 
         /// <summary>
-        /// The first payload format only; ToString does not print it.
+        /// The first payload format only; ToString prints it before the others.
         /// </summary>
         public string Format
         {
@@ -97,7 +97,7 @@ namespace Peldatro.SDP
 					SDPAttribute attr = (SDPAttribute) bs;
 					if ( ( !attr.IsProperty ) && 
 						 ( attr.KeyValue.Key == "rtpmap" ) && 
-						 ( attr.KeyValue.Value == mediaFormat ) )
+						 ( ( attr.KeyValue.Value ?? "" ).Split( ' ' )[0] == mediaFormat ) )
 						return attr;
 				}
 			}
@@ -139,9 +139,10 @@ namespace Peldatro.SDP
 		{
 			StringBuilder sdp = new StringBuilder("");
 
-			// Only fmtList is written, so a section built by Parse loses its first payload number
-			// here.
+			// The first payload format is written before the ones in fmtList.
 			sdp.AppendFormat( "m={0} {1} {2}", media, port, transport );
+			if ( format != "" )
+				sdp.AppendFormat( " {0}", format );
 			for ( int i = 0; i < fmtList.Count; i++ )
 				sdp.AppendFormat( " {0}", (string)fmtList[i] );
 
