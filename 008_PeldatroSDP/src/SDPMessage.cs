@@ -97,6 +97,8 @@ namespace Peldatro.SDP
 							// then add it to the media object if we have one
 							if( currentMedia != null )
 								currentMedia.SubFields.Add( newField );
+							else
+								fields.Add( newField );
 					}
 				}
 			}
