@@ -51,9 +51,9 @@ namespace Peldatro.AudioVideoFormats.H265
 		#endregion
 
 		/// 7.3.2.3 Picture parameter set RBSP syntax
-		public H265PicParameterSet(byte[] buffer) { }
+		public H265PicParameterSet(byte[] buffer) : base(buffer) { }
 
-		public void Parse(byte[] buffer, int byteOffset, ref int bitOffset, int dataLength)
+		public override void Parse(byte[] buffer, int byteOffset, ref int bitOffset, int dataLength)
 		{
 			base.Parse(buffer, byteOffset, ref bitOffset, dataLength);
 			pps_pic_parameter_set_id = ToolsClass.Exp_Golomb_Coded_Value(buffer, byteOffset, ref bitOffset);
