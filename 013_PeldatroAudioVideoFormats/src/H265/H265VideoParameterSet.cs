@@ -67,7 +67,7 @@ namespace Peldatro.AudioVideoFormats.H265
 			/// Equal to 0xffff
 			ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 16);
 
-			profileTierLevel = new ProfileTierLevel(true, vps_max_layers_minus1, buffer, byteOffset, ref bitOffset, dataLength);
+			profileTierLevel = new ProfileTierLevel(true, vps_max_sub_layers_minus1, buffer, byteOffset, ref bitOffset, dataLength);
 
 			vps_sub_layer_ordering_info_present_flag = (byte)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 1) == 1;
 
