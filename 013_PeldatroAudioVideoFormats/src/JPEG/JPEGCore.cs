@@ -13,7 +13,7 @@ namespace Peldatro.AudioVideoFormats.JPEG
 			{
 				int ptr = 0;
 
-				while (frame[ptr++] == 0xFF)
+				while (ptr + 0x03 < frame.Length && frame[ptr++] == 0xFF)
 				{
 					byte sign;
 					int size;
@@ -27,6 +27,9 @@ namespace Peldatro.AudioVideoFormats.JPEG
 
 					if ((sign == 0xC0) || (sign == 0xC1) || (sign == 0xC2))
 					{
+						if (ptr + 0x04 >= frame.Length)
+							break;
+
 						ptr++;
 
 						int h = (frame[ptr++] << 0x08) | (frame[ptr++]);
