@@ -40,10 +40,10 @@ namespace Peldatro.BDRSeries
                 {
                     foreach (ChannelItem channelItem in Channels)
                     {
-                        // Throws NullReferenceException if a channel has no stream of type 0 or
-                        // type 1, since ChannelItem leaves that property null.
-                        if (channelItem.MainStream.connect == 1 || channelItem.DualStream.connect == 1)
-                            result.Add(new ChannelInfo() { SequenceNumber = channelItem.number, ChannelName = "NVR, " + (channelItem.MainStream.connect == 1 ? string.Format("{0} ({1})", channelItem.MainStream.name, channelItem.MainStream.host) : string.Format("{0} ({1})", channelItem.DualStream.name, channelItem.DualStream.host)) });
+                        // A channel may have no stream of type 0 or type 1, since ChannelItem
+                        // leaves that property null.
+                        if ((channelItem.MainStream != null && channelItem.MainStream.connect == 1) || (channelItem.DualStream != null && channelItem.DualStream.connect == 1))
+                            result.Add(new ChannelInfo() { SequenceNumber = channelItem.number, ChannelName = "NVR, " + (channelItem.MainStream != null && channelItem.MainStream.connect == 1 ? string.Format("{0} ({1})", channelItem.MainStream.name, channelItem.MainStream.host) : string.Format("{0} ({1})", channelItem.DualStream.name, channelItem.DualStream.host)) });
                     }
                 }
                 return result;
