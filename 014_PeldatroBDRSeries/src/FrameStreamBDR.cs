@@ -294,8 +294,8 @@ namespace Peldatro.BDRSeries
                             duration = internalFrameStream.Duration;
 
                             dataStartPosition = 0;
-                            // With no FirstFrameTime the loop never breaks, so it spins until the
-                            // minute or disposal ends it and isOpen is never set.
+                            // With no FirstFrameTime the stream counts as open as soon as the
+                            // inner stream opens.
                             if (firstFrameTime != DateTime.MinValue)
                             {
                                 dataStartPosition = internalFrameStream.GetNearIntraPosition(firstFrameTime, PositionSeekType.CENTER);
@@ -317,6 +317,12 @@ namespace Peldatro.BDRSeries
                                 internalFrameStream.Dispose();
                                 internalFrameStream = null;
                                 Thread.Sleep(5);
+                            }
+                            else
+                            {
+                                this.isOpen = true;
+                                exception = null;
+                                break;
                             }
                         }
                     }
@@ -483,7 +489,7 @@ namespace Peldatro.BDRSeries
                                     tmpFileStream.Flush();
                                 }
                                 else
-                                    Thread.Sleep(5);
+                                    return;
                             }
                             else
                                 return;
@@ -529,13 +535,6 @@ namespace Peldatro.BDRSeries
                     }
                 }
 
-                // Runs on every exit path, so waiters on tmpFileLoadedEvent are always released,
-                // including after errors.
-                this.OnLoadComplete(downloadingBytes);
-
-                // для сборщика мусора
-                buffer = null;
-
                 lock (this)
                 {
                     if (loadFileTokenSource != null)
@@ -544,6 +543,13 @@ namespace Peldatro.BDRSeries
                         loadFileTokenSource = null;
                     }
                 }
+
+                // Runs on every exit path, so waiters on tmpFileLoadedEvent are always released,
+                // including after errors.
+                this.OnLoadComplete(downloadingBytes);
+
+                // для сборщика мусора
+                buffer = null;
 			}
 		}
 
@@ -588,9 +594,9 @@ namespace Peldatro.BDRSeries
 
         private void CreateInternalFrameStream()
         {
-            // Made once from the temporary file name; later calls reuse the same file.
-            if (this.fileInfo == null)
-                if (!string.IsNullOrEmpty(this.tmpFileName))
+            // Made from the temporary file name; remade when a new load has replaced the file.
+            if (!string.IsNullOrEmpty(this.tmpFileName))
+                if (this.fileInfo == null || this.fileInfo.FullName != Path.GetFullPath(this.tmpFileName))
                     this.fileInfo = new FileInfo(this.tmpFileName);
 
             if (this.fileInfo != null)
