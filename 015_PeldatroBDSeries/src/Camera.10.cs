@@ -294,17 +294,16 @@ namespace Peldatro.BDSeries
                 }
                 else//if camera is speed dome, input settings and add below input settings
                 {
-                    // On BD75_5 the extra inputs i1 to i3 are read in turn into HighInput, each
-                    // one after the last.
+                    // On BD75_5 the extra inputs i1 to i3 are read into HighInput2 to HighInput4.
                     if (Response.BodyLines.ContainsKey("root.input.i1.trig"))
                     {
                         if ((string)Response.BodyLines["root.input.i1.trig"] == "open")
                         {
-                            opts.HighInput = true;
+                            opts.HighInput2 = true;
                         }
                         else
                         {
-                            opts.HighInput = false;
+                            opts.HighInput2 = false;
                         }
                     }
                     else
@@ -314,11 +313,11 @@ namespace Peldatro.BDSeries
                     {
                         if ((string)Response.BodyLines["root.input.i2.trig"] == "open")
                         {
-                            opts.HighInput = true;
+                            opts.HighInput3 = true;
                         }
                         else
                         {
-                            opts.HighInput = false;
+                            opts.HighInput3 = false;
                         }
                     }
                     else
@@ -328,11 +327,11 @@ namespace Peldatro.BDSeries
                     {
                         if ((string)Response.BodyLines["root.input.i3.trig"] == "open")
                         {
-                            opts.HighInput = true;
+                            opts.HighInput4 = true;
                         }
                         else
                         {
-                            opts.HighInput = false;
+                            opts.HighInput4 = false;
                         }
                     }
                     else
