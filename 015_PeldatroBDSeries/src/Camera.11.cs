@@ -76,7 +76,7 @@ namespace Peldatro.BDSeries
 				"&Event.E0.Actions.A6.BestEffortInterval=" + options.InputRecordFrameInterval.ToString();
 				uri +=					
 				"&Event.E1.Actions.A6.PreTime=" + options.MotionRecordPreTime.ToString() +
-				"&Event.E1.Actions.A6.BestEffortInterval=" + options.MotionRecordPreTime.ToString();
+				"&Event.E1.Actions.A6.BestEffortInterval=" + options.MotionRecordFrameInterval.ToString();
 				request = HttpSource.GetWebRequest(uri, _conString);
 				new CameraResponse(request);
 				}
@@ -379,7 +379,7 @@ namespace Peldatro.BDSeries
 					var minutes = schedule.Everyday[0].Finish.Minute - schedule.Everyday[0].Start.Minute;
 					if (minutes < 0)
 					{
-						hours++;
+						hours--;
 						minutes += 60;
 					}
 					// Formatting through a DateTime pads the minutes to two digits, so 5 is sent
