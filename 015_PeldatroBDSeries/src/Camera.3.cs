@@ -192,9 +192,8 @@ namespace Peldatro.BDSeries
 							newMonitoredArea.IsEnabled = isEnabled;
 							newMonitoredArea.Sensitivity = sensitivity;
 							newMonitoredArea.Threshold = threshold;
-							// The shift is subtracted on read only. SetMotionDetectorConfigList
-							// computes a shift, but CheckDetectorsOnDifferences sends Bounds
-							// unshifted.
+							// The shift is subtracted on read; CheckDetectorsOnDifferences adds
+							// it back when sending Bounds.
 							newMonitoredArea.Bounds = new Rectangle(left - boundsShift.X, top - boundsShift.Y, right - left, bottom - top);
 							// One alarm delay is kept per detector; 5 is used when none has been
 							// set for this detector yet.
@@ -406,6 +405,21 @@ namespace Peldatro.BDSeries
 		private string CheckDetectorsOnDifferences(List<MotionDetectorConfig> newConfigList, List<MotionDetectorConfig> oldConfigList)
 		{
 			string paramValue = "";
+			var boundsShift = new Point();
+			if (IsVariableFrameBoundaries())
+			{
+				switch (VideoResolution.GetNameByResolution(curVideoOptions.Resolution))
+				{
+					case "5m":
+						break;
+					case "3m":
+						boundsShift = new Point(4, 3);
+						break;
+					default:
+						boundsShift = new Point(5, 6);
+						break;
+				}
+			}
 			for (int idMotionDetectorCount = 0; idMotionDetectorCount < motionDetectorCount; idMotionDetectorCount++)
 			{
 				var motionDetectorNumber = idMotionDetectorCount == 0 ? "" : idMotionDetectorCount.ToString();
@@ -504,28 +518,28 @@ namespace Peldatro.BDSeries
 						{
 							paramValue += string.Format("&Motion{0}.M{1}.Top={2}",
 								motionDetectorNumber, idMonAreas,
-								newMonitored[idMonAreas].Bounds.Top);
+								newMonitored[idMonAreas].Bounds.Top + boundsShift.Y);
 						}
 						if (idMonAreas >= oldMonitored.Count || newMonitored[idMonAreas].Bounds.Left !=
 						    oldMonitored[idMonAreas].Bounds.Left)
 						{
 							paramValue += string.Format("&Motion{0}.M{1}.Left={2}",
 								motionDetectorNumber, idMonAreas,
-								newMonitored[idMonAreas].Bounds.Left);
+								newMonitored[idMonAreas].Bounds.Left + boundsShift.X);
 						}
 						if (idMonAreas >= oldMonitored.Count || newMonitored[idMonAreas].Bounds.Right !=
 						    oldMonitored[idMonAreas].Bounds.Right)
 						{
 							paramValue += string.Format("&Motion{0}.M{1}.Right={2}",
 								motionDetectorNumber, idMonAreas,
-								newMonitored[idMonAreas].Bounds.Right);
+								newMonitored[idMonAreas].Bounds.Right + boundsShift.X);
 						}
 						if (idMonAreas >= oldMonitored.Count ||
 						    newMonitored[idMonAreas].Bounds.Bottom != oldMonitored[idMonAreas].Bounds.Bottom)
 						{
 							paramValue += string.Format("&Motion{0}.M{1}.Bottom={2}",
 								motionDetectorNumber, idMonAreas,
-								newMonitored[idMonAreas].Bounds.Bottom);
+								newMonitored[idMonAreas].Bounds.Bottom + boundsShift.Y);
 						}
 					}
 					else
