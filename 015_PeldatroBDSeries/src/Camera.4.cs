@@ -324,7 +324,7 @@ namespace Peldatro.BDSeries
         {
           Monitor.Enter(obj2 = this.jointUseElementLock, ref lockTaken2);
           removeJointParam = true;
-          if (this.jointParameters != null)
+          if (this.jointParameters != null && ReferenceEquals(this.jointParameters.CameraSource, this.cameraSource))
           {
             // CountVideoStream counts the instances that read the shared source. Only the last one
             // stops and disposes it. For example, three instances give a count of 3; after two
@@ -616,19 +616,21 @@ namespace Peldatro.BDSeries
         }
         catch (Exception ex)
         {
-          // On any failure the status is marked INVALID and a partly built source is torn down, so
-          // the next call starts again.
-          this.status = ConStatus.INVALID;
+          // On a failure while connected the status is marked INVALID and a partly built source is
+          // torn down, so the next call starts again.
+          if (this.status == ConStatus.CONECTED)
+            this.status = ConStatus.INVALID;
           this.CameraSourceDisconnect();
           throw new CameraStreamReceivingException(this.conString, ex);
         }
         finally
         {
+          currentJointCommand = currentJointCommand.RemoveFlag(new BDJointCommandsMessage[] { BDJointCommandsMessage.GetVideoStream, });
           if (lockTaken1)
             Monitor.Exit(this.videoStreamLockObject);
         }
-      // The GetVideoStream flag is cleared only on success. On failure CameraSourceDisconnect
-      // above clears only CloseVideoStream.
+      // The GetVideoStream flag is cleared on every path, in the finally block above as well as
+      // here.
       currentJointCommand = currentJointCommand.RemoveFlag(new BDJointCommandsMessage[] { BDJointCommandsMessage.GetVideoStream, }); 
       return VideoSource.HHERR_CODE.HHERR_NOERROR;
     }
