@@ -814,7 +814,7 @@ namespace Peldatro.BDSeries
 											netOptions.DNS = sid.defstrval;
 											break;
 										case "DNS2":
-											netOptions.DNS = sid.defstrval;
+											netOptions.DNS2 = sid.defstrval;
 											break;
 										case "DHCPOn":
 											netOptions.DHCPOn = sid.Check;
@@ -997,79 +997,79 @@ namespace Peldatro.BDSeries
 											mailOptions.SecondMotionServer = Convert.ToByte(sid.selvalIndex+1);
 											break;
 										case "MailInputBestEffort":
-											ftpOptions.InputBestEffort = sid.Check;
+											mailOptions.InputBestEffort = sid.Check;
 											break;
 										case "MailInputPreFrame":
-											ftpOptions.InputPreFrame = Convert.ToByte(sid.defval);
+											mailOptions.InputPreFrame = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputPostFrame":
-											ftpOptions.InputPostFrame = Convert.ToByte(sid.defval);
+											mailOptions.InputPostFrame = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputEffortDuration":
-											ftpOptions.InputEffortDuration = Convert.ToInt32(sid.defval);
+											mailOptions.InputEffortDuration = Convert.ToInt32(sid.defval);
 											break;
 										case "MailInputEffortInterval":
-											ftpOptions.InputEffortInterval = Convert.ToByte(sid.defval);
+											mailOptions.InputEffortInterval = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputBestEffort2":
-											ftpOptions.InputBestEffort2 = sid.Check;
+											mailOptions.InputBestEffort2 = sid.Check;
 											break;
 										case "MailInputPreFrame2":
-											ftpOptions.InputPreFrame2 = Convert.ToByte(sid.defval);
+											mailOptions.InputPreFrame2 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputPostFrame2":
-											ftpOptions.InputPostFrame2 = Convert.ToByte(sid.defval);
+											mailOptions.InputPostFrame2 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputEffortDuration2":
-											ftpOptions.InputEffortDuration2 = Convert.ToInt32(sid.defval);
+											mailOptions.InputEffortDuration2 = Convert.ToInt32(sid.defval);
 											break;
 										case "MailInputEffortInterval2":
-											ftpOptions.InputEffortInterval2 = Convert.ToByte(sid.defval);
+											mailOptions.InputEffortInterval2 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputBestEffort3":
-											ftpOptions.InputBestEffort3 = sid.Check;
+											mailOptions.InputBestEffort3 = sid.Check;
 											break;
 										case "MailInputPreFrame3":
-											ftpOptions.InputPreFrame3 = Convert.ToByte(sid.defval);
+											mailOptions.InputPreFrame3 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputPostFrame3":
-											ftpOptions.InputPostFrame3 = Convert.ToByte(sid.defval);
+											mailOptions.InputPostFrame3 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputEffortDuration3":
-											ftpOptions.InputEffortDuration3 = Convert.ToInt32(sid.defval);
+											mailOptions.InputEffortDuration3 = Convert.ToInt32(sid.defval);
 											break;
 										case "MailInputEffortInterval3":
-											ftpOptions.InputEffortInterval3 = Convert.ToByte(sid.defval);
+											mailOptions.InputEffortInterval3 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputBestEffort4":
-											ftpOptions.InputBestEffort4 = sid.Check;
+											mailOptions.InputBestEffort4 = sid.Check;
 											break;
 										case "MailInputPreFrame4":
-											ftpOptions.InputPreFrame4 = Convert.ToByte(sid.defval);
+											mailOptions.InputPreFrame4 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputPostFrame4":
-											ftpOptions.InputPostFrame4 = Convert.ToByte(sid.defval);
+											mailOptions.InputPostFrame4 = Convert.ToByte(sid.defval);
 											break;
 										case "MailInputEffortDuration4":
-											ftpOptions.InputEffortDuration4 = Convert.ToInt32(sid.defval);
+											mailOptions.InputEffortDuration4 = Convert.ToInt32(sid.defval);
 											break;
 										case "MailInputEffortInterval4":
-											ftpOptions.InputEffortInterval4 = Convert.ToByte(sid.defval);
+											mailOptions.InputEffortInterval4 = Convert.ToByte(sid.defval);
 											break;
 										case "MailMotionBestEffort":
-											ftpOptions.MotionBestEffort = sid.Check;
+											mailOptions.MotionBestEffort = sid.Check;
 											break;
 										case "MailMotionPreFrame":
-											ftpOptions.MotionPreFrame = Convert.ToByte(sid.defval);
+											mailOptions.MotionPreFrame = Convert.ToByte(sid.defval);
 											break;
 										case "MailMotionPostFrame":
-											ftpOptions.MotionPostFrame = Convert.ToByte(sid.defval);
+											mailOptions.MotionPostFrame = Convert.ToByte(sid.defval);
 											break;
 										case "MailMotionEffortDuration":
-											ftpOptions.MotionEffortDuration = Convert.ToInt32(sid.defval);
+											mailOptions.MotionEffortDuration = Convert.ToInt32(sid.defval);
 											break;
 										case "MailMotionEffortInterval":
-											ftpOptions.MotionEffortInterval = Convert.ToByte(sid.defval);
+											mailOptions.MotionEffortInterval = Convert.ToByte(sid.defval);
 											break;
 									}
 								}
@@ -1852,9 +1852,9 @@ namespace Peldatro.BDSeries
 			// as failed.
 			OnTemplateLoadingInProgress(this, (byte)100);
 			OnFileUploadInProgress(this, templateName, (byte)progress);
-			// Failure is raised only when the counter stands at 3 and the last write failed.
+			// Failure is raised only when every try has been used and the last write failed.
 			// Otherwise success is reported and rcode is returned.
-			if (tryNumber == 3 && rcode == HHERR_CODE.ERR)
+			if (tryNumber > 4 && rcode == HHERR_CODE.ERR)
 			{
 				OnTemplateLoadingFinished(this, false);
 				OnFileUploadFinished(this, templateName, false);
