@@ -249,7 +249,8 @@ namespace Peldatro.BDSeries
                             // An empty list for either stream type counts as a failed parse. It
                             // sends control to the per-device fallback, so the user is never shown
                             // an empty resolution list.
-                            if (pDevConfig == null || availibledResolutions["mjpeg"].Count() == 0 || availibledResolutions["h264.1"].Count() == 0)
+                            if (pDevConfig == null || availibledResolutions["mjpeg"].Count() == 0 || availibledResolutions["h264.1"].Count() == 0
+                                || (CamModel == BD3070 && !availibledResolutions.ContainsKey("mpeg4")))
                             {
                                 tryOldParserMethod = true;
                             }
@@ -1090,6 +1091,7 @@ namespace Peldatro.BDSeries
                                 if (val.ToString() == sitd.values[i])
                                 {
                                     sitd.selvalIndex = i;
+                                    break;
                                 }
                                 else if (i != 19)
                                 {
@@ -1100,6 +1102,8 @@ namespace Peldatro.BDSeries
                                         sitd.selvalIndex = i;
                                     else
                                         sitd.selvalIndex = i + 1;
+                                    if (val <= secondVal)
+                                        break;
 
                                 }
 
@@ -1366,7 +1370,7 @@ namespace Peldatro.BDSeries
                         sitd.values[4] = "lighton";
                         sitd.values[5] = "lightoff";
                         sitd.SetLocalizedValueNames(new string[6] { "Auto", "On", "Off", "Lightsensor", "Lighton", "Lightoff" });
-                        for (int i = 0; i < 3; i++)
+                        for (int i = 0; i < sitd.values.Length; i++)
                         {
                             if (sitd.values[i] == (pvideoOptions as BDSeriesVideoOptions).FunctionIR)
                             {
