@@ -721,17 +721,17 @@ namespace Peldatro.BDSeries
                     + _conString.ip
                     + (_conString.port > 0 ? ":" + _conString.port.ToString() : "")
                     + "/cgi-bin/admin/param.cgi?action=update"
-                    + "&SMTP.FromEmail=" + options.FromMailAddress
-                    + "&SMTP.MailServer1=" + options.MailServer
+                    + "&SMTP.FromEmail=" + Uri.EscapeDataString(options.FromMailAddress ?? "")
+                    + "&SMTP.MailServer1=" + Uri.EscapeDataString(options.MailServer ?? "")
                     + "&SMTP.MailServer1port=" + options.MailPort.ToString()
-                    + "&SMTP.MailServer1.EmailTo=" + options.ToMailAddress
-                    + "&SMTP.Authentication.A1.UserName=" + options.MailLogin
-                    + "&SMTP.Authentication.A1.Password=" + options.MailPwd
-                    + "&SMTP.MailServer2=" + options.MailServer2
+                    + "&SMTP.MailServer1.EmailTo=" + Uri.EscapeDataString(options.ToMailAddress ?? "")
+                    + "&SMTP.Authentication.A1.UserName=" + Uri.EscapeDataString(options.MailLogin ?? "")
+                    + "&SMTP.Authentication.A1.Password=" + Uri.EscapeDataString(options.MailPwd ?? "")
+                    + "&SMTP.MailServer2=" + Uri.EscapeDataString(options.MailServer2 ?? "")
                     + "&SMTP.MailServer2port=" + options.MailPort2.ToString()
-                    + "&SMTP.MailServer2.EmailTo=" + options.ToMailAddress2
-                    + "&SMTP.Authentication.A2.UserName=" + options.MailLogin2
-                    + "&SMTP.Authentication.A2.Password=" + options.MailPwd2
+                    + "&SMTP.MailServer2.EmailTo=" + Uri.EscapeDataString(options.ToMailAddress2 ?? "")
+                    + "&SMTP.Authentication.A2.UserName=" + Uri.EscapeDataString(options.MailLogin2 ?? "")
+                    + "&SMTP.Authentication.A2.Password=" + Uri.EscapeDataString(options.MailPwd2 ?? "")
 
                     + "&Event.E0.Actions.A4.PreFrame=" + options.InputPreFrame.ToString()
                     + "&Event.E0.Actions.A4.PostFrame=" + options.InputPostFrame.ToString()
