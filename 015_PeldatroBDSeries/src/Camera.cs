@@ -273,9 +273,9 @@ namespace Peldatro.BDSeries
         {
             get 
             { 
-                // Models whose name ends in 'D' and the BD4330DS have no duplex audio. Last()
-                // throws on an empty model name.
-                return (CamModel.Last() != 'D' && CamModel != BD4330DS); 
+                // Models whose name ends in 'D' and the BD4330DS have no duplex audio. An empty
+                // model name has no last character and is not treated as ending in 'D'.
+                return (CamModel.LastOrDefault() != 'D' && CamModel != BD4330DS); 
             }
         }
         #region методы работы с удаленной камерой
