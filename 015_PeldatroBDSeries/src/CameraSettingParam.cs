@@ -26,9 +26,9 @@ namespace Peldatro.BDSeries
 				if (format == VideoSource.StreamFormat.MJPEG) return values[0];
 				if (format == VideoSource.StreamFormat.MPEG4) return IsMPEG4Support ? values[1] : "";
 				if (format == VideoSource.StreamFormat.H264) return IsMPEG4Support ? values[2] : values[1];
-				// h264_2 is read only when there are more than three values, and an empty string
+				// h264_2 is read only when its index exists, and an empty string
 				// comes back otherwise.
-				if (format == VideoSource.StreamFormat.h264_2 && values.Count() > 3) return IsMPEG4Support ? values[3] : values[2];
+				if (format == VideoSource.StreamFormat.h264_2 && values.Count() > (IsMPEG4Support ? 3 : 2)) return IsMPEG4Support ? values[3] : values[2];
 				return "";
 			}
 			set
