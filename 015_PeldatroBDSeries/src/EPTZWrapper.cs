@@ -138,11 +138,10 @@ namespace Peldatro.BDSeries
             // The new zoom must stay strictly between 1 and 3, otherwise the change is ignored.
             if ((zoom + ZoomParametrs > 1) & (zoom + ZoomParametrs < 3))
             {
-                // The limit is computed from the zoom before this change, e.g. zoom 2 gives 60;
-                // since it is positive while tilt only moves between the limit and 0 below, later
-                // tilt steps fail this check.
-                tiltLimit = (int)((zoom-1) * 10)+50;
-                if (tilt > tiltLimit)
+                // The limit is computed from the zoom before this change, e.g. zoom 2 gives -60;
+                // tilt only moves between the limit and 0 below, so a tilt beyond it is clamped.
+                tiltLimit = -((int)((zoom-1) * 10)+50);
+                if (tilt < tiltLimit)
                     tilt = tiltLimit;
 
                 zoom = zoom + ZoomParametrs;
@@ -298,7 +297,7 @@ namespace Peldatro.BDSeries
                                 Marshal.Copy(framePtr, streamFrame.Content, 0, frameSize);
                                 streamFrame.Length = frameSize;
                             }
-                            streamFrame.Stride = (outImageSize.Width + 1) * 4;
+                            streamFrame.Stride = (outImageSize.Width + (isSetParametrsSuccsess ? 1 : 0)) * 4;
                             streamFrame.VideoFormat = VideoSource.StreamFormat.Decode;
                         }
                         OnFrameDecoded(streamFrame);
@@ -536,6 +535,7 @@ namespace Peldatro.BDSeries
                 if (this.videoDecoder != null)
                 {
                     this.videoDecoder.Dispose();
+                    this.videoDecoder = null;
                 }
             }
             catch (Exception exp)
@@ -569,6 +569,7 @@ namespace Peldatro.BDSeries
                 // The buffer holds 4 bytes per pixel of the viewer-sized output, e.g. 641x481
                 // gives 1233284 bytes.
                 int newImageSize = outImgSize.Width * outImgSize.Height * 4;
+                Marshal.FreeHGlobal(frame.ContentPtr);
                 frame.ContentPtr = Marshal.AllocHGlobal(newImageSize);
 
                 GlobalMembersFisheyedll.Fisheye_Dewarp(dll_ptz_handle, pan, tilt, zoom, ref bihInImage, frameDecoded, ref bihOutImage, frame.ContentPtr, outImgSize.Width, outImgSize.Height);
@@ -603,14 +604,19 @@ namespace Peldatro.BDSeries
                 throw new MediaFormatNotSupportedException(streamInfo.VideoFormat.ToString());
             }
 
-            videoDecoder = new VideoDecoder(
+            lock (this.videoDecoderLock)
+            {
+                if (videoDecoder != null)
+                    videoDecoder.Dispose();
+                videoDecoder = new VideoDecoder(
                                     mediaSubType,
                                     videoResolution.Width,
                                     videoResolution.Height,
                                     RGBDirect3DDisplay.GetDisplayPixelFormat(), // KLOC:0043
                                     streamInfo.VideoCodecExtraData);
 
-            DecoderInitSwsScaleCall(OriginalSize);
+                DecoderInitSwsScaleCall(OriginalSize);
+            }
         }
 
         private void DecoderInitSwsScaleCall(bool OriginalSize) // KLOC:0054
