@@ -508,7 +508,7 @@ namespace Peldatro.BDSeries
                     this.isAutoFocused = false;
                 }
 
-                PTZCommandDescription focusPlus = CreatePTZCommand("continuousfocusmove=10", PTZCommandType.FocusStopCommand);
+                PTZCommandDescription focusPlus = CreatePTZCommand("continuousfocusmove=10", PTZCommandType.FocusStartCommand);
                 lock (ptzCommands)
                 {
                     //удаляем из очереди все идущие до этой команды движения.
@@ -608,7 +608,7 @@ namespace Peldatro.BDSeries
             HHERR_CODE result = HHERR_CODE.HHERR_NOERROR;
             if (_isZoomSupported)
             {
-                PTZCommandDescription stopZoom = CreatePTZCommand("continuouszoommove=0", PTZCommandType.ZoomStartCommand);
+                PTZCommandDescription stopZoom = CreatePTZCommand("continuouszoommove=0", PTZCommandType.ZoomStopCommand);
                 lock (ptzCommands)
                 {
                     //удаляем из очереди все движения до первой команды ZoomStartCommand.
