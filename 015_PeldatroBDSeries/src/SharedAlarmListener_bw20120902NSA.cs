@@ -163,8 +163,11 @@ namespace Peldatro.BDSeries
                                 }
 
                                 // ReadLine blocks until the camera sends a line. A null return
-                                // means the stream has ended, and the loop calls it again.
+                                // means the stream has ended, and the loop exits so the outer
+                                // loop reconnects.
                                 string bufferString = sr.ReadLine();
+                                if (bufferString == null)
+                                    break;
                                 if (bufferString != null)
                                 {
                                     MotionString motion = null;
