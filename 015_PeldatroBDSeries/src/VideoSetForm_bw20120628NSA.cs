@@ -568,7 +568,7 @@ namespace Peldatro.BDSeries
                         this.cbFunctionWDR.SelectedIndex = 3;
                         break;
                     case "4":
-                        this.cbFunctionWDR.SelectedIndex = 4;
+                        this.cbFunctionWDR.Enabled = false;
                         break;
                     default:
                         this.cbFunctionWDR.Enabled = false;
