@@ -129,6 +129,15 @@ namespace Peldatro.BDSeries
             if (cbFunctionICR.SelectedIndex != -1) cbFunctionICR.SelectedIndex = 0;
         }
 
+        private void btDefaultVideoSettings_Click(object sender, EventArgs e)
+        {
+            if (options != null)
+            {
+                SetDefaults();
+                rbExposuse_CheckedChanged(sender, e);
+            }
+        }
+
         /// <summary>
         /// This is wired to Click, not CheckedChanged, so it does not run when code sets Checked.
         /// Code that selects a mode must set the slider Enabled states itself. Enabled matters
@@ -375,6 +384,7 @@ namespace Peldatro.BDSeries
             resources.ApplyResources(this.btDefaultVideoSettings, "btDefaultVideoSettings");
             this.btDefaultVideoSettings.Name = "btDefaultVideoSettings";
             this.btDefaultVideoSettings.UseVisualStyleBackColor = true;
+            this.btDefaultVideoSettings.Click += new System.EventHandler(this.btDefaultVideoSettings_Click);
             // 
             // btOk
             // 
