@@ -636,18 +636,18 @@ namespace Peldatro.BSeries.CamSettings
                                     break;
 
                                 case HHCMD_NET.HHCMD_GET_ALARM_INFO:
-                                    if (typeof(T) != typeof(DVS_Parameter_New))
+                                    if (typeof(T) != typeof(ALARM_STATUS_OUTPUT))
                                     {
-                                        throw new StructMisuseException<DVS_Parameter_New>();
+                                        throw new StructMisuseException<ALARM_STATUS_OUTPUT>();
                                     }
-                                    int alarmBufferSize = 500;
+                                    int alarmBufferSize = Math.Max(500, Marshal.SizeOf(typeof(T)));
                                     GCHandle alarmBufferHandle = GCHandle.Alloc(alarmBufferSize, GCHandleType.Pinned);
                                     IntPtr btrAlarmBuffer = Marshal.AllocHGlobal(alarmBufferSize);
                                     byte[] strmarshaec3 = new byte[alarmBufferSize];
                                     Marshal.Copy(strmarshaec3, 0, btrAlarmBuffer, alarmBufferSize);
                                     hherr_code = HHNET_GetServerConfig(hServer, (int)nConfigCommand, btrAlarmBuffer, alarmBufferHandle.AddrOfPinnedObject(), IntPtr.Zero);
                                     Marshal.Copy(btrAlarmBuffer, strmarshaec3, 0, alarmBufferSize);
-                                    config = new T();
+                                    config = (T)Marshal.PtrToStructure(btrAlarmBuffer, typeof(T));
                                     Marshal.FreeHGlobal(btrAlarmBuffer);
                                     alarmBufferHandle.Free();
                                     break;
