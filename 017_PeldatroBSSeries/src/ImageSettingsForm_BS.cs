@@ -24,6 +24,11 @@ namespace Peldatro.BSSeries
         /// Таймер синхронизации настроек
         /// </summary>
         private System.Timers.Timer UpdateImageSettingsTimer = new System.Timers.Timer();
+        /// <summary>
+        /// Guards sends and the stopped flag of the timer
+        /// </summary>
+        private readonly object timerLock = new object();
+        private bool timerStopped;
         
         /// <summary>
         /// Признак того, что поля формы иницииализируются
@@ -234,6 +239,10 @@ namespace Peldatro.BSSeries
                 UpdateImageSettingsTimer.Elapsed += new ElapsedEventHandler(UpdateImageSettingsTimer_Elapsed);
                 UpdateImageSettingsTimer.Start();
             }
+            else
+            {
+                DisableInput(false);
+            }
         }
 
         private void UpdateImageSettingsTimer_Elapsed(object sender, ElapsedEventArgs e)
@@ -254,8 +263,14 @@ namespace Peldatro.BSSeries
                     {
                         // Cleared before the send, so a change made during the call sets it again
                         // and goes out on a later tick.
-                        ValuesChanged = false;
-                        HHERR_CODE err = camera.SetImageOptions(CurImageSettings);
+                        HHERR_CODE err;
+                        lock (timerLock)
+                        {
+                            if (timerStopped)
+                                return;
+                            ValuesChanged = false;
+                            err = camera.SetImageOptions(CurImageSettings);
+                        }
                         if (err != HHERR_CODE.HHERR_OK)
                             throw new Exception("Error code=" + err.ToString());
                     }
@@ -269,7 +284,11 @@ namespace Peldatro.BSSeries
             }
             finally
             {
-                UpdateImageSettingsTimer.Start();
+                lock (timerLock)
+                {
+                    if (!timerStopped)
+                        UpdateImageSettingsTimer.Start();
+                }
             }
         }
 
@@ -298,7 +317,11 @@ namespace Peldatro.BSSeries
         private void ImageSettingsForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Stopped first so no timed send reaches the camera after the rollback.
-            UpdateImageSettingsTimer.Stop();
+            lock (timerLock)
+            {
+                timerStopped = true;
+                UpdateImageSettingsTimer.Stop();
+            }
 			// dr is still Cancel after the Cancel button, the window's close box or a failed OK,
 			// so all of these undo changes already sent.
 			if (dr == DialogResult.Cancel)
@@ -319,7 +342,11 @@ namespace Peldatro.BSSeries
         private void btOk_Click(object sender, EventArgs e)
         {
             // Stopped so no timed send runs during the final set and save.
-            UpdateImageSettingsTimer.Stop();
+            lock (timerLock)
+            {
+                timerStopped = true;
+                UpdateImageSettingsTimer.Stop();
+            }
 
 			try
 			{
