@@ -63,7 +63,7 @@ namespace Peldatro.BSSeries
         /// </summary>
         public int TiltSpeed
         {
-            get { return (int)(tiltSpeed * MaxSpeed / 100d); }
+            get { return (int)(tiltSpeed * 100d / MaxSpeed); }
             private set { tiltSpeed = (int)(value * MaxSpeed / 100d); }
         }
 
@@ -74,7 +74,7 @@ namespace Peldatro.BSSeries
         /// </summary>
         public int PanSpeed
         {
-            get { return (int)(panSpeed * MaxSpeed / 100d); }
+            get { return (int)(panSpeed * 100d / MaxSpeed); }
             private set { panSpeed = (int)(value * MaxSpeed / 100d); }
         }
 
