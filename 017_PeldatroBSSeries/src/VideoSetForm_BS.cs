@@ -63,8 +63,8 @@ namespace Peldatro.BSSeries
                 cbResolution.SelectedItem = videoOptions.ResolutionRepresentation;
 
                 numIFrameRate.Value = videoOptions.KeyInterval;
-                numFrameRate.Value = (decimal)videoOptions.FrameRate;
                 numFrameRate.Maximum = videoOptions.MaxFrameRate;
+                numFrameRate.Value = (decimal)videoOptions.FrameRate;
                 // Maximum is raised before Value because NumericUpDown throws when Value lies
                 // outside Minimum to Maximum.
                 numBitrate.Maximum = videoOptions.MaxVideoBitrate;
@@ -134,6 +134,7 @@ namespace Peldatro.BSSeries
                 // that enum changes this default.
                 cbRateControl.SelectedIndex = 1;
                 cbResolution.SelectedIndex = 0;
+                videoOptions.ResolutionRepresentation = cbResolution.SelectedItem.ToString();
                 cbVideoFormat.SelectedItem = VideoSource.StreamFormat.MPEG4.ToString();
             }
             if (cbProfile.SelectedIndex == 1)
@@ -144,6 +145,7 @@ namespace Peldatro.BSSeries
                 cbQuality.SelectedItem = ImageQuality.Best.GetName();
                 cbRateControl.SelectedIndex = 1;
                 cbResolution.SelectedIndex = 1;
+                videoOptions.ResolutionRepresentation = cbResolution.SelectedItem.ToString();
                 cbVideoFormat.SelectedItem = VideoSource.StreamFormat.MPEG4.ToString();
             }
         }
