@@ -1898,6 +1898,7 @@ namespace Peldatro.Camera {
 
             isMotionDetectionAlarmOnRaised = false;
             isInputDetectionAlarmOnRaised = false;
+            isAudioDetectionAlarmOnRaised = false;
 
             isMotionDetectionAlarmOn = false;
             isInputDetectionAlarmOn = false;
@@ -2999,6 +3000,13 @@ namespace Peldatro.Camera {
                 timer.Dispose();
 
                 Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = ApplicationEnviroment.AppCulture;
+
+                if (!_needConnectFl && !_needGetVideoStreamFl)
+                {
+                    status = _beforeRebootStatus;
+                    awaitReconnectEvent.Set();
+                    return;
+                }
 
                 if (_needConnectFl && _needGetVideoStreamFl)
                 {
