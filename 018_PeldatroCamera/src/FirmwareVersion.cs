@@ -178,6 +178,22 @@ namespace Peldatro.Camera
         {
             return this.String.GetHashCode();
         }
+        public override int GetHashCode()
+        {
+            if (this.Levels == null)
+            {
+                return 0;
+            }
+            unchecked
+            {
+                int hash = 17;
+                foreach (uint level in this.Levels)
+                {
+                    hash = hash * 31 + level.GetHashCode();
+                }
+                return hash;
+            }
+        }
 
         public static bool operator ==(FirmwareVersion fwv1, FirmwareVersion fwv2)
         {
