@@ -38,6 +38,8 @@ namespace Peldatro.Camera
 		IAMImageOptions CurImageSettings;
 
 		System.Timers.Timer UpdateImageSettingsTimer = new System.Timers.Timer();
+		private readonly object timerLock = new object();
+		private bool closing;
 
         /// <summary>
         /// Stays Cancel unless OK succeeded. FormClosing rolls back on Cancel, and that also covers
@@ -230,14 +232,21 @@ namespace Peldatro.Camera
 				UpdateImageSettingsTimer.Elapsed += new ElapsedEventHandler(UpdateImageSettingsTimer_Elapsed);
 				UpdateImageSettingsTimer.Start();
             }
+            else
+            {
+                DisableInput(false);
+            }
         }
 
 		/// <summary>
-		/// The timer is stopped on entry and restarted in finally, even after the early return, so
-		/// ticks never overlap while SetImageOptions runs.
+		/// The timer is stopped on entry and restarted in finally, even after the 200 ms early return,
+		/// so ticks never overlap while SetImageOptions runs. Once the form is closing it stays stopped.
 		/// </summary>
 		private void UpdateImageSettingsTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{
+			lock (timerLock)
+			{
+			if (closing) return;
 			UpdateImageSettingsTimer.Stop();
 			try
 			{
@@ -263,6 +272,7 @@ namespace Peldatro.Camera
 			{
 				UpdateImageSettingsTimer.Start();
 			}
+			}
 		}
 
 		private void DisableInput(Boolean Enable)
@@ -285,8 +295,12 @@ namespace Peldatro.Camera
 		/// </summary>
 		private void ImageSettingsForm_FormClosing(object sender, FormClosingEventArgs e)
 		{
-			UpdateImageSettingsTimer.Stop();
-            if (dr == DialogResult.Cancel)
+			lock (timerLock)
+			{
+				closing = true;
+				UpdateImageSettingsTimer.Stop();
+			}
+            if (dr == DialogResult.Cancel && camera != null)
             {
                 try
                 {
@@ -351,7 +365,7 @@ namespace Peldatro.Camera
 					InitMode = true;
 
 					numBrightnes.Value = CurImageSettings.Brightness;
-					numContrast.Value = CurImageSettings.Contrast;
+					numContrast.Value = Math.Min((int)CurImageSettings.Contrast, 100);
 					numHue.Value = CurImageSettings.Hue;
 					numSaturation.Value = CurImageSettings.Saturation;
 
@@ -384,6 +398,10 @@ namespace Peldatro.Camera
 			if (disposing && components != null)
 			{
 				components.Dispose();
+			}
+			if (disposing)
+			{
+				UpdateImageSettingsTimer.Dispose();
 			}
 			base.Dispose(disposing);
 		}
