@@ -62,7 +62,13 @@ namespace Peldatro.Camera
                     CreateConfigForm(camera, beforeCameraStatus);
                 }
                 else
+                {
 	                System.Windows.Forms.MessageBox.Show(Messages.ChangeProfile, Messages.Waiting, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+                    if (beforeCameraStatus == ConStatus.IS_DISCONNECTED)
+                    {
+                        camera.Disconnect();
+                    }
+                }
             }
             else
             {
