@@ -73,10 +73,10 @@ namespace Peldatro.Camera
         #endregion
 
         /// <summary>
-        /// Per-instance lock: two controllers writing the same database through the shared static
-        /// manager are not serialized against each other.
+        /// Shared lock: every controller writing through the shared static manager, and every
+        /// constructor replacing it, is serialized against the others.
         /// </summary>
-        private object ptzControllerLockObject = new object();
+        private static object ptzControllerLockObject = new object();
 
         /// <summary>
         /// Starts true so the first GetWasherConfiguration call loads from the database; every
@@ -107,7 +107,8 @@ namespace Peldatro.Camera
         /// </summary>
         public PTZController()
         {
-            Init();
+            lock (ptzControllerLockObject)
+                Init();
         }
 
         /// <summary>
@@ -417,7 +418,7 @@ namespace Peldatro.Camera
         public void SetData(DataSet info, IAMCamera cam)
         {
             // All writes in this method go through the shared static manager, so this lock
-            // serializes SetData only within this instance.
+            // serializes SetData across all instances.
             lock (ptzControllerLockObject)
             {
                 try
@@ -1191,11 +1192,12 @@ namespace Peldatro.Camera
                 {
                     foreach (DataRow row in cam.PresetConfig.Tables["Preset"].Rows)
                     {
-                        // Detached rows are not reached through Rows; a DBNull ButtonNum makes the
-                        // cast throw.
+                        // Detached rows are not reached through Rows; a preset without a button
+                        // (DBNull ButtonNum) is skipped.
                         if (row.RowState != DataRowState.Deleted)
                         {
-                            result.Add((int)row["ButtonNum"]);
+                            if (!row.IsNull("ButtonNum"))
+                                result.Add((int)row["ButtonNum"]);
                         }
                     }
                 }
