@@ -230,7 +230,7 @@ namespace Peldatro.Camera
                 {
                     // Example: with 5 profiles, disabling row 1 also disables rows 2 and 3, while
                     // row 4, the last, keeps its state.
-                    if (NeedPriviosProfileActivate && i > dgPrifIndex && i < NewAvailableProfiles.Count - 1 && NewAvailableProfiles[i].IsEnable)
+                    if (isPrifileDeleted && NeedPriviosProfileActivate && i > dgPrifIndex && i < NewAvailableProfiles.Count - 1 && NewAvailableProfiles[i].IsEnable)
                         NewAvailableProfiles[i].IsEnable = false;
                     // Selects the first enabled row that remains.
                     if (NewAvailableProfiles[i].IsEnable && !currentSelected)
