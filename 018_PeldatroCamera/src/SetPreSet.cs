@@ -321,13 +321,14 @@ namespace Peldatro.Camera
             PresetForm presetForm = new PresetForm();
             DataGridView dgrid = (DataGridView)sender;
 
-            presetForm.PresetName = (string)presetDataSet.Tables["Preset"].Rows[dgrid.SelectedRows[0].Index]["PresetName"];
-            presetForm.PresetNumber = (int)presetDataSet.Tables["Preset"].Rows[dgrid.SelectedRows[0].Index]["NUMP"];
+            DataRow presetRow = ((DataRowView)dgrid.SelectedRows[0].DataBoundItem).Row;
+            presetForm.PresetName = (string)presetRow["PresetName"];
+            presetForm.PresetNumber = (int)presetRow["NUMP"];
             presetForm.PresetNumberEnabled = false;
 
             if (presetForm.ShowDialog(this) == DialogResult.OK)
             {
-                presetDataSet.Tables["Preset"].Rows[dgrid.SelectedRows[0].Index]["PresetName"] = presetForm.PresetName;
+                presetRow["PresetName"] = presetForm.PresetName;
                 camera.PtzController.SetData(presetDataSet, camera);
                 presetDataSet.AcceptChanges();
             }
@@ -686,7 +687,7 @@ namespace Peldatro.Camera
             if (!upDown.Visible && editPresetRowNum != -1 && dataGridViewPreset.Rows.Count > 0)
             {
                 // запись из таблицы Preset которая была отредактирована
-                DataRow dataRow = presetDataSet.Tables["Preset"].Rows[editPresetRowNum];
+                DataRow dataRow = ((DataRowView)dataGridViewPreset.Rows[editPresetRowNum].DataBoundItem).Row;
 
                 // When the editor is hidden, the chosen number is committed. Any other preset
                 // already holding that number loses it, so each button 1..9 is bound to at most
@@ -891,7 +892,14 @@ namespace Peldatro.Camera
                     camera.ptzCtrl.RemovePreset((int)dataGridViewPreset.CurrentRow.Cells["PresetNUMP"].Value);
                 // Deleting a preset cascades through PresetToPresetTour and removes it from every
                 // tour, and from the view rows as well.
-                presetDataSet.Tables["Preset"].Rows[dataGridViewPreset.SelectedRows[0].Index].Delete();
+                ((DataRowView)dataGridViewPreset.CurrentRow.DataBoundItem).Row.Delete();
+                // The remaining presets of each tour are renumbered 1..n in their current order.
+                foreach (DataRow tourRow in presetDataSet.Tables["Tour"].Rows)
+                {
+                    int order = 0;
+                    foreach (DataRow ptRow in presetDataSet.Tables["PresetTour"].Select("NUMT=" + tourRow["NUMT"], "PresetOrder ASC"))
+                        ptRow["PresetOrder"] = ++order;
+                }
                 camera.PtzController.SetData(presetDataSet, camera);
                 presetDataSet.AcceptChanges();
                 ControlsEnabledUpdate();
