@@ -1,6 +1,7 @@
 using System;
 using VideoSource;
 using System.Text;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using Peldatro.DirectShowFilterInterfaces;
@@ -138,6 +139,7 @@ namespace Peldatro.CameraStream {
 			try {
 				using (MemoryStream memoryStream = new MemoryStream(buffer, offset, bufferLength)) {
 					BinaryFormatter formatter = new BinaryFormatter();
+					formatter.Binder = new DefinitionBinder();
 	
 					DeviceStreamDefinition deviceStreamDefinition = (DeviceStreamDefinition)formatter.Deserialize(memoryStream);
 	
@@ -197,6 +199,20 @@ namespace Peldatro.CameraStream {
 			catch (System.Threading.ThreadAbortException) { throw; }
 			catch (Exception e) {
 				throw new ObjectToByteArrayFormatException(e);
+			}
+		}
+
+		private sealed class DefinitionBinder : SerializationBinder {
+			public override Type BindToType(string assemblyName, string typeName) {
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				Type elementType = (type != null && type.IsArray) ? type.GetElementType() : type;
+				if (elementType != null && (elementType.IsPrimitive || elementType == typeof(string)
+					|| elementType.Assembly == typeof(DeviceStreamDefinition).Assembly
+					|| elementType.Assembly == typeof(VideoSource.VideoResolution).Assembly
+					|| elementType.Assembly == typeof(StreamFormat).Assembly)) {
+					return type;
+				}
+				throw new SerializationException("Unexpected type in stream definition: " + typeName);
 			}
 		}
 	}
