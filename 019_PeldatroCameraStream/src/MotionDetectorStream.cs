@@ -266,6 +266,10 @@ namespace Peldatro.CameraStream
                                     this.OnPacketReceived(new MotionDetectorPacket(buffer, readingOffset, markerOffset - readingOffset));
                                     readingOffset = markerOffset + md2Length;
                                 }
+                                else
+                                {
+                                    break;
+                                }
                                 markerOffset = ToolsClass.Find(buffer, textMarker, readingOffset, writingOffset - readingOffset);
                                 exceptionFoffset = ToolsClass.Find(buffer, exceptionMarker, readingOffset, writingOffset - readingOffset);
                             }
