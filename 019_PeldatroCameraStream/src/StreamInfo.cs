@@ -188,8 +188,6 @@ namespace Peldatro.CameraStream
             set
             {
                 videoFrameCount = value;
-                // Every assignment stamps the time, which the timer uses as the end of the window
-                // for the fps calculation.
                 lastVideoFrameTime = DateTime.Now;
             }
         }
@@ -237,7 +235,6 @@ namespace Peldatro.CameraStream
             set
             {
                 byteCount = value;
-                // Stamped time ends the window for the bitrate calculation.
                 lastByteTime = DateTime.Now;
             }
         }
@@ -360,20 +357,17 @@ namespace Peldatro.CameraStream
 
         /// <summary>
         /// Runs on a timer thread every second; both rates divide by the time from the window start
-        /// to the last counted item.
+        /// to the tick.
         /// </summary>
         private void fpsUpdateTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Bytes to kilobits: 128000 bytes in the window gives 128000 / 1024 * 8 = 1000.
             double kilobits = (byteCount - byteCountForFpsUpdateTimer) / 1024d * 8d;
-            // If no bytes came since the window start, the span is zero or negative and the float
-            // result is infinite, NaN or negative.
-            realVideoBps = (float)(kilobits / (lastByteTime - timeForFpsUpdateTimer).TotalSeconds);
+            realVideoBps = (float)(kilobits / (DateTime.Now - timeForFpsUpdateTimer).TotalSeconds);
 
             double frames = videoFrameCount - videoFrameCountForFpsUpdateTimer;
-            // E.g. 25 frames over 1.0 s gives 25; the same zero-span case applies as for the
-            // bitrate.
-            realVideoFps = (float)(frames / (lastVideoFrameTime - timeForFpsUpdateTimer).TotalSeconds);
+            // E.g. 25 frames over 1.0 s gives 25.
+            realVideoFps = (float)(frames / (DateTime.Now - timeForFpsUpdateTimer).TotalSeconds);
 
             // The lock guards the array against RealVideoFps10 reading it; the index itself is
             // only touched here.
