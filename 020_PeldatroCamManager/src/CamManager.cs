@@ -34,6 +34,7 @@ namespace Peldatro.CamManager
 
         #region 搜索局域网内设备相关成员
         private static uint SearchAllCam_quantityFinder = 0;
+        private static object lockSearchCompleteObj = new object();
         private static object lockOneCameraFindedObj = new object();//一台相机被找到时，触发该事件，该锁用于保证OneCameraFound事件在监听器被删除或添加时的线程同步
         public static event SearchStartedHandler SearchStartedEvent
         {
@@ -107,25 +108,25 @@ namespace Peldatro.CamManager
                 B900Cam.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, ipList);
             }
             catch (ThreadAbortException) { return; }                   
-            catch (System.Exception ex) { ExceptionManager.Publish(ex); }
+            catch (System.Exception ex) { ExceptionManager.Publish(ex); SearchAllCam_complete(); }
 			
             try {
                 Peldatro.NSeries.Camera.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, ipList, isNewNseriesSearch);                   
             } 
             catch (ThreadAbortException) { return; }
-            catch (System.Exception ex) { ExceptionManager.Publish(ex); }
+            catch (System.Exception ex) { ExceptionManager.Publish(ex); SearchAllCam_complete(); }
             
             try {
                 Peldatro.BDSeries.Camera.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, ipList);              
             } 
             catch (ThreadAbortException) { return; }
-            catch (System.Exception ex) { ExceptionManager.Publish(ex); }
+            catch (System.Exception ex) { ExceptionManager.Publish(ex); SearchAllCam_complete(); }
 
 			try {
                 Peldatro.BSSeries.Camera.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, ipList);  
             } 
             catch (ThreadAbortException) { return; }
-            catch (System.Exception ex) { ExceptionManager.Publish(ex); }
+            catch (System.Exception ex) { ExceptionManager.Publish(ex); SearchAllCam_complete(); }
 
         }
         
@@ -142,6 +143,7 @@ namespace Peldatro.CamManager
                 case CamType.NORMAL: B900Cam.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, null); break;
                 case CamType.N_SERIES: Peldatro.NSeries.Camera.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, null, true); break;
                 case CamType.BD_SERIES: Peldatro.BDSeries.Camera.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, null); break; 
+                case CamType.BS_SERIES: Peldatro.BSSeries.Camera.SearchAllCam(TimeOut, callBackHandle, null, SearchAllCam_complete, null); break;
                 // For any other type no search is started, so the completion never arrives and the
                 // end events are not raised.
                 default: break;
@@ -153,7 +155,9 @@ namespace Peldatro.CamManager
             // Each search run calls this once per device series it started; the end event and the
             // caller's callback fire only when the count set at the start of the search reaches
             // zero, after the last series has reported.
-            if ((--SearchAllCam_quantityFinder) == 0)
+            bool ended;
+            lock (lockSearchCompleteObj) ended = (--SearchAllCam_quantityFinder) == 0;
+            if (ended)
             {
 				OnSeachEndedEvent();
                 if (searchEnded != null) searchEnded();
@@ -245,9 +249,9 @@ namespace Peldatro.CamManager
                 }
             }
             
-            // The sync callback is called only if at least one relation row was added; it is not
-            // checked for null here.
-            if(isSync)
+            // The sync callback is called only if at least one relation row was added and a
+            // callback is set.
+            if(isSync && syncCallBack != null)
             {
                 syncCallBack();
             }
