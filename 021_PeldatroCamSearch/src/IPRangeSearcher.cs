@@ -29,7 +29,7 @@ namespace Peldatro.CamSearch
     public event AnotherIPAddressProcessedDelegate AnotherIPAddressProcessed;
 
     private Queue<IPAddress> addressQueue = new Queue<IPAddress>();
-    private SemaphoreSlim addressQueueSemaphore = new SemaphoreSlim(0, 500);
+    private SemaphoreSlim addressQueueSemaphore = new SemaphoreSlim(0);
 
     private bool isPingEnded = false;
 
