@@ -53,12 +53,15 @@ namespace RenveBex
             /// Необходимо для хранения экземпляров типа DeviceInfo в качестве ключей словаря.
             /// </summary>
             /// <param name="obj"></param>
-            /// <returns>Результат сравнения хэша.</returns>
+            /// <returns>Результат сравнения полей.</returns>
             public override bool Equals(object obj)
             {
-                // Equality follows GetHashCode, so any change to the hash also changes which
-                // dictionary keys count as the same device.
-                return (obj != null) && (obj.GetHashCode() == this.GetHashCode());
+                // Fields are compared with null and empty treated alike, matching GetHashCode.
+                DeviceInfo other = obj as DeviceInfo;
+                return (other != null) &&
+                    String.Equals(this.Name ?? String.Empty, other.Name ?? String.Empty) &&
+                    String.Equals(this.Model ?? String.Empty, other.Model ?? String.Empty) &&
+                    String.Equals(this.Host ?? String.Empty, other.Host ?? String.Empty);
             }
             /// <summary>
             /// Конструктор.
