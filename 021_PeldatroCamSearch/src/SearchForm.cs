@@ -435,8 +435,9 @@ namespace Peldatro.CamSearch
         /// <summary>
         /// Collects the result. A checked parent whose channels are not loaded yet loads them
         /// first. A parent with loaded channels contributes only its checked children, never
-        /// itself. A childless parent contributes itself when checked. A placeholder node that is
-        /// still unloaded contributes nothing.
+        /// itself. A childless parent contributes itself when checked. An NVR placeholder node that
+        /// is still unloaded contributes nothing; any other unfilled placeholder parent contributes
+        /// itself when checked.
         /// </summary>
         private List<IAMCamera> GetCheckedDevices()
         {
@@ -472,6 +473,8 @@ namespace Peldatro.CamSearch
                             if (ch.Checked)
                                 retList.Add((IAMCamera)ch.Tag);
                         }
+                    else if (dn.Checked && !(dn.Tag is IAMNVR))
+                        retList.Add((IAMCamera)dn.Tag);
                  }
                 else if (dn.Checked) 
                     retList.Add((IAMCamera)dn.Tag);
