@@ -389,9 +389,9 @@ public class PeldatroFileFilter : IFileSourceProperty,IPeldatroFileSourceSetting
                             int headerSize = Marshal.SizeOf(frame.frameHead);
                             CheckSampleSize(imp, (long)headerSize + frame.content.Length);
                             Marshal.StructureToPtr(frame.frameHead, ptrBuffer, false);
-                            // The payload address is built with ToInt32, so the pointer is
-                            // truncated to 32 bits.
-                            Marshal.Copy(frame.content, 0, new IntPtr(ptrBuffer.ToInt32() + headerSize), frame.content.Length);
+                            // The payload address is built with ToInt64, so the full pointer
+                            // width is kept.
+                            Marshal.Copy(frame.content, 0, new IntPtr(ptrBuffer.ToInt64() + headerSize), frame.content.Length);
                             retVal = imp.SetActualDataLength(headerSize + frame.content.Length);
                         }
                         DsError.ThrowExceptionForHR(retVal);
@@ -863,11 +863,11 @@ public class PeldatroFileFilter : IFileSourceProperty,IPeldatroFileSourceSetting
                 properties.cbAlign = 1;
                 properties.cBuffers = 1;
                 // One buffer of width*height*2 bytes is requested. If the allocator grants a
-                // larger buffer than requested, the call returns E_FAIL.
+                // smaller buffer than requested, the call returns E_FAIL.
                 properties.cbBuffer = curStream.VideoFrameWidth * curStream.VideoFrameHeight * 2;
                 AllocatorProperties actual = new AllocatorProperties();
                 iMA.SetProperties(properties, actual);
-                if (properties.cbBuffer < actual.cbBuffer) retVal = unchecked((int)0x80004005);
+                if (actual.cbBuffer < properties.cbBuffer) retVal = unchecked((int)0x80004005);
             }
             catch (Exception err)
             {
@@ -895,13 +895,13 @@ public class PeldatroFileFilter : IFileSourceProperty,IPeldatroFileSourceSetting
             AllocatorProperties properties = (AllocatorProperties)Marshal.PtrToStructure(ptrProperties, typeof(AllocatorProperties));
             properties.cbAlign = 1;
             properties.cBuffers = 1;
-            // Audio uses one fixed 10 KB buffer. If a larger buffer is granted, the call returns
+            // Audio uses one fixed 10 KB buffer. If a smaller buffer is granted, the call returns
             // E_FAIL.
             properties.cbBuffer = 10 * 1024;  //10 kbytes
             AllocatorProperties actual = new AllocatorProperties();
             iMA.SetProperties(properties, actual);
             Marshal.ReleaseComObject(iMA);
-            if (properties.cbBuffer < actual.cbBuffer) return unchecked((int)0x80004005);  //E_FAIL
+            if (actual.cbBuffer < properties.cbBuffer) return unchecked((int)0x80004005);  //E_FAIL
             return 0;
         }
         /// <summary>
