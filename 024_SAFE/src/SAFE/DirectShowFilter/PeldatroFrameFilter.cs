@@ -324,7 +324,7 @@ namespace Peldatro.DirectShowFilter
 
         /// <summary>
         /// Asks for 10 buffers of width*height*8 bytes, for example 2457600 for 640x480, and fails
-        /// with E_FAIL if the allocator grants more.
+        /// with E_FAIL if the allocator grants less.
         /// </summary>
         public int DecideVideoBufferSize(IntPtr ptrAlloc, IntPtr ptrProperties)
         {
@@ -344,7 +344,7 @@ namespace Peldatro.DirectShowFilter
 
             Marshal.ReleaseComObject(memAllocator);
 
-            if (allocatorProperties.cbBuffer < actualAllocatorProperties.cbBuffer) return unchecked((int)0x80004005);
+            if (actualAllocatorProperties.cbBuffer < allocatorProperties.cbBuffer) return unchecked((int)0x80004005);
             return 0;
         }
 
@@ -368,7 +368,7 @@ namespace Peldatro.DirectShowFilter
 
             Marshal.ReleaseComObject(memAllocator);
 
-            if (allocatorProperties.cbBuffer < actualAllocatorProperties.cbBuffer) return unchecked((int)0x80004005);
+            if (actualAllocatorProperties.cbBuffer < allocatorProperties.cbBuffer) return unchecked((int)0x80004005);
             return 0;
         }
 
@@ -564,6 +564,7 @@ namespace Peldatro.DirectShowFilter
                         }
                         // The num1 != 1 test stops after the one-byte silence frame has been
                         // copied.
+                        lock (this.audioQueue)
                         while ((num1 < this.audioDecoderPortionSize) && (num1 < sampleSize) && (num1 != 1))
                         {
                             if ((this.audioQueueLength <= 0) || (this.audioQueue.Count == 0))
@@ -612,11 +613,11 @@ namespace Peldatro.DirectShowFilter
                         mediaSample.SetActualDataLength(num1);
                         this.audioFrameProcessingTotalCount++;
 
-                        DsLong time = new DsLong(this.countAudioSamples);
-                        // Times are counted in samples; for example 1000 bytes at 8 bits advance
-                        // the clock by 1000.
+                        DsLong time = new DsLong(this.countAudioSamples * 10000000 / this.waveFormatEx.nSamplesPerSec);
+                        // The count is kept in samples and converted to 100 ns units; for example
+                        // 1000 bytes at 8 bits advance the count by 1000.
                         this.countAudioSamples += num1 * 8 / this.waveFormatEx.wBitsPerSample;
-                        mediaSample.SetTime(time, new DsLong(this.countAudioSamples));
+                        mediaSample.SetTime(time, new DsLong(this.countAudioSamples * 10000000 / this.waveFormatEx.nSamplesPerSec));
                         mediaSample.SetSyncPoint(true);
                     }
                     else
