@@ -325,13 +325,14 @@ namespace Peldatro.ErrorHandling
         {
             if (!logBusy.WaitOne(5000, true)) return null;
             returnStreamReader = null;
+            bool opened = false;
 
             try
             {
                 protocolFileName = protocolFileName.Length == 0 ? DefaultFileName : protocolFileName;
                 if (protocolFileName.Trim().Length != 0 && File.Exists(protocolFileName))
                 {
-                    bool opened = protocol != null;
+                    opened = protocol != null;
                     if (opened) protocol.Close();
 
                     string tempFileName =
@@ -346,6 +347,7 @@ namespace Peldatro.ErrorHandling
             }
             catch
             {
+                if (opened) Open(protocolFileName);
                 return null;
             }
             finally { logBusy.Set(); }
@@ -651,6 +653,10 @@ namespace Peldatro.ErrorHandling
                 p.StartInfo.Arguments = "a -y -r -ssw  \"" + newFileName + "\" \"" + srcFileName + "\"";
                 p.Start();
                 p.WaitForExit();
+                if (p.ExitCode != 0)
+                {
+                    throw new Exception("7z exit code " + p.ExitCode);
+                }
 
                 File.Delete(srcFileName);
 
