@@ -294,7 +294,8 @@ namespace Peldatro.ErrorHandling
                                     syncContext.Send((x) =>
                                     {
                                         isDateProgramChange = true;
-                                        dtpFrom.Value = dtFirstDate;
+                                        if (!chkbxFilter.Checked)
+                                            dtpFrom.Value = dtFirstDate;
                                         isDateProgramChange = false;
                                     }, null);
                                 }
