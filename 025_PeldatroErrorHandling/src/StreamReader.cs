@@ -74,8 +74,9 @@ namespace Peldatro.ErrorHandling
         public static int GetPosition(this StreamReader streamReader)
         {
             // Reads StreamReader's private buffer fields to find the offset of the next unread
-            // char. The result is the stream position, minus the buffered chars, plus the chars
-            // already consumed. Example: stream at 4096, charLen 4096 and charPos 100 give 100.
+            // char. The result is the stream position minus the encoded byte size of the buffered
+            // chars not yet consumed. Example: single-byte text, stream at 4096, charLen 4096 and
+            // charPos 100 give 100.
             int iCharPos = (int)typeof(StreamReader).InvokeMember(// Reflection call to get private field
             "charPos",
             System.Reflection.BindingFlags.DeclaredOnly |
@@ -93,7 +94,15 @@ namespace Peldatro.ErrorHandling
             System.Reflection.BindingFlags.Instance |
             System.Reflection.BindingFlags.GetField,
             null, streamReader, null);
-            return (int)streamReader.BaseStream.Position - charLen + iCharPos;
+            char[] charBuffer = (char[])typeof(StreamReader).InvokeMember(// Reflection call to get private field
+            "charBuffer",
+            System.Reflection.BindingFlags.DeclaredOnly |
+            System.Reflection.BindingFlags.Public |
+            System.Reflection.BindingFlags.NonPublic |
+            System.Reflection.BindingFlags.Instance |
+            System.Reflection.BindingFlags.GetField,
+            null, streamReader, null);
+            return (int)streamReader.BaseStream.Position - streamReader.CurrentEncoding.GetByteCount(charBuffer, iCharPos, charLen - iCharPos);
         }
     }
 }
