@@ -504,6 +504,8 @@ namespace Peldatro.FFmpegWrapper
         return;
       lock (isDisposed)
       {
+        if ((bool)isDisposed)
+          return;
         isDisposed = true;
         if (codecContextPtr != IntPtr.Zero)
         {

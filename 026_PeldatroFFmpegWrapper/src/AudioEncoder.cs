@@ -60,6 +60,9 @@ namespace Peldatro.FFmpegWrapper
         /// </summary>
         protected object isDisposed = false;
 
+        /// <summary>Object used to serialize access to the encoder state.</summary>
+        private readonly object syncRoot = new object();
+
         /// <summary>Gets codec id.</summary>
         public FFmpeg52.CodecID CodecID
         {
@@ -110,7 +113,7 @@ namespace Peldatro.FFmpegWrapper
         {
             set
             {
-                lock (isDisposed)
+                lock (syncRoot)
                 {
                     if (!(Boolean)isDisposed)
                     {
@@ -459,7 +462,7 @@ namespace Peldatro.FFmpegWrapper
         /// <summary>Reset ffmpeg audio encoder buffers.</summary>
         public virtual void Reset()
         {
-            lock (isDisposed)
+            lock (syncRoot)
             {
                 if ((Boolean)isDisposed)
                     return;
@@ -479,7 +482,7 @@ namespace Peldatro.FFmpegWrapper
         [HandleProcessCorruptedStateExceptions]
         public virtual Int32 EncodeFrame(Byte[] inBuffer, Int32 inBufferLength, ref Byte[] outBuffer)
         {
-            lock (isDisposed)
+            lock (syncRoot)
             {
                 if ((Boolean)isDisposed)
                     return 0;
@@ -506,6 +509,13 @@ namespace Peldatro.FFmpegWrapper
                     // The size passed to the encoder is the byte count for 16-bit PCM codecs and
                     // half the byte count otherwise, e.g. 2048 bytes gives 1024.
                     Int32 audioEncodeInput_Size = codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16LE || codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16BE ? inBufferLength : inBufferLength / 2;
+                    if (audioEncodeInput_Size > this.outBufferLength)
+                    {
+                        Marshal.FreeHGlobal(this.outBufferPtr);
+                        this.outBufferPtr = IntPtr.Zero;
+                        this.outBufferPtr = Marshal.AllocHGlobal(audioEncodeInput_Size);
+                        this.outBufferLength = audioEncodeInput_Size;
+                    }
                     outFrameLength = FFmpeg52.avcodec_encode_audio(this.codecContextPtr, outBufferPtr, audioEncodeInput_Size, this.samplesPtr);
 
                     if (outFrameLength > 0)
@@ -556,16 +566,21 @@ namespace Peldatro.FFmpegWrapper
         public virtual IntPtr EncodeFrame(IntPtr inBufferPtr, Int32 inBufferLength, out Int32 encodedFrameLength)
         {
             encodedFrameLength = 0;
-            lock (isDisposed)
+            lock (syncRoot)
             {
                 if ((Boolean)isDisposed)
                     return IntPtr.Zero;
 
                 try
                 {
-                    // Only PCM_S16LE counts bytes here; PCM_S16BE is halved, unlike the array
-                    // overload.
-                    Int32 audioEncodeInput_Size = codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16LE ? inBufferLength : inBufferLength / 2;
+                    // PCM_S16LE and PCM_S16BE count bytes here, as in the array overload.
+                    Int32 audioEncodeInput_Size = codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16LE || codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16BE ? inBufferLength : inBufferLength / 2;
+                    if (audioEncodeInput_Size > this.outBufferLength)
+                    {
+                        Marshal.FreeHGlobal(this.outBufferPtr);
+                        this.outBufferPtr = Marshal.AllocHGlobal(audioEncodeInput_Size);
+                        this.outBufferLength = audioEncodeInput_Size;
+                    }
                     encodedFrameLength = FFmpeg52.avcodec_encode_audio(codecContextPtr, outBufferPtr, audioEncodeInput_Size, inBufferPtr);
 
                     // The returned pointer is this object's own output buffer; it is overwritten
@@ -619,8 +634,13 @@ namespace Peldatro.FFmpegWrapper
                 return;
             }
 
-            lock (isDisposed)
+            lock (syncRoot)
             {
+                if ((Boolean)isDisposed)
+                {
+                    return;
+                }
+
                 // Setting the flag first makes any later encode or Reset call return at once
                 // instead of using freed pointers.
                 this.isDisposed = true;

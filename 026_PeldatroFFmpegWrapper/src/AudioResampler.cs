@@ -156,6 +156,10 @@ namespace Peldatro.FFmpegWrapper
             // are freed below.
             lock (isDisposed)
             {
+                if ((Boolean)isDisposed)
+                {
+                    return;
+                }
                 this.isDisposed = true;
             }
 

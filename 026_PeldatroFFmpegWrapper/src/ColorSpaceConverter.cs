@@ -345,6 +345,10 @@ namespace Peldatro.FFmpegWrapper
             }
             lock (isDisposed)
             {
+                if ((bool)isDisposed)
+                {
+                    return;
+                }
                 // The flag is set first, so later ConvertFrame calls return empty results instead
                 // of touching freed memory.
                 isDisposed = true;
