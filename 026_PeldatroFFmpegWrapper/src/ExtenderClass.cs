@@ -30,11 +30,11 @@ namespace Peldatro.FFmpegWrapper
                     return global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_RGB565LE;
                 case global::FFmpeg52.PixelFormat.PIX_FMT_BGRA:
                     return global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_BGRA;
-                // ABGR is paired with ARGB, and the reverse method pairs them the same way. If
+                // ABGR is paired with ABGR, and the reverse method pairs them the same way. If
                 // this case changes, change the matching case in ToFFmpeg52PixelFormat too, or the
                 // round trip gives a different format.
                 case global::FFmpeg52.PixelFormat.PIX_FMT_ABGR:
-                    return global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_ARGB;
+                    return global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_ABGR;
                 // Unmapped formats become NONE. They do not raise UnrecognizedPixelFormatException
                 // here, so any reporting is left to the caller.
                 default:
@@ -62,9 +62,9 @@ namespace Peldatro.FFmpegWrapper
                     return global::FFmpeg52.PixelFormat.PIX_FMT_RGB565LE;
                 case global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_BGRA:
                     return global::FFmpeg52.PixelFormat.PIX_FMT_BGRA;
-                // ARGB maps back to ABGR, which mirrors the forward conversion, so a format
+                // ABGR maps back to ABGR, which mirrors the forward conversion, so a format
                 // converted there and back returns the value it started with.
-                case global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_ARGB:
+                case global::FFmpeg56.AVPixelFormat.AV_PIX_FMT_ABGR:
                     return global::FFmpeg52.PixelFormat.PIX_FMT_ABGR;
                 // Unmapped formats return NONE rather than throwing, so an unknown value passes
                 // through silently unless the caller checks for it.

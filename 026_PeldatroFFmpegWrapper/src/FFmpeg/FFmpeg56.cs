@@ -22,7 +22,7 @@ namespace Peldatro.FFmpegWrapper
     public enum AVPixelFormat
     {
       AV_PIX_FMT_NONE = -1, AV_PIX_FMT_YUV420P = 0, AV_PIX_FMT_YUYV422 = 1, AV_PIX_FMT_RGB24 = 2, AV_PIX_FMT_UYVY422 = 15,
-      AV_PIX_FMT_ARGB = 25, AV_PIX_FMT_BGRA = 28, AV_PIX_FMT_RGB565LE = 37
+      AV_PIX_FMT_ABGR = 27, AV_PIX_FMT_BGRA = 28, AV_PIX_FMT_RGB565LE = 37
     }
 
     /// <summary>The head of FFmpeg52.AVCodecContext under these names.</summary>
