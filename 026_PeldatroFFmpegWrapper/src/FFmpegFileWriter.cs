@@ -544,9 +544,12 @@ namespace Peldatro.FFmpegWrapper
                     if (writeResult == 0)
                     {
                         lastVideoFrameTime = frame.FrameTime;
-                        curVideoDts = videoPacket.dts;
-                        if (firstVideoDts == Int64.MinValue)
-                            firstVideoDts = curVideoDts;
+                        if (videoPacket.dts != Int64.MinValue)
+                        {
+                            curVideoDts = videoPacket.dts;
+                            if (firstVideoDts == Int64.MinValue)
+                                firstVideoDts = curVideoDts;
+                        }
                     }
 
                     #endregion
