@@ -460,12 +460,13 @@ namespace Peldatro.FFmpegWrapper
             lock (this.syncCodecObject)
             {
                 log.Debug(Messages.Log_AudioPipeReinit);
-                if (prepareAudioPipeParameters.inCodecId != prepareAudioPipeParameters.outCodecId)
+                if (prepareAudioPipeParameters.inCodecId != prepareAudioPipeParameters.outCodecId
+                    || prepareAudioPipeParameters.inSamplesPerSec != prepareAudioPipeParameters.outSamplesPerSec)
                 {
                     log.Debug(String.Format(Messages.Log_AudioFormatsNotMatch,Enum.GetName(typeof(FFmpeg52.CodecID), prepareAudioPipeParameters.inCodecId), Enum.GetName(typeof(FFmpeg52.CodecID), prepareAudioPipeParameters.outCodecId)));
-                    // Codecs are rebuilt only when their own codec id differs from the current
-                    // parameters; a change of other fields alone leaves them as they are.
-                    if (prepareAudioPipeParameters.inCodecId != this.pipeParameters.inCodecId)
+                    // Codecs are rebuilt only when missing or when their own codec id differs from
+                    // the current parameters; a change of other fields alone leaves them as they are.
+                    if (prepareAudioPipeParameters.inCodecId != this.pipeParameters.inCodecId || this.decoder == null)
                     {
                         try
                         {
@@ -483,7 +484,7 @@ namespace Peldatro.FFmpegWrapper
                     {
                         log.Debug(Messages.Log_AudioDecoderNotRecreated);
                     }
-                    if (prepareAudioPipeParameters.outCodecId != this.pipeParameters.outCodecId)
+                    if (prepareAudioPipeParameters.outCodecId != this.pipeParameters.outCodecId || this.encoder == null)
                     {
                         try
                         {
@@ -515,7 +516,7 @@ namespace Peldatro.FFmpegWrapper
                 else
                 {
                     log.Debug(String.Format(Messages.Log_AudioFormatsMatch, Enum.GetName(typeof(FFmpeg52.CodecID), prepareAudioPipeParameters.inCodecId)));
-                    // Matching codecs switch the pipe to pass-through, so both codecs are
+                    // Matching codecs and rates switch the pipe to pass-through, so both codecs are
                     // released.
                     if (this.decoder != null)
                     {
@@ -564,6 +565,10 @@ namespace Peldatro.FFmpegWrapper
                 }
                 // The new parameters become the baseline for the next ReInit comparison.
                 this.pipeParameters = prepareAudioPipeParameters;
+                if (this.encoder != null && this.bufferPtr == IntPtr.Zero)
+                    this.bufferPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(AUDIO_BUFFER_SIZE);
+                CreateEncodedFramesBuffers(this.encoder);
+                this.RequiredFrameLength = this.requiredFrameLength;
                 // Restarts the 90 kHz clock from zero at the next read.
                 this.fractionalNumber.den = 0;
                 // Frames prepared under the old parameters are no longer offered.
@@ -603,6 +608,8 @@ namespace Peldatro.FFmpegWrapper
             // The flag is set first so that new PrepareFrame calls see it and return false.
             lock (this.isDisposed)
             {
+                if ((Boolean)this.isDisposed)
+                    return;
                 this.isDisposed = true;
             }
             // Codecs are released under the frame lock, so a frame being processed finishes before
