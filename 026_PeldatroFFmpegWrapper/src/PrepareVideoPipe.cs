@@ -227,11 +227,11 @@ namespace Peldatro.FFmpegWrapper
 
         public void Reset()
         {
-            lock (isDisposed)
+            lock (syncCodecObject)
             {
                 if (!(bool)isDisposed)
                 {
-                    lock (syncCodecObject)
+                    lock (isDisposed)
                     {
                         if (this.decoder != null) 
                         { 
@@ -248,20 +248,25 @@ namespace Peldatro.FFmpegWrapper
 
         public bool PrepareFrame(byte[] inFrame, int inFrameLength, bool inIskeyFrame)
         {
-            // Input buffer reallocation
-            if (this.inFrameMaxLength < inFrameLength)
+            lock (syncCodecObject)
             {
-                this.inFrameMaxLength = inFrameLength;
-                if (this.inFramePtr != IntPtr.Zero) { Marshal.FreeHGlobal(this.inFramePtr); }
-                this.inFramePtr = Marshal.AllocHGlobal(this.inFrameMaxLength);
+                if ((bool)isDisposed) { return false; }
+
+                // Input buffer reallocation
+                if (this.inFrameMaxLength < inFrameLength)
+                {
+                    this.inFrameMaxLength = inFrameLength;
+                    if (this.inFramePtr != IntPtr.Zero) { Marshal.FreeHGlobal(this.inFramePtr); }
+                    this.inFramePtr = Marshal.AllocHGlobal(this.inFrameMaxLength);
+                }
+
+                // Copying of input frame to unmanaged buffer
+                Marshal.Copy(inFrame, 0, this.inFramePtr, inFrameLength);
+
+                // Byte-array input never gets encoder recreation, because that needs more than one
+                // attempt.
+                return this.PrepareFrame(this.inFramePtr, inFrameLength, inIskeyFrame,1);
             }
-
-            // Copying of input frame to unmanaged buffer
-            Marshal.Copy(inFrame, 0, this.inFramePtr, inFrameLength);
-
-            // Byte-array input never gets encoder recreation, because that needs more than one
-            // attempt.
-            return this.PrepareFrame(this.inFramePtr, inFrameLength, inIskeyFrame,1);
         }
 
         /// <summary>
@@ -706,7 +711,7 @@ namespace Peldatro.FFmpegWrapper
                     if (pipeParameters.inResolution != newPipeParameters.inResolution)
                         visibleParamsChanged = (string.IsNullOrEmpty(visibleParamsChanged) ? "" : visibleParamsChanged + ", ") + string.Format("{0}: {1} -> {2}", Messages.Resolution, pipeParameters.inResolution.Representation, newPipeParameters.inResolution.Representation);
 
-                    if (!string.IsNullOrEmpty(visibleParamsChanged))
+                    if (!string.IsNullOrEmpty(visibleParamsChanged) || decoder == null)
                     {
                         try
                         {
@@ -715,7 +720,7 @@ namespace Peldatro.FFmpegWrapper
                                 log.Debug(string.Format(Messages.Log_VideoDecoderRecreated, pipeParameters.PipeName, visibleParamsChanged)); 
                             }
 
-                            if (decoder != null) { decoder.Dispose(); }
+                            if (decoder != null) { decoder.Dispose(); decoder = null; }
 
                             decoder = new VideoDecoder(newPipeParameters.inCodecId, newPipeParameters.inResolution.Width, newPipeParameters.inResolution.Height);
 
