@@ -172,6 +172,14 @@ namespace Peldatro.FFmpegWrapper
             // Stream info is cloned before rebuilding, so the copy has its own stream info
             // objects; it throws if either is null.
             PrepareAudioPipeParameters clone = new PrepareAudioPipeParameters((CameraStream.StreamInfo)inStreamInfo.Clone(), (CameraStream.StreamInfo)outStreamInfo.Clone());
+            clone.inCodecId = inCodecId;
+            clone.outCodecId = outCodecId;
+            clone.inBitrate = inBitrate;
+            clone.outBitrate = outBitrate;
+            clone.inChannels = inChannels;
+            clone.outChannels = outChannels;
+            clone.inSamplesPerSec = inSamplesPerSec;
+            clone.outSamplesPerSec = outSamplesPerSec;
             clone.PipeName = PipeName;
 
             return clone;

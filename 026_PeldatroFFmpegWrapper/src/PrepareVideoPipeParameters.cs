@@ -202,8 +202,8 @@ namespace Peldatro.FFmpegWrapper
 
         #region == ICloneable Members ==
         /// <summary>
-        /// Deep copy: rebuilds through the constructor, so codec ids and resolutions are derived
-        /// again from cloned stream infos. Fields the constructor does not set are copied by hand
+        /// Deep copy: rebuilds through the constructor from cloned stream infos, then copies codec
+        /// ids, resolutions, frame rates and the fields the constructor does not set by hand
         /// below.
         /// </summary>
         public object Clone()
@@ -212,7 +212,13 @@ namespace Peldatro.FFmpegWrapper
                 (StreamInfo)this.inStreamInfo.Clone(), (StreamInfo)this.outStreamInfo.Clone());
 
             // Values changed after construction, such as frame rates or resolutions set directly,
-            // are not copied; only these three are carried over.
+            // are carried over as well.
+            result.inCodecId = this.inCodecId;
+            result.outCodecId = this.outCodecId;
+            result.inResolution = this.inResolution != null ? (VideoResolution)this.inResolution.Clone() : null;
+            result.outResolution = this.outResolution != null ? (VideoResolution)this.outResolution.Clone() : null;
+            result.inFramerate = this.inFramerate;
+            result.outFramerate = this.outFramerate;
             result.gopGroupSize = this.gopGroupSize;
             result.isCodecGlobalHeaderUsed = this.isCodecGlobalHeaderUsed;
             result.PipeName = this.PipeName;
