@@ -397,20 +397,6 @@ namespace Peldatro.FFmpegWrapper
                     return;
                 }//if
 
-                // The whole packet is rebuilt for each frame. dts equals pts, since no reordering
-                // is assumed.
-                avPacket.data = contentPtr;
-                avPacket.size = contentLength;
-                avPacket.dts = avPacket.pts = pts;
-                avPacket.duration = 0;
-                avPacket.flags = this.avPacketFlags;
-                if (isKeyFrame)
-                {
-                    // Bit 1 is the key-frame flag on the AVPacket.
-                    avPacket.flags |= 1;
-                }
-                Marshal.StructureToPtr(avPacket, this.avPacketPtr, true);
-
                 Int32 packetCount = 0;
 
                 // Serialized with Dispose, so muxing never runs on a context being freed.
@@ -420,6 +406,20 @@ namespace Peldatro.FFmpegWrapper
                     {
                         return;
                     }
+
+                    // The whole packet is rebuilt for each frame. dts equals pts, since no reordering
+                    // is assumed.
+                    avPacket.data = contentPtr;
+                    avPacket.size = contentLength;
+                    avPacket.dts = avPacket.pts = pts;
+                    avPacket.duration = 0;
+                    avPacket.flags = this.avPacketFlags;
+                    if (isKeyFrame)
+                    {
+                        // Bit 1 is the key-frame flag on the AVPacket.
+                        avPacket.flags |= 1;
+                    }
+                    Marshal.StructureToPtr(avPacket, this.avPacketPtr, true);
 
                     // Each frame gets a fresh dynamic buffer. The muxer writes length-prefixed
                     // packets into it, and the buffer is then closed and moved into the queue.
@@ -759,6 +759,13 @@ namespace Peldatro.FFmpegWrapper
                 {
                     this.avPacketPtr = IntPtr.Zero;
                 }
+            }//if
+
+            if (this.frameBufferPtr != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(this.frameBufferPtr);
+                this.frameBufferPtr = IntPtr.Zero;
+                this.frameBufferMaxLength = 0;
             }//if
 
             if (this.rtpPacketQueue != null)
