@@ -598,7 +598,7 @@ namespace Peldatro.FFmpegWrapper
 
     protected void InitSwsScale()
     {
-      InitSwsScale(DisplayedAreaLocation, DisplayedAreaSize, DstWidth, DstHeight, dstPixelFormat, true);
+      InitSwsScale(DisplayedAreaLocation, new Size(SrcWidth, SrcHeight), DstWidth, DstHeight, dstPixelFormat, true);
     }
 
     public void InitSwsScale(int width, int height)
@@ -690,7 +690,7 @@ namespace Peldatro.FFmpegWrapper
     /// Advanced decoding version.
     /// 
     /// 
-    /// Decodes in frame and returns bitmap representation with stride equal SrcWidth * 4.
+    /// Decodes in frame and returns bitmap representation with stride of the scaled frame (SrcWidth * 4 when not scaled).
     /// </summary>
     /// <param name="encodedFramePtr">The input buffer with frame.</param>
     /// <param name="encodedFrameLength">Length of area in input buffer, that contains data,
@@ -707,6 +707,8 @@ namespace Peldatro.FFmpegWrapper
           int decodedFrameLength;
           IntPtr decodedFramePtr;
           decodedFramePtr = DecodeFrameToPtr(encodedFramePtr, encodedFrameLength, isKey, out decodedFrameLength);
+          if (decodedFramePtr != IntPtr.Zero && scaleCtx_ptr != IntPtr.Zero)
+            return new Bitmap(DstWidth, DstHeight, Dst_Stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, decodedFramePtr);
           if (decodedFramePtr != IntPtr.Zero)
             return new Bitmap(SrcWidth, SrcHeight, SrcWidth * 4, System.Drawing.Imaging.PixelFormat.Format32bppRgb, decodedFramePtr);
         }
@@ -715,7 +717,7 @@ namespace Peldatro.FFmpegWrapper
       return null;
     }
     /// <summary>
-    /// Decodes in frame and returns bitmap representation with stride equal to SrcWidth * 4.
+    /// Decodes in frame and returns bitmap representation with stride of the scaled frame (SrcWidth * 4 when not scaled).
     /// </summary>
     /// <param name="encodedFrame">The encoded frame.</param>
     /// <param name="encodedFrameLength">Length of the encoded frame.</param>
@@ -1198,9 +1200,9 @@ namespace Peldatro.FFmpegWrapper
           CrY = SubHeightC * (2 - (int)seq_parameter.frame_mbs_only_flag);
         }
 
-        int width = (int)(seq_parameter.pic_width_in_mbs_minus1 + 1) * 16 - CrX * (int)seq_parameter.frame_crop_right_offset;
+        int width = (int)(seq_parameter.pic_width_in_mbs_minus1 + 1) * 16 - CrX * ((int)seq_parameter.frame_crop_left_offset + (int)seq_parameter.frame_crop_right_offset);
         int height =
-          (int)(seq_parameter.pic_height_in_map_units_minus1 + 1) * 16 - CrY * (int)seq_parameter.frame_crop_bottom_offset;
+          (2 - (int)seq_parameter.frame_mbs_only_flag) * (int)(seq_parameter.pic_height_in_map_units_minus1 + 1) * 16 - CrY * ((int)seq_parameter.frame_crop_top_offset + (int)seq_parameter.frame_crop_bottom_offset);
 
         if (width < 1 || height < 1 || FFmpeg52.avpicture_get_size((int)dstPixelFormat, width, height) <= 0)
           return;
@@ -1230,7 +1232,7 @@ namespace Peldatro.FFmpegWrapper
       if (buffer != null && buffer.Length >= 6)
       {
         int offset = 0;
-        while (buffer[offset++] == 0xFF)
+        while (offset + 8 < buffer.Length && buffer[offset++] == 0xFF)
         {
           byte marker = buffer[offset++];
           int chunkLen = marker == 0xd8 ? 0 : (buffer[offset++] << 8 | buffer[offset++]);
@@ -1623,6 +1625,7 @@ namespace Peldatro.FFmpegWrapper
       if ((bool)isDisposed) return;
       lock (isDisposed)
       {
+        if ((bool)isDisposed) return;
         isDisposed = true;
         // объект scaleCtx_ptr создается на основе codecContextPtr[информации от кодека], и объект avframePtr
         if (scaleCtx_ptr != IntPtr.Zero)
