@@ -814,8 +814,15 @@ namespace Peldatro.FFmpegWrapper
 										result = Marshal.ReadIntPtr(decodedFramePtr);
 										return result;
 									}
-									// With no scaler, the prepared output buffer is handed back as
-									// is.
+									// With no scaler, the decoded planes are copied into the
+									// prepared output buffer, which is then handed back.
+									int chromaHeight = (SrcHeight + 1) / 2;
+									IntPtr dstU = decodedFramePtr + resizedFrameLinesize[0] * SrcHeight;
+									IntPtr dstV = dstU + resizedFrameLinesize[1] * chromaHeight;
+									CopyPlane(avPicture.data[0], avPicture.linesize[0], decodedFramePtr, resizedFrameLinesize[0], resizedFrameLinesize[0], SrcHeight);
+									CopyPlane(avPicture.data[1], avPicture.linesize[1], dstU, resizedFrameLinesize[1], resizedFrameLinesize[1], chromaHeight);
+									CopyPlane(avPicture.data[2], avPicture.linesize[2], dstV, resizedFrameLinesize[2], resizedFrameLinesize[2], chromaHeight);
+									decodedFrameLength = resizedFrameLinesize[0] * SrcHeight + (resizedFrameLinesize[1] + resizedFrameLinesize[2]) * chromaHeight;
 									return decodedFramePtr;
 								}
 								catch (ThreadAbortException taEx)
@@ -960,6 +967,15 @@ namespace Peldatro.FFmpegWrapper
 		{
 			isResolutionChecked = true;
 		}
+		private static void CopyPlane(IntPtr src, int srcStride, IntPtr dst, int dstStride, int rowLength, int rows)
+		{
+			byte[] row = new byte[rowLength];
+			for (int y = 0; y < rows; y++)
+			{
+				Marshal.Copy(src + y * srcStride, row, 0, rowLength);
+				Marshal.Copy(row, 0, dst + y * dstStride, rowLength);
+			}
+		}
 		/// <summary>
 		/// Процедура закрытия и выгрузки кодека использующегося в декодере
 		/// </summary>
@@ -1013,6 +1029,10 @@ namespace Peldatro.FFmpegWrapper
 			
 			lock (isDisposed)
 			{
+				if ((bool)isDisposed)
+				{
+					return;
+				}
 				// The flag is set first, so calls that check it outside the lock return early
 				// while the release runs.
 				isDisposed = true;
