@@ -588,7 +588,7 @@ namespace Peldatro.FFmpegWrapper
 				{
 					IntPtr codec = FFmpeg52.GetEncoder(this.o_fmt.video_codec);
 					// avcodec_open is serialised through CodecLock. If the wait times out, the
-					// encoder stays closed and no error is raised.
+					// encoder stays closed and an OpenCodecTimeoutException is raised.
 					if (FFmpeg52.CodecLock.WaitOne(FFmpeg52.CodecLockTimeout, false)) // infinite timeout is native implementation
 					{
 						try
@@ -604,6 +604,8 @@ namespace Peldatro.FFmpegWrapper
 							FFmpeg52.CodecLock.Set();
 						}
 					}
+					else
+						throw new OpenCodecTimeoutException(this.o_fmt.video_codec.ToString());
 				}
 				catch (ThreadAbortException) { }
 				catch (CodecOpeningException)
@@ -640,6 +642,8 @@ namespace Peldatro.FFmpegWrapper
 							FFmpeg52.CodecLock.Set();
 						}
 					}
+					else
+						throw new OpenCodecTimeoutException(this.o_fmt.audio_codec.ToString());
 				}
 				catch (ThreadAbortException) { }
 				catch (CodecOpeningException)

@@ -430,7 +430,7 @@ namespace Peldatro.FFmpegWrapper
 				}
 
 				// If the global codec lock is not obtained within the timeout, nothing is opened
-				// and no exception is raised; isCodecOpen stays false.
+				// and a CodecOpeningException is raised; isCodecOpen stays false.
 				if (FFmpeg52.CodecLock.WaitOne(FFmpeg52.CodecLockTimeout, false))
 				{
 					try
@@ -449,6 +449,10 @@ namespace Peldatro.FFmpegWrapper
 					{
 						FFmpeg52.CodecLock.Set();
 					}
+				}
+				else
+				{
+					throw new CodecOpeningException(dstCodecId.ToString(), 0);
 				}
 			}
 			catch (ThreadAbortException)
@@ -803,6 +807,8 @@ namespace Peldatro.FFmpegWrapper
 
 			lock (isDisposed)
 			{
+				if ((bool) isDisposed) // another Dispose got here first
+					return;
 				isDisposed = true; // mark us as disposed
 				if (gchRtpCallback.IsAllocated)
 					gchRtpCallback.Free();
