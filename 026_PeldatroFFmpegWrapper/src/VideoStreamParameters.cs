@@ -169,12 +169,12 @@ namespace Peldatro.FFmpegWrapper
                     CropUnitY = SubHeightC * ( 2 - frame_mbs_only_flag );
                 }
 
-                // Only the right and bottom crop offsets are subtracted. For example, 1920x1080
+                // The crop offsets of both sides are subtracted. For example, 1920x1080
                 // has width 119, height 67, frame_mbs_only 1 and crop bottom 4, giving 120*16 =
                 // 1920 and 68*16 - 2*4 = 1088 - 8 = 1080.
                 return new VideoResolution(
-                    (int)(pic_width_in_mbs_minus1 + 1) * 16 - CropUnitX * (int)frame_crop_right_offset,
-                    (int)(pic_height_in_map_units_minus1 + 1) * 16 - CropUnitY * (int)frame_crop_bottom_offset);
+                    (int)(pic_width_in_mbs_minus1 + 1) * 16 - CropUnitX * ((int)frame_crop_left_offset + (int)frame_crop_right_offset),
+                    (int)(pic_height_in_map_units_minus1 + 1) * (2 - frame_mbs_only_flag) * 16 - CropUnitY * ((int)frame_crop_top_offset + (int)frame_crop_bottom_offset));
             }
         }
     }
@@ -303,7 +303,7 @@ namespace Peldatro.FFmpegWrapper
                 // Frame rate is ticks per second over ticks per frame, for example 30000 / 1001 ≈
                 // 29.97. It returns 0 instead of dividing when the layer is missing or the
                 // increment is zero.
-                return videoObjectLayer == null || videoObjectLayer.fixed_vop_time_increment == 0 ? 0 : (float)videoObjectLayer.vop_time_increment_resolution /videoObjectLayer.fixed_vop_time_increment;
+                return videoObjectLayer == null || videoObjectLayer.fixed_vop_time_increment == 0 ? 0 : (float)(ushort)videoObjectLayer.vop_time_increment_resolution /videoObjectLayer.fixed_vop_time_increment;
             }
         }
     }
@@ -365,7 +365,7 @@ namespace Peldatro.FFmpegWrapper
         public short load_nonintra_quant_mat;
         public short load_intra_quant_mat_grayscale;
         /// <summary>
-        /// Despite its name, this is set only by the intra matrix loop below.
+        /// Set from the bit count of vop_time_increment_resolution when the layer is parsed.
         /// MPEG4VideoObjectPlane.Parse uses it as the bit width of vop_time_increment and stops
         /// early while it is below 1.
         /// </summary>
@@ -431,6 +431,8 @@ namespace Peldatro.FFmpegWrapper
             // These increments skip the marker bits around the 16-bit time increment resolution.
             bitOffset++;
             vop_time_increment_resolution = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 16);
+            vop_time_increment_resolution_bit_count = 0;
+            while (((ushort)vop_time_increment_resolution >> vop_time_increment_resolution_bit_count) > 0) { vop_time_increment_resolution_bit_count++; }
             bitOffset++;
             fixed_vop_rate = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 1);
             if (fixed_vop_rate > 0)
@@ -509,19 +511,19 @@ namespace Peldatro.FFmpegWrapper
                     {
                         // Entries are read until 64 are filled or a zero byte appears. The zero is
                         // consumed but not stored.
-                        vop_time_increment_resolution_bit_count = 0;
-                        while (vop_time_increment_resolution_bit_count < intra_quant_mat.Length)
+                        int count = 0;
+                        while (count < intra_quant_mat.Length)
                         {
                             short tmp = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 8);
                             if (tmp == 0) { break; }
-                            intra_quant_mat[vop_time_increment_resolution_bit_count] = (byte)tmp;
-                            vop_time_increment_resolution_bit_count++;
+                            intra_quant_mat[count] = (byte)tmp;
+                            count++;
                         }
                         // Trims the matrix to the entries read. When the first byte is zero, the
                         // array keeps its old length and contents.
-                        if (vop_time_increment_resolution_bit_count > 0)
+                        if (count > 0)
                         {
-                            Array.Resize(ref intra_quant_mat, vop_time_increment_resolution_bit_count);
+                            Array.Resize(ref intra_quant_mat, count);
                         }
                     }
                 }
