@@ -434,8 +434,10 @@ namespace Peldatro.FilePlayer
             form.Username = username;
             form.Password = password;
 
-            // Goes on only for a non-empty name that differs from the old one, ignoring case.
-            if (form.ShowDialog(this) == DialogResult.OK && form.FolderName.Trim().Length > 0 && form.FolderName.Trim().ToLower() != editFolder.ToLower())
+            // Goes on only for a non-empty name when the name (ignoring case), login or password
+            // differs from the old one.
+            if (form.ShowDialog(this) == DialogResult.OK && form.FolderName.Trim().Length > 0 &&
+                (form.FolderName.Trim().ToLower() != editFolder.ToLower() || form.Username != username || form.Password != password))
             {
                 foreach (DataRow dataRow in rootFoldersDataSet.Tables["RootFolders"].Rows)
                 {
@@ -446,6 +448,8 @@ namespace Peldatro.FilePlayer
                         break;
                     }
                 }
+
+                rootFoldersDataSet.AcceptChanges();
 
                 DataGridViewRow isExistingRow = null;
                 foreach (DataGridViewRow row in rootFolderList.Rows)
