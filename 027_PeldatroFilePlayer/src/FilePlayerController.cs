@@ -641,6 +641,7 @@ namespace Peldatro.FilePlayer
                     {
                         // An abort from Dispose leaves the loop, and the teardown below still
                         // runs.
+                        Thread.ResetAbort();
                         break;
                     }
                     catch (Exception exceptionOne)
