@@ -18,6 +18,13 @@ namespace Peldatro.FilePlayer
         /// </summary>
         private Semaphore workCycleSemaphore = new Semaphore(0, 1000);
         private object stopSignal = new object();
+        private readonly object stopSignalLock = new object();
+
+        private void ReleaseWorkCycle()
+        {
+            try { workCycleSemaphore.Release(); }
+            catch (SemaphoreFullException) { }
+        }
 		private GraphMessageFilter graphMessageFilter = new GraphMessageFilter();
 
         /// <summary>Конструктор</summary>
@@ -34,30 +41,30 @@ namespace Peldatro.FilePlayer
         /// <param name="timePoint">Начальная временная точка</param>
         public override void Init(DateTime timePoint)
         {
-            lock (stopSignal) { stopSignal = false; }
+            lock (stopSignalLock) { stopSignal = false; }
             base.Init(timePoint);
-            workCycleSemaphore.Release();
+            ReleaseWorkCycle();
         }
 
         /// <summary>Метод воспроизведения файла</summary>
         public override void Start()
         {
             base.Start();
-            workCycleSemaphore.Release();
+            ReleaseWorkCycle();
         }
 
         /// <summary>Метод остановки воспроизведения файла</summary>
         public override void Stop()
         {
             base.Stop();
-            workCycleSemaphore.Release();
+            ReleaseWorkCycle();
         }
 
         /// <summary>Активная пауза (ожидание включения записи)</summary>
         public override void Pause()
         {
             base.Pause();
-            workCycleSemaphore.Release();
+            ReleaseWorkCycle();
         }
 
         /// <summary>Обработчик изменения статуса управляемого файлового плеера</summary>
@@ -69,14 +76,14 @@ namespace Peldatro.FilePlayer
             if (reqStatus != status)
             {
                 base.PlayerStatusChangedHandler(status);
-                workCycleSemaphore.Release();
+                ReleaseWorkCycle();
             }
         }
 
         /// <summary>Управляющий метод осуществляет контроль над воспроизведением файлов</summary>
         protected override void PlayersControlMethod()
         {
-            lock (stopSignal) { stopSignal = false; }
+            lock (stopSignalLock) { }
             bool isMultiFileSupport   = false;
             // DateTime.MaxValue means no next file has been chosen yet. DateTime.MinValue comes
             // from GetNextFile when nothing follows the current file.
@@ -90,7 +97,7 @@ namespace Peldatro.FilePlayer
                 workCycleSemaphore.WaitOne();
                 try
                 {
-                    lock (stopSignal) { }
+                    lock (stopSignalLock) { }
 
                     if (curGraph == null && !(bool)stopSignal)
                     // Если нет текущего плеера то запускаем следующий файл
@@ -148,7 +155,7 @@ namespace Peldatro.FilePlayer
                         // 3. Указываем элемент управления, в котором будет происходить отображение
                         // 4. Проверяем поддержку многофайловой конфигурации и если она есть то
                         //    устанавливаем список файлов для воспроизведения и подписываемся на события плеера
-                        lock (stopSignal)
+                        lock (stopSignalLock)
                             if (curGraph != null && !(bool)stopSignal)
                             {
                                 curGraph.SetDisplayControl(videoPanel);
@@ -172,7 +179,7 @@ namespace Peldatro.FilePlayer
 
                     if (curGraph != null && curStatus != reqStatus)
                     {
-                        lock (stopSignal)
+                        lock (stopSignalLock)
                         {
                             if (reqStatus == VideoSource.PlayerStatus.Run && !(bool)stopSignal)
                             { 
@@ -238,7 +245,7 @@ namespace Peldatro.FilePlayer
                     // Установка опорной временной точки
                     if (isGeneralTimePointChanged)
                     {
-                        lock (stopSignal)
+                        lock (stopSignalLock)
                         {
                             if (!(bool)stopSignal && isSynchronized && curGraph != null && curGraph.IsMultiFileSupport)
                                 curGraph.SetPlayerClockingMark(generalTimePoint);
@@ -252,7 +259,7 @@ namespace Peldatro.FilePlayer
                     if (!isMultiFileSupport)
                     {
                         string nextPlayFileName = "";
-                        lock (stopSignal)
+                        lock (stopSignalLock)
                         {
                             if (!(bool)stopSignal && nextPlayFileTimePoint != DateTime.MaxValue && nextGraph == null && playbackFiles.Count > 0)
                                 nextPlayFileName = playbackFiles[nextPlayFileTimePoint];
@@ -266,7 +273,7 @@ namespace Peldatro.FilePlayer
                                 CreateVideoGraph(ref nextGraph, nextPlayFileName);
 
                             // Получение следующего файла
-                            lock (stopSignal)
+                            lock (stopSignalLock)
                             {
                                 if (!(bool)stopSignal && playbackFiles.Count > 0 && nextPlayFileTimePoint == DateTime.MaxValue)
                                 {
@@ -289,7 +296,7 @@ namespace Peldatro.FilePlayer
                         }
                     }
                 }
-                catch (ThreadAbortException) { }
+                catch (ThreadAbortException) { Thread.ResetAbort(); break; }
                 catch (Exception e)
                 {
                     ExceptionManager.Publish(e);
@@ -373,7 +380,7 @@ namespace Peldatro.FilePlayer
         public override void playerClockingHandler(DateTime timePoint)
         {
             base.playerClockingHandler(timePoint);
-            workCycleSemaphore.Release();
+            ReleaseWorkCycle();
         }
         
         /// <summary>
@@ -383,7 +390,7 @@ namespace Peldatro.FilePlayer
         protected override void graph_ClipCompletedHandlers(object sender)
         {
             base.graph_ClipCompletedHandlers(sender);
-            workCycleSemaphore.Release();
+            ReleaseWorkCycle();
         }
 
         /// <summary>Освобождение ресурсов объекта</summary>
@@ -394,11 +401,11 @@ namespace Peldatro.FilePlayer
 	        PlayerStatusChangedHandler(VideoSource.PlayerStatus.Unknown);
             if (!(bool)stopSignal)
             {
-                lock (stopSignal)
+                lock (stopSignalLock)
                 {
                     stopSignal = true;
                     // Wakes the loop so it sees the stop signal and runs its cleanup.
-                    workCycleSemaphore.Release();
+                    ReleaseWorkCycle();
                 }
             }
             base.Dispose();
