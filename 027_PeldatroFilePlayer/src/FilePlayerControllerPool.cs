@@ -842,7 +842,8 @@ namespace Peldatro.FilePlayer
 				// drag.
 				mouseDownContext.dragBox = Rectangle.Empty;
 			}
-			mouseMovePicture.Visible = false;
+			if(mouseMovePicture != null)
+				mouseMovePicture.Visible = false;
 		}
 
 		/// <summary>
