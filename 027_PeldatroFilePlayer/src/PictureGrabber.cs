@@ -25,6 +25,7 @@ namespace Peldatro.FilePlayer
         private Pen borderPen = new Pen(Color.FromArgb(0, 0, 0));
               
         private Bitmap overlayBitmap;
+        private readonly object overlayLock = new object();
         private String playingFileInfo = "";
         private Font overlayFont;
         private int fileInfoFontSize = 25;
@@ -32,6 +33,7 @@ namespace Peldatro.FilePlayer
 
         private bool isCapturePictureRequired;
         private Bitmap capturedPictureWithoutTitle;
+        private readonly object captureLock = new object();
         private bool isFileInfoOnPictureShow;
         /// <summary>
         /// The offset is scaled by videoWidth / 500 in integer division, so on a 1280-pixel frame
@@ -178,9 +180,14 @@ namespace Peldatro.FilePlayer
         }
         private void RefreshOverlayBitmap()
         {
+            if (overlayFont == null)
+            {
+                RefreshOverlayFont();
+                return;
+            }
             if (overlayBitmap != null)
             {
-                lock (overlayBitmap)
+                lock (overlayLock)
                 {
                     overlayBitmap.Dispose();
                     overlayBitmap = null;
@@ -202,7 +209,7 @@ namespace Peldatro.FilePlayer
 
             if (overlayBitmap != null)
             {
-                lock (overlayBitmap)
+                lock (overlayLock)
                 {
                     using (Graphics g = Graphics.FromImage(overlayBitmap))
                     {
@@ -234,9 +241,10 @@ namespace Peldatro.FilePlayer
                 {                  
                     if (capturedPictureWithoutTitle != null)
                     {
-                        lock (capturedPictureWithoutTitle)
+                        lock (captureLock)
                         {
-                            capturedPictureWithoutTitle.Dispose();
+                            if (capturedPictureWithoutTitle != null)
+                                capturedPictureWithoutTitle.Dispose();
                             // The snapshot is taken before the title is drawn, so snapshots never
                             // carry the file name.
                             capturedPictureWithoutTitle = new Bitmap(pictureWithoutTitle);
@@ -256,10 +264,11 @@ namespace Peldatro.FilePlayer
                     {
                         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                         //Жесткая привязка к ширине 500
-                        lock (overlayBitmap)
+                        lock (overlayLock)
                         {
                             // The vertical position is always 0; offsetY is stored but never used.
-                            g.DrawImage(overlayBitmap, (float)(offsetX * (videoWidth / 500)), 0, overlayBitmap.Width, overlayBitmap.Height);
+                            if (overlayBitmap != null)
+                                g.DrawImage(overlayBitmap, (float)(offsetX * (videoWidth / 500)), 0, overlayBitmap.Width, overlayBitmap.Height);
                         }
                     }
                 }
@@ -300,8 +309,11 @@ namespace Peldatro.FilePlayer
             bool isAnOldPictureExists = capturedPictureWithoutTitle != null;
             if (newest && isAnOldPictureExists)
             {
-                capturedPictureWithoutTitle.Dispose();
-                capturedPictureWithoutTitle = null;
+                lock (captureLock)
+                {
+                    capturedPictureWithoutTitle.Dispose();
+                    capturedPictureWithoutTitle = null;
+                }
             }
             bool isAnOldPictureDeleted = capturedPictureWithoutTitle == null;
             if (isAnOldPictureDeleted)
@@ -325,7 +337,7 @@ namespace Peldatro.FilePlayer
             }
             Bitmap result = null;
             //пытаемся получить доступ к снимку
-            lock (capturedPictureWithoutTitle)
+            lock (captureLock)
             {
                 result = new Bitmap(capturedPictureWithoutTitle);
             }
