@@ -999,7 +999,7 @@ namespace Peldatro.FilePlayer
 						nextPlayingFile = null;
 						btnStart_Click(null, null);
 						OnFileStartPlay(curVideoGraph.FileName);
-						FreePanel.BringToFront();
+						UsedPanel.BringToFront();
 						// The old graph is disposed only after the new one has started.
 						oldGraph.Dispose();
 
