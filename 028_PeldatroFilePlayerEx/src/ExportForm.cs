@@ -51,6 +51,11 @@ namespace Peldatro.FilePlayerEx
         /// </summary>
         object isTimeSetting = false;
 
+        /// <summary>
+        /// Guards isTimeSetting and the preview draw between the timer thread and the UI thread.
+        /// </summary>
+        readonly object timeSettingLock = new object();
+
         public TimeSpanBound TimeSpanBound
         {
             get
@@ -181,7 +186,7 @@ namespace Peldatro.FilePlayerEx
         /// </summary>
         void changeTimeTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            lock (isTimeSetting)
+            lock (timeSettingLock)
             {
                 if (currentScale == null || Convert.ToBoolean(isTimeSetting))
                 {
@@ -212,7 +217,7 @@ namespace Peldatro.FilePlayerEx
                 if (currentScaleTime != dt && (Convert.ToBoolean(isTimeSetting) == false))
                 {
                     isTimeSetting = true;
-                    this.Invoke(switchExportButtonEnablingHandler, new object[] { false });
+                    this.BeginInvoke(switchExportButtonEnablingHandler, new object[] { false });
 
                     try
                     {
@@ -267,7 +272,7 @@ namespace Peldatro.FilePlayerEx
                         // Runs on every path, including the early returns, so the export button is
                         // always enabled again.
                         isTimeSetting = false;
-                        this.Invoke(switchExportButtonEnablingHandler, new object[] { true });
+                        this.BeginInvoke(switchExportButtonEnablingHandler, new object[] { true });
                     }
                 }
             }
@@ -292,9 +297,9 @@ namespace Peldatro.FilePlayerEx
 
                 Cursor = Cursors.WaitCursor;
 
-                lock (isTimeSetting)
+                lock (timeSettingLock)
                 {
-                    if (Convert.ToBoolean(isTimeSetting))
+                    if (Convert.ToBoolean(isTimeSetting) == false)
                     {
                         DrawFrameCurrentScale();
                     }
@@ -323,9 +328,9 @@ namespace Peldatro.FilePlayerEx
             {
                 Cursor = Cursors.WaitCursor;
 
-                lock (isTimeSetting)
+                lock (timeSettingLock)
                 {
-                    if (Convert.ToBoolean(isTimeSetting))
+                    if (Convert.ToBoolean(isTimeSetting) == false)
                     {
                         DrawFrameCurrentScale();
                     }
