@@ -399,7 +399,11 @@ namespace Peldatro.FilePlayerEx
                         {
                         aviRecorder.Dispose();
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            e.Cancel = true;
+                            ExceptionManager.Publish(ex);
+                        }
                             finally
                             {
                                 aviRecorder = null;
