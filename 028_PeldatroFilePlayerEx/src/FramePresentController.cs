@@ -604,10 +604,13 @@ namespace Peldatro.FilePlayerEx
                         else if (command.type == OperationType.SetPresentTimeWithPaint)
                         {
                             // optimizing
-                            while (operationsQueue.Count > 0 &&
-                                operationsQueue.Peek().type == OperationType.SetPresentTimeWithPaint)
+                            lock (operationsQueue)
                             {
-                                command = operationsQueue.Dequeue();
+                                while (operationsQueue.Count > 0 &&
+                                    operationsQueue.Peek().type == OperationType.SetPresentTimeWithPaint)
+                                {
+                                    command = operationsQueue.Dequeue();
+                                }
                             }
 
                             // Queued seeks use the fast seek type, trading accuracy for speed
