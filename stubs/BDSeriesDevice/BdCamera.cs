@@ -5,7 +5,7 @@
 // /cgi-bin/admin/param.cgi (action=list&group=..: "root.Group.Key=value" lines; action=update&Key=value: "OK"),
 // /cgi-bin/date.cgi?system_hostname= (its Network.HostName), /cgi-bin/admin/date.cgi (action=set&year=..&second=;
 // action=get: its clock, "Dec 14, 2026 10:11:12"), keeping /cgi-bin/admin/eventdata.cgi open for the lines SendEvent
-// gives, other CGIs with "OK"; the talk RTP packets on UDP TalkPort (7878, where the driver sends them when the
+// gives (until EndMonitors closes it), other CGIs with "OK"; the talk RTP packets on UDP TalkPort (7878, where the driver sends them when the
 // stream names no port), their sound kept; RTSP on the path of
 // each stream (h264, mjpeg) sending H.264 key frames interleaved on the RTSP connection (25 a second) and the sound of
 // its microphone (a 500 Hz tone in G.711 mu-law, 8000 Hz, as AudioSource.A0.BitRate says, 40 ms a packet); and the search
@@ -203,6 +203,19 @@ namespace BDSeriesDevice
             lock (monitors)
                 foreach (NetworkStream monitor in monitors)
                     DeviceServer.Write(monitor, bytes);
+        }
+
+        /// <summary>
+        /// Ends the open event monitors, as a camera that closes the eventdata.cgi stream.
+        /// </summary>
+        public void EndMonitors()
+        {
+            lock (monitors)
+            {
+                foreach (NetworkStream monitor in monitors)
+                    monitor.Close();
+                monitors.Clear();
+            }
         }
 
         public int MonitorCount

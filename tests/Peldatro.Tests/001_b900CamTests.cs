@@ -61,6 +61,32 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ASundaySetOnTheDeviceIsTheLastDayOfItsWeek()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, cam.SetDateTime(new DateTime(2024, 6, 2, 10, 20, 30)));
+                cam.Disconnect();
+                byte[] block;
+                lock (device.Blocks)
+                    block = device.Blocks[BSeriesCamera.Key((int)Peldatro.BSeries.CamSettings.HHCMD_NET.HHNET_SET_DATE, 0)];
+                // DVS_DATE: year, month, day, week (Monday 0), hour, minute, second
+                Assert.Equal(new byte[] { 24, 6, 2, 6, 10, 20, 30 }, block.Take(7));
+            }
+        }
+
+        [Fact]
+        public void ASensorConfigOfMoreThanFourChannelsTakesAChangeOfItsFifthChannel()
+        {
+            var config = new ChannelSensorConfig(new Peldatro.BSeries.CamSettings.SENSOR_CONFIG[8]);
+            config.SetChannelConfig(4, new Peldatro.BSeries.CamSettings.SENSOR_CONFIG { AutoClearTime = 30 });
+            Assert.Equal(30, config.GetChannelConfig(4).AutoClearTime);
+            Assert.Equal(new[] { false, false, false, false, true, false, false, false }, config.ConfigChangedStatus);
+        }
+
+        [Fact]
         public void TheDevicesMotionAlarmIsRaisedAndNoAlarmOnConnect()
         {
             using (BSeriesCamera device = new BSeriesCamera())
@@ -176,6 +202,27 @@ namespace Peldatro.Tests
                     Assert.Equal(100, cam.GetUploadProgress(file));
                     Assert.Equal(File.ReadAllBytes(file), device.Uploads[(int)Peldatro.BSeries.CamSettings.UPDATE_TYPE.HH_UPDATE_APP]);
                     cam.Disconnect();
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+        }
+
+        [Fact]
+        public void AFirmwareUploadOfACameraNotConnectedLogsOnForItAndReachesTheDevice()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".uoc");
+            File.WriteAllBytes(file, Enumerable.Range(0, 20000).Select(i => (byte)i).ToArray());
+            using (BSeriesCamera device = new BSeriesCamera())
+                try
+                {
+                    IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                    var finished = new ManualResetEventSlim();
+                    cam.FileUploadFinished += (sender, path, ok) => finished.Set();
+                    cam.UpdateFirmware(file);
+                    Assert.True(finished.Wait(10000));
+                    Assert.Equal(File.ReadAllBytes(file), device.Uploads[(int)Peldatro.BSeries.CamSettings.UPDATE_TYPE.HH_UPDATE_APP]);
                 }
                 finally
                 {
@@ -317,6 +364,46 @@ namespace Peldatro.Tests
                 cam.Disconnect();
                 // PAN_CTRL: PanCmd 20 (go to preset), Data1 the preset
                 Assert.Equal(new byte[] { 20, 3 }, block.Skip(3).Take(2));
+            }
+        }
+
+        [Fact]
+        public void APresetMoveWaitingForItsTurnStillMovesToThePresetAfterADirectionCommand()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                var key = BSeriesCamera.Key((int)Peldatro.BSeries.CamSettings.HHCMD_NET.HHNET_GET_SET_PAN_CTRL, 0);
+                Func<byte[]> sent = () => { byte[] b; lock (device.Blocks) device.Blocks.TryGetValue(key, out b); return b == null ? null : b.Skip(3).Take(2).ToArray(); };
+                cam.ptzCtrl.GoToPreset(3);
+                for (int i = 0; i < 20 && sent() == null; i++)
+                    Thread.Sleep(100);
+                // the second preset waits 2.5 s after the first, and a move up comes meanwhile
+                cam.ptzCtrl.GoToPreset(5);
+                Thread.Sleep(300);
+                cam.ptzCtrl.Up(10);
+                for (int i = 0; i < 50 && !new byte[] { 20, 5 }.SequenceEqual(sent()); i++)
+                    Thread.Sleep(100);
+                cam.Disconnect();
+                // PAN_CTRL: PanCmd 20 (go to preset), Data1 the preset
+                Assert.Equal(new byte[] { 20, 5 }, sent());
+            }
+        }
+
+        [Fact]
+        public void RebootOfACameraThatIsNotConnectedGivesItsStatusBackAfterTheInterval()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                Assert.Equal(ConStatus.Disconnected, cam.status);
+                // the restart command needs a logon and may fail; the wait for the reboot starts anyway
+                Record.Exception(() => cam.RebootCam(TimeSpan.FromMilliseconds(200)));
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (cam.status == ConStatus.Reboot && DateTime.Now < end)
+                    Thread.Sleep(50);
+                Assert.Equal(ConStatus.Disconnected, cam.status);
             }
         }
     }

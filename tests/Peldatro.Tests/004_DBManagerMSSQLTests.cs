@@ -66,5 +66,35 @@ namespace Peldatro.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // An index of an earlier layout under the name the service creates is dropped and made anew.
+        [Fact]
+        public void AnIndexOfTheSameNameOverOtherColumnsIsRecreated()
+        {
+            using (var server = new TdsServer(null, "sa", "St4nd-in!"))
+            {
+                server.Start();
+                DBManager.DBManager db = new DBManager.DBManager("127.0.0.1," + server.Port, "sa", "St4nd-in!");
+                try
+                {
+                    db.MSSQL_Connect();
+                    db.MSSQL_CreateDB(RecordSettingsConstants.SQLDBName);
+                    db.SQLDataBase = RecordSettingsConstants.SQLDBName;
+                    db.MSSQL_Reconnect();
+                    db.MSSQL_CheckTableStructure("VideoArchive", RecordServer.videoArchiveStructure, "", false);
+                    db.MSSQL_CreateIndex("VideoArchive", "FILENAME", "DESTINATION,FILENAME");
+
+                    db.MSSQL_CreateIndex("VideoArchive", "FILENAME", "FILENAME");
+
+                    DataSet ds = db.MSSQL_QuerryExecuteSellect("sp_statistics @table_name = ?", new object[] { "VIDEOARCHIVE" });
+                    Assert.Equal(new[] { "FILENAME" }, ds.Tables[0].Rows.Cast<DataRow>()
+                        .Where(r => r["INDEX_NAME"].ToString() == "FILENAME").Select(r => r["COLUMN_NAME"].ToString()));
+                }
+                finally
+                {
+                    db.Dispose();
+                }
+            }
+        }
     }
 }

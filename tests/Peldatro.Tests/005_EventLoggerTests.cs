@@ -15,12 +15,17 @@ namespace Peldatro.Tests
     // singleton it disposes are static, one journal a process as in the service.
     public class JournalRun : MarshalByRefObject
     {
-        public void Raise(string db, string[] messages, EventType[] types, bool withCamera)
+        public void Raise(string db, string[] messages, EventType[] types, bool withCamera, bool restarted = false)
         {
             // the writer thread takes the program's culture: set, so that no settings file is read
             Peldatro.ApplicationEnviroment.ApplicationEnviroment.SetAppCulture(new CultureInfo("en-US"), false);
+            // as the service's self-check makes a new journal after the first one is gone
+            if (restarted)
+                new Logger(db).Dispose();
             using (new Logger(db))
             {
+                if (restarted)
+                    System.Threading.Thread.Sleep(300); // the writer has polled its empty queue
                 for (int i = 0; i < messages.Length; i++)
                 {
                     Event ev = new Event(messages[i], types[i], "Test");
@@ -41,7 +46,7 @@ namespace Peldatro.Tests
             try { Directory.Delete(dir, true); } catch { }
         }
 
-        private string[][] Journal(string[] messages, EventType[] types, bool withCamera)
+        private string[][] Journal(string[] messages, EventType[] types, bool withCamera, bool restarted = false)
         {
             string db = Path.Combine(dir, "DB", "SYSLOG.FDB");
             AppDomainSetup setup = new AppDomainSetup
@@ -51,7 +56,7 @@ namespace Peldatro.Tests
             };
             AppDomain domain = AppDomain.CreateDomain("journal", null, setup);
             ((JournalRun)domain.CreateInstanceAndUnwrap(typeof(JournalRun).Assembly.FullName, typeof(JournalRun).FullName))
-                .Raise(db, messages, types, withCamera);
+                .Raise(db, messages, types, withCamera, restarted);
 
             using (DBManager.DBManager read = new DBManager.DBManager(db))
             {
@@ -78,6 +83,14 @@ namespace Peldatro.Tests
 
             Assert.Equal(new[] { "Warning", "AppExit" }, rows.Select(r => r[0]));
             Assert.Equal(new string('x', 300), rows[0][2]);
+        }
+
+        [Fact]
+        public void AJournalMadeAfterAnEarlierOneWasDisposedWritesItsEventsOnce()
+        {
+            string[][] rows = Journal(new[] { "Camera connected" }, new[] { EventType.Device_Network_Connection }, true, true);
+
+            Assert.Equal(new[] { "AppExit", "Device_Network_Connection", "AppExit" }, rows.Select(r => r[0]));
         }
     }
 }

@@ -62,6 +62,13 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void DynamicAudioPayloadIsRecognisedByItsRtpmapName()
+        {
+            AudioMedia ulaw = new AudioMedia(Parse("m=audio 0 RTP/AVP 96\r\na=rtpmap:96 ULAW/8000\r\n").FindMedia("audio"));
+            Assert.Equal(StreamFormat.PCMU, ulaw.Format);
+        }
+
+        [Fact]
         public void BrokenParameterSetsFailAsAParsingError()
         {
             VideoMedia video = new VideoMedia(Parse("m=video 0 RTP/AVP 96\r\na=rtpmap:96 H264/90000\r\na=fmtp:96 packetization-mode=1;sprop-parameter-sets=%%%\r\n").FindMedia("video"));

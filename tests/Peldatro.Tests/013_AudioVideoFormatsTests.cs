@@ -20,6 +20,13 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ATruncatedJpegGivesNoResolution()
+        {
+            byte[] jpeg = { 0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x04, 0x4A, 0x46, 0xFF, 0xC0, 0x00, 0x11, 0x08, 0x02 };
+            Assert.Null(Video.GetResolution(StreamFormat.MJPEG, jpeg));
+        }
+
+        [Fact]
         public void AudioFrameSamplesFollowTheCodecHeaders()
         {
             Assert.Equal(1024, Audio.UnitSamples(StreamFormat.AAC, new byte[8], 8, 0, new byte[] { 0x12, 0x10 }));
@@ -53,6 +60,15 @@ namespace Peldatro.Tests
         {
             byte[] idr = { 0, 0, 0, 1, 0x26, 0x01, 0xAF, 0x08 };
             Assert.Equal(FrameType.Video_I, H265.GetFrameType(null, null, idr, idr.Length));
+        }
+
+        [Fact]
+        public void H265SliceTypeIsReadBehindTheExtraHeaderBitsOfItsPictureParameterSet()
+        {
+            // PPS: ids 0, two extra slice header bits; P slice: first in picture, PPS 0, bits 00, type 1
+            H265PicParameterSet pps = new H265PicParameterSet(new byte[] { 0x44, 0x01, 0xC4, 0xF1, 0x81, 0x20 });
+            byte[] slice = { 0, 0, 0, 1, 0x02, 0x01, 0xC5, 0x80, 0x80, 0x80, 0x80, 0x80 };
+            Assert.Equal(FrameType.Pframe, H265.GetFrameType(pps, null, slice, slice.Length));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -185,6 +186,188 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ASecondH264StreamIsListedAsAProfile()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params["root.Image.I0.Appearance.Resolution"] = "d1,1080p,cif";
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+
+                    Assert.Equal(new[] { "H264-1", "H264-2", "MJPEG" }, camera.AvailableProfiles.Select(p => p.Name));
+                    Assert.Equal("352x288", ((BDProfileInfo)camera.AvailableProfiles[1]).Resolution);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void VideoStreamOfADisconnectedCameraIsRefusedEveryTime()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                camera.Connect(Address(device));
+                camera.Disconnect();
+
+                Assert.Throws<CameraStreamReceivingException>(() => camera.GetVideoStream());
+                Assert.Throws<CameraStreamReceivingException>(() => camera.GetVideoStream());
+                Assert.Equal(ConStatus.Disconnected, camera.status);
+                Assert.DoesNotContain(device.Received(), r => r.StartsWith("PLAY "));
+            }
+        }
+
+        [Fact]
+        public void EventSettingsSendTheMotionRecordFrameInterval()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+
+                    camera.SetEventConfig(new BDSeries.Camera.EventIOptions { MotionRecordPreTime = 2, MotionRecordFrameInterval = 5 });
+
+                    Assert.Equal("2", device.Params["root.Event.E1.Actions.A6.PreTime"]);
+                    Assert.Equal("5", device.Params["root.Event.E1.Actions.A6.BestEffortInterval"]);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void MailPasswordWithAnAmpersandIsKeptWhole()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var mail = camera.GetMailConfig();
+                    mail.MailPwd = "pa&ss";
+
+                    camera.SetMailConfig(mail);
+
+                    Assert.Equal("pa&ss", device.Params["root.SMTP.Authentication.A1.Password"]);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        // A settings template applied to the camera (LoadTemplate): only its items are written.
+        [Fact]
+        public void TemplateWithMailSettingsAloneIsApplied()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+
+                    camera.LoadTemplate(new List<SettingsItemDescription> { new SettingsItemDescription { name = "MailInputBestEffort", Check = true } });
+
+                    Assert.Equal("yes", device.Params["root.Event.E0.Actions.A4.IncludeBestEffort"]);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void TemplateThatFailsEveryTryIsReportedAsFailed()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params.Remove("root.SMTP.FromEmail");
+                var camera = new BDSeries.Camera();
+                var finished = new List<bool>();
+                camera.TemplateLoadingFinished += (sender, ok) => finished.Add(ok);
+                try
+                {
+                    camera.Connect(Address(device));
+
+                    Assert.Throws<CameraTemplateLoadingException>(() => camera.LoadTemplate(
+                        new List<SettingsItemDescription> { new SettingsItemDescription { name = "MailInputBestEffort", Check = true } }));
+                    Assert.Equal(new[] { false }, finished);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void TemplateScheduleEndingOnAnEarlierMinuteSendsItsDuration()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var schedule = new CamSchedule { Enabled = true };
+                    schedule.Everyday.Add(new ScheduleElement(new DateTime().AddHours(8).AddMinutes(30), new DateTime().AddHours(17).AddMinutes(15), true));
+
+                    camera.LoadTemplate(new List<SettingsItemDescription> { new SettingsItemDescription { name = "Schedule", varObj = schedule } });
+
+                    Assert.Equal("08:30", device.Params["root.Recording.R0.StartTime"]);
+                    Assert.Equal("8:45", device.Params["root.Recording.R0.Duration"]);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        // A camera whose resolutions include 5m shifts the motion grid by the current resolution: an area read
+        // and moved by one cell is written back where it was read, moved by that cell.
+        [Fact]
+        public void MovedMotionAreaIsWrittenWhereItWasRead()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params["root.Properties.Image.Resolution"] = "5m,1080p,720p,d1,cif";
+                device.Params["root.Motion.M0.Left"] = "10";
+                device.Params["root.Motion.M0.Right"] = "20";
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var detectors = camera.GetMotionDetectorConfigList();
+                    var area = detectors[0].MonitoredAreas[0];
+                    area.Bounds = new System.Drawing.Rectangle(area.Bounds.X + 1, area.Bounds.Y, area.Bounds.Width, area.Bounds.Height);
+
+                    camera.SetMotionDetectorConfigList(detectors);
+
+                    Assert.Equal("11", device.Params["root.Motion.M0.Left"]);
+                    Assert.Equal("21", device.Params["root.Motion.M0.Right"]);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
         public void MotionAndInputLinesOfTheEventMonitorRaiseTheAlarms()
         {
             using (var device = new BdCamera("admin", "admin"))
@@ -210,6 +393,109 @@ namespace Peldatro.Tests
                     Assert.True(alarms.TryTake(out second, 5000));
                     Assert.Equal(new[] { "input True", "motion True" }, new[] { first, second }.OrderBy(a => a));
                     Assert.Contains(device.Received(), r => r.StartsWith("GET /cgi-bin/admin/eventdata.cgi?action=monitor&group=Motion,IO,"));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void EventMonitorOfSeveralDetectorsIsReopenedWhenTheCameraEndsIt()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params["root.Motion1.Sensitivity"] = "50";
+                device.Params["root.Motion1.DetectionLevel"] = "50";
+                var camera = new BDSeries.Camera();
+                var alarms = new System.Collections.Concurrent.BlockingCollection<string>();
+                camera.MotionDetectorAlarm += (sender, args) => alarms.Add("motion " + args.IsAlarmOn);
+                try
+                {
+                    camera.Connect(Address(device));
+                    for (int i = 0; i < 100 && device.MonitorCount == 0; i++)
+                        Thread.Sleep(50);
+                    Assert.Contains(device.Received(), r => r.StartsWith("GET /cgi-bin/admin/eventdata.cgi?action=monitor&group=Motion,Motion1,IO,"));
+
+                    device.EndMonitors();
+                    for (int i = 0; i < 100 && device.MonitorCount == 0; i++)
+                        Thread.Sleep(50);
+                    device.SendEvent("Motion:Level=80;Triggered=1");
+
+                    string alarm;
+                    Assert.True(alarms.TryTake(out alarm, 5000));
+                    Assert.Equal("motion True", alarm);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        // The PTZ commands are queued and sent by a thread of their own; holding the queue keeps the next ones
+        // queued together, as when keys follow each other faster than the camera answers.
+        [Fact]
+        public void ZoomStopQueuedBeforeAFocusKeyStopsTheZoom()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                var ptz = new PTZ(camera, false, false, true, true);
+                try
+                {
+                    camera.Connect(Address(device));
+                    ptz.ZoomPlus();
+                    for (int i = 0; i < 100 && !device.Received().Contains("GET /cgi-bin/com/ptz.cgi?continuouszoommove=10"); i++)
+                        Thread.Sleep(50);
+
+                    lock (typeof(PTZ).GetField("ptzCommands", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ptz))
+                    {
+                        ptz.StopZoom();
+                        ptz.FocusPlus();
+                    }
+                    for (int i = 0; i < 100 && !device.Received().Contains("GET /cgi-bin/com/ptz.cgi?continuousfocusmove=10"); i++)
+                        Thread.Sleep(50);
+
+                    Assert.Contains("GET /cgi-bin/com/ptz.cgi?continuouszoommove=0", device.Received());
+                }
+                finally
+                {
+                    ptz.Dispose();
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void FisheyeTiltMovesAfterAZoomChange()
+        {
+            var eptz = new EPTZWrapper();
+
+            eptz.ChangeZoomParameters(0.5f);
+            eptz.ChangePanTiltParameters(-5, EPTZFunction.Tilt);
+
+            Assert.Equal(-5, eptz.Tilt);
+        }
+
+        [Fact]
+        public void VideoDialogOpensForACameraAtWdrLevelFour()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+                    var options = (BDSeriesVideoOptions)camera.GetVideoConfig();
+                    options.FunctionWDR = "4";
+
+                    using (var dialog = new VideoSetForm_bw20120628NSA(options, camera))
+                    {
+                        dialog.Show();
+                        Assert.True(dialog.Visible);
+                    }
                 }
                 finally
                 {

@@ -190,6 +190,44 @@ namespace Peldatro.Tests
             }
         }
 
+        // The defaults button, then OK: the dialog's options are what ConfigureVideo sets on the camera
+        [Fact]
+        public void VideoDialogDefaultsGiveTheProfilesDefaultResolution()
+        {
+            using (var device = new Device())
+            {
+                device.Pages["videocoding_cgi"]["Resolution1"] = "352*288";
+                BSCamera camera = Create(Address(device));
+                try
+                {
+                    camera.Connect(camera.conString);
+                    using (var dialog = new VideoSetForm_BS(camera))
+                    {
+                        dialog.Show();
+                        ((System.Windows.Forms.Button)dialog.Controls.Find("btDefaultVideoSettings", true)[0]).PerformClick();
+                        Assert.Equal("704x576", dialog.videoOptions.ResolutionRepresentation);
+                    }
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        // As the client opens it: its camera is not connected, so there are no settings to edit
+        [Fact]
+        public void ImageDialogOfACameraNotConnectedTakesNoInput()
+        {
+            using (var device = new Device())
+            using (var dialog = new ImageSettingsForm_BS(Create(Address(device))))
+            {
+                dialog.Show();
+                Assert.False(dialog.Controls.Find("trackBrightness", true)[0].Enabled);
+                Assert.False(dialog.Controls.Find("btOk", true)[0].Enabled);
+            }
+        }
+
         [Fact]
         public void WrongPasswordFailsTheConnectWithAnAuthenticationError()
         {

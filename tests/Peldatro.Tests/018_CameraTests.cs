@@ -290,6 +290,37 @@ namespace Peldatro.Tests
             Assert.Equal("00-11-22-33-44-55", washer.MACADDRESS);
         }
 
+        [Fact]
+        public void RebootOfACameraThatIsNotConnectedGivesItsStatusBackAfterTheInterval()
+        {
+            using (var device = new BSSeriesDevice.Device())
+            {
+                var camera = new Peldatro.BSSeries.Camera();
+                camera.conString = new ConString { ip = "127.0.0.1", port = (ushort)device.HttpPort, HttpPort = (ushort)device.HttpPort, login = "admin", password = "admin" };
+                Assert.Equal(ConStatus.Disconnected, camera.status);
+
+                camera.RebootCam(TimeSpan.FromMilliseconds(200));
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (camera.status == ConStatus.DoReconnect && DateTime.Now < end)
+                    Thread.Sleep(50);
+
+                Assert.Equal(ConStatus.Disconnected, camera.status);
+            }
+        }
+
+        [Fact]
+        public void ImageDialogWithoutAConnectedCameraKeepsItsInputsDisabledAndClosesQuietly()
+        {
+            using (var dialog = new ImageSettingsForm(null))
+            {
+                dialog.Show();
+                Assert.False(dialog.Controls.Find("trackContrast", true)[0].Enabled);
+                Assert.False(dialog.Controls.Find("numBrightnes", true)[0].Enabled);
+                Assert.False(dialog.Controls.Find("btOk", true)[0].Enabled);
+                dialog.Close();
+            }
+        }
+
         // The client's copy of a service's camera of that type, in the service's AppDomain.
         [Serializable]
         private class ClientsCopy

@@ -1,9 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Peldatro.CameraStream;
+using Peldatro.DeviceStreamReceptionInterface;
 using VideoSource;
 using Xunit;
 
@@ -110,6 +117,71 @@ namespace Peldatro.Tests
             Assert.Equal(2, statistic.IntraFramesTotalCount);
             Assert.Equal(1, statistic.AudioFramesTotalCount);
             Assert.Equal(2, statistic.GopGroupSize);
+        }
+
+        [Fact]
+        public void RatesOfAWindowWhoseOnlyFrameCameRightAfterItsStartAreThoseOfTheWholeWindow()
+        {
+            using (StreamInfo info = new StreamInfo())
+            {
+                info.InitCounts();
+                info.VideoFrameCount++;
+                info.ByteCount += 1024;
+                info.InitTimer();
+                DateTime end = DateTime.Now.AddSeconds(5);
+                while (info.RealVideoFps == 0 && DateTime.Now < end)
+                    Thread.Sleep(20);
+
+                // one frame of 8 kbit in the one-second window
+                Assert.InRange(info.RealVideoFps, 0.5f, 1.5f);
+                Assert.InRange(info.RealVideoBps, 4f, 12f);
+            }
+        }
+
+        [Fact]
+        public void MotionDetectorStreamEndsWithTheErrorTheServiceSendsBeforeAnyPacket()
+        {
+            var conf = DeviceStreamReceptionConfiguration.GetDeviceStreamReceptionConfiguration();
+            var service = new TcpListener(IPAddress.Parse(conf.HostIP), conf.Tcpport);
+            service.Start();
+            var stream = new MotionDetectorStream(new ConString { ip = "192.0.2.5", port = 80, login = "admin", password = "admin" }, CamType.BD_SERIES, new byte[6]);
+            OnStreamStateChangedEventArgs stopped = null;
+            var ended = new ManualResetEvent(false);
+            stream.StreamStateChanged += (sender, args) => { if (args.State == DeviceStreamState.Stoped) { stopped = args; ended.Set(); } };
+            try
+            {
+                // The service reads the request, answers with an error, and only later sends a packet marker.
+                Task served = Task.Run(() =>
+                {
+                    using (TcpClient client = service.AcceptTcpClient())
+                    {
+                        NetworkStream net = client.GetStream();
+                        new BinaryFormatter().Deserialize(net);
+                        byte[] error;
+                        using (var mem = new MemoryStream())
+                        {
+                            byte[] marker = Encoding.ASCII.GetBytes("EXCEPTION_CONTAINER");
+                            mem.Write(marker, 0, marker.Length);
+                            new BinaryFormatter().Serialize(mem, new InvalidOperationException("device not reachable"));
+                            error = mem.ToArray();
+                        }
+                        net.Write(error, 0, error.Length);
+                        Thread.Sleep(500);
+                        net.Write(MotionDetectorPacket.markerBytes, 0, MotionDetectorPacket.markerBytes.Length);
+                        ended.WaitOne(5000);
+                    }
+                });
+                stream.Start();
+
+                Assert.True(ended.WaitOne(5000));
+                Assert.Equal("device not reachable", stopped.Note);
+                served.Wait();
+            }
+            finally
+            {
+                stream.Stop();
+                service.Stop();
+            }
         }
 
         [Fact]

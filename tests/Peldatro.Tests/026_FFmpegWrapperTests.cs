@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Peldatro.CameraStream;
 using Peldatro.FFmpegWrapper;
 using VideoSource;
 using Xunit;
@@ -83,6 +84,22 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void Yuv420DecoderWithoutScalerHandsBackTheDecodedPicture()
+        {
+            byte[] frame = EncodeGreyH264(64, 48);
+            using (var decoder = new VideoDecoder56(FFmpeg56.AVCodecID.AV_CODEC_ID_H264, 64, 48, false))
+            {
+                int length;
+                IntPtr picture = decoder.DecodeFrameToPtr(frame, frame.Length, true, out length);
+                Assert.NotEqual(IntPtr.Zero, picture);
+                Assert.Equal(64 * 48 * 3 / 2, length);
+                byte[] yuv = new byte[length];
+                Marshal.Copy(picture, yuv, 0, length);
+                Assert.All(yuv, b => Assert.InRange(b, (byte)120, (byte)140));
+            }
+        }
+
+        [Fact]
         public void DecoderWithoutCodecIsNotCreated()
         {
             Assert.Throws<VideoDecoderCreationException>(() => new VideoDecoder(FFmpeg52.CodecID.CODEC_ID_NONE, 64, 48, true));
@@ -107,6 +124,54 @@ namespace Peldatro.Tests
             Assert.Equal(pcm.Length, decodedLength);
             for (int i = 0; i < samples.Length; i++)
                 Assert.InRange(BitConverter.ToInt16(decoded, 2 * i) - samples[i], -300, 300);
+        }
+
+        [Fact]
+        public void BigEndianPcmEncoderTakesEverySampleThroughThePointer()
+        {
+            byte[] pcm = Enumerable.Range(0, 640).Select(i => (byte)i).ToArray();
+            IntPtr input = Marshal.AllocHGlobal(pcm.Length);
+            try
+            {
+                Marshal.Copy(pcm, 0, input, pcm.Length);
+                using (var encoder = new AudioEncoder(FFmpeg52.CodecID.CODEC_ID_PCM_S16BE, 128000, 8000, 1))
+                {
+                    int length;
+                    Assert.NotEqual(IntPtr.Zero, encoder.EncodeFrame(input, pcm.Length, out length));
+                    Assert.Equal(pcm.Length, length);
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(input);
+            }
+        }
+
+        [Fact]
+        public void AudioPipeSwitchedFromPassThroughToAnotherCodecEncodesTheFrames()
+        {
+            var mulaw = new StreamInfo { AudioFormat = StreamFormat.PCMU, AudioSamplesPerSec = 8000, AudioChannels = 1 };
+            var alaw = new StreamInfo { AudioFormat = StreamFormat.PCMA, AudioSamplesPerSec = 8000, AudioChannels = 1 };
+            // µ-law silence (0xFF) becomes A-law silence (0xD5)
+            byte[] silence = Enumerable.Repeat((byte)0xFF, 160).ToArray();
+            IntPtr frame = Marshal.AllocHGlobal(silence.Length);
+            try
+            {
+                Marshal.Copy(silence, 0, frame, silence.Length);
+                using (var pipe = new PrepareAudioPipe(new PrepareAudioPipeParameters(mulaw)))
+                {
+                    pipe.ReInit(new PrepareAudioPipeParameters(mulaw, alaw));
+                    Assert.True(pipe.PrepareFrame(frame, silence.Length));
+                    PrepareAudioPipe.EncodedFramesBuffer encoded = pipe.EncodedFrames;
+                    Assert.Equal(1, encoded.FramesCount);
+                    Assert.Equal(160, encoded.Frames[0, 1]);
+                    Assert.All(encoded.Content.Take(160), b => Assert.Equal(0xD5, b));
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(frame);
+            }
         }
     }
 }

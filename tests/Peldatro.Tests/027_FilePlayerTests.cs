@@ -143,6 +143,39 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void NextFileTakesOverOnItsOwnPanelInFrontOfTheFinishedOne()
+        {
+            foreach (string name in new[] { "10-00-00.avi", "10-30-00.avi" })
+            {
+                string file = Record("recA", "cam1", "ch1", name, 10);
+                AviFileManager avi = new AviFileManager(file, false);
+                VideoStream video = avi.AddVideoStream(false, 25, 64 * 48 * 4, 64, 48, PixelFormat.Format32bppArgb, ToolsClass.MmioStringToFOURCC("H264"), 0);
+                for (int i = 0; i < 25; i++)
+                    video.AddFrame(new byte[16], 16, true, 1);
+                avi.Close();
+                File.SetLastWriteTime(file, DateTime.Today.AddDays(-1).AddHours(10));
+            }
+
+            using (PlayerForm form = OpenPlayer())
+            {
+                BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+                ListView files = Field<ListView>(form, "listViewFiles");
+                form.GetType().GetMethod("listViewFiles_DoubleClick", flags).Invoke(form, new object[] { files, EventArgs.Empty });
+                FileVideoGraph first = Field<FileVideoGraph>(form, "curVideoGraph");
+                // as the first file's end does: the next file's graph is built on the other panel, then the first one stops
+                form.GetType().GetMethod("InitNextGraph", flags).Invoke(form, null);
+                first.Stop();
+                form.GetType().GetMethod("timerNextGraphStart_Tick", flags).Invoke(form, new object[] { Field<System.Windows.Forms.Timer>(form, "timerNextGraphStart"), EventArgs.Empty });
+
+                FileVideoGraph next = Field<FileVideoGraph>(form, "curVideoGraph");
+                Assert.NotSame(first, next);
+                Assert.Equal(PlayerStatus.PLAYING, next.Status);
+                VideoPanel shown = new[] { Field<VideoPanel>(form, "videoPanelA"), Field<VideoPanel>(form, "videoPanelB") }.OrderBy(p => form.Controls.GetChildIndex(p)).First();
+                Assert.Equal(shown.Handle, next.Handle);
+            }
+        }
+
+        [Fact]
         public void SettingsDialogSavesTheEditedFoldersWithTheirCleaningAndTheMonitorZeroBased()
         {
             RecordStorageSettings settings = new RecordStorageSettings();
@@ -166,6 +199,53 @@ namespace Peldatro.Tests
             Assert.Equal(Path.Combine(dir, "recA"), folder["DIR"]);
             Assert.Equal("savingDays", folder["AUTO_CLEAR_TYPE"]);
             Assert.Equal(30L, Convert.ToInt64(folder["AUTO_CLEAR_PARAMETER"]));
+        }
+
+        /// <summary>
+        /// The settings dialog on one stored folder (recA, login "user"): its edit button's folder dialog is answered
+        /// with the given folder and login, then the dialog is saved. Returns the stored folders' name and login.
+        /// </summary>
+        private string[] EditFolderAndSave(string folder, string login)
+        {
+            RecordStorageSettings settings = new RecordStorageSettings();
+            settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+            settings.DirectoriesSettings.Rows.Add(Path.Combine(dir, "recA"), "user", "", AutoCleanType.savingDays.ToString(), 30);
+            // as read from the settings database
+            settings.DirectoriesSettings.AcceptChanges();
+
+            using (ApplicationSettingsForm form = new ApplicationSettingsForm { recordStorageSettings = settings })
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                form.Show();
+                timer.Tick += (sender, args) =>
+                {
+                    RootFolderDescriptionForm dialog = Application.OpenForms.OfType<RootFolderDescriptionForm>().FirstOrDefault(f => f.Visible);
+                    if (dialog == null)
+                        return;
+                    timer.Stop();
+                    dialog.FolderName = folder;
+                    dialog.Username = login;
+                    dialog.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                // the folder clicked in the list, then the edit button
+                Field<DataGridView>(form, "rootFolderList").Rows[0].Selected = true;
+                form.GetType().GetMethod("btnEdit_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                form.GetType().GetMethod("btnSave_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+            return settings.DirectoriesSettings.Rows.Cast<DataRow>().Select(r => r["DIR"] + " " + r["DIR_LOGIN"]).ToArray();
+        }
+
+        [Fact]
+        public void SettingsDialogSavesARenamedFolderInPlaceOfTheOldOne()
+        {
+            Assert.Equal(new[] { Path.Combine(dir, "recB") + " user" }, EditFolderAndSave(Path.Combine(dir, "recB"), "user"));
+        }
+
+        [Fact]
+        public void SettingsDialogSavesTheNewLoginOfAFolderKeptUnderItsName()
+        {
+            Assert.Equal(new[] { Path.Combine(dir, "recA") + " admin" }, EditFolderAndSave(Path.Combine(dir, "recA"), "admin"));
         }
 
         [Fact]
