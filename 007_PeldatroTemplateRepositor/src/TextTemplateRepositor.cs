@@ -285,20 +285,7 @@ namespace Peldatro.TemplateRepositor
 			}
 			finally
 			{
-				try
-				{
-					if (sr != null)
-					{
-						sr.Close();
-					}
-					if (extractDir != null && extractDir.Exists)
-					{
-						extractDir.Delete(true);
-					}
-				}
-				catch (Exception)
-				{
-				}
+				ReleaseExtraction(sr, extractDir);
 			}
 		}
 
@@ -399,20 +386,7 @@ namespace Peldatro.TemplateRepositor
             }
             finally
             {
-                try
-                {
-                    if (sr != null)
-                    {
-                        sr.Close();
-                    }
-                    if (extractDir != null && extractDir.Exists)
-                    {
-                        extractDir.Delete(true);
-                    }
-                }
-                catch (Exception)
-                {
-                }
+                ReleaseExtraction(sr, extractDir);
             }
         }
 
@@ -877,6 +851,28 @@ namespace Peldatro.TemplateRepositor
 		/// under the program folder. A path that resolves outside that folder, such as a model
 		/// containing "..\", is rejected as missing.
 		/// </summary>
+		/// <summary>
+		/// Closes the template file read from an extraction and deletes the extraction folder;
+		/// a failure here is ignored.
+		/// </summary>
+		private static void ReleaseExtraction(StreamReader sr, DirectoryInfo extractDir)
+		{
+			try
+			{
+				if (sr != null)
+				{
+					sr.Close();
+				}
+				if (extractDir != null && extractDir.Exists)
+				{
+					extractDir.Delete(true);
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
 		private static string GetSettingsFilePath(string model, string firmware)
 		{
 			string baseFolder = Path.GetFullPath(Path.Combine(Application.StartupPath, settingsFilesFolder));

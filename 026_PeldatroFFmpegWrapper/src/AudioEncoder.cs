@@ -459,6 +459,23 @@ namespace Peldatro.FFmpegWrapper
             }
         }
 
+        /// <summary>
+        /// The size passed to the encoder for inBufferLength input bytes: the byte count for 16-bit
+        /// PCM codecs and half the byte count otherwise, e.g. 2048 bytes gives 1024. The output
+        /// buffer is grown to at least that size.
+        /// </summary>
+        private Int32 EncodeInputSize(Int32 inBufferLength)
+        {
+            Int32 size = codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16LE || codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16BE ? inBufferLength : inBufferLength / 2;
+            if (size > this.outBufferLength)
+            {
+                Marshal.FreeHGlobal(this.outBufferPtr);
+                this.outBufferPtr = Marshal.AllocHGlobal(size);
+                this.outBufferLength = size;
+            }
+            return size;
+        }
+
         /// <summary>Reset ffmpeg audio encoder buffers.</summary>
         public virtual void Reset()
         {
@@ -506,16 +523,7 @@ namespace Peldatro.FFmpegWrapper
 
                 try
                 {
-                    // The size passed to the encoder is the byte count for 16-bit PCM codecs and
-                    // half the byte count otherwise, e.g. 2048 bytes gives 1024.
-                    Int32 audioEncodeInput_Size = codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16LE || codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16BE ? inBufferLength : inBufferLength / 2;
-                    if (audioEncodeInput_Size > this.outBufferLength)
-                    {
-                        Marshal.FreeHGlobal(this.outBufferPtr);
-                        this.outBufferPtr = IntPtr.Zero;
-                        this.outBufferPtr = Marshal.AllocHGlobal(audioEncodeInput_Size);
-                        this.outBufferLength = audioEncodeInput_Size;
-                    }
+                    Int32 audioEncodeInput_Size = EncodeInputSize(inBufferLength);
                     outFrameLength = FFmpeg52.avcodec_encode_audio(this.codecContextPtr, outBufferPtr, audioEncodeInput_Size, this.samplesPtr);
 
                     if (outFrameLength > 0)
@@ -573,14 +581,7 @@ namespace Peldatro.FFmpegWrapper
 
                 try
                 {
-                    // PCM_S16LE and PCM_S16BE count bytes here, as in the array overload.
-                    Int32 audioEncodeInput_Size = codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16LE || codecContext.codec_id == FFmpeg52.CodecID.CODEC_ID_PCM_S16BE ? inBufferLength : inBufferLength / 2;
-                    if (audioEncodeInput_Size > this.outBufferLength)
-                    {
-                        Marshal.FreeHGlobal(this.outBufferPtr);
-                        this.outBufferPtr = Marshal.AllocHGlobal(audioEncodeInput_Size);
-                        this.outBufferLength = audioEncodeInput_Size;
-                    }
+                    Int32 audioEncodeInput_Size = EncodeInputSize(inBufferLength);
                     encodedFrameLength = FFmpeg52.avcodec_encode_audio(codecContextPtr, outBufferPtr, audioEncodeInput_Size, inBufferPtr);
 
                     // The returned pointer is this object's own output buffer; it is overwritten
