@@ -672,14 +672,20 @@ namespace Peldatro.FilePlayerEx
             }
             // DeletePlayers also clears the service entry, so the pool is left fully empty, which
             // is what lets the deletion thread exit.
-            DeletePlayers();
-            // One extra release wakes the deletion thread so it can see the disposed flag and the
-            // empty pool and exit.
-            this.deletedControllerQueueSemaphore.Release();
-            if (poolContextTimerThread != null)
+            try
             {
-                poolContextTimerThread.Abort();
-                this.poolContextTimerThread = null;
+                DeletePlayers();
+            }
+            finally
+            {
+                // One extra release wakes the deletion thread so it can see the disposed flag and the
+                // empty pool and exit.
+                this.deletedControllerQueueSemaphore.Release();
+                if (poolContextTimerThread != null)
+                {
+                    poolContextTimerThread.Abort();
+                    this.poolContextTimerThread = null;
+                }
             }
 
         }
@@ -741,7 +747,10 @@ namespace Peldatro.FilePlayerEx
                 desc = new FramePresentControllerDescription(new FramePresentController(hWnd, monitorNumber, poolContext));
                 // The entry is stored before the source is loaded, so a failure in the steps below
                 // must remove it again.
-                pool[id] = desc;
+                lock (pool)
+                {
+                    pool[id] = desc;
+                }
 
                 pool[id].Controller.PlayRate = PlayRate;
                 pool[id].Controller.IsImageCropEnabled = false;
@@ -790,7 +799,7 @@ namespace Peldatro.FilePlayerEx
                 // player in the pool.
                 if (id != -1)
                     if (pool.ContainsKey(id))
-                        pool.Remove(id);
+                        lock (pool) { pool.Remove(id); }
                 throw new CreationPlayerException(conString, ex);
             }
             finally
@@ -1196,7 +1205,6 @@ namespace Peldatro.FilePlayerEx
         {
             lock (isDisposed)
             {
-                // After DeletePlayers the key count is zero, and the result is MinValue.
                 if ((bool)isDisposed || pool.Keys.Count == 0) return DateTime.MinValue;
                 DateTime timeBound;
                 // The service entry maps to MaxValue and does not affect the minimum. If no
@@ -1645,9 +1653,16 @@ namespace Peldatro.FilePlayerEx
                         }
                         this.deletedControllerQueueSemaphore.Release();
                     }
-                    // Removes the service entry as well, so SetPresentTime and
-                    // Controller_SetTimeComplete will fail on key -1 until a new pool is built.
-                    pool.Clear();
+                    // The service entry is kept unless the pool is disposed, so that the pool is
+                    // left fully empty only on disposal.
+                    lock (pool)
+                    {
+                        FramePresentControllerDescription service;
+                        pool.TryGetValue(-1, out service);
+                        pool.Clear();
+                        if (service != null && !(bool)isDisposed)
+                            pool.Add(-1, service);
+                    }
                 }
                 finally
                 {
@@ -1681,7 +1696,10 @@ namespace Peldatro.FilePlayerEx
                         }
                         // Removed from the dictionary before the semaphore is released, so the
                         // deletion thread never sees a player that is still in the pool.
-                        pool.Remove(playerId);
+                        lock (pool)
+                        {
+                            pool.Remove(playerId);
+                        }
                         this.deletedControllerQueueSemaphore.Release();
                     }
                 }
