@@ -773,10 +773,14 @@ namespace Peldatro.FilePlayerEx
                     // queue thrown away.
                     Rectangle oldRect = ZoomRect;
 
+                    lock (decodedVideoQueue)
                     lock (framePipelineControl)
                     {
                         if (videoRenderer != null)
+                        {
                             videoRenderer.ZoomRect = value;
+                            videoRenderer.IsImageCropEnabled = IsImageCropEnabled;
+                        }
                         if (oldRect.Width == 0 || value.Width == 0)
                         {
                             if (parentControl != null)
@@ -3049,9 +3053,9 @@ namespace Peldatro.FilePlayerEx
                                 }
                             }
 
-                            // The Bitmap wraps the converter's output buffer without copying. It
-                            // stays valid only until the converter writes its next frame.
-                            picture = new Bitmap(capturedVideoFrame.OverlayResolution.Width, capturedVideoFrame.OverlayResolution.Height, colorSpaceConvertor.Dst_Stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, convertedFramePtr);
+                            // The Bitmap is a copy of the converter's output buffer, so it stays
+                            // valid after the converter writes its next frame.
+                            picture = CopyBitmap(capturedVideoFrame.OverlayResolution.Width, capturedVideoFrame.OverlayResolution.Height, colorSpaceConvertor.Dst_Stride, System.Drawing.Imaging.PixelFormat.Format32bppRgb, convertedFramePtr);
 
                             if (IsZoomEnabled)
                             {
@@ -3075,10 +3079,10 @@ namespace Peldatro.FilePlayerEx
                                             ExceptionManager.Publish(new OSDShowException(ex));
                                         }
                                     }
-                                    // The cropped Bitmap points into the locked bits of the full
-                                    // picture. The full picture is then disposed, so this Bitmap
-                                    // also relies on the converter buffer that lies under both.
-                                    zoomedPicture = new Bitmap(ZoomRect.Width, ZoomRect.Height, zoomData.Stride, zoomData.PixelFormat, zoomData.Scan0);
+                                    // The cropped Bitmap is copied from the locked bits of the
+                                    // full picture, so it stays valid after the full picture is
+                                    // disposed.
+                                    zoomedPicture = CopyBitmap(ZoomRect.Width, ZoomRect.Height, zoomData.Stride, zoomData.PixelFormat, zoomData.Scan0);
                                 }
                                 finally
                                 {
@@ -3096,6 +3100,20 @@ namespace Peldatro.FilePlayerEx
                 }
             }
             return picture;
+        }
+
+        /// <summary>Creates a Bitmap that owns a copy of the given pixel data.</summary>
+        private static Bitmap CopyBitmap(int width, int height, int stride, System.Drawing.Imaging.PixelFormat format, IntPtr scan0)
+        {
+            using (Bitmap source = new Bitmap(width, height, stride, format, scan0))
+            {
+                Bitmap copy = new Bitmap(width, height, format);
+                using (Graphics graphics = Graphics.FromImage(copy))
+                {
+                    graphics.DrawImage(source, new Rectangle(0, 0, width, height));
+                }
+                return copy;
+            }
         }
 
         private void SetTitleIntoCapturedFrame(DecodedFrame capturedFrame, VideoResolution dstResolution, IntPtr frameDate, int stride)
