@@ -1521,10 +1521,13 @@ namespace Peldatro.FilePlayerEx
                     }
                     else
                     {
-                        syncContext.Send(delegate(object x)
-                        {
+                        if (syncContext != null)
+                            syncContext.Send(delegate(object x)
+                            {
+                                lblCurrentTime.Text = Messages.ChannelListIsEmpty;
+                            }, null);
+                        else
                             lblCurrentTime.Text = Messages.ChannelListIsEmpty;
-                        }, null);
                     }
                 }
             }
@@ -1619,22 +1622,23 @@ namespace Peldatro.FilePlayerEx
                     {
                         DateTime lowBound = Convert.ToDateTime(row["timetag"]);
                         DateTime highBound = Convert.ToDateTime(row["close_timetag"]);
-                        // Month nodes are keyed by month number, and day nodes by day number
+                        // Month nodes are keyed by year and month, and day nodes by day number
                         // within that month.
-                        if (!dayNodes.ContainsKey(lowBound.Month))
+                        int monthKey = lowBound.Year * 12 + lowBound.Month;
+                        if (!dayNodes.ContainsKey(monthKey))
                         {
                             TreeNode monthNode = new TreeNode(lowBound.ToString("MMMM yyyy"));
                             monthNode.Tag = lowBound.Date;
                             nodes.Add(monthNode);
-                            dayNodes.Add(lowBound.Month, new Dictionary<int, TreeNode>());
-                            monthNodes.Add(lowBound.Month, monthNode);
+                            dayNodes.Add(monthKey, new Dictionary<int, TreeNode>());
+                            monthNodes.Add(monthKey, monthNode);
                         }
-                        if (!dayNodes[lowBound.Month].ContainsKey(lowBound.Day))
+                        if (!dayNodes[monthKey].ContainsKey(lowBound.Day))
                         {
                             TreeNode dayNode = new TreeNode(lowBound.ToString("dd (dddd)"));
                             dayNode.Tag = lowBound.Date;
-                            monthNodes[lowBound.Month].Nodes.Add(dayNode);
-                            dayNodes[lowBound.Month].Add(lowBound.Day, dayNode);
+                            monthNodes[monthKey].Nodes.Add(dayNode);
+                            dayNodes[monthKey].Add(lowBound.Day, dayNode);
 
                             CreateTimeIntervalNodes(dayNode.Nodes, dataTable, lowBound.Date);
                         }
