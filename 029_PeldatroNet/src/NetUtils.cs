@@ -196,8 +196,11 @@ namespace Peldatro.Net
           errorGetUDPPortTryesCount = 0;
         }
       }
-      // When no run is found before stopPort, the loop ends and the last candidate is returned
-      // without reservation.
+      // When no run is found before stopPort, the loop ends and no port is reserved.
+      if(freePort >= stopPortNr)
+      {
+        throw new NotFreePortException();
+      }
       return freePort;
     }
 
@@ -255,6 +258,10 @@ namespace Peldatro.Net
         }
         try
         {
+          if (busyPorts.ContainsKey(port))
+          {
+            return false;
+          }
           busyPorts.Add(port, DateTime.Now);
           return true;
         }
