@@ -644,7 +644,7 @@ namespace Peldatro.NSeries
 					if(ConnMethod == Peldatro.Camera.ConnectionMethods.WlanInterface) 
 					{
 						this.MacAddress = VideoSource.ToolsClass.HexRepresentation2Byte(wlan_mac);
-						networkSettings.MACAddress = VideoSource.ToolsClass.HexRepresentation2Byte(eth_mac);
+						networkSettings.MACAddress = VideoSource.ToolsClass.HexRepresentation2Byte(wlan_mac);
 					}
 				}
 			
@@ -755,7 +755,7 @@ namespace Peldatro.NSeries
 				if(string.IsNullOrEmpty(macContents))
 					throw new DeviceResponseNotContainParamException(_conString, key);
 
-				MacAddress = VideoSource.ToolsClass.HexRepresentation2Byte(macContents);
+				MacAddress = VideoSource.ToolsClass.HexRepresentation2Byte(macContents.Replace(":", ""));
 			}
 			catch (ThreadAbortException)
 			{
