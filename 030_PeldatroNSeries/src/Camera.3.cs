@@ -737,11 +737,11 @@ namespace Peldatro.NSeries
 				}
 				if (options.DDNSRegname.IsNotNullOrEmpty() && cachedLAN.DDNSRegname != options.DDNSRegname)
 				{
-					s = s + "&General.Network.DDNS.UserName=" + options.DDNSRegname;
+					s = s + "&General.Network.DDNS.UserName=" + EncodeQueryValue(options.DDNSRegname);
 				}
 				if (options.DDNSPass.IsNotNullOrEmpty() && cachedLAN.DDNSPass != options.DDNSPass)
 				{
-					s = s + "&General.Network.DDNS.Password=" + options.DDNSPass;
+					s = s + "&General.Network.DDNS.Password=" + EncodeQueryValue(options.DDNSPass);
 				}
 				if (options.DDNSDomainName.IsNotNullOrEmpty() && cachedLAN.DDNSDomainName != options.DDNSDomainName)
 				{
@@ -758,11 +758,11 @@ namespace Peldatro.NSeries
 				}
 				if (options.PPPOELogin.IsNotNullOrEmpty() && cachedLAN.PPPOELogin != options.PPPOELogin)
 				{
-					s = s + "&General.Network.PPPoE.UserID=" + options.PPPOELogin;
+					s = s + "&General.Network.PPPoE.UserID=" + EncodeQueryValue(options.PPPOELogin);
 				}
 				if (options.PPPOEPwd.IsNotNullOrEmpty() && cachedLAN.PPPOEPwd != options.PPPOEPwd)
 				{
-					s = s + "&General.Network.PPPoE.Password=" + options.PPPOEPwd;
+					s = s + "&General.Network.PPPoE.Password=" + EncodeQueryValue(options.PPPOEPwd);
 				}
 				if (cachedLAN.PPPOEAutoDNS != options.PPPOEAutoDNS)
 				{

@@ -273,7 +273,7 @@ namespace Peldatro.NSeries
                         setCommand += "&General.Network.Wireless.DNSAuto=" + (options.DNSAuto ? "on" : "off");
 
                     if (cachedWifi.SSID != options.SSID)
-                        setCommand += "&General.Network.Wireless.W0.SSID=" + options.SSID;
+                        setCommand += "&General.Network.Wireless.W0.SSID=" + EncodeQueryValue(options.SSID);
                     if (cachedWifi.ManagedType != options.ManagedType)
                         setCommand += "&General.Network.Wireless.W0.NetType=" + (options.ManagedType ? "Managed" : "Adhoc");
                     if (cachedWifi.AuthType != options.AuthType)
@@ -284,9 +284,9 @@ namespace Peldatro.NSeries
                     if (cachedWifi.WpaMethod != options.WpaMethod)
                         setCommand += "&General.Network.Wireless.W0.WpaGenMethod=" + options.WpaMethod;
                     if (cachedWifi.WpaPhrase != options.WpaPhrase)
-                        setCommand += "&General.Network.Wireless.W0.WpaPhrase=" + options.WpaPhrase;
+                        setCommand += "&General.Network.Wireless.W0.WpaPhrase=" + EncodeQueryValue(options.WpaPhrase);
                     if (cachedWifi.WpaKey != options.WpaKey)
-                        setCommand += "&General.Network.Wireless.W0.WpaKey=" + options.WpaKey;
+                        setCommand += "&General.Network.Wireless.W0.WpaKey=" + EncodeQueryValue(options.WpaKey);
 
                     if (cachedWifi.WepEncr != options.WepEncr)
                         setCommand += "&General.Network.Wireless.W0.WepDataEncrypt=" + (cameraSubtype == CameraSubtype.Megapixel ? (options.WepEncr ? "SharedKey" : "NoSecurity") : (options.WepEncr ? "WEP" : "NoSecurity"));
@@ -298,15 +298,15 @@ namespace Peldatro.NSeries
                     if (cachedWifi.WepActiveKey != options.WepActiveKey)
                         setCommand += "&General.Network.Wireless.W0.WepActiveKey=" + options.WepActiveKey.ToString();
                     if (cachedWifi.WepPass != options.WepPass)
-                        setCommand += "&General.Network.Wireless.W0.WepPassphrase=" + options.WepPass;
+                        setCommand += "&General.Network.Wireless.W0.WepPassphrase=" + EncodeQueryValue(options.WepPass);
                     if (cachedWifi.WepKey0 != options.WepKey0)
-                        setCommand += "&General.Network.Wireless.W0.WepKey0=" + options.WepKey0;
+                        setCommand += "&General.Network.Wireless.W0.WepKey0=" + EncodeQueryValue(options.WepKey0);
                     if (cachedWifi.WepKey1 != options.WepKey1)
-                        setCommand += "&General.Network.Wireless.W0.WepKey1=" + options.WepKey1;
+                        setCommand += "&General.Network.Wireless.W0.WepKey1=" + EncodeQueryValue(options.WepKey1);
                     if (cachedWifi.WepKey2 != options.WepKey2)
-                        setCommand += "&General.Network.Wireless.W0.WepKey2=" + options.WepKey2;
+                        setCommand += "&General.Network.Wireless.W0.WepKey2=" + EncodeQueryValue(options.WepKey2);
                     if (cachedWifi.WepKey3 != options.WepKey3)
-                        setCommand += "&General.Network.Wireless.W0.WepKey3=" + options.WepKey3;
+                        setCommand += "&General.Network.Wireless.W0.WepKey3=" + EncodeQueryValue(options.WepKey3);
                 }
                 else
                 {
@@ -320,7 +320,7 @@ namespace Peldatro.NSeries
                         setCommand += "&General.Network.Wireless.DNSServer1=" + options.DNS;
                 }
 
-                // Values are appended without URL encoding. If nothing differs, the request
+                // SSID, passphrase and key values are URL-encoded. If nothing differs, the request
                 // carries only action=update.
                 web = HttpSource.GetWebRequest(setCommand, conString, true, true);
                 CameraResponse response = new CameraResponse(web);
