@@ -526,7 +526,7 @@ namespace Peldatro.NSeries
                     if (!item.Active)
                         curDay += "none,";
                     else
-                        curDay += item.Start.ToString("HH:mm", CultureInfo.InvariantCulture) + "-" + ((item.Finish.Day > item.Start.Day) ? "24:00" : item.Finish.ToString("HH:mm", CultureInfo.InvariantCulture)) + ",";
+                        curDay += item.Start.ToString("HH:mm", CultureInfo.InvariantCulture) + "-" + ((item.Finish.Date > item.Start.Date) ? "24:00" : item.Finish.ToString("HH:mm", CultureInfo.InvariantCulture)) + ",";
                 }
 
                 //Удаляем последнюю запятую
@@ -547,7 +547,7 @@ namespace Peldatro.NSeries
 
                 // The old format is "flag,HHmm,HHmm", for example "1,0800,2400".
                 curDay += item.Start.ToString("HHmm", CultureInfo.InvariantCulture) + ",";
-                curDay += ((item.Finish.Day > item.Start.Day) ? "2400" : item.Finish.ToString("HHmm", CultureInfo.InvariantCulture));
+                curDay += ((item.Finish.Date > item.Start.Date) ? "2400" : item.Finish.ToString("HHmm", CultureInfo.InvariantCulture));
                 _dayOfWeek = "&Schedule." + paramSub + "." + dayOfWeekShortStr + "=" + curDay;
             }
 

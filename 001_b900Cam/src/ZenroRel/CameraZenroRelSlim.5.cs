@@ -916,7 +916,7 @@ namespace b900Cam.ZenroRel
                 // of the parsing rule. Example: 20:00 to 00:00 of the next day becomes
                 // "20:00-24:00".
                 day +=scheduleElement.Start.ToString("HH:mm", CultureInfo.InvariantCulture) + "-" +
-                               (scheduleElement.Finish.Day > scheduleElement.Start.Day ? "24:00" :
+                               (scheduleElement.Finish.Date > scheduleElement.Start.Date ? "24:00" :
                                scheduleElement.Finish.ToString("HH:mm", CultureInfo.InvariantCulture)) + ",";
             }
             // Strips the trailing comma. Example: [08:00–12:00, inactive] gives

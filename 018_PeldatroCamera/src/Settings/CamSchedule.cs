@@ -73,7 +73,7 @@ namespace Peldatro.Camera
         public override string ToString()
         {
             return string.Join(";", new[] { Everyday }.Concat(Week).Select(day => string.Join(",", day.Select(e =>
-                e.Active ? e.Start.ToString("HH:mm", CultureInfo.InvariantCulture) + "-" + (e.Finish.Day > e.Start.Day ? "24:00" : e.Finish.ToString("HH:mm", CultureInfo.InvariantCulture)) : "none"))));
+                e.Active ? e.Start.ToString("HH:mm", CultureInfo.InvariantCulture) + "-" + (e.Finish.Date > e.Start.Date ? "24:00" : e.Finish.ToString("HH:mm", CultureInfo.InvariantCulture)) : "none"))));
         }
     }
 }
