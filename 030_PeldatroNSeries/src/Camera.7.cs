@@ -453,9 +453,9 @@ namespace Peldatro.NSeries
                 // without showing which stream it came from.
                 if (rtpParams.BodyLines.ContainsKey("root.general.network.rtp.r0.multicast"))
                 {
-                    // Only the exact text "yes" counts as on. Any other value, including "1",
-                    // reads as off.
-                    if (((string)rtpParams.BodyLines["root.general.network.rtp.r0.multicast"]) == "yes")
+                    // Only the exact text "yes" or "1" counts as on. Any other value reads as
+                    // off.
+                    if (((string)rtpParams.BodyLines["root.general.network.rtp.r0.multicast"]) == "yes" || ((string)rtpParams.BodyLines["root.general.network.rtp.r0.multicast"]) == "1")
                     {
                         result.MulticastOn_H264 = true;
                     }
@@ -512,7 +512,7 @@ namespace Peldatro.NSeries
 
                 if (rtpParams.BodyLines.ContainsKey("root.general.network.rtp.r1.multicast"))
                 {
-                    if (((string)rtpParams.BodyLines["root.general.network.rtp.r1.multicast"]) == "yes")
+                    if (((string)rtpParams.BodyLines["root.general.network.rtp.r1.multicast"]) == "yes" || ((string)rtpParams.BodyLines["root.general.network.rtp.r1.multicast"]) == "1")
                     {
                         result.MulticastOn_MPEG4 = true;
                     }
@@ -571,7 +571,7 @@ namespace Peldatro.NSeries
                 // defaults and nothing is added to the missing-field list.
                 if (rtpParams.BodyLines.ContainsKey("root.general.network.rtp.r2.multicast"))
                 {
-                    if (((string)rtpParams.BodyLines["root.general.network.rtp.r2.multicast"]) == "yes")
+                    if (((string)rtpParams.BodyLines["root.general.network.rtp.r2.multicast"]) == "yes" || ((string)rtpParams.BodyLines["root.general.network.rtp.r2.multicast"]) == "1")
                     {
                         result.MulticastOn_MJPEG = true;
                     }
