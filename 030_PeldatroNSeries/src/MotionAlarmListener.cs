@@ -350,6 +350,8 @@ namespace Peldatro.NSeries
                                     else
                                     {
                                         System.Threading.Thread.Sleep(250);
+                                        if (tcpClient.Client.Poll(0, SelectMode.SelectRead) && tcpClient.Client.Available == 0)
+                                            break;
                                         continue;
                                     }
 
@@ -399,7 +401,7 @@ namespace Peldatro.NSeries
                                                 if (parameters.Length > 5)
                                                 {
                                                     lock (thresholdsLocker)
-                                                        for (int groupIndex = 0; groupIndex < thresholds.Count; groupIndex++)
+                                                        for (int groupIndex = 0; groupIndex < thresholds.Count && groupIndex * 2 + 1 < parameters.Length; groupIndex++)
                                                         {
                                                             // Handle, the detection alarm status.
                                                             if (parameters[groupIndex * 2 + 1].Length != 0)
@@ -462,8 +464,8 @@ namespace Peldatro.NSeries
                             lastException = new CameraMotionDetectionSignalReceivingException(conString, ex);
                             ExceptionManager.Publish(new CameraMotionDetectionSignalReceivingException(conString, ex));
                         }
-                        // After a web error the thread waits 2.5 s before reconnecting.
-                        if (ex is WebException)
+                        // After a web or socket error the thread waits 2.5 s before reconnecting.
+                        if (ex is WebException || ex is SocketException)
                             System.Threading.Thread.Sleep(2500);
                     }
                     finally
