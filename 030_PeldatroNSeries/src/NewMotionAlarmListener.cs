@@ -85,7 +85,8 @@ namespace Peldatro.NSeries
 
             string[] lines = value.Split('\n');
 
-            IEnumerable<string> paramLines = lines.Where(s => s.ToLower().Contains(tokenGroup))
+            IEnumerable<string> paramLines = lines.Take(lines.Length - 1)
+                                                  .Where(s => s.ToLower().Contains(tokenGroup))
                                                   .Where(s => s.ToLower().Contains(tokenThreshold));
 
             foreach (var pl in paramLines)
@@ -229,7 +230,7 @@ namespace Peldatro.NSeries
                                     if (typeStart != -1)
                                     {
                                         int typeLen = ToolsClass.Find(receiveBuffer, asciiEncoding.GetBytes("\r\n\r\n"),
-                                                                      typeStart + 1, receivedCount - typeStart) + 4 -
+                                                                      typeStart + 1, receivedCount - typeStart - 1) + 4 -
                                                       typeStart;
                                         // If no blank line follows the header yet, Find returns -1
                                         // and typeLen comes out below 4, so more data is read
@@ -291,7 +292,7 @@ namespace Peldatro.NSeries
 
                                     // The search starts after the leading boundary so it finds the
                                     // next boundary, not the same one.
-                                    boundaryStart = ToolsClass.Find(receiveBuffer, boundaryBin, boundaryLen + 1, receivedCount);// find boundary ending
+                                    boundaryStart = ToolsClass.Find(receiveBuffer, boundaryBin, boundaryLen + 1, receivedCount - boundaryLen - 1);// find boundary ending
                                     if (boundaryStart < 0) // find boundary failed
                                     {
                                         // Without a closing boundary the part is unfinished; the
