@@ -148,10 +148,10 @@ namespace Peldatro.NSeries
         {
             HHERR_CODE code = HHERR_CODE.HHERR_NOERROR;
 
-            if (speed != tiltSpeed)
+            if (speed != panSpeed)
             {
-                tiltSpeed = speed;
-                PTZCommandDescription commandDescription = CreatePTZCommand("tiltSpeed=" + tiltSpeed, PTZCommandType.SpeedChangeCommand);
+                panSpeed = speed;
+                PTZCommandDescription commandDescription = CreatePTZCommand("panSpeed=" + panSpeed, PTZCommandType.SpeedChangeCommand);
 
                 lock (ptzCommands)
                 {
@@ -175,10 +175,10 @@ namespace Peldatro.NSeries
         {
             HHERR_CODE code = HHERR_CODE.HHERR_NOERROR;
 
-            if (speed != tiltSpeed)
+            if (speed != panSpeed)
             {
-                tiltSpeed = speed;
-                PTZCommandDescription commandDescription = CreatePTZCommand("tiltSpeed=" + tiltSpeed, PTZCommandType.SpeedChangeCommand);
+                panSpeed = speed;
+                PTZCommandDescription commandDescription = CreatePTZCommand("panSpeed=" + panSpeed, PTZCommandType.SpeedChangeCommand);
 
                 lock (ptzCommands)
                 {
