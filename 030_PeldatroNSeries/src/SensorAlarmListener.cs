@@ -396,7 +396,7 @@ namespace Peldatro.NSeries
                                             data,
                                             new byte[] { 0x0D, 0x0A, 0x0D, 0x0A },
                                             index + 1,
-                                            slop - index) - index + 4;
+                                            slop - index - 1) - index + 4;
 
                                         if (boundaryLength < 4)
                                         {
@@ -460,7 +460,7 @@ namespace Peldatro.NSeries
                                                 data,
                                                 boundary,
                                                 first + len + 1,
-                                                slop - first);
+                                                slop - first - len - 1);
 
                                             // If no closing marker is found yet, the part is
                                             // incomplete. The code waits for more data without
