@@ -915,11 +915,11 @@ namespace b900Cam
                 options = fullOpt;
                 if (rbVideoNotDisplay.Checked)
                 {
-                    camera.SpecialParams.StreamDisplayState = VideoStreamDisplayState.NotShow;
+                    camera.SpecialParams.StreamDisplayState = VideoStreamDisplayState.NotShow | (camera.SpecialParams.StreamDisplayState & VideoStreamDisplayState.Supported);
                 }
                 else
                 {
-                    camera.SpecialParams.StreamDisplayState = VideoStreamDisplayState.ShowAlways;
+                    camera.SpecialParams.StreamDisplayState = VideoStreamDisplayState.ShowAlways | (camera.SpecialParams.StreamDisplayState & VideoStreamDisplayState.Supported);
                 }
                 // Setting DialogResult closes the modal dialog. This is reached only when no step
                 // above threw.

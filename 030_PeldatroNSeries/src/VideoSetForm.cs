@@ -397,14 +397,14 @@ namespace Peldatro.NSeries
 
         //video stream display
         if (rbVideoNotDisplay.Checked)
-          camera.SpecialParams.StreamDisplayState = VideoSource.VideoStreamDisplayState.streamScaleDisableSupported;
+          camera.SpecialParams.StreamDisplayState = VideoSource.VideoStreamDisplayState.streamScaleDisableSupported | (camera.SpecialParams.StreamDisplayState & VideoSource.VideoStreamDisplayState.streamDisplaySettingSupported);
         else
-          camera.SpecialParams.StreamDisplayState = VideoSource.VideoStreamDisplayState.streamScaleEnableSupported;
+          camera.SpecialParams.StreamDisplayState = VideoSource.VideoStreamDisplayState.streamScaleEnableSupported | (camera.SpecialParams.StreamDisplayState & VideoSource.VideoStreamDisplayState.streamDisplaySettingSupported);
         //Scale
         if (rbCrop.Checked)
-          camera.SpecialParams.IsImageCropEnabled = VideoSource.ImageCrop.streamImageCropSupported;
+          camera.SpecialParams.IsImageCropEnabled = VideoSource.ImageCrop.streamImageCropSupported | (camera.SpecialParams.IsImageCropEnabled & VideoSource.ImageCrop.streamImageCropSettingSupported);
         else
-          camera.SpecialParams.IsImageCropEnabled = VideoSource.ImageCrop.streamImageScaleSupported;
+          camera.SpecialParams.IsImageCropEnabled = VideoSource.ImageCrop.streamImageScaleSupported | (camera.SpecialParams.IsImageCropEnabled & VideoSource.ImageCrop.streamImageCropSettingSupported);
         DialogResult = DialogResult.OK;
       }
       catch (Exception exc)
