@@ -219,7 +219,7 @@ namespace Peldatro.NVR
         /// <param name="ipList">Список IP-адресов сетевых интерфейсов компьютера для поиска</param>
         public static void SearchAllCam(uint searchTimeOut, FindCam findCamera, object param, Action endFindEvent, System.Net.IPAddress[] ipList = null)
         {
-            // The callback gets null instead of the found device, only the filter uses deviceInfo.
+            // The callback gets the found device, as its driver creates it, once the filter accepts its IP.
             DeviceFoundDelegate innerFindCamera = deviceInfo =>
             {
                 // Сверяем полученный IP с таблицей роутинга ПК
@@ -227,11 +227,14 @@ namespace Peldatro.NVR
 				{
                     FindCam fc = findCamera;
                     if (fc != null)
-                        fc(null, param);
+                        fc(CreateNvr(deviceInfo), param);
                 }
             };
-            Action innerEndFindEvent = () =>
+            Action innerEndFindEvent = null;
+            innerEndFindEvent = () =>
             {
+                DeviceFound -= innerFindCamera;
+                SearchCompleted -= innerEndFindEvent;
                 Action eFind = endFindEvent;
                 if (eFind != null)
                     eFind();
@@ -241,14 +244,15 @@ namespace Peldatro.NVR
                 DeviceFound += innerFindCamera;
                 SearchCompleted += innerEndFindEvent;
 
-                // AsyncFind only queues work, so the finally unsubscribes almost at once; handlers
-                // may be gone before any device is found.
+                // AsyncFind only queues work, so the handlers unsubscribe themselves when the
+                // search completes.
                 AsyncFind(searchTimeOut);
             }
-            finally
+            catch
             {
                 DeviceFound -= innerFindCamera;
                 SearchCompleted -= innerEndFindEvent;
+                throw;
             }
         }
 		/// <summary>
@@ -266,9 +270,12 @@ namespace Peldatro.NVR
 					return;
 				isSearchInProgress = true;
 			}
-			// Thrown after the flag is set, so the flag stays true and blocks later searches.
+			// Thrown after the flag is set, so the flag is cleared first to allow later searches.
 			if (DeviceFound == null)
+			{
+				isSearchInProgress = false;
 				throw new MissingSearchEventSubcriberException("DeviceFound");
+			}
             ThreadPool.QueueUserWorkItem(x =>
             {
                 try
