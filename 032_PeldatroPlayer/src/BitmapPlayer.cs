@@ -196,7 +196,7 @@ namespace Peldatro.Player
                 if (((float)width / streamInfo.Resolution.Width) != ((float)height / streamInfo.Resolution.Height))
                 {
                     double ratio = 0;
-                    if ((height / streamInfo.Resolution.Height) < (width / streamInfo.Resolution.Width))
+                    if ((height / streamInfo.Resolution.Height) > (width / streamInfo.Resolution.Width))
                         ratio = width / streamInfo.Resolution.Width;
                     else
                         ratio = height / streamInfo.Resolution.Height;
@@ -211,17 +211,21 @@ namespace Peldatro.Player
                 else
                     pictureOffsetX = pictureOffsetY = 0;
 
-                // The overlay bitmap and font are rebuilt on every resize, since both depend on
-                // the panel width; the old ones are disposed first so GDI handles are not leaked.
-                if (overlayBitmap != null)
-                    overlayBitmap.Dispose();
-                overlayBitmap = new Bitmap(parentPanel.DisplayRectangle.Width, parentPanel.DisplayRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                // Font size scales with panel width: an 800 pixel wide panel gives a 20 point
-                // font. A panel narrower than 40 pixels gives zero here.
-                fontSize = parentPanel.DisplayRectangle.Width / 40;
-                if (overlayFont != null)
-                    overlayFont.Dispose();
-                overlayFont =  new System.Drawing.Font("Areal", fontSize, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
+                // The overlay bitmap and font are rebuilt on every resize to a non-empty panel, since
+                // both depend on the panel width; the old ones are disposed first so GDI handles are
+                // not leaked.
+                if (parentPanel.DisplayRectangle.Width > 0 && parentPanel.DisplayRectangle.Height > 0)
+                {
+                    if (overlayBitmap != null)
+                        overlayBitmap.Dispose();
+                    overlayBitmap = new Bitmap(parentPanel.DisplayRectangle.Width, parentPanel.DisplayRectangle.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    // Font size scales with panel width: an 800 pixel wide panel gives a 20 point
+                    // font. A panel narrower than 40 pixels gets a 1 point font.
+                    fontSize = Math.Max(1, parentPanel.DisplayRectangle.Width / 40);
+                    if (overlayFont != null)
+                        overlayFont.Dispose();
+                    overlayFont =  new System.Drawing.Font("Areal", fontSize, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
+                }
             }
         }
 
@@ -301,11 +305,12 @@ namespace Peldatro.Player
 
         private void PaintOSD(Graphics frameGraphics)
         {
+            if (overlayBitmap == null) return;
            
-            // The overlay text is redrawn only when no bitmap exists yet or when the paint counter
-            // exceeds the configured frame rate; otherwise the cached bitmap is reused, so date,
-            // time and bitrate refresh less often than frames.
-            if (overlayBitmap == null || overlayBitmapMakeCounter > videoOptions.FrameRate || overlayBitmapMakeCounter ==0)
+            // The overlay text is redrawn only when the paint counter is 0 or exceeds the
+            // configured frame rate; otherwise the cached bitmap is reused, so date, time and
+            // bitrate refresh less often than frames.
+            if (overlayBitmapMakeCounter > videoOptions.FrameRate || overlayBitmapMakeCounter ==0)
             {
                 using (Graphics tempGraphics = Graphics.FromImage(overlayBitmap))
                 {
