@@ -973,9 +973,12 @@ namespace Peldatro.Player
 					width = videoDecoder56.DstWidth;
 					height = videoDecoder56.DstHeight;
 				}
-				// The Bitmap wraps the frame's unmanaged buffer without copying. It is only valid
-				// while that DecodedFrame is not refilled or disposed.
-				return new Bitmap(width, height, decodedFrame.Content_Linesize[0], PixelFormat.Format32bppRgb, decodedFrame.Content_Ptr[0]);
+				// The wrapping Bitmap reads the frame's unmanaged buffer directly, so a managed copy
+				// is returned while the queue lock still protects that DecodedFrame.
+				using (Bitmap source = new Bitmap(width, height, decodedFrame.Content_Linesize[0], PixelFormat.Format32bppRgb, decodedFrame.Content_Ptr[0]))
+				{
+					return new Bitmap(source);
+				}
 			}
 			return null;
 		}
@@ -2305,24 +2308,30 @@ namespace Peldatro.Player
 					decodeVacantFrameQueue.Clear();
 				}
 
-				lock (incomingVideoVacantFrameQueue)
+				if (incomingVideoVacantFrameQueue != null)
 				{
-					foreach (CoreFrame coreFrame in incomingVideoVacantFrameQueue)
+					lock (incomingVideoVacantFrameQueue)
 					{
-						coreFrame.Dispose();
-					}
-					incomingVideoVacantFrameQueue.Clear();
-				}
-				lock (incomingVideoQueue)
-				{
-					foreach (CoreFrame coreFrame in incomingVideoQueue)
-					{
-						lock (coreFrame)
+						foreach (CoreFrame coreFrame in incomingVideoVacantFrameQueue)
 						{
 							coreFrame.Dispose();
 						}
+						incomingVideoVacantFrameQueue.Clear();
 					}
-					incomingVideoQueue.Clear();
+				}
+				if (incomingVideoQueue != null)
+				{
+					lock (incomingVideoQueue)
+					{
+						foreach (CoreFrame coreFrame in incomingVideoQueue)
+						{
+							lock (coreFrame)
+							{
+								coreFrame.Dispose();
+							}
+						}
+						incomingVideoQueue.Clear();
+					}
 				}
 				if (incomingAudioVacantFrameQueue != null)
 				{
