@@ -58,9 +58,8 @@ namespace Peldatro.RecordFileStream
         {
             base.Fill(content, frameStream, streamPosition, frameType, frameTime, contentLength, contentOffset);
             isByteArrValid = true;
-            // The chunk size is the whole array length, even when a smaller contentLength was
-            // passed.
-            dataChunk = new DataCHUNK(type, content.Length);
+            // The chunk size is the payload length that is written after the header.
+            dataChunk = new DataCHUNK(type, this.Length);
         }
     }
 }
