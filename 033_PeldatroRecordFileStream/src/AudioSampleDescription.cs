@@ -112,8 +112,8 @@ namespace Peldatro.RecordFileStream
 		{
 			byte[] minBuffer = base.ToByteArray();
 			// The fixed-field buffer is sized as what remains after the base bytes and the
-			// extension, and only the 12 bytes of common fields are written into it; the version 1
-			// fields are never written.
+			// extension, and the 12 bytes of common fields are written into it, followed by the
+			// version 1 fields when present.
 			byte[] exBuffer = new byte[size - minBuffer.Length - (mediaSampleDescriptionExtension != null ? mediaSampleDescriptionExtension.Size : 0)];
 			int offset = 0;
 			VideoSource.ToolsClass.WriteBytes(number_of_channels, exBuffer, ref offset, 2);
@@ -121,6 +121,13 @@ namespace Peldatro.RecordFileStream
 			VideoSource.ToolsClass.WriteBytes(compression_ID, exBuffer, ref offset, 2);
 			VideoSource.ToolsClass.WriteBytes(packet_size, exBuffer, ref offset, 2);
 			VideoSource.ToolsClass.WriteBytes(sample_rate, exBuffer, ref offset, 4);
+			if (version == 1)
+			{
+				VideoSource.ToolsClass.WriteBytes(samples_per_packet, exBuffer, ref offset, 4);
+				VideoSource.ToolsClass.WriteBytes(bytes_per_packet, exBuffer, ref offset, 4);
+				VideoSource.ToolsClass.WriteBytes(bytes_per_frame, exBuffer, ref offset, 4);
+				VideoSource.ToolsClass.WriteBytes(bytes_per_sample, exBuffer, ref offset, 4);
+			}
 
 			using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
 			{
