@@ -466,7 +466,7 @@ namespace Peldatro.RecordFileStream
     {
       string strId = Convert.ToString(streamId).PadLeft(2, '0') + "wb";
 
-      if (this.audioFrameSize == 0 && this.IndexEntries != null)
+      if (this.IndexEntries != null)
       {
         foreach (var item in this.IndexEntries)
         {
