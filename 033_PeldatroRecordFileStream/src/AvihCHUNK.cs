@@ -40,10 +40,11 @@ namespace Peldatro.RecordFileStream
         public override void Parse(Stream stream, int size)
         {
             long remaining = Math.Max(0, stream.Length - stream.Position);
-            // At least 56 bytes are read even when size is smaller, so short chunks do not make
-            // the field reads below run out of buffer.
-            byte[] buffer = new byte[(int)Math.Min(size, Math.Max(remaining, 56))];
-            stream.Read(buffer, 0, buffer.Length);
+            // The buffer holds at least 56 bytes, so short chunks do not make the field reads below
+            // run out of buffer.
+            int count = (int)Math.Min(size, Math.Max(remaining, 56));
+            byte[] buffer = new byte[Math.Max(count, 56)];
+            stream.Read(buffer, 0, count);
 
             int pos = 0;
 
@@ -81,10 +82,10 @@ namespace Peldatro.RecordFileStream
                 pos += 4;       
             }
 
-            // Size grows by the declared size here, because the parsing constructor starts from
-            // only the 8-byte header.
+            // Size is adjusted here from the fixed content size set by the constructor to the
+            // declared size.
+            Size += size - contentSize;
             contentSize = size;
-            Size += contentSize;
         }
 
         public override byte[] ToByteArray()
