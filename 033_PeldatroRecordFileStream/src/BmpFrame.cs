@@ -118,7 +118,18 @@ namespace Peldatro.RecordFileStream
             destFrame.Stride = Stride;
             if (destFrame is BmpFrame)
             {
-                ((BmpFrame)destFrame).bmp = (Bitmap)bmp.Clone();
+                if (bmp != null)
+                {
+                    if (bmpData != null)
+                    {
+                        bmp.UnlockBits(bmpData);
+                        bmpData = null;
+                    }
+                    ((BmpFrame)destFrame).bmp = (Bitmap)bmp.Clone();
+                    bmpData = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height),
+                        ImageLockMode.ReadOnly, bmp.PixelFormat);
+                    this.contentPtr = (bmpData != null) ? bmpData.Scan0 : IntPtr.Zero;
+                }
             }
         }
 
