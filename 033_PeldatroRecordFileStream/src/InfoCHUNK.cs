@@ -42,9 +42,9 @@ namespace Peldatro.RecordFileStream
                     chunkSize = BitConverter.ToInt32(buffer, 4);
                     if (chunkSize < 0) chunkSize = 0;
 
-                    // Each subchunk is skipped by its declared size; a negative size was already
-                    // clamped to 0.
-                    stream.Seek(chunkSize, SeekOrigin.Current);
+                    // Each subchunk is skipped by its declared size and the pad byte that follows
+                    // an odd size; a negative size was already clamped to 0.
+                    stream.Seek(chunkSize + (chunkSize & 1), SeekOrigin.Current);
                 }
             }
             catch (System.Threading.ThreadAbortException)
