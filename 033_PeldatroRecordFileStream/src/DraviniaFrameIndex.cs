@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.ApplicationBlocks.ExceptionManagement;
 using Peldatro.CameraStream;
@@ -65,6 +66,23 @@ namespace Peldatro.RecordFileStream
         private DateTime firstIntraFrameTime = DateTime.MinValue;
         private int currentItemIndex = -1;
 
+        private sealed class IndexBinder : SerializationBinder
+        {
+            private static readonly Type[] allowedTypes = new Type[]
+            {
+                typeof(DraviniaFrameIndex), typeof(DraviniaFrameIndexItem),
+                typeof(List<DraviniaFrameIndexItem>), typeof(DraviniaFrameIndexItem[]),
+                typeof(FrameType), typeof(DateTime), typeof(TimeSpan)
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type != null && Array.IndexOf(allowedTypes, type) >= 0) return type;
+                throw new SerializationException("Unexpected type in frame index: " + typeName);
+            }
+        }
+
         public DraviniaFrameIndex() { }
 
         public DraviniaFrameIndex(byte[] buffer, int offset, int length, DateTime firstIntraFrameTime)
@@ -74,6 +92,7 @@ namespace Peldatro.RecordFileStream
                 using (MemoryStream memory = new MemoryStream(buffer, offset, length))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new IndexBinder();
                     this.items = ((DraviniaFrameIndex)formatter.Deserialize(memory)).items;
                 }
 
