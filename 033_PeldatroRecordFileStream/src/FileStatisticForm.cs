@@ -2,6 +2,7 @@ using System;
 using Peldatro.CameraStream;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace Peldatro.RecordFileStream
@@ -154,11 +155,13 @@ namespace Peldatro.RecordFileStream
             }
 
             /// <summary>
-            /// Cells in the sort column must hold strings, as the time column does.
+            /// Cells in the sort column must hold time strings in the format the time column uses.
             /// </summary>
             public int Compare(Object x, Object y)
             {
-                return String.Compare((string)((DataGridViewRow)x).Cells[col].Value, (string)((DataGridViewRow)y).Cells[col].Value);
+                DateTime tx = DateTime.ParseExact((string)((DataGridViewRow)x).Cells[col].Value, "dd.MM.yyyy HH:mm:ss.fff", CultureInfo.CurrentCulture);
+                DateTime ty = DateTime.ParseExact((string)((DataGridViewRow)y).Cells[col].Value, "dd.MM.yyyy HH:mm:ss.fff", CultureInfo.CurrentCulture);
+                return DateTime.Compare(tx, ty);
             }
         }
 
