@@ -459,7 +459,8 @@ namespace Peldatro.RecordFileStream
                 return false;
             // A stream with zero width or height yields no frames. This also guards the buffer
             // size in ReadFrame.
-            if (videoStream.Width == 0 || videoStream.Height == 0)
+            var currentVideoStream = videoStream;
+            if (currentVideoStream == null || currentVideoStream.Width == 0 || currentVideoStream.Height == 0)
                 return false;
             if ((bool)isDisposed)
                 return false;
