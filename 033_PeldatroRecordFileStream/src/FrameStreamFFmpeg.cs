@@ -475,7 +475,7 @@ namespace Peldatro.RecordFileStream
 				// If the wanted timestamp is past every entry, e equals Count and would overflow
 				// the list. The early branch above exists to keep that case out of here.
 				if (type == PositionSeekType.EARLIER)
-					return keyFrameIndex[b].timestamp;
+					return b >= 0 ? keyFrameIndex[b].timestamp : -1;
 				return keyFrameIndex[e].timestamp;
 			}
 		}
@@ -621,9 +621,16 @@ namespace Peldatro.RecordFileStream
 						}
 						if (firstPackage != null)
 						{
-							frame.Fill(firstPackage.ContentPtr, firstPackage.ContentLength, firstPackage.FrameType, firstPackage.FrameTime, this);
-                            frame.TimeStamp = (UInt32)firstPackage.Timestamp;
-							isFrameRead = true;
+							try
+							{
+								frame.Fill(firstPackage.ContentPtr, firstPackage.ContentLength, firstPackage.FrameType, firstPackage.FrameTime, this);
+								frame.TimeStamp = (UInt32)firstPackage.Timestamp;
+								isFrameRead = true;
+							}
+							finally
+							{
+								firstPackage.Dispose();
+							}
 						}
 					}
 
@@ -693,28 +700,33 @@ namespace Peldatro.RecordFileStream
 
 						while (av_read_frame(formatCtx_ptr, packet_ptr) >= 0)
 						{
-							AVPacket packet = (AVPacket)Marshal.PtrToStructure(packet_ptr, typeof(AVPacket));
-
-							if (packet.stream_index == videoStreamId)
+							try
 							{
-								Int64 timestamp = packet.dts < 0 ? packet.pts : packet.dts;
+								AVPacket packet = (AVPacket)Marshal.PtrToStructure(packet_ptr, typeof(AVPacket));
 
-								if ((packet.flags & 1) == 1) //I-frame
+								if (packet.stream_index == videoStreamId)
 								{
-									RegFramePosition(FrameType.I_FRAME, timestamp, packet.pos, packet.size);
+									Int64 timestamp = packet.dts < 0 ? packet.pts : packet.dts;
 
-									DateTime frameTime = GetVideoTimeByTimestamp(timestamp);
-									if (frameTime >= wantedTime)
+									if ((packet.flags & 1) == 1) //I-frame
 									{
-										// The result is the packet's raw dts, even when the scan
-										// used pts because dts was negative.
-										resultDts = packet.dts;
-										break;
+										RegFramePosition(FrameType.I_FRAME, timestamp, packet.pos, packet.size);
+
+										DateTime frameTime = GetVideoTimeByTimestamp(timestamp);
+										if (frameTime >= wantedTime)
+										{
+											// The result is the packet's raw dts, even when the scan
+											// used pts because dts was negative.
+											resultDts = packet.dts;
+											break;
+										}
 									}
 								}
 							}
-
-							av_free_packet(packet_ptr);
+							finally
+							{
+								av_free_packet(packet_ptr);
+							}
 						}
 					}
 				}
