@@ -60,9 +60,8 @@ namespace Peldatro.RecordFileStream {
           waveFormatEx = new WaveFormatEx();
           waveFormatEx.wBitsPerSample = Convert.ToInt16(metaData["audiosamplesize"]);
           waveFormatEx.nChannels = (short)(Convert.ToBoolean(metaData["stereo"]) ? 2 : 1);
-          // nSamplesPerSec is the metadata rate multiplied by the channel count, so 8000 Hz stereo
-          // is stored as 16000.
-          waveFormatEx.nSamplesPerSec = Convert.ToInt32(metaData["audiosamplerate"]) * waveFormatEx.nChannels;
+          // nSamplesPerSec is the metadata rate per channel, so 8000 Hz stereo is stored as 8000.
+          waveFormatEx.nSamplesPerSec = Convert.ToInt32(metaData["audiosamplerate"]);
           // Block align is whole bytes per sample times channels. 16-bit stereo gives 2 * 2 = 4.
           waveFormatEx.nBlockAlign = (short)(Math.Ceiling((double)waveFormatEx.wBitsPerSample / 8) * waveFormatEx.nChannels);
 
@@ -223,9 +222,8 @@ namespace Peldatro.RecordFileStream {
 
             if (metaData.ContainsKey("times")) {
               object[] times = (object[])metaData["times"];
-              // The last index entry (seconds in an index this class writes) is added as
-              // milliseconds here, while GetNearIntraPosition multiplies the same values by 1000.
-              lastFrameTime = firstFrameTime.AddMilliseconds(Convert.ToInt64(times[times.Length - 1]));
+              // The last index entry is in seconds, as GetNearIntraPosition also reads it.
+              lastFrameTime = firstFrameTime.AddSeconds(Convert.ToDouble(times[times.Length - 1]));
             }
 
             isIndexEntriesExists = metaData.ContainsKey("times") && metaData.ContainsKey("filepositions");
@@ -297,7 +295,7 @@ namespace Peldatro.RecordFileStream {
             // offset are fixed once, so each entry is the distance from that first keyframe, not
             // from the previous one.
             if (lastFrameTime != DateTime.MinValue)
-              times.Add((item.frameTime - lastFrameTime).TotalMilliseconds);
+              times.Add((item.frameTime - lastFrameTime).TotalSeconds);
             else {
               times.Add(0);
               lastFrameTime = item.frameTime;
@@ -656,11 +654,11 @@ namespace Peldatro.RecordFileStream {
         // On an exact match that index is used. Otherwise min is the keyframe before the time and
         // max the one after. Subtracting 4 moves back to the previous-tag-size field in front of
         // the tag. Asking for a time before the first entry with Previous, or after the last with
-        // Next, reaches min = -1 or max = Length, and that index throws.
+        // Next, reaches min = -1 or max = Length, and -1 is returned as for no keyframe found.
         if (midValue == value)
           return Convert.ToInt64(positions[middle]) - 4;
-        else
-          return Convert.ToInt64(positions[type == PositionSeekType.Previous ? min : max]) - 4;
+        int index = type == PositionSeekType.Previous ? min : max;
+        return index >= 0 && index < positions.Length ? Convert.ToInt64(positions[index]) - 4 : -1;
       }
       else {
         if (stream == null)
@@ -747,10 +745,11 @@ namespace Peldatro.RecordFileStream {
             //Заполнение тела кадра
             if (type == FrameType.FRAME_UNKNOWN || type == frame.Type || (type == FrameType.FRAME_IVIDEOANDSOUND && frame.IsVideo)) {
               // A frame whose body runs past the end of the stream, such as one still being
-              // written, ends the read without moving past its header. The stream is left just
-              // after that header.
-              if (stream.Position + flvFrame.Data_Size > stream.Length)
+              // written, ends the read. The stream is moved back to the start of that header.
+              if (stream.Position + flvFrame.Data_Size > stream.Length) {
+                stream.Seek(position, SeekOrigin.Begin);
                 return false;
+              }
 
               if (flvFrame.Data_Size > frame_length) {
                 frame_length = flvFrame.Data_Size;
