@@ -79,7 +79,8 @@ namespace Peldatro.RecordFileStream
             var token = loadFileTokenSource.Token;
 
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = ApplicationEnviroment.AppCulture;
-            Thread.CurrentThread.Name = String.Format("загрузка копии файла {0}", fileFullName);
+            if (Thread.CurrentThread.Name == null)
+                Thread.CurrentThread.Name = String.Format("загрузка копии файла {0}", fileFullName);
 
             if (log.IsDebugEnabled)
                 log.Debug(String.Format(Messages.Log_FileLoadStart, fileFullName, "", "", ""));
@@ -164,7 +165,8 @@ namespace Peldatro.RecordFileStream
                         }
                         else
                         {
-                            Thread.Sleep(5);
+                            // The body ended early; the finally block reports the partial result.
+                            return;
                         }
                     }
 
@@ -265,7 +267,8 @@ namespace Peldatro.RecordFileStream
                             }
                             else
                             {
-                                Thread.Sleep(5);
+                                // The body ended early; what was read is used.
+                                break;
                             }
                         }                     
                     }
