@@ -230,7 +230,12 @@ namespace Peldatro.RecordFileStream
                         tmpFiles.Add(sourceFileName, destinationFileName);
             }
             catch (ThreadAbortException) { }
-            catch (Exception e) { ExceptionManager.Publish(new LocalCopyFileException(FileFullName, "FrameStreamM3U", e)); }
+            catch (Exception e)
+            {
+                // A failed copy gets no entry, so its partial file is deleted here.
+                try { File.Delete(destinationFileName); } catch { }
+                ExceptionManager.Publish(new LocalCopyFileException(FileFullName, "FrameStreamM3U", e));
+            }
             finally { if (wasEnable) tmpFilesEvent.Set(); }
         }
 
@@ -262,7 +267,7 @@ namespace Peldatro.RecordFileStream
                 // FileShare.Read lets the segment be read while it is still being written.
                 fs = new FileStream(destinationFileName, FileMode.Create, FileAccess.Write, FileShare.Read);
 
-                while (!isDisposed && allReaded < contentLenght)
+                while (!isDisposed && (contentLenght < 0 || allReaded < contentLenght))
                 {
                     IAsyncResult t = stream.BeginRead(buffer, 0, buffer.Length, null, null);
                     // Index 1 means Dispose set stopLoadEvent. The download is abandoned, and the
@@ -276,13 +281,15 @@ namespace Peldatro.RecordFileStream
                             fs.Write(buffer, 0, readed);
                             fs.Flush();
                         }
-                        else Thread.Sleep(1);
+                        else break;
                     }
                     else return;
                 }
+                if (allReaded < contentLenght)
+                    throw new EndOfStreamException();
             }
             catch (ThreadAbortException) { }
-            catch (Exception e) { ExceptionManager.Publish(new TmpFileStreamReadException(FileFullName, "FrameStreamM3U", allReaded, contentLenght, e)); }
+            catch (Exception e) { throw new TmpFileStreamReadException(FileFullName, "FrameStreamM3U", allReaded, contentLenght, e); }
             finally
             {
                 if (fs != null)
@@ -405,8 +412,8 @@ namespace Peldatro.RecordFileStream
                 {
                     // Positions are byte offsets over all segments in order. With segments of 1000
                     // and 500 bytes, position 1200 reads offset 200 of the second. Position 1000
-                    // still reads offset 1000 of the first.
-                    if (position - seek > frameStreamsTs[currentFrameStreamIndex].TotalBytes)
+                    // reads offset 0 of the second.
+                    if (position - seek >= frameStreamsTs[currentFrameStreamIndex].TotalBytes)
                         seek += frameStreamsTs[currentFrameStreamIndex].TotalBytes;
                     else
                     {
@@ -416,6 +423,7 @@ namespace Peldatro.RecordFileStream
                             OnFilePlayBegin(currentFrameStreamIndex);
                             break;
                         }
+                        seek += frameStreamsTs[currentFrameStreamIndex].TotalBytes;
                     }
                     currentFrameStreamIndex++;
                 }
@@ -457,6 +465,7 @@ namespace Peldatro.RecordFileStream
                             result += seek;
                             break;
                         }
+                        seek += fs.TotalBytes;
                     }
                 }
             }
@@ -475,22 +484,25 @@ namespace Peldatro.RecordFileStream
                 throw new FileOpeningException(FileName);
             }
 
-            if (currentFrameStreamIndex == -1)
+            lock (frameStreamsTs)
             {
-                if (frameStreamsTs.Count == 0) return false;
-                currentFrameStreamIndex = 0;
-                OnFilePlayBegin(currentFrameStreamIndex);
-            }
+                if (currentFrameStreamIndex == -1)
+                {
+                    if (frameStreamsTs.Count == 0) return false;
+                    currentFrameStreamIndex = 0;
+                    OnFilePlayBegin(currentFrameStreamIndex);
+                }
 
-            bool result = frameStreamsTs[currentFrameStreamIndex].FrameStream.GetNextFrame(frame, type);
-            if (!result && currentFrameStreamIndex < frameStreamsTs.Count - 1)
-            {
-                Interlocked.Increment(ref currentFrameStreamIndex);
-                result = frameStreamsTs[currentFrameStreamIndex].FrameStream.GetNextFrame(frame, type);
-                OnFilePlayBegin(currentFrameStreamIndex);
-            }
+                bool result = frameStreamsTs[currentFrameStreamIndex].FrameStream.GetNextFrame(frame, type);
+                if (!result && currentFrameStreamIndex < frameStreamsTs.Count - 1)
+                {
+                    Interlocked.Increment(ref currentFrameStreamIndex);
+                    result = frameStreamsTs[currentFrameStreamIndex].FrameStream.GetNextFrame(frame, type);
+                    OnFilePlayBegin(currentFrameStreamIndex);
+                }
 
-            return result;
+                return result;
+            }
         }
 
         private void OnFileLoaded(string fileName)
@@ -553,35 +565,37 @@ namespace Peldatro.RecordFileStream
                 forDelete = new List<PartFrameStream>();
                 while (!closeFileTokenSource.IsCancellationRequested)
                 {
-                    for (i = 0; i < frameStreamsTs.Count; i++)
+                    lock (frameStreamsTs)
                     {
-                        // Age is measured from load time, not frame time. The check runs every 30
-                        // s, so a segment may live about two and a half minutes.
-                        if ((DateTime.Now - frameStreamsTs[i].Timetag).TotalMinutes > 2)
+                        for (i = 0; i < frameStreamsTs.Count; i++)
                         {
-                            try
+                            // Age is measured from load time, not frame time. The check runs every 30
+                            // s, so a segment may live about two and a half minutes.
+                            if ((DateTime.Now - frameStreamsTs[i].Timetag).TotalMinutes > 2)
                             {
-                                frameStreamsTs[i].FrameStream.Dispose();
-                                File.Delete(frameStreamsTs[i].FileFullName);
-                                // A segment whose disposal or deletion throws stays in the list
-                                // and is tried again on the next pass.
-                                forDelete.Add(frameStreamsTs[i]);
+                                try
+                                {
+                                    frameStreamsTs[i].FrameStream.Dispose();
+                                    File.Delete(frameStreamsTs[i].FileFullName);
+                                    // A segment whose disposal or deletion throws stays in the list
+                                    // and is tried again on the next pass.
+                                    forDelete.Add(frameStreamsTs[i]);
+                                }
+                                catch { }
                             }
-                            catch { }
                         }
-                    }
 
-                    foreach (PartFrameStream fs in forDelete)
-                    {
-                        fileFullName = fs.FileFullName;
-                        lock (frameStreamsTs)
+                        foreach (PartFrameStream fs in forDelete)
+                        {
+                            fileFullName = fs.FileFullName;
                             frameStreamsTs.Remove(fs);
-                        // Removed segments are the oldest and sit at the front of the list. One
-                        // decrement per removal keeps the index on the segment being played.
-                        Interlocked.Decrement(ref currentFrameStreamIndex);
-                        OnFileDelete(fileFullName);
+                            // Removed segments are the oldest and sit at the front of the list. One
+                            // decrement per removal keeps the index on the segment being played.
+                            if (currentFrameStreamIndex > -1) Interlocked.Decrement(ref currentFrameStreamIndex);
+                            OnFileDelete(fileFullName);
+                        }
+                        forDelete.Clear();
                     }
-                    forDelete.Clear();
 
                     // Cancellation is checked only between passes, so this loop may run up to 30 s
                     // after Dispose.
