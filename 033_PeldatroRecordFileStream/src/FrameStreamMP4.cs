@@ -745,7 +745,8 @@ namespace Peldatro.RecordFileStream
 				if (nsec == sec)
 					return keyFrameTable[mid].position;
 
-				return keyFrameTable[seekType == PositionSeekType.Previous && lim != -1 ? lim : fin].position;
+				int index = seekType == PositionSeekType.Previous && lim != -1 ? lim : fin;
+				return index < keyFrameTable.Length ? keyFrameTable[index].position : -1;
 			}
 
 			return -1;
