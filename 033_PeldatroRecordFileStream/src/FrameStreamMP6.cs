@@ -168,7 +168,7 @@ namespace Peldatro.RecordFileStream
                         return 288;
                     case 25:                        //VT_JPEG_704x576
                     case 26:                        //VT_JPEG_352x576
-                        return 240;
+                        return 576;
                     case 22:
                         return 144;
                 }
@@ -497,14 +497,21 @@ namespace Peldatro.RecordFileStream
                                 return false;
                         long startPosition = stream.Position;
                         // A header or payload that runs past the end of the stream ends the read,
-                        // so a partly written tail counts as the end of the file.
+                        // so a partly written tail counts as the end of the file. For a payload the
+                        // stream is moved back to the start of its header, so a later read takes
+                        // the frame again.
                         if (stream.Length - startPosition < frameHead_length)
                             return false;
                         if (stream.Read(frame_content, 0, frameHead_length) != frameHead_length)
                             return false;
                         mp6_frame.FillHead(frame_content, this);
-                        if (mp6_frame.frameHead.nByteNum < 1 || stream.Position + mp6_frame.frameHead.nByteNum > stream.Length)
+                        if (mp6_frame.frameHead.nByteNum < 1)
                             return false;
+                        if (stream.Position + mp6_frame.frameHead.nByteNum > stream.Length)
+                        {
+                            stream.Seek(startPosition, SeekOrigin.Begin);
+                            return false;
+                        }
                         // The Video request also accepts any frame whose IsVideo is true, so key
                         // frames and other video frames both match.
                         if (type == FrameType.Empty || type == frame.Type || type == FrameType.Video && frame.IsVideo)
@@ -742,7 +749,8 @@ namespace Peldatro.RecordFileStream
                         while (stream.Read(frame_content, 0, frameHead_length) == frameHead_length)
                         {
                             // Here the position is taken after the header is read, so it is the
-                            // payload offset, unlike the header-start positions in SeekTime.
+                            // payload offset; key frames are registered at the header start, as
+                            // in SeekTime.
                             long position = stream.Position;
                             frame.FillHead(frame_content, this);
                             if (firstAudioFrameTimestamp == 0 && frame.Type == FrameType.Audio)
@@ -762,7 +770,7 @@ namespace Peldatro.RecordFileStream
                             else
                                 stream.Seek(frame.frameHead.nByteNum, SeekOrigin.Current);
                             DateTime frameTime = frame.FrameTime;
-                            RegFramePosition(frame.Type, frameTime, position);
+                            RegFramePosition(frame.Type, frameTime, position - frameHead_length);
                             // The position is stored as int, so offsets must fit in 32 bits.
                             frameStatistic.Add(new FrameStatisticItem(frame.Type, frameTime, (int)position, frame.Frame_Length));
                             lock (isDisposed)
