@@ -340,7 +340,7 @@ namespace Peldatro.RecordFileStream
                             long firstFramePosition = 0;
                             // When a first-frame time is set, the open succeeds only once the key
                             // frame at or before that time can actually be read. Without such a
-                            // time, nothing ever sets isOpen, so the loop runs until the timeout.
+                            // time, the first successful open is accepted.
                             if (this.firstFrameTime != DateTime.MinValue)
                             {
                                 firstFramePosition = this.internalFrameStream.GetNearIntraPosition(this.firstFrameTime, PositionSeekType.previous);
@@ -362,6 +362,12 @@ namespace Peldatro.RecordFileStream
                                this.internalFrameStream.Dispose();
                                this.internalFrameStream=null;
                                Thread.Sleep(5);
+                            }
+                            else
+                            {
+                                this.isOpen = true;
+                                openEx = null;
+                                break;
                             }
                         }
                     }
