@@ -267,11 +267,11 @@ namespace Peldatro.RecordFileStream
                     IEnumerable<FrameStream> lastSources = null;
                      // Only files after the entry file in sort order qualify; a descending sort
                      // looks at smaller names. Dictionary order is not guaranteed, so these files
-                     // are not sorted.
+                     // are sorted by name.
                      if(IsSortFilesDescending)
-                        lastSources = sources.Values.Where(source => fileName.CompareTo(source.FileFullName) > 0);
+                        lastSources = sources.Values.Where(source => fileName.CompareTo(source.FileFullName) > 0).OrderByDescending(source => source.FileFullName);
                     else
-                        lastSources = sources.Values.Where(source => fileName.CompareTo(source.FileFullName) < 0);  
+                        lastSources = sources.Values.Where(source => fileName.CompareTo(source.FileFullName) < 0).OrderBy(source => source.FileFullName);  
                    
                     if (lastSources != null)
                     {
