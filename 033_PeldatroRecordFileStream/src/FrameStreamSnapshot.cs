@@ -241,18 +241,18 @@ namespace Peldatro.RecordFileStream
 
                 DateTime nearTime = DateTime.MinValue;
 
-                // Keys are walked in ascending order. Nearest keeps the last key before wantedTime
-                // when there is one; with none, it takes the first key at or after wantedTime only
-                // if that is at most 1 s ahead. Other types take the first key at or after
-                // wantedTime, else the last key, and Forward then rejects a key earlier than
-                // wantedTime.
+                // Keys are walked in ascending order. Nearest takes a key equal to wantedTime, else
+                // keeps the last key before it when there is one; with none, it takes the first key
+                // after wantedTime only if that is at most 1 s ahead. Other types take the first key
+                // at or after wantedTime, else the last key, and Forward then rejects a key earlier
+                // than wantedTime.
                 foreach (DateTime fileTime in snapshotFiles.Keys)
                 {
                     if (fileTime >= wantedTime)
                     {
                         if (type == PositionSeekType.Nearest)
                         {
-                            if (nearTime != DateTime.MinValue || (fileTime - wantedTime).TotalSeconds > 1)
+                            if (fileTime != wantedTime && (nearTime != DateTime.MinValue || (fileTime - wantedTime).TotalSeconds > 1))
                             {
                                 break;
                             }
