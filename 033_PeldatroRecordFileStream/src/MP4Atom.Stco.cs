@@ -34,7 +34,13 @@ namespace Peldatro.RecordFileStream
 		public List<int> ChunkOffsetTable
 		{
 			get { return chunk_offset_table; }
-			set { chunk_offset_table = value; }
+			set
+			{
+				int newCount = value != null ? value.Count : 0;
+				size += 4 * (newCount - number_of_entries);
+				chunk_offset_table = value;
+				number_of_entries = newCount;
+			}
 		}
 
 		/// <summary>
