@@ -121,9 +121,9 @@ namespace Peldatro.RecordFileStream
                 Marshal.Copy(contentPtr, transitionalBuffer, 0, contentLength);
             }
 
-            // When contentLength is 0 the buffer may still be null or hold old data; only
+            // When contentLength is 0 the buffer may be empty or hold old data; only
             // contentLength bytes are used.
-            ConvertToMP4Stream(transitionalBuffer, contentLength, frameStream, streamPosition, frameType, frameTime, full_length);
+            ConvertToMP4Stream(transitionalBuffer ?? new byte[0], contentLength, frameStream, streamPosition, frameType, frameTime, full_length);
         }
 
         /// <summary>
