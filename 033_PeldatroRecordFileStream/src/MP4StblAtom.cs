@@ -202,7 +202,7 @@ namespace Peldatro.RecordFileStream
                         }
                         else
                         {
-                            condunitsCount = stscAtom.SampleToChunkTable[stscRow].samples_per_chunk;
+                            condunitsCount = syncSampleNumber - sttsCount;
                         }
 
                         if (sttsCount + condunitsCount >= syncSampleNumber)
@@ -212,13 +212,16 @@ namespace Peldatro.RecordFileStream
                         sttsCount += condunitsCount;
                     }
 
-                    sampleOffset = stcoAtom[stscRow];
+                    int samplesPerChunk = stscAtom.SampleToChunkTable[stscRow].samples_per_chunk;
+                    int chunkInRow = (syncSampleNumber - 1 - sttsCount) / samplesPerChunk;
+                    sttsCount += chunkInRow * samplesPerChunk;
+                    sampleOffset = stcoAtom[stscAtom.SampleToChunkTable[stscRow].first_chunk - 1 + chunkInRow];
                     while (sttsCount < syncSampleNumber - 1)
                     {
                         sampleOffset += stszAtom[sttsCount++];
                     }
 
-                    keyFrameTable.Add(new KeyFrameTableRow((long)((double)keyFrameTimestamp / (double)timeScale * 1000),sampleOffset));
+                    keyFrameTable.Add(new KeyFrameTableRow((long)((double)sampleTimestamp / (double)timeScale * 1000),sampleOffset));
                 }
             }
             return keyFrameTable;
