@@ -111,7 +111,7 @@ namespace Peldatro.RecordFileStream
                     chunkNumber = row.first_chunk;
                     first_sample_number = row.first_sample;
 
-                    while (row.samples_per_chunk > 0 && first_sample_number + (row.samples_per_chunk) < sampleNumber)
+                    while (row.samples_per_chunk > 0 && first_sample_number + (row.samples_per_chunk) <= sampleNumber)
                     {
                         chunkNumber++;
                         first_sample_number = first_sample_number + (row.samples_per_chunk);
