@@ -105,7 +105,7 @@ namespace Peldatro.RecordFileStream
             ToolsClass.WriteBytes(sample_size, buffer, ref position, 4);
             ToolsClass.WriteBytes(number_of_entries, buffer, ref position, 4);
 
-            if (sample_size_table != null)
+            if (sample_size_table != null && sample_size == 0)
             {
                 foreach (var item in sample_size_table)
                 {
