@@ -152,13 +152,12 @@ namespace Peldatro.RecordFileStream
         {
             Int32 index = 0;
             Parse(buffer, ref index);
-            // Version 1 stores 64-bit times; they are truncated to 32 bits here, and duration is
-            // still read as 4 bytes.
+            // Version 1 stores 64-bit times and duration; they are truncated to 32 bits here.
             creation_time = (UInt32)ToolsClass.ReadBytes(buffer, ref index, Version == 0 ? 4 : 8);
             modification_time = (UInt32)ToolsClass.ReadBytes(buffer, ref index, Version == 0 ? 4 : 8);
             track_ID = (Int32)ToolsClass.ReadBytes(buffer, ref index, 4);
             ReadBlock(buffer, ref index, reserved);
-            duration = (Int32)ToolsClass.ReadBytes(buffer, ref index, 4);
+            duration = (Int32)ToolsClass.ReadBytes(buffer, ref index, Version == 0 ? 4 : 8);
             ReadBlock(buffer, ref index, reserved1);
             layer = (Int16)ToolsClass.ReadBytes(buffer, ref index, 2);
             alternate_group = (Int16)ToolsClass.ReadBytes(buffer, ref index, 2);
