@@ -9,7 +9,7 @@ namespace Peldatro.RecordFileStream
 {
     /// <summary>
     /// User data ("udta") holding a fixed 88-byte metadata block built in the constructor; parsed
-    /// files keep no data.
+    /// files keep the content they were read with.
     /// </summary>
     public class MP4UdtaAtom : MP4Atom
     {
@@ -55,6 +55,7 @@ namespace Peldatro.RecordFileStream
 
         protected override void Parse(byte[] buffer, String streamName)
         {
+            data = buffer;
         }
 
         public override Byte[] ToByteArray()
@@ -63,9 +64,8 @@ namespace Peldatro.RecordFileStream
             {
                 Byte[] data = base.ToByteArray();
                 ms.Write(data, 0, data.Length);
-                // data is null for atoms created by the parsing constructor, which this check does
-                // not cover.
-                if (this.data.Length > 0)
+                // data stays null for a parsed atom whose content could not be read.
+                if (this.data != null && this.data.Length > 0)
                     ms.Write(this.data, 0, this.data.Length);
                 return ms.ToArray();
             }
