@@ -484,6 +484,10 @@ namespace Peldatro.RecordFileStream
                 ((MP6Frame)destFrame).extAudioFrameHead = extAudioFrameHead;
                 ((MP6Frame)destFrame).firstFrameTime = firstFrameTime;
                 ((MP6Frame)destFrame).firstVideoFrameTimestamp = firstVideoFrameTimestamp;
+                ((MP6Frame)destFrame).maxVideoFrameTimestamp = maxVideoFrameTimestamp;
+                ((MP6Frame)destFrame).firstAudioFrameTimestamp = firstAudioFrameTimestamp;
+                ((MP6Frame)destFrame).maxAudioFrameTimestamp = maxAudioFrameTimestamp;
+                ((MP6Frame)destFrame).audioTimestampPerSec = audioTimestampPerSec;
                 ((MP6Frame)destFrame).videoTimestampPerSec = videoTimestampPerSec;                
                 ((MP6Frame)destFrame).frameStream = frameStream;
             }
