@@ -73,7 +73,7 @@ namespace Peldatro.RecordFileStream
 					accessUnitDuration = (short)ToolsClass.ReadBytes(buffer, ref offset, 2);
 					compositionUnitDuration = (short)ToolsClass.ReadBytes(buffer, ref offset, 2);
 				}
-				if (useTimeStampsFlag)
+				if (!useTimeStampsFlag)
 				{
 					if (useWallClockTimeStampFlag)
 					{
