@@ -56,7 +56,7 @@ namespace Peldatro.RecordFileStream
 
 		public DateTime HighTimeBound
 		{
-			get { return rows.Count > 0 ? Convert.ToDateTime(rows[rows.Count - 1]["close_timetag"]) : DateTime.MinValue; }
+			get { return rows.Count > 0 ? (rows[rows.Count - 1]["close_timetag"] != DBNull.Value ? Convert.ToDateTime(rows[rows.Count - 1]["close_timetag"]) : DateTime.MaxValue) : DateTime.MinValue; }
 		}
 
 		public RecordFileList() { }
@@ -87,11 +87,11 @@ namespace Peldatro.RecordFileStream
 				{
 					// BinarySearch matches on "timetag" only, so a row with an existing start time
 					// updates that row instead of being added twice. The search needs rows sorted,
-					// which holds because each call ends with a sort.
+					// which holds because new rows are inserted in order and each call ends with a sort.
 					int n = rows.BinarySearch(row, comparer);
 					if (n < 0)
 					{
-						rows.Add(row);
+						rows.Insert(~n, row);
 						OnFileDescriptionAdd(row);
 					}
 					else
@@ -105,8 +105,8 @@ namespace Peldatro.RecordFileStream
 						}
 					}
 				}
-				// New rows are appended unsorted inside the loop; the sort restores order, though
-				// later rows in the same table are searched against an unsorted list.
+				// New rows are inserted at their sorted position inside the loop; the sort keeps
+				// the order.
 				rows.Sort(comparer);
 			}
 		}
@@ -119,7 +119,7 @@ namespace Peldatro.RecordFileStream
 			foreach (DataRow fileDescription in rows)
 			{
 				fileTimeBound = Convert.ToDateTime(fileDescription["timetag"]);
-				fileDurationEnd = Convert.ToDateTime(fileDescription["close_timetag"]);
+				fileDurationEnd = fileDescription["close_timetag"] != DBNull.Value ? Convert.ToDateTime(fileDescription["close_timetag"]) : DateTime.MaxValue;
 
 				// Stops at the first file starting after the window, which relies on ascending
 				// order. Each overlapping file is clipped to the window.
@@ -215,8 +215,8 @@ namespace Peldatro.RecordFileStream
 						if (fileDescription["close_timetag"] == DBNull.Value)
 						{
 							// A file without a close time counts as open-ended only when it is the
-							// last row; otherwise it is skipped.
-							if (rowIndex == rows.Count - 1)
+							// newest row; otherwise it is skipped.
+							if (rowIndex == (_isSortFilesDescending ? 0 : rows.Count - 1))
 							{
 								close_timetag = DateTime.MaxValue;
 							}
