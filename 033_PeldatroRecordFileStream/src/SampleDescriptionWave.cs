@@ -115,12 +115,13 @@ namespace Peldatro.RecordFileStream
         public override byte[] ToByteArray()
         {
             byte[] buffer = base.ToByteArray();
-            byte[] temp = new byte[(long)size - buffer.Length - esdsAtom.Size];
+            byte[] temp;
 
             using (MemoryStream stream = new MemoryStream())
             {
                 stream.Write(buffer, 0, buffer.Length);
-                stream.Write(temp, 0, temp.Length);
+                WriteAtom(stream, frmaAtom);
+                WriteAtom(stream, mp4aAtom);
 
                 if (esdsAtom != null)
                 {
@@ -128,7 +129,24 @@ namespace Peldatro.RecordFileStream
                     stream.Write(temp, 0, temp.Length);
                 }
 
+                WriteAtom(stream, terminatorAtom);
+
+                if (stream.Length < (long)size)
+                {
+                    temp = new byte[(long)size - stream.Length];
+                    stream.Write(temp, 0, temp.Length);
+                }
+
                 return stream.ToArray();
+            }
+        }
+
+        private static void WriteAtom(Stream stream, MediaSampleDescriptionExtension atom)
+        {
+            if (atom != null)
+            {
+                byte[] data = atom.ToByteArray();
+                stream.Write(data, 0, data.Length);
             }
         }
     }
