@@ -258,9 +258,10 @@ namespace Peldatro.RecordFileStream
                     files.FileDescriptionUpdateHandler += new RecordFileList.FileDescriptionUpdateDelegate(files_FileDescriptionUpdateHandler);
                 }
             }
-            // Clearing the cached frame rate makes the next read recompute it from the new files.
-            // The totals for duration, bytes and frames are not reset here.
+            // Clearing the cached frame rate and totals makes the next read recompute them from
+            // the new files.
             videoFrameRate = 0;
+            totalDuration = totalBytes = totalVideoFrames = 0;
         } }
 
         public DateTime LowTimeBound { get { return files == null ? DateTime.MinValue : files.LowTimeBound; } }
@@ -484,7 +485,7 @@ namespace Peldatro.RecordFileStream
         /// <summary>
         /// Walks the rows in order and returns the last file before fileName that is not corrupted.
         /// It returns an empty string when fileName is first or not found. registrationTime is
-        /// taken from fileName's own row, not from the file returned.
+        /// taken from the row of the file returned.
         /// </summary>
         public String GetPreviousFileName(String fileName, out DateTime registrationTime)
         {
@@ -501,6 +502,7 @@ namespace Peldatro.RecordFileStream
                 {
                     String fn;
                     String pn = String.Empty;
+                    DateTime pt = DateTime.MinValue;
                     foreach (DataRow dr in files.Rows)
                     {
                         // Builds the path the same way as the destination and filename columns, so
@@ -509,10 +511,10 @@ namespace Peldatro.RecordFileStream
                         fn = (String)dr["destination"] + "\\" + (String)dr["filename"];
                         if (fn == fileName)
                         {
-                            registrationTime = Convert.ToDateTime(dr["timetag"]);
+                            registrationTime = pt;
                             return pn;
                         }                        
-                        if (!corruptedFiles.Contains(fn)) pn = fn;
+                        if (!corruptedFiles.Contains(fn)) { pn = fn; pt = Convert.ToDateTime(dr["timetag"]); }
                     }
                 }
             }
@@ -522,6 +524,27 @@ namespace Peldatro.RecordFileStream
         public FrameStream GetFrameStream(DataRow fileDataRow)
         {
             return GetFrameStream(RecordFileList.GetFullFileName(fileDataRow), Convert.ToDateTime(fileDataRow["timetag"]));
+        }
+        /// <summary>
+        /// The row's stream, or null for a file that can't be read: that file is registered as
+        /// corrupted, so the totals skip it.
+        /// </summary>
+        private FrameStream GetReadableFrameStream(DataRow fileDataRow)
+        {
+            try
+            {
+                return GetFrameStream(fileDataRow);
+            }
+            catch (ThreadAbortException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                RegisterCorruptedFile(RecordFileList.GetFullFileName(fileDataRow));
+                ExceptionManager.Publish(ex);
+                return null;
+            }
         }
         /// <summary>
         /// A bare name is first resolved to the full path through the file list. No registration
@@ -1148,7 +1171,7 @@ namespace Peldatro.RecordFileStream
                 {
                     if (isDisposed is bool && (bool)isDisposed)
                         return 0;
-                    FrameStream fs = GetFrameStream(dr);
+                    FrameStream fs = GetReadableFrameStream(dr);
                     if (fs != null)
                     {
                         Int64 duration = fs.Duration;
@@ -1185,7 +1208,7 @@ namespace Peldatro.RecordFileStream
                 {
                     if (isDisposed is bool && (bool)isDisposed)
                         return 0;
-                    FrameStream fs = GetFrameStream(dr);
+                    FrameStream fs = GetReadableFrameStream(dr);
                     if (fs != null)
                     {
                         Int64 bytes = fs.TotalBytes;
@@ -1227,7 +1250,7 @@ namespace Peldatro.RecordFileStream
                 {
                     if (isDisposed is bool && (bool)isDisposed)
                         return 0;
-                    FrameStream fs = GetFrameStream(dr);
+                    FrameStream fs = GetReadableFrameStream(dr);
                     if (fs != null)
                     {
                         Int64 count = fs.VideoFramesTotalCount;
@@ -1502,6 +1525,7 @@ namespace Peldatro.RecordFileStream
                     Monitor.Exit(sourceLocked);
             }
             videoFrameRate = 0;
+            totalDuration = totalBytes = totalVideoFrames = 0;
         }
 
         public void LoadFileList(String ip, Int32 channel, DateTime month, UInt16 port = 0)
@@ -1579,7 +1603,10 @@ namespace Peldatro.RecordFileStream
                                     {
                                         if (frameStream.Duration > 0)
                                         {
-                                            row["CLOSE_TIMETAG"] = registrationTime.AddMilliseconds(frameStream.Duration);
+                                            lock (archive)
+                                            {
+                                                row["CLOSE_TIMETAG"] = registrationTime.AddMilliseconds(frameStream.Duration);
+                                            }
                                         }
                                     }
                                 }
@@ -1607,6 +1634,7 @@ namespace Peldatro.RecordFileStream
                             Monitor.Exit(sourceLocked);
                     }
                     videoFrameRate = 0;
+                    totalDuration = totalBytes = totalVideoFrames = 0;
                 }
             }
         }
@@ -1650,6 +1678,7 @@ namespace Peldatro.RecordFileStream
                     Monitor.Exit(sourceLocked);
             }
             videoFrameRate = 0;
+            totalDuration = totalBytes = totalVideoFrames = 0;
         }
         #endregion
 
