@@ -73,10 +73,11 @@ namespace Peldatro.RecordFileStream
         public override void Parse(Stream stream, int size)
         {
             long remaining = Math.Max(0, stream.Length - stream.Position);
-            // At least 56 bytes are read so the fixed field reads below stay inside the buffer on
+            // The buffer holds at least 56 bytes so the fixed field reads below stay inside it on
             // short chunks.
-            byte[] buffer = new byte[(int)Math.Min(size, Math.Max(remaining, 56))];
-            stream.Read(buffer, 0, buffer.Length);
+            int count = (int)Math.Min(size, Math.Max(remaining, 56));
+            byte[] buffer = new byte[Math.Max(count, 56)];
+            stream.Read(buffer, 0, count);
 
             int pos = 0;
 
