@@ -59,6 +59,7 @@ namespace Peldatro.RecordFileStream
 			{
 				if (value != null)
 				{
+					nal_unit_head = null;
 					// Splits the input on 00 00 00 01 start codes. Each NAL unit runs to the next
 					// start code or to the end. Input with no start code changes nothing.
 					int next = ToolsClass.Find(value, start_code, 0, value.Length);
