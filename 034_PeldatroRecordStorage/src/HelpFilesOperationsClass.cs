@@ -166,6 +166,9 @@ namespace Peldatro.RecordStorage
                     // is left.
                     RecursiveCopy(subDir, dirPath, isDeleteFilesAndFolders);
 
+                    if (isStopCopy)
+                        return;
+
                     if (isDeleteFilesAndFolders)
                         Directory.Delete(subDir);
                 }
