@@ -160,6 +160,7 @@ namespace Peldatro.RecordStorage
 			{
 				mainForm.TryAddFolder(path, user, password, cleanType, cleanParam);
 				mainForm.SaveChanges();
+				res = true;
 			}
 			catch(Exception ex)
 			{
@@ -351,14 +352,14 @@ namespace Peldatro.RecordStorage
 		/// <returns>¬озвращает список дней, за которые есть записи</returns>
 		public DataTable GetVideoArchiveDays()
 		{
-			return GetVideoArchiveDays("", "", -1, new TimeSpanBound(DateTime.MaxValue, DateTime.MaxValue));
+			return GetVideoArchiveDays("", "", -1, new TimeSpanBound(DateTime.MinValue, DateTime.MaxValue));
 		}
 		/// <summary> ¬ зависимости от полноты настроек, выполн€етс€ запрос на DirectoriesSettings, DataBase, FileSystem </summary>
 		/// <param name="sort"> —трока сортировки </param>
 		/// <returns>¬озвращает список дней, за которые есть записи</returns>
 		public DataTable GetVideoArchiveDays(string sort)
 		{
-			return GetVideoArchiveDays(sort, "", -1, new TimeSpanBound(DateTime.MaxValue, DateTime.MaxValue));
+			return GetVideoArchiveDays(sort, "", -1, new TimeSpanBound(DateTime.MinValue, DateTime.MaxValue));
 		}
 		/// <summary> ¬ зависимости от полноты настроек, выполн€етс€ запрос на DirectoriesSettings, DataBase, FileSystem </summary>
 		/// <param name="sort"> —трока сортировки </param>
