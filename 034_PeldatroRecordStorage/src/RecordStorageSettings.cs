@@ -556,11 +556,13 @@ namespace Peldatro.RecordStorage
         public object Clone()
         {
             // The false argument skips reading from the server, and the clone gets its own copy of
-            // the snapshot table and hashtable. isRegFilesSettingsChanged starts false in the
-            // clone.
+            // the snapshot and editable tables, the paths mapping and the hashtable.
+            // isRegFilesSettingsChanged starts false in the clone.
             return new RecordStorageSettings(false)
             {
                 directoriesSettings = directoriesSettings.Copy(),                
+                DirectoriesSettings = DirectoriesSettings.Copy(),
+                PathsMapping = PathsMapping == null ? null : new Dictionary<string, string>(PathsMapping),
                 registrationFilesSettings = (Hashtable)registrationFilesSettings.Clone(),
             };
         }
