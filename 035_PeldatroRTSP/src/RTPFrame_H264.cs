@@ -42,8 +42,9 @@ namespace Peldatro.RTSP
                 startBitsCount = 0; // Used just as counters, it seems that can not be negative
 
             // Calculating necessary array byte length and allocating required amount of memory
-            if (content == null || content.Length < this.pushedBytes + (this.packetQueue.Count * 4))
-              content = new byte[this.pushedBytes + (this.packetQueue.Count * 4)];
+            // A STAP-A packet of small units grows most: 3 bytes give 5.
+            if (content == null || content.Length < this.pushedBytes * 2 + (this.packetQueue.Count * 4))
+              content = new byte[this.pushedBytes * 2 + (this.packetQueue.Count * 4)];
 
             foreach (var packet in this.packetQueue.Values)
             {
