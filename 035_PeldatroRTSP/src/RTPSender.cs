@@ -46,29 +46,31 @@ namespace Peldatro.RTSP
     {
       if (this.rtp_socket != null && this.rtpServer != null)
       {
-        this.packet.Data = content;
-        // The sequence number is post-incremented, so the first packet carries 0.
-        this.packet.SequenceNumber = lastSequenceNumber++;
-        this.packet.PayloadType = this.payloadType;
-        // The timestamp is the running payload byte count, not a clock. For example, payloads of
-        // 100 and then 60 bytes give timestamps 100 and then 160. The counter wraps after 2^32
-        // bytes.
-        totalByteCount += (uint)content.Length;
-        this.packet.Timestamp = totalByteCount;
-
-        this.buffLength = 0;
-        this.packet.ToByteArray(ref this.buffer, ref this.buffLength);
-
-        // The lock only covers SendTo. The packet fields and the shared buffer are written before
-        // it, so concurrent callers can interleave those writes.
+        // The lock covers the packet fields, the shared buffer and SendTo.
         channelBussy.WaitOne();
         try
         {
-          this.rtp_socket.SendTo(buffer, (int)this.buffLength, SocketFlags.None, this.rtpServer);
-        }
-        catch (Exception ex)
-        {
-          throw new RTPPacketSendException(this.rtpServer, ex);
+          this.packet.Data = content;
+          // The sequence number is post-incremented, so the first packet carries 0.
+          this.packet.SequenceNumber = lastSequenceNumber++;
+          this.packet.PayloadType = this.payloadType;
+          // The timestamp is the running payload byte count, not a clock. For example, payloads of
+          // 100 and then 60 bytes give timestamps 100 and then 160. The counter wraps after 2^32
+          // bytes.
+          totalByteCount += (uint)content.Length;
+          this.packet.Timestamp = totalByteCount;
+
+          this.buffLength = 0;
+          this.packet.ToByteArray(ref this.buffer, ref this.buffLength);
+
+          try
+          {
+            this.rtp_socket.SendTo(buffer, (int)this.buffLength, SocketFlags.None, this.rtpServer);
+          }
+          catch (Exception ex)
+          {
+            throw new RTPPacketSendException(this.rtpServer, ex);
+          }
         }
         finally { channelBussy.Set(); }
       }
