@@ -138,12 +138,12 @@ namespace Peldatro.RTSP
                     base.StartReceive(extRTPReceiveCallback, extRTCPReceiveCallback);
 
                     #region Создание потока получения пакетов из канала -----
-                    if (this.thread == null)
+                    if (this.thread == null || !this.thread.IsAlive)
                     {
                         stopEvent = new ManualResetEvent(false);
-                        // Only one worker thread is created per participant; a second StartReceive
-                        // after StopReceive reuses the existing field and does not start a new
-                        // thread.
+                        // Only one worker thread runs per participant; a second StartReceive
+                        // after StopReceive starts a new thread once the previous one has
+                        // exited.
                         this.thread = new Thread(this.WorkerThread);
                         this.thread.Name = "получения RTP-пакетов через TCP от " +
                                             (this.rtspSocket != null ? this.rtspSocket.RemoteEndPoint.ToString() : " --- ");
@@ -207,7 +207,7 @@ namespace Peldatro.RTSP
                 while (!(bool)isDisposed && !this.stopEvent.WaitOne(0, true))
                 {
                     #region Получение заголовка -------------------------
-                    _error = 0;
+                    _error = -1;
                     // rtcpChannelBusy serializes the socket between this receive and
                     // SendRtcpPacket; if it cannot be taken within 100 ms the loop retries rather
                     // than reading concurrently with a send.
@@ -243,7 +243,7 @@ namespace Peldatro.RTSP
                         }
                         catch (SocketException ex)
                         {
-                            // A receive timeout is treated as no data and leaves _error at 0; any
+                            // A receive timeout is treated as no data and leaves _error negative; any
                             // other socket error ends the worker.
                             if (ex.SocketErrorCode != SocketError.TimedOut)
                                 throw ex;
@@ -258,13 +258,13 @@ namespace Peldatro.RTSP
                     }
 
                     //Данные из потока не получены
-                    if (_error == 0)
+                    if (_error <= 0)
                     {
-                        if ((bool)isDisposed || stopEvent.WaitOne(0, false))
+                        // A zero-byte read means the peer closed the connection.
+                        if (_error == 0 || (bool)isDisposed || stopEvent.WaitOne(0, false))
                             break;
 
-                        // A zero-byte read also occurs when the peer closes the connection; the
-                        // short sleep keeps the loop from spinning on it.
+                        // The short sleep keeps the loop from spinning while no data arrives.
                         Thread.Sleep(5);
                         continue;
                     }
@@ -278,12 +278,13 @@ namespace Peldatro.RTSP
                     P = ToolsClass.Find(buffer, this.rtpDelimiter, 0, end);
                     rtsp_end = ToolsClass.Find(buffer, this.rtspMarker, 0, end);
                     // An RTSP reply is handled only when it starts before the first '$' frame
-                    // marker, so it is cut out of the stream in arrival order.
-                    if (rtsp_end > -1 && rtsp_end < P)
+                    // marker, or no marker is in the buffer, so it is cut out of the stream in
+                    // arrival order.
+                    if (rtsp_end > -1 && (P == -1 || rtsp_end < P))
                     {
                         // The reply ends at the first blank line (CR LF CR LF) after "RTSP"; if
                         // that is not yet in the buffer the whole pass waits for more data.
-                        int rtsp_end2 = ToolsClass.Find(buffer, this.rtspEndMarker, rtsp_end + rtspMarker.Length, end);
+                        int rtsp_end2 = ToolsClass.Find(buffer, this.rtspEndMarker, rtsp_end + rtspMarker.Length, end - (rtsp_end + rtspMarker.Length));
                         if (rtsp_end2 >= rtsp_end)
                         {
                             // Everything from offset 0 through the blank line is passed on as the
