@@ -128,13 +128,13 @@ namespace Peldatro.WaveWrapper
 			// windows are discarded on the way.
 			while (hWnds.Count > 0) {
 				hWnd = hWnds.Pop();
-				if (Control.FromHandle(hWnd) != null) {
+				if (hWnd != this.hWnd && Control.FromHandle(hWnd) != null) {
 					break;
 				}
 			}
 			// If every popped handle was dead, the last popped value is still non-zero, so this
-			// only returns false when the stack held zero handles.
-			if (hWnd == IntPtr.Zero) {
+			// only returns false when the stack held zero handles or only the current window.
+			if (hWnd == IntPtr.Zero || hWnd == this.hWnd) {
 				return false;
 			}
 			SetPlayWnd(hWnd);
