@@ -66,9 +66,9 @@ namespace Peldatro.WaveWrapper
                 captureDevice = new Capture();
 
                 CaptureBufferDescription bufferDescription = new CaptureBufferDescription();
-                // The buffer holds one chunk more than the number of notification points. With the
-                // defaults this is (4 + 1) * 1024 = 5120 bytes.
-                bufferDescription.BufferBytes = (this.bufferNotifyPositions + 1) * this.bufferSize;
+                // The buffer holds one chunk per notification point. With the defaults this is
+                // 4 * 1024 = 4096 bytes.
+                bufferDescription.BufferBytes = this.bufferNotifyPositions * this.bufferSize;
                 bufferDescription.Format = this.format;
 
                 captureBuffer = new CaptureBuffer(bufferDescription, captureDevice);
@@ -181,9 +181,49 @@ namespace Peldatro.WaveWrapper
         {
             if (workThread != null)
             {
-                // Stopping the thread is the only release done here. The thread blocks in WaitAny,
-                // where Abort still takes effect.
+                // The thread blocks in WaitAny, where Abort still takes effect. It is joined before
+                // the capture objects are released.
                 workThread.Abort();
+                if ((workThread.ThreadState & ThreadState.Unstarted) == 0)
+                {
+                    workThread.Join();
+                }
+                workThread = null;
+            }
+            if (captureBuffer != null)
+            {
+                try
+                {
+                    captureBuffer.Stop();
+                }
+                catch
+                {
+                }
+            }
+            if (bufferNotify != null)
+            {
+                bufferNotify.Dispose();
+                bufferNotify = null;
+            }
+            if (captureBuffer != null)
+            {
+                captureBuffer.Dispose();
+                captureBuffer = null;
+            }
+            if (captureDevice != null)
+            {
+                captureDevice.Dispose();
+                captureDevice = null;
+            }
+            if (notificationEvents != null)
+            {
+                foreach (AutoResetEvent e in notificationEvents)
+                {
+                    if (e != null)
+                    {
+                        e.Close();
+                    }
+                }
             }
         }
 

@@ -164,8 +164,11 @@ namespace Microsoft.DirectX.DirectSound
         }
     }
 
-    public class Capture
+    public class Capture : IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     public class CaptureBufferDescription
@@ -174,7 +177,7 @@ namespace Microsoft.DirectX.DirectSound
         public WaveFormat Format { get; set; }
     }
 
-    public class CaptureBuffer
+    public class CaptureBuffer : IDisposable
     {
         private readonly int size, bytesPerSecond;
         private Timer timer;
@@ -209,7 +212,30 @@ namespace Microsoft.DirectX.DirectSound
             timer.Change(20, 20);
         }
 
+        /// <summary>Stops capturing: no notification is signalled once this returns.</summary>
+        public void Stop()
+        {
+            lock (this)
+            {
+                if (timer != null)
+                    timer.Dispose();
+                timer = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
         private void Capture()
+        {
+            lock (this)
+                if (timer != null)
+                    Signal();
+        }
+
+        private void Signal()
         {
             long now = (long)((DateTime.UtcNow - started).TotalSeconds * bytesPerSecond);
             BufferPositionNotify[] positions = Positions;
