@@ -136,6 +136,7 @@ namespace Peldatro.WaveWrapper
                             else
                             {
                                 buffer = new SoundBuffer(device, samplesPerSecond, channels);
+                                buffer.Volume = this.volume;
                                 soundBuffers.Add(streamId, buffer);
                             }
                         }
