@@ -304,7 +304,9 @@ namespace Peldatro.WaveWrapper
 
 				// Если стартовая позиция записи сдвинулась вперед относительно позиции проигрывания, - значит поток проигрывания задерживается.
 				// Тогда стартовую позицию записи следует выровнять по положению позиции чтения.
-				if (bufferWritePosition == -1 || (bufferWritePosition >= nextWritePosition && bufferWritePosition <= currentWritePosition)) {
+				if (bufferWritePosition == -1 || (nextWritePosition <= currentWritePosition
+						? (bufferWritePosition >= nextWritePosition && bufferWritePosition <= currentWritePosition)
+						: (bufferWritePosition >= nextWritePosition || bufferWritePosition <= currentWritePosition))) {
 					bufferWritePosition = currentWritePosition;
 				}
 
