@@ -347,7 +347,9 @@ namespace Peldatro.WaveWrapper
                                 nextBufferPosition += bufferOffset;
                                 lastWriteBufferAreas.AddArea(new WriteBufferArea(nextBufferPosition - bufferOffset, nextBufferPosition, DateTime.Now));
                             } else if (nextBufferPosition + frameLength <= bufferLength) {
-                                buffer.Write(nextBufferPosition, frame, LockFlag.None);
+                                byte[] audio = new byte[frameLength];
+                                Array.Copy(frame, audio, frameLength);
+                                buffer.Write(nextBufferPosition, audio, LockFlag.None);
                                 nextBufferPosition += frameLength;
                                 lastWriteBufferAreas.AddArea(new WriteBufferArea(nextBufferPosition -frameLength, nextBufferPosition, DateTime.Now));
                             } else {
