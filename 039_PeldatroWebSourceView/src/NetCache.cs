@@ -273,7 +273,11 @@ namespace Peldatro.WebSourceView
 		{
 			var threadID = Thread.CurrentThread.ManagedThreadId;
 			
-			NetCacheItem item = Instance.Select(request.Address.ToString());
+			NetCacheItem item;
+			lock (Instance)
+			{
+				item = Instance.Select(request.Address.ToString());
+			}
 			if (item != null)
 			{
 				item.RegisterSuccessResponse(bodyLines);
@@ -284,7 +288,11 @@ namespace Peldatro.WebSourceView
 		{
 			var threadID = Thread.CurrentThread.ManagedThreadId;
 			
-			NetCacheItem item = Instance.Select(request.Address.ToString());
+			NetCacheItem item;
+			lock (Instance)
+			{
+				item = Instance.Select(request.Address.ToString());
+			}
 			if (item != null)
 			{
 				item.RegisterFailedResponse();
