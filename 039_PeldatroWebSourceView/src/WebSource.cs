@@ -60,11 +60,11 @@ namespace Peldatro.WebSourceView
 			get{ return videoLostTimeout; }
 			set 
 			{ 
-				// While the timer runs, -1 stops it; any other value, including 0, is passed
-				// straight to Interval.
+				// While the timer runs, a value of zero or less stops it; any other value is
+				// passed straight to Interval.
 				if (pingTimer.Enabled)
 				{
-					if (value == -1)
+					if (value <= 0)
 						pingTimer.Stop();
 					else
 						pingTimer.Interval = value;
