@@ -242,12 +242,12 @@ namespace SelteVan {
         }
 
         public DataTable GetDateListForCameraFromVideoArchive(IAMCamera device) {
-            return SelfGetVideoArchive("select distinct CAST(TIMETAG AS DATETIME) as ARCHDATE " +
+            return SelfGetVideoArchive("select distinct dateadd(dd, 0, datediff(dd, 0, TIMETAG)) as ARCHDATE " +
                 "from VideoArchive where FILESIZE>0 " +
                 "and DEVICEIP=? " +
                 "and Channel=" + device.conString.channel.ToString() +
                 " and ( port is null or port = " + device.conString.port + " ) " +
-                " order by TIMETAG", new object[] { device.conString.ip });
+                " order by ARCHDATE", new object[] { device.conString.ip });
         }
 
         public DataTable GetDestinationListForDateCameraFromVideoArchive(IAMCamera device, DateTime date) {
