@@ -108,8 +108,8 @@ namespace SelteVan
         #endregion
 
         #region Audio optional stream
-        // donn't lock for access to this list and don't enumerate this list
-        // только Enqueue и Dequeue из основного потока - без блокировки
+        // lock this queue for every access and don't enumerate this list
+        // только Enqueue и Dequeue - под блокировкой очереди
         private Queue<object> optionalAudioSamples = new Queue<object>();
         /// <summary>
         /// Allows at most 2500 pending releases. A Release beyond that throws
@@ -122,6 +122,7 @@ namespace SelteVan
         #endregion
         bool isIntraFrameSended = false;
         private Object postbufferInervalTimer_lockObject = new Object();
+        private object postbufferInervalTimerState;
         private Timer postbufferInervalTimer;
         #region Constructors and destructor
 
@@ -990,11 +991,12 @@ namespace SelteVan
                             }
                             else
                             {
-                                // Unlike the offset calculation in StartRecording and
-                                // SheduleTimer_Elapsed, a task on the current weekday gets offset
-                                // 0 here, not 7, so the start moment is computed on today's date.
+                                // A task on the current weekday gets offset 0 only while its start
+                                // time is still ahead today; otherwise it wraps by 7.
                                 int dayOffset = rd.currentScheduleTask.DOW - curDayOfWeek +
-                                                (rd.currentScheduleTask.DOW >= curDayOfWeek ? 0 : 7);
+                                                (rd.currentScheduleTask.DOW > curDayOfWeek ||
+                                                 (rd.currentScheduleTask.DOW == curDayOfWeek &&
+                                                  nowCheck.TimeOfDay <= rd.currentScheduleTask.StartTime.TimeOfDay) ? 0 : 7);
                                 DateTime res = nowCheck.AddDays(dayOffset);
                                 res = res.AddHours(-res.Hour);
                                 res = res.AddMinutes(-res.Minute);
@@ -1218,7 +1220,11 @@ namespace SelteVan
                     // System.Threading.Timer with period -1 fires once, after CommonProgramDelay
                     // seconds. For example, a delay of 5 gives 5000 ms. Only then is the duplex
                     // stop applied, which lets recording run on as a post-buffer.
-                    postbufferInervalTimer = new Timer(postbufferInervalTimer_Elapsed, eventType, ipCam.CommonProgramDelay * 1000, -1);
+                    lock (postbufferInervalTimer_lockObject)
+                    {
+                        postbufferInervalTimerState = eventType;
+                        postbufferInervalTimer = new Timer(postbufferInervalTimer_Elapsed, postbufferInervalTimerState, ipCam.CommonProgramDelay * 1000, -1);
+                    }
                     OptionalAudioSamplesClear();
                 }
             }
@@ -1236,6 +1242,7 @@ namespace SelteVan
         {
             lock (postbufferInervalTimer_lockObject)
             {
+                if (postbufferInervalTimer == null || !ReferenceEquals(eventType, postbufferInervalTimerState)) return;
                 postbufferInervalTimer.Dispose();
                 postbufferInervalTimer = null;
                 ExternalEventOff(this, (ExternalEventType)eventType);
@@ -1550,7 +1557,10 @@ namespace SelteVan
                 {
                     // Enqueue comes before Release, so that the writer never wakes to an empty
                     // queue because of this sample.
-                    optionalAudioSamples.Enqueue(audioFrame);
+                    lock (optionalAudioSamples)
+                    {
+                        optionalAudioSamples.Enqueue(audioFrame);
+                    }
                     optionalAudioSemaphore.Release();
                 }
                 catch
@@ -1572,7 +1582,12 @@ namespace SelteVan
                     // releases the semaphore once only to wake this thread.
                     if (!stopOptionalAudioWrite && optionalAudioSamples.Count > 0)
                     {
-                        object curAudioFrame = optionalAudioSamples.Dequeue();
+                        object curAudioFrame;
+                        lock (optionalAudioSamples)
+                        {
+                            curAudioFrame = optionalAudioSamples.Count > 0 ? optionalAudioSamples.Dequeue() : null;
+                        }
+                        if (curAudioFrame == null) continue;
                         bool writed = false;
                         if (recorder != null)
                         {
@@ -1618,10 +1633,13 @@ namespace SelteVan
 
         private void OptionalAudioSamplesClear()
         {
-            while (optionalAudioSamples.Count > 0)
+            lock (optionalAudioSamples)
             {
-                object curAudioFrame = optionalAudioSamples.Dequeue();
-                if (curAudioFrame is IDisposable) ((IDisposable)curAudioFrame).Dispose();
+                while (optionalAudioSamples.Count > 0)
+                {
+                    object curAudioFrame = optionalAudioSamples.Dequeue();
+                    if (curAudioFrame is IDisposable) ((IDisposable)curAudioFrame).Dispose();
+                }
             }
         }
 
