@@ -83,9 +83,9 @@ namespace SelteVan
                         ds.Dispose();
                         ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry, parameters2);
                     }
-                    // No matching records remain, so the loop ends even if free space is still
-                    // under the limit.
-                    if(ds.Tables != null && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count == 0)
+                    // No matching records remain beyond the kept ones, so the loop ends even if
+                    // free space is still under the limit.
+                    if(ds.Tables != null && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count <= topmod)
                         break;
                     i = 0;
                     foreach(System.Data.DataRow dr in ds.Tables[0].Rows)
