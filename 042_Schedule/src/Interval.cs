@@ -159,6 +159,9 @@ namespace Schedule
         // Размер интервала до перемещения
         private Size startSize;
 
+        // День недели интервала до перемещения
+        private int startDow;
+
         // Необходимые переменные для правильного "прикрепления" интервала к тайм-сетке
         private int ysnap = 0;
         #endregion
@@ -503,6 +506,7 @@ namespace Schedule
             // Сохранение исходных координат и размеров интервала
             startPosition = iLabel.Location;
             startSize = new Size(iLabel.Width, iLabel.Height);
+            startDow = st.DOW;
 
             // The label shows the times held in st when the button is pressed; during the drag
             // CoordToTime updates it.
@@ -656,6 +660,7 @@ namespace Schedule
         {
             iLabel.Location = startPosition;
             iLabel.Size = startSize;
+            st.DOW = startDow;
             // After the bar is put back, the times are read again from its old pixels, so they may
             // differ from the times it had before the drag by the rounding of k.
             CoordToTime();
