@@ -131,7 +131,7 @@ namespace Schedule
                 }
 
                 // for today
-                if ((dow == st.DOW) && (curDateTime.TimeOfDay < st.StartTime.TimeOfDay))
+                if ((dow == st.DOW || weekIsUsed) && (curDateTime.TimeOfDay < st.StartTime.TimeOfDay))
                 {
                     task = st;
                     break;
