@@ -138,6 +138,7 @@ namespace EvbeVex
 
             try
             {
+                if (CurrentDir.dirLogin != tbDirLogin.Text) isConfigChanged = true;
                 CurrentDir.dirLogin = tbDirLogin.Text;
             }
             catch (Exception)
@@ -152,6 +153,7 @@ namespace EvbeVex
 
             try
             {
+                if (CurrentDir.dirPass != tbDirPass.Text) isConfigChanged = true;
                 CurrentDir.dirPass = tbDirPass.Text;
             }
             catch (Exception)
@@ -189,6 +191,7 @@ namespace EvbeVex
                         // path in one step, so they stay the same.
                         node.Text = CurrentDir.recDir = tbDirPath.Text = fbRecordDir.SelectedPath;
                         lDirName.Text = tbDirPath.Text;
+                        isConfigChanged = true;
                     }
                 }
             }
