@@ -97,7 +97,7 @@ namespace EvbeVex
 					if ( um != null )
 					{
 						string messageText = um.dateTime.ToString() + "\r\n\r\n";
-						if ( um.camConParams.ip.Length > 0 )
+						if ( um.camConParams != null && um.camConParams.ip.Length > 0 )
 							messageText += um.camConParams.ip + ": ";
 						messageText += um.text;
 
