@@ -32,7 +32,7 @@ namespace VideoSource
                         picture = value;
                         Rectangle r = pictureBox.ClientRectangle;
                         //StretchImage to 1:1 (width:height) scale
-                        if ((float)r.Width / (float)picture.Width != (float)r.Height / (float)picture.Height)
+                        if (picture != null && (float)r.Width / (float)picture.Width != (float)r.Height / (float)picture.Height)
                         {
                             // Fit-inside scale, the smaller of the two ratios. A 400x400 box with
                             // a 640x480 frame gives 0.625, so the form is resized to fit a 400x300
