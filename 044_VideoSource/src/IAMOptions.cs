@@ -698,12 +698,10 @@ namespace VideoSource
                 return false;
             }
 
-            if (obj.GetHashCode() == this.GetHashCode())
-            {
-                return true;
-            }
-
-            return false;
+            UserOptions other = (UserOptions)obj;
+            return optionsType.Equals(other.optionsType) && _level == other._level
+                && string.Equals(_username, other._username)
+                && string.Equals(_password, other._password);
         }
 
         /// <summary>
@@ -1461,17 +1459,16 @@ namespace VideoSource
                 return false;
             }
 
-            if (obj.GetHashCode() == this.GetHashCode())
-            {
-                return true;
-            }
-
-            return false;
+            TextOverlay other = (TextOverlay)obj;
+            return string.Equals(title, other.title) && color == other.color
+                && isVisibleTitle == other.isVisibleTitle && isVisibleDate == other.isVisibleDate
+                && isVisibleTime == other.isVisibleTime && isVisibleWeek == other.isVisibleWeek
+                && isVisibleBitrate == other.isVisibleBitrate;
         }
 
         public override int GetHashCode()
         {
-            int hashCode = title.GetHashCode();
+            int hashCode = title != null ? title.GetHashCode() : 0;
             int color = this.color.GetHashCode();
             int isVisibleTitle = this.isVisibleTitle.GetHashCode();
             int isVisibleDate = this.isVisibleDate.GetHashCode();
@@ -1479,7 +1476,8 @@ namespace VideoSource
             int isVisibleWeek = this.isVisibleWeek.GetHashCode();
             int isVisibleBitrate = this.isVisibleBitrate.GetHashCode();
 
-            return base.GetHashCode();
+            return unchecked((((((hashCode * 31 + color) * 31 + isVisibleTitle) * 31 + isVisibleDate) * 31
+                + isVisibleTime) * 31 + isVisibleWeek) * 31 + isVisibleBitrate);
         }
         #region ICloneable Members
 
