@@ -75,8 +75,8 @@ namespace VideoSource
                             if (instanceName == string.Empty)
                             {
                                 RegistryKey sqlReg =  Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server");
-                                string[] instances = (string[])sqlReg.GetValue("InstalledInstances");
-                                if (instances.Length > 0)
+                                string[] instances = sqlReg != null ? (string[])sqlReg.GetValue("InstalledInstances") : null;
+                                if (instances != null && instances.Length > 0)
                                 {
                                     instanceName = instances[0];
                                 }
