@@ -172,7 +172,7 @@ namespace VideoSource
         /// Compares with another instance of TimeSpanBound
         /// </summary>
         /// <param name="obj">The instance to compare with.</param>
-        /// <returns>Zero if objects are equal; -1 if another instance is greater; 1 - if another instance is less.</returns>
+        /// <returns>Zero if objects are equal; -1 if another instance is less; 1 - if another instance is greater.</returns>
         public int CompareTo(object obj)
         {
             // Only TimeSpanBound arguments are compared. Anything else goes to the exception
@@ -180,11 +180,11 @@ namespace VideoSource
             if (obj is TimeSpanBound)
             {
                 TimeSpanBound compareTo = (TimeSpanBound)obj;
-                // Intervals with identical bounds compare as 0. Otherwise the result depends on
-                // the low bounds alone, and a later low bound on this instance gives -1.
+                // Intervals with identical bounds compare as 0. Otherwise the low bounds decide,
+                // then the high bounds, and a later bound on this instance gives -1.
                 if (compareTo.lowBound == lowBound && compareTo.highBound == highBound)
                     return 0;
-                else if (compareTo.lowBound < lowBound)
+                else if (compareTo.lowBound < lowBound || (compareTo.lowBound == lowBound && compareTo.highBound < highBound))
                     return -1;
                 else
                     return 1;
