@@ -255,6 +255,8 @@ namespace VideoSource {
 
       // Рассчитываем текущий интервал между кадрами.
       uint timeInterval = (uint) Math.Abs(currentTimeStamp - previousTimeStamp);
+      // A repeated timestamp gives no interval: it is not counted, so nothing divides by zero.
+      if (timeInterval == 0) return;
       // Добавляем к нему в словарь
       if (!intervalTimeStampDict.ContainsKey(timeInterval)) intervalTimeStampDict.Add(timeInterval, 1);
       else intervalTimeStampDict[timeInterval] = intervalTimeStampDict[timeInterval] + 1;
@@ -420,7 +422,7 @@ namespace VideoSource {
       // Реальная частота кадра
       FrameRate = frameRate;
       // Количество секунд, в течении которых мы убережены от пропажи любых кадров
-      this.maxNumberMissedSeconds = maxNumberMissedSeconds;
+      MaxNumberMissedSeconds = maxNumberMissedSeconds;
       // Надо ли использовать статистику по отношениям разников временных отметок и среднего временного интервала между кадрами
       if (!useStatisticsRatioTimeStamp) ratioTimeStampListSize = 1;
       // Создаем список
