@@ -191,11 +191,10 @@ namespace VideoSource {
     /// Освобождение памяти
     /// </summary>
     public void Dispose() {
-      // Waits 0 ms: if another thread holds the lock, the memory is freed anyway while that thread
-      // may still be copying.
+      // Waits until another thread holding the lock has finished copying before freeing the memory.
       if (!isDisposed) {
-        // Пытаемся захватить очередь без ожидания
-        queueBusy.WaitOne(0, true);
+        // Захватываем очередь, ожидая её освобождения
+        queueBusy.WaitOne(Timeout.Infinite, true);
         // Устанавливаем флаг
         isDisposed = true;
         // Освобождаем память, выделенную под неуправляемую память
