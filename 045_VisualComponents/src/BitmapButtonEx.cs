@@ -90,13 +90,13 @@ namespace VisualComponents
 			get { return _clampDelay;}
 			set { 
 				_clampDelay = value;
-				// The interval is only updated here and a running timer is not restarted. A change
-				// to a non-positive value stops a pending unclamp, which leaves the button clamped
-				// until it is clicked again.
+				// The interval is only updated here and a running timer is not restarted. Zero sets
+				// the 1 ms interval used at clamp; a negative value stops a pending unclamp, which
+				// leaves the button clamped until it is clicked again.
 				if (_clampTimer != null) {
 					//Если таймер уже был задействован
-					if (_clampDelay > 0) {
-						_clampTimer.Interval = (double)_clampDelay;
+					if (_clampDelay >= 0) {
+						_clampTimer.Interval = (double)Math.Max(_clampDelay, 1);
 					} else
 						_clampTimer.Stop();
 				}
@@ -381,6 +381,7 @@ namespace VisualComponents
 					_clampTimer = new System.Timers.Timer();
 					_clampTimer.Elapsed += new ElapsedEventHandler(this._clampTimer_Elapsed);
 					_clampTimer.AutoReset = false;
+					_clampTimer.SynchronizingObject = this;
 				}
 
 				//Важно! Мы добавляем 1 мс, т.к.
@@ -432,7 +433,7 @@ namespace VisualComponents
 		#endregion
 
 		/// <summary>
-		/// This runs on a thread-pool thread, because no SynchronizingObject is set on the
+		/// This runs on the UI thread, because the control is set as the SynchronizingObject of the
 		/// System.Timers.Timer. MakeUnclamped then raises ClampChanging and sets the state from
 		/// that thread.
 		/// </summary>
