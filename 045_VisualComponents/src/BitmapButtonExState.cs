@@ -117,16 +117,16 @@ namespace VisualComponents
         public int ClampDelay
         {
             get { return _clampDelay; }
-            // A positive value retimes a running or idle timer without restarting it; zero or
-            // negative stops it. The new value takes full effect at the next latch, when the
-            // interval is set again from it.
+            // A positive value retimes a running or idle timer without restarting it; zero sets
+            // the 1 ms interval used at latch; negative stops it. The new value takes full effect
+            // at the next latch, when the interval is set again from it.
             set
             {
                 _clampDelay = value;
                 // Before the first latch there is no timer, so only the field changes.
                 if (_clampTimer != null)
-                    if (_clampDelay > 0)
-                        _clampTimer.Interval = _clampDelay;
+                    if (_clampDelay >= 0)
+                        _clampTimer.Interval = Math.Max(_clampDelay, 1);
                     else
                         _clampTimer.Stop();
             }
@@ -597,6 +597,7 @@ namespace VisualComponents
                 if (this._clampTimer == null)
                 {
                     _clampTimer = new System.Timers.Timer();
+                    _clampTimer.SynchronizingObject = this;
                     _clampTimer.Elapsed += new ElapsedEventHandler(_clampTimer_Elapsed);
                     // One-shot timer: each latch arms it once, and the retry paths call Start
                     // again explicitly.
