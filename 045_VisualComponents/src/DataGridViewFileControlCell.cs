@@ -120,6 +120,37 @@ namespace VisualComponents
 
         bool isRefreshToolTip = false;
 
+        private DataGridView hookedGridView = null;
+
+        private void ReleaseGridView()
+        {
+            if (hookedGridView != null)
+            {
+                hookedGridView.ColumnWidthChanged -= new DataGridViewColumnEventHandler(DataGridView_ColumnWidthChanged);
+                hookedGridView.CellMouseClick -= new DataGridViewCellMouseEventHandler(DataGridView_CellMouseClick);
+                hookedGridView.CellMouseDoubleClick -= new DataGridViewCellMouseEventHandler(DataGridView_CellMouseDoubleClick);
+                hookedGridView.CellValueChanged -= new DataGridViewCellEventHandler(DataGridView_CellValueChanged);
+                hookedGridView.CellMouseMove -= new DataGridViewCellMouseEventHandler(DataGridView_CellMouseMove);
+                hookedGridView.CellMouseLeave -= new DataGridViewCellEventHandler(DataGridView_CellMouseLeave);
+                hookedGridView.CellMouseEnter -= new DataGridViewCellEventHandler(DataGridView_CellMouseEnter);
+                hookedGridView = null;
+            }
+            if (toolTipTimer != null)
+            {
+                toolTipTimer.Stop();
+                toolTipTimer.Dispose();
+                toolTipTimer = null;
+            }
+            if (toolTip != null)
+            {
+                toolTip.Dispose();
+                toolTip = null;
+            }
+            if (boldFont != null) { boldFont.Dispose(); boldFont = null; }
+            if (regularFont != null) { regularFont.Dispose(); regularFont = null; }
+            currentFont = null;
+        }
+
         public DataGridViewFileControlCell()
             : base()
 		{
@@ -438,12 +469,13 @@ namespace VisualComponents
 
         /// <summary>
         /// The fonts, tooltip and timer are made each time the cell joins a grid, and the handlers
-        /// are added again. Moving the cell from one grid to another leaves the handlers on the old
-        /// grid.
+        /// are added again. The handlers, fonts, tooltip and timer of the previous grid are released
+        /// first.
         /// </summary>
         protected override void OnDataGridViewChanged()
         {
             base.OnDataGridViewChanged();
+            ReleaseGridView();
 
             if (DataGridView != null)
             {
@@ -462,6 +494,7 @@ namespace VisualComponents
                 DataGridView.CellMouseMove += new DataGridViewCellMouseEventHandler(DataGridView_CellMouseMove);
                 DataGridView.CellMouseLeave += new DataGridViewCellEventHandler(DataGridView_CellMouseLeave);
                 DataGridView.CellMouseEnter += new DataGridViewCellEventHandler(DataGridView_CellMouseEnter);
+                hookedGridView = DataGridView;
 
                 toolTip = new ToolTip();
                 toolTip.ShowAlways = true;
@@ -510,6 +543,8 @@ namespace VisualComponents
         {
             // CellItem is disposed before the base cell; its files are cleared with no delete
             // events.
+            if (disposing)
+                ReleaseGridView();
             cellItem.Dispose();
             base.Dispose(disposing);
         }
@@ -1063,6 +1098,8 @@ namespace VisualComponents
 
             public Boolean DeleteFile(Point clickLocation)
             {
+                if (!isExpanded && files.Count > 1)
+                    return false;
                 for (int i = 0; i < files.Count; ++i )
                 {
                     if (files[i].ButtonRectangleLocal.Contains(clickLocation))
