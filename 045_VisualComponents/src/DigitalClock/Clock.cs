@@ -65,10 +65,13 @@ namespace DigitalClock
             set
             {
                 displayMode = value;
-                // Rebuilds the time digits and clears their rectangles only for modes that show
-                // time. Date values are left as they are.
+                // Rebuilds the time digits and lays out their rectangles again only for modes that
+                // show time. Date values are left as they are.
                 if (value == DisplayMode.OnlyTime || value == DisplayMode.TimeWithDate)
+                {
                     InitTime();
+                    CalculateRectangles();
+                }
             }
         }
 
@@ -372,6 +375,7 @@ namespace DigitalClock
                         clientRect.Y,
                         clientRect.Width,
                         clientRect.Height);
+                    CalculateDateRectangles(dateRect);
                     break;
 
                 case DisplayMode.TimeWithDate:
