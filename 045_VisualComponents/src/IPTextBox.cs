@@ -533,11 +533,12 @@ namespace VisualComponents
 
                         break;
                     }
-                // Virtual key 67 is the C key; it copies the whole dotted address, without
-                // checking for Ctrl.
+                // Virtual key 67 is the C key; with Ctrl held it copies the whole dotted address
+                // on key down.
                 case (67): // C key
                     {
-                        Clipboard.SetText(this.Text);
+                        if (m.Msg == 0x100 && (ModifierKeys & Keys.Control) == Keys.Control)
+                            Clipboard.SetText(this.Text);
 
                         break;
                     }
@@ -691,7 +692,7 @@ namespace VisualComponents
                   
                 }
 
-                if (thisBox.SelectionStart == 0 && e.KeyChar == (char)8 && previousBox != null)
+                if (thisBox.SelectionStart == 0 && thisBox.SelectionLength == 0 && e.KeyChar == (char)8 && previousBox != null)
                 {
                     previousBox.Focus();
                     previousBox.SelectionStart = previousBox.Text.Length;
