@@ -71,6 +71,12 @@ namespace VisualComponents
             this.ShowIcon = false;
             this.TopMost = true;
             this.TopLevel = true;
+
+            // The countdown starts at Load, as in NotificationForm.
+            closeTimer.Tick += new EventHandler(close);
+            closeTimer.Interval = Timeout;
+            closeTimer.Start();
+
             // These values replace any HasBorder, BorderWidth or BorderColor set before the form
             // loads: the border is always 1 px black.
             this.hasBorder = true;
