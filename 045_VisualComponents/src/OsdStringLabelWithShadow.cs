@@ -81,9 +81,9 @@ namespace VisualComponents
             get { return base.ForeColor; }
             set
             {
-                // The brush is replaced only when the colour actually changes, and the old brush
-                // is disposed first.
-                if (this.ForeColor != value)
+                // The brush is replaced when the colour actually changes or no brush exists yet,
+                // and the old brush is disposed first.
+                if (this.ForeColor != value || this.brush == null)
                 {
                     if (this.brush != null)
                     {
@@ -99,7 +99,7 @@ namespace VisualComponents
             get { return base.BackColor; }
             set
             {
-                if (this.BackColor != value)
+                if (this.BackColor != value || this.shadowBrush == null)
                 {
                     if (this.shadowBrush != null)
                     {
@@ -155,11 +155,25 @@ namespace VisualComponents
             textPath.Reset();
             shadowPath.Reset();
 
-            if (textAlign == ContentAlignment.BottomLeft || textAlign == ContentAlignment.MiddleLeft || textAlign == ContentAlignment.TopLeft)
+            if (textAlign != ContentAlignment.BottomRight && textAlign != ContentAlignment.MiddleRight && textAlign != ContentAlignment.TopRight)
             {
                 // Characters go left to right with a 1-pixel gap. Characters with no glyph are
                 // skipped without advancing.
                 int offset = 0;
+                if (textAlign != ContentAlignment.BottomLeft && textAlign != ContentAlignment.MiddleLeft && textAlign != ContentAlignment.TopLeft)
+                {
+                    // Centred text: the glyph run is measured first, then placed from the middle.
+                    int width = -1;
+                    foreach (char textChar in this.Text)
+                    {
+                        OsdCharacter tmpChar = OsdCharacter.GetCharacter(textChar, 0, Offset_Y, (int)charHeight);
+                        if (tmpChar != null)
+                        {
+                            width += tmpChar.Width + 1;
+                        }
+                    }
+                    offset = (this.Width - width) / 2;
+                }
                 foreach (char textChar in this.Text)
                 {
                     OsdCharacter tmpChar = OsdCharacter.GetCharacter(textChar,offset, Offset_Y, (int)charHeight);
@@ -173,7 +187,7 @@ namespace VisualComponents
                     }
                 }
             }
-            else if (textAlign == ContentAlignment.BottomRight || textAlign == ContentAlignment.MiddleRight || textAlign == ContentAlignment.TopRight)
+            else
             {
                 // Walks the text backwards from the right edge. Example: Width 100, last glyph 5
                 // wide, placed at x 94. The next glyph ends at 93, which leaves the gap.
@@ -222,8 +236,8 @@ namespace VisualComponents
         public OsdStringLabelWithShadow()
         {
             this.ForeColor = Color.White;
-            // The ForeColor setter makes no brush when the colour is unchanged, so this line
-            // ensures the brush exists. The same reason applies to shadowBrush below.
+            // This line makes a fresh brush for the current ForeColor. The same applies to
+            // shadowBrush below.
             this.brush = new SolidBrush(this.ForeColor);
 
             this.BackColor = Color.Black;
@@ -274,9 +288,13 @@ namespace VisualComponents
         }
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            // When there is no parent or forwarding is off, base.OnMouseDown is skipped too, so
-            // this control's MouseDown event is not raised. Move and up still raise theirs.
-            if (this.Parent == null || !this.SendParentMouseEvents) return;
+            // When there is no parent or forwarding is off, only this control's MouseDown event is
+            // raised.
+            if (this.Parent == null || !this.SendParentMouseEvents)
+            {
+                base.OnMouseDown(e);
+                return;
+            }
 
             IntPtr controlHandle = IntPtr.Zero;
             controlHandle = this.Parent.Handle;
@@ -287,7 +305,7 @@ namespace VisualComponents
                 // method returns.
                 Point point = this.PointToScreen(new Point(e.X, e.Y));
                 Point point2 = this.Parent.PointToClient(point);
-                IntPtr lParam = new IntPtr((point2.X << 0x10) + point2.Y);
+                IntPtr lParam = new IntPtr((point2.Y << 0x10) | (point2.X & 0xFFFF));
 
                 if (e.Button == MouseButtons.Left)
                 {
@@ -314,7 +332,7 @@ namespace VisualComponents
             {
                 Point point = this.PointToScreen(new Point(e.X, e.Y));
                 Point point2 = this.Parent.PointToClient(point);
-                IntPtr lParam = new IntPtr((point2.X << 0x10) + point2.Y);
+                IntPtr lParam = new IntPtr((point2.Y << 0x10) | (point2.X & 0xFFFF));
 
                 if (e.Button == MouseButtons.Left )
                 {
@@ -345,7 +363,7 @@ namespace VisualComponents
             {
                 Point point = this.PointToScreen(new Point(e.X, e.Y));
                 Point point2 = this.Parent.PointToClient(point);
-                IntPtr lParam = new IntPtr((point2.X << 0x10) + point2.Y);
+                IntPtr lParam = new IntPtr((point2.Y << 0x10) | (point2.X & 0xFFFF));
 
                 if (e.Button == MouseButtons.Left)
                 {
