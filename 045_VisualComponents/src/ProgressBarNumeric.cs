@@ -53,10 +53,16 @@ namespace VisualComponents
             {
                 this.font = Parent.Font;
             }
-            // The text box is only computed here, so a later resize leaves it where it was.
+            // The text box is computed here and again whenever the control is resized.
             // Example: 200x20 gives (87, 3, 30, 14).
             this.fontRect = new System.Drawing.Rectangle(this.Width / 2 - 13, this.Height / 2 - 7, 30, 14);
             this.BackColor = Color.Transparent;
+        }
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            this.fontRect = new System.Drawing.Rectangle(this.Width / 2 - 13, this.Height / 2 - 7, 30, 14);
+            this.Invalidate();
         }
         protected override void OnPaint(PaintEventArgs e)
         {
