@@ -147,6 +147,7 @@ namespace VisualComponents.SettingsItems
             layoutPanel.Controls.Clear();            
             layoutPanel.Controls.Add(header);
             itemList = new List<ItemControl>();
+            settings.Clear();
 
             if (paramList != null && paramList.Count > 0)
             {
