@@ -667,6 +667,8 @@ namespace LogViewer
                         report.SetCellValue("D" + ProgressExportRowCount, row.Cells["colEVDiscription"].Value.ToString());
                         report.SetCellBColor(GetRowColor(row.Index), "A" + ProgressExportRowCount + ":D" + ProgressExportRowCount);
                         ProgressExportRowCount++;
+                        // Lets the progress form, polled on this thread, show the count.
+                        Application.DoEvents();
                     }
                     // Removes the one spare row left by the last insert.
                     report.DeleteRow(ProgressExportRowCount + ":" + ProgressExportRowCount);

@@ -169,6 +169,13 @@ namespace VisualComponents
         /// </summary>
         private void ProgressTimer_Elapsed(object sender)
         {
+            if (InvokeRequired)
+            {
+                try { BeginInvoke(new TimerCallback(ProgressTimer_Elapsed), sender); }
+                catch (InvalidOperationException) { }
+                return;
+            }
+            if (IsDisposed) return;
             ProgressValue = _ProgressCallback(args);
             if (!args.Cancel)
             {
@@ -183,6 +190,13 @@ namespace VisualComponents
         /// </summary>
         private void ShowFormTimer_Elapsed(object sender)
         {   
+            if (InvokeRequired)
+            {
+                try { BeginInvoke(new TimerCallback(ShowFormTimer_Elapsed), sender); }
+                catch (InvalidOperationException) { }
+                return;
+            }
+            if (IsDisposed) return;
             if (ProgressTimer != null)
             {
                 ProgressTimer.Dispose();
