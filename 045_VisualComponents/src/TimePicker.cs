@@ -244,9 +244,10 @@ namespace VisualComponents
                     // means midnight of the next day.
                     if (dateTime.Day - minDateTime.Day == 0)
                     {
-                        // AddDays(1).Day keeps year and month, so on a month's last day this
-                        // builds an invalid date and throws.
-                        newValue = new DateTime(dateTime.Year, dateTime.Month, dateTime.AddDays(1.0).Day, 0, 0, maxDateTime.Second);
+                        // Year, month and day all come from the next day, so a month's last day
+                        // rolls over into the following month.
+                        DateTime nextDay = dateTime.AddDays(1.0);
+                        newValue = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, 0, 0, maxDateTime.Second);
                     }
                     else
                     {
@@ -303,10 +304,14 @@ namespace VisualComponents
                 {
                     if (txtbxHours.Text != "24")
                     {
-                        // Called for its side effect of clamping the box text; the parsed hours
-                        // used next are from before clamping.
+                        // Called for its side effect of clamping the box text; the hours used next
+                        // are read back from the clamped text, which may now be 24.
                         IsValidHours(txtbxHours.Text);
-                        newValue = new DateTime(dateTime.Year, dateTime.Month, minDateTime.Day, hours, dateTime.Minute, dateTime.Second);
+                        hours = int.Parse(txtbxHours.Text);
+                        if (hours == 24)
+                            newValue = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, 0, dateTime.Minute, dateTime.Second);
+                        else
+                            newValue = new DateTime(dateTime.Year, dateTime.Month, minDateTime.Day, hours, dateTime.Minute, dateTime.Second);
                     }
                     else
                         newValue = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, 0, dateTime.Minute, dateTime.Second);
@@ -427,7 +432,12 @@ namespace VisualComponents
                     // Builds the text as it would look after the key press, so it can be checked
                     // before showing it.
                     if (txtbxHours.SelectionLength == 0)
+                    {
+                        // Backspace without a selection is left to the box's own deletion.
+                        if (e.KeyChar == 8)
+                            return;
                         hoursText = txtbxHours.Text.Insert(txtbxHours.SelectionStart, e.KeyChar.ToString());
+                    }
                     else
                     {
                         int selStart = txtbxHours.SelectionStart;//если есть выделение, то заменяем выделение на нажатую клавишу
@@ -466,10 +476,11 @@ namespace VisualComponents
                         IsValidHours(hoursText);
                         if (txtbxHours.Text == "24")
                         {
-                            // Same next-day rule as IsValidHours, with the same month-end limit.
+                            // Same next-day rule as IsValidHours.
                             if (dateTime.Day - minDateTime.Day == 0)
                             {
-                                Value = new DateTime(dateTime.Year, dateTime.Month, dateTime.AddDays(1.0).Day, 0, 0, dateTime.Second);
+                                DateTime nextDay = dateTime.AddDays(1.0);
+                                Value = new DateTime(nextDay.Year, nextDay.Month, nextDay.Day, 0, 0, dateTime.Second);
                             }
                             else
                             {
@@ -502,6 +513,10 @@ namespace VisualComponents
                 String minutesText;
                 if (txtbxMinutes.SelectionLength == 0)
                 {
+                    // Backspace without a selection is left to the box's own deletion.
+                    if (e.KeyChar == 8)
+                        return;
+
                     // A full box with no selection swallows further digits.
                     if (txtbxMinutes.Text.Length == txtbxMinutes.MaxLength)
                     {
