@@ -181,7 +181,7 @@ namespace VisualComponents
         /// </summary>
         public int DurationMilliseconds { get { return durationMilliseconds; } }
         /// <summary>
-        /// Текущее время (Секунды)
+        /// Текущее время (мс)
         /// </summary>
         public double CurrentTimeMilliseconds
         {
@@ -196,7 +196,7 @@ namespace VisualComponents
                     {
                         lock (pbFinger)
                         {
-                            currentTime = Math.Round((1.0 * (pbFinger.Left + pbFinger.Width / 2 - lblScale.Left) * durationMilliseconds / lblScale.Width) / 1000.0);
+                            currentTime = Math.Round(1.0 * (pbFinger.Left + pbFinger.Width / 2 - lblScale.Left) * durationMilliseconds / lblScale.Width);
                         }
                     }
                     else
@@ -482,6 +482,9 @@ namespace VisualComponents
 		/// <param name="rightTimeBound">Граница шкалы справа.</param>
 		public void Fill(List<VideoSource.TimeSpanBound> timeSpanBounds, DateTime leftTimeBound, DateTime rightTimeBound)
 		{
+			// The finger's time is read before the new spans and bounds change LeftTimeBound and
+			// durationMilliseconds, then the finger is put back at that time under the new scale.
+			DateTime currentTime = TimeToScale;
             sourceTimeSpanBounds = timeSpanBounds;
 			// The caller's list is sorted in place and kept by reference. Refresh later changes
 			// its items and appends to it. A null list throws here.
@@ -495,10 +498,6 @@ namespace VisualComponents
 				this.leftTimeBound = leftTimeBound;
 				this.rightTimeBound = rightTimeBound;
 			}
-
-			// The finger's time is read before the rebuild changes durationMilliseconds, then the
-			// finger is put back at that time under the new pixel scale.
-			DateTime currentTime = TimeToScale;
 
             ComputeContinuousTimePeriods();
             pbFinger.Visible = continuousTimePeriods.Count > 0;
@@ -571,6 +570,7 @@ namespace VisualComponents
 				}
 			}
 
+			DateTime currentTime = TimeToScale;
 			if (rightTimeBound > leftTimeBound)
 			{
 				if (this.leftTimeBound != leftTimeBound || this.rightTimeBound != rightTimeBound)
@@ -583,8 +583,6 @@ namespace VisualComponents
 
 			if (computeContinuousTimePeriods)
 			{
-                DateTime currentTime = TimeToScale;
-
                 ComputeContinuousTimePeriods();
 
                 if (currentTime != DateTime.MinValue)
@@ -603,13 +601,13 @@ namespace VisualComponents
                 #region Изменения ползунка
                 if (this.leftTimeBound != leftTimeBound || this.rightTimeBound != rightTimeBound)
                 {
-                    this.leftTimeBound = leftTimeBound;
-                    this.rightTimeBound = rightTimeBound;
-
                     // The finger's time is read under the old scale, before
                     // ComputeContinuousTimePeriods recomputes durationMilliseconds, and is then
                     // clamped into the new range.
                     DateTime currentTime = TimeToScale;
+
+                    this.leftTimeBound = leftTimeBound;
+                    this.rightTimeBound = rightTimeBound;
 
                     ComputeContinuousTimePeriods();
 
@@ -780,8 +778,11 @@ namespace VisualComponents
 						timePeriodLabel.Add(lbl);
 
 						// Invoke adds the label on the panel's thread and waits until it is done.
-						// It runs directly when already on that thread.
-						panel.Invoke(new MethodInvoker (delegate { panel.Controls.Add(lbl); }));
+						// It runs directly when already on that thread or before the panel has a handle.
+						if (panel.InvokeRequired)
+							panel.Invoke(new MethodInvoker (delegate { panel.Controls.Add(lbl); }));
+						else
+							panel.Controls.Add(lbl);
 
 						lblMessage.BringToFront();
 					}
