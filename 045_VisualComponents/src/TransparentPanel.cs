@@ -106,7 +106,10 @@ namespace VisualComponents
 			// Forwarding is skipped when disabled or when there is nowhere to send it;
 			// ParentControl overrides Parent.
 			if ((_parentControl == null && Parent == null) || !SendParentMouseEvents)
+			{
+				base.OnMouseDown(e);
 				return;
+			}
 			IntPtr parent = IntPtr.Zero;
 			if (_parentControl != null)
 				parent = _parentControl.Handle;
@@ -123,11 +126,11 @@ namespace VisualComponents
 					parentClientPos = _parentControl.PointToClient(systemMousePos);
 				else
 					parentClientPos = this.Parent.PointToClient(systemMousePos);
-				// Packs X into the high word and Y into the low word; e.g. (3,5) gives 0x30005.
+				// Packs Y into the high word and X into the low word; e.g. (3,5) gives 0x50003.
 				// Negative coordinates corrupt the other half.
 				IntPtr coordinatesParam = new IntPtr(
-					(parentClientPos.X << 16) +
-					parentClientPos.Y
+					(parentClientPos.Y << 16) +
+					parentClientPos.X
 					);
 				if (e.Button == MouseButtons.Left)
 					WinMessageApi.PostMessage(parent, WM_NCLBUTTONDOWN, HT_CLIENT, coordinatesParam);
@@ -160,8 +163,8 @@ namespace VisualComponents
 				else
 					parentClientPos = this.Parent.PointToClient(systemMousePos);
 				IntPtr coordinatesParam = new IntPtr(
-					(parentClientPos.X << 16) +
-					parentClientPos.Y
+					(parentClientPos.Y << 16) +
+					parentClientPos.X
 					);
 				if (e.Button == MouseButtons.Left)
 					WinMessageApi.PostMessage(parent, WM_MOUSEMOVE, 0, coordinatesParam);
@@ -196,8 +199,8 @@ namespace VisualComponents
 				else
 					parentClientPos = this.Parent.PointToClient(systemMousePos);
 				IntPtr coordinatesParam = new IntPtr(
-					(parentClientPos.X << 16) +
-					parentClientPos.Y
+					(parentClientPos.Y << 16) +
+					parentClientPos.X
 					);
 				if (e.Button == MouseButtons.Left)
 					WinMessageApi.PostMessage(parent, WM_NCLBUTTONUP, 0, coordinatesParam);
