@@ -421,10 +421,10 @@ namespace VisualComponents
         {
             if ((e.Button & MouseButtons.Left) == MouseButtons.Left)
             {
-                if (pbFinger.Left + pbFinger.Width < panel.Left + panel.Width)
+                if (panel.DisplayRectangle.Contains(e.Location))
                 {
-                    // A click jumps the thumb's centre to the click position.
-                    pbFinger.Left = e.X - pbFinger.Width / 2;
+                    // A click jumps the thumb's centre to the click position, kept within the scale.
+                    pbFinger.Left = Math.Max(lblScale.Left, Math.Min(lblScale.Right, e.X)) - pbFinger.Width / 2;
                     this.lblMessage.Text = this.Value.ToString();
 
                     Point p = e.Location;
