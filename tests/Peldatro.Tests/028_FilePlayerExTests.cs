@@ -152,6 +152,31 @@ namespace Peldatro.Tests
             Assert.Equal(new[] { "10:12:00-10:30:00", "10:30:00-10:30:01", "11:50:00-11:50:01" }, day.Nodes.Cast<TreeNode>().Select(Interval));
         }
 
+        [Fact]
+        public void MonthGridListsTheSameMonthOfTwoYearsApart()
+        {
+            Record(Day.AddHours(10), 25);
+            Record(Day.AddYears(-1).AddHours(10), 25);
+            MonthGridPlayerForm grid = Keep(new MonthGridPlayerForm());
+            grid.PlayFiles(Storage());
+            Application.DoEvents();
+            TreeNode channel = ((TreeView)grid.Controls.Find("tvDeviceList", true)[0]).Nodes[0];
+            channel.Expand();
+
+            Assert.Equal(new[] { Day.AddYears(-1), Day }, channel.Nodes.Cast<TreeNode>().Select(n => (DateTime)n.Tag).OrderBy(d => d));
+            Assert.All(channel.Nodes.Cast<TreeNode>(), month => Assert.Equal((DateTime)month.Tag, (DateTime)month.Nodes.Cast<TreeNode>().Single().Tag));
+        }
+
+        [Fact]
+        public void MonthGridOfAStorageWithoutRecordsSaysSo()
+        {
+            MonthGridPlayerForm grid = Keep(new MonthGridPlayerForm());
+            grid.PlayFiles(Storage());
+
+            Assert.Empty(((TreeView)grid.Controls.Find("tvDeviceList", true)[0]).Nodes);
+            Assert.NotEqual("", grid.Controls.Find("lblCurrentTime", true)[0].Text);
+        }
+
         /// <summary>
         /// The month grid with a file of frames recorded from 10:00, opened as the client's Files
         /// tab opens a file.
@@ -256,6 +281,25 @@ namespace Peldatro.Tests
             Assert.True(Pump(() => { lock (inPosition) return inPosition.Count > 0; }, 5));
             Thread.Sleep(200);
             Assert.Equal(new[] { time }, inPosition);
+        }
+
+        [Fact]
+        public void PoolSeeksThePlayersCreatedAfterAllWereDeleted()
+        {
+            Record(Day.AddHours(10), 25);
+            RecordStorage.RecordStorage storage = Storage();
+            FramePresentControllerPool pool = Keep(new FramePresentControllerPool());
+            TimeSpanBound scope = new TimeSpanBound(Day, Day.AddDays(1));
+            pool.CreatePlayer(Camera, Panel(), storage, scope, null, null, 0);
+            pool.DeletePlayers();
+            List<DateTime> inPosition = new List<DateTime>();
+            pool.AllPlayersInPosition += (sender, args) => { lock (inPosition) inPosition.Add(args.CurrentTimePosition); };
+            pool.CreatePlayer(Camera, Panel(), storage, scope, null, null, 0);
+            DateTime time = Day.AddHours(10).AddMilliseconds(400);
+
+            pool.SetPresentTime(time);
+
+            Assert.True(Pump(() => { lock (inPosition) return inPosition.Contains(time); }, 5));
         }
 
         /// <summary>

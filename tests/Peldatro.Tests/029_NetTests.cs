@@ -82,6 +82,20 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ARangeWithNoFreePortLeftIsRefused()
+        {
+            Assert.True(NetUtils.CapturePort(47350));
+            try
+            {
+                Assert.Throws<GetFreePortException>(() => NetUtils.GetFreePorts(47350, 47351));
+            }
+            finally
+            {
+                NetUtils.ReleasePort(47350);
+            }
+        }
+
+        [Fact]
         public void PortBoundByAnotherSocketIsSkipped()
         {
             // Held as another program would hold it: Mono's own UdpClient shares its ports.

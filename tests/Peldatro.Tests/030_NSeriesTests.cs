@@ -208,6 +208,96 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void PanningLeftOrRightSendsThePanSpeed()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                device.Params["root.PTZ.Speed.PanSpeed"] = "1";
+                device.Params["root.PTZ.Speed.TiltSpeed"] = "1";
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    IAMPTZ ptz = camera.ptzCtrl;
+                    ptz.Left(3);
+                    ptz.Right(5);
+                    ptz.StopRight();
+                    for (int i = 0; i < 50 && !device.Requests.Any(r => r.Contains("move=stop")); i++)
+                        Thread.Sleep(100);
+                    Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/operator/ptzset?panSpeed=3 "));
+                    Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/operator/ptzset?panSpeed=5 "));
+                    Assert.DoesNotContain(device.Requests, r => r.Contains("tiltSpeed="));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void ACameraReachedOverItsWirelessInterfaceTakesItsWirelessMac()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                device.Params["root.General.Network.eth0.IPAddress"] = "192.0.2.10";
+                device.Params["root.General.Network.Wireless.IPAddress"] = "127.0.0.1";
+                device.Params["root.General.Network.Wireless.MACAddress"] = "00:11:22:33:44:66";
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    var wireless = new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x66 };
+                    Assert.Equal(wireless, camera.MacAddress);
+                    Assert.Equal(wireless, camera.NetworkSettings.MACAddress);
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
+        public void MacListedWithColonsIsRead()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                var camera = new NSeries.Camera { conString = Address(device) };
+                Assert.Equal(HHERR_CODE.HHERR_NOERROR, camera.FillCamMAC());
+                Assert.Equal(new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55 }, camera.MacAddress);
+            }
+        }
+
+        // VideoSetForm's OK keeps what the camera supports: the display and scale groups stay enabled when it opens again
+        [Fact]
+        public void VideoDialogOkKeepsTheDisplayAndScaleSettingsSupported()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    camera.SpecialParams.StreamDisplayState = VideoStreamDisplayState.streamScaleEnableSupported | VideoStreamDisplayState.streamDisplaySettingSupported;
+                    camera.SpecialParams.IsImageCropEnabled = ImageCrop.streamImageCropSupported | ImageCrop.streamImageCropSettingSupported;
+                    using (var form = new VideoSetForm((NSeriesVideoOptions)camera.GetVideoConfig(), camera))
+                    {
+                        form.Show();
+                        ((System.Windows.Forms.Button)form.Controls.Find("btOk", true).Single()).PerformClick();
+                        Assert.Equal(System.Windows.Forms.DialogResult.OK, form.DialogResult);
+                    }
+                    Assert.True(camera.SpecialParams.StreamDisplayState.HasFlag(VideoStreamDisplayState.streamDisplaySettingSupported));
+                    Assert.True(camera.SpecialParams.IsImageCropEnabled.HasFlag(ImageCrop.streamImageCropSettingSupported));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
         public void PasswordChangedByTheHelperIsTheOneTheCameraLogsOnWith()
         {
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))

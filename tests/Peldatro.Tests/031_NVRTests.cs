@@ -49,6 +49,16 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void ASearchStartedWithoutListenerFailsAndTheNextSearchReportsItsEnd()
+        {
+            Assert.Throws<MissingSearchEventSubcriberException>(() => NVRProvider.AsyncFind(200));
+
+            var ended = new System.Threading.ManualResetEvent(false);
+            NVRProvider.SearchAllCam(200, (camera, param) => null, null, () => ended.Set());
+            Assert.True(ended.WaitOne(10000));
+        }
+
+        [Fact]
         public void ChannelsOfOneRecorderShareOneComponentUntilTheLastLeaves()
         {
             Device first = Channel(31001, 1), second = Channel(31001, 2), other = Channel(31002, 1);

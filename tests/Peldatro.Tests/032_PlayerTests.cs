@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Peldatro.CameraStream;
@@ -176,6 +178,75 @@ namespace Peldatro.Tests
 
             Assert.True(done.WaitOne(2000));
             Assert.True(pool.IsEmpty);
+        }
+
+        [Fact]
+        public void LivePlayerOfAStreamWithoutResolutionFailsWithItsInitError()
+        {
+            Assert.Throws<VideoPlayerInitException>(() => new GroundPlayer(new ConString { ip = "cam" }, null, null, new VideoOptions(), false, false, false, false));
+        }
+
+        // a red JPEG picture as an MJPEG camera sends it
+        private static StreamFrame JpegFrame(int width, int height)
+        {
+            using (var bitmap = new Bitmap(width, height))
+            using (var graphics = Graphics.FromImage(bitmap))
+            using (var stream = new MemoryStream())
+            {
+                graphics.Clear(Color.Red);
+                bitmap.Save(stream, ImageFormat.Jpeg);
+                return new StreamFrame(stream.ToArray(), (int)stream.Length, FrameType.I_Frame, 0u);
+            }
+        }
+
+        // the panel as its Paint handlers draw it
+        private static Bitmap Painted(Panel panel)
+        {
+            var shot = new Bitmap(panel.Width, panel.Height);
+            panel.DrawToBitmap(shot, new Rectangle(Point.Empty, panel.Size));
+            return shot;
+        }
+
+        private static bool IsRed(Color color)
+        {
+            return color.R > 192 && color.G < 64 && color.B < 64;
+        }
+
+        [Fact]
+        public void BitmapPlayerLetterboxesAPictureOfAnotherAspectAndTakesAnyPanelSize()
+        {
+            using (var panel = new Panel { Size = new Size(800, 400), BackColor = Color.Black })
+            {
+                panel.CreateControl();
+                var player = new BitmapPlayer(new StreamInfo { Resolution = new VideoResolution(640, 480) }, new TextOverlay(), new VideoOptions());
+                try
+                {
+                    player.SetPlayWnd(panel.Handle);
+                    player.Start();
+                    player.PlayFrame(JpegFrame(640, 480));
+                    // a 533 px wide picture centred in 800, the whole height
+                    using (Bitmap shot = Painted(panel))
+                    {
+                        Assert.True(IsRed(shot.GetPixel(400, 10)));
+                        Assert.True(IsRed(shot.GetPixel(400, 390)));
+                        Assert.False(IsRed(shot.GetPixel(100, 200)));
+                        Assert.False(IsRed(shot.GetPixel(700, 200)));
+                    }
+
+                    // a panel under 40 px wide, then one shrunk to nothing (the panel's handlers report errors here)
+                    var errors = new List<Exception>();
+                    ThreadExceptionEventHandler collect = (sender, args) => errors.Add(args.Exception);
+                    Application.ThreadException += collect;
+                    try
+                    {
+                        panel.Size = new Size(30, 30);
+                        panel.Size = Size.Empty;
+                    }
+                    finally { Application.ThreadException -= collect; }
+                    Assert.Empty(errors);
+                }
+                finally { player.Dispose(); }
+            }
         }
     }
 }

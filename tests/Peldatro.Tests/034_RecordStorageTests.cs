@@ -68,6 +68,57 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void AddingAFolderReportsSuccess()
+        {
+            RecordStorageSettings settings = new RecordStorageSettings();
+            settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(settings))
+                Assert.True(storage.AddFolder(rec, "user", "pw", AutoCleanType.savingDays, 30));
+        }
+
+        [Fact]
+        public void DayListWithoutAnIntervalHasEveryRecordedDay()
+        {
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "13-45-07_1.avi");
+            Record("2024-05-16", "10.0.0.1(8000)_Hall", "1-CAM1", "09-00-00_0.avi");
+
+            DateTime[] days = { new DateTime(2024, 5, 14), new DateTime(2024, 5, 16) };
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.noAutoClean, 0)))
+            {
+                Assert.Equal(days, storage.GetVideoArchiveDays().Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["DAY"])));
+                Assert.Equal(days, storage.GetVideoArchiveDays("ASC").Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["DAY"])));
+            }
+        }
+
+        // A move stopped by the user within a subfolder leaves that folder with the files not yet moved.
+        [Fact]
+        public void MoveStoppedWithinASubfolderKeepsItsRemainingFiles()
+        {
+            // Short: a folder path over 46 characters is shortened for display at '\' separators, which Linux paths lack.
+            string from = Path.Combine(Path.GetTempPath(), "rs" + Guid.NewGuid().ToString("N").Substring(0, 8)), to = Path.Combine(dir, "to");
+            Directory.CreateDirectory(Path.Combine(from, "2024-05-14"));
+            File.WriteAllBytes(Path.Combine(from, "2024-05-14", "a.avi"), new byte[10]);
+            File.WriteAllBytes(Path.Combine(from, "2024-05-14", "b.avi"), new byte[10]);
+            Directory.CreateDirectory(to);
+            Type type = typeof(RecordStorageSettings).Assembly.GetType("Peldatro.RecordStorage.HelpFilesOperationsClass");
+            object files = Activator.CreateInstance(type, true);
+            type.GetEvent("onOneIterationRecursiveCopy").AddEventHandler(files,
+                new Action<string[]>(progress => type.GetProperty("IsStopCopy").SetValue(files, true)));
+
+            try
+            {
+                type.GetMethod("RecursiveCopy").Invoke(files, new object[] { from, to, true });
+
+                Assert.Single(Directory.GetFiles(Path.Combine(from, "2024-05-14")));
+                Assert.Single(Directory.GetFiles(Path.Combine(to, "2024-05-14")));
+            }
+            finally
+            {
+                Directory.Delete(from, true);
+            }
+        }
+
+        [Fact]
         public void ArchiveOfTheFoldersListsTheFilesOfOneChannelInTheTimeBounds()
         {
             Record("2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "13-45-07_1.avi");

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using System.Threading;
 using Peldatro.RTSP;
 using StandIns;
@@ -157,6 +160,115 @@ namespace Peldatro.Tests
                 Assert.Equal(new byte[] { 0, 0, 0, 1, 0x65, 1, 2, 3, 4, 5, 6 }, Content(frames[0]));
                 Assert.True(frames[1].IsComplete);
                 Assert.True(frames[1].IsLost);
+            }
+        }
+
+        [Fact]
+        public void AggregationPacketOfThreeNalUnitsGivesEachItsStartCode()
+        {
+            using (Camera camera = new Camera(DeviceServer.Rtp(0, 96, 1, 3000, true,
+                0x18, 0, 2, 0x67, 0x11, 0, 2, 0x68, 0x22, 0, 2, 0x65, 0x33)))
+            using (RTSPStream stream = Open(camera))
+            {
+                stream.Start();
+                RTPFrame frame = TakeVideoFrames(stream, 1)[0];
+
+                Assert.Equal(new byte[] { 0, 0, 0, 1, 0x67, 0x11, 0, 0, 0, 1, 0x68, 0x22, 0, 0, 0, 1, 0x65, 0x33 }, Content(frame));
+                Assert.False(frame.IsLost);
+            }
+        }
+
+        // RFC 3551 packs G.726 codes from the low bits up; the frame gives them from the high bits down.
+        [Fact]
+        public void G726At40KbitsIsRepackedHighBitsFirst()
+        {
+            // the codes 1 to 8, five bits each
+            using (Camera camera = new Camera(DeviceServer.Rtp(2, 97, 1, 8, true, 0x41, 0x0C, 0x52, 0xCC, 0x41)))
+            {
+                camera.Description = Sdp.Replace("m=audio 0 RTP/AVP 8\r\na=rtpmap:8 PCMA/8000", "m=audio 0 RTP/AVP 97\r\na=rtpmap:97 G726-40/8000");
+                SemaphoreSlim audioIncome = new SemaphoreSlim(0, 1000);
+                using (RTSPStream stream = new RTSPStream(new ConString { ip = "127.0.0.1" }, camera.Port, "av0_0", NET_PROTOCOL_TYPE.TCP, audioIncome))
+                {
+                    Assert.Equal(40000, stream.AudioBitrate);
+                    stream.Start();
+
+                    Assert.True(audioIncome.Wait(10000));
+                    byte[] content = null;
+                    DateTime time = DateTime.MinValue;
+                    uint timestamp = 0;
+                    float? ratio = null;
+                    Assert.Equal(5, stream.GetCompleteAudioFrame(ref content, ref time, ref timestamp, ref ratio));
+                    Assert.Equal(new byte[] { 0x08, 0x86, 0x42, 0x98, 0xE8 }, content.Take(5));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A participant reading the client end of a loopback connection; server is the camera's end.
+        /// </summary>
+        private static RtpTcpParticipant Participant(out Socket server)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Socket client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp) { ReceiveTimeout = 300 };
+            client.Connect(listener.LocalEndpoint);
+            server = listener.AcceptSocket();
+            listener.Stop();
+            return new RtpTcpParticipant(client, 0);
+        }
+
+        // The replies to GET_PARAMETER come on the media connection, also while no media flows (a paused stream).
+        [Fact]
+        public void RepliesWithoutMediaAreDispatchedWholeAlsoWhenTheyComeInPieces()
+        {
+            Socket server;
+            BlockingCollection<string> replies = new BlockingCollection<string>();
+            string reply;
+            using (RtpTcpParticipant participant = Participant(out server))
+            using (server)
+            {
+                participant.RtspMessageReceive += (sender, args) => replies.Add(args.MessageText);
+                participant.StartReceive((buffer, start, length) => 0, (buffer, start, length) => 0);
+                server.Send(Encoding.ASCII.GetBytes("RTSP/1.0 200 OK\r\nCSeq: 1\r\n\r\n"));
+                Assert.True(replies.TryTake(out reply, 5000));
+                Assert.Equal("RTSP/1.0 200 OK\r\nCSeq: 1\r\n\r\n", reply);
+
+                server.Send(Encoding.ASCII.GetBytes("RTSP/1.0 200 OK\r\nCSeq: 2\r\n"));
+                Thread.Sleep(300);
+                server.Send(Encoding.ASCII.GetBytes("Session: 4711\r\n\r\n"));
+                Assert.True(replies.TryTake(out reply, 5000));
+                Assert.Equal("RTSP/1.0 200 OK\r\nCSeq: 2\r\nSession: 4711\r\n\r\n", reply);
+            }
+        }
+
+        [Fact]
+        public void ReceivingStartedAgainAfterAStopDeliversPackets()
+        {
+            Socket server;
+            SemaphoreSlim received = new SemaphoreSlim(0);
+            using (RtpTcpParticipant participant = Participant(out server))
+            using (server)
+            {
+                participant.StartReceive((buffer, start, length) => 0, (buffer, start, length) => 0);
+                participant.StopReceive();
+                participant.StartReceive((buffer, start, length) => { received.Release(); return 0; }, (buffer, start, length) => 0);
+                server.Send(DeviceServer.Rtp(0, 96, 1, 3000, true, 0x65, 0x88));
+
+                Assert.True(received.Wait(5000));
+            }
+        }
+
+        [Fact]
+        public void ReceiverEndsWhenTheServerClosesTheConnection()
+        {
+            Socket server;
+            using (RtpTcpParticipant participant = Participant(out server))
+            {
+                participant.StartReceive((buffer, start, length) => 0, (buffer, start, length) => 0);
+                server.Close();
+
+                Thread receiver = (Thread)typeof(RtpTcpParticipant).GetField("thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(participant);
+                Assert.True(receiver.Join(5000));
             }
         }
 

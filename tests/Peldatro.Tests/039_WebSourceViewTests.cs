@@ -211,6 +211,32 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void VideoLostTimeoutOfZeroTurnsTheRunningAlarmOff()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var asked = new ManualResetEvent(false);
+            DeviceServer.Listen(listener, client => { DeviceServer.ReadHead(client.GetStream()); asked.Set(); Thread.Sleep(5000); });
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var source = new HttpSource("video.mjpg", Cam(port), new StreamInfo { Port = port }) { VideoLostTimeout = 500 };
+            try
+            {
+                source.Start();
+                Assert.True(asked.WaitOne(10000));
+                Thread.Sleep(100);
+                source.VideoLostTimeout = 0;
+                Thread.Sleep(1000);
+                Assert.Equal(StreamState.Added, source.StreamState);
+            }
+            finally
+            {
+                source.SignalToStop();
+                listener.Stop();
+                source.Dispose();
+            }
+        }
+
+        [Fact]
         public void RecordedAviStartsAtTheFirstKeyFrame()
         {
             string file = Path.Combine(Path.GetTempPath(), "039_rec_" + Guid.NewGuid().ToString("N") + ".avi");

@@ -411,6 +411,39 @@ namespace Peldatro.Tests
             }
         }
 
+        // the client's Archive tab lists a camera's dates from this: one row a day, in order
+        [Fact]
+        public void TheArchiveDatesOfACameraAreOneRowADay()
+        {
+            using (var sql = new MSSQLServer.TdsServer(null, "sa", "pw"))
+            {
+                sql.Start();
+                Env.WriteAppSettings("dbServer", "127.0.0.1," + sql.Port);
+                Env.WriteAppSettings("dbLogin", "sa");
+                Env.WriteAppSettings("dbPass", "pw");
+                RecordServer server = new RecordServer();
+                DBManager.DBManager db = new DBManager.DBManager("127.0.0.1," + sql.Port, "sa", "pw");
+                try
+                {
+                    db.MSSQL_Connect();
+                    db.SQLDataBase = RecordSettingsConstants.SQLDBName;
+                    db.MSSQL_Reconnect();
+                    DateTime day = new DateTime(2024, 5, 14);
+                    foreach (DateTime start in new[] { day.AddHours(11), day.AddHours(10), day.AddDays(1).AddHours(9) })
+                        db.MSSQL_QuerryExecuteVoidWithConnect("insert into VideoArchive (TIMETAG, DESTINATION, FILENAME, FILESIZE, DEVICEIP, CHANNEL) values(?,?,?,?,?,?)",
+                            new object[] { start, "/rec", start.Hour + ".avi", 1000, "10.0.0.1", 0 });
+
+                    DataTable dates = server.GetDateListForCameraFromVideoArchive(new NSeries.Camera { conString = new ConString { ip = "10.0.0.1", port = 80 } });
+                    Assert.Equal(new[] { day, day.AddDays(1) }, dates.Rows.Cast<DataRow>().Select(r => Convert.ToDateTime(r["ARCHDATE"])));
+                }
+                finally
+                {
+                    db.Dispose();
+                    server.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public void TheConnectionCheckNamesWhatDoesNotAnswer()
         {

@@ -66,5 +66,13 @@ namespace Peldatro.Tests
             Assert.Null(tasks[0]);
             Assert.Equal(new[] { 8, 14, 9 }, new[] { tasks[1].StartTime.Hour, tasks[2].StartTime.Hour, tasks[3].StartTime.Hour });
         }
+
+        [Fact]
+        public void EveryDayEntryLaterTodayComesBeforeALaterWeekday()
+        {
+            List<ScheduleTask> tasks = new List<ScheduleTask> { Task(7, 14, 16), Task(2, 9, 11) };
+            tasks.Sort(ScheduleTask.CompareScheduleIntervals);
+            Assert.Equal(7, ScheduleTask.GetNextSheduleTask(At(1, 12), tasks).DOW);
+        }
     }
 }

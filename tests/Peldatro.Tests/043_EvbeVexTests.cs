@@ -195,6 +195,23 @@ namespace Peldatro.Tests
             Assert.True(Get<bool>("isConfigChanged"));
         }
 
+        [Theory]
+        [InlineData("tbDirLogin")]
+        [InlineData("tbDirPass")]
+        public void AFolderLoginOrPasswordTypedInMarksTheConfigurationChanged(string box)
+        {
+            service.Configs = new List<Configuration> { Camera("Hall", "10.0.0.1", "/rec/a") };
+            Call("GetServiceConfiguration");
+            RecordDirectory dir = service.Configs[0].targets[0];
+            Call("ShowSettings", service.Configs[0], dir);
+
+            Get<TextBox>(box).Text = "operator";
+            Click(box + "_Validated");
+
+            Assert.Equal("operator", box == "tbDirLogin" ? dir.dirLogin : dir.dirPass);
+            Assert.True(Get<bool>("isConfigChanged"));
+        }
+
         [Fact]
         public void ApplyToAllFoldersCopiesRulesAndScheduleButNotThePath()
         {

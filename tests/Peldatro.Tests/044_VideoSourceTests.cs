@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using Peldatro.ApplicationLog;
 using VideoSource;
 using Xunit;
@@ -158,6 +159,76 @@ namespace Peldatro.Tests
             }
             AppEvents.OnAppMinimizeEvent();
             Assert.Equal(2, minimized);
+        }
+
+        [Fact]
+        public void UserOptionsWithSwappedNameAndPasswordAreDifferentAccounts()
+        {
+            var admin = new UserOptions { username = "admin", password = "guest", level = 1 };
+            Assert.False(admin.Equals(new UserOptions { username = "guest", password = "admin", level = 1 }));
+            Assert.True(admin.Equals(new UserOptions { username = "admin", password = "guest", level = 1 }));
+        }
+
+        [Fact]
+        public void TextOverlaysWithTheSameFieldsAreEqualAndAnUntitledOneCompares()
+        {
+            var overlay = new TextOverlay("Hall", 2, true, true, true, false, false);
+            Assert.True(overlay.Equals(overlay.Clone()));
+            Assert.Equal(overlay.GetHashCode(), overlay.Clone().GetHashCode());
+            Assert.False(overlay.Equals(new TextOverlay("Hall", 3, true, true, true, false, false)));
+            var untitled = new TextOverlay { Title = null };
+            Assert.False(untitled.Equals(overlay));
+            Assert.True(untitled.Equals(new TextOverlay { Title = null }));
+        }
+
+        [Fact]
+        public void IntervalsStartingTogetherCompareByTheirEndsBothWays()
+        {
+            DateTime start = new DateTime(2024, 5, 14, 10, 0, 0);
+            var shorter = new TimeSpanBound(start, start.AddMinutes(10));
+            var longer = new TimeSpanBound(start, start.AddMinutes(30));
+            Assert.Equal(1, shorter.CompareTo(longer));
+            Assert.Equal(-1, longer.CompareTo(shorter));
+        }
+
+        // the frames counted for the next stamps of a 25 fps camera on a 90 kHz clock (3600 apart)
+        private static uint Frames(TimeStampStatistic statistic, uint from, int count)
+        {
+            uint frames = 0;
+            for (int i = 1; i <= count; i++)
+                frames += statistic.GetCountFrames(from + (uint)(3600 * i), null);
+            return frames;
+        }
+
+        [Fact]
+        public void ARepeatedTimeStampCountsOneFrameAndTheRateHolds()
+        {
+            var statistic = new TimeStampStatistic(25);
+            statistic.GetCountFrames(3600, null);
+            Assert.Equal(1u, statistic.GetCountFrames(3600, null));
+            // a second of frames, written at 30 fps (25 and 5 additional)
+            Assert.InRange(Frames(statistic, 3600, 25), 28u, 31u);
+            Assert.Equal(1u, statistic.GetCountFrames(3600 * 26, null));
+            Assert.InRange(Frames(statistic, 3600 * 26, 25), 28u, 31u);
+        }
+
+        [Fact]
+        public void NoMissedSecondsCountsAsOneAndTheRateHolds()
+        {
+            var statistic = new TimeStampStatistic(25, 0);
+            statistic.GetCountFrames(3600, null);
+            Assert.InRange(Frames(statistic, 3600, 25), 28u, 31u);
+        }
+
+        [Fact]
+        public void ACapturedFrameCanBeClearedFromItsDialog()
+        {
+            using (var form = new FrameCaptureForm())
+            {
+                form.Picture = new Bitmap(64, 48);
+                form.Picture = null;
+                Assert.Null(form.Picture);
+            }
         }
     }
 }

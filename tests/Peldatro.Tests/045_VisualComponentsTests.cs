@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using DigitalClock;
 using VideoSource;
 using VisualComponents;
 using VisualComponents.DialogForms;
@@ -165,6 +167,224 @@ namespace Peldatro.Tests
 
             Assert.False(button.IsClamped);
             Assert.Equal(2, changes);
+        }
+
+        private static void Raise(Control control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        }
+
+        private static Control Inner(Control owner, string name)
+        {
+            return owner.Controls.Find(name, true).Single();
+        }
+
+        private static void PumpUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 250 && !done(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        private class PaintableClock : Clock
+        {
+            public void PaintOnce()
+            {
+                using (var bitmap = new Bitmap(Width, Height))
+                using (var g = Graphics.FromImage(bitmap))
+                    OnPaint(new PaintEventArgs(g, ClientRectangle));
+            }
+        }
+
+        private class PressableOsdLabel : OsdStringLabelWithShadow
+        {
+            public PressableOsdLabel(Rectangle bounds, Color foreColor, Color backColor, ContentAlignment textAlign)
+                : base(bounds, foreColor, backColor, textAlign) { }
+            public PressableOsdLabel() { }
+            public void Press() { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0)); }
+            public void PaintOnce(Graphics g) { OnPaint(new PaintEventArgs(g, ClientRectangle)); }
+        }
+
+        private class PressablePanel : TransparentPanel
+        {
+            public void Press() { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0)); }
+        }
+
+        [Fact]
+        public void LoweringTheDelayToZeroWhileLatchedStillReleasesTheButton()
+        {
+            var state = new BitmapButtonExState { ClampDelay = 3000 };
+            var plain = new BitmapButtonEx { ClampDelay = 3000 };
+            state.SwitchClamped();
+            plain.SwitchClamped();
+            Assert.True(state.IsClamped && plain.IsClamped);
+
+            state.ClampDelay = 0;
+            plain.ClampDelay = 0;
+            for (int i = 0; i < 20 && (state.IsClamped || plain.IsClamped); i++)
+                Thread.Sleep(100);
+
+            Assert.False(state.IsClamped);
+            Assert.False(plain.IsClamped);
+        }
+
+        [Fact]
+        public void TimerWorkOfButtonsAndProgressFormRunsOnTheUiThread()
+        {
+            int uiThread = Thread.CurrentThread.ManagedThreadId;
+            var state = new BitmapButtonExState { ClampDelay = 50 };
+            var plain = new BitmapButtonEx { ClampDelay = 50 };
+            state.CreateControl();
+            plain.CreateControl();
+            // The last ClampChanging of each button is its release.
+            int stateReleasedOn = 0, plainReleasedOn = 0;
+            state.ClampChanging += (s, e) => stateReleasedOn = Thread.CurrentThread.ManagedThreadId;
+            plain.ClampChanging += (s, e) => plainReleasedOn = Thread.CurrentThread.ManagedThreadId;
+            state.SwitchClamped();
+            plain.SwitchClamped();
+            PumpUntil(() => !state.IsClamped && !plain.IsClamped);
+            Assert.Equal(uiThread, stateReleasedOn);
+            Assert.Equal(uiThread, plainReleasedOn);
+
+            int polledOn = 0;
+            var form = new SimpleProgressForm(0, 50, args => { polledOn = Thread.CurrentThread.ManagedThreadId; args.Cancel = false; return 100; });
+            form.Show();
+            PumpUntil(() => form.IsDisposed);
+            Assert.Equal(uiThread, polledOn);
+            Assert.True(form.IsDisposed);
+        }
+
+        [Fact]
+        public void CollapsedCellWithSeveralFilesDeletesNothingWhereNoButtonIsDrawn()
+        {
+            var item = new DataGridViewFileControlCell.CellItem { Width = 200 };
+            item.AddFile("C:\\fw\\a.bin", "a.bin", false);
+            item.AddFile("C:\\fw\\b.bin", "b.bin", false);
+            Rectangle button = item.Files[0].ButtonRectangleLocal;
+            Point onButton = new Point(button.X + 2, button.Y + 2);
+
+            Assert.False(item.DeleteFile(onButton));
+            Assert.Equal(2, item.Count);
+
+            item.ExpandCollapse(true);
+            Assert.True(item.DeleteFile(onButton));
+            Assert.Equal(new[] { "C:\\fw\\b.bin" }, item.FirmwareTemplateFiles);
+        }
+
+        [Fact]
+        public void ClockSwitchedToTimeOnlyAtRunTimeStillPaints()
+        {
+            var clock = new PaintableClock();
+            clock.DisplayMode = DisplayMode.OnlyTime;
+            clock.PaintOnce();
+            clock.Dispose();
+        }
+
+        [Fact]
+        public void OsdLabelShowsCentredTextAndPaintsWithDefaultColours()
+        {
+            using (var bitmap = new Bitmap(100, 20))
+            using (var g = Graphics.FromImage(bitmap))
+            {
+                var centred = new PressableOsdLabel(new Rectangle(0, 0, 100, 20), Color.White, Color.Black, ContentAlignment.MiddleCenter);
+                centred.Text = "12";
+                Assert.False(centred.Region.IsEmpty(g));
+                RectangleF shape = centred.Region.GetBounds(g);
+                Assert.InRange(shape.Left - (100 - shape.Right), -3, 3);
+
+                var plain = new PressableOsdLabel(new Rectangle(0, 0, 100, 20), Control.DefaultForeColor, Control.DefaultBackColor, ContentAlignment.TopLeft);
+                plain.Text = "12";
+                plain.PaintOnce(g);
+            }
+        }
+
+        [Fact]
+        public void MouseDownIsRaisedWhenNothingIsForwarded()
+        {
+            int pressed = 0;
+            var label = new PressableOsdLabel { SendParentMouseEvents = false };
+            var panel = new PressablePanel { SendParentMouseEvents = false };
+            label.MouseDown += (s, e) => pressed++;
+            panel.MouseDown += (s, e) => pressed++;
+
+            label.Press();
+            panel.Press();
+
+            Assert.Equal(2, pressed);
+        }
+
+        [Fact]
+        public void TimePickerRollsHour24IntoTheNextMonthAndClampsAnHourOver24()
+        {
+            var picker = new TimePicker();
+            picker.MinValue = new DateTime(2024, 1, 31);
+            picker.MaxValue = new DateTime(2024, 2, 1);
+            picker.Value = new DateTime(2024, 1, 31, 10, 0, 0);
+            var hours = (TextBox)Inner(picker, "Box1");
+            picker.Text = "2:00";
+            hours.Select(1, 0);
+            Raise(hours, "OnKeyPress", new KeyPressEventArgs('4'));
+            Assert.Equal(new DateTime(2024, 2, 1), picker.Value);
+
+            var sameDay = new TimePicker();
+            sameDay.MinValue = new DateTime(2024, 1, 31);
+            sameDay.MaxValue = new DateTime(2024, 1, 31, 23, 59, 0);
+            sameDay.Text = "30:00";
+            Raise(Inner(sameDay, "Box1"), "OnLeave", EventArgs.Empty);
+            Assert.Equal(new DateTime(2024, 1, 31, 23, 0, 0), sameDay.Value);
+        }
+
+        [Fact]
+        public void TimePickerBackspaceWithoutSelectionIsLeftToTheBox()
+        {
+            var picker = new TimePicker();
+            picker.Value = picker.MinValue.AddHours(12).AddMinutes(34);
+            var hours = (TextBox)Inner(picker, "Box1");
+            var minutes = (TextBox)Inner(picker, "Box2");
+            hours.Select(2, 0);
+            minutes.Select(2, 0);
+            var onHours = new KeyPressEventArgs('\b');
+            var onMinutes = new KeyPressEventArgs('\b');
+
+            Raise(hours, "OnKeyPress", onHours);
+            Raise(minutes, "OnKeyPress", onMinutes);
+
+            Assert.False(onHours.Handled);
+            Assert.False(onMinutes.Handled);
+            Assert.Equal("12:34", picker.Text);
+        }
+
+        [Fact]
+        public void TimeScaleWithoutAHandleKeepsTheFingerTimeInMillisecondsAcrossARefill()
+        {
+            var t0 = new DateTime(2020, 5, 1, 10, 0, 0);
+            // No CreateControl: the scale is filled before it has a handle.
+            var scale = new TimeScale { Size = new Size(400, 40) };
+            scale.Fill(new List<TimeSpanBound> {
+                new TimeSpanBound(t0.AddMinutes(30), t0.AddMinutes(40)),
+                new TimeSpanBound(t0, t0.AddMinutes(10)) });
+            scale.SetFingerToDataEnd(true);
+            Assert.InRange(scale.CurrentTimeMilliseconds, 39 * 60 * 1000, 41 * 60 * 1000);
+
+            scale.Fill(new List<TimeSpanBound> {
+                new TimeSpanBound(t0.AddMinutes(-60), t0.AddMinutes(-50)),
+                new TimeSpanBound(t0.AddMinutes(30), t0.AddMinutes(40)) });
+            Assert.InRange(scale.GetValueByPoint(scale.GetFingerPosition()), t0.AddMinutes(38), t0.AddMinutes(42));
+        }
+
+        [Fact]
+        public void VisualScaleClickNearAnEdgeKeepsTheValueInRange()
+        {
+            var scale = new VisualScale { Size = new Size(110, 30), Minimum = 0, Maximum = 100 };
+            Control panel = Inner(scale, "panel");
+
+            Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, panel.Width - 1, 5, 0));
+            Assert.Equal(100, scale.Value);
+
+            Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 1, 5, 0));
+            Assert.Equal(0, scale.Value);
         }
     }
 }
