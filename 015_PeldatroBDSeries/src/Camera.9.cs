@@ -697,18 +697,18 @@ namespace Peldatro.BDSeries
                     "http://" + _conString.ip +
                     (_conString.port > 0 ? (":" + _conString.port.ToString()) : "") +
                      "/cgi-bin/admin/param.cgi?action=update&EventServers.FTP.F0.Address=" +
-                    Uri.EscapeDataString(options.FTPAddress ?? "") + "&EventServers.FTP.F0.Login=" +
-                    Uri.EscapeDataString(options.FTPLogin ?? "") + "&EventServers.FTP.F0.Password=" +
-                    Uri.EscapeDataString(options.FTPPassword ?? "") + "&EventServers.FTP.F0.UploadPath=" +
-                    Uri.EscapeDataString(options.FTPPath ?? "") + "&EventServers.FTP.F0.Port=" +
+                    EscapeQueryValue(options.FTPAddress) + "&EventServers.FTP.F0.Login=" +
+                    EscapeQueryValue(options.FTPLogin) + "&EventServers.FTP.F0.Password=" +
+                    EscapeQueryValue(options.FTPPassword) + "&EventServers.FTP.F0.UploadPath=" +
+                    EscapeQueryValue(options.FTPPath) + "&EventServers.FTP.F0.Port=" +
                     options.FTPPort.ToString() +
                     "&EventServers.FTP.F0.Passive=" +
                     (options.FTPPassive ? "yes" : "no") +
                     "&EventServers.FTP.F1.Address=" + 
-                    Uri.EscapeDataString(options.FTPAddress2 ?? "") + "&EventServers.FTP.F1.Login=" +
-                    Uri.EscapeDataString(options.FTPLogin2 ?? "") + "&EventServers.FTP.F1.Password=" +
-                    Uri.EscapeDataString(options.FTPPassword2 ?? "") + "&EventServers.FTP.F1.UploadPath=" +
-                    Uri.EscapeDataString(options.FTPPath2 ?? "") + "&EventServers.FTP.F1.Port=" +
+                    EscapeQueryValue(options.FTPAddress2) + "&EventServers.FTP.F1.Login=" +
+                    EscapeQueryValue(options.FTPLogin2) + "&EventServers.FTP.F1.Password=" +
+                    EscapeQueryValue(options.FTPPassword2) + "&EventServers.FTP.F1.UploadPath=" +
+                    EscapeQueryValue(options.FTPPath2) + "&EventServers.FTP.F1.Port=" +
                     options.FTPPort2.ToString() +
                     "&Event.E0.Enabled=" + (options.InputAlarm ? "yes" : "no") +
                     "&Event.E0.Actions.A1.Enabled=" + (options.InputAlarm ? "yes" : "no") +

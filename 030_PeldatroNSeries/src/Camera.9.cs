@@ -412,7 +412,7 @@ namespace Peldatro.NSeries
                 string content = "http://" + this.conString.ip + (this.conString.port > 0 && this.conString.port != 80 ? ":" + this.conString.port : "") + "/cgi-bin/admin/param?action=update";
                 // opt must hold at least one entry, otherwise this index throws and the call
                 // returns EXC_ERROR.
-                content += "&General.UserID.Admin=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.Default.GetBytes(opt[0].username + ":" + opt[0].password)));
+                content += "&General.UserID.Admin=" + EncodeQueryValue(Convert.ToBase64String(Encoding.Default.GetBytes(opt[0].username + ":" + opt[0].password)));
 
                 // opt[0] is always sent as the admin account. Numbered users follow, and slot
                 // numbers come from list positions, so opt[1] goes to User1. Only entries in the
@@ -437,7 +437,7 @@ namespace Peldatro.NSeries
                                 level = "000007ff";
                                 break;
                         }
-                        content += "&General.UserID.User" + (i + 1) + "=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.Default.GetBytes(opt[i + 1].username + ":" + opt[i + 1].password))) + "," + level;
+                        content += "&General.UserID.User" + (i + 1) + "=" + EncodeQueryValue(Convert.ToBase64String(Encoding.Default.GetBytes(opt[i + 1].username + ":" + opt[i + 1].password))) + "," + level;
                     }
                 }
 

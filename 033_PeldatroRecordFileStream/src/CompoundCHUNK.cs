@@ -94,17 +94,17 @@ namespace Peldatro.RecordFileStream
                         default:
                             // Unrecognised chunks are skipped and never added, so they are not
                             // written back by ToByteArray.
-                            stream.Seek(chunkSize + (chunkSize & 1), SeekOrigin.Current);
+                            stream.Seek(chunkSize, SeekOrigin.Current);
                             break;
                     }
 
                     if (chunk != null)
                     {
                         chunk.Parse(stream, chunkSize);
-                        // A chunk of odd size is followed by a pad byte, as in the skip above.
-                        if ((chunkSize & 1) == 1) stream.Seek(1, SeekOrigin.Current);
                         AddChunk(chunk);
                     }
+                    // A chunk of odd size, parsed or skipped, is followed by a pad byte.
+                    if ((chunkSize & 1) == 1) stream.Seek(1, SeekOrigin.Current);
                 }
             }
             catch (System.Threading.ThreadAbortException)
