@@ -245,18 +245,18 @@ namespace Peldatro.TemplateRepositor
                     // A line is "name value", and the value may itself hold spaces. For example,
                     // "Title my camera" gives the name "Title" and the value "my camera". A line
                     // with no space gives an empty value.
-                    string[] array = templateLine.Split(' ');
-                    string name = array[0];
+                    string[] words = templateLine.Split(' ');
+                    string name = words[0];
                     string value = "";
-                    if (array.Length == 2)
+                    if (words.Length == 2)
                     {
                         value = templateLine.Split(' ')[1];
                     }
                     else
                     {
-                        for (int i = 1; i < array.Length; i++)
+                        for (int i = 1; i < words.Length; i++)
                         {
-                            value = value + array[i] + " ";
+                            value = value + words[i] + " ";
                         }
                         // This drops the trailing space added by the loop, so "a b c" restores the
                         // value "b c".
@@ -847,11 +847,6 @@ namespace Peldatro.TemplateRepositor
 		#endregion
 
 		/// <summary>
-		/// This resolves the specification as modelSettings\&lt;model&gt;_&lt;firmware&gt;.xml
-		/// under the program folder. A path that resolves outside that folder, such as a model
-		/// containing "..\", is rejected as missing.
-		/// </summary>
-		/// <summary>
 		/// Closes the template file read from an extraction and deletes the extraction folder;
 		/// a failure here is ignored.
 		/// </summary>
@@ -873,6 +868,11 @@ namespace Peldatro.TemplateRepositor
 			}
 		}
 
+		/// <summary>
+		/// This resolves the specification as modelSettings\&lt;model&gt;_&lt;firmware&gt;.xml
+		/// under the program folder. A path that resolves outside that folder, such as a model
+		/// containing "..\", is rejected as missing.
+		/// </summary>
 		private static string GetSettingsFilePath(string model, string firmware)
 		{
 			string baseFolder = Path.GetFullPath(Path.Combine(Application.StartupPath, settingsFilesFolder));
