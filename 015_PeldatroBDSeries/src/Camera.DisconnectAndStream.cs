@@ -115,17 +115,17 @@ namespace Peldatro.BDSeries
         return;
       int countUsing=0;
       JointUseElement jointUseCameraElement = (JointUseElement)sender;
-      bool flag1 = false;
-      object obj = (object)null;
+      bool lockTaken = false;
+      object obj = null;
       try
       {
         // The element count is read under the element's own SyncRoot.
-        Monitor.Enter(obj = jointUseCameraElement.SyncRoot, ref flag1);        
+        Monitor.Enter(obj = jointUseCameraElement.SyncRoot, ref lockTaken);        
         countUsing = jointUseCameraElement.CountElements; 
       }
       finally
       {
-        if (flag1)
+        if (lockTaken)
           Monitor.Exit(obj);
       }
       // ePTZ is switched on when more than one instance shares the element, and switched off when
@@ -147,7 +147,7 @@ namespace Peldatro.BDSeries
     public override HHERR_CODE Disconnect()
     {
       bool lockTaken;
-      object obj = (object)null;
+      object obj = null;
 
       try
       {
@@ -166,20 +166,20 @@ namespace Peldatro.BDSeries
             if (this.NeedReboot || this.status == ConStatus.ERROR)
             {
               // The shared parameters are cleared before peers are told to reboot.
-              this.jointUseElement.Parameters = (object)null;
-              this.jointUseElement.SendMessage((object)this, new object[1]
+              this.jointUseElement.Parameters = null;
+              this.jointUseElement.SendMessage(this, new object[1]
               {
-                (object) BDJointCommandsMessage.RebootDevice
+                BDJointCommandsMessage.RebootDevice
               });
             }
             else if (this.NeedReconnect)
             {
-              this.jointUseElement.Parameters = (object)null;
+              this.jointUseElement.Parameters = null;
               // Same as the reboot branch: the shared parameters are cleared, then peers are asked
               // to reconnect.
-              this.jointUseElement.SendMessage((object)this, new object[1]
+              this.jointUseElement.SendMessage(this, new object[1]
               {
-                (object) BDJointCommandsMessage.ReconnectDevice
+                BDJointCommandsMessage.ReconnectDevice
               });
             }
           }
@@ -192,7 +192,7 @@ namespace Peldatro.BDSeries
       }
       catch (Exception ex)
       {
-        ExceptionManager.Publish((Exception)new CamDisconnectException(this._conString, ex));
+        ExceptionManager.Publish(new CamDisconnectException(this._conString, ex));
       }
       try
       {
@@ -219,7 +219,7 @@ namespace Peldatro.BDSeries
       }
       catch (Exception ex)
       {
-        ExceptionManager.Publish((Exception)new CamDisconnectException(this._conString, ex));
+        ExceptionManager.Publish(new CamDisconnectException(this._conString, ex));
       }
       try
       {
@@ -233,7 +233,7 @@ namespace Peldatro.BDSeries
       }
       catch (Exception ex)
       {
-        ExceptionManager.Publish((Exception)new CamDisconnectException(this._conString, ex));
+        ExceptionManager.Publish(new CamDisconnectException(this._conString, ex));
       } 
       try
       {
@@ -244,7 +244,7 @@ namespace Peldatro.BDSeries
       }
       catch (Exception ex)
       {
-        ExceptionManager.Publish((Exception)new CamDisconnectException(this._conString, ex));
+        ExceptionManager.Publish(new CamDisconnectException(this._conString, ex));
       }
       try
       {
@@ -255,18 +255,18 @@ namespace Peldatro.BDSeries
       }
       catch (Exception ex)
       {
-        ExceptionManager.Publish((Exception)new CamDisconnectException(this._conString, ex));
+        ExceptionManager.Publish(new CamDisconnectException(this._conString, ex));
       }
       try
       {
-        object obj2 = (object)null;
+        object obj2 = null;
         lockTaken = false;
         try
         {
           Monitor.Enter(obj2 = this.jointUseElementLock, ref lockTaken);
           // Dropped under the joint lock so that GetVideoStream and CameraSourceDisconnect never
           // see it half changed.
-          this.jointParameters = (BDJointParameters)null;
+          this.jointParameters = null;
         }
         finally
         {
@@ -281,7 +281,7 @@ namespace Peldatro.BDSeries
       }
       catch (Exception ex)
       {
-        ExceptionManager.Publish((Exception)new CamDisconnectException(this._conString, ex));
+        ExceptionManager.Publish(new CamDisconnectException(this._conString, ex));
       }
       // Only these models reset the washer configuration on disconnect.
       if (CamModel.ContainsIn(B89x32xx))
@@ -294,8 +294,8 @@ namespace Peldatro.BDSeries
     {
         bool removeJointParam, lockTaken2;
       bool lockTaken1 = false;
-      object obj1 = (object)null;
-      object obj2 = (object)null;
+      object obj1 = null;
+      object obj2 = null;
       try
       {
         Monitor.Enter(obj1 = this.cameraSourceDiscLockObj, ref lockTaken1);
@@ -315,7 +315,7 @@ namespace Peldatro.BDSeries
           return;
         }
 
-        this.sysOptions = (SysOptions)null;
+        this.sysOptions = null;
         this.cameraSource.NewFrame -= new CameraEventHandler(this.NewFrameReceived);
         this.cameraSource.CameraStreamStateChanged -= new CameraStreamStateChangedHandler(this.cameraSource_CameraStreamStateChanged);
         lockTaken2 = false;
@@ -333,7 +333,7 @@ namespace Peldatro.BDSeries
             this.jointParameters.CountVideoStream -= 1;
             removeJointParam = jointParameters.CountVideoStream == 0;
             if (removeJointParam)
-              this.jointParameters.CameraSource = (WebSource)null;
+              this.jointParameters.CameraSource = null;
           }
           // Without joint parameters the source belongs to this instance alone, so it is always
           // stopped.
@@ -353,7 +353,7 @@ namespace Peldatro.BDSeries
         }
         // The reference is dropped in every case, including when the shared source stays alive for
         // the other instances.
-        this.cameraSource = (WebSource)null;
+        this.cameraSource = null;
       }
       finally
       {
@@ -370,11 +370,11 @@ namespace Peldatro.BDSeries
 
     public override UserSecurityLevelType GetUserSecurityLevel()
     {
-      if (this._conString.ip == (string)null)
+      if (this._conString.ip == null)
         return UserSecurityLevelType.USER_SECURITY_LEVEL_NONE;
      
       UserSecurityLevelType lSecurityLevel = UserSecurityLevelType.USER_SECURITY_LEVEL_NONE;
-      HttpWebRequest httpWebRequest = (HttpWebRequest) null;
+      HttpWebRequest httpWebRequest = null;
 
       try
       {
@@ -435,7 +435,7 @@ namespace Peldatro.BDSeries
     public override void ReconnectVideoStream(TimeSpan timeout)
     {     
       bool lockTaken = false;
-      object obj = (object)null;
+      object obj = null;
       try
       {
         Monitor.Enter(obj = this.jointUseElementLock, ref lockTaken);
@@ -452,16 +452,16 @@ namespace Peldatro.BDSeries
         // fetch the stream again. They then attach to the new shared source instead of the old
         // one.
         if (this.jointParameters != null)
-          this.jointUseElement.SendMessage((object)this, new object[1]
+          this.jointUseElement.SendMessage(this, new object[1]
           {
-            (object) BDJointCommandsMessage.CloseVideoStream
+            BDJointCommandsMessage.CloseVideoStream
           });
         base.ReconnectVideoStream(timeout);
         if (this.jointParameters == null)
           return;
-        this.jointUseElement.SendMessage((object)this, new object[1]
+        this.jointUseElement.SendMessage(this, new object[1]
         {
-          (object) BDJointCommandsMessage.GetVideoStream
+          BDJointCommandsMessage.GetVideoStream
         });
       }
       finally
@@ -503,7 +503,7 @@ namespace Peldatro.BDSeries
           }
           
             bool lockTaken2 = false;
-            object obj = (object)null;
+            object obj = null;
 
             try
             {
@@ -515,7 +515,7 @@ namespace Peldatro.BDSeries
                 this.jointParameters.CountVideoStream += 1;
                 this.SendCameraSettingsChanged(new object[1]
                   {
-                    (object) this.jointParameters.CurVideoOptions
+                    this.jointParameters.CurVideoOptions
                   });
                 this.cameraSource = this.jointParameters.CameraSource;
 
@@ -529,7 +529,7 @@ namespace Peldatro.BDSeries
                   }
                   catch (Exception ex)
                   {
-                    ExceptionManager.Publish((Exception)new OnCameraStreamStateChangedException(this.conString, ex));
+                    ExceptionManager.Publish(new OnCameraStreamStateChangedException(this.conString, ex));
                   }
                 }
                 ));
@@ -584,7 +584,7 @@ namespace Peldatro.BDSeries
 
                   this.SendCameraSettingsChanged(new object[1]
                   {
-                    (object) this.curVideoOptions
+                    this.curVideoOptions
                   });
                   // Handlers are attached before Start so that the first frames and state changes
                   // are not lost.
@@ -641,7 +641,7 @@ namespace Peldatro.BDSeries
       if (this.cameraSettingsChanged == null || values == null || ((ICollection<object>)values).Count == 0)
         return;
       List<SettingsItemDescription> csid = new List<SettingsItemDescription>();
-      SettingsItemDescription settingsItemDescription = (SettingsItemDescription)null;
+      SettingsItemDescription settingsItemDescription = null;
       foreach (object value in values)
       {
         if (value is BDSeriesVideoOptions)
@@ -688,7 +688,7 @@ namespace Peldatro.BDSeries
       // Values of other types add nothing, and an empty list is not reported.
       if (csid.Count == 0)
         return;
-      this.OnCameraSettingsChanged((IAMCamera)this, csid);
+      this.OnCameraSettingsChanged(this, csid);
     }
 
     public void ePTZEnabledChanged(bool switched)
@@ -717,7 +717,7 @@ namespace Peldatro.BDSeries
       SettingsItemDescription settingsItemDescription = new SettingsItemDescription("Specific.", "Specific", SettingsItemTypes.STRING_TYPE);
       settingsItemDescription.defstrval = "1";
       csid.Add(settingsItemDescription);
-      this.OnCameraSettingsChanged((IAMCamera)this, csid);
+      this.OnCameraSettingsChanged(this, csid);
     }
      
     public void NewFrameReceived(object sender, StreamFrame frame)
@@ -734,27 +734,27 @@ namespace Peldatro.BDSeries
           OnFrameRecived(this, frame);
         
             
-        if (isPictureCapturingOn && ((BaseFrame)frame).IsVideo)
+        if (isPictureCapturingOn && frame.IsVideo)
         {
           bool lockTaken = false;
-          List<byte[]> obj = (List<byte[]>)null;
+          List<byte[]> obj = null;
           
             try
             {
-              Monitor.Enter((object)(obj = this.pictureBuffer), ref lockTaken);
+              Monitor.Enter(obj = this.pictureBuffer, ref lockTaken);
               // The buffer is cleared at each I-frame, so it always starts at the latest I-frame
               // and holds the frames that follow it.
-              if (((StreamFrame)frame).Type == FrameType.I_FRAME && this.pictureBuffer.Count > 0)
+              if (frame.Type == FrameType.I_FRAME && this.pictureBuffer.Count > 0)
                 this.pictureBuffer.Clear();
               // Only the first Length bytes of the content are copied into the buffer.
-              byte[] numArray = new byte[((StreamFrame)frame).Length];
-              Array.Copy((Array)((StreamFrame)frame).Content, (Array)numArray, ((StreamFrame)frame).Length);
+              byte[] numArray = new byte[frame.Length];
+              Array.Copy(frame.Content, numArray, frame.Length);
               this.pictureBuffer.Add(numArray);
             }
             finally
             {
               if (lockTaken)
-                Monitor.Exit((object)obj);
+                Monitor.Exit(obj);
             }
           
         }
@@ -834,15 +834,15 @@ namespace Peldatro.BDSeries
         Peldatro.BDSeries.Camera lAddedCamera = new Peldatro.BDSeries.Camera(addedCamInfo);
         if (lAddedCamera == null)
           return;
-        lFindCamera((IAMCamera)lAddedCamera, searchAllCam_Param);
+        lFindCamera(lAddedCamera, searchAllCam_Param);
       }
     }
 
     public static void Camera_CameraSearchCompleted()
     {
       // After the search completes, late CameraAdded events find no callback and are ignored.
-      searchAllCam_CallbackFindCamera = (FindCam) null;
-      Camera.searchAllCam_Param = (object) null;
+      searchAllCam_CallbackFindCamera = null;
+      Camera.searchAllCam_Param = null;
     }
   }
 }
