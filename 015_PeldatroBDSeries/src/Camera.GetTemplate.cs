@@ -18,14 +18,14 @@ namespace Peldatro.BDSeries
         /// </summary>
         public override  List<Peldatro.Camera.SettingsItemDescription> GetTemplate()
         {
-            // Zero means the level has not been read yet. It is fetched once and kept in the field
+            // Unknown means the level has not been read yet. It is fetched once and kept in the field
             // for later calls.
-            if (securityLevel == 0)
+            if (securityLevel == Peldatro.Camera.UserSecurityLevelType.Unknown)
                 securityLevel = GetUserSecurityLevel();
 
-            // Only level 2047 may open the template. Any other level throws before any device
+            // Only the full access level (2047) may open the template. Any other level throws before any device
             // read, so no settings are fetched for restricted users.
-            if ((long)securityLevel != 2047L)
+            if (securityLevel != Peldatro.Camera.UserSecurityLevelType.FullAccessRights)
                 throw new Peldatro.Camera.PermissionRestrictionException(_conString, securityLevel);
 
             List<Peldatro.Camera.SettingsItemDescription> lSettings = new List<Peldatro.Camera.SettingsItemDescription>();

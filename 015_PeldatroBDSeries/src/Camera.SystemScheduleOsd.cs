@@ -331,7 +331,7 @@ namespace Peldatro.BDSeries
 		private HHERR_CODE SetSchedule(CamSchedule schedule)
 		{
 			// A security level below 2047 is refused before any request is made.
-			if ((long)this.securityLevel < 2047)
+			if (this.securityLevel < UserSecurityLevelType.FullAccessRights)
 				throw new PermissionRestrictionException(this._conString, this.securityLevel);
 			HHERR_CODE result = 0;
 			HttpWebRequest request = null;
