@@ -403,7 +403,7 @@ namespace Peldatro.DirectShowFilter
                             break;
                     }
                 }
-                Frame frame1 = null;
+                Frame frame = null;
                 //线程锁定，线程锁内拿到videoFrameQueue 队列中数据，然后从队列中删除
                 bool lockTaken = false;
                 try
@@ -418,35 +418,35 @@ namespace Peldatro.DirectShowFilter
                         }
 
                         //从队列中读出
-                        frame1 = (Frame)videoFrameQueue.Dequeue();
+                        frame = (Frame)videoFrameQueue.Dequeue();
 
                         this.videoFrameProcessingTotalCount++;
-                        if (frame1.type == "I")
+                        if (frame.type == "I")
                         {
                             this.frameICount++;
                         }
-                        else if (frame1.type == "P")
+                        else if (frame.type == "P")
                         {
                             this.framePCount++;
                         }
-                        else if (frame1.type == "B")
+                        else if (frame.type == "B")
                         {
                             this.frameBCount++;
                         }
-                        else if (frame1.type == "S")
+                        else if (frame.type == "S")
                         {
                             this.frameSCount++;
                         }
 
 
-                        this.videoFrameTotalSize += frame1.content.Length;
+                        this.videoFrameTotalSize += frame.content.Length;
                         this.videoFrameAvgSize = (int)(Convert.ToInt32(this.videoFrameTotalSize / this.videoFrameProcessingTotalCount));
-                        this.videoFrameMinSize = Math.Min(this.videoFrameMinSize, frame1.content.Length);
-                        this.videoFrameMaxSize = Math.Max(this.videoFrameMaxSize, frame1.content.Length);
+                        this.videoFrameMinSize = Math.Min(this.videoFrameMinSize, frame.content.Length);
+                        this.videoFrameMaxSize = Math.Max(this.videoFrameMaxSize, frame.content.Length);
 
                         // Until the first frame is sent, non-I frames are dequeued and counted as
                         // dropped, so playback starts on a keyframe.
-                        if (isFirstFrameSended || frame1.type == "I")
+                        if (isFirstFrameSended || frame.type == "I")
                         {
                             break;
                         }
@@ -454,7 +454,7 @@ namespace Peldatro.DirectShowFilter
                         {
                             this.videoFrameDroppedCount++;
 
-                            frame1 = null;
+                            frame = null;
                         }
                     }
                 }
@@ -466,7 +466,7 @@ namespace Peldatro.DirectShowFilter
                     }
                 }
 
-                if (frame1 == null)
+                if (frame == null)
                 {
                     mediaSample.SetActualDataLength(0);
                 }
@@ -477,7 +477,7 @@ namespace Peldatro.DirectShowFilter
                     isFirstFrameSended = true;
 
 
-                    if (isFirstIntraFrameSended || (frame1.type == "I"))
+                    if (isFirstIntraFrameSended || (frame.type == "I"))
                     {
                         IntPtr ptr = IntPtr.Zero;
 
@@ -485,10 +485,10 @@ namespace Peldatro.DirectShowFilter
 
                         // A frame larger than the sample buffer is skipped, and
                         // isFirstIntraFrameSended stays false.
-                        if (ptr != IntPtr.Zero && frame1.content.Length <= mediaSample.GetSize())
+                        if (ptr != IntPtr.Zero && frame.content.Length <= mediaSample.GetSize())
                         {
-                            Marshal.Copy(frame1.content, 0, ptr, frame1.content.Length);
-                            mediaSample.SetActualDataLength(frame1.content.Length);
+                            Marshal.Copy(frame.content, 0, ptr, frame.content.Length);
+                            mediaSample.SetActualDataLength(frame.content.Length);
                             isFirstIntraFrameSended = true;
                         }
                         else
@@ -550,11 +550,11 @@ namespace Peldatro.DirectShowFilter
 
                     }
                 }
-                IntPtr pointer1 = IntPtr.Zero;
-                mediaSample.GetPointer(out pointer1);
-                if (pointer1 != IntPtr.Zero)
+                IntPtr samplePointer = IntPtr.Zero;
+                mediaSample.GetPointer(out samplePointer);
+                if (samplePointer != IntPtr.Zero)
                 {
-                    int num1 = 0;
+                    int copiedLength = 0;
                     int sampleSize = mediaSample.GetSize();
                     if ((this.audioQueueLength >= this.audioDecoderPortionSize) || (audioQueueLength == 1))
                     {
@@ -562,32 +562,32 @@ namespace Peldatro.DirectShowFilter
                         {
                             this.audioFrameRateTimer.Enabled = true;
                         }
-                        // The num1 != 1 test stops after the one-byte silence frame has been
+                        // The copiedLength != 1 test stops after the one-byte silence frame has been
                         // copied.
                         lock (this.audioQueue)
-                        while ((num1 < this.audioDecoderPortionSize) && (num1 < sampleSize) && (num1 != 1))
+                        while ((copiedLength < this.audioDecoderPortionSize) && (copiedLength < sampleSize) && (copiedLength != 1))
                         {
                             if ((this.audioQueueLength <= 0) || (this.audioQueue.Count == 0))
                             {
                                 // Discards what was gathered in this sample, so it falls through
                                 // to silence.
-                                num1 = 0;
+                                copiedLength = 0;
                                 break;
                             }
 
-                            Frame frame1 = this.audioQueue.Peek();
+                            Frame frame = this.audioQueue.Peek();
                             // Copies whichever is smallest: the rest of this frame or the space
                             // left in the portion and the sample.
-                            int num2 = Math.Min(frame1.length, Math.Min(this.audioDecoderPortionSize, sampleSize) - num1);
-                            Marshal.Copy(frame1.content, 0, IntPtr.Add(pointer1, num1), num2);
-                            num1 += num2;
+                            int partLength = Math.Min(frame.length, Math.Min(this.audioDecoderPortionSize, sampleSize) - copiedLength);
+                            Marshal.Copy(frame.content, 0, IntPtr.Add(samplePointer, copiedLength), partLength);
+                            copiedLength += partLength;
                             // A partly used frame is shifted left in place and stays at the head
                             // of the queue.
-                            if (frame1.length > num2)
+                            if (frame.length > partLength)
                             {
-                                Array.Copy(frame1.content, num2, frame1.content, 0, frame1.length - num2);
-                                frame1.length -= num2;
-                                this.audioQueueLength -= num2;
+                                Array.Copy(frame.content, partLength, frame.content, 0, frame.length - partLength);
+                                frame.length -= partLength;
+                                this.audioQueueLength -= partLength;
                             }
                             else
                             {
@@ -596,7 +596,7 @@ namespace Peldatro.DirectShowFilter
                                 {
                                     Monitor.Enter(this.audioQueue, ref lockTaken);
                                     this.audioQueue.Dequeue();
-                                    this.audioQueueLength -= frame1.length;
+                                    this.audioQueueLength -= frame.length;
                                 }
                                 finally
                                 {
@@ -608,22 +608,22 @@ namespace Peldatro.DirectShowFilter
                             }
                         }
                     }
-                    if (num1 > 0)
+                    if (copiedLength > 0)
                     {
-                        mediaSample.SetActualDataLength(num1);
+                        mediaSample.SetActualDataLength(copiedLength);
                         this.audioFrameProcessingTotalCount++;
 
                         DsLong time = new DsLong(this.countAudioSamples * 10000000 / this.waveFormatEx.nSamplesPerSec);
                         // The count is kept in samples and converted to 100 ns units; for example
                         // 1000 bytes at 8 bits advance the count by 1000.
-                        this.countAudioSamples += num1 * 8 / this.waveFormatEx.wBitsPerSample;
+                        this.countAudioSamples += copiedLength * 8 / this.waveFormatEx.wBitsPerSample;
                         mediaSample.SetTime(time, new DsLong(this.countAudioSamples * 10000000 / this.waveFormatEx.nSamplesPerSec));
                         mediaSample.SetSyncPoint(true);
                     }
                     else
                     {
                         // No data was ready, so silence keeps the audio renderer fed.
-                        Marshal.Copy(this.silenceContent, 0, pointer1, this.silenceContent.Length);
+                        Marshal.Copy(this.silenceContent, 0, samplePointer, this.silenceContent.Length);
                         mediaSample.SetActualDataLength(this.silenceContent.Length);
                     }
                 }
