@@ -382,7 +382,7 @@ namespace Peldatro.DirectShowFilter
                     }
 
                     //Loop until last frame.
-                    stream.Seek((long)frameHead.nByteNum, SeekOrigin.Current);
+                    stream.Seek(frameHead.nByteNum, SeekOrigin.Current);
                     frameStartPosition = stream.Position;
                 }
             }

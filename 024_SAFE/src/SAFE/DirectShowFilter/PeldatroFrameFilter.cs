@@ -440,7 +440,7 @@ namespace Peldatro.DirectShowFilter
 
 
                         this.videoFrameTotalSize += frame.content.Length;
-                        this.videoFrameAvgSize = (int)(Convert.ToInt32(this.videoFrameTotalSize / this.videoFrameProcessingTotalCount));
+                        this.videoFrameAvgSize = Convert.ToInt32(this.videoFrameTotalSize / this.videoFrameProcessingTotalCount);
                         this.videoFrameMinSize = Math.Min(this.videoFrameMinSize, frame.content.Length);
                         this.videoFrameMaxSize = Math.Max(this.videoFrameMaxSize, frame.content.Length);
 
