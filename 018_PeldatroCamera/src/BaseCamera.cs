@@ -1022,7 +1022,7 @@ namespace Peldatro.Camera {
 
         /// <summary>
         /// текущий установленный профиль.
-        /// если используется profileKey = -1, то значения профилей и конечной даты действия пароля отсутствуют в БД (MP1-115) 
+        /// если используется profileKey = -1, то значения профилей и конечной даты действия пароля отсутствуют в БД 
         /// </summary>
         public virtual ProfileInfo CurrentProfile
         {
@@ -1405,7 +1405,7 @@ namespace Peldatro.Camera {
                 {
                     if (!string.IsNullOrEmpty(deviceName))
                     {
-                        if (channelNum > 1 || (_conString != null && _conString.channel != 0)) // MP1-4213
+                        if (channelNum > 1 || (_conString != null && _conString.channel != 0))
                         {
                             return string.Format(
                                 "{0}-ch{1}",
@@ -4324,7 +4324,7 @@ namespace Peldatro.Camera {
                 conString.channel = Convert.ToUInt16(camInfo["Channel"]);
                 if (camInfo["Name"] != DBNull.Value)
                 {
-                    deviceName = camInfo["Name"].ToString();//MP1-5768
+                    deviceName = camInfo["Name"].ToString();
                     string chind = String.Concat("-ch", conString.channel.ToString()); // "-chХ", где Х - номер канала
                     int id = deviceName.LastIndexOf(chind);
                     if ((deviceName.Length > chind.Length) && (id != -1))
@@ -4621,7 +4621,7 @@ namespace Peldatro.Camera {
 
         public virtual IAMDefaultConnectOptions GetDefaultConnectOptions()
         {
-            //Defaults from MP1-8381
+            //Default connection settings of a camera
             ConString defaultConString = new ConString();
             defaultConString.ip = "192.168.0.99";
             defaultConString.port = 80;

@@ -80,7 +80,7 @@ namespace Peldatro.CamSearch
 
             ChannelSelectionEnabled = true;
 
-            // BUG#38698
+            // An emptied port box is refilled with its minimum in controlNUD_TextChanged.
             httpPortNUD.TextChanged += controlNUD_TextChanged;
             dataPortNUD.TextChanged += controlNUD_TextChanged;
             
@@ -654,7 +654,7 @@ namespace Peldatro.CamSearch
 
             // While true, the per-channel handler returns early so the header state is not
             // recomputed once per box during the bulk change.
-            channelListFLP.Tag = true; // BUG#36753 пресекает обработку событий отдельных каналов
+            channelListFLP.Tag = true; // пресекает обработку событий отдельных каналов
 
             lock (channelListFLP.Controls)
                 foreach (Control control in channelListFLP.Controls)
@@ -677,7 +677,7 @@ namespace Peldatro.CamSearch
             
             CheckBox channelNCheckBox = sender as CheckBox;
 
-            if (channelNCheckBox == null || channelListFLP.Tag is bool && (bool)channelListFLP.Tag) // BUG#36753
+            if (channelNCheckBox == null || channelListFLP.Tag is bool && (bool)channelListFLP.Tag)
                 return;
             
             #region построение кружков
