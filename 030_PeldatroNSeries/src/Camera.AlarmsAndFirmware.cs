@@ -36,18 +36,18 @@ namespace Peldatro.NSeries
             WebRequest request = null;
             try
             {
-                int tmpTop, tmpL, tmpR, tmpB;
+                int top, left, right, bottom;
                 string strCmd = "http://{0}:{1}/cgi-bin/operator/param?action=update".Set(conString.ip, conString.port);
 
                 for (int i = 0; i < areas.Count; i++)
                 {
-                    tmpTop = areas[i].Bounds.Top;
-                    tmpL = areas[i].Bounds.Left;
-                    tmpR = areas[i].Bounds.Right;
-                    tmpB = areas[i].Bounds.Bottom;
+                    top = areas[i].Bounds.Top;
+                    left = areas[i].Bounds.Left;
+                    right = areas[i].Bounds.Right;
+                    bottom = areas[i].Bounds.Bottom;
                     // Each area i is sent as its own request to the M{i} slot. Areas beyond the
                     // camera's slot count are not checked here.
-                    var strCommand = strCmd + "&Motion.M{0}.Left={1}&Motion.M{0}.Top={2}&Motion.M{0}.Right={3}&Motion.M{0}.Bottom={4}".Set(i, tmpL, tmpTop, tmpR, tmpB);
+                    var strCommand = strCmd + "&Motion.M{0}.Left={1}&Motion.M{0}.Top={2}&Motion.M{0}.Right={3}&Motion.M{0}.Bottom={4}".Set(i, left, top, right, bottom);
                     request = HttpSource.GetWebRequest(strCommand, conString, true);
                     using (WebResponse resp = request.GetResponse())
                     using (var reader = new StreamReader(resp.GetResponseStream()))
@@ -171,7 +171,7 @@ namespace Peldatro.NSeries
         public SensorConfig GetInputConfig()
         {
             HttpWebRequest req = null;
-            string tmpStr = string.Empty;
+            string key = string.Empty;
 
             SensorState tmpState = SensorState.Undefined;
             bool tmpIsEnabled = false;
@@ -209,19 +209,19 @@ namespace Peldatro.NSeries
                 tmpInputs = new SensorInput[tmpInputNumber];
                 for (int i = 0; i < tmpInputNumber; i++)
                 {
-                    tmpStr = "root.input.i" + i + ".di";
+                    key = "root.input.i" + i + ".di";
                     // tmpState and tmpIsEnabled are not reset per input, so a missing key inherits
                     // the previous input's value. Once tmpIsEnabled is true, it stays true for the
                     // following inputs.
-                    if (response.BodyLines.ContainsKey(tmpStr))
+                    if (response.BodyLines.ContainsKey(key))
                     {
-                        if ((String)response.BodyLines[tmpStr] == "L")
+                        if ((String)response.BodyLines[key] == "L")
                             tmpState = SensorState.NormalClose;
-                        else if ((String)response.BodyLines[tmpStr] == "H")
+                        else if ((String)response.BodyLines[key] == "H")
                             tmpState = SensorState.NormalOpen;
                     }
-                    tmpStr = "root.input.i" + i + ".trig";
-                    if (response.BodyLines.ContainsKey(tmpStr) && (String)response.BodyLines[tmpStr] == "open")
+                    key = "root.input.i" + i + ".trig";
+                    if (response.BodyLines.ContainsKey(key) && (String)response.BodyLines[key] == "open")
                     {
                         tmpIsEnabled = true;
                     }
@@ -752,7 +752,7 @@ namespace Peldatro.NSeries
             tmpCam.networkSettings = (CameraNetworkSettings)this.networkSettings.Clone();
             tmpCam.channelName = channelName;
             tmpCam.availableProfiles = availableProfiles;
-            tmpCam.сurrentProfile = сurrentProfile;
+            tmpCam.currentProfile = currentProfile;
             if (FirmwareVersion != null)
                 tmpCam.FirmwareVersion = (FirmwareVersion)FirmwareVersion.Clone();
             return tmpCam;
@@ -915,11 +915,11 @@ namespace Peldatro.NSeries
                 // request.Abort in finally and on finalization.
                 var file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                 var buf = new byte[1024];
-                var co = file.Read(buf, 0, buf.Length);
-                while (co > 0)
+                var readCount = file.Read(buf, 0, buf.Length);
+                while (readCount > 0)
                 {
-                    message.Write(buf, 0, co);
-                    co = file.Read(buf, 0, buf.Length);
+                    message.Write(buf, 0, readCount);
+                    readCount = file.Read(buf, 0, buf.Length);
                 }
                 message.Write(tail_buf, 0, tail_buf.Length);
                 // Reading the response completes the POST. Success is reported only if it does not

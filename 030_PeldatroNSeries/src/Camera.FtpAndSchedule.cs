@@ -488,44 +488,44 @@ namespace Peldatro.NSeries
 
 			HttpWebRequest webRequest = null;
 			string tmpLostParams = "";
-			string type2 = "";
+			string scheduleGroup = "";
 			switch ( type )
 			{
 				case ScheduleTypes.FTPAlarmSend:
-					type2 = "FTPAlarmSend";
+					scheduleGroup = "FTPAlarmSend";
 					break;
 				case ScheduleTypes.FTPAlarmPeriod:
-					type2 = "FTPAlarmPeriod";
+					scheduleGroup = "FTPAlarmPeriod";
 					break;
 				case ScheduleTypes.SMTPAlarmSend:
-					type2 = "SMTPAlarmSend";
+					scheduleGroup = "SMTPAlarmSend";
 					break;
 				case ScheduleTypes.SMTPAlarmPeriod:
-					type2 = "SMTPAlarmPeriod";
+					scheduleGroup = "SMTPAlarmPeriod";
 					break;
 				// AlarmOutTimer reads the same camera group as AlarmOutSend.
 				case ScheduleTypes.AlarmOutSend:
                 case ScheduleTypes.AlarmOutTimer:
-					type2 = "AlarmOutSend";
+					scheduleGroup = "AlarmOutSend";
 					break;
 				case ScheduleTypes.HTTPEventAlarmSend:
-					type2 = "HTTPEventAlarmSend";
+					scheduleGroup = "HTTPEventAlarmSend";
 					break;
 				case ScheduleTypes.LEDAlarmSend:
-					type2 = "LEDAlarmSend";
+					scheduleGroup = "LEDAlarmSend";
 					break;
 				case ScheduleTypes.MemoryAlarmSend:
-					type2 = "MemoryAlarmSend";
+					scheduleGroup = "MemoryAlarmSend";
 					break;
 				case ScheduleTypes.MemoryPeriodicalSend:
-					type2 = "MemoryPeriodicalSend";
+					scheduleGroup = "MemoryPeriodicalSend";
 					break;
 				case ScheduleTypes.RecordAlarmSend:
                     // For the IsN37210Group cameras the schedule name is not fixed: it is built
                     // from the schedule prefix and the schedule ID of an event, so the group is
                     // queried first.
                     if (!IsN37210Group)
-                        type2 = "RecordAlarmSend";
+                        scheduleGroup = "RecordAlarmSend";
                     else
                     {
                         // Получим имя события и его ID
@@ -568,7 +568,7 @@ namespace Peldatro.NSeries
                             return schedule;
 
                         // The first event that has a schedule key supplies the ID; with default
-                        // prefixes, schedule ID 2 yields type2 "S2" and the query group
+                        // prefixes, schedule ID 2 yields scheduleGroup "S2" and the query group
                         // "Schedule.S2".
                         for( int i = 0; i < maxEventCount; i++ )
                         {
@@ -583,12 +583,12 @@ namespace Peldatro.NSeries
 
                         // No further checks follow, so an ID the camera does not know surfaces
                         // later as an empty response or as missing days.
-                        type2 = sourcePrefix + eventID.ToString();
+                        scheduleGroup = sourcePrefix + eventID.ToString();
                     }
 					break;
 				case ScheduleTypes.RecordRecordSend:
                     if (!IsN37210Group)
-                        type2 = "RecordRecordSend";
+                        scheduleGroup = "RecordRecordSend";
                     else
                     {
                         // Same resolution as for RecordAlarmSend, but the events come from the
@@ -637,16 +637,16 @@ namespace Peldatro.NSeries
                         if (eventID == -1)
                             return schedule;
 
-                        type2 = sourcePrefix + eventID.ToString();
+                        scheduleGroup = sourcePrefix + eventID.ToString();
                     }
                     break;
 			}
 
 			try
 			{
-				// This request replaces any request made while resolving type2, so the finally
+				// This request replaces any request made while resolving scheduleGroup, so the finally
 				// block aborts only this last one.
-				webRequest = HttpSource.GetWebRequest("http://" + conString.ip + (conString.port > 0 && conString.port != 80 ? ":" + conString.port.ToString() : "") + "/cgi-bin/admin/param?action=list&group=Schedule." + type2, conString, true, true);
+				webRequest = HttpSource.GetWebRequest("http://" + conString.ip + (conString.port > 0 && conString.port != 80 ? ":" + conString.port.ToString() : "") + "/cgi-bin/admin/param?action=list&group=Schedule." + scheduleGroup, conString, true, true);
 				Peldatro.WebSourceView.CameraResponse camResp = new Peldatro.WebSourceView.CameraResponse(webRequest, null, 0, true);
 
 				// An empty body returns the schedule with no days filled in, instead of reporting
@@ -656,32 +656,32 @@ namespace Peldatro.NSeries
 
 				// Day indices 0 to 6 run Monday to Sunday, in the same order as the day names
 				// gathered for the error below.
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".mon") )
-					CreateScheduleElement(schedule, schedule.Monday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".mon"], 0);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".mon") )
+					CreateScheduleElement(schedule, schedule.Monday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".mon"], 0);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Monday";
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".tue") )
-					CreateScheduleElement(schedule, schedule.Tuesday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".tue"], 1);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".tue") )
+					CreateScheduleElement(schedule, schedule.Tuesday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".tue"], 1);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Tuesday";
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".wed") )
-					CreateScheduleElement(schedule, schedule.Wednesday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".wed"], 2);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".wed") )
+					CreateScheduleElement(schedule, schedule.Wednesday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".wed"], 2);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Wednesday";
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".thu") )
-					CreateScheduleElement(schedule, schedule.Thursday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".thu"], 3);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".thu") )
+					CreateScheduleElement(schedule, schedule.Thursday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".thu"], 3);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Thursday";
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".fri") )
-					CreateScheduleElement(schedule, schedule.Friday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".fri"], 4);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".fri") )
+					CreateScheduleElement(schedule, schedule.Friday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".fri"], 4);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Friday";
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".sat") )
-					CreateScheduleElement(schedule, schedule.Saturday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".sat"], 5);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".sat") )
+					CreateScheduleElement(schedule, schedule.Saturday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".sat"], 5);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Saturday";
-				if ( camResp.BodyLines.ContainsKey("root.schedule." + type2.ToLowerInvariant() + ".sun") )
-					CreateScheduleElement(schedule, schedule.Sunday, (string)camResp.BodyLines["root.schedule." + type2.ToLowerInvariant() + ".sun"], 6);
+				if ( camResp.BodyLines.ContainsKey("root.schedule." + scheduleGroup.ToLowerInvariant() + ".sun") )
+					CreateScheduleElement(schedule, schedule.Sunday, (string)camResp.BodyLines["root.schedule." + scheduleGroup.ToLowerInvariant() + ".sun"], 6);
 				else
 					tmpLostParams += (tmpLostParams.Length == 0 ? "" : ",") + "Sunday";
 			}
@@ -690,7 +690,7 @@ namespace Peldatro.NSeries
 			}
 			catch ( Exception e )
 			{
-				throw new CameraParamsReceptionException(_conString, type2 + "ScheduleParams", e);
+				throw new CameraParamsReceptionException(_conString, scheduleGroup + "ScheduleParams", e);
 			}
 			finally
 			{

@@ -351,21 +351,21 @@ namespace Peldatro.NSeries
             HttpWebRequest cmdRequest = null;
             try
             {
-                string tim;
+                string updateTime;
 
                 DateTime d = new DateTime(1, 1, 1, 1, 0, 0);
-                tim = d.ToShortTimeString();
+                updateTime = d.ToShortTimeString();
                 // This is the reverse of the 23:59:59 sentinel written by GetTimeConfig. Any other
                 // time is sent as 24-hour "HH:mm:ss".
                 if (options.UpdateInterval.Hour == 23 &&
                             options.UpdateInterval.Minute == 59 &&
                             options.UpdateInterval.Second == 59)
                 {
-                    tim = "24:00:00";
+                    updateTime = "24:00:00";
                 }
                 else
                 {
-                    tim = options.UpdateInterval.ToString("HH:mm:ss");
+                    updateTime = options.UpdateInterval.ToString("HH:mm:ss");
                 }
                 cmdRequest = Peldatro.WebSourceView.HttpSource.GetWebRequest("http://" + _conString.ip + ((_conString.port > 0 && _conString.port != 80) ? ":" + _conString.port.ToString() : "") + "/cgi-bin/admin/param?action=update" +
                                                                     GetDeviceTimeSettingsRequest(options.Datetime) +
@@ -374,7 +374,7 @@ namespace Peldatro.NSeries
                                                                     "&General.Time.SyncSource=" + EscapeParamValue(options.SyncSource) +
                                                                     "&General.Time.TimeZone=" + EscapeParamValue(options.TimeZone) +
                                                                     "&General.Time.NTP.Server=" + EscapeParamValue(options.TimeServer) +
-                                                                    "&General.Time.NTP.Update=" + tim, _conString);
+                                                                    "&General.Time.NTP.Update=" + updateTime, _conString);
                 CameraResponse mailParams = new CameraResponse(cmdRequest, null);
 
             }

@@ -153,7 +153,7 @@ namespace Peldatro.NSeries
             var iCam = (Camera)Clone();
             iCam.conString.ConnectionChannel++;
             iCam.conString.ProfileKey = profile.ToString();
-            iCam.сurrentProfile = (NProfileInfo)GetProfilesByKey(iCam.conString.ProfileKey);
+            iCam.currentProfile = (NProfileInfo)GetProfilesByKey(iCam.conString.ProfileKey);
             // Motion and sensor listeners are merged once into a joint listener on the source
             // camera, and that same instance is handed to every copy, so all profiles report
             // alarms through one listener.

@@ -163,11 +163,11 @@ namespace Peldatro.NSeries
             options.FillAllDays();
 
             #region Определяем имя param
-            // bnew means a new schedule entry has to be created on the camera instead of updating
+            // isNewEntry means a new schedule entry has to be created on the camera instead of updating
             // an existing one. totalSched is the free slot index for it.
-            bool bnew = false;
+            bool isNewEntry = false;
             int totalSched = -1;
-            string requestS = "";
+            string eventLinkRequest = "";
             HttpWebRequest request = null;
             string urlSuffix = "";
             switch (type)
@@ -201,7 +201,7 @@ namespace Peldatro.NSeries
                             int eventServerMaxCount = 5;
                             int currentNSEventServerIndex = -1;
                             int currentNSEventListIndex = -1;
-                            bnew = false;
+                            isNewEntry = false;
                             // The port is appended only when it is set and differs from 80, the
                             // HTTP default.
                             request = HttpSource.GetWebRequest("http://" + conString.ip
@@ -279,10 +279,10 @@ namespace Peldatro.NSeries
                             // must be created.
                             if (currentNSEventListIndex == -1)
                             {
-                                bnew = true;
+                                isNewEntry = true;
                             }
 
-                            if (bnew)
+                            if (isNewEntry)
                             {
                                 // The first index without a ".name" key is free. For example, with
                                 // S0 and S1 named, totalSched becomes 2.
@@ -291,7 +291,7 @@ namespace Peldatro.NSeries
                                     if (!resp.BodyLines.ContainsKey(@"root.schedule." + schedulePrefix.ToLower() + i.ToString() + ".name"))
                                     {
                                         totalSched = i;
-                                        bnew = true;
+                                        isNewEntry = true;
                                         break;
                                     }
                                 }
@@ -307,7 +307,7 @@ namespace Peldatro.NSeries
                                 urlSuffix = schedulePrefix + "0";
                                 // This request links the event list entry to the new slot index.
                                 // It is sent later, before the schedule itself is added.
-                                requestS = "http://" + conString.ip
+                                eventLinkRequest = "http://" + conString.ip
                                     + ((conString.port > 0 && conString.port != 80) ? ":" + conString.port.ToString() : "")
                                     + "/cgi-bin/admin/param?action=update" + "&Event.List." + eventListPrefix + eventListNumber + ".Schedule=" + totalSched;
                             }
@@ -341,7 +341,7 @@ namespace Peldatro.NSeries
                             int eventServerMaxCount = 5;
                             int currentNSEventServerIndex = -1;
                             int currentNSEventScheduledIndex = -1;
-                            bnew = false;
+                            isNewEntry = false;
                             request = HttpSource.GetWebRequest("http://" + conString.ip
                                     + ((conString.port > 0 && conString.port != 80) ? ":" + conString.port.ToString() : "")
                                     + "/cgi-bin/admin/param?action=list&group=Schedule&group=Event.Server&group=Event.Scheduled", conString, true, true
@@ -403,10 +403,10 @@ namespace Peldatro.NSeries
                             }
                             if (currentNSEventScheduledIndex == -1)
                             {
-                                bnew = true;
+                                isNewEntry = true;
                             }
 
-                            if (bnew)
+                            if (isNewEntry)
                             {
                                 // Look for the first schedule slot without a name. That slot
                                 // becomes the new schedule.
@@ -415,7 +415,7 @@ namespace Peldatro.NSeries
                                     if (!resp.BodyLines.ContainsKey(@"root.schedule." + schedulePrefix.ToLower() + i.ToString() + ".name"))
                                     {
                                         totalSched = i;
-                                        bnew = true;
+                                        isNewEntry = true;
                                         break;
                                     }
                                 }
@@ -429,7 +429,7 @@ namespace Peldatro.NSeries
                                 urlSuffix = schedulePrefix + "0";
                                 // This request links the scheduled event to the new slot. It is
                                 // sent before the schedule is added.
-                                requestS = "http://" + conString.ip
+                                eventLinkRequest = "http://" + conString.ip
                                     + ((conString.port > 0 && conString.port != 80) ? ":" + conString.port.ToString() : "")
                                     + "/cgi-bin/admin/param?action=update" + "&Event.Scheduled." + eventScheduledPrefix + eventScheduledNumber + ".Schedule=" + totalSched;
                             }
@@ -451,14 +451,14 @@ namespace Peldatro.NSeries
             try
             {
                 // The event link is sent first, then the add request below.
-                if (bnew && !string.IsNullOrWhiteSpace(requestS))
+                if (isNewEntry && !string.IsNullOrWhiteSpace(eventLinkRequest))
                 {
-                    request = HttpSource.GetWebRequest(requestS, conString, true, true);
+                    request = HttpSource.GetWebRequest(eventLinkRequest, conString, true, true);
                     CameraResponse resp = new CameraResponse(request);
                 }
 
                 //формируем команду к камере
-                if (bnew)
+                if (isNewEntry)
                 {
                     // A new schedule is added from the camera template and named after its slot,
                     // for example "Schedule2".
@@ -580,18 +580,18 @@ namespace Peldatro.NSeries
                         if (appver.Length >= 4)
                         {
                             //Y - Задан номером 1-9
-                            string s1 = appver[1];
+                            string yPart = appver[1];
                             //Z - Задан номером 8-99
-                            string Z = appver[2];
+                            string zPart = appver[2];
                             int j = 0;
-                            foreach (char sym in s1.ToCharArray())
+                            foreach (char sym in yPart.ToCharArray())
                             {
                                 // Only the leading digits are kept, so "6b" gives 6. A part with
                                 // no leading digit gives an empty string, which int.Parse rejects.
                                 // That is reported as SysVerParseException.
                                 if (sym < '0' || sym > '9') break; j++;
                             }
-                            i = int.Parse(s1.Substring(0, j));
+                            i = int.Parse(yPart.Substring(0, j));
                             //если второе число номера прошивки больше 1 - то прошивка новая
                             if (i > 1)
                                 return true;
@@ -599,11 +599,11 @@ namespace Peldatro.NSeries
                             if (i == 1)
                             {
                                 j = 0;
-                                foreach (char sym in Z.ToCharArray())
+                                foreach (char sym in zPart.ToCharArray())
                                 {
                                     if (sym < '0' || sym > '9') break; j++;
                                 }
-                                i = int.Parse(Z.Substring(0, j));
+                                i = int.Parse(zPart.Substring(0, j));
                                 //если третье число номера прошивки больше 6 - то прошивка новая
                                 if (i > 6)
                                     return true;

@@ -2438,15 +2438,15 @@ namespace Peldatro.NSeries
                     // non-empty name or password, and the second fills an array of exactly that
                     // size. A slot is skipped only when both fields are empty, so an empty list
                     // yields a zero-length array.
-                    int enusercount = 0;
+                    int userCount = 0;
                     for (int i = 0; i < ul.Count; i++)
                     {
                         if (!(ul[i].username == "") || !(ul[i].password == ""))
                         {
-                            enusercount++;
+                            userCount++;
                         }
                     }
-                    sd.values = new string[enusercount];
+                    sd.values = new string[userCount];
                     int userIndex = 0;
                     for (int i = 0; i < ul.Count; i++)
                     {

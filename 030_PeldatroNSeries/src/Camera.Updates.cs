@@ -17,7 +17,7 @@ namespace Peldatro.NSeries
         /// <param name="videoOptions"></param>
         private void ExtractVideoConfig(CameraResponse response, NSeriesVideoOptions videoOptions)
         {
-            string exceptionSource = ""; int tmp = 0;
+            string exceptionSource = ""; int profileIndex = 0;
 
             // profiles
             try
@@ -25,7 +25,7 @@ namespace Peldatro.NSeries
                 RefreshAvailableProfiles(response.BodyLines);
 
                 // profile name
-                int.TryParse(CurrentProfile.ProfileKey, out tmp);
+                int.TryParse(CurrentProfile.ProfileKey, out profileIndex);
                 videoOptions.ProfileNames.Clear();
                 foreach (ProfileInfo item in AvailableProfiles)
                     videoOptions.ProfileNames.Add(item.Name);
@@ -548,7 +548,7 @@ namespace Peldatro.NSeries
             {
                 throw new CameraParamsReceptionException(_conString, "VideoConfig", ex);
             }
-            videoOptions.ProfileIndex = tmp;
+            videoOptions.ProfileIndex = profileIndex;
             if (exceptionSource.Length > 0)
                 throw new CameraParamsReceptionException(_conString, exceptionSource);
         }

@@ -438,7 +438,7 @@ namespace Peldatro.NSeries
 			// saved here and restored in the finally block, so the caller's selection survives
 			// even if building the string throws.
 			int current = changed.ProfileIndex;
-			int saveCur = cur.ProfileIndex;
+			int savedProfileIndex = cur.ProfileIndex;
 			try
 			{
 				for (int i = 0; i < changed.ProfileNames.Count; i++)
@@ -621,7 +621,7 @@ namespace Peldatro.NSeries
 			}
 			finally
 			{
-				cur.ProfileIndex = saveCur;
+				cur.ProfileIndex = savedProfileIndex;
 				changed.ProfileIndex = current;
 			}
 

@@ -231,7 +231,7 @@ namespace Peldatro.NSeries
         #endregion
         #endregion
 
-        private NProfileInfo сurrentProfile = new NProfileInfo(string.Empty);
+        private NProfileInfo currentProfile = new NProfileInfo(string.Empty);
 
 
 
@@ -266,18 +266,18 @@ namespace Peldatro.NSeries
             get
             {
                 // Reading the current profile also triggers a profile load, which sets
-                // сurrentProfile from conString.ProfileKey.
+                // currentProfile from conString.ProfileKey.
                 if (null == availableProfiles)
                 {
                     RefreshAvailableProfiles();
                 }
-                return сurrentProfile;
+                return currentProfile;
             }
             set
             {
                 // The value must be an NProfileInfo. Its ProfileKey must parse as an integer,
                 // because it becomes the video profile index.
-                сurrentProfile = (NProfileInfo)value;
+                currentProfile = (NProfileInfo)value;
                 _conString.ProfileKey = value.ProfileKey;
                 if (curVideoOptions != null) { curVideoOptions.ProfileIndex = Convert.ToInt32(value.ProfileKey); }
 
@@ -896,7 +896,7 @@ namespace Peldatro.NSeries
 
                 // The current profile is looked up only after the list has been rebuilt from the
                 // new response.
-                сurrentProfile = (NProfileInfo)GetProfilesByKey(conString.ProfileKey);
+                currentProfile = (NProfileInfo)GetProfilesByKey(conString.ProfileKey);
             }
             catch (ThreadAbortException)
             {
@@ -915,7 +915,7 @@ namespace Peldatro.NSeries
                 string paramsSearchString = "&group=General.System&group=General.Network.RTSP&group=General.Network.eth0.MACAddress&group=General.Network.Wireless.MACAddress&group=General.Network.eth0.IPAddress&group=General.Network.Wireless.IPAddress&group=Image.I0.MPEG4.PCount&group=Image.I0.MPEG4.Resolution&group=Image.I0.MPEG4.FPS&group=Image.I0.MPEG4.RateControl&group=Image.I0.MJPEG.Resolution&group=Image.I0.MJPEG.FPS&group=Image.I0.MJPEG.RateControl.TargetBitrate&group=Image.I0.MJPEG.RateControl.Mode&group=ImageSource.I0.Sensor&group=ImageSource.I0.IR.Type&group=Properties.Image.Resolution&group=Properties.Image.Format&group=Properties.Firmware&group=Layout.DefaultVideoFormat&group=Image.I0.OSD.Alias&group=Image.I0.Appearance&group=General.UserID&group=General.Brand.ProdNbr&group=General.Brand.ProdFullName&group=Motion&group=Audio.AudioSource.A0.AudioEncoding";
                 cameraResponse = GetParamsResponse(paramsSearchString, 0);
 
-                string sParametrs = "";
+                string missingParams = "";
                 if (this.cameraTypeSpecificParameters != null && this.cameraTypeSpecificParameters.videoFormat != StreamFormat.NONE)
                 {
                     this.curVideoOptions.VideoFormat = this.cameraTypeSpecificParameters.videoFormat;
@@ -967,7 +967,7 @@ namespace Peldatro.NSeries
                 // with "Port".
                 if (this.curVideoOptions.Port == 0)
                 {
-                    sParametrs += ((sParametrs.Length == 0) ? "" : ",") + "Port";// parameter "Port" is empty
+                    missingParams += ((missingParams.Length == 0) ? "" : ",") + "Port";// parameter "Port" is empty
                 }
                 if (cameraResponse.BodyLines.ContainsKey("root.general.network.rtsp.r0.port"))
                 {
@@ -977,9 +977,9 @@ namespace Peldatro.NSeries
                 // RTSP is used unless cameraTypeSpecificParameters explicitly says otherwise.
                 this.isRTSPUsed = (this.cameraTypeSpecificParameters != null) ? this.cameraTypeSpecificParameters.isRTSPUsed : true;
 
-                if (sParametrs.Length > 0)
+                if (missingParams.Length > 0)
                 {
-                    throw new CameraParamsReceptionException(this._conString, sParametrs, "");
+                    throw new CameraParamsReceptionException(this._conString, missingParams, "");
                 }
             }
             catch (Exception e)

@@ -230,21 +230,21 @@ namespace Peldatro.NSeries
       try
       {
         // Check input data
-        float tmp = 0;
+        float frameRate = 0;
         try
         {
-          tmp = (float)Convert.ToDouble(cbFrameRate.Text);
+          frameRate = (float)Convert.ToDouble(cbFrameRate.Text);
         }
         catch
         {
           // The frame rate label text becomes the exception message that is published.
           throw new ArgumentException(lbFrameRate.Text);
         }
-        if (tmp < 1 && tmp > 30)
+        if (frameRate < 1 && frameRate > 30)
         {
           throw new ArgumentException(lbFrameRate.Text);
         }
-        options.FrameRate = tmp;
+        options.FrameRate = frameRate;
 
         // Quality
         switch (cbRateControl.SelectedIndex)
@@ -497,8 +497,8 @@ namespace Peldatro.NSeries
 		{
 			if ( rbMPEG4.Checked ) // MPEG4
 			{
-				uint tmp = options.MinCompression;
-				switch ( tmp )
+				uint minCompression = options.MinCompression;
+				switch ( minCompression )
 				{
             case 30: 
               cbQuality.SelectedIndex = 0;
