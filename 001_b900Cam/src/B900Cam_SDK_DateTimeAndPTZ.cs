@@ -194,7 +194,7 @@ namespace b900Cam
 			
 			HHERR_CODE ret = HHERR_CODE.HHERR_NONE;
 			NTP_CONFIG cfg = new NTP_CONFIG();
-			bool r = false;
+			bool configRead = false;
 			try
 			{
 				if (IsNewModel)
@@ -204,7 +204,7 @@ namespace b900Cam
 					if (ret == VideoSource.HHERR_CODE.HHERR_NONE)
 					{
 						cfg = dvsParam.sysExtConfig.ntpConfig;
-						r = true;
+						configRead = true;
 					}
 				}
 				else
@@ -214,12 +214,12 @@ namespace b900Cam
 					if (ret == HHERR_CODE.HHERR_NONE)
 					{
 						cfg = (NTP_CONFIG)objRet;
-						r = true;
+						configRead = true;
 					}
 				}
 				if (ret == VideoSource.HHERR_CODE.HHERR_NONE)
 				{
-					if (r)
+					if (configRead)
 						return new Peldatro.BSeries.CamSettings.NTPConfig(cfg);
 					else
 						return null;

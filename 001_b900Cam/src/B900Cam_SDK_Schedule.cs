@@ -100,9 +100,9 @@ namespace b900Cam
                         // This keeps every [i1] index within the device array. For example, 16
                         // device entries and channelNum 4 give 4 schedules. The extSchConf
                         // per-channel arrays must hold at least this many entries.
-                        int num = Math.Min(((BSeries.CamSettings.EXTINFO_CONFIG)testconfig).recordConfig.ChRecordCfg.Length, (int)channelNum);
-                        CamSchedule[] result = new CamSchedule[num];
-                        for (int i1 = 0; i1 < num; i1++)
+                        int recordChannelCount = Math.Min(((BSeries.CamSettings.EXTINFO_CONFIG)testconfig).recordConfig.ChRecordCfg.Length, (int)channelNum);
+                        CamSchedule[] result = new CamSchedule[recordChannelCount];
+                        for (int i1 = 0; i1 < recordChannelCount; i1++)
                         {
                             CamSchedule cameraSchedule = new CamSchedule();
 
@@ -467,9 +467,9 @@ namespace b900Cam
                         }
                         // The same channel cap applies to the timer configuration's own channel
                         // array.
-                        int num2 = Math.Min(((BSeries.CamSettings.TIMER_RECORD_CONFIG)testconfig).ChRecordCfg.Length, (int)channelNum);
-                        CamSchedule[] tempResult = new CamSchedule[num2];
-                        for (int i1 = 0; i1 < num2; i1++)
+                        int timerRecordChannelCount = Math.Min(((BSeries.CamSettings.TIMER_RECORD_CONFIG)testconfig).ChRecordCfg.Length, (int)channelNum);
+                        CamSchedule[] tempResult = new CamSchedule[timerRecordChannelCount];
+                        for (int i1 = 0; i1 < timerRecordChannelCount; i1++)
                         {
                             CamSchedule cameraSchedule = new CamSchedule();
 
@@ -853,9 +853,9 @@ namespace b900Cam
                         {
                             // The channel cap uses ChShootCfg, the snapshot configuration's
                             // per-channel array.
-                            int num3 = Math.Min(((BSeries.CamSettings.TIMER_SHOOT_CONFIG)testconfig).ChShootCfg.Length, (int)channelNum);
-                            CamSchedule[] tempResult2 = new CamSchedule[num3];
-                            for (int i1 = 0; i1 < num3; i1++)
+                            int timerSnapChannelCount = Math.Min(((BSeries.CamSettings.TIMER_SHOOT_CONFIG)testconfig).ChShootCfg.Length, (int)channelNum);
+                            CamSchedule[] tempResult2 = new CamSchedule[timerSnapChannelCount];
+                            for (int i1 = 0; i1 < timerSnapChannelCount; i1++)
                             {
                                 CamSchedule cameraSchedule = new CamSchedule();
 

@@ -659,7 +659,7 @@ namespace b900Cam
             {
                 SENSOR_CONFIG[] _SensorCfg = new SENSOR_CONFIG[base.channelNum];
                 SENSOR_CONFIG_NEW[] _SensorCfgNew = new SENSOR_CONFIG_NEW[base.channelNum];
-                bool b = false;
+                bool configRead = false;
                 if (IsNewModel && !IsB1018)
                 {
                     DVS_Parameter_New dvs_nCfg = new DVS_Parameter_New();
@@ -673,7 +673,7 @@ namespace b900Cam
                             // so for example 2 is shown as 5.
                             _SensorCfgNew[i].stAlarmLink.AutoClearTime = (_SensorCfgNew[i].stAlarmLink.AutoClearTime < 5) ? (short)5 : _SensorCfgNew[i].stAlarmLink.AutoClearTime;
                         }
-                        b = true;
+                        configRead = true;
                     }
                 }
                 else if (IsB1018)
@@ -691,7 +691,7 @@ namespace b900Cam
                     }
                     // This is set even when the read failed, but the result-code check below still
                     // decides the outcome.
-                    b = true;
+                    configRead = true;
                 }
                 else
                 {
@@ -705,7 +705,7 @@ namespace b900Cam
                         {
                             _SensorCfg[i].AutoClearTime = (_SensorCfg[i].AutoClearTime < 5) ? (short)5 : _SensorCfg[i].AutoClearTime;
                         }
-                        b = true;
+                        configRead = true;
                     }
                 }
 
@@ -713,7 +713,7 @@ namespace b900Cam
                 {
                     ChannelSensorConfig csc = null;
 
-                    if (!b)
+                    if (!configRead)
                     {
                         return null;
                     }

@@ -81,7 +81,7 @@ namespace b900Cam.API
 		}
 		public override void SetDefaultParameter(bool isNetworkSettingsNotChange = false)
  {
-			CheckSecurityLevel(ef);
+			CheckSecurityLevel(IsAdministrator);
 			VideoSource.IAMDefaultConnectOptions opt = null;
 			System.Net.HttpWebRequest request = null;
 			CameraResponse resp = null;
@@ -418,7 +418,7 @@ namespace b900Cam.API
 		public CameraAPI(SerializationInfo info, StreamingContext context) : base(info, context) { }
 		#endregion
 		#region Static
-		private static bool ef(UserSecurityLevelType sl)
+		private static bool IsAdministrator(UserSecurityLevelType sl)
 		{
 			return sl == UserSecurityLevelType.Administrator;
 		}

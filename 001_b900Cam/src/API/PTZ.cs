@@ -15,7 +15,7 @@ namespace b900Cam.API
     {
         private static Regex speedTemplate = new Regex(@"^(([\S\s])+)HSpeed=(?<titlSpeed>(\d+))\sVSpeed=(?<panSpeed>(\d+))([\S\s])+", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
-        private GoPresetHandler ih;
+        private GoPresetHandler goPresetHandlers;
         public event GoPresetHandler goPresetHandler
         {
             add
@@ -23,20 +23,20 @@ namespace b900Cam.API
                 GoPresetHandler utmp;
                 do
                 {
-                    utmp = ih;
+                    utmp = goPresetHandlers;
                     GoPresetHandler newUtmp = (GoPresetHandler)Delegate.Combine(utmp, value);
                 }
-                while (utmp != Interlocked.CompareExchange<GoPresetHandler>(ref ih, (GoPresetHandler)Delegate.Combine(utmp, value), utmp));
+                while (utmp != Interlocked.CompareExchange<GoPresetHandler>(ref goPresetHandlers, (GoPresetHandler)Delegate.Combine(utmp, value), utmp));
             }
             remove
             {
                 GoPresetHandler utmp;
                 do
                 {
-                    utmp = ih;
+                    utmp = goPresetHandlers;
                     GoPresetHandler newUtmp = (GoPresetHandler)Delegate.Remove(utmp, value);
                 }
-                while (utmp != Interlocked.CompareExchange<GoPresetHandler>(ref ih, (GoPresetHandler)Delegate.Remove(utmp, value), utmp));
+                while (utmp != Interlocked.CompareExchange<GoPresetHandler>(ref goPresetHandlers, (GoPresetHandler)Delegate.Remove(utmp, value), utmp));
             }
         }
 
@@ -318,8 +318,8 @@ namespace b900Cam.API
             HHERR_CODE ret = ExecutePresetRequery(device.conString, device.NetworkTimeouts, string.Format("action=PresetCall&user={0}&pwd={1}&channel={2}&Title=preset{3}&PresetNum={3}",
                 device.conString.login, device.conString.password, device.conString.channel, id));
             if (ret == HHERR_CODE.HHERR_NOERROR)
-                if (ih != null)
-                    ih(this, id);
+                if (goPresetHandlers != null)
+                    goPresetHandlers(this, id);
             return ret;
         }
 

@@ -66,7 +66,7 @@ namespace b900Cam.Audio
         private int frameHeadLength = Marshal.SizeOf(typeof(HV_FRAME_HEAD));
         private int extFrameHeadLength = Marshal.SizeOf(typeof(_EXT_FRAME_AUDIO_HEAD));
         private _EXT_FRAME_AUDIO_HEAD extFrameHead = new _EXT_FRAME_AUDIO_HEAD();
-        private ProcessCapturedFrameDelegate w;
+        private ProcessCapturedFrameDelegate processCapturedFrame;
         private byte[] encodedBuffer = new byte[1];
         private byte[] myReadBuffer = new byte[1024];
         private CancellationToken closeToken;
@@ -97,11 +97,11 @@ namespace b900Cam.Audio
             {
                 // Handlers run on the capture callback. Each one may replace the PCM buffer before
                 // it is encoded.
-                w = w + value;
+                processCapturedFrame = processCapturedFrame + value;
             }
             remove
             {
-                w = w - value;
+                processCapturedFrame = processCapturedFrame - value;
             }
         }
 
@@ -561,10 +561,10 @@ namespace b900Cam.Audio
             {
                 case SourceType.Mic:
                     // обработка аудиобуфера
-                    if (w != null)
+                    if (processCapturedFrame != null)
                     {
                         // If a handler throws, the buffer is dropped silently.
-                        try { buffer = w(this, buffer); }
+                        try { buffer = processCapturedFrame(this, buffer); }
                         catch (ThreadAbortException) { return; }
                         catch (Exception)
                         {

@@ -101,7 +101,7 @@ namespace b900Cam.SDCard
         /// </summary>
         public bool EndLoad(int timeout)
         {
-            bool flag = true;
+            bool closed = true;
             this.CloseLocalTmpFile();
             if (this.IsLoading)
             {
@@ -114,7 +114,7 @@ namespace b900Cam.SDCard
                         try
                         {
                             this._isClosingSDFile = true;
-                            flag = this.CloseSDFile(timeout);
+                            closed = this.CloseSDFile(timeout);
                         }
                         finally
                         {
@@ -127,7 +127,7 @@ namespace b900Cam.SDCard
                     this.log.InfoFormat(LogMessages.Log_SDFL_CloseSDFile, this.sdFileName, this.conString.ip, base.GetType().Name);
                 }
             }
-            return flag;
+            return closed;
         }
 
         protected void OnLoadComplete(long downloadedBytes, Exception ex = null)
@@ -202,8 +202,8 @@ namespace b900Cam.SDCard
                         {
                             // For an image, the extension of the temp name is replaced with the
                             // card file's name and ".jpg".
-                            string str2 = path.Substring(0, path.LastIndexOf('.'));
-                            this.TmpFileName = str2 + "_" + Path.GetFileName(this.sdFileName) + ".jpg";
+                            string pathWithoutExtension = path.Substring(0, path.LastIndexOf('.'));
+                            this.TmpFileName = pathWithoutExtension + "_" + Path.GetFileName(this.sdFileName) + ".jpg";
                         }
                         else
                         {

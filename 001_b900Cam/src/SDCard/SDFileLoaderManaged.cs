@@ -111,7 +111,7 @@ namespace b900Cam.SDCard
 
         protected override bool CloseSDFile(int timeout)
         {
-            bool flag2;
+            bool result;
             // With nothing loading there is no socket to close, so the method returns at once.
             if (!base.IsLoading)
             {
@@ -119,17 +119,17 @@ namespace b900Cam.SDCard
             }
             try
             {
-                bool flag;
+                bool completed;
                 // If the request does not finish within the timeout, it is aborted and the method
                 // reports false; the socket is closed in either case.
                 if ((this._openSDFileAsyncResult != null) && !this._openSDFileAsyncResult.AsyncWaitHandle.WaitOne(timeout))
                 {
                     (this._openSDFileAsyncResult.AsyncState as SDKRequest).Abort();
-                    flag = false;
+                    completed = false;
                 }
                 else
                 {
-                    flag = true;
+                    completed = true;
                 }
                 lock (this._socketLock)
                 {
@@ -138,13 +138,13 @@ namespace b900Cam.SDCard
                     this._socket = null;
                 }
                 base.CloseSDFile(timeout);
-                flag2 = flag;
+                result = completed;
             }
             catch (Exception exception)
             {
                 throw new TmpFileStreamCloseException(this.sdFileName, base.GetType().Name, exception);
             }
-            return flag2;
+            return result;
         }
 
         private void ResponseCallback(IAsyncResult asyncResult)

@@ -37,19 +37,19 @@ namespace b900Cam.SDK
             // written. This check runs before logging on, so a refused caller never opens a
             // session.
             CheckSecurityLevel(sl => (Int64)sl == 2047);
-            // text names the schedule kind in error messages. It stays empty if type matches none
+            // scheduleName names the schedule kind in error messages. It stays empty if type matches none
             // of the cases.
-            string text = "";
+            string scheduleName = "";
             switch (type)
             {
                 case ScheduleTypes.RecordSchedule:
-                    text = "ChannelRecordSchedule";
+                    scheduleName = "ChannelRecordSchedule";
                     break;
                 case ScheduleTypes.TimerVideoSchedule:
-                    text = "TimerRecordSchedule";
+                    scheduleName = "TimerRecordSchedule";
                     break;
                 case ScheduleTypes.TimerSnapSchedule:
-                    text = "TimerShootSchedule";
+                    scheduleName = "TimerShootSchedule";
                     break;
             }
             // logged records whether LogOn succeeded, so finally only logs off a session that was
@@ -473,7 +473,7 @@ namespace b900Cam.SDK
                         {
                             // The message names the schedule kind and the device error code so
                             // that log entries can tell the three schedules apart.
-                            throw new CameraParamsSetException(_conString, text + "ScheduleConfig HHERR_CODE=" + ret.ToString());
+                            throw new CameraParamsSetException(_conString, scheduleName + "ScheduleConfig HHERR_CODE=" + ret.ToString());
                         }
                         // On success ret stays HHERR_SUCCESS, and the method returns it after
                         // logging off.
@@ -884,7 +884,7 @@ namespace b900Cam.SDK
                         // errors can be traced in the logs.
                         if (ret != HHERR_CODE.HHERR_SUCCESS)
                         {
-                            throw new CameraParamsSetException(_conString, text + "ScheduleConfig HHERR_CODE=" + ret.ToString());
+                            throw new CameraParamsSetException(_conString, scheduleName + "ScheduleConfig HHERR_CODE=" + ret.ToString());
                         }
                 #endregion timer record
                         break;
@@ -1273,7 +1273,7 @@ namespace b900Cam.SDK
                             // A final failure throws, and the catch below wraps it.
                             if (ret != HHERR_CODE.HHERR_SUCCESS)
                             {
-                                throw new CameraParamsSetException(_conString, text + "ScheduleConfig HHERR_CODE=" + ret.ToString());
+                                throw new CameraParamsSetException(_conString, scheduleName + "ScheduleConfig HHERR_CODE=" + ret.ToString());
                             }
                         }
                 #endregion timer snapshot
@@ -1285,7 +1285,7 @@ namespace b900Cam.SDK
                 // Every failure inside the try, including the exceptions thrown above and
                 // conversion or indexing errors, comes out as CameraParamsSetException with the
                 // schedule name. The original exception is kept as the inner exception.
-                throw new CameraParamsSetException(_conString, text + "ScheduleConfig", e);
+                throw new CameraParamsSetException(_conString, scheduleName + "ScheduleConfig", e);
             }
             finally
             {
@@ -1307,7 +1307,7 @@ namespace b900Cam.SDK
             {
                 // This message has no device code. The exact code from the failed read is only
                 // kept in ret.
-                throw new CameraParamsSetException(_conString, text + "ScheduleConfig");
+                throw new CameraParamsSetException(_conString, scheduleName + "ScheduleConfig");
             }
         }
     }

@@ -653,11 +653,11 @@ namespace b900Cam.SDK
             MP6Head.minorAudioType = Convert.ToByte(channelInfo.avInformation.nAudioEncodeType & 0x00FF);
 
 			// Marshals the structure into unmanaged memory to get its raw byte layout.
-			int num = Marshal.SizeOf(MP6Head);
-			IntPtr pHeader = Marshal.AllocHGlobal(num);
+			int headerSize = Marshal.SizeOf(MP6Head);
+			IntPtr pHeader = Marshal.AllocHGlobal(headerSize);
 			Marshal.StructureToPtr(MP6Head, pHeader, true);
-			fileHeader = new byte[num];
-			Marshal.Copy(pHeader, fileHeader, 0, num);
+			fileHeader = new byte[headerSize];
+			Marshal.Copy(pHeader, fileHeader, 0, headerSize);
 			Marshal.FreeHGlobal(pHeader);
 	
 			isFileHeaderSet = true;

@@ -69,9 +69,9 @@ namespace b900Cam.SDK.Audio
                 ProcessCapturedFrameDelegate oldValue, myValue;
                 do
                 {
-                    oldValue = im;
+                    oldValue = processCapturedFrame;
                     ProcessCapturedFrameDelegate newValue = (ProcessCapturedFrameDelegate) Delegate.Combine(oldValue, value);
-                    myValue = System.Threading.Interlocked.CompareExchange(ref im, newValue, oldValue);
+                    myValue = System.Threading.Interlocked.CompareExchange(ref processCapturedFrame, newValue, oldValue);
                 }
                 while (myValue != oldValue);
             }
@@ -82,9 +82,9 @@ namespace b900Cam.SDK.Audio
                 ProcessCapturedFrameDelegate oldValue, myValue;
                 do
                 {
-                    oldValue = im;
+                    oldValue = processCapturedFrame;
                     ProcessCapturedFrameDelegate newValue = (ProcessCapturedFrameDelegate)Delegate.Remove(oldValue, value);
-                    myValue = System.Threading.Interlocked.CompareExchange(ref im, newValue, oldValue);
+                    myValue = System.Threading.Interlocked.CompareExchange(ref processCapturedFrame, newValue, oldValue);
                 }
                 while (myValue != oldValue);
             }
@@ -134,7 +134,7 @@ namespace b900Cam.SDK.Audio
         /// Backing field of ProcessCapturedFrame, replaced only through the compare-exchange loops
         /// in add and remove.
         /// </summary>
-        private ProcessCapturedFrameDelegate im;
+        private ProcessCapturedFrameDelegate processCapturedFrame;
 
         private byte[] encodedFrame;
         private byte[] encodedBuffer = new byte[1];
@@ -580,13 +580,13 @@ namespace b900Cam.SDK.Audio
             {
                 case SourceType.Mic:
 
-                    if (im != null)
+                    if (processCapturedFrame != null)
                     {
                         try
                         {
                             // A subscriber may replace the frame; if it throws, the frame is
                             // dropped rather than sent unprocessed.
-                            buffer = im(this, buffer);
+                            buffer = processCapturedFrame(this, buffer);
                         }
                         catch (ThreadAbortException)
                         {
