@@ -212,10 +212,10 @@ namespace Peldatro.BDSeries
         private void FillCamInfo(CameraResponse response)
         {
             List<string> absenceParamsList = new List<string>();
-            string tmp = response["root.properties.firmware.version"];
-            if (tmp == null)
+            string fwVersion = response["root.properties.firmware.version"];
+            if (fwVersion == null)
                 throw new CameraParamsReceptionException(_conString, "root.properties.firmware.version", "");
-            FirmwareVersion = new FirmwareVersion_BD(tmp);
+            FirmwareVersion = new FirmwareVersion_BD(fwVersion);
 
             if (response.BodyLines.ContainsKey("root.audio.duplexmode") && (string)response.BodyLines["root.audio.duplexmode"] == "disable")
             {

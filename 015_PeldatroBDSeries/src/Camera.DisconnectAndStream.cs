@@ -401,8 +401,8 @@ namespace Peldatro.BDSeries
               // or any other value, gives CONFIG_READ. If no line matches, the level stays NONE.
               if (this._conString.login.Length <= key.Length && key.Substring(0, this._conString.login.Length) == this._conString.login)
               {
-                string[] strArray = key.Split(':');
-                lSecurityLevel = strArray.Length <= 2 || strArray[2] != "1" ? UserSecurityLevelType.USER_SECURITY_LEVEL_CONFIG_READ : UserSecurityLevelType.USER_SECURITY_LEVEL_ALL;
+                string[] keyParts = key.Split(':');
+                lSecurityLevel = keyParts.Length <= 2 || keyParts[2] != "1" ? UserSecurityLevelType.USER_SECURITY_LEVEL_CONFIG_READ : UserSecurityLevelType.USER_SECURITY_LEVEL_ALL;
                 break;
               }
             }
@@ -747,9 +747,9 @@ namespace Peldatro.BDSeries
               if (frame.Type == FrameType.I_FRAME && this.pictureBuffer.Count > 0)
                 this.pictureBuffer.Clear();
               // Only the first Length bytes of the content are copied into the buffer.
-              byte[] numArray = new byte[frame.Length];
-              Array.Copy(frame.Content, numArray, frame.Length);
-              this.pictureBuffer.Add(numArray);
+              byte[] frameBytes = new byte[frame.Length];
+              Array.Copy(frame.Content, frameBytes, frame.Length);
+              this.pictureBuffer.Add(frameBytes);
             }
             finally
             {

@@ -648,12 +648,12 @@ namespace Peldatro.BDSeries
             for (int i = 0; i < opt.Count; i++)
             {
                 string request = "http://" + _conString.ip + (_conString.port > 0 ? ":" + _conString.port.ToString() : "") + "/cgi-bin/admin/pwdgrp.cgi?";
-                bool flag = false;
+                bool existsOnCamera = false;
                 for (int j = 0; j < curOpt.Count; j++)
                 {
                     if (curOpt[j].username == opt[i].username)
                     {
-                        flag = true;
+                        existsOnCamera = true;
                         // The password is resent with every update, even when only the level
                         // changed. The group list is added only when the level differs.
                         if (curOpt[j].password != opt[i].password || curOpt[j].level != opt[i].level)
@@ -684,7 +684,7 @@ namespace Peldatro.BDSeries
                         }
                     }
                 }
-                if (!flag)
+                if (!existsOnCamera)
                 {
                     try
                     {
@@ -708,16 +708,16 @@ namespace Peldatro.BDSeries
             }
             for (int j = 0; j < curOpt.Count; j++)
             {
-                bool flag = false;
+                bool isWanted = false;
                 for (int i = 0; i < opt.Count; i++)
                 {
                     if (curOpt[j].username == opt[i].username)
                     {
-                        flag = true;
+                        isWanted = true;
                         break;
                     }
                 }
-                if (!flag)
+                if (!isWanted)
                 {
                     try
                     {

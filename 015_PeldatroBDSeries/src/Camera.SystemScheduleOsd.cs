@@ -335,13 +335,12 @@ namespace Peldatro.BDSeries
 				throw new PermissionRestrictionException(this._conString, this.securityLevel);
 			HHERR_CODE result = 0;
 			HttpWebRequest request = null;
-			var strError = "";
+			var requestUrl = "";
 			try
 			{
-				// Despite its name, strError holds the request URL in this method.
-				strError = strError + ("http://" + this.conString.ip + (this.conString.port > 0 && this.conString.port != 80 ? ":" + this.conString.port.ToString() : "")) +
+				requestUrl = requestUrl + ("http://" + this.conString.ip + (this.conString.port > 0 && this.conString.port != 80 ? ":" + this.conString.port.ToString() : "")) +
 						   "/cgi-bin/admin/param.cgi?action=update";
-				strError += "&Recording.R0.Enabled=" + (schedule.Enabled ? "yes" : "no");
+				requestUrl += "&Recording.R0.Enabled=" + (schedule.Enabled ? "yes" : "no");
 				// Weekdays is sent as seven '0'/'1' characters from Sunday to Saturday, the same
 				// layout GetSchedule decodes. Only the first entry of each day counts, and an
 				// empty day is sent as '0'.
@@ -366,11 +365,11 @@ namespace Peldatro.BDSeries
 						   (schedule.Saturday.Count > 0
 								? schedule.Saturday[0].Active ? "1" : "0"
 								: "0");
-				strError += "&Recording.R0.Weekdays=" + time;
+				requestUrl += "&Recording.R0.Weekdays=" + time;
 
 				if (schedule.Everyday.Count > 0)
 				{
-					strError += "&Recording.R0.Starttime=" + schedule.Everyday[0].Start.ToString("HH:mm");
+					requestUrl += "&Recording.R0.Starttime=" + schedule.Everyday[0].Start.ToString("HH:mm");
 					// Finish was built on day 1 of a default DateTime, so each extra day adds 24
 					// hours. Example: Start 08:00 and Finish 17:30 on day 1 give 9 hours and 30
 					// minutes, sent as "9:30".
@@ -384,12 +383,12 @@ namespace Peldatro.BDSeries
 					}
 					// Formatting through a DateTime pads the minutes to two digits, so 5 is sent
 					// as "05".
-					var tmp = new DateTime();
-					tmp = tmp.AddMinutes(minutes);
-					strError += "&Recording.R0.Duration=" + hours.ToString() + ":" + tmp.ToString("mm");
+					var durationTime = new DateTime();
+					durationTime = durationTime.AddMinutes(minutes);
+					requestUrl += "&Recording.R0.Duration=" + hours.ToString() + ":" + durationTime.ToString("mm");
 				}
 
-				request = HttpSource.GetWebRequest(strError, this.conString);
+				request = HttpSource.GetWebRequest(requestUrl, this.conString);
 				new CameraResponse(request);
 			}
 			catch (System.Threading.ThreadAbortException) { }
