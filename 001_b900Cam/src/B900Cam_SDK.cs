@@ -280,7 +280,7 @@ namespace b900Cam
             try
             {
                 this.isAudioEnabled = true;
-                if ((this._status == ConStatus.CONNECTED) && ((long)(this.securityLevel) == 2047L))
+                if ((this._status == ConStatus.CONNECTED) && (this.securityLevel == UserSecurityLevelType.Administrator))
                 {
                     this.CameraAudiosettingsCheck();
                 }
@@ -475,7 +475,7 @@ namespace b900Cam
         public override int StartOutAudio()
         {
             DirectSoundCapturer.ControlCaptureDevicesIsExist();
-            if ((long)(this.securityLevel) != 2047L)
+            if (this.securityLevel != UserSecurityLevelType.Administrator)
             {
                 if ((this.DeviceType == B900DeviceType.BCAM) || (this.DeviceType == B900DeviceType.BCAM_AVZ))
                 {

@@ -245,7 +245,7 @@ namespace b900Cam
                 if (interval.highBound < interval.lowBound)
                 {
                     // A reversed interval returns code 100 and searches nothing.
-                    return (HHERR_CODE)100;
+                    return HHERR_CODE.HHERR_INVALID_PARAMETER;
                 }
 
                 if (interval.highBound == DateTime.MaxValue)

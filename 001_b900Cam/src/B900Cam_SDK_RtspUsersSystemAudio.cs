@@ -85,7 +85,7 @@ namespace b900Cam
 			{
 				// Writing needs securityLevel 2047. Any other level throws before a connection is
 				// opened.
-				if ((long)this.securityLevel != 2047L)
+				if (this.securityLevel != UserSecurityLevelType.Administrator)
 				{
 					throw new PermissionRestrictionException(this._conString);
 				}
@@ -229,7 +229,7 @@ namespace b900Cam
 				}
 				if (this._hLogon == IntPtr.Zero)
 				{
-					return (VideoSource.HHERR_CODE)1;
+					return VideoSource.HHERR_CODE.HHERR_FAILURE;
 				}
 				for (int i = 0; i < uOpt.Count; ++i)
 				{
@@ -264,7 +264,7 @@ namespace b900Cam
 		{
 			bool wasConnect = false;
 			var user = new USER_CONFIG();
-			VideoSource.HHERR_CODE ret = (VideoSource.HHERR_CODE)1;
+			VideoSource.HHERR_CODE ret = VideoSource.HHERR_CODE.HHERR_FAILURE;
 			try
 			{
 				if (this.status != VideoSource.ConStatus.CON_OPEN)
@@ -326,7 +326,7 @@ namespace b900Cam
 				if (this.IsNewModel)
 				{
 					DVS_Parameter_New param_new = new DVS_Parameter_New();
-					ret = ExecNetClient.HHNET_GetServerConfig_New<DVS_Parameter_New>(this._hLogon, (HHCMD_NET)73, out param_new);
+					ret = ExecNetClient.HHNET_GetServerConfig_New<DVS_Parameter_New>(this._hLogon, HHCMD_NET.HHCMD_GET_CONFIG_NEW, out param_new);
 					if (ret == VideoSource.HHERR_CODE.HHERR_NOERROR)
 					{
 						options.SysName = System.Text.Encoding.ASCII.GetString(param_new.sysName).Replace("\0", "");
@@ -639,7 +639,7 @@ namespace b900Cam
                 if (this.IsNewModel && !this.IsB1018)
                 {
                     DVS_Parameter_New param = default(DVS_Parameter_New);
-                    ret = ExecNetClient.HHNET_GetServerConfig_New<DVS_Parameter_New>(this._hLogon, (HHCMD_NET)73, out param);
+                    ret = ExecNetClient.HHNET_GetServerConfig_New<DVS_Parameter_New>(this._hLogon, HHCMD_NET.HHCMD_GET_CONFIG_NEW, out param);
                     if (ret == VideoSource.HHERR_CODE.HHERR_NOERROR)
                     {
                         // The audio block is indexed by channel. A channel outside sysAudio throws

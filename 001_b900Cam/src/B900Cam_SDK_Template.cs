@@ -19,7 +19,7 @@ namespace b900Cam
         {
             // Only security level 2047 may read the template. Any other level throws here, before
             // any request reaches the device.
-            if ((long)securityLevel != 2047)
+            if (securityLevel != UserSecurityLevelType.Administrator)
                 throw new PermissionRestrictionException(_conString);
             List<SettingsItemDescription> template = new List<SettingsItemDescription>();
             SettingsItemDescription si = null;

@@ -518,7 +518,7 @@ namespace b900Cam
 
             // Only the security level 2047 may open the video settings dialog; every other level
             // is refused.
-            if ((long)securityLevel != 2047L)
+            if (securityLevel != UserSecurityLevelType.Administrator)
             {
                 throw new PermissionRestrictionException(_conString);
             }
@@ -761,7 +761,7 @@ namespace b900Cam
         {
             // Unlike ConfigureVideo, the level is not refreshed here, so an unknown level is
             // refused.
-            if ((long)securityLevel != 2047L)
+            if (securityLevel != UserSecurityLevelType.Administrator)
             {
                 throw new PermissionRestrictionException(_conString);
             }

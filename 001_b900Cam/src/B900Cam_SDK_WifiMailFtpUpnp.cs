@@ -45,7 +45,7 @@ namespace b900Cam
                 throw new CameraParamsReceptionException(conString, "WifiConfig", "");
             }
 
-            HHERR_CODE statusCode = (HHERR_CODE)0;
+            HHERR_CODE statusCode = HHERR_CODE.HHERR_NONE;
             int trys = 0;
 
             try
@@ -135,7 +135,7 @@ namespace b900Cam
                 this.GetWifiConfig();
             }
 
-            HHERR_CODE statusCode = (HHERR_CODE)0;
+            HHERR_CODE statusCode = HHERR_CODE.HHERR_NONE;
             int trys = 0;
 
             try

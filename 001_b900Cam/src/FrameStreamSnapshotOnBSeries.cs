@@ -397,7 +397,7 @@ namespace b900Cam
             {
                 // Starts from a non-zero code so an exception thrown before the open attempt isn't
                 // treated as success.
-                HHERR_CODE error = (HHERR_CODE)1;
+                HHERR_CODE error = HHERR_CODE.HHERR_FAILURE;
                 try
                 {
                     HHOPEN_FILE_INFO fileInfo = new HHOPEN_FILE_INFO();

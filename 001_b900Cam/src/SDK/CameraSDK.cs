@@ -33,7 +33,7 @@ namespace b900Cam.SDK
             }
             // Only a user whose security level equals exactly 2047 may change video settings. The
             // check runs before any connection is opened.
-            CheckSecurityLevel( (UserSecurityLevelType sl) => (long)sl == 2047 );
+            CheckSecurityLevel( (UserSecurityLevelType sl) => sl == UserSecurityLevelType.Administrator );
             // Channels 4 and up are refused with a failure code rather than an exception, and no
             // logon happens.
             if (_conString.channel >= 4) // only first 4 channel can be changeable
@@ -675,7 +675,7 @@ namespace b900Cam.SDK
             {
                 throw new ArgumentNullException("value");
             }
-            CheckSecurityLevel((UserSecurityLevelType sl) => (long)sl == 2047);
+            CheckSecurityLevel((UserSecurityLevelType sl) => sl == UserSecurityLevelType.Administrator);
             HHERR_CODE retCode = HHERR_CODE.HHERR_NOERROR;
 
             // New2 and B130 models are skipped with a success code and nothing is sent. The

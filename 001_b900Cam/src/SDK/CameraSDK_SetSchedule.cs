@@ -36,7 +36,7 @@ namespace b900Cam.SDK
             // The caller's security level must equal exactly 2047 before any schedule can be
             // written. This check runs before logging on, so a refused caller never opens a
             // session.
-            CheckSecurityLevel(sl => (Int64)sl == 2047);
+            CheckSecurityLevel(sl => sl == UserSecurityLevelType.Administrator);
             // scheduleName names the schedule kind in error messages. It stays empty if type matches none
             // of the cases.
             string scheduleName = "";

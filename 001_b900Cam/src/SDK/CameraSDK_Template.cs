@@ -33,7 +33,7 @@ namespace b900Cam.SDK
         {
             // The security check runs before the try block, so a rejection reaches the caller as
             // its own exception and is not wrapped in CameraTemplateGettingException.
-            CheckSecurityLevel(sl => sl == (UserSecurityLevelType)2047);
+            CheckSecurityLevel(sl => sl == UserSecurityLevelType.Administrator);
             // Items are added in a fixed order: system, time, connection, Wi-Fi, RTSP, video
             // profiles, lens, image, OSD, audio, users, e-mail, FTP, UPnP, serial ports,
             // schedules. A section that fails adds nothing after the failing point, and the

@@ -515,7 +515,7 @@ namespace b900Cam.ZenroRel
                 throw new ArgumentNullException("value");
             }
             // Only the security level with the exact value 2047 passes this check.
-            CheckSecurityLevel(delegate (UserSecurityLevelType sl) { return (long)sl == 2047L; });
+            CheckSecurityLevel(delegate (UserSecurityLevelType sl) { return sl == UserSecurityLevelType.Administrator; });
 
             HttpWebRequest webRequest = null;
             CameraResponse response = null;
