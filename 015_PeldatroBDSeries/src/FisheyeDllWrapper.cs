@@ -81,7 +81,7 @@ namespace Peldatro.BDSeries
     /// Candidate values for the int projection argument of Fisheye_SetParameters; order fixes the
     /// value.
     /// </summary>
-    public enum AnonymousEnum4
+    public enum FISHEYE_PROJECTION
     {
         FISHEYE_EQUIDISTANT,
         FISHEYE_STEREOGRAPHIC
