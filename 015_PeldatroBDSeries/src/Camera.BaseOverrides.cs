@@ -43,7 +43,7 @@ namespace Peldatro.BDSeries
         #region Input
         private VideoSource.HHERR_CODE SetInputConfig(byte inputModeSetting)
         {
-            if ((long)securityLevel < (long)UserSecurityLevelType.Auth)
+            if (securityLevel < UserSecurityLevelType.Auth)
                 throw new PermissionRestrictionException(_conString, securityLevel);
 
             VideoSource.HHERR_CODE state = VideoSource.HHERR_CODE.SET_SUCCESSFUL;
@@ -68,7 +68,7 @@ namespace Peldatro.BDSeries
         #endregion
         public override DialogResult ConfigureVideo(IntPtr parent)
         {
-            if ((long)securityLevel < (long)UserSecurityLevelType.Auth)
+            if (securityLevel < UserSecurityLevelType.Auth)
                 throw new PermissionRestrictionException(_conString, securityLevel);
 
             DialogResult result = DialogResult.No;
@@ -107,7 +107,7 @@ namespace Peldatro.BDSeries
 
         public override void ConfigureImage(IntPtr parent)
         {
-            if ((long)securityLevel < (long)UserSecurityLevelType.Auth)
+            if (securityLevel < UserSecurityLevelType.Auth)
                 throw new PermissionRestrictionException(_conString, securityLevel);
 
             ImageSettingsForm dlgImgOpt = new ImageSettingsForm(this);

@@ -32,7 +32,7 @@ namespace Peldatro.BDSeries
 
           // Only one joint command runs at a time. A command that arrives while another is in
           // progress, or while the camera is disconnected, is skipped.
-          if (currentJointCommand != 0 || status == ConStatus.DISCONECTED)
+          if (currentJointCommand != BDJointCommandsMessage.None || status == ConStatus.DISCONECTED)
             continue;
 
           // The flag is set before the handler runs. CloseVideoStream is cleared at the end of
@@ -385,7 +385,7 @@ namespace Peldatro.BDSeries
         httpWebRequest = Peldatro.WebSourceView.HttpSource.GetWebRequest(url, this._conString, true, true);
 
         // Reading this admin page shows what the logged-in account may do.
-        CameraResponse cameraResponse = new CameraResponse(httpWebRequest, (ConString)null, 0, true);        
+        CameraResponse cameraResponse = new CameraResponse(httpWebRequest, null, 0, true);        
         
 
         if (cameraResponse.ResponseCode == HttpStatusCode.OK)

@@ -68,7 +68,7 @@ namespace Peldatro.BDSeries
       try {
         // The port is added only when positive; zero or less leaves the default HTTP port.
         getReq = WebSourceView.HttpSource.GetWebRequest("http://" + connectingParams.ip + (connectingParams.port > 0 ? ":" + connectingParams.port.ToString() : "") + "/cgi-bin/admin/param.cgi?action=list&group=Network.HTTP.MjpegPort", connectingParams, true, true);
-        CameraResponse res = new CameraResponse(getReq, (ConString)null, 0, true);
+        CameraResponse res = new CameraResponse(getReq, null, 0, true);
         // The key is looked up in lower case, so the response keys are expected in that form.
         if (res.BodyLines.ContainsKey("root.network.http.mjpegport")) {
           // A non-numeric value makes this throw, which is then wrapped like any other failure.

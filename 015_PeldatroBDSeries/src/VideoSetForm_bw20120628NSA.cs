@@ -518,14 +518,14 @@ namespace Peldatro.BDSeries
                 this.trackRedGain.SmallChange = 1;
                 this.trackRedGain.LargeChange = 10;
                 this.trackRedGain.TickFrequency = 1;
-                this.trackRedGain.Value = (int)this.options.WBRedGain;
+                this.trackRedGain.Value = this.options.WBRedGain;
 
                 this.trackBlueGain.Minimum = 0;
                 this.trackBlueGain.Maximum = 127;
                 this.trackBlueGain.SmallChange = 1;
                 this.trackBlueGain.LargeChange = 10;
                 this.trackBlueGain.TickFrequency = 1;
-                this.trackBlueGain.Value = (int)this.options.WBBlueGain;
+                this.trackBlueGain.Value = this.options.WBBlueGain;
 
                 // Any WhiteBalance starting with "manual" counts as manual, but OK always writes
                 // plain "manual". Reading lower-cases the value, so the "ATW" written by OK is

@@ -1474,8 +1474,8 @@ namespace Peldatro.BDSeries
                 // Gains are loaded whatever the white balance mode. They must lie within the
                 // slider range (0..127, or 0..255 for B89x32xx models). This assignment is outside
                 // any try, so an out-of-range value throws from Load.
-                this.trackRedGain.Value = (int)this.options.WBRedGain;
-                this.trackBlueGain.Value = (int)this.options.WBBlueGain;
+                this.trackRedGain.Value = this.options.WBRedGain;
+                this.trackBlueGain.Value = this.options.WBBlueGain;
                 // Values are compared in lower case, so "ATW" written by btOk_Click reads back as
                 // "atw".
                 string wb = this.options.WhiteBalance.ToLower();
@@ -1600,7 +1600,7 @@ namespace Peldatro.BDSeries
                     this.options.ManualPresetShutter = (int)manualShutterMappingTable.GetExtValueByInValue(this.trackExposManualShut.Value);
                     this.options.ManualPresetIris = (int)irisMappingTable.GetExtValueByInValue(this.trackExposManualIris.Value);
                     // Gain is the raw slider position, 1..15, with no table.
-                    this.options.ManualPresetAGCGain = (int)trackExposManualGain.Value;
+                    this.options.ManualPresetAGCGain = trackExposManualGain.Value;
                 }
 
 
