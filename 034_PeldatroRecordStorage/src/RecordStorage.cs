@@ -290,8 +290,7 @@ namespace Peldatro.RecordStorage
                 p = new string[] { password };
             }
 
-			DataTable table = mainForm.GetVideoArchive(f, l, p, (ip.Trim().Length > 0) ? new string[] { ip } : null, (channel > -1) ? new Int32[] { channel } : null, timeBounds, ((port > 0) ? (new UInt16[]{(UInt16)port}) : null));
-			return table;
+			return mainForm.GetVideoArchive(f, l, p, (ip.Trim().Length > 0) ? new string[] { ip } : null, (channel > -1) ? new Int32[] { channel } : null, timeBounds, ((port > 0) ? (new UInt16[]{(UInt16)port}) : null));
 		}
 
 		/// <summary> ¬ зависимости от полноты настроек, выполн€етс€ запрос на DirectoriesSettings, DataBase, FileSystem </summary>

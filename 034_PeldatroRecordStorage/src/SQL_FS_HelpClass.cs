@@ -263,8 +263,7 @@ namespace Peldatro.RecordStorage
                 }
                 try
                 {
-                    DirectoryInfo[] subdirs = rootDir.GetDirectories();
-                    return subdirs;
+                    return rootDir.GetDirectories();
                 }
                 catch (DirectoryNotFoundException)
                 {
@@ -307,8 +306,7 @@ namespace Peldatro.RecordStorage
             {
                 try
                 {
-                    FileInfo[] files = sharedFolder.GetFiles(searchPattern);
-                    return files;
+                    return sharedFolder.GetFiles(searchPattern);
                 }
                 catch (DirectoryNotFoundException)
                 {
@@ -1375,8 +1373,7 @@ namespace Peldatro.RecordStorage
                     }
                     if (filesArgs != null)
                     {
-                        DataTable ttt = filesArgs.Copy();
-                        return ttt;
+                        return filesArgs.Copy();
                     }
                 }
             }
