@@ -499,23 +499,23 @@ namespace Peldatro.RecordStorage
                 //run clean after relevant time have passed
                 if (speedOfRecord != 0)
                 {
-                    int ttr = 0;
+                    int millisecondsToRun = 0;
                     try
                     {
                         // The result is the time in ms until the surplus above threshold is used
                         // up at the measured rate, in bytes per ms. For example, 60,000,000 bytes
                         // at 1000 bytes per ms gives 60,000 ms. If the value overflows Int32, it
                         // falls back to 100,000,000 ms, about 28 hours.
-                        ttr = Convert.ToInt32((freeSpace - threshold) / speedOfRecord);
+                        millisecondsToRun = Convert.ToInt32((freeSpace - threshold) / speedOfRecord);
                     }
                     catch (Exception)
                     {
-                        ttr = 100000000;
+                        millisecondsToRun = 100000000;
                     }
 
                     // The clean is also repeated at this same interval until the next Created
                     // event recomputes it.
-                    timeToRun = Math.Max(ttr, 0);
+                    timeToRun = Math.Max(millisecondsToRun, 0);
 
                     timeToNextRun = timeToRun;
                 }

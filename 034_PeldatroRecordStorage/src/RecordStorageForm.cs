@@ -898,13 +898,13 @@ namespace Peldatro.RecordStorage
             try
             {
                 string[] selectedFolders = new string[checkedFoldersCount];
-                int roawCount = 0;
+                int selectedCount = 0;
                 for (int i = 0; i < dirsDataGridView.Rows.Count; i++)
                 {
                     if ((bool)dirsDataGridView.Rows[i].Cells[0].Value)
                     {
-                        selectedFolders[roawCount] = dirsDataGridView.Rows[i].Cells[1].Value.ToString();
-                        roawCount++;
+                        selectedFolders[selectedCount] = dirsDataGridView.Rows[i].Cells[1].Value.ToString();
+                        selectedCount++;
                     }
                 }
                 MergeDirsForm frm = new MergeDirsForm(selectedFolders);
@@ -1195,8 +1195,8 @@ namespace Peldatro.RecordStorage
                 // current row. Save is enabled only when the text differs.
                 if (dirsDataGridView.CurrentRow != null && dirsDataGridView.CurrentRow.Index != -1)
                 {
-                    string strind = dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["AUTO_CLEAR_PARAMETER"].ToString();
-                    if (strind != nudAutoCleaner.Value.ToString())
+                    string storedValue = dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["AUTO_CLEAR_PARAMETER"].ToString();
+                    if (storedValue != nudAutoCleaner.Value.ToString())
                     {
                         dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["AUTO_CLEAR_PARAMETER"] = nudAutoCleaner.Value;
                         saveChangesButton.Enabled = true;
@@ -1218,8 +1218,8 @@ namespace Peldatro.RecordStorage
                 if (dirsDataGridView.CurrentRow != null && dirsDataGridView.CurrentRow.Index != -1)
                 {
                     // Changes are written into the working copy at once, but stored only on save.
-                    string strind = dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["DIR_LOGIN"].ToString();
-                    if (strind != detailUserNameTextBox.Text)
+                    string storedValue = dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["DIR_LOGIN"].ToString();
+                    if (storedValue != detailUserNameTextBox.Text)
                     {
                         dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["DIR_LOGIN"] = detailUserNameTextBox.Text;
                         saveChangesButton.Enabled = true;
@@ -1239,8 +1239,8 @@ namespace Peldatro.RecordStorage
             {
                 if (dirsDataGridView.CurrentRow != null && dirsDataGridView.CurrentRow.Index != -1)
                 {
-                    string strind = dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["DIR_PASS"].ToString();
-                    if (strind != detailPasswordTextBox.Text)
+                    string storedValue = dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["DIR_PASS"].ToString();
+                    if (storedValue != detailPasswordTextBox.Text)
                     {
                         dirSettings.Rows[dirsDataGridView.CurrentRow.Index]["DIR_PASS"] = detailPasswordTextBox.Text;
                         saveChangesButton.Enabled = true;

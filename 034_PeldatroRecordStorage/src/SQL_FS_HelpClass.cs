@@ -691,10 +691,10 @@ namespace Peldatro.RecordStorage
                                                         advancedSearch = false;
                                                         foreach (DirectoryInfo dir in tmpChannel.GetDirectories())
                                                         {
-                                                            int i_tmp;
-                                                            if (int.TryParse(dir.Name.Substring(dir.Name.IndexOf("-CAM") + 4, dir.Name.Length - dir.Name.IndexOf("-CAM") - 4), out i_tmp))
+                                                            int cameraNumber;
+                                                            if (int.TryParse(dir.Name.Substring(dir.Name.IndexOf("-CAM") + 4, dir.Name.Length - dir.Name.IndexOf("-CAM") - 4), out cameraNumber))
                                                             {
-                                                                if (i_tmp - 1 == desired_channel)
+                                                                if (cameraNumber - 1 == desired_channel)
                                                                 {
                                                                     advancedSearch = true;
                                                                     // A matching camera folder with no recording files
@@ -893,10 +893,10 @@ namespace Peldatro.RecordStorage
                                                     advancedSearch = false;
                                                     foreach (DirectoryInfo dir in tmpChannel.GetDirectories())
                                                     {
-                                                        int i_tmp;
-                                                        if (int.TryParse(dir.Name.Substring(dir.Name.IndexOf("-CAM") + 4, dir.Name.Length - dir.Name.IndexOf("-CAM") - 4), out i_tmp))
+                                                        int cameraNumber;
+                                                        if (int.TryParse(dir.Name.Substring(dir.Name.IndexOf("-CAM") + 4, dir.Name.Length - dir.Name.IndexOf("-CAM") - 4), out cameraNumber))
                                                         {
-                                                            if (i_tmp - 1 == desired_channel)
+                                                            if (cameraNumber - 1 == desired_channel)
                                                             {
                                                                 advancedSearch = true;
                                                                 if (!CheckFilesInFolder(dir)) break;
@@ -1332,19 +1332,19 @@ namespace Peldatro.RecordStorage
 
                                                                 if (ext == "avi" || ext == "mp6" || ext == extInRecLog)
                                                                 {
-                                                                    int uSeanse = fileName.IndexOf("_");
+                                                                    int underscoreIndex = fileName.IndexOf("_");
                                                                     
-                                                                    string cameraArr = "-1";
-                                                                    if (uSeanse != -1)
+                                                                    string motionFlagText = "-1";
+                                                                    if (underscoreIndex != -1)
                                                                     {
-                                                                        cameraArr = fileName.Substring(uSeanse + 1, fileName.IndexOf(".") - uSeanse - 1);
+                                                                        motionFlagText = fileName.Substring(underscoreIndex + 1, fileName.IndexOf(".") - underscoreIndex - 1);
                                                                     }
 
                                                                     // The number after the first "_" up to the first "."
                                                                     // is the motion flag. A name without "_" gives -1.
                                                                     // Text that is not a number throws and aborts the
                                                                     // whole scan.
-                                                                    int eCamera = int.Parse(cameraArr);
+                                                                    int motionFlag = int.Parse(motionFlagText);
 
                                                                     filesArgs.Rows.Add(new object[] {
                                                                         tmpFile.CreationTime,
@@ -1353,7 +1353,7 @@ namespace Peldatro.RecordStorage
                                                                         tmpFile.Length,
                                                                         deviceIP,
                                                                         "",
-                                                                        eCamera,
+                                                                        motionFlag,
                                                                         tmpFile.LastWriteTime,
                                                                         mChannel
                                                                     });
