@@ -36,8 +36,7 @@ namespace VideoSource {
 			if (value < minValue)	{
         value = minValue;
       }
-			double newValue = (value - minValue) / (maxValue - minValue) * (newMaxValue - newMinValue) + (newMinValue);
-			return newValue;
+			return (value - minValue) / (maxValue - minValue) * (newMaxValue - newMinValue) + (newMinValue);
 		}
 
     /// <summary>
@@ -51,8 +50,7 @@ namespace VideoSource {
       if (value < newMinValue) {
         value = newMinValue;
       }
-      double newValue = (value - newMinValue ) * (maxValue - minValue) / (newMaxValue - newMinValue ) + minValue; 
-      return newValue;
+      return (value - newMinValue ) * (maxValue - minValue) / (newMaxValue - newMinValue ) + minValue;
     }
 
 	}
