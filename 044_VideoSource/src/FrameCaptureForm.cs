@@ -32,15 +32,15 @@ namespace VideoSource
                         picture = value;
                         Rectangle r = pictureBox.ClientRectangle;
                         //StretchImage to 1:1 (width:height) scale
-                        if (picture != null && (float)r.Width / (float)picture.Width != (float)r.Height / (float)picture.Height)
+                        if (picture != null && (float)r.Width / picture.Width != (float)r.Height / picture.Height)
                         {
                             // Fit-inside scale, the smaller of the two ratios. A 400x400 box with
                             // a 640x480 frame gives 0.625, so the form is resized to fit a 400x300
                             // picture area.
                             double scale = 0;
-                            if ((double)r.Height / (double)picture.Height > (double)r.Width / (double)picture.Width)
-                                scale = (double)r.Width / (double)picture.Width;
-                            else scale = (double)r.Height / (double)picture.Height;
+                            if ((double)r.Height / picture.Height > (double)r.Width / picture.Width)
+                                scale = (double)r.Width / picture.Width;
+                            else scale = (double)r.Height / picture.Height;
 
                             this.SuspendLayout();
                             // The border sizes are measured before resizing, so the form keeps its
@@ -49,8 +49,8 @@ namespace VideoSource
                             int borderHeight = Height - pictureBox.Height;
 
                             this.Size = new System.Drawing.Size(
-                                    (int)(scale * (double)picture.Width) + borderWidth,
-                                        (int)(scale * (double)picture.Height) + borderHeight);
+                                    (int)(scale * picture.Width) + borderWidth,
+                                        (int)(scale * picture.Height) + borderHeight);
                             this.ResumeLayout(true);
                         }
 
@@ -59,7 +59,7 @@ namespace VideoSource
                         // area. A 500x400 form on a 1920x1040 area scales by 2.6 to 1300x1040,
                         // with an offset of (310, 0).
                         Rectangle Screen = System.Windows.Forms.Screen.GetWorkingArea(this);
-                        double xscale = Math.Min((double)Screen.Width / (double)this.Width, (double)Screen.Height / (double)this.Height);
+                        double xscale = Math.Min((double)Screen.Width / this.Width, (double)Screen.Height / this.Height);
                         int newW = (int)(this.Width * xscale);
                         int newH = (int)(this.Height * xscale);
                         this.MaximizedBounds = new Rectangle(
