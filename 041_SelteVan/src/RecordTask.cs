@@ -1588,7 +1588,7 @@ namespace SelteVan
                             curAudioFrame = optionalAudioSamples.Count > 0 ? optionalAudioSamples.Dequeue() : null;
                         }
                         if (curAudioFrame == null) continue;
-                        bool writed = false;
+                        bool written = false;
                         if (recorder != null)
                         {
                             foreach (RecordDirectory rd in recDirs)
@@ -1605,7 +1605,7 @@ namespace SelteVan
                                             continue;
                                         }
                                         recorder.WriteOptionalAudioFrame(rd.target, rd.optionalAudioStreamItem, curAudioFrame);
-                                        writed = true;
+                                        written = true;
                                     }
                                 }
                             }
@@ -1613,7 +1613,7 @@ namespace SelteVan
                         // A sample that no directory accepted is disposed and reported as a
                         // failure. This happens on every sample received while nothing is
                         // recording with a track.
-                        if (!writed)
+                        if (!written)
                         {
                             if (curAudioFrame is IDisposable) ((IDisposable)curAudioFrame).Dispose();
                             throw new FilureWriteFrameException();

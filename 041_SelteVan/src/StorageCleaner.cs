@@ -63,16 +63,16 @@ namespace SelteVan
             {
                 VideoSource.AppEvents.OnAppEvent(new FolderCleanupStartLogEvent(rootDir));
                 // Takes the oldest records first whose DESTINATION starts with rootDir, with
-                // single quotes doubled for the SQL literal. Each pass fetches the topmod kept
+                // single quotes doubled for the SQL literal. Each pass fetches the keptCount
                 // rows plus up to 100 more.
                 string querry =@"select TOP (100+?) DESTINATION, FILENAME, FILESIZE, TIMETAG from VideoArchive with(nolock) where SUBSTRING(DESTINATION, 1, " + rootDir.Length.ToString() + @")='" + rootDir.Replace("'", "''") + @"' order by TIMETAG ASC";
-                // Counts the rows at the head of the result that are left in place. With topmod 3
+                // Counts the rows at the head of the result that are left in place. With keptCount 3
                 // the next query takes TOP 103 and skips rows 0 to 2.
-                int topmod				= 0;
+                int keptCount				= 0;
                 int i						= 0;
 
-                object[] parameters2	= new object[]{topmod};
-                System.Data.DataSet ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry, parameters2);
+                object[] queryParams	= new object[]{keptCount};
+                System.Data.DataSet ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry, queryParams);
                 while(ds != null)
                 {
                     int querycount = 0;
@@ -81,23 +81,23 @@ namespace SelteVan
                     {
                         querycount ++;
                         ds.Dispose();
-                        ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry, parameters2);
+                        ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry, queryParams);
                     }
                     // No matching records remain beyond the kept ones, so the loop ends even if
                     // free space is still under the limit.
-                    if(ds.Tables != null && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count <= topmod)
+                    if(ds.Tables != null && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count <= keptCount)
                         break;
                     i = 0;
                     foreach(System.Data.DataRow dr in ds.Tables[0].Rows)
                     {
-                        if(i++ >= topmod)
+                        if(i++ >= keptCount)
                         {
                             // A record with no size and a time tag less than one hour old is kept
                             // and skipped on later passes. Older ones are deleted.
                             if (dr["FILESIZE"] == System.DBNull.Value)
                                 if(DateTime.Compare(((DateTime)dr["TIMETAG"]).AddHours(1), DateTime.Now) > 0)
                                 {
-                                    topmod++;
+                                    keptCount++;
                                     continue;
                                 }
 
@@ -140,7 +140,7 @@ namespace SelteVan
                                     ExceptionManager.Publish(new VideoFileDeleteException(filename, e));
                                     // The record stays in the table, so it is counted among the
                                     // rows to skip.
-                                    topmod++;
+                                    keptCount++;
                                     continue;
                                 }
                             }
@@ -158,7 +158,7 @@ namespace SelteVan
                             }
                             catch(Exception e)
                             {
-                                topmod++;
+                                keptCount++;
                                 ExceptionManager.Publish(new MSSQLVideoFileDeleteRegistrationException(this.videoFileManager.Database, filename, e));
                             }
                         }
@@ -186,8 +186,8 @@ namespace SelteVan
                         throw new GetDiskFreeSpaceException(rootDir, e);
                     }
                     ds.Dispose();
-                    parameters2	= new object[]{topmod};
-                    ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry.Replace("?", topmod.ToString()), parameters2);
+                    queryParams	= new object[]{keptCount};
+                    ds	= videoFileManager.MSSQL_QuerryExecuteSellectWithConnect(querry.Replace("?", keptCount.ToString()), queryParams);
                 }
             }
             catch(ThreadAbortException)
