@@ -12,8 +12,8 @@ namespace Peldatro.Tests
 {
     public class DBManagerMSSQLTests
     {
-        // The video index as RecordServer.CreateVideoFileManager sets it up, on the SQL Server
-        // stand-in; then a file registered the way RecordStorage does it, and read back.
+        // The video index as RecordServer.CreateVideoFileManager sets it up, on a test SQL
+        // Server (TdsServer); then a file registered the way RecordStorage does it, and read back.
         [Fact]
         public void VideoIndexIsCreatedAndRegistersAFile()
         {

@@ -271,7 +271,7 @@ namespace Peldatro.Tests
                 System.Threading.Thread.Sleep(200);
         }
 
-        // A B-series stand-in camera with a free data port below 32768 (the file index keeps the port of a record folder as an Int16).
+        // A simulated B-series camera with a free data port below 32768 (the file index keeps the port of a record folder as an Int16).
         private static BSeriesDevice.BSeriesCamera NewBSeriesDevice()
         {
             for (int port = 19050; ; port++)
@@ -283,8 +283,8 @@ namespace Peldatro.Tests
             return new ConString { ip = "127.0.0.1", port = (ushort)device.DataPort, HttpPort = (ushort)device.Web.HttpPort, login = "admin", password = "admin" };
         }
 
-        // An N-series stand-in camera on permanent recording into recDir, as the client adds it, with the video index
-        // on its stand-in; job gets the service while it records.
+        // A simulated N-series camera on permanent recording into recDir, as the client adds it, with the video index
+        // on a test SQL Server (TdsServer); job gets the service while it records.
         private void WhileRecording(string recDir, Action<IControlInterface> job)
         {
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
