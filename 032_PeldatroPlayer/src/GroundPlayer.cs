@@ -751,8 +751,8 @@ namespace Peldatro.Player
 					Monitor.Enter(decodeVideoQueue, ref decodeVideoQueueLock);
 					while (decodeVideoQueue.Count > 0)
 					{
-						DecodedFrame df = decodeVideoQueue.Dequeue();
-						SetVacantDecodedFrame(df);
+						DecodedFrame decodedFrame = decodeVideoQueue.Dequeue();
+						SetVacantDecodedFrame(decodedFrame);
 					}
 				}
 				finally
@@ -778,8 +778,8 @@ namespace Peldatro.Player
 
 				pictureOffsetLeft = Convert.ToUInt32(prs.X);
 				pictureOffsetTop = Convert.ToUInt32(prs.Y);
-				pictureOffsetRight = Convert.ToUInt32(SecireFromRoundError(newDecodedContentSize.Width, prs.Right));
-				pictureOffsetBottom = Convert.ToUInt32(SecireFromRoundError(newDecodedContentSize.Height, prs.Bottom));
+				pictureOffsetRight = Convert.ToUInt32(SecureFromRoundError(newDecodedContentSize.Width, prs.Right));
+				pictureOffsetBottom = Convert.ToUInt32(SecureFromRoundError(newDecodedContentSize.Height, prs.Bottom));
 
 				scaleString = string.Empty;
 				if (IsScaleShow)
@@ -804,7 +804,7 @@ namespace Peldatro.Player
 		/// stops the Convert.ToUInt32 calls on the right and bottom offsets from receiving a small
 		/// negative value.
 		/// </summary>
-		private static float SecireFromRoundError(float value1, float value2)
+		private static float SecureFromRoundError(float value1, float value2)
 		{
 			var dif = value1 - value2;
 			return ((dif < 0) && (dif >= -1) ? 0 : dif);
@@ -1659,21 +1659,21 @@ namespace Peldatro.Player
 
 									if (framePtr != IntPtr.Zero && decodedFrameSize > 0)
 									{
-										VideoResolution rez = null;
+										VideoResolution decoderOverlayResolution = null;
 										if (videoDecoder != null)
 										{
-											rez = videoDecoder.OverlayResolution;
+											decoderOverlayResolution = videoDecoder.OverlayResolution;
 										}
 										else if (videoDecoder56 != null)
 										{
-											rez = videoDecoder56.OverlayResolution;
+											decoderOverlayResolution = videoDecoder56.OverlayResolution;
 										}
 										// When the decoder reports a new output size, this frame
 										// is not shown. The transform is recomputed first, so the
 										// next frames are scaled to the new size.
-										if (!isOverlayResolutionForceSet && rez != null && overlayResolution != rez)
+										if (!isOverlayResolutionForceSet && decoderOverlayResolution != null && overlayResolution != decoderOverlayResolution)
 										{
-											OverlayResolution = (VideoResolution)rez.Clone();
+											OverlayResolution = (VideoResolution)decoderOverlayResolution.Clone();
 											try
 											{
 												if (IsScaleDefault())
@@ -2284,11 +2284,11 @@ namespace Peldatro.Player
 				// finishes first.
 				lock (decodeVideoQueue)
 				{
-					foreach (DecodedFrame df in decodeVideoQueue)
+					foreach (DecodedFrame decodedFrame in decodeVideoQueue)
 					{
-						lock (df)
+						lock (decodedFrame)
 						{
-							df.Dispose();
+							decodedFrame.Dispose();
 						}
 					}
 					decodeVideoQueue.Clear();
@@ -2298,11 +2298,11 @@ namespace Peldatro.Player
 			{
 				lock (decodeVacantFrameQueue)
 				{
-					foreach (DecodedFrame df in decodeVacantFrameQueue)
+					foreach (DecodedFrame decodedFrame in decodeVacantFrameQueue)
 					{
-						lock (df)
+						lock (decodedFrame)
 						{
-							df.Dispose();
+							decodedFrame.Dispose();
 						}
 					}
 					decodeVacantFrameQueue.Clear();
