@@ -161,7 +161,7 @@ namespace Peldatro.Player
                 if (currentFrameBmp != null && parentControl != null)
                 {
                    
-                    e.Graphics.DrawImage(currentFrameBmp, pictureOffsetX, pictureOffsetY, (int)(displayRectangle.Width - 2),(int)(displayRectangle.Height - 2));
+                    e.Graphics.DrawImage(currentFrameBmp, pictureOffsetX, pictureOffsetY, displayRectangle.Width - 2, displayRectangle.Height - 2);
                     if ((visible) && (textOverlay != null))
                     {
                         if (textOverlay.IsVisibleDate || textOverlay.IsVisibleTime || textOverlay.IsVisibleWeek || textOverlay.IsVisibleTitle || textOverlay.IsVisibleBitrate)
