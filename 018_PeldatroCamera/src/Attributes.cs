@@ -36,13 +36,13 @@ namespace Peldatro.Camera
         {
             // Each culture is a distinct key, so Add never meets a duplicate; adding a culture
             // here adds one entry to every result.
-            CultureInfo[] lslculture = { CultureInfo.GetCultureInfo("ru-RU"), CultureInfo.GetCultureInfo("en-US") };
-            var lDictCultureString = new Dictionary<CultureInfo, string>();
-            foreach (CultureInfo culture in lslculture)
+            CultureInfo[] cultures = { CultureInfo.GetCultureInfo("ru-RU"), CultureInfo.GetCultureInfo("en-US") };
+            var cultureTitles = new Dictionary<CultureInfo, string>();
+            foreach (CultureInfo culture in cultures)
             {
-                lDictCultureString.Add(culture, GetTitleByAttribute(control, culture));
+                cultureTitles.Add(culture, GetTitleByAttribute(control, culture));
             }
-            return lDictCultureString;
+            return cultureTitles;
         }
 
         /// <summary>

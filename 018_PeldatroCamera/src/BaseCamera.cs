@@ -1695,7 +1695,7 @@ namespace Peldatro.Camera {
 
         public virtual void StartWasherAndBrush()
         {
-             var task1 = Task.Factory.StartNew(() =>
+             var brushTask = Task.Factory.StartNew(() =>
                                                      {
                                                          try
                                                          {
@@ -1719,7 +1719,7 @@ namespace Peldatro.Camera {
                                                              Brush = false;
                                                          }
                                                      });
-            var task2 = Task.Factory.StartNew(() =>
+            var washerTask = Task.Factory.StartNew(() =>
                                                      {
                                                          try
                                                          {
@@ -1750,7 +1750,7 @@ namespace Peldatro.Camera {
                                                              SetOutputPinState(false, 0);
                                                          }
                                                      });
-            Task.WaitAll(task1, task2);
+            Task.WaitAll(brushTask, washerTask);
         }
         #endregion
 
@@ -4121,11 +4121,11 @@ namespace Peldatro.Camera {
                     status = ConStatus.Disconnect;
                 }
 
-                bool callComplited = false;
+                bool callCompleted = false;
                 bool isAsyncExceptionWasCalled = false;
                 var wait = 2;
 
-                while (callComplited == false && _status != ConStatus.Dispose && disposed == false)
+                while (callCompleted == false && _status != ConStatus.Dispose && disposed == false)
                 {
                     try
                     {
@@ -4147,13 +4147,13 @@ namespace Peldatro.Camera {
 
                         if (status != ConStatus.WaitReconnect && status != ConStatus.Open2Connect)
                         {
-                            callComplited = false;
+                            callCompleted = false;
                             ret = Connect();
-                            callComplited = true;
+                            callCompleted = true;
                         }
                         else
                         {
-                            callComplited = true;
+                            callCompleted = true;
                             ret = HHERR_CODE.HHERR_SUCCESS;
                         }
 
@@ -4162,9 +4162,9 @@ namespace Peldatro.Camera {
                             && videoStreamState != StreamState.Started
                             && status != ConStatus.Dispose)
                         {
-                            callComplited = false;
+                            callCompleted = false;
                             GetVideoStream();
-                            callComplited = true;
+                            callCompleted = true;
                         }
 
                         if (status == ConStatus.Open2Connect && wait <= 0 && (connectAdditionalFunction & ConnectAdditionalFunction.VideoStream) != ConnectAdditionalFunction.VideoStream)
@@ -4193,7 +4193,7 @@ namespace Peldatro.Camera {
                     }
                 }
 
-                if (!callComplited && !disposed)
+                if (!callCompleted && !disposed)
                 {
                     if (asyncCallException != null && lastError != null)
                     {
@@ -4325,11 +4325,11 @@ namespace Peldatro.Camera {
                 if (camInfo["Name"] != DBNull.Value)
                 {
                     deviceName = camInfo["Name"].ToString();
-                    string chind = String.Concat("-ch", conString.channel.ToString()); // "-chХ", где Х - номер канала
-                    int id = deviceName.LastIndexOf(chind);
-                    if ((deviceName.Length > chind.Length) && (id != -1))
+                    string channelSuffix = String.Concat("-ch", conString.channel.ToString()); // "-chХ", где Х - номер канала
+                    int suffixIndex = deviceName.LastIndexOf(channelSuffix);
+                    if ((deviceName.Length > channelSuffix.Length) && (suffixIndex != -1))
                     {
-                        deviceName = deviceName.Remove(id, chind.Length);
+                        deviceName = deviceName.Remove(suffixIndex, channelSuffix.Length);
                     }
 
                 }

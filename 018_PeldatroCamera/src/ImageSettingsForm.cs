@@ -218,12 +218,11 @@ namespace Peldatro.Camera
 
 					InitMode = false;
 
-					// Passing true enables the inputs.
-					DisableInput(true);
+					EnableInput(true);
 				}
 				else
 				{
-					DisableInput(false);
+					EnableInput(false);
 
 					throw new CameraParamsReceptionException(camera.conString, "ImageSettings");
 				}
@@ -234,7 +233,7 @@ namespace Peldatro.Camera
             }
             else
             {
-                DisableInput(false);
+                EnableInput(false);
             }
         }
 
@@ -275,19 +274,19 @@ namespace Peldatro.Camera
 			}
 		}
 
-		private void DisableInput(Boolean Enable)
+		private void EnableInput(Boolean enable)
 		{
-			trackBrightness.Enabled = Enable;
-			trackContrast.Enabled = Enable;
-			trackHue.Enabled = Enable;
-			trackSaturation.Enabled = Enable;
-			numBrightnes.Enabled = Enable;
-			numContrast.Enabled = Enable;
-			numSaturation.Enabled = Enable;
-			numHue.Enabled = Enable;
+			trackBrightness.Enabled = enable;
+			trackContrast.Enabled = enable;
+			trackHue.Enabled = enable;
+			trackSaturation.Enabled = enable;
+			numBrightnes.Enabled = enable;
+			numContrast.Enabled = enable;
+			numSaturation.Enabled = enable;
+			numHue.Enabled = enable;
 
-			this.btOk.Enabled = Enable;
-			this.btDefaultImageSet.Enabled = Enable;
+			this.btOk.Enabled = enable;
+			this.btDefaultImageSet.Enabled = enable;
 		}
 		
 		/// <summary>
@@ -371,7 +370,7 @@ namespace Peldatro.Camera
 
 					InitMode = false;
 
-					DisableInput(true);
+					EnableInput(true);
 
 	                // Set explicitly because InitMode suppressed it while the controls were
 	                // refilled. The next tick then pushes the defaults.
@@ -379,7 +378,7 @@ namespace Peldatro.Camera
 				}
 				else
 				{
-					DisableInput(false);
+					EnableInput(false);
 					throw new Exception();
 				}
 			}

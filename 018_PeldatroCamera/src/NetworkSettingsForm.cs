@@ -271,29 +271,29 @@ namespace Peldatro.Camera {
     /// compared, so changing only them leaves Save disabled.
     /// </summary>
     private void tb_TextChanged(object sender, EventArgs e) {
-      bool flag = false;
+      bool changed = false;
       if (cam.NetworkSettings.CameraName != tbName.Text)
-        flag = true;
+        changed = true;
 
       if (iptbIP.Text != cam.NetworkSettings.conString.ip)
-        flag = true;
+        changed = true;
       
       if (iptbMask.Text != cam.NetworkSettings.Mask)
-        flag = true;
+        changed = true;
       
       if (iptbGateway.Text != cam.NetworkSettings.Gateway)
-        flag = true;
+        changed = true;
       
       if (iptbDNS.Text != cam.NetworkSettings.DNS)
-        flag = true;
+        changed = true;
       
       if (tbHTTP.Text != cam.NetworkSettings.WebPort.ToString())
-        flag = true;
+        changed = true;
       
       if (tbData.Text != cam.NetworkSettings.Port.ToString())
-        flag = true;
+        changed = true;
       
-      btSave.Enabled = flag;
+      btSave.Enabled = changed;
     }
 
     private void cbDefault_CheckedChanged(object sender, EventArgs e) {

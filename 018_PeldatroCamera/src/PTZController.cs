@@ -871,12 +871,12 @@ namespace Peldatro.Camera
                     string numTour = Convert.ToString(result[0]["NumT"]);
 
                     // Links are ordered by PresetOrder so the tour runs in that sequence.
-                    DataRow[] result1 = cam.PresetConfig.Tables["PresetTour"].Select("NumT=" + numTour, "PresetOrder ASC");
+                    DataRow[] tourPresets = cam.PresetConfig.Tables["PresetTour"].Select("NumT=" + numTour, "PresetOrder ASC");
 
-                    if (result1.Length > 0)
+                    if (tourPresets.Length > 0)
                     {
                         //загрузка данных в класс сервера ptz  
-                        cam.StartTour(result1, Convert.ToInt32(numTour));
+                        cam.StartTour(tourPresets, Convert.ToInt32(numTour));
 
                     }
                     else
@@ -921,9 +921,9 @@ namespace Peldatro.Camera
                 if (result.Length > 0)
                 {
                     // Despite its name, this holds a preset number.
-                    int numTour = Convert.ToInt32(result[0]["NumP"]);
+                    int presetNum = Convert.ToInt32(result[0]["NumP"]);
 
-                    cam.ptzCtrl.GoToPreset(numTour);
+                    cam.ptzCtrl.GoToPreset(presetNum);
                 }
             }
             catch (ThreadAbortException)
@@ -1058,9 +1058,9 @@ namespace Peldatro.Camera
 
                 if (cam.PresetConfig == null)
                 {
-                    var gotoPresetDate = new DataSet();
-                    GetData(gotoPresetDate, cam);
-                    cam.PresetConfig = gotoPresetDate;
+                    var gotoPresetData = new DataSet();
+                    GetData(gotoPresetData, cam);
+                    cam.PresetConfig = gotoPresetData;
                 }
 
 
@@ -1096,9 +1096,9 @@ namespace Peldatro.Camera
             {
                 if (cam.PresetConfig == null)
                 {
-                    var gotoPresetDate = new DataSet();
-                    GetData(gotoPresetDate, cam);
-                    cam.PresetConfig = gotoPresetDate;
+                    var gotoPresetData = new DataSet();
+                    GetData(gotoPresetData, cam);
+                    cam.PresetConfig = gotoPresetData;
                 }
 
                 // When several presets share the button, the first match wins; an unknown button
@@ -1135,9 +1135,9 @@ namespace Peldatro.Camera
             {
                 if (cam.PresetConfig == null)
                 {
-                    var gotoPresetDate = new DataSet();
-                    GetData(gotoPresetDate, cam);
-                    cam.PresetConfig = gotoPresetDate;
+                    var gotoPresetData = new DataSet();
+                    GetData(gotoPresetData, cam);
+                    cam.PresetConfig = gotoPresetData;
                 }
 
                 // True when the tour has at least one preset link, meaning StartTour would not

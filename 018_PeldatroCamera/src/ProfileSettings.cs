@@ -10,7 +10,7 @@ namespace Peldatro.Camera
     public partial class ProfileSettings : UserControl
     {
         //Событие при изменении доступных профилей
-        public event AvailableProfileChanged AvailableProfileChanged=(param0, param1)=>{};
+        public event AvailableProfileChanged AvailableProfileChanged=(sender, operation)=>{};
         /// <summary>
         /// Starts as a clone of the current profile. After a selection change it refers to an entry
         /// of NewAvailableProfiles.
@@ -186,20 +186,20 @@ namespace Peldatro.Camera
                 return;    
             }
             //профиль необходимо активировать с последовательным включением, в противном случае выводим подсказку
-            int dgPrifIndex = dgProfiles.SelectedRows[0].Index;
+            int dgProfIndex = dgProfiles.SelectedRows[0].Index;
             // In sequential mode the first and last rows are exempt. Example: with 4 profiles, row
             // 2 needs row 1 enabled, while row 3 is not checked.
-            if (NeedPriviosProfileActivate && dgPrifIndex - 1 >= 0 && dgPrifIndex < NewAvailableProfiles.Count() - 1 &&
-                !NewAvailableProfiles[dgPrifIndex - 1].IsEnable && !NonStandartProfileCombination)
+            if (NeedPriviosProfileActivate && dgProfIndex - 1 >= 0 && dgProfIndex < NewAvailableProfiles.Count() - 1 &&
+                !NewAvailableProfiles[dgProfIndex - 1].IsEnable && !NonStandartProfileCombination)
             {
                 MessageBox.Show(Messages.NeedPreviousProfile);
                 return;
             }
-            NewAvailableProfiles[dgPrifIndex].IsEnable = true;
+            NewAvailableProfiles[dgProfIndex].IsEnable = true;
             // Runs selection handling again, so the newly enabled row becomes current and the
             // buttons flip.
             SetCurrentProfile();
-            UpdateDataRowStyle(dgProfiles.SelectedRows[0], NewAvailableProfiles[dgPrifIndex]);
+            UpdateDataRowStyle(dgProfiles.SelectedRows[0], NewAvailableProfiles[dgProfIndex]);
             if (AvailableProfileChanged != null)
             {
                 AvailableProfileChanged(NewCurrentProfile, AvailableProfileOperation.ProfileAdded);
@@ -212,25 +212,25 @@ namespace Peldatro.Camera
             if (NewAvailableProfiles.Where(p => p.IsEnable).Count() > 1)
             {
                 //удаление текущего профиля
-                int dgPrifIndex = dgProfiles.SelectedRows[0].Index;
+                int dgProfIndex = dgProfiles.SelectedRows[0].Index;
                 bool currentSelected = false;
-                bool isPrifileDeleted = false;
+                bool isProfileDeleted = false;
                 // Sequential mode refuses to disable the first profile while the last one is
                 // disabled.
-                if (NeedPriviosProfileActivate && dgPrifIndex == 0 && !NewAvailableProfiles[NewAvailableProfiles.Count - 1].IsEnable && !NonStandartProfileCombination)
+                if (NeedPriviosProfileActivate && dgProfIndex == 0 && !NewAvailableProfiles[NewAvailableProfiles.Count - 1].IsEnable && !NonStandartProfileCombination)
                     MessageBox.Show(Messages.ImpossibleDisableAllProfiles);
                 else
                 {
-                    NewAvailableProfiles[dgPrifIndex].IsEnable = false;
-                    dgProfiles.Rows[dgPrifIndex].Selected = false;
-                    isPrifileDeleted = true;
+                    NewAvailableProfiles[dgProfIndex].IsEnable = false;
+                    dgProfiles.Rows[dgProfIndex].Selected = false;
+                    isProfileDeleted = true;
                 }
                 //в случае многопрофильного режима отключаются последующие профили, кроме последнего
                 for (int i = 0; i < NewAvailableProfiles.Count; i++)
                 {
                     // Example: with 5 profiles, disabling row 1 also disables rows 2 and 3, while
                     // row 4, the last, keeps its state.
-                    if (isPrifileDeleted && NeedPriviosProfileActivate && i > dgPrifIndex && i < NewAvailableProfiles.Count - 1 && NewAvailableProfiles[i].IsEnable)
+                    if (isProfileDeleted && NeedPriviosProfileActivate && i > dgProfIndex && i < NewAvailableProfiles.Count - 1 && NewAvailableProfiles[i].IsEnable)
                         NewAvailableProfiles[i].IsEnable = false;
                     // Selects the first enabled row that remains.
                     if (NewAvailableProfiles[i].IsEnable && !currentSelected)
@@ -240,7 +240,7 @@ namespace Peldatro.Camera
                     }
                     UpdateDataRowStyle(dgProfiles.Rows[i], NewAvailableProfiles[i]);
                 }
-                if (isPrifileDeleted && AvailableProfileChanged != null)
+                if (isProfileDeleted && AvailableProfileChanged != null)
                 {
                     // Reports NewCurrentProfile, not the profile that was just disabled.
                     AvailableProfileChanged(NewCurrentProfile, AvailableProfileOperation.ProfileDeleted);

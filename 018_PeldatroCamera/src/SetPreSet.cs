@@ -847,15 +847,15 @@ namespace Peldatro.Camera
             }
 
             // поиск уникального имени для пресета
-            int i2;
+            int nameNumber;
             string newPresetName = "";
-            i2 = 0;
+            nameNumber = 0;
             // Raises the counter until the name is not taken. Example: if "№ 1" and "№ 2" exist,
             // "№ 3" is proposed.
             do
             {
-                i2++;
-                newPresetName = string.Format(Messages.NewPresetDefaultName + " № {0}", i2);
+                nameNumber++;
+                newPresetName = string.Format(Messages.NewPresetDefaultName + " № {0}", nameNumber);
             }
             while (presetNames.Contains(newPresetName));
 

@@ -11,40 +11,40 @@ namespace Peldatro.Camera
         /// </summary>
         public static bool CheckIsTalkModeEnableAndShowMessage(IAMCamera camera)
         {
-            bool IsTalkModeDsiable = false;
+            bool isTalkModeDisabled = false;
             if (camera != null && camera.StreamInfo != null)
             {
-                StreamFormat StreamFormat = camera.StreamInfo.AudioFormat;
+                StreamFormat audioFormat = camera.StreamInfo.AudioFormat;
                 CamType type = camera.type;
-                string NotSupportedMessag = string.Empty;
+                string notSupportedMessage = string.Empty;
 
                 // For MJpeg cameras both AAC and G726 block two-way audio, so one message lists
                 // both.
-                if ((type == CamType.MJpeg) && ((StreamFormat == StreamFormat.AAC) || (StreamFormat == StreamFormat.G726)))
+                if ((type == CamType.MJpeg) && ((audioFormat == StreamFormat.AAC) || (audioFormat == StreamFormat.G726)))
                 {
-                    NotSupportedMessag = string.Format(Messages.TalkModeIsNotSupported, "AAC, G726");
+                    notSupportedMessage = string.Format(Messages.TalkModeIsNotSupported, "AAC, G726");
                 }
                 else if (type == CamType.VOD)
                 {
                     // VOD cameras get a message naming only the format actually in use.
-                    if (StreamFormat == StreamFormat.AAC)
+                    if (audioFormat == StreamFormat.AAC)
                     {
-                        NotSupportedMessag = string.Format(Messages.TalkModeIsNotSupported, "AAC");
+                        notSupportedMessage = string.Format(Messages.TalkModeIsNotSupported, "AAC");
                     }
-                    if (StreamFormat == StreamFormat.G726)
+                    if (audioFormat == StreamFormat.G726)
                     {
-                        NotSupportedMessag = string.Format(Messages.TalkModeIsNotSupported, "G726");
+                        notSupportedMessage = string.Format(Messages.TalkModeIsNotSupported, "G726");
                     }
                 }
                 // An empty message means the format is allowed for this camera type; other camera
                 // types always pass.
-                if (NotSupportedMessag != string.Empty)
+                if (notSupportedMessage != string.Empty)
                 {
-                    MessageBox.Show(NotSupportedMessag, Messages.WarningTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    IsTalkModeDsiable = true;
+                    MessageBox.Show(notSupportedMessage, Messages.WarningTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    isTalkModeDisabled = true;
                 }
             }
-            return IsTalkModeDsiable;
+            return isTalkModeDisabled;
         }
 
         /// <summary>

@@ -64,9 +64,9 @@ namespace Peldatro.Camera
         {
             // The next index is the current count, so streams get 0, 1, 2 in order. This holds
             // only while entries are added through this method and never removed.
-            int num = optionalAudioStreams.Keys.Count;
-            optionalAudioStreams[num] = audioStream;
-            return num;
+            int index = optionalAudioStreams.Keys.Count;
+            optionalAudioStreams[index] = audioStream;
+            return index;
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Peldatro.Camera.Helpers
         /// </summary>
         public static bool ChangePasswordForCamera(IAMCamera camera, ref string newPassword, int passwordMaxLength, string regexPatternOfPasswordValidChars)
         {
-            bool okIsPressed = false;
+            bool isPasswordChanged = false;
             if (string.IsNullOrEmpty(newPassword))
                 using (ChangePasswordForm changePasswordForm = new ChangePasswordForm(
                     camera.conString.password,
@@ -59,7 +59,7 @@ namespace Peldatro.Camera.Helpers
                 }
             // Cancelling the dialog or re-entering the same password ends here with false.
             if (newPassword == camera.conString.password)
-                return okIsPressed;
+                return isPasswordChanged;
 
             try
             {
@@ -78,7 +78,7 @@ namespace Peldatro.Camera.Helpers
                     // rewritten along with the password.
                     user.username = camera.conString.login;
                     if (camera.SetUserConfig(user) == HHERR_CODE.LH_OK)
-                        okIsPressed = true;
+                        isPasswordChanged = true;
                     else
                         MessageBox.Show(ErrorMessages.CameraHelper_ChangePasswordForCamera_ErrorSetUserConfig);
                 }
@@ -93,7 +93,7 @@ namespace Peldatro.Camera.Helpers
                 MessageBox.Show(ErrorMessages.CameraHelper_ChangePasswordForCamera_ErrorSetUserConfig);
             }
 
-            return okIsPressed;
+            return isPasswordChanged;
         }
 
 
