@@ -208,7 +208,7 @@ namespace Peldatro.CameraStream
                 int writingOffset = 0;
                 int readBytes = 0;
                 int markerOffset = 0;
-                int exceptionFoffset = 0;
+                int exceptionOffset = 0;
                 int md1Length, md2Length;
                 byte[] textMarker = MotionDetectorPacket.markerBytes;
                 byte[] exceptionMarker = Encoding.ASCII.GetBytes("EXCEPTION_CONTAINER");
@@ -246,12 +246,12 @@ namespace Peldatro.CameraStream
                         {
                             writingOffset += readBytes;
                             markerOffset = ToolsClass.Find(buffer, textMarker, readingOffset, writingOffset - readingOffset);
-                            exceptionFoffset = ToolsClass.Find(buffer, exceptionMarker, readingOffset, writingOffset - readingOffset);
-                            while ((!this.stopEvent.Wait(0)) && ((markerOffset > -1) || (exceptionFoffset > -1)))
+                            exceptionOffset = ToolsClass.Find(buffer, exceptionMarker, readingOffset, writingOffset - readingOffset);
+                            while ((!this.stopEvent.Wait(0)) && ((markerOffset > -1) || (exceptionOffset > -1)))
                             {
-                                if ((exceptionFoffset > -1) && ((markerOffset - readingOffset) > -1))
+                                if ((exceptionOffset > -1) && ((markerOffset - readingOffset) > -1))
                                 {
-                                    throw new ExceptionContainer(buffer, exceptionFoffset, markerOffset - readingOffset).Exception;
+                                    throw new ExceptionContainer(buffer, exceptionOffset, markerOffset - readingOffset).Exception;
                                 }
                                 else if (markerOffset == readingOffset)
                                 {
@@ -271,7 +271,7 @@ namespace Peldatro.CameraStream
                                     break;
                                 }
                                 markerOffset = ToolsClass.Find(buffer, textMarker, readingOffset, writingOffset - readingOffset);
-                                exceptionFoffset = ToolsClass.Find(buffer, exceptionMarker, readingOffset, writingOffset - readingOffset);
+                                exceptionOffset = ToolsClass.Find(buffer, exceptionMarker, readingOffset, writingOffset - readingOffset);
                             }
                         }
                     }
