@@ -238,7 +238,7 @@ namespace Peldatro.CamManager
 
                 // Parameter count must equal the number of "=?" placeholders built below, in the
                 // same order.
-                int j = (deviceIDExists ? 1 : 0) +
+                int columnCount = (deviceIDExists ? 1 : 0) +
                         (nameExists ? 1 : 0) +
                         (macAddressExists ? 1 : 0) +
                         (ipExists ? 1 : 0) +
@@ -266,7 +266,7 @@ namespace Peldatro.CamManager
 
                 // Order of parameters follows the order of the checks below, which also fixes the
                 // column order in the SQL.
-                object[] parameters = new object[j];
+                object[] parameters = new object[columnCount];
                 string querry = "";
 
                 int i = 0;
@@ -430,7 +430,7 @@ namespace Peldatro.CamManager
 
                         // One "?" per written column; with 3 columns and id 12 the values become
                         // "?,?,?,12".
-                        for (int h = 0; h < j; h++)
+                        for (int h = 0; h < columnCount; h++)
                             querryValuesAddition += ",?";
 
                         querry += ",CameraID";
@@ -657,14 +657,14 @@ namespace Peldatro.CamManager
                     //создание таблицы
                     dbManager.TransactBegin();
 
-                    int q = dbManager.QuerryExecuteVoid("CREATE GENERATOR GEN_CAMERA", null);
+                    int result = dbManager.QuerryExecuteVoid("CREATE GENERATOR GEN_CAMERA", null);
                                         
                     // Each step runs only when the previous returned 0, and commit happens only if
                     // both succeeded.
-                    if(q == 0)
-                        q = dbManager.QuerryExecuteVoid("SET GENERATOR GEN_CAMERA TO 0", null);
+                    if(result == 0)
+                        result = dbManager.QuerryExecuteVoid("SET GENERATOR GEN_CAMERA TO 0", null);
 
-                    if (q == 0)
+                    if (result == 0)
                         dbManager.TransactCommit();                                        
 
                     dbManager.TransactBegin();
