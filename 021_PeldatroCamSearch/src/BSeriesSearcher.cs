@@ -147,7 +147,7 @@ namespace Peldatro.CamSearch
 			}
 		}
 
-        private void ProcessUnmodelsDevices(object oparam)
+        private void ProcessUnmodelsDevices(object state)
         {
             CultureInfo ci = null;
             try

@@ -14,7 +14,7 @@ namespace Peldatro.CamSearch
         /// Tick period in milliseconds for checking each searcher and starting one whose next begin
         /// time has passed.
         /// </summary>
-        private const int checkSerchersTime = 1000;// interval for check searcher state and start search if it not starting
+        private const int checkSearchersTime = 1000;// interval for check searcher state and start search if it not starting
         public ReaderWriterLockSlim Locker
         {
             get { return locker; }
@@ -79,8 +79,8 @@ namespace Peldatro.CamSearch
             this.isSubnetFilteringDisabled = !isSubnetFilteringEnabled;
             // The timer is created with a due time of -1, so no tick runs until
             // StartBackgroundSearch or ResumeBackgroundSearch calls Change with 0; after that it
-            // fires every checkSerchersTime (1000 ms).
-            this.backgroundSearchTimer = new Timer(backgroundSearchTimer_Tick, null, -1, checkSerchersTime);
+            // fires every checkSearchersTime (1000 ms).
+            this.backgroundSearchTimer = new Timer(backgroundSearchTimer_Tick, null, -1, checkSearchersTime);
 
             DeviceSearcher.DeviceFoundDelegate foundDeviceCallback = AddFoundDevice;
             DeviceSearcher.DeviceSearchCompleteDelegate completedDeviceSearchCallback = CompletedDeviceSearch;
@@ -250,7 +250,7 @@ namespace Peldatro.CamSearch
                 OnDeviceRemoved(deviceInfo);
             }
         }
-        private void backgroundSearchTimer_Tick(Object obg)
+        private void backgroundSearchTimer_Tick(Object state)
         {
             try
             {
@@ -306,13 +306,13 @@ namespace Peldatro.CamSearch
             // SearchStarted is raised on every call, before the timer is restarted and before
             // Enabled becomes true.
             OnSearchStarted();
-            this.backgroundSearchTimer.Change(0, checkSerchersTime);
+            this.backgroundSearchTimer.Change(0, checkSearchersTime);
             this.isBackgroundSearchDisabled = false;
         }
         public void StopBackgroundSearch()
         {
             this.CheckDisposed();
-            backgroundSearchTimer.Change(-1, checkSerchersTime);
+            backgroundSearchTimer.Change(-1, checkSearchersTime);
             using (new WriteLocker(locker))
             {
                 // The list is cleared without raising DeviceRemoved for the devices it held,
@@ -331,7 +331,7 @@ namespace Peldatro.CamSearch
         public void PauseBackgroundSearch()
         {
             this.CheckDisposed();
-            this.backgroundSearchTimer.Change(-1, checkSerchersTime);
+            this.backgroundSearchTimer.Change(-1, checkSearchersTime);
             this.isBackgroundSearchDisabled = true;
         }
 
@@ -344,7 +344,7 @@ namespace Peldatro.CamSearch
                 // DeviceLoseTimeout and all devices are not dropped on the first tick.
                 Devices.ForEach(item => { item.LastDetectionTime = DateTime.Now; });
             }
-            this.backgroundSearchTimer.Change(0, checkSerchersTime);
+            this.backgroundSearchTimer.Change(0, checkSearchersTime);
             this.isBackgroundSearchDisabled = false;
         }
 

@@ -56,7 +56,7 @@ namespace Peldatro.CamSearch
 
     public override void Search(uint searchTimeOut)
     {
-      ThreadPool.QueueUserWorkItem(x => this.PrecessPing());
+      ThreadPool.QueueUserWorkItem(x => this.ProcessPing());
       ThreadPool.QueueUserWorkItem(x => this.ProcessConnect());
     }
 
@@ -234,8 +234,8 @@ namespace Peldatro.CamSearch
                     break;
 
                   string[] credentials = responseString.Split(':');
-                  byte b1 = 0;
-                  if (credentials.Length == 3 && byte.TryParse(credentials[2], out b1) && b1 < 5)
+                  byte level = 0;
+                  if (credentials.Length == 3 && byte.TryParse(credentials[2], out level) && level < 5)
                     credentialsCount++;
                   else
                     break;
@@ -364,8 +364,8 @@ namespace Peldatro.CamSearch
                     break;
 
                   string[] credentials = responseString.Split(':');
-                  byte b1 = 0;
-                  if (credentials.Length == 3 && byte.TryParse(credentials[2], out b1) && b1 < 5)
+                  byte level = 0;
+                  if (credentials.Length == 3 && byte.TryParse(credentials[2], out level) && level < 5)
                     credentialsCount++;
                   else
                     throw new Exception();
@@ -468,7 +468,7 @@ namespace Peldatro.CamSearch
       }
     }
 
-    private void PrecessPing()
+    private void ProcessPing()
     {
       Ping ping = new Ping();
       PingOptions options = new PingOptions(99, true);

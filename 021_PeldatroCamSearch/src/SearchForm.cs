@@ -71,15 +71,15 @@ namespace Peldatro.CamSearch
             System.Threading.Thread.CurrentThread.CurrentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture = Peldatro.ApplicationEnviroment.ApplicationEnviroment.AppCulture;
             InitializeComponent();
             this.Icon = Items.FormIcon;
-            int worker;
-            int maxWorker;
-            int port;
-            System.Threading.ThreadPool.GetMaxThreads(out maxWorker, out port);
-            System.Threading.ThreadPool.GetMinThreads(out worker, out port);
+            int minWorkerThreads;
+            int maxWorkerThreads;
+            int completionPortThreads;
+            System.Threading.ThreadPool.GetMaxThreads(out maxWorkerThreads, out completionPortThreads);
+            System.Threading.ThreadPool.GetMinThreads(out minWorkerThreads, out completionPortThreads);
             // Raising the pool minimum to 100 lets up to 100 work items start without the pool's
             // gradual thread injection. The ceiling is clamped to the pool maximum.
-            if (worker < 100)
-                System.Threading.ThreadPool.SetMinThreads(Math.Min(100, maxWorker), port);
+            if (minWorkerThreads < 100)
+                System.Threading.ThreadPool.SetMinThreads(Math.Min(100, maxWorkerThreads), completionPortThreads);
             // The form must be constructed on the UI thread. The search completion callbacks post
             // SearchComplete through this context.
             syncContext = SynchronizationContext.Current;
