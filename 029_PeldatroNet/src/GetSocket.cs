@@ -30,21 +30,21 @@ namespace Peldatro.Net
             // ConnectionNotExistsException wrapping the cause.
             try
             {
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 // Binding before Connect fixes which local interface and port the connection
                 // leaves from.
-                s.Bind(localEndpoint);
+                socket.Bind(localEndpoint);
                 // Zero or a negative value keeps the system default buffer size.
                 if (receiveBufferSize > 0)
                 {
-                    s.ReceiveBufferSize = receiveBufferSize;
+                    socket.ReceiveBufferSize = receiveBufferSize;
                 }
 
                 // server must be a literal IPv4 address; a host name fails Parse and is not
                 // resolved.
-                s.Connect(new IPEndPoint(IPAddress.Parse(server), port));
+                socket.Connect(new IPEndPoint(IPAddress.Parse(server), port));
 
-                return s;
+                return socket;
             }
             catch (Exception ex)
             {
@@ -66,10 +66,10 @@ namespace Peldatro.Net
         public static string SocketSendReceive(Socket socket, string request, bool isAnswerRequired)
         {
             // Non-ASCII characters are sent as '?', so a request must be plain ASCII.
-            byte[] b = Encoding.ASCII.GetBytes(request);
+            byte[] requestBytes = Encoding.ASCII.GetBytes(request);
             try
             {
-                socket.Send(b, b.Length, SocketFlags.None);
+                socket.Send(requestBytes, requestBytes.Length, SocketFlags.None);
             }
             catch (ThreadAbortException ex)
             {

@@ -239,16 +239,16 @@ namespace Peldatro.Net
             if (log.IsDebugEnabled)
             {
               string usedChunksText = "";
-              int length2 = 0;
+              int usedLength = 0;
               lock (usedChunks)
               {
                 foreach (int usedChunkBegin in usedChunks.Keys)
                 {
-                  length2 += usedChunks[usedChunkBegin].length;
+                  usedLength += usedChunks[usedChunkBegin].length;
                   usedChunksText += string.Format("  {0} ({1}){2}", usedChunkBegin, usedChunks[usedChunkBegin], Environment.NewLine);
                 }
               }
-              log.Debug(string.Format(Messages.Log_UsedChunksList, length2, Environment.NewLine, Environment.NewLine, usedChunksText)); 
+              log.Debug(string.Format(Messages.Log_UsedChunksList, usedLength, Environment.NewLine, Environment.NewLine, usedChunksText)); 
             }
             // Returns -1 instead of throwing when withException is false.
             if (!withException)
