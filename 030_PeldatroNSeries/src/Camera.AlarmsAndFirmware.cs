@@ -990,19 +990,19 @@ namespace Peldatro.NSeries
                                         // The four stages share the 0 to 100 overall scale as
                                         // 10/40/10/40 bands. "app erasing: 50" gives 5, and "app
                                         // writing: 50" gives 10 + 20 = 30.
-                                        _uploadPercent = (int)((double)_currentPercent / 10.0);
+                                        _uploadPercent = (int)(_currentPercent / 10.0);
                                         break;
                                     case "app writing":
-                                        _uploadPercent = 10 + (int)((double)_currentPercent / 10.0 * 4.0);
+                                        _uploadPercent = 10 + (int)(_currentPercent / 10.0 * 4.0);
                                         break;
                                     case "web erasing":
-                                        _uploadPercent = 50 + (int)((double)_currentPercent / 10.0);
+                                        _uploadPercent = 50 + (int)(_currentPercent / 10.0);
                                         break;
                                     case "web writing":
                                         // "web writing: 100" gives 60 + 40 = 100. An unknown stage
                                         // leaves _uploadPercent unchanged, so the equality check
                                         // below returns without raising progress.
-                                        _uploadPercent = 60 + (int)((double)_currentPercent / 10.0 * 4.0);
+                                        _uploadPercent = 60 + (int)(_currentPercent / 10.0 * 4.0);
                                         break;
                                     default:
                                         break;

@@ -361,7 +361,7 @@ namespace Peldatro.NSeries
 
 			// A clone is stored, so later edits to the caller's object do not change the stored
 			// overlay.
-			curTextOverlay = (TextOverlay)((ICloneable)options).Clone();
+			curTextOverlay = (TextOverlay)options.Clone();
 			// часть настроек представляет собой просто текст в окне браузера
 			if (cameraTypeSpecificParameters == null) 
 				cameraTypeSpecificParameters = new CameraTypeSpecificParameters();
@@ -777,7 +777,7 @@ namespace Peldatro.NSeries
 			if (CamModel.Contains("61"))
 			{
 				newImageOptions = new NSeriesImageOptions(Convert.ToByte(50), Convert.ToByte(0), Convert.ToByte(50),
-				                                          Convert.ToByte(50), (byte)0, (byte)0);
+				                                          Convert.ToByte(50), 0, 0);
 			}
 			else if (cameraSubtype == CameraSubtype.Megapixel)
 			{
@@ -795,11 +795,11 @@ namespace Peldatro.NSeries
 			else if (IsN6603Group || CamModel == N6601)
 			{
 				newImageOptions = new NSeriesImageOptions(Convert.ToByte(40), Convert.ToByte(50), Convert.ToByte(50),
-				                                          Convert.ToByte(40), (byte) 0, (byte) 0);
+				                                          Convert.ToByte(40), 0, 0);
 			}
 			else
 				newImageOptions = new NSeriesImageOptions(Convert.ToByte(50), Convert.ToByte(50), Convert.ToByte(50),
-				                                          Convert.ToByte(35), (byte) 0, (byte) 0);
+				                                          Convert.ToByte(35), 0, 0);
 
 
 			// The support flags always come from the current options, whichever defaults were
@@ -905,7 +905,7 @@ namespace Peldatro.NSeries
 							"http://" + OldConString.ip + (OldConString.port > 0 && OldConString.port != 80 ? ":" + OldConString.port.ToString() : "") + "/cgi-bin/admin/reboot",
 							conString, true, true);
 					CameraResponse response =
-						new CameraResponse(req, (VideoSource.ConString)null, 0, true);
+						new CameraResponse(req, null, 0, true);
 				}
 				catch (Exception exp)
 				{

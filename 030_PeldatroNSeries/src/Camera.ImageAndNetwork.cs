@@ -586,7 +586,7 @@ namespace Peldatro.NSeries
 				// The httpport value read above is replaced by the port currently used to connect,
 				// so the reported web port is the one that works right now.
 				network.DataPort = null;
-				network.WebPort = (Int32)conString.port;
+				network.WebPort = conString.port;
 				NetworkSettings.WebPort = conString.port;
 				NetworkSettings.Port = Convert.ToUInt16(curVideoOptions.Port);
 			}

@@ -243,7 +243,7 @@ namespace Peldatro.NSeries
             }
 
             if (changeOptions)
-                SetVideoConfig(opt as IAMVideoOptions);
+                SetVideoConfig(opt);
 
             return 0;
         }

@@ -825,7 +825,7 @@ namespace Peldatro.NSeries
                     // Standard cameras are offered only the two G.711 variants. Other subtypes
                     // also get G726 and Off, and G726 is displayed as "AMR". The value list and
                     // the name list must stay the same length and in the same order.
-                    if ((int)cameraSubtype == (int)CameraSubtype.Standard)
+                    if (cameraSubtype == CameraSubtype.Standard)
                     {
                         sd.SetValues(new string[] { StreamFormat.PCMU.ToString(), StreamFormat.PCMA.ToString() });
                         sd.SetValueNames(new string[] { "G.711 u-law", "G.711 a-law" });
@@ -1253,7 +1253,7 @@ namespace Peldatro.NSeries
                     {
                         switch (vo.Lighting)
                         {
-                            case (byte)0: sd.selvalIndex = 0; break;
+                            case 0: sd.selvalIndex = 0; break;
                             case 50: sd.selvalIndex = 1; break;
                             case 60: sd.selvalIndex = 2; break;
                         }

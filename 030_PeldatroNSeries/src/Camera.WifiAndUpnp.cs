@@ -478,7 +478,7 @@ namespace Peldatro.NSeries
                 // decides the spelling when options were not read from the camera. NAT traversal
                 // is always sent as yes/no.
                 web = HttpSource.GetWebRequest("http://" + conString.ip + ((conString.port > 0 && conString.port != 80) ? ":" + conString.port.ToString() : "") + 
-                    "/cgi-bin/admin/param?action=update&General.Network.UPnP.Enabled=" + ((int)options.UpnpOnFormat == (int)BoolFormat.YesNo ? (options.UpnpOpn ? "yes" : "no") : (options.UpnpOpn ? "on" : "off")) +
+                    "/cgi-bin/admin/param?action=update&General.Network.UPnP.Enabled=" + (options.UpnpOnFormat == BoolFormat.YesNo ? (options.UpnpOpn ? "yes" : "no") : (options.UpnpOpn ? "on" : "off")) +
                     "&General.Network.UPnP.NATTraversal.Enabled=" + (options.UpnpNatOpn ? "yes" : "no") +
                     "&General.Network.UPnP.NATTraversal.HTTPPort=" + options.UpnpHTTP.ToString() +
                     (cameraSubtype == CameraSubtype.Megapixel ? 

@@ -614,7 +614,7 @@ namespace Peldatro.NSeries
 
             _conString.port = (ushort)camInfo.Port;
             // A discovery port of 0 means the default HTTP port 80.
-            if (_conString.port == 0) _conString.port = (ushort)80;
+            if (_conString.port == 0) _conString.port = 80;
             channelNum = 1;
             NetworkSettings.conString.ip = camInfo.IPAddress;
             NetworkSettings.CameraModel = CamModel;
