@@ -144,7 +144,7 @@ namespace Peldatro.SDP
 			if ( format != "" )
 				sdp.AppendFormat( " {0}", format );
 			for ( int i = 0; i < fmtList.Count; i++ )
-				sdp.AppendFormat( " {0}", (string)fmtList[i] );
+				sdp.AppendFormat( " {0}", fmtList[i] );
 
 			sdp.AppendFormat( "{0}",ParserHelper.CarriageReturnLineFeed );
 

@@ -112,8 +112,8 @@ namespace Peldatro.SDP
 			SDPMessage SDPMsg	= new SDPMessage();
 			
 			// add some attributes 
-			SDPMsg.fields.Add( (BaseField)SDPAttribute.CreateAttribute("control","*") );
-			SDPMsg.fields.Add( (BaseField)SDPAttribute.CreateAttribute("range","0-"));
+			SDPMsg.fields.Add( SDPAttribute.CreateAttribute("control","*") );
+			SDPMsg.fields.Add( SDPAttribute.CreateAttribute("range","0-"));
             
 
             if (isVideoUsed)

@@ -39,7 +39,7 @@ namespace Peldatro.RecordFileStream
                     // AVI chunks are padded to an even size, so a frame of odd length gets one
                     // zero byte.
                     if ((this.Length & 1) == 1)
-                        memoryStream.WriteByte((byte)0);
+                        memoryStream.WriteByte(0);
 
                     return memoryStream.ToArray();
                 }

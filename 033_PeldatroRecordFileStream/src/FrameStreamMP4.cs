@@ -517,7 +517,7 @@ namespace Peldatro.RecordFileStream
 				}
 
 				MP4Atom atom = null;
-				while ((atom = MP4Atom.Parse((FileStream)stream)) != null)
+				while ((atom = MP4Atom.Parse(stream)) != null)
 				{
 					if (atom is MP4MoovAtom)
 					{

@@ -296,7 +296,7 @@ namespace Peldatro.RecordFileStream
                         return IntPtr.Zero;
 
                     if (IsStandardVideoFrame && base.Frame_Ptr != IntPtr.Zero)
-                        return (IntPtr)base.Frame_Ptr + frameHeadLength + extVideoFrameHeadLength;
+                        return base.Frame_Ptr + frameHeadLength + extVideoFrameHeadLength;
 
                     return base.Frame_Ptr;
                 }

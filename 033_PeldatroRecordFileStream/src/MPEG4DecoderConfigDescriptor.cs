@@ -42,9 +42,9 @@ namespace Peldatro.RecordFileStream
 			{
 				if (decoderSpecificInfo != null)
 				{
-					length -= (int)decoderSpecificInfo.Size;
+					length -= decoderSpecificInfo.Size;
 					decoderSpecificInfo.Info = value;
-					length += (int)decoderSpecificInfo.Size;
+					length += decoderSpecificInfo.Size;
 				}
 			}
 		}

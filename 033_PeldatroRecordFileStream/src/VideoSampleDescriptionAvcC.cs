@@ -214,7 +214,7 @@ namespace Peldatro.RecordFileStream
 			{
 				// The count is written as 1, because at most one SPS is held.
 				specific[offset++] = 1;
-				ToolsClass.WriteBytes((int)sps_nal_unit_content.Length, specific, ref offset, 2);
+				ToolsClass.WriteBytes(sps_nal_unit_content.Length, specific, ref offset, 2);
 				Buffer.BlockCopy(sps_nal_unit_content, 0, specific, offset, sps_nal_unit_content.Length);
 				offset += sps_nal_unit_content.Length;
 				if (pps_nal_unit_content == null)
@@ -224,7 +224,7 @@ namespace Peldatro.RecordFileStream
 				else
 				{
 					specific[offset++] = 1;
-					ToolsClass.WriteBytes((int)pps_nal_unit_content.Length, specific, ref offset, 2);
+					ToolsClass.WriteBytes(pps_nal_unit_content.Length, specific, ref offset, 2);
 					Buffer.BlockCopy(pps_nal_unit_content, 0, specific, offset, pps_nal_unit_content.Length);
 					offset += pps_nal_unit_content.Length;
 				}

@@ -63,7 +63,7 @@ namespace Peldatro.RTSP
             if (!packet.HasSenderReport)
                 return;
             if (timePair != null && packet.RtpTimestamp != timePair.RTPTimestamp)
-                Ratio = (float)((packet.NtpSecond - timePair.NtpSecond) * 1000 / (uint)(packet.RtpTimestamp - timePair.RTPTimestamp));
+                Ratio = (float)((packet.NtpSecond - timePair.NtpSecond) * 1000 / (packet.RtpTimestamp - timePair.RTPTimestamp));
             timePair = new TimePair(packet.NtpSecond, packet.RtpTimestamp);
             lastSR = (uint)((ulong)(packet.NtpSecond * 65536) & 0xFFFFFFFF);
             lastSRTime = DateTime.Now;
