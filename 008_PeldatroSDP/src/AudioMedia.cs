@@ -326,16 +326,16 @@ namespace Peldatro.SDP
         /// </summary>
         private int GetBitrateFromCodecDefinition(string codecDefinition)
         {
-            int tretIndex = codecDefinition.IndexOf("-");
+            int dashIndex = codecDefinition.IndexOf("-");
 
-            if (tretIndex > -1)
+            if (dashIndex > -1)
                 try
                 {
-                    return  Convert.ToInt32(codecDefinition.Substring(tretIndex + 1)) * 1000;
+                    return  Convert.ToInt32(codecDefinition.Substring(dashIndex + 1)) * 1000;
                 }
                 catch (Exception ex)
                 {
-                    ExceptionManager.Publish(new DataConvertException(codecDefinition.Substring(tretIndex + 1), "string", "int", ex));
+                    ExceptionManager.Publish(new DataConvertException(codecDefinition.Substring(dashIndex + 1), "string", "int", ex));
                 }
             return 0;
         }

@@ -323,10 +323,10 @@ namespace Peldatro.SDP
         {
             try
             {
-                SDPAttribute attribution = sdpMedia.FindAttribute("fmtp");
-                if (attribution != null)
+                SDPAttribute attribute = sdpMedia.FindAttribute("fmtp");
+                if (attribute != null)
                 {
-                    AttributeKeyValue optAttr = attribution.FindOptionalAttribut("sprop-parameter-sets");
+                    AttributeKeyValue optAttr = attribute.FindOptionalAttribut("sprop-parameter-sets");
                     if (optAttr != null)
                     {
                         // The first comma-separated item is taken as the SPS and the second as the
@@ -342,7 +342,7 @@ namespace Peldatro.SDP
                             }
                         }
                     }
-                    optAttr = attribution.FindOptionalAttribut("packetization-mode");
+                    optAttr = attribute.FindOptionalAttribut("packetization-mode");
                     if (optAttr != null)
                     {
                         packetizationMode = Convert.ToInt32(optAttr.Value);
@@ -387,25 +387,25 @@ namespace Peldatro.SDP
         {
             try
             {
-                SDPAttribute attribution = sdpMedia.FindAttribute("fmtp");
-                if (attribution != null)
+                SDPAttribute attribute = sdpMedia.FindAttribute("fmtp");
+                if (attribute != null)
                 {
-                    AttributeKeyValue optAttr = attribution.FindOptionalAttribut("sprop-vps");
+                    AttributeKeyValue optAttr = attribute.FindOptionalAttribut("sprop-vps");
                     if (optAttr != null)
                     {
                         sprop_vps_content = Convert.FromBase64String(optAttr.Value);
                     }
-                    optAttr = attribution.FindOptionalAttribut("sprop-sps");
+                    optAttr = attribute.FindOptionalAttribut("sprop-sps");
                     if (optAttr != null)
                     {
                         sprop_sps_content = Convert.FromBase64String(optAttr.Value);
                     }
-                    optAttr = attribution.FindOptionalAttribut("sprop-pps");
+                    optAttr = attribute.FindOptionalAttribut("sprop-pps");
                     if (optAttr != null)
                     {
                         sprop_pps_content = Convert.FromBase64String(optAttr.Value);
                     }
-                    optAttr = attribution.FindOptionalAttribut("sprop-max-don-diff");
+                    optAttr = attribute.FindOptionalAttribut("sprop-max-don-diff");
                     if (optAttr != null)
                     {
                         sprop_max_don_diff = Convert.ToInt32(optAttr.Value);
@@ -578,11 +578,11 @@ namespace Peldatro.SDP
         {
             try
             {
-                SDPAttribute attribution = sdpMedia.FindAttribute("fmtp");
+                SDPAttribute attribute = sdpMedia.FindAttribute("fmtp");
 
-                if (attribution != null)
+                if (attribute != null)
                 {
-                    AttributeKeyValue optAttr = attribution.FindOptionalAttribut("config");
+                    AttributeKeyValue optAttr = attribute.FindOptionalAttribut("config");
                     if (optAttr != null && optAttr.Value.Length > 0)
                     {
                         int dataLength = optAttr.Value.Length / 2;
