@@ -225,13 +225,13 @@ namespace Peldatro.DeviceStreamReceptionInterface
         public Int32 BottomBound;
     }
 
-    public static class ExtededClass
+    public static class DeviceParametersExtensions
     {
         public static string ToStringFormat(this List<ScheduleSerializable> source)
         {
             string convertedSchedule = "";
             string alarmStr = "";
-            string perioDeviceSetting = "";
+            string periodStr = "";
             string monAlrmRecStr = "mon<";
             string tueAlrmRecStr = "tue<";
             string wedAlrmRecStr = "wed<";
@@ -368,23 +368,23 @@ namespace Peldatro.DeviceStreamReceptionInterface
 
             //Периодическая запись------------------------
 
-            if (monPeriodRecStr != "mon<") perioDeviceSetting += monPeriodRecStr + ">";
+            if (monPeriodRecStr != "mon<") periodStr += monPeriodRecStr + ">";
 
-            if (tuePeriodRecStr != "tue<") perioDeviceSetting += tuePeriodRecStr + ">";
+            if (tuePeriodRecStr != "tue<") periodStr += tuePeriodRecStr + ">";
 
-            if (wedPeriodRecStr != "wed<") perioDeviceSetting += wedPeriodRecStr + ">";
+            if (wedPeriodRecStr != "wed<") periodStr += wedPeriodRecStr + ">";
 
-            if (thuPeriodRecStr != "thu<") perioDeviceSetting += thuPeriodRecStr + ">";
+            if (thuPeriodRecStr != "thu<") periodStr += thuPeriodRecStr + ">";
 
-            if (friPeriodRecStr != "fri<") perioDeviceSetting += friPeriodRecStr + ">";
+            if (friPeriodRecStr != "fri<") periodStr += friPeriodRecStr + ">";
 
-            if (satPeriodRecStr != "sat<") perioDeviceSetting += satPeriodRecStr + ">";
+            if (satPeriodRecStr != "sat<") periodStr += satPeriodRecStr + ">";
 
-            if (sunPeriodRecStr != "sun<") perioDeviceSetting += sunPeriodRecStr + ">";
+            if (sunPeriodRecStr != "sun<") periodStr += sunPeriodRecStr + ">";
 
 
             if (alarmStr != "") convertedSchedule += "Alarm:" + alarmStr;
-            if (perioDeviceSetting != "") convertedSchedule += "Period:" + perioDeviceSetting;
+            if (periodStr != "") convertedSchedule += "Period:" + periodStr;
             return convertedSchedule;
         }
 
