@@ -49,8 +49,8 @@ namespace Peldatro.RecordFileStream
 		{
 			tag = buffer[offset++];										// 1
 			
-			int temp = buffer[offset];
-			if (temp == 0x80 || temp == 0x81 || temp == 0xFE)
+			int extendedTag = buffer[offset];
+			if (extendedTag == 0x80 || extendedTag == 0x81 || extendedTag == 0xFE)
 			{
 				extendedDescriptorTypeTagString = new byte[3];
 				Buffer.BlockCopy(buffer, offset, extendedDescriptorTypeTagString, 0, 3);

@@ -501,8 +501,8 @@ namespace Peldatro.RecordFileStream
                 if (files != null)
                 {
                     String fn;
-                    String pn = String.Empty;
-                    DateTime pt = DateTime.MinValue;
+                    String previousFileName = String.Empty;
+                    DateTime previousRegistrationTime = DateTime.MinValue;
                     foreach (DataRow dr in files.Rows)
                     {
                         // Builds the path the same way as the destination and filename columns, so
@@ -511,10 +511,10 @@ namespace Peldatro.RecordFileStream
                         fn = (String)dr["destination"] + "\\" + (String)dr["filename"];
                         if (fn == fileName)
                         {
-                            registrationTime = pt;
-                            return pn;
+                            registrationTime = previousRegistrationTime;
+                            return previousFileName;
                         }                        
-                        if (!corruptedFiles.Contains(fn)) { pn = fn; pt = Convert.ToDateTime(dr["timetag"]); }
+                        if (!corruptedFiles.Contains(fn)) { previousFileName = fn; previousRegistrationTime = Convert.ToDateTime(dr["timetag"]); }
                     }
                 }
             }
@@ -777,11 +777,11 @@ namespace Peldatro.RecordFileStream
                     fn = GetFileNameByTime(desiredTime, out registrationTime);
                     FrameStream fs = null;
                     Int64 fp = -1;
-                    bool flag = false;
+                    bool isSearchFinished = false;
                     int vfcount = 0;
-                    while (fn != String.Empty && !flag)
+                    while (fn != String.Empty && !isSearchFinished)
                     {
-                        flag = true;
+                        isSearchFinished = true;
                         vfcount++;
                         while (fn != String.Empty && corruptedFiles.Contains(fn))
                         {
@@ -807,12 +807,12 @@ namespace Peldatro.RecordFileStream
                                 if (type == PositionSeekType._SeekPrevKeyframe)
                                 {
                                     fn = GetPreviousFileName(fn, out registrationTime);
-                                    flag = false;
+                                    isSearchFinished = false;
                                 }
                                 else if (type == PositionSeekType._SeekNextKeyframe || type == PositionSeekType._SeekNextClosestKeyframe)
                                 {
                                     fn = GetNextFileName(fn, out registrationTime);
-                                    flag = false;
+                                    isSearchFinished = false;
                                 }
                             }
                         }
