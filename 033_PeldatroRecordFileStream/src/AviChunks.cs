@@ -164,7 +164,7 @@ namespace Peldatro.RecordFileStream
 
             this.bitmapInfoHeader = (BITMAPINFOHEADER)Marshal.PtrToStructure(structPtr, bitmapInfoHeaderType);
 
-            // Temp code for a BUG#33011. In some video frames an encoder returns wrong value for biBitCount.
+            // In some video frames an encoder returns wrong value for biBitCount.
             bool isChangedStructure = false;
             if (bitmapInfoHeader.biBitCount < 24 || bitmapInfoHeader.biBitCount > 32)
             {
