@@ -268,12 +268,12 @@ namespace Peldatro.BDSeries
 
                             // Until an I-frame arrives, P-frames are skipped because the decoder
                             // cannot decode them without a reference.
-                            if (!keyFrameAlreadyRecived && (streamFrame.Type != FrameType.ftIFrame) && (streamFrame.Type != FrameType.BadFrame)) // KLOC:0105.BD
+                            if (!keyFrameAlreadyRecived && (streamFrame.Type != FrameType.ftIFrame) && (streamFrame.Type != FrameType.BadFrame))
                                 continue;
                             keyFrameAlreadyRecived = true;
                         
                             framePtr = IntPtr.Zero;
-                            lock (this.videoDecoderLock) // KLOC:0008, KLOC:0009.BD, KLOC:0010.BD, KLOC:0011.BD, KLOC:0012.BD, KLOC:0013.BD, KLOC:0014.BD
+                            lock (this.videoDecoderLock)
                             {
                                 lock (streamFrame)
                                 {
@@ -344,7 +344,7 @@ namespace Peldatro.BDSeries
 
             // A clone is queued because the decode loop disposes the frame after use.
             BaseFrame incomeFrame = ((BaseFrame)frame.Clone());
-            lock (this.frameQueueLock) // KLOC:0008, KLOC:0009.BD, KLOC:0010.BD, KLOC:0011.BD, KLOC:0012.BD, KLOC:0013.BD, KLOC:0014.BD
+            lock (this.frameQueueLock)
             {
                 frameQueue.Enqueue(incomeFrame);
             }
@@ -519,7 +519,7 @@ namespace Peldatro.BDSeries
 
             try
             {
-                lock (this.frameQueueLock) // KLOC:0008
+                lock (this.frameQueueLock)
                 {
                     // Queued frames are disposed while the lock is held so the decode thread
                     // cannot dequeue them.
@@ -542,7 +542,7 @@ namespace Peldatro.BDSeries
             {
                 ExceptionManager.Publish(new EPTZWrapperDisposeException(conString, exp));
             }
-            keyFrameAlreadyRecived = false; // KLOC:0090.BD
+            keyFrameAlreadyRecived = false;
             this.ePTZActive = false;
             
         }
@@ -575,7 +575,7 @@ namespace Peldatro.BDSeries
                 GlobalMembersFisheyedll.Fisheye_Dewarp(dll_ptz_handle, pan, tilt, zoom, ref bihInImage, frameDecoded, ref bihOutImage, frame.ContentPtr, outImgSize.Width, outImgSize.Height);
                 frame.Length = bihOutImage.biSizeImage;
             }
-            catch (System.Threading.ThreadAbortException) //KLOC 0015
+            catch (System.Threading.ThreadAbortException)
             {
             }
             catch (Exception exp)
@@ -585,14 +585,14 @@ namespace Peldatro.BDSeries
 
         }
 
-        private Queue<BaseFrame> frameQueue = new Queue<BaseFrame>(50); // KLOC:0005, KLOC:0008
+        private Queue<BaseFrame> frameQueue = new Queue<BaseFrame>(50);
 
         private int dll_ptz_handle = -1;
 
-        private void CreateVideoDecoder(VideoResolution videoResolution, ConString conString, StreamInfo streamInfo, bool OriginalSize) // KLOC:0057
+        private void CreateVideoDecoder(VideoResolution videoResolution, ConString conString, StreamInfo streamInfo, bool OriginalSize)
         {
             // A zero dimension means the camera did not report its resolution.
-            if ((videoResolution.Width == 0) || (videoResolution.Height == 0)) // KLOC:0003
+            if ((videoResolution.Width == 0) || (videoResolution.Height == 0))
             {
                 throw new CameraParamsReceptionException(conString, "video resolution", "");
             }
@@ -612,20 +612,20 @@ namespace Peldatro.BDSeries
                                     mediaSubType,
                                     videoResolution.Width,
                                     videoResolution.Height,
-                                    RGBDirect3DDisplay.GetDisplayPixelFormat(), // KLOC:0043
+                                    RGBDirect3DDisplay.GetDisplayPixelFormat(),
                                     streamInfo.VideoCodecExtraData);
 
                 DecoderInitSwsScaleCall(OriginalSize);
             }
         }
 
-        private void DecoderInitSwsScaleCall(bool OriginalSize) // KLOC:0054
+        private void DecoderInitSwsScaleCall(bool OriginalSize)
         {
             Size srcSize = new Size(CamResolution.Width, CamResolution.Height);
             Size dstSize = (OriginalSize)? new Size(CamResolution.Width, CamResolution.Height) : GetLastControllSize();
             videoDecoder.InitSwsScale(Point.Empty, srcSize, dstSize.Width, dstSize.Height, videoDecoder.DstPixelFormat, false);
             // A rebuilt scaler needs a fresh I-frame before decoding resumes.
-            keyFrameAlreadyRecived = false; // KLOC:0090
+            keyFrameAlreadyRecived = false;
         }
 
         private Size GetLastControllSize()
@@ -653,17 +653,17 @@ namespace Peldatro.BDSeries
 
         private Thread decodeVideoThread;
         private bool isGeneralStop;
-        public System.Collections.Generic.Dictionary<IAMPlayer, System.Drawing.Size> playerSizeList = new Dictionary<IAMPlayer, System.Drawing.Size>(); // KLOC:0004, KLOC:0005, KLOC:0051, KLOC:0054
+        public System.Collections.Generic.Dictionary<IAMPlayer, System.Drawing.Size> playerSizeList = new Dictionary<IAMPlayer, System.Drawing.Size>();
         private BITMAPINFOHEADER bihInImage; //вход видеофреймов в функцию деварпа
         private BITMAPINFOHEADER bihOutImage; // выход из функции деварпа. Используется только локально
 
-        private bool keyFrameAlreadyRecived; // KLOC:0054, KLOC:0087, KLOC:0090
+        private bool keyFrameAlreadyRecived;
 
         private VideoDecoder videoDecoder;
         private ConString conString;
         private StreamInfo StreamInfo;
         private VideoResolution CamResolution;
-        private object frameQueueLock = new System.Object(); // KLOC:0008
+        private object frameQueueLock = new System.Object();
         private object videoDecoderLock = new System.Object();
         protected DateTime lastExceptionTime = DateTime.MinValue;
 

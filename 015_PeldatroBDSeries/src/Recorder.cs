@@ -91,9 +91,9 @@ namespace Peldatro.BDSeries
                 if (isVideoEnabled)
                 {
                     // A zero compression code falls back to the XVID FOURCC.
-                    int videoCompression = (audioVideoParameters.videoCompression != 0) ? audioVideoParameters.videoCompression : ToolsClass.MmioStringToFOURCC("XVID", 0); // KLOC:0078
+                    int videoCompression = (audioVideoParameters.videoCompression != 0) ? audioVideoParameters.videoCompression : ToolsClass.MmioStringToFOURCC("XVID", 0);
                     fileParams.videoStream = file.AddVideoStream(false, (int)writtenFile.TimeStampStatistic.FixedFrameRate,
-                        videoWidth * videoHeight * 4, // KLOC:0043, KLOC:0017
+                        videoWidth * videoHeight * 4,
                         videoWidth, videoHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb, videoCompression, quality);
                 }
                 if (fileParams.videoStream != null)
@@ -146,14 +146,14 @@ namespace Peldatro.BDSeries
                 // newer method uses the timestamp and its ratio, the older one the frame time.
                 if (isNewAlignmentMethodFrameRate)
                 {
-                    frameRepeatCount = (int)writtenFile.TimeStampStatistic.GetCountFrames(streamFrame.TimeStamp, streamFrame.RatioTimestamp); // KLOC:0018
+                    frameRepeatCount = (int)writtenFile.TimeStampStatistic.GetCountFrames(streamFrame.TimeStamp, streamFrame.RatioTimestamp);
                 }
                 else
                 {
                     frameRepeatCount = (int)writtenFile.TimeStampStatistic.GetCountFrames(streamFrame.FrameTime);
                 }
 
-                int error = aviFileParams.videoStream.AddFrame(streamFrame.Content, streamFrame.Length, streamFrame.Type == FrameType.ftIFrame, frameRepeatCount); // KLOC:0017
+                int error = aviFileParams.videoStream.AddFrame(streamFrame.Content, streamFrame.Length, streamFrame.Type == FrameType.ftIFrame, frameRepeatCount);
                 if (error == 0)
                 {
                     // A successful write marks that an intra frame was sent even when the frame is
