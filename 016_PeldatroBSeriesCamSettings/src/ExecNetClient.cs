@@ -643,10 +643,10 @@ namespace Peldatro.BSeries.CamSettings
                                     int alarmBufferSize = Math.Max(500, Marshal.SizeOf(typeof(T)));
                                     GCHandle alarmBufferHandle = GCHandle.Alloc(alarmBufferSize, GCHandleType.Pinned);
                                     IntPtr btrAlarmBuffer = Marshal.AllocHGlobal(alarmBufferSize);
-                                    byte[] strmarshaec3 = new byte[alarmBufferSize];
-                                    Marshal.Copy(strmarshaec3, 0, btrAlarmBuffer, alarmBufferSize);
+                                    byte[] alarmBytes = new byte[alarmBufferSize];
+                                    Marshal.Copy(alarmBytes, 0, btrAlarmBuffer, alarmBufferSize);
                                     hherr_code = HHNET_GetServerConfig(hServer, (int)nConfigCommand, btrAlarmBuffer, alarmBufferHandle.AddrOfPinnedObject(), IntPtr.Zero);
-                                    Marshal.Copy(btrAlarmBuffer, strmarshaec3, 0, alarmBufferSize);
+                                    Marshal.Copy(btrAlarmBuffer, alarmBytes, 0, alarmBufferSize);
                                     config = (T)Marshal.PtrToStructure(btrAlarmBuffer, typeof(T));
                                     Marshal.FreeHGlobal(btrAlarmBuffer);
                                     alarmBufferHandle.Free();
