@@ -25,32 +25,32 @@ namespace Peldatro.BSSeries
         {
             add
             {
-                GoPresetHandler presetHandler, tmpHandler;
+                GoPresetHandler presetHandler, expectedHandler;
 
                 presetHandler = goPresetDelegate;
 
                 do
                 {
-                    tmpHandler = presetHandler;
-                    GoPresetHandler combinedHandler = (GoPresetHandler)MulticastDelegate.Combine(tmpHandler, value);
-                    presetHandler = System.Threading.Interlocked.CompareExchange(ref goPresetDelegate, combinedHandler, tmpHandler);
+                    expectedHandler = presetHandler;
+                    GoPresetHandler combinedHandler = (GoPresetHandler)MulticastDelegate.Combine(expectedHandler, value);
+                    presetHandler = System.Threading.Interlocked.CompareExchange(ref goPresetDelegate, combinedHandler, expectedHandler);
                 }
-                while (presetHandler != tmpHandler);
+                while (presetHandler != expectedHandler);
             }
 
             remove
             {
-                GoPresetHandler presetHandler, tmpHandler;
+                GoPresetHandler presetHandler, expectedHandler;
 
                 presetHandler = goPresetDelegate;
 
                 do
                 {
-                    tmpHandler = presetHandler;
-                    GoPresetHandler removedHandler = (GoPresetHandler)MulticastDelegate.Remove(tmpHandler, value);
-                    presetHandler = System.Threading.Interlocked.CompareExchange(ref goPresetDelegate, removedHandler, tmpHandler);
+                    expectedHandler = presetHandler;
+                    GoPresetHandler removedHandler = (GoPresetHandler)MulticastDelegate.Remove(expectedHandler, value);
+                    presetHandler = System.Threading.Interlocked.CompareExchange(ref goPresetDelegate, removedHandler, expectedHandler);
                 }
-                while (presetHandler != tmpHandler);
+                while (presetHandler != expectedHandler);
             }
         }
 
