@@ -36,9 +36,9 @@ namespace SelteVan
 
 			public long spaceLimit;
 
-			public RootForClear(string firsName, long spaceLimit)
+			public RootForClear(string firstName, long spaceLimit)
 			{
-				names.Add(firsName);
+				names.Add(firstName);
 				this.spaceLimit = spaceLimit;
 			}
 		}
@@ -104,11 +104,11 @@ namespace SelteVan
 
 			List<RootForClear> rootsForClears = GetRootsForClear(tasks);
 
-			foreach (RootForClear rootsForClear in rootsForClears)
+			foreach (RootForClear rootForClear in rootsForClears)
 			{
-				IEnumerable<FileRecord> fileRecords = GetFileRecords(videoFileManager.ConnectionString, rootsForClear);
+				IEnumerable<FileRecord> fileRecords = GetFileRecords(videoFileManager.ConnectionString, rootForClear);
 
-				DeleteFileRecords(videoFileManager, fileRecords, rootsForClear);
+				DeleteFileRecords(videoFileManager, fileRecords, rootForClear);
 			}
 
 			// Empty folders under every record directory are removed on each pass, even when no
@@ -172,7 +172,7 @@ namespace SelteVan
 			return rootsForClear;
 		}
 
-		private IEnumerable<FileRecord> GetFileRecords(string connectionStringDB, RootForClear rootsForClear)
+		private IEnumerable<FileRecord> GetFileRecords(string connectionStringDB, RootForClear rootForClear)
 		{
 			using (var sqlConnection = new SqlConnection(connectionStringDB))
 			{
@@ -180,14 +180,14 @@ namespace SelteVan
 				// Builds one "SUBSTRING(DESTINATION, 1, @RootNameLengthN)=@RootNameN" test per
 				// grouped root name, joined with " or "; with three names this gives indexes 0 and
 				// 1 here and 2 after the loop.
-				for (int i = 0; i < rootsForClear.names.Count - 1; i++)
+				for (int i = 0; i < rootForClear.names.Count - 1; i++)
 				{
 					querryStringBuilder.AppendFormat("SUBSTRING(DESTINATION, 1, @RootNameLength{0})=@RootName{0}", i);
 					querryStringBuilder.Append(" or ");
 				}
 
 				querryStringBuilder.AppendFormat("SUBSTRING(DESTINATION, 1, @RootNameLength{0})=@RootName{0}",
-					rootsForClear.names.Count - 1);
+					rootForClear.names.Count - 1);
 
 				string querryString =
 					string.Format(
@@ -196,15 +196,15 @@ namespace SelteVan
 						querryStringBuilder);
 				var sqlCommand = new SqlCommand(querryString, sqlConnection);
 
-				for (int i = 0; i < rootsForClear.names.Count; i++)
+				for (int i = 0; i < rootForClear.names.Count; i++)
 				{
 					string parameterRootNameLength = string.Format("@RootNameLength{0}", i);
 					sqlCommand.Parameters.Add(parameterRootNameLength, System.Data.SqlDbType.Int);
-					sqlCommand.Parameters[parameterRootNameLength].Value = rootsForClear.names[i].Length;
+					sqlCommand.Parameters[parameterRootNameLength].Value = rootForClear.names[i].Length;
 
 					string parameterRootName = string.Format("@RootName{0}", i);
 					sqlCommand.Parameters.Add(parameterRootName, System.Data.SqlDbType.VarChar);
-					sqlCommand.Parameters[parameterRootName].Value = rootsForClear.names[i];
+					sqlCommand.Parameters[parameterRootName].Value = rootForClear.names[i];
 				}
 
 				var parameterTimeTag = "@TimeTag";
@@ -259,14 +259,14 @@ namespace SelteVan
 			}
 		}
 
-		private static long DeleteFile(DBManager.DBManager videoFileManager, FileRecord dr)
+		private static long DeleteFile(DBManager.DBManager videoFileManager, FileRecord fileRecord)
 		{
 			var fileSize = (long) 0;
-			var scored_file = dr.Destination + @"\" + dr.FileName;
+			var filePath = fileRecord.Destination + @"\" + fileRecord.FileName;
 
 			try
 			{
-				var fi = new FileInfo(scored_file);
+				var fi = new FileInfo(filePath);
 				if (fi.Exists)
 				{
 					long length = fi.Length;
@@ -279,7 +279,7 @@ namespace SelteVan
 				}
 				// The database row is deleted even when the file no longer exists, so rows for
 				// missing files do not come back in every query.
-				DeleteFileFromDatabase(videoFileManager, dr);
+				DeleteFileFromDatabase(videoFileManager, fileRecord);
 			}
 			catch (Exception exception)
 			{
@@ -289,14 +289,14 @@ namespace SelteVan
 			return fileSize;
 		}
 
-		private static void DeleteFileFromDatabase(DBManager.DBManager videoFileManager, FileRecord dr)
+		private static void DeleteFileFromDatabase(DBManager.DBManager videoFileManager, FileRecord fileRecord)
 		{
 			videoFileManager.MSSQL_QuerryExecuteVoidWithConnect(
 				"delete " +
 					"from VideoArchive " +
 					"where DESTINATION=? and " +
 					"FILENAME=?",
-				new object[] { dr.Destination, dr.FileName },
+				new object[] { fileRecord.Destination, fileRecord.FileName },
 				-1,
 				false);
 		}

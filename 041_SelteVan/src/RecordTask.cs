@@ -2160,17 +2160,17 @@ namespace SelteVan
 
         private bool CheckHDDSpace(RecordDirectory rdParam, bool withClear)
         {
-            // spaceLimit / 4 is the threshold in bytes, as spaceLimit is (and the "MB" names
-            // below). For example, the default 4 GB limit requires more than 1 GB free.
+            // spaceLimit / 4 is the threshold in bytes, as spaceLimit is. For
+            // example, the default 4 GB limit requires more than 1 GB free.
             long hddSpaceMin = (long)rdParam.spaceLimit / 4;
 
-            long tmpTotalMB, tmpFreeMB, TmpFreeForMeMB = 0;
+            long totalBytes, totalFreeBytes, freeBytesAvailable = 0;
             try
             {
                 VideoSource.ToolsClass.GetDirFreeSpace(rdParam.recDir,
-                                                       out TmpFreeForMeMB,
-                                                       out tmpTotalMB,
-                                                       out tmpFreeMB);
+                                                       out freeBytesAvailable,
+                                                       out totalBytes,
+                                                       out totalFreeBytes);
             }
             catch (ThreadAbortException)
             {
@@ -2183,7 +2183,7 @@ namespace SelteVan
             }
 
             // Space equal to the threshold already fails.
-            if (TmpFreeForMeMB > hddSpaceMin)
+            if (freeBytesAvailable > hddSpaceMin)
             {
                 return true;
             }
