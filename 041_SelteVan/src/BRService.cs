@@ -720,7 +720,7 @@ namespace SelteVan
                                     // Если камера уже была считана (curConfiguration содержит её) и при этом
                                     // были найдены записи, связанные с ней, добавляем её в таск-лист и обнуляем curConfiguration,
                                     // создаем нового кандидата на добавление в таск-лист при появлении новой строки в считанной таблице             
-                                    if ((object)curConfiguration != null)
+                                    if (curConfiguration != null)
                                     {
                                         try
                                         {
@@ -771,7 +771,7 @@ namespace SelteVan
                                     }
 
                                     currentCam.DeviceName = dr["DEVICENAME"].ToString();
-                                    currentCam.ChannelNum = (uint)System.Convert.ToUInt16(dr["CHANNELNUM"]);
+                                    currentCam.ChannelNum = System.Convert.ToUInt16(dr["CHANNELNUM"]);
                                     currentCam.ChannelName = 
                                         (dr["CHANNELNAME"].ToString().IsNotNullOrEmpty()) 
                                         ? dr["CHANNELNAME"].ToString() : currentCam.DeviceName;
@@ -889,7 +889,7 @@ namespace SelteVan
                                             dr["RAI"] != DBNull.Value ? System.Convert.ToBoolean(dr["RAI"]) : false,
                                             dr["DAO"] != DBNull.Value ? System.Convert.ToBoolean(dr["DAO"]) : false,
                                             dr["AUDIODETECTION"] != DBNull.Value ? System.Convert.ToBoolean(dr["AUDIODETECTION"]) : false,
-                                            (int)System.Convert.ToInt16(dr["BUFFERLENGHT"]),
+                                            System.Convert.ToInt16(dr["BUFFERLENGHT"]),
                                             limit
                                             ));
                                     }
@@ -905,7 +905,7 @@ namespace SelteVan
                             }
                         }
 
-                    if ((object)curConfiguration != null)
+                    if (curConfiguration != null)
                     {
                         try
                         {

@@ -2162,7 +2162,7 @@ namespace SelteVan
         {
             // spaceLimit / 4 is the threshold in bytes, as spaceLimit is. For
             // example, the default 4 GB limit requires more than 1 GB free.
-            long hddSpaceMin = (long)rdParam.spaceLimit / 4;
+            long hddSpaceMin = rdParam.spaceLimit / 4;
 
             long totalBytes, totalFreeBytes, freeBytesAvailable = 0;
             try
