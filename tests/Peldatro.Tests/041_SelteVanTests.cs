@@ -375,7 +375,7 @@ namespace Peldatro.Tests
                     service.StopAllRecord();
                 });
 
-                // 028's player on the record folder
+                // the file player (FilePlayerEx) on the record folder
                 RecordStorageSettings settings = new RecordStorageSettings();
                 settings.FileRegistrationType = FileRegistrationType.FILE_SYSTEM;
                 settings.DirectoriesSettings.Rows.Add(recDir, "", "", AutoCleanType.noAutoClean.ToString(), 0L);
@@ -397,7 +397,7 @@ namespace Peldatro.Tests
                             Assert.Equal(new Size(BSeriesDevice.BSeriesCamera.Width, BSeriesDevice.BSeriesCamera.Height), picture.Size);
                     }
 
-                    // its sound as 028 plays it: the camera's G.711 tone decoded to 16-bit PCM
+                    // its sound as the file player plays it: the camera's G.711 tone decoded to 16-bit PCM
                     source.GetNearIntraFrame(source.LowTimeBound);
                     Peldatro.RecordFileStream.RawFrame sound = source.GetNextFrame(Peldatro.CameraStream.FrameType.Audio);
                     Assert.NotNull(sound);
