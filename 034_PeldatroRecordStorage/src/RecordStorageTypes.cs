@@ -24,7 +24,7 @@ namespace Peldatro.RecordStorage
         FILE_SYSTEM,
         MS_SQL,
         MYSQL,
-        // other names of the same kinds (027 ApplicationSettingsForm)
+        // other names of the same kinds (as ApplicationSettingsForm uses them)
         FileSystemRegistration = FILE_SYSTEM,
         SQLNativeRegistration = MS_SQL,
         MySQLRegistration = MYSQL
