@@ -19,7 +19,7 @@ namespace Peldatro.FilePlayerEx
         /// <summary>
         /// Gap between the two group boxes, measured once at load and kept by OnResize.
         /// </summary>
-        int betwGroupPad;
+        int groupBoxGap;
 
         FramePresenter framePresenter = null;
 
@@ -376,7 +376,7 @@ namespace Peldatro.FilePlayerEx
             begTimeScale.BorderStyle = BorderStyle.None;
             endTimeScale.BorderStyle = BorderStyle.None;
 
-            betwGroupPad = groupBox2.Left - groupBox1.Right;
+            groupBoxGap = groupBox2.Left - groupBox1.Right;
 
             if (setTimeSpanBound != null)
             {
@@ -437,12 +437,12 @@ namespace Peldatro.FilePlayerEx
         {
             base.OnResize(e);
 
-            if (groupBox1.Width + groupBox2.Width + betwGroupPad != this.ClientRectangle.Width)
+            if (groupBox1.Width + groupBox2.Width + groupBoxGap != this.ClientRectangle.Width)
             {
                 // Splits the client width evenly around the fixed gap. With 810 px and a gap of
                 // 10, each box gets 400 px.
-                groupBox1.Width = groupBox2.Width = (this.ClientRectangle.Width - betwGroupPad) / 2;
-                groupBox2.Left = groupBox1.Right + betwGroupPad;
+                groupBox1.Width = groupBox2.Width = (this.ClientRectangle.Width - groupBoxGap) / 2;
+                groupBox2.Left = groupBox1.Right + groupBoxGap;
                 DrawCurState();
             }
         }
@@ -746,12 +746,12 @@ namespace Peldatro.FilePlayerEx
             // Zooming in keeps the clicked time at the same relative x. With a 60 min span, click
             // at x 100 of width 400: ratio 0.25, so leftSpan is 3.75 min and rightSpan 11.25 min,
             // giving a 15 min window.
-            Double ratioForE = (Double)e.X / ts.Width;
+            Double leftRatio = (Double)e.X / ts.Width;
 
-            Double ratioOne = 1 - ratioForE;
+            Double rightRatio = 1 - leftRatio;
 
-            TimeSpan leftSpan = TimeSpan.FromMilliseconds(curTimeSpanBound.TotalMilliseconds * scale / 100 * ratioForE);
-            TimeSpan rightSpan = TimeSpan.FromMilliseconds(curTimeSpanBound.TotalMilliseconds * scale / 100 * ratioOne);
+            TimeSpan leftSpan = TimeSpan.FromMilliseconds(curTimeSpanBound.TotalMilliseconds * scale / 100 * leftRatio);
+            TimeSpan rightSpan = TimeSpan.FromMilliseconds(curTimeSpanBound.TotalMilliseconds * scale / 100 * rightRatio);
 
             if (e.Button == MouseButtons.Left)
             {

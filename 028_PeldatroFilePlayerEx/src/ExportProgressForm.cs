@@ -227,52 +227,52 @@ namespace Peldatro.FilePlayerEx
                     if (this.isAudioExported)
                     {
                         //Аудио
-                        DirectShowLib.WaveFormatEx woo = aRawFrame.WaveFormat;
+                        DirectShowLib.WaveFormatEx waveFormat = aRawFrame.WaveFormat;
                         
-                        if (woo != null)
+                        if (waveFormat != null)
                         {
-                            streamParams.audioChannels = woo.nChannels;
-                            streamParams.audioSamplesPerSec = woo.nSamplesPerSec;
+                            streamParams.audioChannels = waveFormat.nChannels;
+                            streamParams.audioSamplesPerSec = waveFormat.nSamplesPerSec;
                             
                             if (aRawFrame.AudioFormat == StreamFormat.format_b900A01)
                             {
-                                aDecoder = new b900Decoder.BSeriesAudioDecoder(aRawFrame.AudioEncodeType, streamParams.audioSamplesPerSec, woo.wBitsPerSample, streamParams.audioChannels);
+                                aDecoder = new b900Decoder.BSeriesAudioDecoder(aRawFrame.AudioEncodeType, streamParams.audioSamplesPerSec, waveFormat.wBitsPerSample, streamParams.audioChannels);
                                 if (streamParams.audioSamplesPerSec == 8000)
                                 {
                                     Peldatro.FFmpegWrapper.FFmpeg52.CodecID aCodecId = (Peldatro.FFmpegWrapper.FFmpeg52.CodecID)0;
-                                    if (woo.wFormatTag == Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_G726_FORMATTAG)
+                                    if (waveFormat.wFormatTag == Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_G726_FORMATTAG)
                                         aCodecId = Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_ADPCM_G726;
-                                    else if (woo.wFormatTag == Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_ALAW_FORMATTAG)
+                                    else if (waveFormat.wFormatTag == Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_ALAW_FORMATTAG)
                                         aCodecId = Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_PCM_ALAW;
-                                    else if (woo.wFormatTag == Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_ULAW_FORMATTAG)
+                                    else if (waveFormat.wFormatTag == Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_ULAW_FORMATTAG)
                                         aCodecId = Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_PCM_MULAW;
                                     else
-                                        ExceptionManager.Publish(new AudioFormatNotSupportedException(woo.wFormatTag, this.fileFullName));
+                                        ExceptionManager.Publish(new AudioFormatNotSupportedException(waveFormat.wFormatTag, this.fileFullName));
                                     // A zero CodecID means no 8 kHz codec matched the format tag.
                                     // In that case no encoder is built.
                                     if(aCodecId != (Peldatro.FFmpegWrapper.FFmpeg52.CodecID)0)
-                                        aEncoder = new AudioEncoder(aCodecId, woo, 0);
+                                        aEncoder = new AudioEncoder(aCodecId, waveFormat, 0);
                                 }
                                 else
                                 {
                                     // Any other sample rate is re-encoded as MP3. The wave format
                                     // is rewritten so the AVI header describes MP3.
-                                    woo.wBitsPerSample = 4;
-                                    woo.wFormatTag = (short)Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_MP3_FORMATTAG;
-                                    aEncoder = new AudioEncoder(Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_MP3, woo, 0);
+                                    waveFormat.wBitsPerSample = 4;
+                                    waveFormat.wFormatTag = (short)Peldatro.DirectShowFilterInterfaces.DirectShowConstants.AUDIO_MP3_FORMATTAG;
+                                    aEncoder = new AudioEncoder(Peldatro.FFmpegWrapper.FFmpeg52.CodecID.CODEC_ID_MP3, waveFormat, 0);
                                 }
                             }
                             // This is read after the re-encoding changes above, so the audio
                             // stream header matches what is written.
-                            streamParams.audioBitsPerSample = woo.wBitsPerSample;
-                            streamParams.audioFormatTag= woo.wFormatTag;
+                            streamParams.audioBitsPerSample = waveFormat.wBitsPerSample;
+                            streamParams.audioFormatTag= waveFormat.wFormatTag;
                         }
                     }
 
                     aviRecorder = new AviSimpleRecorder();
                     aviRecorder.OpenFile(this.fileFullName, streamParams);
 
-                    double allDif = (this.timeSpanBound.highBound - this.timeSpanBound.lowBound).TotalMilliseconds;
+                    double totalIntervalMs = (this.timeSpanBound.highBound - this.timeSpanBound.lowBound).TotalMilliseconds;
                     this.begTime = DateTime.Now;
 
                     byte[] outBuffer = new byte[1];
@@ -357,7 +357,7 @@ namespace Peldatro.FilePlayerEx
                         // Frames before lowBound give negative values, which the range check in
                         // ProgressChanged keeps off the bar.
                         if (aRawFrame.Type != FrameType.frame_audio)
-                            this.backgroundWorker.ReportProgress((int)(((TimeSpan)(aRawFrame.FrameTime - this.timeSpanBound.lowBound)).TotalMilliseconds / allDif * 100));
+                            this.backgroundWorker.ReportProgress((int)(((TimeSpan)(aRawFrame.FrameTime - this.timeSpanBound.lowBound)).TotalMilliseconds / totalIntervalMs * 100));
 
                         #region Перейдем к следующему фрейму
                         // With audio, every record frame is read; without it, only video frames.

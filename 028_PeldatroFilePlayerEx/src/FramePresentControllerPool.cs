@@ -1068,16 +1068,16 @@ namespace Peldatro.FilePlayerEx
                         // entry against.
                         pool[-1].SetTimeCompleteTime = presentTime;
                     }
-                    foreach (FramePresentControllerDescription d in pool.Values)
+                    foreach (FramePresentControllerDescription desc in pool.Values)
                     {
                         try
                         {
-                            if (d.Controller != null)
+                            if (desc.Controller != null)
                             {
                                 // Cleared before the seek so that a completion report arriving
                                 // during the seek counts as new.
-                                d.SetTimeCompleteTime = DateTime.MinValue;
-                                d.Controller.SetPresentTime(presentTime, true, PositionSeekType.Nearest);
+                                desc.SetTimeCompleteTime = DateTime.MinValue;
+                                desc.Controller.SetPresentTime(presentTime, true, PositionSeekType.Nearest);
                             }
                         }
                         catch (ThreadAbortException)
@@ -1725,7 +1725,7 @@ namespace Peldatro.FilePlayerEx
         /// </summary>
         private void deletedControllerThread_WorkMethod()
         {
-            FramePresentController p;
+            FramePresentController controller;
             // Each pass disposes at most one controller, with one semaphore release consumed per
             // controller.
             while (true)
@@ -1748,40 +1748,40 @@ namespace Peldatro.FilePlayerEx
                         }
                     }
                     deletedControllerQueueSemaphore.WaitOne();
-                    p = null;
+                    controller = null;
                     lock (deletedControllerQueue)
                     {
                         if (deletedControllerQueue.Count > 0)
                         {
-                            p = (FramePresentController)deletedControllerQueue.Dequeue();
+                            controller = (FramePresentController)deletedControllerQueue.Dequeue();
                         }
                     }
-                    if (p != null)
+                    if (controller != null)
                     {
                         // Stopped first so the player no longer raises events while its source is
                         // being disposed.
-                        p.Stop();
-                        p.OnSwitchPlayerMode -= new SwitchPlayerModeDelegate(controller_OnSwitchPlayerMode);
-                        if (p.SourceStream != null)
+                        controller.Stop();
+                        controller.OnSwitchPlayerMode -= new SwitchPlayerModeDelegate(controller_OnSwitchPlayerMode);
+                        if (controller.SourceStream != null)
                         {
                             try
                             {
-                                SourceStream ss = p.SourceStream;
+                                SourceStream sourceStream = controller.SourceStream;
                                 // The source is detached from the player before disposal, so the
                                 // player's own Dispose does not touch it again.
-                                p.SourceStream = null;
+                                controller.SourceStream = null;
                                 // Locked so that disposal does not overlap with code that holds a
                                 // lock on the same source stream.
-                                lock (ss)
+                                lock (sourceStream)
                                 {
-                                    ss.DisposeExternalStreams();
-                                    ss.Dispose();
+                                    sourceStream.DisposeExternalStreams();
+                                    sourceStream.Dispose();
                                 }
                             }
                             catch
                             { }
                         }
-                        p.Dispose();
+                        controller.Dispose();
                     }
                 }
                 catch (ThreadAbortException)

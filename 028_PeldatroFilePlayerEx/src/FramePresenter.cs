@@ -516,13 +516,13 @@ namespace Peldatro.FilePlayerEx
                     // A larger ratio means the crop is relatively wider than the window, so height
                     // is reduced. Otherwise width is reduced.
                     stretchFactor = (double)realPictureSize.Width / (double)width;
-                    double stretchFactor2 = (double)realPictureSize.Height / (double)height;
-                    if (stretchFactor > stretchFactor2)
+                    double heightStretchFactor = (double)realPictureSize.Height / (double)height;
+                    if (stretchFactor > heightStretchFactor)
                     {
                         dstRealPictureSize.Height = (int)((double)realPictureSize.Height * (double)dstRealPictureSize.Width / realPictureSize.Width);
                         dstRealPictureSize.Y = (height - dstRealPictureSize.Height) / 2;
                     }
-                    else if (stretchFactor < stretchFactor2)
+                    else if (stretchFactor < heightStretchFactor)
                     {
                         dstRealPictureSize.Width = (int)((double)realPictureSize.Width * (double)dstRealPictureSize.Height / realPictureSize.Height);
                         dstRealPictureSize.X = (width - dstRealPictureSize.Width) / 2;

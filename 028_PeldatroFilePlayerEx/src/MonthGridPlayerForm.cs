@@ -353,7 +353,7 @@ namespace Peldatro.FilePlayerEx
             isFixedDataSourceMode = true;
             try
             {
-                FileInfo fi;
+                FileInfo fileInfo;
                 ConString conString;
                 string description = "";
                 DateTime beginTime = DateTime.MinValue;
@@ -373,14 +373,14 @@ namespace Peldatro.FilePlayerEx
                 {
                     try
                     {
-                        fi = new FileInfo(fileName);
+                        fileInfo = new FileInfo(fileName);
                         
                         // Missing and unparsable files are skipped silently, as is any file whose
                         // handling throws.
-                        if (fi.Exists == false) continue;
+                        if (fileInfo.Exists == false) continue;
                         
                         conString = new ConString();
-                        if (FrameStream.ParseFileName(fi.FullName, ref conString, ref description, ref beginTime))
+                        if (FrameStream.ParseFileName(fileInfo.FullName, ref conString, ref description, ref beginTime))
                         {
                             TreeNode deviceNode = null;
                             foreach (TreeNode channelNode in tvDeviceList.Nodes)
@@ -433,7 +433,7 @@ namespace Peldatro.FilePlayerEx
 
                             // The start time of the name is taken as the start and the last write
                             // time as the end. MOTIONDETECTION is 0.
-                            streamFileList.Rows.Add(new object[] { beginTime, fi.DirectoryName, fi.Name, fi.Length, conString.ip, "", 0, fi.LastWriteTime, conString.channel });
+                            streamFileList.Rows.Add(new object[] { beginTime, fileInfo.DirectoryName, fileInfo.Name, fileInfo.Length, conString.ip, "", 0, fileInfo.LastWriteTime, conString.channel });
                         }
                     }
                     catch { }
@@ -1496,25 +1496,25 @@ namespace Peldatro.FilePlayerEx
                             conString.port = row["PORT"] != DBNull.Value ? Convert.ToUInt16(row["PORT"]) : (UInt16)0;
 
                             string deviceNodeText = conString.ip + (conString.channel > 0 ? " (" + Messages.Channel + " " + conString.channel.ToString() + ")" : "");
-                            string deviceNodeText2 = deviceNodeText;
+                            string deviceNodeDisplayText = deviceNodeText;
                             string namesKey = ConstructKey(conString);
                             switch (applicationSettings.TypeCameraListVeiw)
                             {
                                 case TypeCameraNameVeiw.OnlyIp:
-                                    deviceNodeText2 = deviceNodeText;
+                                    deviceNodeDisplayText = deviceNodeText;
                                     break;
                                 case TypeCameraNameVeiw.OnlyName:
-                                    deviceNodeText2 = ConstructText(camerasName, conString, namesKey);
+                                    deviceNodeDisplayText = ConstructText(camerasName, conString, namesKey);
                                     break;
                                 case TypeCameraNameVeiw.IpAndName:
-                                    deviceNodeText2 = String.Format("{0} ({1})", deviceNodeText, ConstructText(camerasName, conString, namesKey));
+                                    deviceNodeDisplayText = String.Format("{0} ({1})", deviceNodeText, ConstructText(camerasName, conString, namesKey));
                                     break;
                                 default:
-                                    deviceNodeText2 = deviceNodeText;
+                                    deviceNodeDisplayText = deviceNodeText;
                                     break;
                             }
 
-                            TreeNode channelNode = tvDeviceList.Nodes.Add(deviceNodeText, deviceNodeText2);
+                            TreeNode channelNode = tvDeviceList.Nodes.Add(deviceNodeText, deviceNodeDisplayText);
                             channelNode.Tag = conString;
                             channelNode.Nodes.Add(string.Empty);
                         }
@@ -1693,14 +1693,14 @@ namespace Peldatro.FilePlayerEx
        /// run that ends before its first mark gives a single node.
        /// </summary>
        private void CreateTimeIntervalNodesForFindedPeriod(TreeNodeCollection nodes, DateTime beginPeriod, DateTime endPeriod) {
-           DateTime intervaleEnd = roundToMax(beginPeriod, timeIntervalMaxLength);
+           DateTime intervalEnd = roundToMax(beginPeriod, timeIntervalMaxLength);
            DateTime intervalBegin = beginPeriod;
-           while (intervaleEnd < endPeriod) {
-               CreateTimeIntervalNode(nodes, new TimeSpanBound(intervalBegin, intervaleEnd));
-               intervalBegin = intervaleEnd;
+           while (intervalEnd < endPeriod) {
+               CreateTimeIntervalNode(nodes, new TimeSpanBound(intervalBegin, intervalEnd));
+               intervalBegin = intervalEnd;
                // The step is a literal 30, while the first mark comes from timeIntervalMaxLength.
                // The two agree only while that constant is 30.
-               intervaleEnd = intervaleEnd.AddMinutes(30);
+               intervalEnd = intervalEnd.AddMinutes(30);
            }
            CreateTimeIntervalNode(nodes, new TimeSpanBound(intervalBegin, endPeriod));
        }
