@@ -357,7 +357,7 @@ namespace Peldatro.FilePlayerEx
                         // Frames before lowBound give negative values, which the range check in
                         // ProgressChanged keeps off the bar.
                         if (aRawFrame.Type != FrameType.frame_audio)
-                            this.backgroundWorker.ReportProgress((int)(((TimeSpan)(aRawFrame.FrameTime - this.timeSpanBound.lowBound)).TotalMilliseconds / totalIntervalMs * 100));
+                            this.backgroundWorker.ReportProgress((int)((aRawFrame.FrameTime - this.timeSpanBound.lowBound).TotalMilliseconds / totalIntervalMs * 100));
 
                         #region Перейдем к следующему фрейму
                         // With audio, every record frame is read; without it, only video frames.

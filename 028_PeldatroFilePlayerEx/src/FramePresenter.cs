@@ -505,26 +505,26 @@ namespace Peldatro.FilePlayerEx
                     Rectangle realPictureSize = new Rectangle(zoomRect.Location, zoomRect.Size);
                     Rectangle dstRealPictureSize = new Rectangle(0, 0, width, height);
 
-                    double stretchFactor = (double)pictureSize.Width / (double)resolution.Width;
+                    double stretchFactor = (double)pictureSize.Width / resolution.Width;
                     realPictureSize.Width = (int)(realPictureSize.Width * stretchFactor);
                     realPictureSize.X = (int)(realPictureSize.X * stretchFactor);
 
-                    stretchFactor = (double)pictureSize.Height / (double)resolution.Height;
+                    stretchFactor = (double)pictureSize.Height / resolution.Height;
                     realPictureSize.Height = (int)(realPictureSize.Height * stretchFactor);
                     realPictureSize.Y = (int)(realPictureSize.Y * stretchFactor);
 
                     // A larger ratio means the crop is relatively wider than the window, so height
                     // is reduced. Otherwise width is reduced.
-                    stretchFactor = (double)realPictureSize.Width / (double)width;
-                    double heightStretchFactor = (double)realPictureSize.Height / (double)height;
+                    stretchFactor = (double)realPictureSize.Width / width;
+                    double heightStretchFactor = (double)realPictureSize.Height / height;
                     if (stretchFactor > heightStretchFactor)
                     {
-                        dstRealPictureSize.Height = (int)((double)realPictureSize.Height * (double)dstRealPictureSize.Width / realPictureSize.Width);
+                        dstRealPictureSize.Height = (int)((double)realPictureSize.Height * dstRealPictureSize.Width / realPictureSize.Width);
                         dstRealPictureSize.Y = (height - dstRealPictureSize.Height) / 2;
                     }
                     else if (stretchFactor < heightStretchFactor)
                     {
-                        dstRealPictureSize.Width = (int)((double)realPictureSize.Width * (double)dstRealPictureSize.Height / realPictureSize.Height);
+                        dstRealPictureSize.Width = (int)((double)realPictureSize.Width * dstRealPictureSize.Height / realPictureSize.Height);
                         dstRealPictureSize.X = (width - dstRealPictureSize.Width) / 2;
                     }
 
@@ -821,7 +821,7 @@ namespace Peldatro.FilePlayerEx
         /// <summary>Получает или устанавливает параметр, запрещающий управление цифровым зумом в простых режимах.</summary>
         public bool IsZoomAccessible { get { return isZoomAccessible; } set { isZoomAccessible = value; if (!isZoomAccessible) ZoomRect = new Rectangle(); } }
         /// <summary>Получает значение, включен-ли зум в настоящий момент.</summary>
-        public bool IsZoomEnabled { get { Rectangle r = ZoomRect; return r.Width > 0 && ZoomRect.Height > 0; } }
+        public bool IsZoomEnabled { get { return ZoomRect.Width > 0 && ZoomRect.Height > 0; } }
 
         /// <summary>Возвращает временной отсчет относительно начала воспроизведения в миллисекундах.</summary>
         public double CurrentTimeMilliseconds
