@@ -1698,9 +1698,7 @@ namespace Peldatro.FilePlayerEx
            while (intervalEnd < endPeriod) {
                CreateTimeIntervalNode(nodes, new TimeSpanBound(intervalBegin, intervalEnd));
                intervalBegin = intervalEnd;
-               // The step is a literal 30, while the first mark comes from timeIntervalMaxLength.
-               // The two agree only while that constant is 30.
-               intervalEnd = intervalEnd.AddMinutes(30);
+               intervalEnd = intervalEnd.AddMinutes(timeIntervalMaxLength);
            }
            CreateTimeIntervalNode(nodes, new TimeSpanBound(intervalBegin, endPeriod));
        }
