@@ -585,8 +585,7 @@ namespace Peldatro.RecordFileStream
 		/// <returns>ААС заголовок</returns>
 		private static byte[] CreateAACPacketHead(FrameType frameType)
 		{
-			byte[] frameHead = new byte[1] {(byte) (frameType == FrameType.AAC_CONFIGURATION ? 0x00 : 0x01)};
-			return frameHead;
+			return new byte[1] {(byte) (frameType == FrameType.AAC_CONFIGURATION ? 0x00 : 0x01)};
 		}
 		
 		public override void CopyTo(RawFrame destFrame)
