@@ -59,14 +59,14 @@ namespace Peldatro.RTSP
                 if (Check())
                 {
                     //Составляем данные
-                    byte[] tmp = packetQueue.First().Value.Data;
+                    byte[] payload = packetQueue.First().Value.Data;
                     byte cmr;
 
                     //Проверим на наличие другого бита CMR (первого) (наверное это редко бывает)
                     int cmr_count = 1;
                     // Byte 0 is the CMR; each table-of-contents byte with its top bit (F) set is
                     // followed by another, so this counts the entries.
-                    while (cmr_count < tmp.Length && ((tmp[cmr_count] & 0x80) != 0))
+                    while (cmr_count < payload.Length && ((payload[cmr_count] & 0x80) != 0))
                         cmr_count++;
 
 
@@ -80,7 +80,7 @@ namespace Peldatro.RTSP
                     for (int k = 0; k < cmr_count; k++)
                     {
                         buffer_size = 0;
-                        cmr = tmp[start + k];
+                        cmr = payload[start + k];
                         // FT is bits 3..6 of the entry; the sizes below are the speech bytes per
                         // AMR mode 0..7, for example FT 7 is 31 bytes.
                         int FT = (cmr >> 3) & 0x0F;
@@ -103,23 +103,23 @@ namespace Peldatro.RTSP
 
                         // A frame that would run past the packet end stops the loop; frames
                         // already copied are still returned.
-                        if (buffer_size > 0 && P + buffer_size > tmp.Length)
+                        if (buffer_size > 0 && P + buffer_size > payload.Length)
                         {
-                            log.Error("Недостаточная длина пакета (" + tmp.Length + ") для кадра AMR аудио от устройства " + connParams.ip);
+                            log.Error("Недостаточная длина пакета (" + payload.Length + ") для кадра AMR аудио от устройства " + connParams.ip);
                             break;
                         }
 
                         if (buffer_size > 0)
                         {
                             
-                            // tmp.Length - 1 is enough because the output drops the CMR byte and
+                            // payload.Length - 1 is enough because the output drops the CMR byte and
                             // each output frame is one header byte plus its data.
-                            if (content == null || content.Length < tmp.Length-1)
-                                content = new byte[tmp.Length - 1];
+                            if (content == null || content.Length < payload.Length-1)
+                                content = new byte[payload.Length - 1];
                             // Each frame is emitted as its own header byte, keeping FT and Q (mask
                             // 0x7C) and clearing the F bit.
                             content[edge++] = (byte)(cmr & 0x7C);
-                            Buffer.BlockCopy(tmp, P, content, edge, buffer_size);
+                            Buffer.BlockCopy(payload, P, content, edge, buffer_size);
 
                             edge += buffer_size;
                             P += buffer_size;
