@@ -299,7 +299,7 @@ namespace b900Cam
             }
             catch (System.AccessViolationException ex)
             {
-                SDKFunctionCallException pex = new SDKFunctionCallException("StartAudio", this.conString.ip, ((System.Exception)(ex)).Message);
+                SDKFunctionCallException pex = new SDKFunctionCallException("StartAudio", this.conString.ip, ex.Message);
                 throw pex;
             }
             catch (System.Exception ex)
@@ -338,7 +338,7 @@ namespace b900Cam
             }
             catch (System.AccessViolationException ex)
             {
-                SDKFunctionCallException pex = new SDKFunctionCallException("StopAudio", this.conString.ip, ((System.Exception)(ex)).Message);
+                SDKFunctionCallException pex = new SDKFunctionCallException("StopAudio", this.conString.ip, ex.Message);
                 throw pex;
             }
             catch (System.Exception ex)
@@ -405,7 +405,7 @@ namespace b900Cam
             }
             catch (System.AccessViolationException ex)
             {
-                SDKFunctionCallException pex = new SDKFunctionCallException("CameraAudiosettingsCheck", this.conString.ip, ((System.Exception)(ex)).Message);
+                SDKFunctionCallException pex = new SDKFunctionCallException("CameraAudiosettingsCheck", this.conString.ip, ex.Message);
                 throw pex;
             }
             catch (System.Exception ex)
@@ -453,7 +453,7 @@ namespace b900Cam
                     }
                     catch (System.AccessViolationException ex)
                     {
-                        SDKFunctionCallException pex = new SDKFunctionCallException("CameraAudiosettingsCheck", this.conString.ip, ((System.Exception)(ex)).Message);
+                        SDKFunctionCallException pex = new SDKFunctionCallException("CameraAudiosettingsCheck", this.conString.ip, ex.Message);
                         throw pex;
                     }
                     catch (System.Exception ex)
@@ -618,7 +618,7 @@ namespace b900Cam
                 catch (AccessViolationException ex)
                 {
                     try { this.StopOutAudio(); } catch { }
-                    throw new SDKFunctionCallException("StartOutAudio", this.conString.ip, ((System.Exception)(ex)).Message);
+                    throw new SDKFunctionCallException("StartOutAudio", this.conString.ip, ex.Message);
                 }
                 catch (TalkInitException)
                 {
@@ -702,7 +702,7 @@ namespace b900Cam
                 }
                 catch (AccessViolationException ex)
                 {
-                    SDKFunctionCallException pex = new SDKFunctionCallException("HH5PLAYER_TKSendToPCData", this.conString.ip, ((System.Exception)(ex)).Message);
+                    SDKFunctionCallException pex = new SDKFunctionCallException("HH5PLAYER_TKSendToPCData", this.conString.ip, ex.Message);
                     throw pex;
                 }
                 catch (System.Exception ex)

@@ -39,7 +39,7 @@ namespace b900Cam
             else
             {
                 object obj = null;
-                HHERR_CODE err = ExecNetClient.HHNET_GetServerConfig(this._hLogon, HHCMD_NET.NETCFG_GetAllAlarmIn, (uint)this.conString.channel, out obj);
+                HHERR_CODE err = ExecNetClient.HHNET_GetServerConfig(this._hLogon, HHCMD_NET.NETCFG_GetAllAlarmIn, this.conString.channel, out obj);
                 if (err == HHERR_CODE.HH_ERR_NONE)
                 {
                     notify.alarmStatus = (ALARM_STATUS_OUTPUT)obj;
@@ -67,7 +67,7 @@ namespace b900Cam
             else
             {
                 object obj = null;
-                HHERR_CODE err = ExecNetClient.HHNET_GetServerConfig(this._hLogon, HHCMD_NET.NETCFG_GetAllAlarmIn, (uint)this.conString.channel, out obj);
+                HHERR_CODE err = ExecNetClient.HHNET_GetServerConfig(this._hLogon, HHCMD_NET.NETCFG_GetAllAlarmIn, this.conString.channel, out obj);
                 if (err == HHERR_CODE.HH_ERR_NONE)
                 {
                     st = (ALARM_STATUS_OUTPUT)obj;

@@ -619,7 +619,7 @@ namespace b900Cam
                 // byte. For example, the sub stream (1) on channel 2 gives (1 << 8) + 2 = 258.
                 openChInfo.nOpenChannel = (uint)(IsMainVideoStreamUsed ? 0 : 1);
                 openChInfo.nOpenChannel = openChInfo.nOpenChannel << 8;
-                openChInfo.nOpenChannel = openChInfo.nOpenChannel + (uint)this.conString.channel;
+                openChInfo.nOpenChannel = openChInfo.nOpenChannel + this.conString.channel;
 
 
                 IntPtr hOpenChannel = IntPtr.Zero;
@@ -708,7 +708,7 @@ namespace b900Cam
                         // height is over 100. Otherwise the resolution stays empty and the next
                         // frame tries again.
                         if (headerExt.szFrameInfo.nVideoWidth > 100 || headerExt.szFrameInfo.nVideoHeight > 100)
-                            camResolution = new VideoResolution((int)headerExt.szFrameInfo.nVideoWidth, (int)headerExt.szFrameInfo.nVideoHeight);
+                            camResolution = new VideoResolution(headerExt.szFrameInfo.nVideoWidth, headerExt.szFrameInfo.nVideoHeight);
                         streamInfo.VideoFormat = headerExt.szFrameInfo.nVideoEncodeType == (int)VideoSource.VideoFormat.H264 ? VideoSource.StreamFormat.H264 : VideoSource.StreamFormat.MPEG4;
                     }
                     else
@@ -723,7 +723,7 @@ namespace b900Cam
                     ((VideoOptions)camVidOpt).ResolutionRepresentation = camResolution.Representation;
                     if (headerExt.CheckExtFlag())
                     {
-                        ((VideoOptions)camVidOpt).FrameRate = (float)headerExt.szFrameInfo.nFrameRate;
+                        ((VideoOptions)camVidOpt).FrameRate = headerExt.szFrameInfo.nFrameRate;
                         ((VideoOptions)camVidOpt).EncType = (VideoSource.VideoFormat)(int)headerExt.szFrameInfo.nVideoEncodeType;
                     }
                     SendCameraSettingsChanged(camVidOpt);
@@ -871,7 +871,7 @@ namespace b900Cam
         /// <returns></returns>
         protected override int DetermineDropFrameCount()
         {
-            Queue<object> tmpBuffer = (Queue<object>)frameBuffer;
+            Queue<object> tmpBuffer = frameBuffer;
             bool gotLock = false;
             int buffCount = 0;
             try
@@ -936,7 +936,7 @@ namespace b900Cam
         {
             try
             {
-                IAMSysOptions camSysOption = this.GetSysConfig() as IAMSysOptions;
+                IAMSysOptions camSysOption = this.GetSysConfig();
                 if (camSysOption != null && camSysOption is SysOptions)
                 {
                     SysOptions sysOpt = camSysOption as SysOptions;
@@ -1110,7 +1110,7 @@ namespace b900Cam
                     AlarmString sensorAlarmState = ParseAlarmState(respString, AlarmType.SensorAlarm, sensorAlarmRegex);
                     DateTime dtNow = DateTime.Now;
                     // Only the low four bits of the year are stored, to fit the device field.
-                    alarm_State_Output.year = (Byte)((int)dtNow.Year & 0x0f);
+                    alarm_State_Output.year = (Byte)(dtNow.Year & 0x0f);
                     alarm_State_Output.month = (Byte)dtNow.Month;
                     // The day of the week is shifted down by one, so Monday is stored as 0.
                     alarm_State_Output.week = (Byte)(dtNow.DayOfWeek - 1);

@@ -446,8 +446,8 @@ namespace b900Cam
                         opt.IP = VideoSource.ToolsClass.IntToIP(curParams.sysNet.IPAddr);
                         opt.Subnet = VideoSource.ToolsClass.IntToIP(curParams.sysNet.SubNetMask);
                         opt.Gateway = VideoSource.ToolsClass.IntToIP(curParams.sysNet.GateWay);
-                        opt.DataPort = (int)curParams.sysNet.ComPortNo;
-                        opt.WebPort = (int)curParams.sysNet.WebPortNo;
+                        opt.DataPort = curParams.sysNet.ComPortNo;
+                        opt.WebPort = curParams.sysNet.WebPortNo;
                         opt.MAC = curParams.sysNet.RT8139MAC;
                         opt.DNS = VideoSource.ToolsClass.IntToIP(curParams.sysNet.DNSHostIP);
                         opt.DNS2 = VideoSource.ToolsClass.IntToIP(curParams.sysNet.DdnsIP2);
@@ -458,8 +458,8 @@ namespace b900Cam
                         opt.DDNSPass = VideoSource.ToolsClass.ByteToStr(curParams.sysNet.DdnsPass);
                         //Multicast
                         opt.MulticastIP = VideoSource.ToolsClass.IntToIP(curParams.sysNet.MultiCastIPAddr);
-                        opt.MulticastPort = (int)curParams.sysNet.MultiCastPortNo;
-                        opt.DDNSServerPort = (int)curParams.sysNet.DdnsPortNo;
+                        opt.MulticastPort = curParams.sysNet.MultiCastPortNo;
+                        opt.DDNSServerPort = curParams.sysNet.DdnsPortNo;
                         //unlisted parameters...
                         opt.DDNSDomainName = VideoSource.ToolsClass.ByteToStr(curParams.sysNet.sysByname);
 
@@ -473,8 +473,8 @@ namespace b900Cam
                         }
 
 
-                        opt.DDNSDataPort = (int)curParams.sysNet.DdnsMapDataPort;
-                        opt.DDNSWebPort = (int)curParams.sysNet.DdnsMapWebPort;
+                        opt.DDNSDataPort = curParams.sysNet.DdnsMapDataPort;
+                        opt.DDNSWebPort = curParams.sysNet.DdnsMapWebPort;
                         //pppoe
                         if (curParams.sysNet.PppoeOpen == 0) { opt.PPPOEOn = false; } else { opt.PPPOEOn = true; }
                         opt.PPPOEIP = VideoSource.ToolsClass.IntToIP(curParams.sysNet.PppoeIPAddr);
@@ -501,8 +501,8 @@ namespace b900Cam
                         opt.IP = VideoSource.ToolsClass.IntToIP(p.sysNet.IPAddr);
                         opt.Subnet = VideoSource.ToolsClass.IntToIP(p.sysNet.SubNetMask);
                         opt.Gateway = VideoSource.ToolsClass.IntToIP(p.sysNet.GateWay);
-                        opt.DataPort = (int)p.sysNet.ComPortNo;
-                        opt.WebPort = (int)p.sysNet.WebPortNo;
+                        opt.DataPort = p.sysNet.ComPortNo;
+                        opt.WebPort = p.sysNet.WebPortNo;
                         opt.MAC = p.sysNet.RT8139MAC;
                         opt.DNS = VideoSource.ToolsClass.IntToIP(p.sysNet.DNSHostIP);
                         opt.DNS2 = VideoSource.ToolsClass.IntToIP(p.sysNet.DdnsIP2);
@@ -513,8 +513,8 @@ namespace b900Cam
                         opt.DDNSPass = VideoSource.ToolsClass.ByteToStr(p.sysNet.DdnsPass);
                         //Multicast
                         opt.MulticastIP = VideoSource.ToolsClass.IntToIP(p.sysNet.MultiCastIPAddr);
-                        opt.MulticastPort = (int)p.sysNet.MultiCastPortNo;
-                        opt.DDNSServerPort = (int)p.sysNet.DdnsPortNo;
+                        opt.MulticastPort = p.sysNet.MultiCastPortNo;
+                        opt.DDNSServerPort = p.sysNet.DdnsPortNo;
                         //unlisted parameters...
                         opt.DDNSDomainName = VideoSource.ToolsClass.ByteToStr(p.sysNet.sysByname);
 
@@ -531,8 +531,8 @@ namespace b900Cam
                         }
                         
 
-                        opt.DDNSDataPort = (int)p.sysNet.DdnsMapDataPort;
-                        opt.DDNSWebPort = (int)p.sysNet.DdnsMapWebPort;
+                        opt.DDNSDataPort = p.sysNet.DdnsMapDataPort;
+                        opt.DDNSWebPort = p.sysNet.DdnsMapWebPort;
                         //pppoe
                         if (p.sysNet.PppoeOpen == 0) { opt.PPPOEOn = false; }else { opt.PPPOEOn = true; }
                         opt.PPPOEIP = VideoSource.ToolsClass.IntToIP(p.sysNet.PppoeIPAddr);
@@ -696,7 +696,7 @@ namespace b900Cam
                 
                 // With DDNS on and no provider selected, 1 is sent as the default provider.
                 if (opt.DDNSOn)
-                { if(opt.DDNSSelection != 0) p.DdnsOpen = opt.DDNSSelection; else p.DdnsOpen = (uint)1; } 
+                { if(opt.DDNSSelection != 0) p.DdnsOpen = opt.DDNSSelection; else p.DdnsOpen = 1; } 
                 else p.DdnsOpen = 0;
                 
 

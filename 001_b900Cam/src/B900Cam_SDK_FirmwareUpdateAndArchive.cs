@@ -616,10 +616,10 @@ namespace b900Cam
                         }
                         DateTime pDate = DateTime.Parse(fn.Split('\\')[3]);
                         fileTime = pDate.
-                            AddHours((double)fileTime.Hour).
-                            AddMinutes((double)fileTime.Minute).
-                            AddSeconds((double)fileTime.Second).
-                            AddMilliseconds((double)fileTime.Millisecond);
+                            AddHours(fileTime.Hour).
+                            AddMinutes(fileTime.Minute).
+                            AddSeconds(fileTime.Second).
+                            AddMilliseconds(fileTime.Millisecond);
                     }
                     catch (Exception exc)
                     {

@@ -97,7 +97,7 @@ namespace b900Cam
                             if (iamOpt.Contrast < 0) iamOpt.Contrast = 0;
                             object resSignal = null;
 
-                            ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, (uint)conString.channel + 48, out resSignal);
+                            ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, conString.channel + 48, out resSignal);
                             if (ret == HHERR_CODE.HH_SUCCESS)
                             {
                                 VIDEO_SIGNAL_CONFIG videoSignal = (VIDEO_SIGNAL_CONFIG)resSignal;
@@ -128,7 +128,7 @@ namespace b900Cam
                     }
                     object resSignal = null;
 
-                    ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, (uint)conString.channel + 48, out resSignal);
+                    ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, conString.channel + 48, out resSignal);
                     VIDEO_CONFIG_NEW videoConf;
                     int structSize = Marshal.SizeOf(typeof(VIDEO_CONFIG_NEW));
                     GCHandle pinnedStructSize = GCHandle.Alloc(structSize, GCHandleType.Pinned);
@@ -168,7 +168,7 @@ namespace b900Cam
                     }
 
                     object res;
-                    ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, (uint)conString.channel, out res);
+                    ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, conString.channel, out res);
 
                     if (ret == HHERR_CODE.HH_SUCCESS)
                     {
@@ -200,7 +200,7 @@ namespace b900Cam
                             if (iamOpt.Saturation < 0) iamOpt.Saturation = 0;
 
                             //Flip Mirror
-                            ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, (uint)conString.channel + 48, out res);
+                            ret = ExecNetClient.HHNET_GetServerConfig(_hLogon, HHCMD_NET.NET_VIDEO_SIGNAL_CONFIG, conString.channel + 48, out res);
 
                             if (ret == HHERR_CODE.HH_SUCCESS)
                             {
@@ -303,7 +303,7 @@ namespace b900Cam
                 if (ret != HHERR_CODE.HH_SUCCESS)
                 {
                     string methodname = new StackTrace(0).GetFrame(0).GetMethod().Name;
-                    throw new SDKFunctionCallException(methodname, conString.ip, ((HHERR_CODE)ret).AsString());
+                    throw new SDKFunctionCallException(methodname, conString.ip, ret.AsString());
                 }
             }
             else if (DeviceType == B900DeviceType.IP_Cam_EL || DeviceType == B900DeviceType.COMFORT_IP)
@@ -433,7 +433,7 @@ namespace b900Cam
             try
             {
                 b900ImageOptions opts = (b900ImageOptions)options;
-                b900ImageOptions b = (b900ImageOptions)((ICloneable)options).Clone();
+                b900ImageOptions b = (b900ImageOptions)options.Clone();
                 b.Brightness = Math.Max((Byte)1, Scaling(opts.Brightness, 100, Byte.MaxValue));
                 b.Saturation = Math.Max((Byte)1, Scaling(opts.Saturation, 100, Byte.MaxValue));
                 b.Acutance = Math.Max((Byte)1, Scaling(opts.Acutance, 100, Byte.MaxValue));

@@ -143,7 +143,7 @@ namespace b900Cam
                     vsc = (VIDEO_SIGNAL_CONFIG)obj;
 
                     conf.ME = Convert.ToBoolean(vsc.Brightness);
-                    conf.MESpeed = (int)vsc.Hue;
+                    conf.MESpeed = vsc.Hue;
 
                     err = ExecNetClient.HHNET_GetServerConfig(hLogon, HHCMD_NET.HHCMD_GET_ASSIST, 80u + this.conString.channel, out obj);
 
@@ -159,7 +159,7 @@ namespace b900Cam
                     vsc = (VIDEO_SIGNAL_CONFIG)obj;
 
                     conf.AutoShutter = Convert.ToBoolean(vsc.Brightness);
-                    conf.FixedShutterValue = (int)vsc.Hue;
+                    conf.FixedShutterValue = vsc.Hue;
                     conf.ColorConvertion = Convert.ToBoolean(vsc.Saturation);
                 }
                 return conf;

@@ -357,9 +357,9 @@ namespace b900Cam
                                 // with -select_ocx_version. Otherwise ActivexVersion is set to
                                 // null.
                                 activexVersion = Environment.CommandLine.ToLower().Contains("-select_ocx_version") ? GetActivexVersion(this.conString) : null;
-                                this.FirmwareVersion = (FirmwareVersion)kernelVersion;
-                                this.WebServerVersion = (FirmwareVersion)webVersion;
-                                this.ActivexVersion = (FirmwareVersion)activexVersion;
+                                this.FirmwareVersion = kernelVersion;
+                                this.WebServerVersion = webVersion;
+                                this.ActivexVersion = activexVersion;
                                 // SysVer is replaced by the firmware version found on the web
                                 // page, so the cached options show that version and not the packed
                                 // SDK word.
@@ -777,7 +777,7 @@ namespace b900Cam
 			AUDIO_CONFIG audio_CONFIG = this._curAudioOptions;
 			try
 			{
-				var bVector = new BitVector32((int)audio_CONFIG.OpenMicOrLineResver);
+				var bVector = new BitVector32(audio_CONFIG.OpenMicOrLineResver);
 				var mask1 = BitVector32.CreateMask();
 				// mask1 is bit 0 (audio on) and mask2 is bit 1 (microphone), matching the bits
 				// read in GetAudioConfig.

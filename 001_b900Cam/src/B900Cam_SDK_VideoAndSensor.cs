@@ -671,7 +671,7 @@ namespace b900Cam
                         {
                             // An auto-clear time below 5 is raised to 5 before the dialog sees it,
                             // so for example 2 is shown as 5.
-                            _SensorCfgNew[i].stAlarmLink.AutoClearTime = (_SensorCfgNew[i].stAlarmLink.AutoClearTime < 5) ? (short)5 : _SensorCfgNew[i].stAlarmLink.AutoClearTime;
+                            _SensorCfgNew[i].stAlarmLink.AutoClearTime = (_SensorCfgNew[i].stAlarmLink.AutoClearTime < 5) ? 5 : _SensorCfgNew[i].stAlarmLink.AutoClearTime;
                         }
                         configRead = true;
                     }
@@ -687,7 +687,7 @@ namespace b900Cam
                     if (rc == HHERR_CODE.HERR_OK)
                     {
                         _SensorCfgNew[channel] = scfg;
-                        _SensorCfgNew[channel].stAlarmLink.AutoClearTime = (_SensorCfgNew[channel].stAlarmLink.AutoClearTime < 5) ? (short)5 : _SensorCfgNew[channel].stAlarmLink.AutoClearTime;
+                        _SensorCfgNew[channel].stAlarmLink.AutoClearTime = (_SensorCfgNew[channel].stAlarmLink.AutoClearTime < 5) ? 5 : _SensorCfgNew[channel].stAlarmLink.AutoClearTime;
                     }
                     // This is set even when the read failed, but the result-code check below still
                     // decides the outcome.

@@ -183,11 +183,11 @@ namespace b900Cam
                 // The lengths are those of the stored parts, at most 34 bytes each.
                 SetConfig.ssidLen = Convert.ToByte(Math.Min(config.SSID.Length, 34));
                 SetConfig.ssidName = new Byte[34/*REGISTER_MAXLEN*/];
-                Byte[] tmp = ToolsClass.StrToByte(config.SSID.Substring(0, Math.Min(config.SSID.Length, (int)34/*REGISTER_MAXLEN*/)));
+                Byte[] tmp = ToolsClass.StrToByte(config.SSID.Substring(0, Math.Min(config.SSID.Length, 34/*REGISTER_MAXLEN*/)));
                 Array.Copy(tmp, SetConfig.ssidName, tmp.Length);
                 SetConfig.pswLen = Convert.ToByte(Math.Min(config.Pwd.Length, 34));
                 SetConfig.pswText = new Byte[34/*REGISTER_MAXLEN*/];
-                tmp = ToolsClass.StrToByte(config.Pwd.Substring(0, Math.Min(config.Pwd.Length, (int)34/*REGISTER_MAXLEN*/)));
+                tmp = ToolsClass.StrToByte(config.Pwd.Substring(0, Math.Min(config.Pwd.Length, 34/*REGISTER_MAXLEN*/)));
                 Array.Copy(tmp, SetConfig.pswText, tmp.Length);
                 SetConfig.dnsIP2 = ToolsClass.IPtoInt(config.DNS2);
 

@@ -113,15 +113,15 @@ namespace b900Cam
 
             // A repeated call finds the range already narrowed, so it is widened to the byte range
             // first.
-            brightnessNUD.Maximum = (decimal)(brightnessTrackBar.Maximum = byte.MaxValue);
-            contrastNUD.Maximum = (decimal)(contrastTrackBar.Maximum = byte.MaxValue);
-            saturationNUD.Maximum = (decimal)(saturationTrackBar.Maximum = byte.MaxValue);
-            acutanceNUD.Maximum = (decimal)(acutanceTrackBar.Maximum = byte.MaxValue);
-            wbRedNUD.Maximum = (decimal)(wbRedTrackBar.Maximum = byte.MaxValue);
-            wbGreenNUD.Maximum = (decimal)(wbGreenTrackBar.Maximum = byte.MaxValue);
-            wbBlueNUD.Maximum = (decimal)(wbBlueTrackBar.Maximum = byte.MaxValue);
-            gammaNUD.Maximum = (decimal)(gammaTrackBar.Maximum = byte.MaxValue);
-            hueNUD.Maximum = (decimal)(hueTrackBar.Maximum = byte.MaxValue);
+            brightnessNUD.Maximum = (brightnessTrackBar.Maximum = byte.MaxValue);
+            contrastNUD.Maximum = (contrastTrackBar.Maximum = byte.MaxValue);
+            saturationNUD.Maximum = (saturationTrackBar.Maximum = byte.MaxValue);
+            acutanceNUD.Maximum = (acutanceTrackBar.Maximum = byte.MaxValue);
+            wbRedNUD.Maximum = (wbRedTrackBar.Maximum = byte.MaxValue);
+            wbGreenNUD.Maximum = (wbGreenTrackBar.Maximum = byte.MaxValue);
+            wbBlueNUD.Maximum = (wbBlueTrackBar.Maximum = byte.MaxValue);
+            gammaNUD.Maximum = (gammaTrackBar.Maximum = byte.MaxValue);
+            hueNUD.Maximum = (hueTrackBar.Maximum = byte.MaxValue);
             
             brightnessNUD.Value = brightnessTrackBar.Value = currentImageSettings.Brightness;
             contrastNUD.Value = contrastTrackBar.Value = currentImageSettings.Contrast;
@@ -138,15 +138,15 @@ namespace b900Cam
             // Values are assigned above while the maximum of 255 holds, so any byte
             // fits. Assigning a Value above Maximum throws in both controls, so the range is
             // narrowed only afterwards.
-            brightnessNUD.Maximum = (decimal)(brightnessTrackBar.Maximum = (int)this.maxValueParam);
-            contrastNUD.Maximum = (decimal)(contrastTrackBar.Maximum = (int)this.maxValueParam);
-            saturationNUD.Maximum = (decimal)(saturationTrackBar.Maximum = (int)this.maxValueParam);
-            acutanceNUD.Maximum = (decimal)(acutanceTrackBar.Maximum = (int)this.maxValueParam);
-            wbRedNUD.Maximum = (decimal)(wbRedTrackBar.Maximum = (int)this.maxValueParam);
-            wbGreenNUD.Maximum = (decimal)(wbGreenTrackBar.Maximum = (int)this.maxValueParam);
-            wbBlueNUD.Maximum = (decimal)(wbBlueTrackBar.Maximum = (int)this.maxValueParam);
-            gammaNUD.Maximum = (decimal)(gammaTrackBar.Maximum = (int)this.maxValueParam);
-            hueNUD.Maximum = (decimal)(hueTrackBar.Maximum = (int)this.maxValueParam);
+            brightnessNUD.Maximum = (brightnessTrackBar.Maximum = this.maxValueParam);
+            contrastNUD.Maximum = (contrastTrackBar.Maximum = this.maxValueParam);
+            saturationNUD.Maximum = (saturationTrackBar.Maximum = this.maxValueParam);
+            acutanceNUD.Maximum = (acutanceTrackBar.Maximum = this.maxValueParam);
+            wbRedNUD.Maximum = (wbRedTrackBar.Maximum = this.maxValueParam);
+            wbGreenNUD.Maximum = (wbGreenTrackBar.Maximum = this.maxValueParam);
+            wbBlueNUD.Maximum = (wbBlueTrackBar.Maximum = this.maxValueParam);
+            gammaNUD.Maximum = (gammaTrackBar.Maximum = this.maxValueParam);
+            hueNUD.Maximum = (hueTrackBar.Maximum = this.maxValueParam);
 
             // Hidden panels take no space in the flow layout, so unsupported parameters leave no
             // gaps.

@@ -637,7 +637,7 @@ namespace b900Cam
                         // kept as it is.
                         if (profile.ProfileOptions.FrameRate > videoCoding.FramerateMax)
                         {
-                            profile.ProfileOptions.FrameRate = (int)videoCoding.FramerateDefault;
+                            profile.ProfileOptions.FrameRate = videoCoding.FramerateDefault;
                             BSeriesSettings.ProfilesChanged = true;
                         }                        
                         if (profile.Name == curProfile.Name)
@@ -709,13 +709,13 @@ namespace b900Cam
                     // profiles as changed.
                     if (curProfile.ProfileOptions.FrameRate > curVideoCodingParams.FramerateMax)
                     {
-                        curProfile.ProfileOptions.FrameRate = (int)curVideoCodingParams.FramerateDefault;
+                        curProfile.ProfileOptions.FrameRate = curVideoCodingParams.FramerateDefault;
                         BSeriesSettings.ProfilesChanged = true;
                     }
                     // The range is set before the value, so the stored rate is checked against
                     // this standard's limits.
-                    frameRateNUD.Minimum = (decimal)curVideoCodingParams.FramerateMin;
-                    frameRateNUD.Maximum = (decimal)curVideoCodingParams.FramerateMax;
+                    frameRateNUD.Minimum = curVideoCodingParams.FramerateMin;
+                    frameRateNUD.Maximum = curVideoCodingParams.FramerateMax;
                     frameRateNUD.SetValidateValue((decimal)curProfile.ProfileOptions.FrameRate);
                 }
 
@@ -772,8 +772,8 @@ namespace b900Cam
                 bitratePanel.Visible = curVideoCodingParams.BitrateSupported;                    
                 if (curVideoCodingParams.BitrateSupported)
                 {
-                    videoBitrateNUD.Minimum = (decimal)curVideoCodingParams.BitrateMin;
-                    videoBitrateNUD.Maximum = (decimal)curVideoCodingParams.BitrateMax;
+                    videoBitrateNUD.Minimum = curVideoCodingParams.BitrateMin;
+                    videoBitrateNUD.Maximum = curVideoCodingParams.BitrateMax;
                     videoBitrateNUD.SetValidateValue(curProfile.ProfileOptions.Bitrate);
                 }
 
@@ -826,7 +826,7 @@ namespace b900Cam
                     }
                     // The combo index equals BitflowType, so items must be added in the order
                     // Enum.GetValues returns them.
-                    encoderModeComboBox.SelectedIndex = (int)curProfile.ProfileOptions.BitflowType;                    
+                    encoderModeComboBox.SelectedIndex = curProfile.ProfileOptions.BitflowType;                    
                 }   
                 
                 initMode = false;

@@ -331,7 +331,7 @@ namespace b900Cam
                             break;
                         }
                     }
-                    string currentFile = (string)snapshotFileNames[i];
+                    string currentFile = snapshotFileNames[i];
 
                     try
                     {                        
@@ -523,7 +523,7 @@ namespace b900Cam
                         // check reads the system temp folder, and the rechecks inside the loop
                         // read storageDir.
                         ToolsClass.GetDirFreeSpace(Path.GetTempPath(), out long freeSpace, out long totalSpace, out long totalFreeSpace);
-                        while ((long)freeSpace < 2 * fileLength)
+                        while (freeSpace < 2 * fileLength)
                         {
                             if (tempFileNames.Count > 0)
                             {

@@ -213,15 +213,15 @@ namespace b900Cam
                     InitMode = true;
                     try
                     {
-                        numBrightnes.Value = (decimal)CurImageSettings.Brightness;
-                        numSaturation.Value = (decimal)CurImageSettings.Saturation;
-                        numAcutance.Value = (decimal)CurImageSettings.Acutance;
-                        numRed.Value = (decimal)CurImageSettings.Red;
-                        numGreen.Value = (decimal)CurImageSettings.Green;
-                        numBlue.Value = (decimal)CurImageSettings.Blue;
-                        numContrast.Value = (decimal)CurImageSettings.Contrast;
-                        numGamma.Value = (decimal)CurImageSettings.Gamma;
-                        numHue.Value = (decimal)CurImageSettings.Hue;
+                        numBrightnes.Value = CurImageSettings.Brightness;
+                        numSaturation.Value = CurImageSettings.Saturation;
+                        numAcutance.Value = CurImageSettings.Acutance;
+                        numRed.Value = CurImageSettings.Red;
+                        numGreen.Value = CurImageSettings.Green;
+                        numBlue.Value = CurImageSettings.Blue;
+                        numContrast.Value = CurImageSettings.Contrast;
+                        numGamma.Value = CurImageSettings.Gamma;
+                        numHue.Value = CurImageSettings.Hue;
                     }
                     catch (ArgumentOutOfRangeException argOutOfRangeEx)
                     {
@@ -481,15 +481,15 @@ namespace b900Cam
                     InitMode = true;
                     btDefaultImageSet.Enabled = false;
                     isDefaultBtnAvaliable = false;
-                    numBrightnes.Value = (decimal)CurImageSettings.Brightness;
-                    numSaturation.Value = (decimal)CurImageSettings.Saturation;
-                    numContrast.Value = (decimal)CurImageSettings.Contrast;
-                    numAcutance.Value = (decimal)CurImageSettings.Acutance;
-                    numRed.Value = (decimal)CurImageSettings.Red;
-                    numGreen.Value = (decimal)CurImageSettings.Green;
-                    numBlue.Value = (decimal)CurImageSettings.Blue;
-                    numGamma.Value = (decimal)CurImageSettings.Gamma;
-                    numHue.Value = (decimal)CurImageSettings.Hue;
+                    numBrightnes.Value = CurImageSettings.Brightness;
+                    numSaturation.Value = CurImageSettings.Saturation;
+                    numContrast.Value = CurImageSettings.Contrast;
+                    numAcutance.Value = CurImageSettings.Acutance;
+                    numRed.Value = CurImageSettings.Red;
+                    numGreen.Value = CurImageSettings.Green;
+                    numBlue.Value = CurImageSettings.Blue;
+                    numGamma.Value = CurImageSettings.Gamma;
+                    numHue.Value = CurImageSettings.Hue;
                     InitMode = false;
 
                     DisableControl(true);

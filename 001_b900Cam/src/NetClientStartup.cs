@@ -222,7 +222,7 @@ namespace b900Cam
                 CamMessageParse(wParam, lParam);
                 if (eventObserverList == null || eventObserverList.Count == 0)
                     return 0;
-                switch ((SDKMessageType)wParam)
+                switch (wParam)
                 {
                     case SDKMessageType.AlarmOutput:
                     case SDKMessageType.AlarmLost:

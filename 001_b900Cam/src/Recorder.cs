@@ -231,8 +231,8 @@ namespace b900Cam
                             , fixedFrameRate
                             , frameWidth * frameHeight * 4, frameWidth, frameHeight
                             , System.Drawing.Imaging.PixelFormat.Format32bppArgb
-                            , (int)ToolsClass.MmioStringToFOURCC(compressor, 0)
-                            , (int)vOptions.Quality
+                            , ToolsClass.MmioStringToFOURCC(compressor, 0)
+                            , vOptions.Quality
                             );
                     }
                     else
@@ -244,8 +244,8 @@ namespace b900Cam
                                 aviFile.AddVideoStream(
                                 true, fixedFrameRate
                                 , frameWidth * frameHeight * 3, frameWidth, frameHeight
-                                , PixelFormat.Format24bppRgb, (int)ToolsClass.MmioStringToFOURCC("XVID", 0)
-                                , (int)vOptions.Quality
+                                , PixelFormat.Format24bppRgb, ToolsClass.MmioStringToFOURCC("XVID", 0)
+                                , vOptions.Quality
                                 );
 
                             // The decoder and flip buffer are sized for one resolution. When the
@@ -462,7 +462,7 @@ namespace b900Cam
                                     // bytes, so a 640x480 frame moves 480 rows of 1920 bytes.
                                     int stride = this.width * 3;
                                     IntPtr srcPtrValue = resPtr;
-                                    IntPtr tgtPtrValue = (IntPtr)this.ptrFlipBuffer + (this.height - 1) * stride;
+                                    IntPtr tgtPtrValue = this.ptrFlipBuffer + (this.height - 1) * stride;
 
                                     for (int i = 0; i < this.height; i++)
                                     {

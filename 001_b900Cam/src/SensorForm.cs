@@ -574,11 +574,11 @@ namespace b900Cam
                     config.DetectOpen = Convert.ToByte(cbCh1EnableDetect.Checked);
                     // The delay pickers' largest maximum, 1000, fits in an Int16.
                     config.AutoClearTime = Convert.ToInt16(numCh1Delay.Value);
-                    outputs[mask1] =(bool) cbCh1Out1.Checked;
+                    outputs[mask1] = cbCh1Out1.Checked;
 
-                    outputs[mask2] = (bool)cbCh1Out2.Checked; 
-                    outputs[mask3] = (bool)cbCh1Out3.Checked;
-                    outputs[mask4] = (bool)cbCh1Out4.Checked;
+                    outputs[mask2] = cbCh1Out2.Checked; 
+                    outputs[mask3] = cbCh1Out3.Checked;
+                    outputs[mask4] = cbCh1Out4.Checked;
                     break;
 
                 case 1:
@@ -587,10 +587,10 @@ namespace b900Cam
                     config.SensorType = (byte)cbCh2SensorType.SelectedIndex;
                     config.DetectOpen = Convert.ToByte(cbCh2EnableDetect.Checked);
                     config.AutoClearTime = Convert.ToInt16(numCh2Delay.Value);
-                    outputs[mask1] = (bool)cbCh2Out1.Checked;
-                    outputs[mask2] = (bool)cbCh2Out2.Checked;
-                    outputs[mask3] = (bool)cbCh2Out3.Checked;
-                    outputs[mask4] = (bool)cbCh2Out4.Checked;
+                    outputs[mask1] = cbCh2Out1.Checked;
+                    outputs[mask2] = cbCh2Out2.Checked;
+                    outputs[mask3] = cbCh2Out3.Checked;
+                    outputs[mask4] = cbCh2Out4.Checked;
                     break;
                 case 2:
                     config.tSchTable = MakeScheduleFromPage(channel);
@@ -598,10 +598,10 @@ namespace b900Cam
                     config.SensorType = (byte)cbCh3SensorType.SelectedIndex;
                     config.DetectOpen = Convert.ToByte(cbCh3EnableDetect.Checked);
                     config.AutoClearTime = Convert.ToInt16(numCh3Delay.Value);
-                    outputs[mask1] = (bool)cbCh3Out1.Checked;
-                    outputs[mask2] = (bool)cbCh3Out2.Checked;
-                    outputs[mask3] = (bool)cbCh3Out3.Checked;
-                    outputs[mask4] = (bool)cbCh3Out4.Checked;
+                    outputs[mask1] = cbCh3Out1.Checked;
+                    outputs[mask2] = cbCh3Out2.Checked;
+                    outputs[mask3] = cbCh3Out3.Checked;
+                    outputs[mask4] = cbCh3Out4.Checked;
                     break;
                 case 3:
                     config.tSchTable = MakeScheduleFromPage(channel);
@@ -609,10 +609,10 @@ namespace b900Cam
                     config.SensorType = (byte)cbCh4SensorType.SelectedIndex;
                     config.DetectOpen = Convert.ToByte(cbCh4EnableDetect.Checked);
                     config.AutoClearTime = Convert.ToInt16(numCh4Delay.Value);
-                    outputs[mask1] = (bool)cbCh4Out1.Checked;
-                    outputs[mask2] = (bool)cbCh4Out2.Checked;
-                    outputs[mask3] = (bool)cbCh4Out3.Checked;
-                    outputs[mask4] = (bool)cbCh4Out4.Checked;
+                    outputs[mask1] = cbCh4Out1.Checked;
+                    outputs[mask2] = cbCh4Out2.Checked;
+                    outputs[mask3] = cbCh4Out3.Checked;
+                    outputs[mask4] = cbCh4Out4.Checked;
                     break;
             }
             // Data is an int, and Convert.ToByte throws OverflowException above 255. That cannot

@@ -144,7 +144,7 @@ namespace b900Cam
                         // Send and receive share one per-host timeout. A receive timeout during
                         // the handshake is handled separately below.
                         socket.SendTimeout = socket.ReceiveTimeout = VideoSource.NetworkTimeoutAggregator.Default.GetHostAccessibleTimeoutByIP(conString.ip);
-                        socket.Connect(new IPEndPoint(IPAddress.Parse(conString.ip), (int)conString.HttpPort));
+                        socket.Connect(new IPEndPoint(IPAddress.Parse(conString.ip), conString.HttpPort));
 
                         string boundaryText = "audio";
                         boundaryBytes = Encoding.ASCII.GetBytes("--" + boundaryText);

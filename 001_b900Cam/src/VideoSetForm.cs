@@ -197,8 +197,8 @@ namespace b900Cam
             {
                 case 0: return camera.IsNewModel ? (byte)1 : (byte)0;
                 case 1: return camera.IsNewModel ? (byte)0 : (byte)1;
-                case 16: return (byte)0;
-                case 17: return (byte)1;
+                case 16: return 0;
+                case 17: return 1;
                 default: throw new BedValueException();
             }
         }
@@ -213,9 +213,9 @@ namespace b900Cam
             switch (bitflowType)
             {
                 case 0: 
-                case 1: return (byte)0;
+                case 1: return 0;
                 case 16:
-                case 17: return (byte)1;
+                case 17: return 1;
                 default: throw new BedValueException();
             }
         }

@@ -129,7 +129,7 @@ namespace b900Cam.API
                         // turn on
                         newArea.IsEnabled = true;
                         // set delay
-                        newArea.AlarmDelay = (int)(ProgramMotionDetectionDelay);
+                        newArea.AlarmDelay = ProgramMotionDetectionDelay;
                         // set sensitivity
                         newArea.Sensitivity = sensitivitiy;
                         

@@ -157,7 +157,7 @@ namespace b900Cam.Audio
                     encodedFrame = new byte[EncodedFrameBufferSize];
 
                     // создадим класс-снифер для аудио
-                    directSoundCapturer = new DirectSoundCapturer(output_WaveFormat, (SampleQueue)null, FrameBufferSize, 64);
+                    directSoundCapturer = new DirectSoundCapturer(output_WaveFormat, null, FrameBufferSize, 64);
                     // Capture callbacks can arrive before SendMethod is queued. Anything produced
                     // early just waits in sendSamples.
                     directSoundCapturer.ProcessCapturedBuffer += directSoundCapturer_ProcessCapturedBuffer;
