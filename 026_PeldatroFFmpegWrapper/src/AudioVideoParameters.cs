@@ -61,7 +61,7 @@ namespace Peldatro.FFmpegWrapper
                 waveFormat.nChannels = (Int16)this.audioChannels;
                 // Block align is whole bytes per sample times channels, e.g. 12 bits rounds up to
                 // 2 bytes, x 2 channels = 4.
-                waveFormat.nBlockAlign = (Int16)(System.Math.Ceiling((Double)waveFormat.wBitsPerSample / (Double)8) * waveFormat.nChannels);
+                waveFormat.nBlockAlign = (Int16)(System.Math.Ceiling((Double)waveFormat.wBitsPerSample / 8) * waveFormat.nChannels);
 
                 return waveFormat;
             }

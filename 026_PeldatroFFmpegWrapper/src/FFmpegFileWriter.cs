@@ -343,8 +343,8 @@ namespace Peldatro.FFmpegWrapper
                     audioVideoParameters.WaveFormat.nSamplesPerSec != audioEncoder.SampleRate ||
                     audioDecoder.SampleFormat != audioEncoder.SampleFormat)
                     audioResampler
-                        = new AudioResampler((int)audioVideoParameters.WaveFormat.nChannels, audioEncoder.Channels,
-                            (int)audioVideoParameters.WaveFormat.nSamplesPerSec, audioEncoder.SampleRate,
+                        = new AudioResampler(audioVideoParameters.WaveFormat.nChannels, audioEncoder.Channels,
+                            audioVideoParameters.WaveFormat.nSamplesPerSec, audioEncoder.SampleRate,
                             audioDecoder.SampleFormat, audioEncoder.SampleFormat);
 
                 bufferPtr = Marshal.AllocHGlobal(384000);
@@ -520,7 +520,7 @@ namespace Peldatro.FFmpegWrapper
                     isKeyFrame = frame.Type == FrameType.I_FRAME;
                     // In copy mode the timestamps come from the frame, with the PTS set one tick
                     // after the DTS. In transcode mode the DTS and PTS are not set in this method.
-                    videoPacket.dts = (long)frame.TimeStamp;
+                    videoPacket.dts = frame.TimeStamp;
                     videoPacket.pts = videoPacket.dts + 1;
                 }
 
@@ -687,8 +687,8 @@ namespace Peldatro.FFmpegWrapper
                     if (audioPacket.size > 0)
                     {
                         // Copied audio uses the frame timestamp for both DTS and PTS.
-                        audioPacket.dts = (long)frame.TimeStamp;
-                        audioPacket.pts = (long)frame.TimeStamp;
+                        audioPacket.dts = frame.TimeStamp;
+                        audioPacket.pts = frame.TimeStamp;
 
                         Marshal.StructureToPtr(audioPacket, audioPacketPtr, true);
                         FFmpeg52.av_write_frame(formatContext.FormatContextPtr, audioPacketPtr);

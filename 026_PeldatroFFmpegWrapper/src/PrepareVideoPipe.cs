@@ -570,7 +570,7 @@ namespace Peldatro.FFmpegWrapper
                             // Number of reference durations the real gap spans, never below 1.
                             // Example at 25 fps: ReferenceFrameDuration is 3600; a 100 ms gap
                             // gives 9000 ticks, 9000/3600 = 2.5, rounds to 2.
-                            frameDurationMultiplier = Math.Max((int)Math.Round((double)deviationValue / (double)ReferenceFrameDuration, 0), 1);
+                            frameDurationMultiplier = Math.Max((int)Math.Round((double)deviationValue / ReferenceFrameDuration, 0), 1);
                             
                             // Gaps under five reference durations are treated as jitter and
                             // snapped to exactly one duration, so timestamps advance evenly;

@@ -145,7 +145,7 @@ namespace Peldatro.FFmpegWrapper
         {
           FFmpeg52.AVCodecContext codecContext = (FFmpeg52.AVCodecContext)Marshal.PtrToStructure(codecContextPtr, typeof(FFmpeg52.AVCodecContext));
           float par = codecContext.sample_aspect_ratio.num > 0 && codecContext.sample_aspect_ratio.den > 0
-                        ? (float)((double)codecContext.sample_aspect_ratio.num / (double)codecContext.sample_aspect_ratio.den) : 1;
+                        ? (float)((double)codecContext.sample_aspect_ratio.num / codecContext.sample_aspect_ratio.den) : 1;
           float fDar = par * SrcWidth / SrcHeight;
           if (fDar != overlayDar || overlayResolution == null)
           {
@@ -1192,17 +1192,17 @@ namespace Peldatro.FFmpegWrapper
         if (seq_parameter.chroma_format_idc == 0)
         {
           CrX = 1;
-          CrY = (2 - (int)seq_parameter.frame_mbs_only_flag);
+          CrY = (2 - seq_parameter.frame_mbs_only_flag);
         }
         else
         {
           CrX = SubWidthC;
-          CrY = SubHeightC * (2 - (int)seq_parameter.frame_mbs_only_flag);
+          CrY = SubHeightC * (2 - seq_parameter.frame_mbs_only_flag);
         }
 
         int width = (int)(seq_parameter.pic_width_in_mbs_minus1 + 1) * 16 - CrX * ((int)seq_parameter.frame_crop_left_offset + (int)seq_parameter.frame_crop_right_offset);
         int height =
-          (2 - (int)seq_parameter.frame_mbs_only_flag) * (int)(seq_parameter.pic_height_in_map_units_minus1 + 1) * 16 - CrY * ((int)seq_parameter.frame_crop_top_offset + (int)seq_parameter.frame_crop_bottom_offset);
+          (2 - seq_parameter.frame_mbs_only_flag) * (int)(seq_parameter.pic_height_in_map_units_minus1 + 1) * 16 - CrY * ((int)seq_parameter.frame_crop_top_offset + (int)seq_parameter.frame_crop_bottom_offset);
 
         if (width < 1 || height < 1 || FFmpeg52.avpicture_get_size((int)dstPixelFormat, width, height) <= 0)
           return;

@@ -149,7 +149,7 @@ namespace Peldatro.FFmpegWrapper
 			// For H.264 the time base is 1001/(fps*1000), so 25 fps gives 25000/1001 = 24.975,
 			// which rounds up to 25. Returns 0 when there is no context or the numerator is not
 			// positive, which avoids dividing by zero.
-			get { return ((codecContextPtr == IntPtr.Zero) || (this.codecContext.time_base.num <= 0)) ? 0 : (int) Math.Ceiling((double) this.codecContext.time_base.den/(double) this.codecContext.time_base.num); }
+			get { return ((codecContextPtr == IntPtr.Zero) || (this.codecContext.time_base.num <= 0)) ? 0 : (int) Math.Ceiling((double) this.codecContext.time_base.den/this.codecContext.time_base.num); }
 		}
 
 		/// <summary>

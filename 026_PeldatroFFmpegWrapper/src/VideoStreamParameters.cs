@@ -289,8 +289,8 @@ namespace Peldatro.FFmpegWrapper
                 if (resolution == null && videoObjectLayer != null)
                 {
                     resolution = new VideoResolution(
-                        (int)videoObjectLayer.video_object_layer_width,
-                        (int)videoObjectLayer.video_object_layer_height);
+                        videoObjectLayer.video_object_layer_width,
+                        videoObjectLayer.video_object_layer_height);
                 }
                 return resolution;
             }
