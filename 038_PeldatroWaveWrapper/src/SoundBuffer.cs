@@ -209,7 +209,7 @@ namespace Peldatro.WaveWrapper
 			// Если длина буфера меняется при создании объекта SecondaryBuffer,
 			// то на это количество будет смещаться время последней записи,
 			// чтобы буфер нормально утилизировался. sectorSize - Вычислить, округляя в большую сторону.
-			sectorSize = (int)Math.Ceiling((double)bufferLength / (double)numberOfSectorsInBuffer);
+			sectorSize = (int)Math.Ceiling((double)bufferLength / numberOfSectorsInBuffer);
 			// Rounding sectorSize up keeps 64 equal sectors; e.g. 11025 Hz mono gives 44100 bytes,
 			// sector 690, buffer grows to 44160.
 			if (sectorSize * numberOfSectorsInBuffer != bufferLength) {

@@ -178,7 +178,7 @@ namespace Peldatro.WaveWrapper
             // Если длина буфера меняется при создании объекта SecondaryBuffer,
             // то на это количество будет смещаться время последней записи,
             // чтобы буфер нормально утилизировался. sectorSize - Вычислить, округляя в большую сторону.
-            sectorSize = (int)Math.Ceiling((double)bufferLength / (double)numberOfSectorsInBuffer);
+            sectorSize = (int)Math.Ceiling((double)bufferLength / numberOfSectorsInBuffer);
             if (sectorSize * numberOfSectorsInBuffer != bufferLength)
             {   // За счет округления до следующего сектора длина может изменится.
                 bufferLength = sectorSize * numberOfSectorsInBuffer;
