@@ -1650,8 +1650,7 @@ namespace Peldatro.BDRSeries
             // The probe is a TCP connect to the HTTP port, with a timeout chosen per IP by
             // BDRConstants.
             int timeout = BDRConstants.GetTimeOutRequestByIP(conString.ip);
-            bool result = ConString.IsHostAndPortAccessible(conString.ip, conString.HttpPort, timeout, AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, false);
-            return result;
+            return ConString.IsHostAndPortAccessible(conString.ip, conString.HttpPort, timeout, AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, false);
         }
 
         internal Dictionary<String, String> GetResponseJSON(String uri, String method = "GET")

@@ -113,8 +113,7 @@ namespace Peldatro.BDSeries
 		{
 			// The copy is handed the same array and list, so changes made through the copy also
 			// show up in the original.
-			CameraSettingParam newObj = new CameraSettingParam(this.values, this.formates);
-			return newObj;
+			return new CameraSettingParam(this.values, this.formates);
 		}
 	}
 }

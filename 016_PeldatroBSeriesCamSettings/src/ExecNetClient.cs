@@ -317,8 +317,7 @@ namespace Peldatro.BSeries.CamSettings
 
         public static HHERR_CODE HHNET_MessageCallback(MessageNotifyCallback pCallback)
         {
-            HHERR_CODE hherr_code = wrapperNetClient.HHNET_MessageCallback(pCallback);
-            return hherr_code;
+            return wrapperNetClient.HHNET_MessageCallback(pCallback);
         }
         /// <summary>
         /// Reads one configuration block chosen by nConfigCommand. config is boxed as the struct

@@ -225,8 +225,7 @@ namespace Peldatro.BSSeries
         {
             get
             {
-                ScaleValue scale = new ScaleValue(5, 100);
-                return scale;
+                return new ScaleValue(5, 100);
             }
         }
 		#endregion
