@@ -96,7 +96,7 @@ namespace VisualComponents
 				if (_clampTimer != null) {
 					//Если таймер уже был задействован
 					if (_clampDelay >= 0) {
-						_clampTimer.Interval = (double)Math.Max(_clampDelay, 1);
+						_clampTimer.Interval = Math.Max(_clampDelay, 1);
 					} else
 						_clampTimer.Stop();
 				}
@@ -356,7 +356,7 @@ namespace VisualComponents
 					int avg = (int)(clr.R * 0.3 + clr.G * 0.59 + clr.B * 0.11);
 					Color newclr = Color.FromArgb(avg, avg, avg);
 					// set one pixel
-					bm_dest.SetPixel(j, i, clr.A==255?newclr:Blend(bkClr,newclr,(int)((double)clr.A/255d*100d)));
+					bm_dest.SetPixel(j, i, clr.A==255?newclr:Blend(bkClr,newclr,(int)(clr.A/255d*100d)));
 				}
 			}
 			return bm_dest;
@@ -386,7 +386,7 @@ namespace VisualComponents
 
 				//Важно! Мы добавляем 1 мс, т.к.
 				//таймер может сработать немного раньше положенного
-				_clampTimer.Interval = (double)(_clampDelay + 1);
+				_clampTimer.Interval = _clampDelay + 1;
 				_clampTimer.Start();
 			}
 			_isClamped = true;

@@ -924,7 +924,7 @@ namespace VisualComponents
         {
             
             // The panel is treated as four equal columns, one for each box.
-            Size boxSize = new Size((int)(pMain.ClientRectangle.Width / boxesCount), pMain.ClientRectangle.Height);
+            Size boxSize = new Size(pMain.ClientRectangle.Width / boxesCount, pMain.ClientRectangle.Height);
             
             Point boxLocation = pMain.ClientRectangle.Location;
 

@@ -164,10 +164,10 @@ namespace VisualComponents.SettingsItems
         {
             // The as-cast yields null for non-SettingItem objects. Both comparisons use the
             // overloaded operator.
-            if (((SettingItem)(obj as SettingItem)) == null) 
+            if ((obj as SettingItem) == null) 
                 return false;
             else {
-                return ((SettingItem)(obj as SettingItem)) == this;
+                return (obj as SettingItem) == this;
             }
         }
 		#endregion
