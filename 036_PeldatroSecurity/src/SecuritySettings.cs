@@ -164,8 +164,7 @@ namespace Peldatro.Security
             object valueObj = settingsHashtable[valueName.ToString()];
             if (valueObj != null && valueObj.ToString().Length != 0)
             {
-                bool result = bool.Parse(valueObj.ToString()); 
-                return result;
+                return bool.Parse(valueObj.ToString());
             }
             else
             {
@@ -288,8 +287,7 @@ namespace Peldatro.Security
         /// <returns>пароль.</returns>
         internal static string GetKey(string keyWord)
         {
-            string passwrod = settingsHashtable[keyWord] + string.Empty;
-            return passwrod;
+            return settingsHashtable[keyWord] + string.Empty;
         }
 
         /// <summary>
@@ -349,8 +347,7 @@ namespace Peldatro.Security
             }
             else
             {
-                bool isMono = bool.Parse(value);
-                return isMono;
+                return bool.Parse(value);
             }                 
         }
         
