@@ -168,9 +168,9 @@ namespace Peldatro.FFmpegWrapper
     }
 
     #endregion
-    #region Codec specific dеcoder configuration data
+    #region Codec specific decoder configuration data
     /// <summary>
-    /// Gets or sets the  codec specific dеcoder configuration data.
+    /// Gets or sets the  codec specific decoder configuration data.
     /// </summary>
     /// <value>
     /// The extra data.
