@@ -525,7 +525,7 @@ namespace Peldatro.WebSourceView
                 cutLength = 255;
             }
 
-            List<string> pageAdresses = new List<string>();
+            List<string> pageAddresses = new List<string>();
             string splitPageAddress = "";
 
             if (pageAddress.Length > cutLength)
@@ -542,19 +542,19 @@ namespace Peldatro.WebSourceView
                     }
                     else
                     {
-                        pageAdresses.Add(splitPageAddress);
+                        pageAddresses.Add(splitPageAddress);
                         splitPageAddress = splitStrs[0] + "&" + splitStrs[i];
                     }
                 }
 
-                pageAdresses.Add(splitPageAddress);
+                pageAddresses.Add(splitPageAddress);
             }
             else
             {
-                pageAdresses.Add(pageAddress);
+                pageAddresses.Add(pageAddress);
             }
 
-            return pageAdresses;
+            return pageAddresses;
         }
 
         /// <summary>
@@ -584,24 +584,24 @@ namespace Peldatro.WebSourceView
                 {
                     request = GetWebRequest(pageAddress, conString);
 
-                    string httpSendRequstedParams =
+                    string httpSendRequestedParams =
                         "GET " + request.Address.PathAndQuery + " HTTP/1.0\r\n";
 
                     foreach (string hKey in request.Headers.AllKeys)
                     {
-                        httpSendRequstedParams += hKey + ": " + request.Headers[hKey] + "\r\n";
+                        httpSendRequestedParams += hKey + ": " + request.Headers[hKey] + "\r\n";
                     }
 
-                    httpSendRequstedParams += "Host: " + conString.ip + "\r\n";
-                    httpSendRequstedParams += "Connection: Keep-Alive\r\n\r\n";
+                    httpSendRequestedParams += "Host: " + conString.ip + "\r\n";
+                    httpSendRequestedParams += "Connection: Keep-Alive\r\n\r\n";
 
                     webSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     webSocket.SendTimeout = webSocket.ReceiveTimeout = timeout;
                     webSocket.Connect(new IPEndPoint(IPAddress.Parse(conString.ip), (int)conString.HttpPort));
 
-                    byte[] byteSendRequstedParams = Encoding.ASCII.GetBytes(httpSendRequstedParams);
+                    byte[] byteSendRequestedParams = Encoding.ASCII.GetBytes(httpSendRequestedParams);
 
-                    webSocket.Send(byteSendRequstedParams, byteSendRequstedParams.Length, SocketFlags.None);
+                    webSocket.Send(byteSendRequestedParams, byteSendRequestedParams.Length, SocketFlags.None);
                 }
                 catch (ThreadAbortException)
                 {
@@ -620,13 +620,13 @@ namespace Peldatro.WebSourceView
                     {
                         byte[] buffer = new byte[10 * 1024];
 
-                        int byteRecieved = 0;
+                        int bytesReceived = 0;
 
                         // Reads up to 10 KB and stops once no more bytes are waiting, so a reply
                         // still in transit may be cut short.
-                        while (byteRecieved < buffer.Length)
+                        while (bytesReceived < buffer.Length)
                         {
-                            byteRecieved += webSocket.Receive(buffer, byteRecieved, buffer.Length - byteRecieved, SocketFlags.None);
+                            bytesReceived += webSocket.Receive(buffer, bytesReceived, buffer.Length - bytesReceived, SocketFlags.None);
 
                             if (webSocket.Available == 0)
                             {
@@ -634,7 +634,7 @@ namespace Peldatro.WebSourceView
                             }
                         }
 
-                        respond = (byteRecieved > 0) ? Encoding.ASCII.GetString(buffer, 0, byteRecieved) : "";
+                        respond = (bytesReceived > 0) ? Encoding.ASCII.GetString(buffer, 0, bytesReceived) : "";
                     }
                     catch (ThreadAbortException)
                     {
