@@ -216,12 +216,12 @@ namespace Peldatro.Player
         public void Dispose()
         {
             isDisposing = true;
-            Thread disposeTread = new Thread(new ThreadStart(InternalDisposeMethod));
+            Thread disposeThread = new Thread(new ThreadStart(InternalDisposeMethod));
             // As a background thread, it does not keep the process alive if the application exits
             // during the wait.
-            disposeTread.IsBackground = true;
-            disposeTread.Name = "DisposePlayerPoolThread";
-            disposeTread.Start();
+            disposeThread.IsBackground = true;
+            disposeThread.Name = "DisposePlayerPoolThread";
+            disposeThread.Start();
         }
 
         private void InternalDisposeMethod()
