@@ -1169,25 +1169,25 @@ namespace Peldatro.FilePlayerEx
             DateTime now = DateTime.Now;
 
             TimeSpan packetTimeInterval = frame.FrameTime - framePresenter.LastIncomingVideoFrameTime;
-            double packetIntervalMilliseonds = packetTimeInterval.TotalMilliseconds;
+            double packetIntervalMilliseconds = packetTimeInterval.TotalMilliseconds;
 
             double passedSinceLastVideoPacketMilliseconds = (now - framePresenter.LastVideoFrameIncomeTime).TotalMilliseconds;
 
             // The packet interval is truncated to whole milliseconds before the elapsed time is
             // subtracted. A frame that is already late yields 0, not a negative delay.
-            int waitingTimeInMiliseconds = (int)Math.Round(
-                passedSinceLastVideoPacketMilliseconds < packetIntervalMilliseonds / PlayRate ?
-                    (int)(packetIntervalMilliseonds / PlayRate) - passedSinceLastVideoPacketMilliseconds :
+            int waitingTimeInMilliseconds = (int)Math.Round(
+                passedSinceLastVideoPacketMilliseconds < packetIntervalMilliseconds / PlayRate ?
+                    (int)(packetIntervalMilliseconds / PlayRate) - passedSinceLastVideoPacketMilliseconds :
                     0,
                 0);
 
-            if (waitingTimeInMiliseconds <= 0)
+            if (waitingTimeInMilliseconds <= 0)
             {
                 return 0;
             }
             else
             {
-                return waitingTimeInMiliseconds;
+                return waitingTimeInMilliseconds;
             }
         }
 
@@ -1949,12 +1949,12 @@ namespace Peldatro.FilePlayerEx
                 if ((bool)isDisposed) return false;
             }
 
-            bool isReseatNeeded = false;
+            bool isResetNeeded = false;
             if (HighBoundAutoPresentReached != null)
             {
                 try
                 {
-                    isReseatNeeded = HighBoundAutoPresentReached();
+                    isResetNeeded = HighBoundAutoPresentReached();
                 }
                 catch (ThreadAbortException)
                 {
@@ -1966,7 +1966,7 @@ namespace Peldatro.FilePlayerEx
                 }
             }
 
-            return isReseatNeeded;
+            return isResetNeeded;
         }
 
         protected SwitchPlayerModeDelegate switchPlayerMode;
