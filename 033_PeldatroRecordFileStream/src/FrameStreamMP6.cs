@@ -193,7 +193,7 @@ namespace Peldatro.RecordFileStream
                     {
                         case 0: return StreamFormat.UnknownStream;
                         case 1: return StreamFormat.MPEG4;
-                        case 2: return StreamFormat.H264;
+                        case VI_VIDEO_CODEC_TYPE.H264: return StreamFormat.H264;
                         case 5: return StreamFormat.H265;
                         case 3:
                         case 4: return StreamFormat.MJPEG;
