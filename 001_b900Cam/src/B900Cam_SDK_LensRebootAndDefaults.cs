@@ -785,8 +785,7 @@ namespace b900Cam
                 object dataObj = null;
                 ExecNetClient.HHNET_GetServerConfig(hLogon, HHCMD_NET.HHCMD_GET_USERDATA, 129u, out dataObj);
                 USERDATA_CONFIG userData = (USERDATA_CONFIG)dataObj;
-                HH_DOOM_CONFIG ret = (HH_DOOM_CONFIG)ToolsClass.ByteToStruct(userData.userData, typeof(HH_DOOM_CONFIG));
-                return ret;
+                return (HH_DOOM_CONFIG)ToolsClass.ByteToStruct(userData.userData, typeof(HH_DOOM_CONFIG));
             }
             catch (ThreadAbortException err)
             {

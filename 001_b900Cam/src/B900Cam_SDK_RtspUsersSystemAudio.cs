@@ -558,8 +558,7 @@ namespace b900Cam
 				dVS.sysStandard = (byte)sOpt.SysStandart;
 				dVS.sysType = sOpt.SysType;
 				dVS.sysVideoFormat = sOpt.SysVideoFormat;
-				var ret = ExecNetClient.HHNET_SetServerConfig(this.hLogon, HHCMD_NET.HHNET_SET_SYS_DVSPARAM, dVS, 0);
-				return ret;
+				return ExecNetClient.HHNET_SetServerConfig(this.hLogon, HHCMD_NET.HHNET_SET_SYS_DVSPARAM, dVS, 0);
 			}
 			catch (Exception ex)
 			{

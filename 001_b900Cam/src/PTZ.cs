@@ -77,8 +77,7 @@ namespace b900Cam
         public HHERR_CODE RemovePreset(int id)
         {
             // Sends nothing and always reports NO_ERROR.
-            VideoSource.HHERR_CODE result = VideoSource.HHERR_CODE.NO_ERROR;
-            return result;
+            return VideoSource.HHERR_CODE.NO_ERROR;
         }
         DateTime lastGoToPresetTime = DateTime.MinValue;
         readonly object goToPresetLock = new object();

@@ -598,8 +598,7 @@ namespace b900Cam.SDCard
             // The socket must already be connected. This request neither connects nor closes it.
             if (!socket.Connected)
                 throw new ArgumentException("socket");
-            var result = new SDKRequest(socket, command, ToolsClass.StructToByte(requestBody));
-            return result;
+            return new SDKRequest(socket, command, ToolsClass.StructToByte(requestBody));
         }
         /// <summary>
         /// Фабрика для создания нового объекта <see cref="SDKRequest"/> для выполнения запросов по стандартной схеме соединение-запрос-закрытие соединения
@@ -610,8 +609,7 @@ namespace b900Cam.SDCard
         /// <param name="requestBody">Данные, передаваемые вместе с запросом к серверу в качестве предметной области. Побайтно преобразуются с использованием <see cref="VideoSource.ToolsClass.StructToByte"/></param>
         public static SDKRequest CreateRequest(IPEndPoint remoteEndPoint, int socketTimeoutsMs, _HHNET_CMD_TYPE command, object requestBody)
         {
-            var result = new SDKRequest(remoteEndPoint, socketTimeoutsMs, command, ToolsClass.StructToByte(requestBody));
-            return result;
+            return new SDKRequest(remoteEndPoint, socketTimeoutsMs, command, ToolsClass.StructToByte(requestBody));
         }
 
         /// <summary>
@@ -624,8 +622,7 @@ namespace b900Cam.SDCard
         {
             if (!socket.Connected)
                 throw new ArgumentException("socket");
-            var result = new SDKRequest(socket, command, requestBodyBytes);
-            return result;
+            return new SDKRequest(socket, command, requestBodyBytes);
         }
         /// <summary>
         /// Фабрика для создания нового объекта <see cref="SDKRequest"/> для выполнения запросов по стандартной схеме соединение-запрос-закрытие соединения
@@ -636,8 +633,7 @@ namespace b900Cam.SDCard
         /// <param name="requestBodyBytes">Данные, передаваемые вместе с запросом к серверу в качестве предметной области</param>
         public static SDKRequest CreateRequest(IPEndPoint remoteEndPoint, int socketTimeoutsMs, _HHNET_CMD_TYPE command, byte[] requestBodyBytes)
         {
-            var result = new SDKRequest(remoteEndPoint, socketTimeoutsMs, command, requestBodyBytes);
-            return result;
+            return new SDKRequest(remoteEndPoint, socketTimeoutsMs, command, requestBodyBytes);
         }
 
         /// <summary>

@@ -64,8 +64,7 @@ namespace b900Cam.SDK
         /// </summary>
         public HHERR_CODE RemovePreset(int id)
         {
-            HHERR_CODE nReturn = HHERR_CODE.HHERR_NOERROR;
-            return nReturn;
+            return HHERR_CODE.HHERR_NOERROR;
         }
 
         /// <summary>
