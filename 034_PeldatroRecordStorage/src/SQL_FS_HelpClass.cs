@@ -361,14 +361,14 @@ namespace Peldatro.RecordStorage
                 parameters.Add(dateBounds.lowBound);
                 parameters.Add(dateBounds.highBound);
             }
-            DataSet tmp_rec = videoFilesRegistrationDbManager.MSSQL_QuerryExecuteSellect("select distinct deviceip, channel, port from VideoArchive" +
+            DataSet result = videoFilesRegistrationDbManager.MSSQL_QuerryExecuteSellect("select distinct deviceip, channel, port from VideoArchive" +
                     " where timetag is not null and close_timetag is not null" +
                     (string.IsNullOrEmpty(folder) ? "" : string.Format(" and SUBSTRING(DESTINATION,1,{0})=?", folder.Length)) +
                     (dateBounds == null ? "" : " and (timetag BETWEEN ? AND ? or close_timetag BETWEEN ? and ? or ? BETWEEN timetag and close_timetag or ? BETWEEN timetag and close_timetag)") +
                     " order by deviceip", 
                     parameters.Count > 0 ? parameters.ToArray() : null, -1);
-            if (tmp_rec != null && tmp_rec.Tables.Count > 0)
-                return tmp_rec.Tables[0];
+            if (result != null && result.Tables.Count > 0)
+                return result.Tables[0];
             else return null;
         }
 
@@ -578,10 +578,10 @@ namespace Peldatro.RecordStorage
             string SQLCommand =
                 "select distinct " + videoFilesRegistrationDbManager.GetSQLStringMonthFromDateTime("timetag") + " as month from VideoArchive where " +
                 whereStr + " order by month " + (sort.Trim().ToUpperInvariant() == "DESC" ? "DESC" : "ASC");
-            DataSet tmp_rec = videoFilesRegistrationDbManager.MSSQL_QuerryExecuteSellect(SQLCommand, parameters.Count > 0 ? parameters.ToArray() : null, -1);
+            DataSet result = videoFilesRegistrationDbManager.MSSQL_QuerryExecuteSellect(SQLCommand, parameters.Count > 0 ? parameters.ToArray() : null, -1);
 
-            if (tmp_rec != null && tmp_rec.Tables.Count > 0)
-                return tmp_rec.Tables[0];
+            if (result != null && result.Tables.Count > 0)
+                return result.Tables[0];
             else return null;
         }
 
@@ -760,7 +760,7 @@ namespace Peldatro.RecordStorage
             if (timeBounds.highBound != DateTime.MaxValue)
                 parameters.Add(timeBounds.highBound);
             string SQLTimeTag = videoFilesRegistrationDbManager.GetSQLStringDateFromDateTime("timetag");
-            DataSet tmp_rec = videoFilesRegistrationDbManager.MSSQL_QuerryExecuteSellect("select distinct " + SQLTimeTag + " as day from VideoArchive"
+            DataSet result = videoFilesRegistrationDbManager.MSSQL_QuerryExecuteSellect("select distinct " + SQLTimeTag + " as day from VideoArchive"
                                                         + " where timetag is not null and close_timetag is not null"
                                                         + (deviceip.Length == 0 ? "" : " and deviceip=?")
                                                         + (channel == -1 ? "" : " and channel=?")
@@ -770,8 +770,8 @@ namespace Peldatro.RecordStorage
                                                         + " order by day "
                                                         + (sort.Trim().ToUpperInvariant() == "DESC" ? "DESC" : "ASC"),
                                parameters.Count > 0 ? parameters.ToArray() : null, -1);
-            if (tmp_rec != null && tmp_rec.Tables.Count > 0)
-                return tmp_rec.Tables[0];
+            if (result != null && result.Tables.Count > 0)
+                return result.Tables[0];
             else return null;
         }
 
@@ -957,12 +957,12 @@ namespace Peldatro.RecordStorage
         {
             DataTable retValArchive = CreateVideoArchiveTable();
             DataTable retVal = null;
-            DateTime tmp_time, tmp_dir, tmp_low, tmp_high, tmp_fileTime;
-            string tmp_deviceIP = "", tmp_filename = "";
-            int tmp_channel = 0, motionDetection = 0;
-            UInt16 tmp_port = 0;
+            DateTime dayDate, dirDate, startTime, endTime, nameTime;
+            string deviceIP = "", baseName = "";
+            int channel = 0, motionDetection = 0;
+            UInt16 port = 0;
 
-            string rt;
+            string logLine;
             FileInfo tmpFile;
             for (int i = 0; i < folders.Length; i++)
             {
@@ -977,42 +977,42 @@ namespace Peldatro.RecordStorage
                         {
                             foreach (var tmpDir in GetSubdirs(folder, login, password))
                             {
-                                if (DateTime.TryParse(tmpDir.Name, out tmp_time) && timeBounds.Contains(tmp_time))
+                                if (DateTime.TryParse(tmpDir.Name, out dayDate) && timeBounds.Contains(dayDate))
                                 {
                                     string cameraFolder = tmpDir.FullName;
                                     string fullNameSD = cameraFolder + "\\RecLog.txt";
                                     StreamReader SDInfoReader = new StreamReader(fullNameSD);
-                                    while ((rt = SDInfoReader.ReadLine()) != null)
+                                    while ((logLine = SDInfoReader.ReadLine()) != null)
                                     {
                                         try
                                         {
-                                            if (rt.Substring(rt.Length - extInRecLog.Length) == extInRecLog)
+                                            if (logLine.Substring(logLine.Length - extInRecLog.Length) == extInRecLog)
                                             {
                                                 // Offset 49 is where the RecLog line's relative file
                                                 // path starts. Lines shorter than that throw
                                                 // ArgumentOutOfRangeException, which is rethrown as
                                                 // a broken-log error.
-                                                tmpFile = new FileInfo(string.Format(@"{0}/{1}", cameraFolder, rt.Substring(49)));
+                                                tmpFile = new FileInfo(string.Format(@"{0}/{1}", cameraFolder, logLine.Substring(49)));
                                                 // The start time is read at offset 4 and the end at
                                                 // offset 40, both 8 characters long. The channel is
                                                 // the numeric name of the file's parent folder.
-                                                if (tmpFile.Exists && DateTime.TryParse(rt.Substring(4, 8), out tmp_low) &&
-                                                    DateTime.TryParse(rt.Substring(40, 8), out tmp_high) &&
-                                                    int.TryParse(tmpFile.Directory.Name, out tmp_channel))
+                                                if (tmpFile.Exists && DateTime.TryParse(logLine.Substring(4, 8), out startTime) &&
+                                                    DateTime.TryParse(logLine.Substring(40, 8), out endTime) &&
+                                                    int.TryParse(tmpFile.Directory.Name, out channel))
                                                 {
                                                     // RecLog gives only times of day, so the day comes
                                                     // from the day folder's name.
-                                                    tmp_low = new DateTime(tmp_time.Year, tmp_time.Month, tmp_time.Day, tmp_low.Hour, tmp_low.Minute, tmp_low.Second);
-                                                    tmp_high = new DateTime(tmp_time.Year, tmp_time.Month, tmp_time.Day, tmp_high.Hour, tmp_high.Minute, tmp_high.Second);
+                                                    startTime = new DateTime(dayDate.Year, dayDate.Month, dayDate.Day, startTime.Hour, startTime.Minute, startTime.Second);
+                                                    endTime = new DateTime(dayDate.Year, dayDate.Month, dayDate.Day, endTime.Hour, endTime.Minute, endTime.Second);
                                                     // File times are rewritten to match the log, so
                                                     // later reads of CreationTime give the logged times.
                                                     // Failures, such as read-only media, are ignored.
-                                                    try { tmpFile.IsReadOnly = false; tmpFile.CreationTime = tmp_low; tmpFile.LastAccessTime = tmp_high; }
+                                                    try { tmpFile.IsReadOnly = false; tmpFile.CreationTime = startTime; tmpFile.LastAccessTime = endTime; }
                                                     catch { }
                                                     // The first three characters give the record type:
                                                     // "100" is motion (1) and "010" is continuous (0).
                                                     // Anything else marks the log as broken.
-                                                    switch (rt.Substring(0, 3))
+                                                    switch (logLine.Substring(0, 3))
                                                     {
                                                         case "100":
                                                             motionDetection = 1;
@@ -1024,16 +1024,16 @@ namespace Peldatro.RecordStorage
                                                             throw new FormatRecLogIsBrokenException(fullNameSD);
                                                     }
                                                     retValArchive.Rows.Add(new object[] {
-													    /*01*/tmp_low,
+													    /*01*/startTime,
 													    /*02*/tmpFile.DirectoryName,
 													    /*03*/tmpFile.Name,
 													    /*04*/tmpFile.Length,
 													    /*05*/folder,
 													    /*06*/"",
                     									/*07*/motionDetection,
-													    /*08*/tmp_high,
-													    /*09*/--tmp_channel,
-													    /*10*/rt.Substring(15, 8)
+													    /*08*/endTime,
+													    /*09*/--channel,
+													    /*10*/logLine.Substring(15, 8)
 												    });
                                                 }
                                                 else throw new FormatRecLogIsBrokenException(fullNameSD);
@@ -1057,29 +1057,29 @@ namespace Peldatro.RecordStorage
                         {
                             // Day folders are compared by date only, so a folder for the bound's
                             // day passes whatever time the bounds carry.
-                            if (DateTime.TryParse(tmpDir.Name, out tmp_dir) && 
-                                tmp_dir.Date >= timeBounds.lowBound.Date && tmp_dir.Date <= timeBounds.highBound.Date)
+                            if (DateTime.TryParse(tmpDir.Name, out dirDate) && 
+                                dirDate.Date >= timeBounds.lowBound.Date && dirDate.Date <= timeBounds.highBound.Date)
                             {
                                 foreach (DirectoryInfo deviceFolder in tmpDir.GetDirectories())
                                 {
                                     if (deviceFolder.Name.IndexOf("(") != -1)
                                     {
-                                        tmp_deviceIP = deviceFolder.Name.Substring(deviceFolder.Name.LastIndexOf("\\") + 1, deviceFolder.Name.IndexOf("(") - deviceFolder.Name.LastIndexOf("\\") - 1);
-                                        if (desired_ip.Length > 0 && tmp_deviceIP != desired_ip) continue;
+                                        deviceIP = deviceFolder.Name.Substring(deviceFolder.Name.LastIndexOf("\\") + 1, deviceFolder.Name.IndexOf("(") - deviceFolder.Name.LastIndexOf("\\") - 1);
+                                        if (desired_ip.Length > 0 && deviceIP != desired_ip) continue;
 
-                                        tmp_port = GetPortFromDeviceFolder(deviceFolder);
+                                        port = GetPortFromDeviceFolder(deviceFolder);
                                         // With a device filter set, the port must also match
                                         // desired_port. Its default of 0 matches only folders
                                         // whose names carry no parseable port.
-                                        if (desired_ip.Length > 0 && tmp_port != desired_port) continue;
+                                        if (desired_ip.Length > 0 && port != desired_port) continue;
 
                                         foreach (DirectoryInfo cameraFolder in deviceFolder.GetDirectories())
                                         {
                                             if (int.TryParse(cameraFolder.Name.Substring(cameraFolder.Name.IndexOf("-CAM") + 4,
-                                                                               cameraFolder.Name.Length - cameraFolder.Name.IndexOf("-CAM") - 4), out tmp_channel))
+                                                                               cameraFolder.Name.Length - cameraFolder.Name.IndexOf("-CAM") - 4), out channel))
                                             {
-                                                tmp_channel--;
-                                                if (desired_channel != -1 && tmp_channel != desired_channel) continue;
+                                                channel--;
+                                                if (desired_channel != -1 && channel != desired_channel) continue;
                                                 foreach (FileInfo fileInfo in cameraFolder.GetFiles())
                                                 {
                                                     if ((fileInfo.Exists && fileInfo.Length > 0) && (IsTrueExtension(fileInfo.Extension)))
@@ -1088,74 +1088,74 @@ namespace Peldatro.RecordStorage
                                                         motionDetection = 0;
                                                         // Replace removes every match of the extension text,
                                                         // not only the trailing one.
-                                                        tmp_filename = fileInfo.Name.Replace(fileInfo.Extension, "");
+                                                        baseName = fileInfo.Name.Replace(fileInfo.Extension, "");
                                                         // A name ending in "_" plus one digit carries the
                                                         // motion-detection flag in that digit, e.g.
                                                         // "13-45-07_1" gives 1. Otherwise it stays 0.
-                                                        if (tmp_filename.Length > 2 && tmp_filename.Substring(tmp_filename.Length - 2, 1) == "_" && Char.IsDigit(Convert.ToChar(tmp_filename.Substring(tmp_filename.Length - 1, 1))))
-                                                            motionDetection = Int32.Parse(tmp_filename.Substring(tmp_filename.Length - 1, 1));
-                                                        tmp_low = fileInfo.CreationTime;
+                                                        if (baseName.Length > 2 && baseName.Substring(baseName.Length - 2, 1) == "_" && Char.IsDigit(Convert.ToChar(baseName.Substring(baseName.Length - 1, 1))))
+                                                            motionDetection = Int32.Parse(baseName.Substring(baseName.Length - 1, 1));
+                                                        startTime = fileInfo.CreationTime;
                                                         if (fileInfo.Name.Length > 8)
                                                             try
                                                             {
                                                                 if (fileInfo.Name.Contains(".264") && fileInfo.Name.Contains("_"))
-                                                                    tmp_fileTime = DateTime.ParseExact(fileInfo.Name.Substring(0, 8), @"HH_mm_ss", Thread.CurrentThread.CurrentCulture);
+                                                                    nameTime = DateTime.ParseExact(fileInfo.Name.Substring(0, 8), @"HH_mm_ss", Thread.CurrentThread.CurrentCulture);
                                                                 else
-                                                                    tmp_fileTime = DateTime.ParseExact(fileInfo.Name.Substring(0, 8), @"HH-mm-ss", Thread.CurrentThread.CurrentCulture);
+                                                                    nameTime = DateTime.ParseExact(fileInfo.Name.Substring(0, 8), @"HH-mm-ss", Thread.CurrentThread.CurrentCulture);
                                                                 // The folder name gives the date and the file name
                                                                 // gives the time of day, e.g. folder 2012-05-14 with
                                                                 // file 13_45_07.264 gives 2012-05-14 13:45:07. If
-                                                                // the parse fails, tmp_low keeps the creation time.
-                                                                tmp_low = tmp_dir.Date.AddHours(tmp_fileTime.Hour).AddMinutes(tmp_fileTime.Minute).AddSeconds(tmp_fileTime.Second);
+                                                                // the parse fails, startTime keeps the creation time.
+                                                                startTime = dirDate.Date.AddHours(nameTime.Hour).AddMinutes(nameTime.Minute).AddSeconds(nameTime.Second);
                                                                 // A gap of more than one second between the
                                                                 // name-based start and the creation time marks the
                                                                 // duration as estimated.
-                                                                estimatedDuration = ((int)Math.Abs((tmp_low - fileInfo.CreationTime).TotalSeconds) > 1);
+                                                                estimatedDuration = ((int)Math.Abs((startTime - fileInfo.CreationTime).TotalSeconds) > 1);
                                                             }
                                                             catch { }
-                                                        tmp_high = fileInfo.LastWriteTime;
+                                                        endTime = fileInfo.LastWriteTime;
                                                         // A last-write time before the start gives zero
                                                         // length, so the duration is flagged as estimated.
-                                                        if (tmp_high < tmp_low)
+                                                        if (endTime < startTime)
                                                         {
-                                                            tmp_high = tmp_low;
+                                                            endTime = startTime;
                                                             estimatedDuration = true;
                                                         }
                                                         // A zero-length span that started less than an hour
                                                         // ago is taken as a file still being written, so it
                                                         // is stretched to now.
-                                                        if (tmp_high == tmp_low)
-                                                            if ((DateTime.Now - tmp_low).TotalHours < 1)
-                                                                tmp_high = DateTime.Now;
+                                                        if (endTime == startTime)
+                                                            if ((DateTime.Now - startTime).TotalHours < 1)
+                                                                endTime = DateTime.Now;
                                                         // Any span over one hour is taken as wrong
                                                         // timestamps and replaced by a size-based estimate.
-                                                        if ((tmp_high - tmp_low).TotalHours > 1)
+                                                        if ((endTime - startTime).TotalHours > 1)
                                                         {
                                                             // Long span: estimates the end from size at 3145728
                                                             // bytes (3 MiB) per minute, e.g. a 31457280-byte
                                                             // file gets 10 minutes.
-                                                            tmp_high = tmp_low.AddMinutes(fileInfo.Length / 3145728);
+                                                            endTime = startTime.AddMinutes(fileInfo.Length / 3145728);
                                                             estimatedDuration = true;
                                                         }
                                                         
                                                         // Only the computed start is checked against the
                                                         // bounds. A file that begins before lowBound is left
                                                         // out even if it runs into the range.
-                                                        if (tmp_low >= timeBounds.lowBound && tmp_low <= timeBounds.highBound)
+                                                        if (startTime >= timeBounds.lowBound && startTime <= timeBounds.highBound)
                                                         {
                                                             retValArchive.Rows.Add(new object[] {
-												                /*01*/tmp_low,
+												                /*01*/startTime,
 												                /*02*/fileInfo.DirectoryName,
 												                /*03*/fileInfo.Name,
 												                /*04*/fileInfo.Length,
-											                    /*05*/tmp_deviceIP,
+											                    /*05*/deviceIP,
 											                    /*06*/"",
                     							                /*07*/motionDetection,
-											                    /*08*/tmp_high,
-											                    /*09*/tmp_channel,
-											                    /*10*/tmp_port,
+											                    /*08*/endTime,
+											                    /*09*/channel,
+											                    /*10*/port,
 											                    /*11*/0,
-											                    /*12*/tmp_low.ToString("yyy.MM.dd-HH.mm.ss.fff"),
+											                    /*12*/startTime.ToString("yyy.MM.dd-HH.mm.ss.fff"),
 											                    /*13*/estimatedDuration
                                                             });
                                                         }
@@ -1200,13 +1200,13 @@ namespace Peldatro.RecordStorage
         private static UInt16 GetPortFromDeviceFolder(DirectoryInfo deviceFolder)
         {
             UInt16 port = 0;
-        	Match tmp_str = Regex.Match(deviceFolder.Name, @"\(\d{2,5}\)_");
-        	if (tmp_str.Success)
+        	Match portMatch = Regex.Match(deviceFolder.Name, @"\(\d{2,5}\)_");
+        	if (portMatch.Success)
         	{
-        	    Match tmp_str1 = Regex.Match(tmp_str.Value, @"\d{2,5}");
-        	    if (tmp_str1.Success)
+        	    Match portDigits = Regex.Match(portMatch.Value, @"\d{2,5}");
+        	    if (portDigits.Success)
         		{
-        		    if(!UInt16.TryParse(tmp_str1.Value, out port))
+        		    if(!UInt16.TryParse(portDigits.Value, out port))
                         port = 0; 
         		}
         	}
@@ -1573,11 +1573,11 @@ namespace Peldatro.RecordStorage
             DataTable channelsArgs = null;
             try
             {
-                DataTable tmpChannel = null;
+                DataTable channelTable = null;
 
                 if (isSQL)
                 {
-                    tmpChannel = GetArchiveChannelsFromSQL(videoFilesRegistrationDbManager, folder, null);
+                    channelTable = GetArchiveChannelsFromSQL(videoFilesRegistrationDbManager, folder, null);
                 }
                 else
                 {
@@ -1585,25 +1585,25 @@ namespace Peldatro.RecordStorage
                     string[] login = new string[] { userName };
                     string[] pass = new string[] { password };
 
-                    tmpChannel = GetArchiveChannelsFromFS(folders, login, pass);
+                    channelTable = GetArchiveChannelsFromFS(folders, login, pass);
                 }
 
-                if (tmpChannel != null && tmpChannel.Rows.Count > 0)
+                if (channelTable != null && channelTable.Rows.Count > 0)
                 {
                     channelsArgs = new DataTable();
                     channelsArgs.Columns.Add("DeviceIP", System.Type.GetType("System.String"));
                     channelsArgs.Columns.Add("ChannelsNum");
                     string currentDevice = "";
                     int channels = 0;
-                    foreach (DataRow tmp_rec_device in tmpChannel.Rows)
+                    foreach (DataRow channelRow in channelTable.Rows)
                     {
-                        if ((string)tmp_rec_device["DEVICEIP"] != currentDevice)
+                        if ((string)channelRow["DEVICEIP"] != currentDevice)
                         {
                             if (currentDevice != "")
                             {
                                 channelsArgs.Rows.Add(new object[] { currentDevice, channels });
                             }
-                            currentDevice = (string)tmp_rec_device["DEVICEIP"];
+                            currentDevice = (string)channelRow["DEVICEIP"];
                             channels = 0;
                         }
                         channels++;
