@@ -51,7 +51,7 @@ namespace Peldatro.NSeries
 
                             //начало расписания
                             s = crTime[0];
-                            DateTime tm = DateTime.ParseExact(s, "HH:mm", CultureInfo.InvariantCulture);
+                            DateTime start = DateTime.ParseExact(s, "HH:mm", CultureInfo.InvariantCulture);
                             //конец расписания
                             bool dayAdded = false; // если время конца будет 24:00 то в DateTime 00:00 - нужно добавить один день
                             // "HH:mm" cannot parse "24:00". The end becomes 00:00 of the next day
@@ -64,9 +64,9 @@ namespace Peldatro.NSeries
                                 dayAdded = true;
                             }
                             s = crTime[1];
-                            DateTime tmn = DateTime.ParseExact(s, "HH:mm", CultureInfo.InvariantCulture);
+                            DateTime end = DateTime.ParseExact(s, "HH:mm", CultureInfo.InvariantCulture);
                             if (dayAdded)
-                                tmn = tmn.AddDays(1);
+                                end = end.AddDays(1);
 
                             //Добавление расписания в список
                             int left = 0;
@@ -93,7 +93,7 @@ namespace Peldatro.NSeries
                             // new-format element is added as active.
                             if (left != 0)
                             {
-                                daySchedule.Add(new ScheduleElement(tm, tmn, true));
+                                daySchedule.Add(new ScheduleElement(start, end, true));
                             }
                         }
                     }
