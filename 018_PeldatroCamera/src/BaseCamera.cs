@@ -984,8 +984,7 @@ namespace Peldatro.Camera {
                 var result = new List<ProfileInfo>();
                 foreach (var profileKey in AvaliableKeys)
                 {
-                    var item = new ProfileInfo(profileKey);
-                    result.Add(item);
+                    result.Add(new ProfileInfo(profileKey));
                 }
                 return result; 
             }
@@ -4685,12 +4684,10 @@ namespace Peldatro.Camera {
                 return Equals(cam1,cam2);
             }
 
-            var result = cam1.DeviceName == cam2.DeviceName
+            return cam1.DeviceName == cam2.DeviceName
                          && cam1._deviceGroup == cam2._deviceGroup
                          && cam1.conString == cam2.conString
                          && ToolsClass.CompareMac(cam1._macAddress, cam2._macAddress);
-
-            return result;
         }
         public static bool operator !=(BaseCamera cam1, BaseCamera cam2)
         {

@@ -151,25 +151,25 @@ namespace Peldatro.Camera
 				{
 					case "trackBrightness":
 						numValueSet = true;
-						numBrightnes.Value = (Decimal)trackVal.Value;
+						numBrightnes.Value = trackVal.Value;
 						CurImageSettings.Brightness = (byte)trackVal.Value;
 						numValueSet = false;
 						break;
 					case "trackContrast":
 						numValueSet = true;
-						numContrast.Value = (Decimal)trackVal.Value;
+						numContrast.Value = trackVal.Value;
 						CurImageSettings.Contrast = (byte)trackVal.Value;
 						numValueSet = false;
 						break;
 					case "trackSaturation":
 						numValueSet = true;
-						numSaturation.Value = (Decimal)trackVal.Value;
+						numSaturation.Value = trackVal.Value;
 						CurImageSettings.Saturation = (byte)trackVal.Value;
 						numValueSet = false;
 						break;
 					case "trackHue":
 						numValueSet = true;
-						numHue.Value = (Decimal)trackVal.Value;
+						numHue.Value = trackVal.Value;
 						CurImageSettings.Hue = (byte)trackVal.Value;
 						numValueSet = false;
 						break;
@@ -227,7 +227,7 @@ namespace Peldatro.Camera
 					throw new CameraParamsReceptionException(camera.conString, "ImageSettings");
 				}
 
-				UpdateImageSettingsTimer.Interval = (Int32)100;
+				UpdateImageSettingsTimer.Interval = 100;
 				UpdateImageSettingsTimer.Elapsed += new ElapsedEventHandler(UpdateImageSettingsTimer_Elapsed);
 				UpdateImageSettingsTimer.Start();
             }

@@ -403,7 +403,7 @@ namespace Peldatro.Camera
                 {
                     // A change of wait time alone is enough to save; either branch below also sets
                     // this for a change of order.
-                    bool updated = !((int)dgrid.CurrentRow.Cells["WaitTime"].Value == (int)presetTourForm.PresetWaitTime);
+                    bool updated = !((int)dgrid.CurrentRow.Cells["WaitTime"].Value == presetTourForm.PresetWaitTime);
                     object[] curValue = new object[3] 
                     {
                         dgrid.CurrentRow.Cells["PresetTourNUMT"].Value,
@@ -446,12 +446,12 @@ namespace Peldatro.Camera
                         // The edited row is looked up by its original order. It stays distinct
                         // from a shifted row holding the same order because NUMP is part of the
                         // match.
-                        UpdatePresetTourTable((int)curValue[0], (int)curValue[1], (int)curValue[2], (int)presetTourForm.PresetOrder, (int)presetTourForm.PresetWaitTime);
+                        UpdatePresetTourTable((int)curValue[0], (int)curValue[1], (int)curValue[2], presetTourForm.PresetOrder, presetTourForm.PresetWaitTime);
                         camera.PtzController.SetData(presetDataSet, camera);
                         presetDataSet.AcceptChanges();
                         SelectToursPreset((Tour)cmbTour.SelectedItem);
                         // PresetOrder is 1-based, while grid rows are 0-based.
-                        dataGridViewTourPreset.CurrentCell = dataGridViewTourPreset.Rows[(int)presetTourForm.PresetOrder - 1].Cells[0];
+                        dataGridViewTourPreset.CurrentCell = dataGridViewTourPreset.Rows[presetTourForm.PresetOrder - 1].Cells[0];
                     }
                 }
             }
