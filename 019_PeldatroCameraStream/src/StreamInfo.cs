@@ -476,7 +476,7 @@ namespace Peldatro.CameraStream
                         // Values below 1000 are taken as kbit/s: 32 becomes 32000, and at 8000 Hz
                         // that is ceil(4.0) = 4 bits per sample.
                         long bitsPerSecond = (long)audioBitrate * (audioBitrate >= 1000 ? 1 : 1000);
-                        waveFormat.wBitsPerSample = (short)Math.Ceiling((double)((float)bitsPerSecond / (float)waveFormat.nSamplesPerSec));
+                        waveFormat.wBitsPerSample = (short)Math.Ceiling((float)bitsPerSecond / waveFormat.nSamplesPerSec);
                     }
                     else
                         waveFormat.wBitsPerSample = 8;
