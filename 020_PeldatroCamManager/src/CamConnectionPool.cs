@@ -329,8 +329,7 @@ namespace Peldatro.CamManager
             // LoadSettings has set a path. Without a path, the ID stays 0.
             if (con.Camera.CameraID == 0 && settingsDBPath != "")
             {
-                int id = CameraListSerialization.GetCameraID(settingsDBPath);
-                con.Camera.CameraID = id;
+                con.Camera.CameraID = CameraListSerialization.GetCameraID(settingsDBPath);
             }
 
             connectionList.Add(con);

@@ -101,7 +101,7 @@ namespace Peldatro.CamManager
                     }
                     else if (databaseType == DatabaseTypes.SQLServer)
                     {
-                        ds = (DataSet)dbManager.MSSQL_QuerryExecuteSellect("select * from " + tableName + " " + where, (object[])null, -1);
+                        ds = dbManager.MSSQL_QuerryExecuteSellect("select * from " + tableName + " " + where, (object[])null, -1);
                     }
                     if (ds != null)
                     {
@@ -408,7 +408,7 @@ namespace Peldatro.CamManager
                     }
                     else if (databaseType == DatabaseTypes.SQLServer)
                     {
-                        ds = (DataSet)dbManager.MSSQL_QuerryExecuteSellect("select * from " + tableName + " where CameraID=?", new object[] { (int)info["CameraID"] }, -1);
+                        ds = dbManager.MSSQL_QuerryExecuteSellect("select * from " + tableName + " where CameraID=?", new object[] { (int)info["CameraID"] }, -1);
                     }
 
                     exists = ((ds != null) && (ds.Tables.Count > 0) && (ds.Tables[0].Rows.Count > 0));
