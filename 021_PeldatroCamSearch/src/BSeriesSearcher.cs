@@ -201,9 +201,7 @@ namespace Peldatro.CamSearch
                             {
                                 // Queries the device itself on its data and web ports to calculate
                                 // the model from its type and channel count.
-                                string model2 = B900Cam.CalculateCamModel(deviceInfo.DeviceType.Value, conString, (uint)deviceInfo.ChannelNum);
-
-                                deviceInfo.Model = model2;
+                                deviceInfo.Model = B900Cam.CalculateCamModel(deviceInfo.DeviceType.Value, conString, (uint)deviceInfo.ChannelNum);
                             }
                             catch { }
 

@@ -275,8 +275,7 @@ namespace Peldatro.CamSearch
                     }
 
                     List<DeviceInfo> lostDevices = new List<DeviceInfo>();
-                    var devicesLocker = locker;
-                    using (new WriteLocker(devicesLocker))
+                    using (new WriteLocker(locker))
                     {
                         // The lost devices are copied before removal so that DeviceRemoved can be
                         // raised for each one outside the write lock.

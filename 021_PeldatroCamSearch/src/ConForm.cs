@@ -203,12 +203,10 @@ namespace Peldatro.CamSearch
                 channelCheckBox.Text = (channels[ch] + 1).ToString();
                 channelCheckBox.Tag = channels[ch];
 
-                CheckBox channelCheckBoxN = channelCheckBox;
-
-                channelCheckBoxN.CheckedChanged += channelNCheckBox_CheckedChanged;
+                channelCheckBox.CheckedChanged += channelNCheckBox_CheckedChanged;
 
                 lock (channelListFLP.Controls)
-                    channelListFLP.Controls.Add(channelCheckBoxN);
+                    channelListFLP.Controls.Add(channelCheckBox);
             }
         }
 

@@ -265,7 +265,7 @@ namespace Peldatro.CamSearch
             EnableButtons(false);
             // Twenty ticks of 5% reach 100 at the timeout. Example: 10000 ms gives 500 ms ticks.
             // This is integer division on uint.
-            SearchTimer.Interval = (double)(searchTime / 20);
+            SearchTimer.Interval = searchTime / 20;
             SearchTimer.Elapsed += SearchTimer_Elapsed;
             // With SynchronizingObject set, Elapsed runs on the UI thread, so the handler may
             // touch the progress bar directly.

@@ -42,11 +42,10 @@ namespace RenveBex
             public override int GetHashCode()
             {
                 // Null and empty fields both add 0, and XOR ignores field order.
-                int result =
+                return
                     (String.IsNullOrEmpty(this.Name) ? 0 : this.Name.GetHashCode()) ^
                     (String.IsNullOrEmpty(this.Model) ? 0 : this.Model.GetHashCode()) ^
                     (String.IsNullOrEmpty(this.Host) ? 0 : this.Host.GetHashCode());
-                return result;
             }
             /// <summary>
             /// Проверяет на эквивалентность с другим объектом.
