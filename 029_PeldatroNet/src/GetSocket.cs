@@ -48,8 +48,7 @@ namespace Peldatro.Net
             }
             catch (Exception ex)
             {
-                ConnectionNotExistsException e = new ConnectionNotExistsException(server, ex);
-                throw e;
+                throw new ConnectionNotExistsException(server, ex);
             }
         }
 

@@ -134,7 +134,7 @@ namespace Peldatro.Net
       if(firstPortMultiple > 1)
       {
         // Rounds the start up to a multiple: start 5001 with multiple 2 gives 5002.
-        freePort = (int)Math.Ceiling((double)freePort/(double)firstPortMultiple)*firstPortMultiple;
+        freePort = (int)Math.Ceiling((double)freePort/firstPortMultiple)*firstPortMultiple;
       }
       while(freePort < stopPortNr)
       {
@@ -165,7 +165,7 @@ namespace Peldatro.Net
               freePort = i+1;
               if(firstPortMultiple > 1)
               {
-                freePort = (int)Math.Ceiling((double)freePort/(double)firstPortMultiple)*firstPortMultiple;
+                freePort = (int)Math.Ceiling((double)freePort/firstPortMultiple)*firstPortMultiple;
               }
 
               break;

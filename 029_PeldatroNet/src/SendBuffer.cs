@@ -221,7 +221,7 @@ namespace Peldatro.Net
                 break;
               }
 
-              offset = usedChunkBegin + (int)usedChunks[usedChunkBegin].length;
+              offset = usedChunkBegin + usedChunks[usedChunkBegin].length;
             }
 
             // Reservation happens inside the usedChunks lock so two callers cannot get overlapping
