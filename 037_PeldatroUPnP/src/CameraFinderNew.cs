@@ -44,7 +44,7 @@ namespace Peldatro.UPnP
 				finder = new DeviceFinder();
 				finder.DeviceAdded += FinderDeviceAdded;
 				finder.AsyncStart();
-				searchTimer = new Timer(SearchTimeOut, finder, (long)oneSearchTimeOut, Timeout.Infinite);
+				searchTimer = new Timer(SearchTimeOut, finder, oneSearchTimeOut, Timeout.Infinite);
 			}
 		}
 
