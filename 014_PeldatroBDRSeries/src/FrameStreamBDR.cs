@@ -394,7 +394,7 @@ namespace Peldatro.BDRSeries
 		/// Runs on a pool thread: downloads the file into a new temporary file, range by range,
 		/// until TotalBytes is reached, the token is cancelled or a read fails.
 		/// </summary>
-		protected void Load(object oparam)
+		protected void Load(object state)
 		{
             if (loadFileTokenSource != null)
                 return;
