@@ -173,7 +173,7 @@ namespace b900Cam
                         if (uType == CamSettings.UPDATE_TYPE.HH_UPDATE_DMN)
                         {
                             // A .udx update blocks this thread for 180 s after starting.
-                            System.Threading.Thread.Sleep(180000); // part of the bug #11770
+                            System.Threading.Thread.Sleep(180000);
                         }
 
                     }
