@@ -582,7 +582,7 @@ namespace Peldatro.FilePlayerEx
                     
                     if (sourceRectangle[resolution].Width > 0)
                     {
-                        return (double)resolution.Width / (double)destinationRectangle[resolution].Width * sourceRectangle[resolution].Width / pictureSize.Width;
+                        return (double)resolution.Width / destinationRectangle[resolution].Width * sourceRectangle[resolution].Width / pictureSize.Width;
                     }
                     return 0;
                 }
@@ -2664,10 +2664,10 @@ namespace Peldatro.FilePlayerEx
                         if (IsZoomEnabled && parentControl != null)
                         {
                             Size pictureSize = BaseDisplay.CalculateBasePictureSize(frame.OverlayResolution, parentControl.Width, parentControl.Height, true);
-                            double horizontalFactor = (double)pictureSize.Width / (double)frame.OverlayResolution.Width;
+                            double horizontalFactor = (double)pictureSize.Width / frame.OverlayResolution.Width;
                             pictureOffsetLeft = (uint)(ZoomRect.Location.X * horizontalFactor);
                             pictureOffsetRight = (uint)((frame.OverlayResolution.Width - ZoomRect.Width) * horizontalFactor) - pictureOffsetLeft;
-                            double verticalFactor = (double)pictureSize.Height / (double)frame.OverlayResolution.Height;
+                            double verticalFactor = (double)pictureSize.Height / frame.OverlayResolution.Height;
                             pictureOffsetTop = (uint)(ZoomRect.Location.Y * verticalFactor);
                             pictureOffsetBottom = (uint)((frame.OverlayResolution.Height - ZoomRect.Height) * verticalFactor) - pictureOffsetTop;
                         }
