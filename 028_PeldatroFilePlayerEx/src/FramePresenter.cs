@@ -815,7 +815,7 @@ namespace Peldatro.FilePlayerEx
             }
         }
 
-        private int _currentPercent = 100;
+        private int _currentPercent = ZOOM_HIGH;
 
         private bool isZoomAccessible = false;
         /// <summary>Получает или устанавливает параметр, запрещающий управление цифровым зумом в простых режимах.</summary>
