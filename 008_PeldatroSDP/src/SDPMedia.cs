@@ -74,11 +74,11 @@ namespace Peldatro.SDP
 		// find the specified attribute
 		public SDPAttribute FindAttribute( string key )
 		{
-			foreach ( BaseField bs in subFields )
+			foreach ( BaseField field in subFields )
 			{
-				if ( bs is SDPAttribute )
+				if ( field is SDPAttribute )
 				{
-					SDPAttribute attr = (SDPAttribute) bs;
+					SDPAttribute attr = (SDPAttribute) field;
 					// Throws if an attribute in the list has KeyValue set to null.
 					if ( attr.KeyValue.Key == key )
 						return attr;
@@ -90,11 +90,11 @@ namespace Peldatro.SDP
 		// find the rtpmap attribute
 		public SDPAttribute FindRtpMap(string mediaFormat)
 		{
-			foreach ( BaseField bs in subFields )
+			foreach ( BaseField field in subFields )
 			{
-				if ( bs is SDPAttribute )
+				if ( field is SDPAttribute )
 				{
-					SDPAttribute attr = (SDPAttribute) bs;
+					SDPAttribute attr = (SDPAttribute) field;
 					if ( ( !attr.IsProperty ) && 
 						 ( attr.KeyValue.Key == "rtpmap" ) && 
 						 ( ( attr.KeyValue.Value ?? "" ).Split( ' ' )[0] == mediaFormat ) )

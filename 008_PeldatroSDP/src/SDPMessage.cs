@@ -19,10 +19,10 @@ namespace Peldatro.SDP
 		// find the specified attribute
 		public SDPAttribute FindAttribute( string key )
 		{
-			foreach ( BaseField bs in fields )
+			foreach ( BaseField field in fields )
 			{
-				if ( ( bs.FieldType == FieldTypes.Attribute ) && ( ((SDPAttribute)bs).KeyValue.Key == key ) )
-					return (SDPAttribute)bs;
+				if ( ( field.FieldType == FieldTypes.Attribute ) && ( ((SDPAttribute)field).KeyValue.Key == key ) )
+					return (SDPAttribute)field;
 			}
 			return null;
 		}
@@ -30,10 +30,10 @@ namespace Peldatro.SDP
 		// find the media
 		public SDPMedia FindMedia( string mediaType )
 		{
-			foreach ( BaseField bs in fields )
+			foreach ( BaseField field in fields )
 			{
-				if ( ( bs.FieldType == FieldTypes.Media ) && ( ((SDPMedia)bs).Media == mediaType ) )
-					return (SDPMedia)bs;
+				if ( ( field.FieldType == FieldTypes.Media ) && ( ((SDPMedia)field).Media == mediaType ) )
+					return (SDPMedia)field;
 			}
 			return null;
 		}
