@@ -495,7 +495,7 @@ namespace Peldatro.ErrorHandling
                     if (freeSize < 600*1024 + fiErrorLog.Length*2)
                     {
                         // То стираем самые старые логи ошибок, т.к. размер одного лога 200Кб
-                        RemoveOldestLog(Convert.ToInt32(Math.Ceiling((double)((fiErrorLog.Length * 2) /(200*1024)) ) ) );
+                        RemoveOldestLog(Convert.ToInt32(Math.Ceiling((double)((fiErrorLog.Length * 2) /Constants.maxLogSize) ) ) );
                     }
                 }
                 else // пока у нас нету папки для логов ошибок
@@ -521,10 +521,10 @@ namespace Peldatro.ErrorHandling
                 DirectoryInfo di = new DirectoryInfo(backupFolder);
                 FileInfo[] fileInfoCollection = di.GetFiles();
                 // Необходимо ограничение на кол-во бекап-логов
-                if (fileInfoCollection.Length > 10)
+                if (fileInfoCollection.Length > Constants.maxOldLogs)
                 {
                     // Удаляем самые старые
-                    RemoveOldestLog(fileInfoCollection.Length - 10);
+                    RemoveOldestLog(fileInfoCollection.Length - Constants.maxOldLogs);
                 }
                 return CleaningResult.Success;
             }
