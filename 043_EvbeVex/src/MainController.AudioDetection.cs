@@ -229,7 +229,7 @@ namespace EvbeVex
 
         #endregion
 
-    #region Designer generated483 code
+    #region Designer generated code
 
     protected override void Dispose(bool disposing)
     {
