@@ -463,7 +463,7 @@ namespace Peldatro.BDSeries
                 }
 
                 talkHandler = new TalkHandler(this, curVideoOptions.StreamInfo.GetStreamParameters(), audioPort, audioPayloadType);
-                talkHandler.сapturedFramePrepared += new FrameRecivedHandler(talkHandler_сapturedFramePrepared);
+                talkHandler.capturedFramePrepared += new FrameRecivedHandler(talkHandler_capturedFramePrepared);
                 isTalkEnabled = true;
             }
             catch (TalkInitException)
@@ -494,7 +494,7 @@ namespace Peldatro.BDSeries
             try
             {
                 isTalkEnabled = false;
-                talkHandler.сapturedFramePrepared -= new FrameRecivedHandler(talkHandler_сapturedFramePrepared);
+                talkHandler.capturedFramePrepared -= new FrameRecivedHandler(talkHandler_capturedFramePrepared);
                 talkHandler.Dispose();
             }
             catch (Exception ex)

@@ -194,7 +194,7 @@ namespace Peldatro.BDSeries
         /// <summary>
         /// The sound sent to the camera is offered to the subscribers of CapitureAudioFrameRecived.
         /// </summary>
-        private void talkHandler_сapturedFramePrepared(object sender, object frameData)
+        private void talkHandler_capturedFramePrepared(object sender, object frameData)
         {
             OnCapitureAudioFrameRecived(this, frameData);
         }

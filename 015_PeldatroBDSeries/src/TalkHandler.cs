@@ -13,7 +13,7 @@ namespace Peldatro.BDSeries
     /// <summary>
     /// Talk to a BD-series camera: the PC microphone (8 kHz mono 16-bit) is encoded in the
     /// camera's audio format and sent as RTP over UDP to the camera's audio port; each encoded
-    /// frame is also handed to сapturedFramePrepared.
+    /// frame is also handed to capturedFramePrepared.
     /// </summary>
     internal class TalkHandler : IDisposable
     {
@@ -25,7 +25,7 @@ namespace Peldatro.BDSeries
         private DirectSoundCapturer capturer;
         private byte[] encoded = new byte[0];
 
-        public event FrameRecivedHandler сapturedFramePrepared;
+        public event FrameRecivedHandler capturedFramePrepared;
 
         /// <summary>
         /// payloadType -1 takes the format's usual one (0 mu-law, 8 A-law, 113 G.726).
@@ -76,7 +76,7 @@ namespace Peldatro.BDSeries
                 Buffer.BlockCopy(encoded, 0, frame, 0, length);
                 this.sender.SendData(frame);
 
-                var handler = сapturedFramePrepared;
+                var handler = capturedFramePrepared;
                 if (handler != null)
                     handler(this, frame);
             }
