@@ -27,12 +27,12 @@ namespace b900Cam
         /// </summary>
         public static void SearchAllCam(uint timeOut, FindCam findCamera, object param, Action complete, IPAddress[] ipList)
         {
-            lock (SearchParam)
+            lock (SearchLock)
             {
                 if ((bool)SearchAllCam_isStart)
                     return;
                 SearchAllCam_isStart = true;
-                _fCam = findCamera;
+                _findCamera = findCamera;
                 FindedCam.Clear();
             }
             var finder = new DeviceFinder();
@@ -42,18 +42,18 @@ namespace b900Cam
                 for (uint i = 0; i < Math.Max(1, info.ChannelTotal); i++)
                 {
                     var cam = new B900Cam(info, i);
-                    lock (SearchParam)
+                    lock (SearchLock)
                         FindedCam.Add(cam);
-                    if (_fCam != null)
-                        _fCam(cam, param);
+                    if (_findCamera != null)
+                        _findCamera(cam, param);
                 }
             };
             finder.AsyncFind(timeOut, () =>
             {
-                lock (SearchParam)
+                lock (SearchLock)
                 {
                     SearchAllCam_isStart = false;
-                    _fCam = null;
+                    _findCamera = null;
                 }
                 if (complete != null)
                     complete();

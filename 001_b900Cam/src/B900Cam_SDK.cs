@@ -204,7 +204,7 @@ namespace b900Cam
         [NonSerialized()]
         private long openChannelId;
         [NonSerialized()]
-        private bool _tmpConnectFl;
+        private bool _connectedForUpload;
         /// <summary>
         /// имя профайла для подключения
         /// </summary>

@@ -802,7 +802,7 @@ namespace b900Cam
 			if (status != VideoSource.ConStatus.CON_CONNECT)
 			{
 				Connect();
-				_tmpConnectFl = true;
+				_connectedForUpload = true;
 			}
 
 			if (_hLogon == IntPtr.Zero)
@@ -823,9 +823,9 @@ namespace b900Cam
 		/// </summary>
 		void B900Cam_FileUploadFinished(IAMCamera sender, string path, bool status)
 		{
-			if (_tmpConnectFl)
+			if (_connectedForUpload)
 				Disconnect();
-			_tmpConnectFl = false;
+			_connectedForUpload = false;
 
 			_uploadPath = "";
 			this.FileUploadFinished -= new FileUploadFinishedHandler(B900Cam_FileUploadFinished);

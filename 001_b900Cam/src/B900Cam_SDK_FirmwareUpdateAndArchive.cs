@@ -110,12 +110,12 @@ namespace b900Cam
                     }
 
                     // A temporary connection is set up here when the status is DVR_OFFLINE, and
-                    // _tmpConnectFl records it. Upload only starts when a logon handle exists;
+                    // _connectedForUpload records it. Upload only starts when a logon handle exists;
                     // otherwise nothing is sent and no error is raised.
                     if (this.status == ConStatus.DVR_OFFLINE)
                     {
                         Connect();
-                        _tmpConnectFl = true;
+                        _connectedForUpload = true;
                     }
                     if ( _hLogon != IntPtr.Zero)
                     {

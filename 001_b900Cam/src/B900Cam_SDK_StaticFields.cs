@@ -27,11 +27,11 @@ namespace b900Cam
         private static List<IAMCamera> FindedCam = new List<IAMCamera>();
 
         [NonSerialized]
-        private static object SearchParam = new object();
+        private static object SearchLock = new object();
 
 
         [NonSerialized]
-        private static FindCam _fCam = null;
+        private static FindCam _findCamera = null;
 
         /// <summary>
         /// Highest value defined in the DVS_MACHINE_TYPE enum, worked out once when the type loads.
