@@ -11,16 +11,16 @@ namespace Peldatro.RecordFileStream
 		public DirectShowLib.WaveFormatEx WaveFormat
 		{
 			get {
-				DirectShowLib.WaveFormatEx des = new DirectShowLib.WaveFormatEx();
-				des.wBitsPerSample = sample_size;
-				des.nChannels = number_of_channels;
+				DirectShowLib.WaveFormatEx waveFormat = new DirectShowLib.WaveFormatEx();
+				waveFormat.wBitsPerSample = sample_size;
+				waveFormat.nChannels = number_of_channels;
 				// sample_rate holds a 16.16 fixed-point value, so shifting right by 16 keeps the
 				// whole-number part; 44100 Hz is stored as 44100 << 16.
-				des.nSamplesPerSec = (int)(sample_rate >> 16);
+				waveFormat.nSamplesPerSec = (int)(sample_rate >> 16);
 				// Bits are rounded up to whole bytes before multiplying by channels: 12-bit stereo
 				// gives ceil(12/8) * 2 = 4.
-				des.nBlockAlign = (short)(Math.Ceiling((double)des.wBitsPerSample / 8) * des.nChannels);
-				return des;
+				waveFormat.nBlockAlign = (short)(Math.Ceiling((double)waveFormat.wBitsPerSample / 8) * waveFormat.nChannels);
+				return waveFormat;
 			}
 			set {
 				if (value == null)
