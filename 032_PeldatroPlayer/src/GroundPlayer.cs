@@ -373,16 +373,16 @@ namespace Peldatro.Player
 			int monitorIndex = 0;
 			// The index is that of the first screen that overlaps the control. If none overlaps,
 			// it is one past the last screen.
-			foreach (Screen scr in Screen.AllScreens)
+			foreach (Screen screen in Screen.AllScreens)
 			{
-				if (scr.Bounds.IntersectsWith(parentControl.RectangleToScreen(parentControl.ClientRectangle)))
+				if (screen.Bounds.IntersectsWith(parentControl.RectangleToScreen(parentControl.ClientRectangle)))
 					break;
 				monitorIndex++;
 			}
-			FFmpeg52.PixelFormat dpf = RGBDirect3DDisplay.GetDisplayPixelFormat(monitorIndex);
-			if (dpf != dstPixelFormat)
+			FFmpeg52.PixelFormat displayPixelFormat = RGBDirect3DDisplay.GetDisplayPixelFormat(monitorIndex);
+			if (displayPixelFormat != dstPixelFormat)
 			{
-				dstPixelFormat = dpf; //чтоб на залипла старая картинка
+				dstPixelFormat = displayPixelFormat; //чтоб на залипла старая картинка
 			}
 		}
 
