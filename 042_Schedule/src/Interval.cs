@@ -250,15 +250,11 @@ namespace Schedule
         public object Clone(int dow)
         {
 
-            Schedule C = creator;
-            DataGridView D = location;
-            Interval a;
             // A new ScheduleTask is made for the given day with the same times and IsUsed flag, so
             // a slot can be copied to another weekday without changing the original.
-            ScheduleTask ST = new ScheduleTask(dow, st.StartTime, st.EndTime);
-            ST.IsUsed = st.IsUsed;
-            a = new Interval(C, D, ST,lInterval,field);
-            return a;
+            ScheduleTask newTask = new ScheduleTask(dow, st.StartTime, st.EndTime);
+            newTask.IsUsed = st.IsUsed;
+            return new Interval(creator, location, newTask,lInterval,field);
         }
         #endregion 
 
