@@ -148,7 +148,7 @@ namespace Schedule
         private int operation = 0;
 
         // Вспомогательная переменная, используемая при вычислениях координат
-        private double k;
+        private double msPerPixel;
 
         // Точка внутри label, в которой была нажата левая кнопка мыши
         private Point startPoint;
@@ -203,7 +203,7 @@ namespace Schedule
           this.tsmiEdit,
           this.tsmiCopy});
             // Количество миллисекунд, приходящихся на один пиксель
-            k = 24 * 60 * 60 * 1000.0 / ((location.Columns[1].Width + 1) *
+            msPerPixel = 24 * 60 * 60 * 1000.0 / ((location.Columns[1].Width + 1) *
                 (location.ColumnCount - 1) -
                 location.RowHeadersWidth + 21);
 
@@ -297,9 +297,9 @@ namespace Schedule
         public void TimeToCoord()
         {
             // Перевод координат интервала (DateTime) в координаты label (int)
-            position = new Point(Decimal.ToInt32(Decimal.Round((decimal)(st.StartTime.TimeOfDay.TotalMilliseconds / k))) + location.RowHeadersWidth,
+            position = new Point(Decimal.ToInt32(Decimal.Round((decimal)(st.StartTime.TimeOfDay.TotalMilliseconds / msPerPixel))) + location.RowHeadersWidth,
                 st.DOW * location.Rows[1].Height + 8);
-            dimensions = new Size(Decimal.ToInt32(Decimal.Round((decimal)((st.EndTime.TimeOfDay - st.StartTime.TimeOfDay).TotalMilliseconds / k))), 10);
+            dimensions = new Size(Decimal.ToInt32(Decimal.Round((decimal)((st.EndTime.TimeOfDay - st.StartTime.TimeOfDay).TotalMilliseconds / msPerPixel))), 10);
             // A start equal to or after the end would give a zero or negative width, so the bar is
             // kept at least one pixel wide and can still be seen and grabbed.
             if (dimensions.Width < 1)
@@ -658,7 +658,7 @@ namespace Schedule
             iLabel.Size = startSize;
             st.DOW = startDow;
             // After the bar is put back, the times are read again from its old pixels, so they may
-            // differ from the times it had before the drag by the rounding of k.
+            // differ from the times it had before the drag by the rounding of msPerPixel.
             CoordToTime();
         }
 
@@ -674,10 +674,10 @@ namespace Schedule
             else
             {
                 // Only the time of day is replaced; the date part of StartTime is kept, and the
-                // new offset is the pixel distance from the row headers times k.
+                // new offset is the pixel distance from the row headers times msPerPixel.
                 st.StartTime = st.StartTime.Subtract(st.StartTime.TimeOfDay);
                 st.StartTime = st.StartTime.AddMilliseconds(
-                    (iLabel.Left - location.RowHeadersWidth) * k);
+                    (iLabel.Left - location.RowHeadersWidth) * msPerPixel);
             }
             // A bar whose right edge reaches the grid edge is read as 23:59 rather than a computed
             // time, which keeps EndTime inside the same day instead of rolling over to the next
@@ -694,7 +694,7 @@ namespace Schedule
                 // move changes both times while a left-edge resize changes only the start.
                 st.EndTime = st.EndTime.Subtract(st.EndTime.TimeOfDay);
                 st.EndTime = st.EndTime.AddMilliseconds(
-                    (iLabel.Left + iLabel.Width - location.RowHeadersWidth) * k);
+                    (iLabel.Left + iLabel.Width - location.RowHeadersWidth) * msPerPixel);
             }
             lInterval.Text = st.StartTime.ToString("HH:mm:ss") + " - " + st.EndTime.ToString("HH:mm:ss");
 
