@@ -4081,7 +4081,7 @@ namespace Peldatro.Camera {
         {
             if (connectTreadBusy != null)
             {
-                connectTreadBusy.WaitOne(-1, true);
+                connectTreadBusy.WaitOne(Timeout.Infinite, true);
             }
 
             try
