@@ -179,7 +179,7 @@ namespace Peldatro.CamSearch
 
                     // Waits without timeout; cancellation via the dispose token ends the wait with
                     // OperationCanceledException.
-                    unmodelsDevicesSemaphore.Wait(-1, disposeTokenSource.Token);
+                    unmodelsDevicesSemaphore.Wait(Timeout.Infinite, disposeTokenSource.Token);
                     lock (unmodelsDevices)
                         if (unmodelsDevices.Count > 0) deviceInfo = unmodelsDevices.Dequeue();
                     

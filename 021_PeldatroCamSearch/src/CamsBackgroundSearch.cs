@@ -77,10 +77,10 @@ namespace Peldatro.CamSearch
             this.DeviceLoseTimeout = (this.SearchTimeOut + this.InitSearchIterationsInterval) * 3;
             this.subnets = subnets;
             this.isSubnetFilteringDisabled = !isSubnetFilteringEnabled;
-            // The timer is created with a due time of -1, so no tick runs until
+            // The timer is created with a due time of Timeout.Infinite, so no tick runs until
             // StartBackgroundSearch or ResumeBackgroundSearch calls Change with 0; after that it
             // fires every checkSearchersTime (1000 ms).
-            this.backgroundSearchTimer = new Timer(backgroundSearchTimer_Tick, null, -1, checkSearchersTime);
+            this.backgroundSearchTimer = new Timer(backgroundSearchTimer_Tick, null, Timeout.Infinite, checkSearchersTime);
 
             DeviceSearcher.DeviceFoundDelegate foundDeviceCallback = AddFoundDevice;
             DeviceSearcher.DeviceSearchCompleteDelegate completedDeviceSearchCallback = CompletedDeviceSearch;
@@ -172,7 +172,7 @@ namespace Peldatro.CamSearch
                 // The detection time is refreshed on every repeat sighting, even when no update
                 // event follows, so the device is kept from the loss timeout.
                 foundDeviceInfo.LastDetectionTime = DateTime.Now;
-                if (deviceInfo.Model != "unknown" && deviceInfo != foundDeviceInfo)//отправка событий только если модель известна и параметры изменились
+                if (deviceInfo.Model != DeviceSearcher.UnknownModel && deviceInfo != foundDeviceInfo)//отправка событий только если модель известна и параметры изменились
                 {
                     using (new WriteLocker(devicesLocker))
                     {
@@ -311,7 +311,7 @@ namespace Peldatro.CamSearch
         public void StopBackgroundSearch()
         {
             this.CheckDisposed();
-            backgroundSearchTimer.Change(-1, checkSearchersTime);
+            backgroundSearchTimer.Change(Timeout.Infinite, checkSearchersTime);
             using (new WriteLocker(locker))
             {
                 // The list is cleared without raising DeviceRemoved for the devices it held,
@@ -330,7 +330,7 @@ namespace Peldatro.CamSearch
         public void PauseBackgroundSearch()
         {
             this.CheckDisposed();
-            this.backgroundSearchTimer.Change(-1, checkSearchersTime);
+            this.backgroundSearchTimer.Change(Timeout.Infinite, checkSearchersTime);
             this.isBackgroundSearchDisabled = true;
         }
 

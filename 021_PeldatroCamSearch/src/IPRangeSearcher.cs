@@ -558,7 +558,7 @@ namespace Peldatro.CamSearch
                 break;
             }
 
-            addressQueueSemaphore.Wait(-1, disposeTokenSource.Token);
+            addressQueueSemaphore.Wait(Timeout.Infinite, disposeTokenSource.Token);
             lock (addressQueue)
             {
               if (addressQueue.Count > 0)
