@@ -80,7 +80,7 @@ namespace Peldatro.Net
     public static int GetFreePorts(int startPort, int stopPort)
     {
         // Fails rather than blocking forever when another thread holds the port list.
-        if(!busyPortListFree.WaitOne(20000, false))
+        if(!busyPortListFree.WaitOne(Constants.BusyPortListFreeTimeout, false))
         {
           throw new GetFreePortTimeoutException(busyPorts.Count);
         }
@@ -102,7 +102,7 @@ namespace Peldatro.Net
 
     public static int GetFreePorts(int startPort, int stopPort, int count, int firstPortMultiple=1)
     {
-      if(!busyPortListFree.WaitOne(20000, false))
+      if(!busyPortListFree.WaitOne(Constants.BusyPortListFreeTimeout, false))
       {
         throw new GetFreePortTimeoutException(busyPorts.Count);
       }
@@ -252,7 +252,7 @@ namespace Peldatro.Net
       else
       {
         // A timeout is reported as failure to capture.
-        if(!busyPortListFree.WaitOne(20000, false))
+        if(!busyPortListFree.WaitOne(Constants.BusyPortListFreeTimeout, false))
         {
           return false;
         }
@@ -276,7 +276,7 @@ namespace Peldatro.Net
     {
       if (busyPorts.ContainsKey(port))
       {
-        if(busyPortListFree.WaitOne(20000, false))
+        if(busyPortListFree.WaitOne(Constants.BusyPortListFreeTimeout, false))
         {
           try
           {
@@ -301,7 +301,7 @@ namespace Peldatro.Net
 
     public static void ReleasePorts(IEnumerable<int> ports)
     {
-      if(busyPortListFree.WaitOne(20000, false))
+      if(busyPortListFree.WaitOne(Constants.BusyPortListFreeTimeout, false))
       {
         try
         {
