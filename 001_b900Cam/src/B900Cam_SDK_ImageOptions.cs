@@ -204,13 +204,13 @@ namespace b900Cam
 
                             if (ret == HHERR_CODE.HH_SUCCESS)
                             {
-                                VIDEO_SIGNAL_CONFIG s1 = (VIDEO_SIGNAL_CONFIG)res;
-                                if (s1.Brightness == 1) iamOpt.Mirror = true;
+                                VIDEO_SIGNAL_CONFIG videoSignal = (VIDEO_SIGNAL_CONFIG)res;
+                                if (videoSignal.Brightness == 1) iamOpt.Mirror = true;
                                 else iamOpt.Mirror = false;
-                                if (s1.Hue == 1) iamOpt.Flip = true;
+                                if (videoSignal.Hue == 1) iamOpt.Flip = true;
                                 else iamOpt.Flip = false;
 
-                                iamOpt.PowerFreq = s1.Saturation;
+                                iamOpt.PowerFreq = videoSignal.Saturation;
                             }
                         }
 

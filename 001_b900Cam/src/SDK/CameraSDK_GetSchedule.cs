@@ -109,173 +109,173 @@ namespace b900Cam.SDK
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[1].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[1].nEndMinute);
                                 // Only the value 1 turns detection on. Zero and any other value
                                 // read as off.
-                                bool acc1 = false;
+                                bool active = false;
                                 if (ch_info.tSchTable1[1].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
+                                    active = false;
                                 // Here Sunday is filled before Everyday. Each day has its own
                                 // list, so the order in which the days are filled does not change
                                 // the result.
-                                sc.Sunday.Add(new ScheduleElement(f1, f2, acc1));
+                                sc.Sunday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[1].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[1].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[1].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[1].nEndMinute);
 
-                                // acc1 is reused for each window. Both branches assign it, so no
+                                // active is reused for each window. Both branches assign it, so no
                                 // value carries over from the previous window.
                                 if (ch_info.tSchTable2[1].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Sunday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Sunday.Add(new ScheduleElement(f1, f2, active));
 
                                 //AllDay
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[0].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[0].nBgnMinute);
                                 // Slot 0 is the every-day entry, not a weekday.
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[0].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[0].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[0].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Everyday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Everyday.Add(new ScheduleElement(f1, f2, active));
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[0].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[0].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[0].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[0].nEndMinute);
 
                                 if (ch_info.tSchTable2[0].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Everyday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Everyday.Add(new ScheduleElement(f1, f2, active));
 
                                 // Monday
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[2].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[2].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[2].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[2].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[2].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Monday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Monday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[2].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[2].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[2].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[2].nEndMinute);
 
                                 if (ch_info.tSchTable2[2].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Monday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Monday.Add(new ScheduleElement(f1, f2, active));
 
                                 // Tuesday
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[3].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[3].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[3].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[3].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[3].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Tuesday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Tuesday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[3].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[3].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[3].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[3].nEndMinute);
 
                                 if (ch_info.tSchTable2[3].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Tuesday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Tuesday.Add(new ScheduleElement(f1, f2, active));
 
                                 // Wednesday
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[4].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[4].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[4].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[4].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[4].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Wednesday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Wednesday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[4].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[4].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[4].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[4].nEndMinute);
 
                                 if (ch_info.tSchTable2[4].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Wednesday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Wednesday.Add(new ScheduleElement(f1, f2, active));
 
                                 // Thursday
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[5].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[5].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[5].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[5].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[5].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Thursday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Thursday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[5].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[5].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[5].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[5].nEndMinute);
 
                                 if (ch_info.tSchTable2[5].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Thursday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Thursday.Add(new ScheduleElement(f1, f2, active));
 
                                 // Friday
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[6].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[6].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[6].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[6].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[6].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Friday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Friday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[6].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[6].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[6].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[6].nEndMinute);
 
                                 if (ch_info.tSchTable2[6].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Friday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Friday.Add(new ScheduleElement(f1, f2, active));
 
                                 // Saturday
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[7].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[7].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[7].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[7].nEndMinute);
-                                acc1 = false;
+                                active = false;
                                 if (ch_info.tSchTable1[7].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Saturday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Saturday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[7].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[7].nBgnMinute);
                                 f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[7].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[7].nEndMinute);
 
                                 if (ch_info.tSchTable2[7].bDetectOpen == 1)
-                                    acc1 = true;
+                                    active = true;
                                 else
-                                    acc1 = false;
-                                sc.Saturday.Add(new ScheduleElement(f1, f2, acc1));
+                                    active = false;
+                                sc.Saturday.Add(new ScheduleElement(f1, f2, active));
 
 
                                 // KeepRecord must have at least cCount entries. Entries past
@@ -335,166 +335,166 @@ namespace b900Cam.SDK
                                     // first, then Sunday through Saturday from slots 1 to 7.
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[0].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[0].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[0].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[0].nEndMinute);
-                                    bool acc1 = false;
+                                    bool active = false;
                                     if (ch_info.tSchTable1[0].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Everyday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Everyday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[0].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[0].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[0].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[0].nEndMinute);
                                     if (ch_info.tSchTable2[0].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Everyday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Everyday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Sunday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[1].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[1].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[1].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[1].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[1].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Sunday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Sunday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[1].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[1].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[1].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[1].nEndMinute);
 
                                     if (ch_info.tSchTable2[1].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Sunday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Sunday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Monday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[2].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[2].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[2].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[2].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[2].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Monday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Monday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[2].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[2].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[2].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[2].nEndMinute);
 
                                     if (ch_info.tSchTable2[2].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Monday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Monday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Tuesday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[3].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[3].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[3].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[3].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[3].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[3].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[3].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[3].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[3].nEndMinute);
 
                                     if (ch_info.tSchTable2[3].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Wednesday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[4].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[4].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[4].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[4].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[4].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[4].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[4].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[4].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[4].nEndMinute);
 
                                     if (ch_info.tSchTable2[4].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Thursday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[5].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[5].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[5].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[5].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[5].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Thursday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Thursday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[5].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[5].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[5].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[5].nEndMinute);
 
                                     if (ch_info.tSchTable2[5].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Thursday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Thursday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Friday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[6].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[6].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[6].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[6].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[6].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Friday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Friday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[6].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[6].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[6].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[6].nEndMinute);
 
                                     if (ch_info.tSchTable2[6].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Friday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Friday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Saturday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[7].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[7].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[7].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[7].nEndMinute);
-                                    acc1 = false;
+                                    active = false;
                                     if (ch_info.tSchTable1[7].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Saturday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Saturday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[7].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[7].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[7].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[7].nEndMinute);
 
                                     if (ch_info.tSchTable2[7].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Saturday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Saturday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Other settings for chanel
                                     extSchConf.KeepTimer[i] = ch_info.KeepTime;
@@ -560,62 +560,62 @@ namespace b900Cam.SDK
                                     // to Saturday.
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[0].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[0].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[0].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[0].nEndMinute);
-                                    bool acc1 = false;
+                                    bool active = false;
                                     if (ch_info.tSchTable1[0].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Everyday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Everyday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[0].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[0].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[0].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[0].nEndMinute);
 
                                     if (ch_info.tSchTable2[0].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Everyday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Everyday.Add(new ScheduleElement(f1, f2, active));
                                     // Sunday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[1].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[1].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[1].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[1].nEndMinute);
 
-                                    // acc1 is not reset before this step, but both branches assign
+                                    // active is not reset before this step, but both branches assign
                                     // it, so the previous window's value never leaks into this
                                     // one.
                                     if (ch_info.tSchTable1[1].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Sunday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Sunday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[1].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[1].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[1].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[1].nEndMinute);
 
                                     if (ch_info.tSchTable2[1].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Sunday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Sunday.Add(new ScheduleElement(f1, f2, active));
                                     // Monday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[2].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[2].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[2].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[2].nEndMinute);
 
                                     if (ch_info.tSchTable1[2].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Monday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Monday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[2].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[2].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[2].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[2].nEndMinute);
 
                                     if (ch_info.tSchTable2[2].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Monday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Monday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Tuesday
 
@@ -623,38 +623,38 @@ namespace b900Cam.SDK
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[3].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[3].nEndMinute);
 
                                     if (ch_info.tSchTable1[3].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[3].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[3].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[3].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[3].nEndMinute);
 
                                     if (ch_info.tSchTable2[3].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Tuesday.Add(new ScheduleElement(f1, f2, active));
                                     // Wednesday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[4].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[4].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[4].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[4].nEndMinute);
 
                                     if (ch_info.tSchTable1[4].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[4].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[4].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[4].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[4].nEndMinute);
 
                                     if (ch_info.tSchTable2[4].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Wednesday.Add(new ScheduleElement(f1, f2, active));
 
 
                                     // Thursday
@@ -663,19 +663,19 @@ namespace b900Cam.SDK
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[5].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[5].nEndMinute);
 
                                     if (ch_info.tSchTable1[5].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Thursday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Thursday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[5].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[5].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[5].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[5].nEndMinute);
 
                                     if (ch_info.tSchTable2[5].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Thursday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Thursday.Add(new ScheduleElement(f1, f2, active));
 
                                     // Friday
 
@@ -684,38 +684,38 @@ namespace b900Cam.SDK
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[6].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[6].nEndMinute);
 
                                     if (ch_info.tSchTable1[6].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Friday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Friday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[6].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[6].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[6].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[6].nEndMinute);
 
                                     if (ch_info.tSchTable2[6].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Friday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Friday.Add(new ScheduleElement(f1, f2, active));
                                     // Saturday
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable1[7].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable1[7].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable1[7].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable1[7].nEndMinute);
 
                                     if (ch_info.tSchTable1[7].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Saturday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Saturday.Add(new ScheduleElement(f1, f2, active));
 
                                     f1 = new DateTime(); f1 = f1.AddHours(ch_info.tSchTable2[7].nBgnHour); f1 = f1.AddMinutes(ch_info.tSchTable2[7].nBgnMinute);
                                     f2 = new DateTime(); f2 = f2.AddHours(ch_info.tSchTable2[7].nEndHour); f2 = f2.AddMinutes(ch_info.tSchTable2[7].nEndMinute);
 
                                     if (ch_info.tSchTable2[7].bDetectOpen == 1)
-                                        acc1 = true;
+                                        active = true;
                                     else
-                                        acc1 = false;
-                                    sc.Saturday.Add(new ScheduleElement(f1, f2, acc1));
+                                        active = false;
+                                    sc.Saturday.Add(new ScheduleElement(f1, f2, active));
 
 
                             // Other settings for chanel

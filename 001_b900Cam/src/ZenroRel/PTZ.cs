@@ -78,8 +78,8 @@ namespace b900Cam.ZenroRel
                 do
                 {
                     comparand = initialValue;
-                    GoPresetHandler value2 = (GoPresetHandler)Delegate.Combine(comparand, value);
-                    initialValue = Interlocked.CompareExchange(ref goPresetHandler_, value2, comparand);
+                    GoPresetHandler newValue = (GoPresetHandler)Delegate.Combine(comparand, value);
+                    initialValue = Interlocked.CompareExchange(ref goPresetHandler_, newValue, comparand);
                 }
                 while (initialValue != comparand);
             }
@@ -90,8 +90,8 @@ namespace b900Cam.ZenroRel
                 do
                 {
                     comparand = initialValue;
-                    GoPresetHandler value2 = (GoPresetHandler)Delegate.Remove(comparand, value);
-                    initialValue = Interlocked.CompareExchange(ref goPresetHandler_, value2, comparand);
+                    GoPresetHandler newValue = (GoPresetHandler)Delegate.Remove(comparand, value);
+                    initialValue = Interlocked.CompareExchange(ref goPresetHandler_, newValue, comparand);
                 }
                 while (initialValue != comparand);
             }
