@@ -205,8 +205,8 @@ namespace Peldatro.FFmpegWrapper
                     // Frames per second in integer division, e.g. 44100 / 1024 = 43, giving 1000 /
                     // 43 = 23 ms; 8000 / 160 = 50 gives 20 ms. A frame size of 0 counts as 1 so
                     // nothing divides by zero.
-                    Int32 frFrList = pipeParameters.outSamplesPerSec / (this.EncoderSamplesPerFrame > 0 ? this.EncoderSamplesPerFrame : 1);
-                    this.encodedFrameDuration = frFrList > 0 ? 1000 / frFrList : 1;
+                    Int32 framesInSecond = pipeParameters.outSamplesPerSec / (this.EncoderSamplesPerFrame > 0 ? this.EncoderSamplesPerFrame : 1);
+                    this.encodedFrameDuration = framesInSecond > 0 ? 1000 / framesInSecond : 1;
 
                     //creates buffers to encoded frames
                     CreateEncodedFramesBuffers(encoder);
@@ -499,8 +499,8 @@ namespace Peldatro.FFmpegWrapper
                             this.EncoderSamplesPerFrame = encoder.FrameSize;
                             // Same duration rule as in the constructor, e.g. 8000 Hz / 160 samples
                             // = 50 frames per second, giving 20 ms.
-                            Int32 frFrList = prepareAudioPipeParameters.outSamplesPerSec / (this.EncoderSamplesPerFrame > 0 ? this.EncoderSamplesPerFrame : 1);
-                            this.encodedFrameDuration = frFrList > 0 ? 1000 / frFrList : 1;
+                            Int32 framesInSecond = prepareAudioPipeParameters.outSamplesPerSec / (this.EncoderSamplesPerFrame > 0 ? this.EncoderSamplesPerFrame : 1);
+                            this.encodedFrameDuration = framesInSecond > 0 ? 1000 / framesInSecond : 1;
                         }
                         catch (Exception ex)
                         {
@@ -590,9 +590,9 @@ namespace Peldatro.FFmpegWrapper
             {
                 // Input bytes per second, e.g. 8000 Hz * 16 bits * 1 channel / 8 = 16000, so 320
                 // bytes give 20 ms. Missing stream data gives 0.
-                Int32 frFrList = pipeParameters.inStreamInfo.AudioSamplesPerSec * pipeParameters.inStreamInfo.AudioBitsPerSample * pipeParameters.inStreamInfo.AudioChannels / 8;
-                return frFrList <= 0 ? 0 
-                    : inFrameLength * 1000 / frFrList;
+                Int32 bytesPerSecond = pipeParameters.inStreamInfo.AudioSamplesPerSec * pipeParameters.inStreamInfo.AudioBitsPerSample * pipeParameters.inStreamInfo.AudioChannels / 8;
+                return bytesPerSecond <= 0 ? 0 
+                    : inFrameLength * 1000 / bytesPerSecond;
             }
             return 0;
         }

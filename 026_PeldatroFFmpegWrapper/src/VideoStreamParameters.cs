@@ -514,9 +514,9 @@ namespace Peldatro.FFmpegWrapper
                         int count = 0;
                         while (count < intra_quant_mat.Length)
                         {
-                            short tmp = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 8);
-                            if (tmp == 0) { break; }
-                            intra_quant_mat[count] = (byte)tmp;
+                            short quantValue = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 8);
+                            if (quantValue == 0) { break; }
+                            intra_quant_mat[count] = (byte)quantValue;
                             count++;
                         }
                         // Trims the matrix to the entries read. When the first byte is zero, the
@@ -536,9 +536,9 @@ namespace Peldatro.FFmpegWrapper
                     int i = 0;
                     for (; i < nonintra_quant_mat.Length; i++)
                     {
-                        short tmp = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 8);
-                        if (tmp == 0) { break; }
-                        nonintra_quant_mat[i] = (byte)tmp;
+                        short quantValue = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, 8);
+                        if (quantValue == 0) { break; }
+                        nonintra_quant_mat[i] = (byte)quantValue;
                     }
                     if (i > 0)
                     {
