@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Peldatro.Tests
 {
-    // The client's jobs on its main window, not shown (needs a display: Xvfb); the service is a stand-in behind IControlInterface.
+    // The client's jobs on its main window, not shown (needs a display: Xvfb); the service is a fake behind IControlInterface.
     [Collection("SettingsPath")]
     public class EvbeVexTests : IDisposable
     {
