@@ -648,13 +648,13 @@ namespace Peldatro.DirectShowFilter
                         }
 
                         //Create frame duration,Native decode handler.
-                        int timestamIndex = this.videoFramesTimestamps.IndexOfKey(frame.extVideoFrameHead.nTimestamp);
+                        int timestampIndex = this.videoFramesTimestamps.IndexOfKey(frame.extVideoFrameHead.nTimestamp);
                         // Duration is the smoothed gap to the previous indexed timestamp, in
                         // 100-nanosecond units: values 1080 and 1120 give 40 x 10000 = 400,000. It
                         // is 0 for the first indexed timestamp and for a timestamp not in the
                         // index, where IndexOfKey returns -1.
-                        frame.duration = timestamIndex > 0 ?
-                            (int)((long)((this.videoFramesTimestamps.Values[timestamIndex] - this.videoFramesTimestamps.Values[timestamIndex - 1]) * 10000000UL) / 1000) : 0;
+                        frame.duration = timestampIndex > 0 ?
+                            (int)((long)((this.videoFramesTimestamps.Values[timestampIndex] - this.videoFramesTimestamps.Values[timestampIndex - 1]) * 10000000UL) / 1000) : 0;
                     }
                     else
                     {
@@ -688,8 +688,8 @@ namespace Peldatro.DirectShowFilter
 
                         if (frame.extAudioFrameHead.CheckExtFlag())
                         {
-                            int timestamIndex = this.audioFramesTimestamps.IndexOfKey(frame.extAudioFrameHead.nTimestamp);
-                            frame.duration = timestamIndex > 0 ? (int)((long)((this.audioFramesTimestamps.Values[timestamIndex] - this.audioFramesTimestamps.Values[timestamIndex - 1]) * 10000000UL) / 1000) : 0;
+                            int timestampIndex = this.audioFramesTimestamps.IndexOfKey(frame.extAudioFrameHead.nTimestamp);
+                            frame.duration = timestampIndex > 0 ? (int)((long)((this.audioFramesTimestamps.Values[timestampIndex] - this.audioFramesTimestamps.Values[timestampIndex - 1]) * 10000000UL) / 1000) : 0;
                         }
                     }
 
@@ -940,10 +940,10 @@ namespace Peldatro.DirectShowFilter
                 {
                     // Playback must start on a key frame, so the index moves back to the nearest
                     // SUB or MAIN frame at or before the target.
-                    int iiFrameOffset = GetNearIFrame(this.videoFramesPositions[videoIndex]);
-                    if (iiFrameOffset != videoIndex)
+                    int iFrameIndex = GetNearIFrame(this.videoFramesPositions[videoIndex]);
+                    if (iFrameIndex != videoIndex)
                     {
-                        videoIndex = iiFrameOffset;
+                        videoIndex = iFrameIndex;
                         // Example: snapping index 750 to 740, with 1500 frames and a duration of
                         // 600,000,000, rewrites pCurrent to 296,000,000.
                         pCurrent = duration * videoIndex / this.videoFramesTotal;
