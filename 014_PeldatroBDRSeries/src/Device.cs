@@ -1628,7 +1628,7 @@ namespace Peldatro.BDRSeries
 
             // The device is polled up to 26 more timer ticks while it stays unreachable. After
             // that, or as soon as it answers, the counter resets and the base handling runs.
-            if (rebootTimerElapsedNumber <= 26)
+            if (rebootTimerElapsedNumber <= BDRConstants.UNSUCCESSFUL_REBOOT_TIMER_ELAPSED_MAX_NUMBER)
             {
                 if (IsDeviceAccessible() == false)
                 {
