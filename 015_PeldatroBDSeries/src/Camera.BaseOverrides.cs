@@ -484,7 +484,7 @@ namespace Peldatro.BDSeries
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             cameraTypeSpecificParameters = (CameraTypeSpecificParameters)binaryFormatter.Deserialize(stream);
             if (cameraTypeSpecificParameters.detectorPort == 0)
-                cameraTypeSpecificParameters.detectorPort = 5656;
+                cameraTypeSpecificParameters.detectorPort = BDSeriesConstant.motionDetectorSignalPort;
             curVideoOptions.VideoFormat = cameraTypeSpecificParameters.videoFormat;
             if (ePTZWrapper != null)
             {

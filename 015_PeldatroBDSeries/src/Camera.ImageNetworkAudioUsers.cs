@@ -443,7 +443,7 @@ namespace Peldatro.BDSeries
                 }
 
                 // Запоминаем используемый порт и payload type голосовых пакетов
-                Int32 audioPort = 7878;     // Порт, на который будут идти пакеты по умолчанию,
+                Int32 audioPort = BDSeriesConstant.talkPort;     // Порт, на который будут идти пакеты по умолчанию,
                                             // если в RTSP пакете ответа на DESCRIBE запрос камера не
                                             // указала какой-то другой
                 Int32 audioPayloadType = -1;    // payload type для голосовых пакетов.
