@@ -66,9 +66,7 @@ namespace Peldatro.Net
                 {
                     // A failure to listen is published, not thrown, so the object is still built,
                     // possibly with no listeners.
-                    VideoSource.PortListenerCreateException ex = new VideoSource.PortListenerCreateException(port, hostIp.ToString(), e);
-
-                    ExceptionManager.Publish(ex);
+                    ExceptionManager.Publish(new VideoSource.PortListenerCreateException(port, hostIp.ToString(), e));
                 }
             }
             else
@@ -89,9 +87,7 @@ namespace Peldatro.Net
                         }
                         catch (Exception e)
                         {
-                            VideoSource.PortListenerCreateException ex = new VideoSource.PortListenerCreateException(port, addr.ToString(), e);
-
-                            ExceptionManager.Publish(ex);
+                            ExceptionManager.Publish(new VideoSource.PortListenerCreateException(port, addr.ToString(), e));
                         }
                     }
                 }
@@ -104,9 +100,7 @@ namespace Peldatro.Net
                 }
                 catch (Exception e)
                 {
-                    VideoSource.PortListenerCreateException ex = new VideoSource.PortListenerCreateException(port, IPAddress.Loopback.ToString(), e);
-
-                    ExceptionManager.Publish(ex);
+                    ExceptionManager.Publish(new VideoSource.PortListenerCreateException(port, IPAddress.Loopback.ToString(), e));
                 }
             }
         }
