@@ -12,25 +12,25 @@ namespace Peldatro.ErrorHandling
         public class ErrorLogArchivationEvent : Event
         {
             /// <summary>
-            /// When isErrorFound is true, the success text is used. fileName fills the format slot.
+            /// When succeeded is true, the success text is used. fileName fills the format slot.
             /// </summary>
-            public ErrorLogArchivationEvent(string fileName, bool isErrorFound)
-                : base(String.Format(isErrorFound ? Messages.SuccessfulArchivation : Messages.ArchivationError, fileName), EventType.Error, "")
+            public ErrorLogArchivationEvent(string fileName, bool succeeded)
+                : base(String.Format(succeeded ? Messages.SuccessfulArchivation : Messages.ArchivationError, fileName), EventType.Error, "")
             {
             }
         }
 
         public class ErrorLogArchiveCleanEvent : Event
         {
-            public ErrorLogArchiveCleanEvent(string fileName,bool isErrorFound)
-                : base(String.Format(isErrorFound ? Messages.SuccessfulArchiveClean : Messages.ArchiveCleanError, fileName), EventType.Error, "")
+            public ErrorLogArchiveCleanEvent(string fileName,bool succeeded)
+                : base(String.Format(succeeded ? Messages.SuccessfulArchiveClean : Messages.ArchiveCleanError, fileName), EventType.Error, "")
             {
             }
         }
 
         public class ErrorLogArchiveCleanErrorEvent : Event
         {
-            public ErrorLogArchiveCleanErrorEvent(bool isErrorFound)
+            public ErrorLogArchiveCleanErrorEvent(bool succeeded)
                 : base(Messages.ArchiveCleanErrUnkn, EventType.Error, "")
             {
             }
