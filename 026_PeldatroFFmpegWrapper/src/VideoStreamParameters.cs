@@ -440,8 +440,7 @@ namespace Peldatro.FFmpegWrapper
                 // The increment width is the bit count of the resolution, taken as the index of
                 // its highest set bit plus one. For example, 30000 needs 15 bits and 25 needs 5
                 // bits. A resolution of 0 leaves i at -1 and reads 0 bits.
-                byte[] tmp = BitConverter.GetBytes(vop_time_increment_resolution);
-                BitArray bitArray = new BitArray(tmp);
+                BitArray bitArray = new BitArray(BitConverter.GetBytes(vop_time_increment_resolution));
                 int i = bitArray.Length - 1;
                 for (; i > -1; i--) { if (bitArray[i]) { break; } }
                 fixed_vop_time_increment = (short)ToolsClass.ReadBits(buffer, byteOffset, ref bitOffset, i + 1);
