@@ -210,18 +210,15 @@ namespace Peldatro.NSeries
 				sysOptions = new SysOptions();
 			}
 
-			string v;
 			// Keys that are missing leave the existing values in sysOptions unchanged.
 			if (response.BodyLines.ContainsKey("root.properties.firmware.version"))
 			{
-				v = (string)response.BodyLines["root.properties.firmware.version"];
-				sysOptions.SysVer = v;
+				sysOptions.SysVer = (string)response.BodyLines["root.properties.firmware.version"];
 			}
 
 			if (response.BodyLines.ContainsKey("root.properties.firmware.builddate"))
 			{
-				v = (string)response.BodyLines["root.properties.firmware.builddate"];
-				sysOptions.SysBuildDate = v;
+				sysOptions.SysBuildDate = (string)response.BodyLines["root.properties.firmware.builddate"];
 			}
 		}
 
