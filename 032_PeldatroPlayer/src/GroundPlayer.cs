@@ -744,7 +744,7 @@ namespace Peldatro.Player
 					if (decoderLock)
 						Monitor.Exit(videoDecoderLock);
 				}
-				//сболсываем все кадры в очереди на декодирование - их размеры уже не актуальны - это нужно для предотвращения деффекта плеера 4003
+				//сболсываем все кадры в очереди на декодирование - их размеры уже не актуальны
 				bool decodeVideoQueueLock = false;
 				try
 				{
