@@ -1333,7 +1333,7 @@ namespace Peldatro.FilePlayerEx
                     {
                         TimeSpan difference = frame.FrameTime - timeNow;
 
-                        // выдает ошибки (но не ложные срабатывания при паузе, это уже исправленный баг) при слоумошене
+                        // выдает ошибки (но не ложные срабатывания при паузе) при слоумошене
                         if (difference.TotalSeconds > 1 / PlayRate)
                         {
                             try
