@@ -180,21 +180,21 @@ namespace b900Decoder
 		#endregion
 		#region Public Methods
 
-		public static int HH5KDecoder_DecodeData_G726(IntPtr Buf_Src, out byte[] buf_rez, int srcLenght)
+		public static int HH5KDecoder_DecodeData_G726(IntPtr Buf_Src, out byte[] decodedBuffer, int srcLenght)
 		{
 			int retValue = 0;
 			IntPtr ptrGeneric = IntPtr.Zero;
 			try
 			{
 				ptrGeneric = Marshal.AllocHGlobal(3 * 1024);
-				buf_rez = new byte[3 * 1024];
+				decodedBuffer = new byte[3 * 1024];
 				retValue = HH5KDecoder_DecodeData_G726(Buf_Src, srcLenght, ptrGeneric);
 				if (retValue != 0)
 				{
-					Marshal.Copy(ptrGeneric, buf_rez, 0, retValue);
+					Marshal.Copy(ptrGeneric, decodedBuffer, 0, retValue);
 				}
 				else
-					buf_rez = null;
+					decodedBuffer = null;
 			}
 			finally
 			{
