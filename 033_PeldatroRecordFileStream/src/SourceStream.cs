@@ -1031,16 +1031,16 @@ namespace Peldatro.RecordFileStream
         public SourceStreamContext SaveContext()
         {
             SourceStreamContext ret = new SourceStreamContext();
-            Boolean l = false;
+            Boolean lockTaken = false;
             try
             {
-                Monitor.Enter(sourceLocked, ref l);
+                Monitor.Enter(sourceLocked, ref lockTaken);
                 ret.fileFullName = FileFullName;
                 ret.streamPosition = curFrameStream != null ? curFrameStream.StreamPosition : -1;
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                     Monitor.Exit(sourceLocked);
             }
             return ret;
@@ -1048,10 +1048,10 @@ namespace Peldatro.RecordFileStream
 
         public void RestoreContext(SourceStreamContext context)
         {
-            Boolean l = false;
+            Boolean lockTaken = false;
             try
             {
-                Monitor.Enter(sourceLocked, ref l);
+                Monitor.Enter(sourceLocked, ref lockTaken);
                 // An empty name means no stream was current when the context was saved, so the
                 // current stream is cleared.
                 if (context.fileFullName != "")
@@ -1065,7 +1065,7 @@ namespace Peldatro.RecordFileStream
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                     Monitor.Exit(sourceLocked);
             }
         }
@@ -1513,15 +1513,15 @@ namespace Peldatro.RecordFileStream
                 if (isDisposed is bool && (bool)isDisposed)
                     return;
             }
-            bool s = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(sourceLocked, ref s);
+                Monitor.Enter(sourceLocked, ref lockTaken);
                 files.Fill(archive);                
             }
             finally
             {
-                if (s)
+                if (lockTaken)
                     Monitor.Exit(sourceLocked);
             }
             videoFrameRate = 0;
@@ -1622,15 +1622,15 @@ namespace Peldatro.RecordFileStream
                                     timeScope.highBound.ToString("HH:mm:ss.fff (yyyy-MM-dd)"), updatedFilesTotal, (DateTime.UtcNow - tStart).ToString("c") }));                            
                         }
                     }
-                    bool s = false;
+                    bool lockTaken = false;
                     try
                     {
-                        Monitor.Enter(sourceLocked, ref s);
+                        Monitor.Enter(sourceLocked, ref lockTaken);
                         files.Fill(archive);
                     }
                     finally
                     {
-                        if (s)
+                        if (lockTaken)
                             Monitor.Exit(sourceLocked);
                     }
                     videoFrameRate = 0;
@@ -1653,10 +1653,10 @@ namespace Peldatro.RecordFileStream
                 if (isDisposed is bool && (bool)isDisposed)
                     return;
             }
-            bool s = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(sourceLocked, ref s);
+                Monitor.Enter(sourceLocked, ref lockTaken);
                 files.Add(archive);
                 foreach (FrameStream fs in frameStreams)
                 {
@@ -1674,7 +1674,7 @@ namespace Peldatro.RecordFileStream
             }
             finally
             {
-                if (s)
+                if (lockTaken)
                     Monitor.Exit(sourceLocked);
             }
             videoFrameRate = 0;
@@ -1781,18 +1781,18 @@ namespace Peldatro.RecordFileStream
                 catch { }
             }
 
-            Boolean l;
+            Boolean lockTaken;
             foreach (String key in externalStreams.Keys)
             {
-                l = false;
+                lockTaken = false;
                 try
                 {
-                    System.Threading.Monitor.Enter(externalStreams[key], ref l);
+                    System.Threading.Monitor.Enter(externalStreams[key], ref lockTaken);
                     externalStreams[key].Dispose();
                 }
                 finally
                 {
-                    if (l)
+                    if (lockTaken)
                         System.Threading.Monitor.Exit(externalStreams[key]);
                 }
             }
@@ -1827,11 +1827,11 @@ namespace Peldatro.RecordFileStream
         {
             if (isDisposed is bool && (bool)isDisposed)
                 return;
-            bool l = false;
+            bool lockTaken = false;
             Object disposeLock = isDisposed;
             try
             {
-                Monitor.Enter(disposeLock, ref l);
+                Monitor.Enter(disposeLock, ref lockTaken);
                 if (isDisposed is bool && (bool)isDisposed)
                     return;
 
@@ -1841,7 +1841,7 @@ namespace Peldatro.RecordFileStream
             }
             finally
             {
-                if (l)
+                if (lockTaken)
                     Monitor.Exit(disposeLock);
             }
             if (forwardOpenTimer != null)
@@ -1880,22 +1880,22 @@ namespace Peldatro.RecordFileStream
             externalStreams.Clear();
 
             recordStorage = null;
-            Boolean l1;
+            Boolean templateLockTaken;
 
             lock (frameTemplates)
             {
                 for (int i = 0; i < frameTemplates.Count; i++)
                 {
-                    l1 = false;
+                    templateLockTaken = false;
                     try
                     {
                         // Each blank is disposed under its own lock.
-                        Monitor.Enter(frameTemplates[i], ref l1);
+                        Monitor.Enter(frameTemplates[i], ref templateLockTaken);
                         frameTemplates[i].Dispose();
                     }
                     finally
                     {
-                        if (l1)
+                        if (templateLockTaken)
                             Monitor.Exit(frameTemplates[i]);
                     }
                 }
