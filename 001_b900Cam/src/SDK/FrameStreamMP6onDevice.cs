@@ -1327,7 +1327,7 @@ namespace b900Cam.SDK
             {
                 // Resets the cancel and erase flags and starts a new list of written files for
                 // this save.
-                cancelSave = (bool)false;
+                cancelSave = false;
                 eraseCopied = false;
 
                 isSavingFileNow = true;
