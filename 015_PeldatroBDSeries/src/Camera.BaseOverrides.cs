@@ -154,7 +154,7 @@ namespace Peldatro.BDSeries
                 if (timerCounter < 110)
                 {
                     timerCounter++;
-                    base.OnFileUploadInProgress((IAMCamera)this, sharedFileName, Convert.ToInt32((Convert.ToDouble(timerCounter) / 110) * 100));
+                    base.OnFileUploadInProgress(this, sharedFileName, Convert.ToInt32((Convert.ToDouble(timerCounter) / 110) * 100));
                 }
                 else if (timerCounter == 110)
                 {
