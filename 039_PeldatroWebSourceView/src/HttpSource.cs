@@ -597,7 +597,7 @@ namespace Peldatro.WebSourceView
 
                     webSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     webSocket.SendTimeout = webSocket.ReceiveTimeout = timeout;
-                    webSocket.Connect(new IPEndPoint(IPAddress.Parse(conString.ip), (int)conString.HttpPort));
+                    webSocket.Connect(new IPEndPoint(IPAddress.Parse(conString.ip), conString.HttpPort));
 
                     byte[] byteSendRequestedParams = Encoding.ASCII.GetBytes(httpSendRequestedParams);
 
