@@ -56,7 +56,7 @@ namespace Peldatro.NSeries
                 this.camera = camera;
                 // Buffer of 1048576 bytes holds about 65 seconds of captured PCM at 16000 bytes
                 // per second.
-                this.capturedSamples = this.capturedSamples = new SampleQueue(1048576);
+                this.capturedSamples = new SampleQueue(1048576);
                 WaveFormat capturedFormat = new WaveFormat();
                 capturedFormat.FormatTag = WaveFormatTag.Pcm;
                 capturedFormat.Channels = 1;
