@@ -72,7 +72,7 @@ namespace Peldatro.RecordFileStream
             this.lblLastFrameTime.Text = frameStream.LastFrameTime.ToString("dd.MM.yyyy HH:mm:ss.fff");
             // Milliseconds are truncated to whole seconds, e.g. 3725400 ms gives 3725 s and
             // "01:02:05"; hours do not wrap at 24.
-            int time = (int)(((double)(frameStream.Duration)) / ((double)(1000)));
+            int time = (int)(((double)(frameStream.Duration)) / 1000);
             int hours = time / 3600;
             int minutes = (time / 60) % 60;
             int seconds = time % 60;

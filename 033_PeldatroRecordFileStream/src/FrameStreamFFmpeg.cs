@@ -919,7 +919,7 @@ namespace Peldatro.RecordFileStream
 			// timestamps are not made negative. The remainder is scaled by time_base to get
 			// milliseconds. For example, 90000 ticks at 1/90000 is 1000 ms.
 			Int64 tmpTime = timestamp - (isVideoFirstDtsValid && videoStream.first_dts <= timestamp ? videoStream.first_dts : 0);
-			return firstFrameTime.AddMilliseconds(tmpTime * 1000.0 * videoStream.time_base.num / (double)videoStream.time_base.den);
+			return firstFrameTime.AddMilliseconds(tmpTime * 1000.0 * videoStream.time_base.num / videoStream.time_base.den);
 		}
 
         private DateTime GetVideoTimeByPosition(Int64 position, out FrameType frameType)

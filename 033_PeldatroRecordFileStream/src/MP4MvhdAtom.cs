@@ -36,7 +36,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)creation_time);
+                return initDate.AddSeconds(creation_time);
             }
             set
             {
@@ -48,7 +48,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)modification_time);
+                return initDate.AddSeconds(modification_time);
             }
             set
             {
@@ -92,7 +92,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)preview_time);
+                return initDate.AddSeconds(preview_time);
             }
         }
 
@@ -100,7 +100,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)poster_time);
+                return initDate.AddSeconds(poster_time);
             }
         }
 
@@ -108,7 +108,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)selection_time);
+                return initDate.AddSeconds(selection_time);
             }
         }
 
@@ -116,7 +116,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)current_time);
+                return initDate.AddSeconds(current_time);
             }
         }
         #endregion

@@ -30,7 +30,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)creation_time);
+                return initDate.AddSeconds(creation_time);
             }
             set
             {
@@ -42,7 +42,7 @@ namespace Peldatro.RecordFileStream
         {
             get
             {
-                return initDate.AddSeconds((Double)modification_time);
+                return initDate.AddSeconds(modification_time);
             }
             set
             {
