@@ -116,17 +116,17 @@ namespace Peldatro.BDSeries
       int countUsing=0;
       JointUseElement jointUseCameraElement = (JointUseElement)sender;
       bool lockTaken = false;
-      object obj = null;
+      object syncRoot = null;
       try
       {
         // The element count is read under the element's own SyncRoot.
-        Monitor.Enter(obj = jointUseCameraElement.SyncRoot, ref lockTaken);        
+        Monitor.Enter(syncRoot = jointUseCameraElement.SyncRoot, ref lockTaken);        
         countUsing = jointUseCameraElement.CountElements; 
       }
       finally
       {
         if (lockTaken)
-          Monitor.Exit(obj);
+          Monitor.Exit(syncRoot);
       }
       // ePTZ is switched on when more than one instance shares the element, and switched off when
       // fewer than two remain. A user's own switch takes precedence, which is why the method
@@ -147,14 +147,14 @@ namespace Peldatro.BDSeries
     public override HHERR_CODE Disconnect()
     {
       bool lockTaken;
-      object obj = null;
+      object jointLock = null;
 
       try
       {
         lockTaken = false;
         try
         {
-          Monitor.Enter(obj = this.jointUseElementLock, ref lockTaken);
+          Monitor.Enter(jointLock = this.jointUseElementLock, ref lockTaken);
           // A disconnect is broadcast to peers only when this camera shares its stream, the user
           // did not ask for the disconnect, and it is not handling a command from a peer. Without
           // the last condition a received reboot or reconnect would be sent straight back out.
@@ -187,7 +187,7 @@ namespace Peldatro.BDSeries
         finally
         {
           if (lockTaken)
-            Monitor.Exit(obj);
+            Monitor.Exit(jointLock);
         }
       }
       catch (Exception ex)
@@ -259,11 +259,11 @@ namespace Peldatro.BDSeries
       }
       try
       {
-        object obj2 = null;
+        object jointLock2 = null;
         lockTaken = false;
         try
         {
-          Monitor.Enter(obj2 = this.jointUseElementLock, ref lockTaken);
+          Monitor.Enter(jointLock2 = this.jointUseElementLock, ref lockTaken);
           // Dropped under the joint lock so that GetVideoStream and CameraSourceDisconnect never
           // see it half changed.
           this.jointParameters = null;
@@ -271,7 +271,7 @@ namespace Peldatro.BDSeries
         finally
         {
           if (lockTaken)
-            Monitor.Exit(obj2);
+            Monitor.Exit(jointLock2);
         }
 
         this.status = VideoSource.ConStatus.DISCONECTED;
@@ -294,11 +294,11 @@ namespace Peldatro.BDSeries
     {
         bool removeJointParam, lockTaken2;
       bool lockTaken1 = false;
-      object obj1 = null;
-      object obj2 = null;
+      object sourceLock = null;
+      object jointLock = null;
       try
       {
-        Monitor.Enter(obj1 = this.cameraSourceDiscLockObj, ref lockTaken1);
+        Monitor.Enter(sourceLock = this.cameraSourceDiscLockObj, ref lockTaken1);
         if (this.ePTZWrapper != null)
         {
           // The ePTZ frame handler is detached first so that no decoded frames arrive while the
@@ -322,7 +322,7 @@ namespace Peldatro.BDSeries
 
         try
         {
-          Monitor.Enter(obj2 = this.jointUseElementLock, ref lockTaken2);
+          Monitor.Enter(jointLock = this.jointUseElementLock, ref lockTaken2);
           removeJointParam = true;
           if (this.jointParameters != null && ReferenceEquals(this.jointParameters.CameraSource, this.cameraSource))
           {
@@ -348,7 +348,7 @@ namespace Peldatro.BDSeries
         finally
         {
           if (lockTaken2)
-            Monitor.Exit(obj2);
+            Monitor.Exit(jointLock);
 
         }
         // The reference is dropped in every case, including when the shared source stays alive for
@@ -358,7 +358,7 @@ namespace Peldatro.BDSeries
       finally
       {
         if (lockTaken1)
-          Monitor.Exit(obj1);
+          Monitor.Exit(sourceLock);
       }
       // The break event is raised here by the driver itself. isSourceDisconnected is true only for
       // the length of this call, so the handler can tell it apart from a real stream break.
@@ -435,10 +435,10 @@ namespace Peldatro.BDSeries
     public override void ReconnectVideoStream(TimeSpan timeout)
     {     
       bool lockTaken = false;
-      object obj = null;
+      object jointLock = null;
       try
       {
-        Monitor.Enter(obj = this.jointUseElementLock, ref lockTaken);
+        Monitor.Enter(jointLock = this.jointUseElementLock, ref lockTaken);
 
         // The call returns at once while a joint close or get is in progress. This stops the
         // reconnect from being reentered through peer messages.
@@ -467,7 +467,7 @@ namespace Peldatro.BDSeries
       finally
       {
         if (lockTaken)
-          Monitor.Exit(obj);
+          Monitor.Exit(jointLock);
       }
     }
 
@@ -503,11 +503,11 @@ namespace Peldatro.BDSeries
           }
           
             bool lockTaken2 = false;
-            object obj = null;
+            object jointLock = null;
 
             try
             {
-              Monitor.Enter(obj = this.jointUseElementLock, ref lockTaken2);
+              Monitor.Enter(jointLock = this.jointUseElementLock, ref lockTaken2);
               
               // A source already opened by a peer is reused, and the reader count goes up.
               if (this.jointParameters != null && this.jointParameters.CameraSource != null)
@@ -606,7 +606,7 @@ namespace Peldatro.BDSeries
             finally
             {
                 if (lockTaken2)
-                    Monitor.Exit(obj);
+                    Monitor.Exit(jointLock);
             }
          
         }
@@ -737,11 +737,11 @@ namespace Peldatro.BDSeries
         if (isPictureCapturingOn && frame.IsVideo)
         {
           bool lockTaken = false;
-          List<byte[]> obj = null;
+          List<byte[]> lockedBuffer = null;
           
             try
             {
-              Monitor.Enter(obj = this.pictureBuffer, ref lockTaken);
+              Monitor.Enter(lockedBuffer = this.pictureBuffer, ref lockTaken);
               // The buffer is cleared at each I-frame, so it always starts at the latest I-frame
               // and holds the frames that follow it.
               if (frame.Type == FrameType.I_FRAME && this.pictureBuffer.Count > 0)
@@ -754,7 +754,7 @@ namespace Peldatro.BDSeries
             finally
             {
               if (lockTaken)
-                Monitor.Exit(obj);
+                Monitor.Exit(lockedBuffer);
             }
           
         }
