@@ -851,8 +851,7 @@ namespace Peldatro.RecordFileStream
 						}
 						catch (Exception e)
 						{
-							Exception exE = new ReadingNextFrameException(IP, FileFullName, e);
-							ExceptionManager.Publish(exE);
+							ExceptionManager.Publish(new ReadingNextFrameException(IP, FileFullName, e));
 						}
 						finally
 						{
