@@ -1753,7 +1753,7 @@ namespace Peldatro.FilePlayerEx
                     {
                         if (deletedControllerQueue.Count > 0)
                         {
-                            controller = (FramePresentController)deletedControllerQueue.Dequeue();
+                            controller = deletedControllerQueue.Dequeue();
                         }
                     }
                     if (controller != null)
