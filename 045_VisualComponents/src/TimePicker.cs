@@ -28,28 +28,28 @@ namespace VisualComponents
             // delegate between the read and the swap, so concurrent subscriptions are never lost.
             add
             {
-                EventHandler handler2;
-                EventHandler valueChanged = this.valueChanged;
+                EventHandler previous;
+                EventHandler current = this.valueChanged;
                 do
                 {
-                    handler2 = valueChanged;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(handler2, value);
-                    valueChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.valueChanged, value2, handler2);
+                    previous = current;
+                    EventHandler updated = (EventHandler)Delegate.Combine(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.valueChanged, updated, previous);
                 }
-                while ((valueChanged != handler2));
+                while ((current != previous));
             }
             // Same retry loop as add, so a concurrent add or remove is never overwritten.
             remove
             {
-                EventHandler handler2;
-                EventHandler valueChanged = this.valueChanged;
+                EventHandler previous;
+                EventHandler current = this.valueChanged;
                 do
                 {
-                    handler2 = valueChanged;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(handler2, value);
-                    valueChanged = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.valueChanged, value2, handler2);
+                    previous = current;
+                    EventHandler updated = (EventHandler)Delegate.Remove(previous, value);
+                    current = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.valueChanged, updated, previous);
                 }
-                while ((valueChanged != handler2));
+                while ((current != previous));
             }
         }
         
