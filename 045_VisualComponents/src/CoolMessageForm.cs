@@ -80,8 +80,7 @@ namespace VisualComponents
                 if (value == MessageBoxButtons.OK)
                 {
                     // Только кнопка OK
-                    System.Drawing.Point _location = new System.Drawing.Point(156, 73);
-                    btnOK.Location = _location;
+                    btnOK.Location = new System.Drawing.Point(156, 73);
                 }
                 else if (value == MessageBoxButtons.YesNo)
                 {
