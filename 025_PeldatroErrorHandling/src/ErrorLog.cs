@@ -518,8 +518,7 @@ namespace Peldatro.ErrorHandling
                 string backupFolder = Path.GetDirectoryName(CurrentBackupFileName);
                 CurrentBackupFileName = "";
                 // Сколько после чистки лежит тех бекапов?
-                DirectoryInfo di = new DirectoryInfo(backupFolder);
-                FileInfo[] fileInfoCollection = di.GetFiles();
+                FileInfo[] fileInfoCollection = new DirectoryInfo(backupFolder).GetFiles();
                 // Необходимо ограничение на кол-во бекап-логов
                 if (fileInfoCollection.Length > Constants.maxOldLogs)
                 {
@@ -616,8 +615,7 @@ namespace Peldatro.ErrorHandling
             {
                 if (File.Exists(DefaultFileName))
                 {
-                    FileInfo info = new FileInfo(DefaultFileName);
-                    fileSize = info.Length;
+                    fileSize = new FileInfo(DefaultFileName).Length;
                 }
             }
             catch
