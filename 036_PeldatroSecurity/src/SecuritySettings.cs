@@ -395,8 +395,7 @@ namespace Peldatro.Security
             Keys pressed,
             bool winPressed)
         {
-            HotKey key = new HotKey(modifier, pressed, winPressed);
-            list.Add(key);
+            list.Add(new HotKey(modifier, pressed, winPressed));
         }
 
         /// <summary>
