@@ -333,8 +333,7 @@ namespace Schedule
             int d = st.DOW;
             AddInterval change = new AddInterval(st,creator);
             change.StartPosition = FormStartPosition.CenterParent;
-            DialogResult dr =change.ShowDialog();
-            if (dr == DialogResult.OK)
+            if (change.ShowDialog() == DialogResult.OK)
             {
                 // The dialog's task replaces st before TryAddInterval checks for conflicts. If the
                 // check fails, the saved start, end and day are written back into that new task
