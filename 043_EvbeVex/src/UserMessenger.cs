@@ -56,15 +56,13 @@ namespace EvbeVex
 					{
 						if ( !isServiceUnavailableMessageShow )
 						{
-							ConString cs = new ConString();
-							um = new UserMessage( cs, Messages.ServiceUnavailible, UserMessageType.mtError );
+							um = new UserMessage( new ConString(), Messages.ServiceUnavailible, UserMessageType.mtError );
 							isServiceUnavailableMessageShow = true;
 						}
 					}
 					else if ( isServiceUnavailableMessageShow )
 					{
-						ConString cs = new ConString();
-						um = new UserMessage( cs, Messages.ServiceAvailible, UserMessageType.mtInfo );
+						um = new UserMessage( new ConString(), Messages.ServiceAvailible, UserMessageType.mtInfo );
 						isServiceUnavailableMessageShow = false;
 					}
 					else
