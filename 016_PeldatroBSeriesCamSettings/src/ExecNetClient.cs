@@ -817,7 +817,7 @@ namespace Peldatro.BSeries.CamSettings
                                         // append value instead of chNum. These settings are
                                         // written for the whole device, not one channel.
                                         hherr_code = HHNET_SetServerConfig(hServer, (uint)nConfigCommand, structPtr,
-                                            (uint)sizeOfReadedConfig, (uint)0);
+                                            (uint)sizeOfReadedConfig, 0);
 
                                         Marshal.FreeHGlobal(structPtr);
                                         break;
@@ -882,7 +882,7 @@ namespace Peldatro.BSeries.CamSettings
 
                                         Marshal.StructureToPtr(config, structPtr, false);
                                         hherr_code = HHNET_SetServerConfig(hServer, (uint)nConfigCommand, structPtr,
-                                            (uint)sizeOfReadedConfig, (uint)0);
+                                            (uint)sizeOfReadedConfig, 0);
 
                                         Marshal.FreeHGlobal(structPtr);
                                         break;
