@@ -2112,10 +2112,10 @@ namespace Peldatro.BSSeries
                     {
                         if (iArea.IsEnabled)
                         {
-                            iArea.AlarmDelay = (int)this.ProgramMotionDetectionDelay;
+                            iArea.AlarmDelay = this.ProgramMotionDetectionDelay;
                             if(ProgramMotionDetectionDelayList.Count > i)
                             {
-                                iArea.AlarmDelay = (int)this.ProgramMotionDetectionDelayList[i];
+                                iArea.AlarmDelay = this.ProgramMotionDetectionDelayList[i];
                             }
                             else
                                 iArea.AlarmDelay = 5;

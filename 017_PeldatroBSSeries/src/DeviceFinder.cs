@@ -125,7 +125,7 @@ namespace Peldatro.BSSeries
             // never raised.
             if (CameraAdded == null)
                 return;
-            ThreadPool.QueueUserWorkItem(AsyncFind, (UInt32)oneSearchTimeOut);            
+            ThreadPool.QueueUserWorkItem(AsyncFind, oneSearchTimeOut);            
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace Peldatro.BSSeries
                     numSaturation.Value = CurImageSettings.Saturation;
                     numSharpness.Value = CurImageSettings.Sharpness;
                     numSharpness.Maximum = CurImageSettings.MaxSharpness;
-                    trackSharpness.Maximum = (int)CurImageSettings.MaxSharpness;
+                    trackSharpness.Maximum = CurImageSettings.MaxSharpness;
                     InitMode = false;
 
                     DisableInput(true);
