@@ -555,9 +555,7 @@ namespace VisualComponents
         /// </summary>
         public override object Clone()
         {
-            DataGridViewFileControlCell addTempCell =
-                (DataGridViewFileControlCell)base.Clone();
-            return addTempCell;
+            return (DataGridViewFileControlCell)base.Clone();
         }
 
         /// <summary>

@@ -82,9 +82,8 @@ namespace VisualComponents
             // gives a width of 100.
             int width = (int)(((this.Width - 4) / 100.0) * Value);
             int height = this.Height - 4;
-            Rectangle rect = new Rectangle(2, 2,
+            return new Rectangle(2, 2,
                 width, height);
-            return rect;
         }
 
 

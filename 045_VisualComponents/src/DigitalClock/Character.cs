@@ -85,7 +85,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 { lines = { new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Top),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Bottom),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.LeftBottom),
@@ -95,8 +95,6 @@ namespace DigitalClock
                            },
                     intRepresentation = 0,
                 };
-
-                return ch;
             }
         }
 
@@ -107,14 +105,12 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightBottom),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop)},
                     intRepresentation = 1
                 };
-
-                return ch;
             }
         }
 
@@ -125,7 +121,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
@@ -135,8 +131,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Bottom)   },
                     intRepresentation = 2
                 };
-
-                return ch;
             }
         }
 
@@ -147,7 +141,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightBottom),
@@ -156,8 +150,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Bottom)},
                     intRepresentation = 3
                 };
-
-                return ch;
             }
         }
 
@@ -168,7 +160,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightBottom),
@@ -176,8 +168,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Middle) },
                     intRepresentation = 4
                 };
-
-                return ch;
             }
         }
 
@@ -188,7 +178,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Top),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.LeftTop),
@@ -197,8 +187,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Middle)},
                     intRepresentation = 5
                 };
-
-                return ch;
             }
         }
 
@@ -209,7 +197,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Top),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.LeftTop),
@@ -219,8 +207,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.LeftBottom)},
                     intRepresentation = 6
                 };
-
-                return ch;
             }
         }
 
@@ -231,15 +217,13 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Top),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightBottom)},
                     intRepresentation = 7
                 };
-
-                return ch;
             }
         }
 
@@ -250,7 +234,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Top),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
@@ -261,8 +245,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Bottom)},
                 intRepresentation = 8
                 };
-
-                return ch;
             }
         }
 
@@ -273,7 +255,7 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Top),
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
@@ -283,8 +265,6 @@ namespace DigitalClock
                             new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.Bottom)},
                     intRepresentation = 9
                 };
-
-                return ch;
             }
         }
 
@@ -297,14 +277,12 @@ namespace DigitalClock
             {
                 // The colon has two entries, because Display reads lines[0] and lines[1] for its
                 // two dots.
-                Character ch = new Character
+                return new Character
                 {
                     intRepresentation = -1,
             lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop),
                     new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightBottom)}
                 };
-
-                return ch;
             }
         }
 
@@ -315,13 +293,11 @@ namespace DigitalClock
         {
             get
             {
-                Character ch = new Character
+                return new Character
                 {
                     lines ={new Segment(LineCap.Triangle, LineCap.Triangle, IndicatorPosition.RightTop)},
                     intRepresentation = -2
                 };
-
-                return ch;
             }
         }
 
