@@ -74,7 +74,7 @@ namespace Peldatro.Security
 
         // заглушка для необязательного параметра
         private static EventHandler OnRoleChangedObject = 
-            delegate(object param0, EventArgs param1) 
+            delegate(object sender, EventArgs e) 
             { }; 
 
         private static List<UserFunctions> ShellModeIllegalFunctions = new List<UserFunctions> 
