@@ -357,7 +357,7 @@ namespace Peldatro.BDRSeries
                 {
                     if (ConnectedChannels != null)
                     {
-                        cInfo = ConnectedChannels.Find((ChannelInfo c) => { return c.SequenceNumber == (long)conString.channel; });
+                        cInfo = ConnectedChannels.Find((ChannelInfo c) => { return c.SequenceNumber == conString.channel; });
                     }
                     // Only the first failure after a success is published. Repeated failures on
                     // later reads stay silent until a read succeeds again.
