@@ -367,9 +367,9 @@ namespace LogViewer
                     mainData = ds;
                     // Only the designer columns are shown; each is bound by its DataPropertyName.
                     LogView.AutoGenerateColumns = false;
-                    System.Windows.Forms.BindingSource ss = new BindingSource();
-                    ss.DataSource = ds;
-                    ss.DataMember = "Table";
+                    System.Windows.Forms.BindingSource bindingSource = new BindingSource();
+                    bindingSource.DataSource = ds;
+                    bindingSource.DataMember = "Table";
                     
 
                     LogView.Columns["colEVDate"].DataPropertyName = "EVDATE";
@@ -378,7 +378,7 @@ namespace LogViewer
                     LogView.Columns["colEVIPEVName"].DataPropertyName = "EVIPNAME";
                     // colEVID carries the enum name that GetRowType parses to colour each row.
                     LogView.Columns["colEVID"].DataPropertyName = "EVNAME";
-                    LogView.DataSource = ss;
+                    LogView.DataSource = bindingSource;
                     dMan.TransactCommit();
                     btSearch.Enabled = true;
                 }
