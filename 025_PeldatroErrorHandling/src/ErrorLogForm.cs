@@ -249,8 +249,8 @@ namespace Peldatro.ErrorHandling
                         tsslCount.Visible = false;
                     }, null);
                     string line, strDateTime, strDetails;
-                    string[] ss;
-                    char[] seper = { '\t' };
+                    string[] fields;
+                    char[] separator = { '\t' };
 
                     int progress = -1;
                     int progressOld = -1;
@@ -275,11 +275,11 @@ namespace Peldatro.ErrorHandling
                         }
                         // An entry is one or more "date<TAB>details" lines. Any line that does not
                         // split into exactly two fields closes it.
-                        ss = line.Split(seper);
-                        if (ss.Length == 2)
+                        fields = line.Split(separator);
+                        if (fields.Length == 2)
                         {
-                            strDateTime = ss[0];
-                            strDetails = ss[1];
+                            strDateTime = fields[0];
+                            strDetails = fields[1];
                             // dt keeps the last date parsed in the entry. A failed TryParse sets
                             // it back to MinValue.
                             if (!string.IsNullOrEmpty(strDateTime) && DateTime.TryParseExact(strDateTime, "dd.MM.yyyy HH:mm:ss.fff", CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
