@@ -363,23 +363,23 @@ namespace EvbeVex
                         Font nodeFont = e.Node.NodeFont;
                         if (nodeFont == null) nodeFont = tv.Font;
 
-                        string s;
+                        string folder;
                         // The folder comes from the parent node's string Tag; if there is none,
                         // the current record directory is used.
                         if (e.Node.Parent != null && e.Node.Parent.Tag is string)
                         {
-                            s = (string)e.Node.Parent.Tag;
+                            folder = (string)e.Node.Parent.Tag;
                         }
                         else
                         {
-                            s = (CurrentDir != null) ? CurrentDir.recDir : "";
+                            folder = (CurrentDir != null) ? CurrentDir.recDir : "";
                         }
 
                         // With no folder known, only the background is filled and no text is
                         // drawn.
-                        if (s != "")
+                        if (folder != "")
                         {
-                            FileInfo fi = new FileInfo(s + "\\" + e.Node.Text);
+                            FileInfo fi = new FileInfo(folder + "\\" + e.Node.Text);
                             Color textColor = (e.State & TreeNodeStates.Focused) == 0
                                                   ? (fi.Exists
                                                          ? tv.ForeColor
