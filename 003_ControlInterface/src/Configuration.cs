@@ -85,10 +85,10 @@ namespace ControlInterface
                     title = device.ChannelName;
                     break;
                 case TypeCameraNameVeiw.full:
-                    title = String.Format("{0} ({1})", СreateConfigurationID(device), device.ChannelName);
+                    title = String.Format("{0} ({1})", CreateConfigurationID(device), device.ChannelName);
                     break;
                 default:
-                    title = СreateConfigurationID(device);
+                    title = CreateConfigurationID(device);
                     break;
             }
 
@@ -98,12 +98,12 @@ namespace ControlInterface
         /// <summary>
         /// Создание идентификатора конфигурации
         /// </summary>
-        public string СreateConfigurationID()
+        public string CreateConfigurationID()
         {
-            return СreateConfigurationID(Device, Group);
+            return CreateConfigurationID(Device, Group);
         }
 
-        public static string СreateConfigurationID(IAMCamera device, string group = null)
+        public static string CreateConfigurationID(IAMCamera device, string group = null)
         {
             if (device == null)
             {

@@ -572,7 +572,7 @@ namespace Peldatro.BDSeries
             camera.networkSettings = (CameraNetworkSettings)networkSettings.Clone();
             camera.channelName = this.channelName;
             camera.availableProfiles = this.availableProfiles;
-            camera.сurrentProfile = this.сurrentProfile;
+            camera.currentProfile = this.currentProfile;
             if (FirmwareVersion != null)
                 camera.FirmwareVersion = (Peldatro.Camera.FirmwareVersion)this.FirmwareVersion.Clone();
             camera.isSensorEnabled = this.isSensorEnabled;

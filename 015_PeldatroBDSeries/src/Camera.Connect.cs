@@ -62,7 +62,7 @@ namespace Peldatro.BDSeries
         private List<ProfileInfo> availableProfilesOld = new List<ProfileInfo>();
         [NonSerialized]
         private BDSeriesVideoOptions curVideoOptions = new BDSeriesVideoOptions();
-        private BDProfileInfo сurrentProfile = new BDProfileInfo(string.Empty); // Текущий выбранный профиль
+        private BDProfileInfo currentProfile = new BDProfileInfo(string.Empty); // Текущий выбранный профиль
         [NonSerialized]
         private TextOverlay curTextOverlay = new TextOverlay();
               
@@ -517,7 +517,7 @@ namespace Peldatro.BDSeries
             jointParameters.FirmwareVersion = _FirmwareVersion;
             jointParameters.CurVideoOptions = curVideoOptions;
             jointParameters.IsRTSPUsed = isRTSPUsed;
-            jointParameters.CurrentProfile = сurrentProfile;
+            jointParameters.CurrentProfile = currentProfile;
             jointParameters.NumberOfInputs = numberOfInputs;
             jointParameters.NumberOfOutputs = numberOfOutputs;
             jointParameters.CurTextOverlay = curTextOverlay;
@@ -549,7 +549,7 @@ namespace Peldatro.BDSeries
             _FirmwareVersion = jointParameters.FirmwareVersion;
             curVideoOptions = jointParameters.CurVideoOptions;
             isRTSPUsed = jointParameters.IsRTSPUsed;
-            сurrentProfile = jointParameters.CurrentProfile;
+            currentProfile = jointParameters.CurrentProfile;
             numberOfInputs = jointParameters.NumberOfInputs;
             numberOfOutputs = jointParameters.NumberOfOutputs;
             curTextOverlay = jointParameters.CurTextOverlay;

@@ -47,14 +47,14 @@ namespace Peldatro.BDSeries
 
         public override ProfileInfo CurrentProfile
         {
-            get { return сurrentProfile; }
+            get { return currentProfile; }
             set { SetCurrentProfile(value as BDProfileInfo); }
         }
 
         private void SetCurrentProfile(BDProfileInfo profile)
         {
             if (profile != null)
-                сurrentProfile = profile;
+                currentProfile = profile;
         }
 
         /// <summary>

@@ -342,7 +342,7 @@ namespace Peldatro.Camera {
         private   EventHandler<ChangeStateOutputContactEventArgs>
                                                            changeStateOutputContact;
         protected           ExternalEventRaiseHandler      externalEventRaise;
-        protected           FrameRecivedHandler            сaptureAudioFrameRecived;
+        protected           FrameRecivedHandler            captureAudioFrameRecived;
         
         #endregion events
 
@@ -4004,13 +4004,13 @@ namespace Peldatro.Camera {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                сaptureAudioFrameRecived -= value;
-                сaptureAudioFrameRecived += value;
+                captureAudioFrameRecived -= value;
+                captureAudioFrameRecived += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                сaptureAudioFrameRecived -= value;
+                captureAudioFrameRecived -= value;
             }
         }
 
@@ -4600,7 +4600,7 @@ namespace Peldatro.Camera {
 
         protected void OnCapitureAudioFrameRecived(object sender, object frameData)
         {
-            var subscribers = сaptureAudioFrameRecived;
+            var subscribers = captureAudioFrameRecived;
             if (subscribers != null)
             {
                 foreach (var subscriber in subscribers.GetInvocationList())

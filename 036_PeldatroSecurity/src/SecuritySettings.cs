@@ -177,7 +177,7 @@ namespace Peldatro.Security
         /// Создает окно авторизации.
         /// </summary>
         /// <returns></returns>
-        public static bool Аuthentication(bool needOperatorAuth = true)
+        public static bool Authentication(bool needOperatorAuth = true)
         {
             Get();
             if (!isUseOperatorAuth && !needOperatorAuth)
@@ -207,7 +207,7 @@ namespace Peldatro.Security
             }
         }
 
-        public static bool АuthenticationMainForm(bool needOperatorAuth = true)
+        public static bool AuthenticationMainForm(bool needOperatorAuth = true)
         {
             Get();
             bool auth = true;     
@@ -218,7 +218,7 @@ namespace Peldatro.Security
             }
             if(auth)
             {
-                auth = Аuthentication();
+                auth = Authentication();
             }
              
             return auth;

@@ -163,7 +163,7 @@ namespace Peldatro.Security
         {
             // проверка авторизации - если она прошла успешно, 
             // то сменилась роль пользователя, функция существует
-            if (SecuritySettings.Аuthentication())
+            if (SecuritySettings.Authentication())
             {
                 AddUserToLable();
                 ForMonoWork.CheckMonopolyWorking();

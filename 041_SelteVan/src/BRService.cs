@@ -855,7 +855,7 @@ namespace SelteVan
                                     currentCam.CameraSettingsChanged += camera_CameraSettingsChanged;
 
                                     curConfiguration = new Configuration(currentCam, curGroup);
-                                    curConfiguration.ConfigurationID = curConfiguration.СreateConfigurationID();
+                                    curConfiguration.ConfigurationID = curConfiguration.CreateConfigurationID();
                                     currentCam.CamStatusChanged += curConfiguration.CamStatusChanged;
                                     curConfiguration.targets = new List<RecordDirectory>();
 

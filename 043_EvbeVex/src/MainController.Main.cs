@@ -469,7 +469,7 @@ namespace EvbeVex
                 try
                 {
                     Configuration config = new Configuration(device, groupNode.Text);
-                    config.ConfigurationID = config.СreateConfigurationID();
+                    config.ConfigurationID = config.CreateConfigurationID();
                     if (groupNode.Nodes.ContainsKey(config.ConfigurationID))
                     {
                         MessageBox.Show(string.Format(Messages.CamAlreadyExistsError, device.ChannelName, device.conString.ip), Messages.Warning,
@@ -562,7 +562,7 @@ namespace EvbeVex
                 CurrentCam.Device.conString.port = port;
                 // the tree finds a camera by its ID, which holds the port
                 TreeNode node = TaskTree.SelectedNode.Level == 1 ? TaskTree.SelectedNode : TaskTree.SelectedNode.Parent;
-                node.Name = CurrentCam.ConfigurationID = CurrentCam.СreateConfigurationID();
+                node.Name = CurrentCam.ConfigurationID = CurrentCam.CreateConfigurationID();
                 UpdateTextInTaskTree();
                 isConfigChanged = true;
             }

@@ -43,7 +43,7 @@ namespace Peldatro.Tests
             SecuritySettings.settingsHashtable.Clear();
 
             // security is off: no dialog, the settings are read again
-            Assert.True(SecuritySettings.Аuthentication(false));
+            Assert.True(SecuritySettings.Authentication(false));
 
             Assert.True(SecuritySettings.GetRight(UserFunctions.IsEnablePTZControl));
             Assert.False(SecuritySettings.GetRight(UserFunctions.IsEnableOSDMenu));
@@ -82,7 +82,7 @@ namespace Peldatro.Tests
             SecuritySettings.OnRoleChanged += onRoleChanged;
             try
             {
-                Assert.True(SecuritySettings.Аuthentication(false));
+                Assert.True(SecuritySettings.Authentication(false));
             }
             finally
             {

@@ -86,7 +86,7 @@ namespace Peldatro.Tests
         private static Configuration Camera(string group, string ip, params string[] dirs)
         {
             Configuration config = new Configuration(new NSeries.Camera { conString = new ConString { ip = ip, port = 80 } }, group);
-            config.ConfigurationID = config.СreateConfigurationID();
+            config.ConfigurationID = config.CreateConfigurationID();
             foreach (string dir in dirs) config.targets.Add(new RecordDirectory(dir, "", "", 10, "", false, false, false, false, 0));
             return config;
         }
