@@ -226,11 +226,11 @@ namespace Peldatro.BSSeries
                     trackSharpness.Maximum = CurImageSettings.MaxSharpness;
                     InitMode = false;
 
-                    DisableInput(true);
+                    EnableInput(true);
                 }
                 else
                 {
-                    DisableInput(false);
+                    EnableInput(false);
                     throw new CameraParamsReceptionException(camera.conString, "ImageSettings", "");
                 }
 
@@ -241,7 +241,7 @@ namespace Peldatro.BSSeries
             }
             else
             {
-                DisableInput(false);
+                EnableInput(false);
             }
         }
 
@@ -296,7 +296,7 @@ namespace Peldatro.BSSeries
         /// Passing true enables the inputs and the OK and defaults buttons; false disables them.
         /// Cancel is never touched, so the dialog can always be closed.
         /// </summary>
-        private void DisableInput(bool Enable)
+        private void EnableInput(bool Enable)
         {
             trackBrightness.Enabled = Enable;
             trackContrast.Enabled = Enable;
@@ -395,7 +395,7 @@ namespace Peldatro.BSSeries
                     numSharpness.Value = CurImageSettings.Sharpness;
                     InitMode = false;
                     
-                    DisableInput(true);
+                    EnableInput(true);
 
                     // Set after InitMode ends, so the timer sends these settings once 200 ms have
                     // passed since the last slider move.
@@ -405,7 +405,7 @@ namespace Peldatro.BSSeries
                 {
                     // No settings returned: input is disabled and the failure is rethrown as a set
                     // error.
-                    DisableInput(false);
+                    EnableInput(false);
 
                     throw new Exception();
                 }
