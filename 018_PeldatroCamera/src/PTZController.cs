@@ -920,7 +920,6 @@ namespace Peldatro.Camera
                 DataRow[] result = cam.PresetConfig.Tables["Preset"].Select("PresetByDefault=1");
                 if (result.Length > 0)
                 {
-                    // Despite its name, this holds a preset number.
                     int presetNum = Convert.ToInt32(result[0]["NumP"]);
 
                     cam.ptzCtrl.GoToPreset(presetNum);
