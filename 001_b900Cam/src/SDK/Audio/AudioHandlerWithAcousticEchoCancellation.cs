@@ -685,7 +685,7 @@ namespace b900Cam.SDK.Audio
             {
                 // очищаем очередь фреймов воспроизведения
                 if (farSamples.Size >= farFramesMaxCount)
-                    farSamples.Read(farFrame, 0, farFrame.Length);
+                    farSamples.Delete(farFrame.Length);
 
                 farSamples.Write(decodedAudioContent, 0, decodedAudioContent.Length);
             }
