@@ -101,11 +101,10 @@ namespace b900Cam.SDK
                             // reordering these blocks sends windows to the wrong day.
                             int tableCount = camSch.Everyday.Count;
                             // The count of windows decides what is written. With 0 windows both
-                            // slots are switched off. With 1 window only the second slot is
-                            // switched off, and the first keeps the times and state read from the
-                            // device. With exactly 2 windows both slots are rewritten. With more
-                            // than 2 windows nothing is written for this day, so the device keeps
-                            // what it had.
+                            // slots are switched off. With 1 window it is written to the first
+                            // slot and the second slot is switched off. With exactly 2 windows
+                            // both slots are rewritten. With more than 2 windows nothing is
+                            // written for this day, so the device keeps what it had.
                             if ((tableCount == 0) || (tableCount == 1))
                             {
                                 if (tableCount == 0)
@@ -121,7 +120,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[0].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Everyday.Count == 1))
                             {
                                 // Only hour and minute are sent to the device. Hour is 0 to 23 and
                                 // minute 0 to 59, so both fit in a byte. For example, a window
@@ -141,6 +140,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[0].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 // The second window of the day goes to the same day slot, in the
                                 // second table.
                                 chCfg.tSchTable2[0].nBgnHour = Convert.ToByte(camSch.Everyday[1].Start.Hour);
@@ -170,7 +172,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[1].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Sunday.Count == 1))
                             {
                                 chCfg.tSchTable1[1].nBgnHour = Convert.ToByte(camSch.Sunday[0].Start.Hour);
                                 chCfg.tSchTable1[1].nBgnMinute = Convert.ToByte(camSch.Sunday[0].Start.Minute);
@@ -184,6 +186,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[1].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[1].nBgnHour = Convert.ToByte(camSch.Sunday[1].Start.Hour);
                                 chCfg.tSchTable2[1].nBgnMinute = Convert.ToByte(camSch.Sunday[1].Start.Minute);
                                 chCfg.tSchTable2[1].nEndHour = Convert.ToByte(camSch.Sunday[1].Finish.Hour);
@@ -211,7 +216,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[2].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Monday.Count == 1))
                             {
                                 chCfg.tSchTable1[2].nBgnHour = Convert.ToByte(camSch.Monday[0].Start.Hour);
                                 chCfg.tSchTable1[2].nBgnMinute = Convert.ToByte(camSch.Monday[0].Start.Minute);
@@ -225,6 +230,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[2].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[2].nBgnHour = Convert.ToByte(camSch.Monday[1].Start.Hour);
                                 chCfg.tSchTable2[2].nBgnMinute = Convert.ToByte(camSch.Monday[1].Start.Minute);
                                 chCfg.tSchTable2[2].nEndHour = Convert.ToByte(camSch.Monday[1].Finish.Hour);
@@ -252,7 +260,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[3].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Tuesday.Count == 1))
                             {
                                 chCfg.tSchTable1[3].nBgnHour = Convert.ToByte(camSch.Tuesday[0].Start.Hour);
                                 chCfg.tSchTable1[3].nBgnMinute = Convert.ToByte(camSch.Tuesday[0].Start.Minute);
@@ -266,6 +274,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[3].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[3].nBgnHour = Convert.ToByte(camSch.Tuesday[1].Start.Hour);
                                 chCfg.tSchTable2[3].nBgnMinute = Convert.ToByte(camSch.Tuesday[1].Start.Minute);
                                 chCfg.tSchTable2[3].nEndHour = Convert.ToByte(camSch.Tuesday[1].Finish.Hour);
@@ -293,7 +304,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[4].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Wednesday.Count == 1))
                             {
                                 chCfg.tSchTable1[4].nBgnHour = Convert.ToByte(camSch.Wednesday[0].Start.Hour);
                                 chCfg.tSchTable1[4].nBgnMinute = Convert.ToByte(camSch.Wednesday[0].Start.Minute);
@@ -307,6 +318,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[4].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[4].nBgnHour = Convert.ToByte(camSch.Wednesday[1].Start.Hour);
                                 chCfg.tSchTable2[4].nBgnMinute = Convert.ToByte(camSch.Wednesday[1].Start.Minute);
                                 chCfg.tSchTable2[4].nEndHour = Convert.ToByte(camSch.Wednesday[1].Finish.Hour);
@@ -334,7 +348,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[5].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Thursday.Count == 1))
                             {
                                 chCfg.tSchTable1[5].nBgnHour = Convert.ToByte(camSch.Thursday[0].Start.Hour);
                                 chCfg.tSchTable1[5].nBgnMinute = Convert.ToByte(camSch.Thursday[0].Start.Minute);
@@ -348,6 +362,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[5].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[5].nBgnHour = Convert.ToByte(camSch.Thursday[1].Start.Hour);
                                 chCfg.tSchTable2[5].nBgnMinute = Convert.ToByte(camSch.Thursday[1].Start.Minute);
                                 chCfg.tSchTable2[5].nEndHour = Convert.ToByte(camSch.Thursday[1].Finish.Hour);
@@ -375,7 +392,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[6].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Friday.Count == 1))
                             {
                                 chCfg.tSchTable1[6].nBgnHour = Convert.ToByte(camSch.Friday[0].Start.Hour);
                                 chCfg.tSchTable1[6].nBgnMinute = Convert.ToByte(camSch.Friday[0].Start.Minute);
@@ -389,6 +406,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[6].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[6].nBgnHour = Convert.ToByte(camSch.Friday[1].Start.Hour);
                                 chCfg.tSchTable2[6].nBgnMinute = Convert.ToByte(camSch.Friday[1].Start.Minute);
                                 chCfg.tSchTable2[6].nEndHour = Convert.ToByte(camSch.Friday[1].Finish.Hour);
@@ -416,7 +436,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[7].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Saturday.Count == 1))
                             {
                                 chCfg.tSchTable1[7].nBgnHour = Convert.ToByte(camSch.Saturday[0].Start.Hour);
                                 chCfg.tSchTable1[7].nBgnMinute = Convert.ToByte(camSch.Saturday[0].Start.Minute);
@@ -430,6 +450,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[7].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[7].nBgnHour = Convert.ToByte(camSch.Saturday[1].Start.Hour);
                                 chCfg.tSchTable2[7].nBgnMinute = Convert.ToByte(camSch.Saturday[1].Start.Minute);
                                 chCfg.tSchTable2[7].nEndHour = Convert.ToByte(camSch.Saturday[1].Finish.Hour);
@@ -499,8 +522,8 @@ namespace b900Cam.SDK
                             CH_TIMER_RECORD_CONFIG chCfg = ((TIMER_RECORD_CONFIG)data).ChRecordCfg[i];
 
                             // Same rules for the number of windows: 0 switches both off, 1
-                            // switches off only the second, 2 writes both, and more than 2 leaves
-                            // the day as read.
+                            // writes the first and switches off the second, 2 writes both, and
+                            // more than 2 leaves the day as read.
                             int tableCount = camSch.Everyday.Count;
                             if ((tableCount == 0) || (tableCount == 1))
                             {
@@ -514,7 +537,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[0].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Everyday.Count == 1))
                             {
                                 // Start and finish hour and minute are sent as bytes. A window
                                 // from 22:00 to 23:59 is sent as 22, 0, 23, 59.
@@ -530,6 +553,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[0].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[0].nBgnHour = Convert.ToByte(camSch.Everyday[1].Start.Hour);
                                 chCfg.tSchTable2[0].nBgnMinute = Convert.ToByte(camSch.Everyday[1].Start.Minute);
                                 chCfg.tSchTable2[0].nEndHour = Convert.ToByte(camSch.Everyday[1].Finish.Hour);
@@ -557,7 +583,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[1].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Sunday.Count == 1))
                             {
                                 chCfg.tSchTable1[1].nBgnHour = Convert.ToByte(camSch.Sunday[0].Start.Hour);
                                 chCfg.tSchTable1[1].nBgnMinute = Convert.ToByte(camSch.Sunday[0].Start.Minute);
@@ -571,6 +597,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[1].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[1].nBgnHour = Convert.ToByte(camSch.Sunday[1].Start.Hour);
                                 chCfg.tSchTable2[1].nBgnMinute = Convert.ToByte(camSch.Sunday[1].Start.Minute);
                                 chCfg.tSchTable2[1].nEndHour = Convert.ToByte(camSch.Sunday[1].Finish.Hour);
@@ -598,7 +627,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[2].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Monday.Count == 1))
                             {
                                 chCfg.tSchTable1[2].nBgnHour = Convert.ToByte(camSch.Monday[0].Start.Hour);
                                 chCfg.tSchTable1[2].nBgnMinute = Convert.ToByte(camSch.Monday[0].Start.Minute);
@@ -612,6 +641,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[2].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[2].nBgnHour = Convert.ToByte(camSch.Monday[1].Start.Hour);
                                 chCfg.tSchTable2[2].nBgnMinute = Convert.ToByte(camSch.Monday[1].Start.Minute);
                                 chCfg.tSchTable2[2].nEndHour = Convert.ToByte(camSch.Monday[1].Finish.Hour);
@@ -639,7 +671,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[3].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Tuesday.Count == 1))
                             {
                                 chCfg.tSchTable1[3].nBgnHour = Convert.ToByte(camSch.Tuesday[0].Start.Hour);
                                 chCfg.tSchTable1[3].nBgnMinute = Convert.ToByte(camSch.Tuesday[0].Start.Minute);
@@ -653,6 +685,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[3].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[3].nBgnHour = Convert.ToByte(camSch.Tuesday[1].Start.Hour);
                                 chCfg.tSchTable2[3].nBgnMinute = Convert.ToByte(camSch.Tuesday[1].Start.Minute);
                                 chCfg.tSchTable2[3].nEndHour = Convert.ToByte(camSch.Tuesday[1].Finish.Hour);
@@ -680,7 +715,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[4].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Wednesday.Count == 1))
                             {
                                 chCfg.tSchTable1[4].nBgnHour = Convert.ToByte(camSch.Wednesday[0].Start.Hour);
                                 chCfg.tSchTable1[4].nBgnMinute = Convert.ToByte(camSch.Wednesday[0].Start.Minute);
@@ -694,6 +729,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[4].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[4].nBgnHour = Convert.ToByte(camSch.Wednesday[1].Start.Hour);
                                 chCfg.tSchTable2[4].nBgnMinute = Convert.ToByte(camSch.Wednesday[1].Start.Minute);
                                 chCfg.tSchTable2[4].nEndHour = Convert.ToByte(camSch.Wednesday[1].Finish.Hour);
@@ -721,7 +759,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[5].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Thursday.Count == 1))
                             {
                                 chCfg.tSchTable1[5].nBgnHour = Convert.ToByte(camSch.Thursday[0].Start.Hour);
                                 chCfg.tSchTable1[5].nBgnMinute = Convert.ToByte(camSch.Thursday[0].Start.Minute);
@@ -735,6 +773,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[5].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[5].nBgnHour = Convert.ToByte(camSch.Thursday[1].Start.Hour);
                                 chCfg.tSchTable2[5].nBgnMinute = Convert.ToByte(camSch.Thursday[1].Start.Minute);
                                 chCfg.tSchTable2[5].nEndHour = Convert.ToByte(camSch.Thursday[1].Finish.Hour);
@@ -762,7 +803,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[6].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Friday.Count == 1))
                             {
                                 chCfg.tSchTable1[6].nBgnHour = Convert.ToByte(camSch.Friday[0].Start.Hour);
                                 chCfg.tSchTable1[6].nBgnMinute = Convert.ToByte(camSch.Friday[0].Start.Minute);
@@ -776,6 +817,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[6].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[6].nBgnHour = Convert.ToByte(camSch.Friday[1].Start.Hour);
                                 chCfg.tSchTable2[6].nBgnMinute = Convert.ToByte(camSch.Friday[1].Start.Minute);
                                 chCfg.tSchTable2[6].nEndHour = Convert.ToByte(camSch.Friday[1].Finish.Hour);
@@ -803,7 +847,7 @@ namespace b900Cam.SDK
                                     chCfg.tSchTable2[7].bDetectOpen = 0;
                                 }
                             }
-                            if (tableCount == 2)
+                            if ((tableCount == 2) || (camSch.Saturday.Count == 1))
                             {
                                 chCfg.tSchTable1[7].nBgnHour = Convert.ToByte(camSch.Saturday[0].Start.Hour);
                                 chCfg.tSchTable1[7].nBgnMinute = Convert.ToByte(camSch.Saturday[0].Start.Minute);
@@ -817,6 +861,9 @@ namespace b900Cam.SDK
                                 {
                                     chCfg.tSchTable1[7].bDetectOpen = 0;
                                 }
+                            }
+                            if (tableCount == 2)
+                            {
                                 chCfg.tSchTable2[7].nBgnHour = Convert.ToByte(camSch.Saturday[1].Start.Hour);
                                 chCfg.tSchTable2[7].nBgnMinute = Convert.ToByte(camSch.Saturday[1].Start.Minute);
                                 chCfg.tSchTable2[7].nEndHour = Convert.ToByte(camSch.Saturday[1].Finish.Hour);
@@ -909,9 +956,9 @@ namespace b900Cam.SDK
                                 // channel.
                                 CH_TIMER_SHOOT_CONFIG chCfg = ((TIMER_SHOOT_CONFIG)data).ChShootCfg[i];
                                 
-                                // Same window count rules: 0 switches both windows off, 1 switches
-                                // off the second, 2 writes both, and more than 2 leaves the day as
-                                // read.
+                                // Same window count rules: 0 switches both windows off, 1 writes
+                                // the first and switches off the second, 2 writes both, and more
+                                // than 2 leaves the day as read.
                                 int tableCount = camSch.Everyday.Count;
                                 if ((tableCount == 0) || (tableCount == 1))
                                 {
@@ -925,7 +972,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[0].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Everyday.Count == 1))
                                 {
                                     // Hour and minute go to the device as bytes, for example 06:15
                                     // becomes 6 and 15.
@@ -941,6 +988,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[0].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[0].nBgnHour = Convert.ToByte(camSch.Everyday[1].Start.Hour);
                                     chCfg.tSchTable2[0].nBgnMinute = Convert.ToByte(camSch.Everyday[1].Start.Minute);
                                     chCfg.tSchTable2[0].nEndHour = Convert.ToByte(camSch.Everyday[1].Finish.Hour);
@@ -968,7 +1018,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[1].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Sunday.Count == 1))
                                 {
                                     chCfg.tSchTable1[1].nBgnHour = Convert.ToByte(camSch.Sunday[0].Start.Hour);
                                     chCfg.tSchTable1[1].nBgnMinute = Convert.ToByte(camSch.Sunday[0].Start.Minute);
@@ -982,6 +1032,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[1].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[1].nBgnHour = Convert.ToByte(camSch.Sunday[1].Start.Hour);
                                     chCfg.tSchTable2[1].nBgnMinute = Convert.ToByte(camSch.Sunday[1].Start.Minute);
                                     chCfg.tSchTable2[1].nEndHour = Convert.ToByte(camSch.Sunday[1].Finish.Hour);
@@ -1009,7 +1062,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[2].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Monday.Count == 1))
                                 {
                                     chCfg.tSchTable1[2].nBgnHour = Convert.ToByte(camSch.Monday[0].Start.Hour);
                                     chCfg.tSchTable1[2].nBgnMinute = Convert.ToByte(camSch.Monday[0].Start.Minute);
@@ -1023,6 +1076,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[2].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[2].nBgnHour = Convert.ToByte(camSch.Monday[1].Start.Hour);
                                     chCfg.tSchTable2[2].nBgnMinute = Convert.ToByte(camSch.Monday[1].Start.Minute);
                                     chCfg.tSchTable2[2].nEndHour = Convert.ToByte(camSch.Monday[1].Finish.Hour);
@@ -1050,7 +1106,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[3].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Tuesday.Count == 1))
                                 {
                                     chCfg.tSchTable1[3].nBgnHour = Convert.ToByte(camSch.Tuesday[0].Start.Hour);
                                     chCfg.tSchTable1[3].nBgnMinute = Convert.ToByte(camSch.Tuesday[0].Start.Minute);
@@ -1064,6 +1120,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[3].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[3].nBgnHour = Convert.ToByte(camSch.Tuesday[1].Start.Hour);
                                     chCfg.tSchTable2[3].nBgnMinute = Convert.ToByte(camSch.Tuesday[1].Start.Minute);
                                     chCfg.tSchTable2[3].nEndHour = Convert.ToByte(camSch.Tuesday[1].Finish.Hour);
@@ -1091,7 +1150,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[4].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Wednesday.Count == 1))
                                 {
                                     chCfg.tSchTable1[4].nBgnHour = Convert.ToByte(camSch.Wednesday[0].Start.Hour);
                                     chCfg.tSchTable1[4].nBgnMinute = Convert.ToByte(camSch.Wednesday[0].Start.Minute);
@@ -1105,6 +1164,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[4].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[4].nBgnHour = Convert.ToByte(camSch.Wednesday[1].Start.Hour);
                                     chCfg.tSchTable2[4].nBgnMinute = Convert.ToByte(camSch.Wednesday[1].Start.Minute);
                                     chCfg.tSchTable2[4].nEndHour = Convert.ToByte(camSch.Wednesday[1].Finish.Hour);
@@ -1132,7 +1194,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[5].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Thursday.Count == 1))
                                 {
                                     chCfg.tSchTable1[5].nBgnHour = Convert.ToByte(camSch.Thursday[0].Start.Hour);
                                     chCfg.tSchTable1[5].nBgnMinute = Convert.ToByte(camSch.Thursday[0].Start.Minute);
@@ -1146,6 +1208,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[5].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[5].nBgnHour = Convert.ToByte(camSch.Thursday[1].Start.Hour);
                                     chCfg.tSchTable2[5].nBgnMinute = Convert.ToByte(camSch.Thursday[1].Start.Minute);
                                     chCfg.tSchTable2[5].nEndHour = Convert.ToByte(camSch.Thursday[1].Finish.Hour);
@@ -1173,7 +1238,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[6].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Friday.Count == 1))
                                 {
                                     chCfg.tSchTable1[6].nBgnHour = Convert.ToByte(camSch.Friday[0].Start.Hour);
                                     chCfg.tSchTable1[6].nBgnMinute = Convert.ToByte(camSch.Friday[0].Start.Minute);
@@ -1187,6 +1252,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[6].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[6].nBgnHour = Convert.ToByte(camSch.Friday[1].Start.Hour);
                                     chCfg.tSchTable2[6].nBgnMinute = Convert.ToByte(camSch.Friday[1].Start.Minute);
                                     chCfg.tSchTable2[6].nEndHour = Convert.ToByte(camSch.Friday[1].Finish.Hour);
@@ -1214,7 +1282,7 @@ namespace b900Cam.SDK
                                         chCfg.tSchTable2[7].bDetectOpen = 0;
                                     }
                                 }
-                                if (tableCount == 2)
+                                if ((tableCount == 2) || (camSch.Saturday.Count == 1))
                                 {
                                     chCfg.tSchTable1[7].nBgnHour = Convert.ToByte(camSch.Saturday[0].Start.Hour);
                                     chCfg.tSchTable1[7].nBgnMinute = Convert.ToByte(camSch.Saturday[0].Start.Minute);
@@ -1228,6 +1296,9 @@ namespace b900Cam.SDK
                                     {
                                         chCfg.tSchTable1[7].bDetectOpen = 0;
                                     }
+                                }
+                                if (tableCount == 2)
+                                {
                                     chCfg.tSchTable2[7].nBgnHour = Convert.ToByte(camSch.Saturday[1].Start.Hour);
                                     chCfg.tSchTable2[7].nBgnMinute = Convert.ToByte(camSch.Saturday[1].Start.Minute);
                                     chCfg.tSchTable2[7].nEndHour = Convert.ToByte(camSch.Saturday[1].Finish.Hour);
