@@ -629,9 +629,9 @@ namespace b900Cam.ZenroRel
             HHERR_CODE result = HHERR_CODE.ERR_NOERROR;
             try
             {
-                // Stoped maps to action=start, and every other state maps to action=stop. Timeout
+                // Stoped maps to action=stop, and every other state maps to action=start. Timeout
                 // is appended only when it has a value.
-                string cgiCommand = config.State == RecordOnlineState.Stoped ? "start" : "stop";
+                string cgiCommand = config.State == RecordOnlineState.Stoped ? "stop" : "start";
                 String url = String.Format("http://{0}/cgi-bin/{1}?action={2}", _conString.HttpHost, "online_record_cgi", cgiCommand);
                 if (config.Timeout != null)
                     url += String.Format("&Timeout={0}", config.Timeout.Value);
