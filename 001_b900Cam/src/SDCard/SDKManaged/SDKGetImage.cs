@@ -155,7 +155,7 @@ namespace b900Cam.SDCard.SDKManaged
 				return false;
 			}
 			int milliseconds = (int)(DateTime.Now - start).TotalMilliseconds;
-			return milliseconds < Session.Socket.ReceiveTimeout;
+			return Session.Socket.ReceiveTimeout <= 0 || milliseconds < Session.Socket.ReceiveTimeout;
 		}
 
 		private void PicHead(PartPic part)
