@@ -555,6 +555,7 @@ namespace b900Cam.SDK
         private void RegisterFile()
         {
             bool foundFile;
+            FrameStreamMP6onDevice closing = null;
 
             lock (isDisposed) { if ((bool)isDisposed) return; }  // don't register on disposing
             if (openFileTracker == null)
@@ -576,11 +577,15 @@ namespace b900Cam.SDK
                             // Only one open file per ip and channel is allowed, so opening here
                             // closes the earlier stream on the same channel. If that channel has
                             // none open and four files are already open for this ip, the oldest
-                            // one is closed. UnRegisterFile removes the entry from the list, which
-                            // is why the foreach stops right after it.
+                            // one is closed. Another stream is taken off the list here and closed
+                            // after the list locks are released, as closing takes its fileLocker;
+                            // this stream's own earlier file is closed at once.
                             if (fs.channel == channel)
                             {
-                                fs.UnRegisterFile();
+                                if (fs == this)
+                                    fs.UnRegisterFile();
+                                else
+                                    closing = fs;
                                 foundFile = true;
                                 break;
                             }
@@ -589,12 +594,16 @@ namespace b900Cam.SDK
                         // Four is the limit of open files per ip. The entry at index 0 is the
                         // oldest because new entries are added at the end.
                         if (!foundFile && openFileTracker[ip].Count == 4)
-                            openFileTracker[ip][0].UnRegisterFile();
+                            closing = openFileTracker[ip][0];
+                        openFileTracker[ip].Remove(closing);
                     }
 
                     openFileTracker[ip].Add(this);
                 }
             }
+
+            if (closing != null)
+                closing.UnRegisterFile();
         }
 
         /// <summary>
