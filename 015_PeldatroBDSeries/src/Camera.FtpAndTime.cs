@@ -752,8 +752,8 @@ namespace Peldatro.BDSeries
                 }
                 else
                 {
-                    // On BD75_5, E3 to E5 take their enabled flags only on the actions. The
-                    // event-level Enabled key is not written for them, unlike E0 and E1.
+                    // On BD75_5, E3 to E5 take their enabled flags on the event and on the
+                    // actions, as E0 and E1 do.
                     uri +=
                         "&Event.E3.Actions.A3.PreFrame=" +
                         options.InputPreFrame2.ToString() +
@@ -785,18 +785,21 @@ namespace Peldatro.BDSeries
                         options.InputEffortInterval4.ToString() +
                         "&Event.E5.Actions.A3.IncludeBestEffort=" +
                         (options.InputBestEffort4 ? "yes" : "no") +
+                        "&Event.E3.Enabled=" + (options.InputAlarm2 ? "yes" : "no") +
                         "&Event.E3.Actions.A1.Enabled=" + (options.InputAlarm2 ? "yes" : "no") +
                         "&Event.E3.Actions.A3.Enabled=" + (options.InputAlarm2 ? "yes" : "no") +
                         "&Event.E3.Actions.A1.Server=" +
                         (options.InputServer2 == 0 ? "F0" : "F1") +
                         "&Event.E3.Actions.A3.Server=" +
                         (options.InputServer2 == 0 ? "F0" : "F1") +
+                        "&Event.E4.Enabled=" + (options.InputAlarm3 ? "yes" : "no") +
                         "&Event.E4.Actions.A1.Enabled=" + (options.InputAlarm3 ? "yes" : "no") +
                         "&Event.E4.Actions.A3.Enabled=" + (options.InputAlarm3 ? "yes" : "no") +
                         "&Event.E4.Actions.A1.Server=" +
                         (options.InputServer3 == 0 ? "F0" : "F1") +
                         "&Event.E4.Actions.A3.Server=" +
                         (options.InputServer3 == 0 ? "F0" : "F1") +
+                        "&Event.E5.Enabled=" + (options.InputAlarm4 ? "yes" : "no") +
                         "&Event.E5.Actions.A1.Enabled=" + (options.InputAlarm4 ? "yes" : "no") +
                         "&Event.E5.Actions.A3.Enabled=" + (options.InputAlarm4 ? "yes" : "no") +
                         "&Event.E5.Actions.A1.Server=" +

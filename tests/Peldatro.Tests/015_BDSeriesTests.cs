@@ -244,6 +244,32 @@ namespace Peldatro.Tests
             }
         }
 
+        // BD75-5: inputs 2 to 4 are events E3 to E5, whose own Enabled flag is off on the camera
+        [Fact]
+        public void FtpInputAlarmsTwoToFourOfABD75_5AreReadBackOn()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                device.Params["root.Brand.ProdShortName"] = BDSeries.Camera.BD75_5;
+                foreach (string e in new[] { "E3", "E4", "E5" })
+                    device.Params["root.Event." + e + ".Enabled"] = "no";
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+
+                    camera.SetFTPConfig(new FtpOptions { InputAlarm2 = true, InputAlarm3 = true, InputAlarm4 = true });
+
+                    var read = camera.GetFTPConfig();
+                    Assert.Equal(new[] { true, true, true }, new[] { read.InputAlarm2, read.InputAlarm3, read.InputAlarm4 });
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
         [Fact]
         public void MailPasswordWithAnAmpersandIsKeptWhole()
         {
