@@ -93,7 +93,8 @@ namespace Peldatro.Net
 
     public int Fill(IntPtr bufferPtr, int contentLength, int id)
     {
-      int buferOffset = -1;
+      // The wait for a free chunk runs outside the lock, so Free can release space meanwhile.
+      int buferOffset = GetUnusedChunk(contentLength, id);
       lock(isDisposed)
       {
         if((bool)isDisposed)
@@ -101,7 +102,6 @@ namespace Peldatro.Net
           return -1; 
         }
         
-        buferOffset = GetUnusedChunk(contentLength, id);
         System.Runtime.InteropServices.Marshal.Copy(bufferPtr, content, buferOffset, contentLength);
         // Fill events are raised only for chunks with a non-default id, while Free raises for
         // every known chunk.
@@ -124,7 +124,7 @@ namespace Peldatro.Net
 
     public int Fill(byte[] buffer, int contentOffset, int contentLength, int id)
     {
-      int buferOffset = -1;
+      int buferOffset = GetUnusedChunk(contentLength, id);
       lock(isDisposed)
       {
         if((bool)isDisposed)
@@ -132,7 +132,6 @@ namespace Peldatro.Net
           return -1; 
         }
         
-        buferOffset = GetUnusedChunk(contentLength, id);
         System.Buffer.BlockCopy(buffer, contentOffset, content, buferOffset, contentLength);
         if(id != defaultChunkId && OnFillFreeSendBuffer != null)
         {
@@ -201,10 +200,10 @@ namespace Peldatro.Net
     /// </summary>
     public int GetUnusedChunk(int length, bool withException, int id)
     {
-      int offset = 0;
       DateTime startTime = DateTime.Now;
       while(true)
       {
+        int offset = 0;
         lock (isDisposed)
         {
           if ((bool)isDisposed)

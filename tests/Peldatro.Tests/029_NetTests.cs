@@ -136,6 +136,19 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void SendBufferFillWaitsForAChunkThatAnotherThreadFrees()
+        {
+            using (var buffer = new SendBuffer(100, 2000))
+            {
+                Assert.Equal(0, buffer.Fill(new byte[100], 0, 100));
+                Task<int> waiting = Task.Run(() => buffer.Fill(new byte[50], 0, 50));
+                Thread.Sleep(200);
+                Assert.True(Task.Run(() => buffer.Free(0)).Wait(1000));
+                Assert.Equal(0, waiting.Result);
+            }
+        }
+
+        [Fact]
         public void PingOfAnUnparsableAddressThrowsMultiplePingSend()
         {
             using (var ping = new MultiplePing())
