@@ -5,6 +5,7 @@ using System.Threading;
 using System.Text;
 using System.Net.NetworkInformation;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using log4net;
 using System.Runtime.InteropServices;
 using VideoSource;
@@ -70,7 +71,7 @@ namespace Peldatro.BSSeries
         /// <summary>
         /// Список фатальных ошибок устройств, найденных в сети.
         /// </summary>
-        private Dictionary<string, Type> fatalNetworkErrorTotal = new Dictionary<string, Type>();
+        private ConcurrentDictionary<string, Type> fatalNetworkErrorTotal = new ConcurrentDictionary<string, Type>();
         
         /// <summary>
         /// Список устройств, найденных в сети.
