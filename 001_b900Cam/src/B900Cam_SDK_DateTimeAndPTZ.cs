@@ -768,6 +768,8 @@ namespace b900Cam
 					}
 
 					ret = ExecNetClient.HHNET_SetServerConfig(_hLogon, HHCMD_NET.HHNET_CFG_COM, com_config1, 0);
+					if (ret == HHERR_CODE.HHERR_NONE)
+						ret = ExecNetClient.HHNET_SetServerConfig(_hLogon, HHCMD_NET.HHNET_CFG_COM, com_config2, 1);
 					if (ret == HHERR_CODE.HHERR_NONE && ret == HHERR_CODE.HHERR_NONE)
 						return ret;
 
