@@ -835,9 +835,9 @@ namespace b900Cam
                                 case 0x01:
                                     si_EncoderMode.multiSel[i] = 0;
                                     if (!IsNewModel)
-                                        si_RateControl.multiSel[i] = 0;
-                                    else
                                         si_RateControl.multiSel[i] = 1;
+                                    else
+                                        si_RateControl.multiSel[i] = 0;
                                     break;
                                 case 0x10:
                                     si_EncoderMode.multiSel[i] = 1;
