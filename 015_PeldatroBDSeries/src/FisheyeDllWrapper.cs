@@ -46,12 +46,12 @@ namespace Peldatro.BDSeries
         public static extern int Fisheye_GetPTValue(int hd, int x, int y, ref int panPt, ref int tiltPt);
 
         /// <summary>
-        /// Bitmap and char[] are marshalled by the default rules here, unlike the header struct and
-        /// IntPtr buffers used by Fisheye_Dewarp.
+        /// The headers are passed as in Fisheye_Dewarp; the pixel buffers are byte arrays, pinned
+        /// for the call.
         /// </summary>
         [DllImport(FishEyeDll, CharSet = CharSet.Auto, SetLastError = true)]
         public static extern int Fisheye_360_Standard(int hd, int alpha, int beta, int isClockwise, int inStart, int inEnd,
-            Bitmap input_header, char[] input_bmp, ref Bitmap output_header, char[] output, int out_imgW, int out_imgH);
+            ref Avi.BITMAPINFOHEADER input_header, byte[] input_bmp, ref Avi.BITMAPINFOHEADER output_header, byte[] output, int out_imgW, int out_imgH);
 
          /// <summary>
          /// Given one output dimension, these two calls return the other through the ref argument,
