@@ -37,7 +37,8 @@ namespace b900Decoder
 					else
 					{
 						_nativeDecoder = new Decoder(resolution.Width, resolution.Height, (int)HH_OUTFORMAT.OUTFORMAT_RGB24);
-						rgbToYuvConvertor = new ColorSpaceConverter(resolution, PixelFormat.PIX_FMT_BGR24, PixelFormat.PIX_FMT_YUV420P);
+						if (rgbToYuvConvertor == null)
+							rgbToYuvConvertor = new ColorSpaceConverter(resolution, PixelFormat.PIX_FMT_BGR24, PixelFormat.PIX_FMT_YUV420P);
 						rgbFrameData = new IntPtr[] { IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero };
 						rgbFrameLinesize = new int[] { rgbToYuvConvertor.Src_Stride, 0, 0, 0 };
 					}

@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using b900Cam;
 using b900Decoder;
 using BSeriesDevice;
 using Peldatro.Camera;
+using Peldatro.FFmpegWrapper;
 using VideoSource;
 using Xunit;
 using PixelFormat = Peldatro.FFmpegWrapper.FFmpeg52.PixelFormat;
@@ -17,12 +20,12 @@ namespace Peldatro.Tests
     /// </summary>
     public class BSeriesDecoderTests
     {
-        [Fact]
-        public void AKeyFrameOfTheCameraIsDecodedToAPictureOfItsSize()
+        // the first key frame of the B-series stand-in as B900Cam hands it on: HV_FRAME_HEAD, _EXT_FRAME_VIDEO_HEAD, H.264
+        private static byte[] KeyFrameOfTheCamera(out ENCODE_VIDEO_TYPE encodeType)
         {
             byte[] key = null;
             var arrived = new ManualResetEvent(false);
-            ENCODE_VIDEO_TYPE encodeType = ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_NONE;
+            ENCODE_VIDEO_TYPE type = ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_NONE;
             using (BSeriesCamera device = new BSeriesCamera())
             {
                 IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, new ConString { ip = "127.0.0.1",
@@ -34,7 +37,7 @@ namespace Peldatro.Tests
                     {
                         byte[] bytes = new byte[frame.Length];
                         Marshal.Copy(frame.ContentPtr, bytes, 0, bytes.Length);
-                        encodeType = frame.videoType;
+                        type = frame.videoType;
                         key = bytes;
                         arrived.Set();
                     }
@@ -44,7 +47,15 @@ namespace Peldatro.Tests
                 Assert.True(arrived.WaitOne(10000));
                 cam.Disconnect();
             }
+            encodeType = type;
+            return key;
+        }
 
+        [Fact]
+        public void AKeyFrameOfTheCameraIsDecodedToAPictureOfItsSize()
+        {
+            ENCODE_VIDEO_TYPE encodeType;
+            byte[] key = KeyFrameOfTheCamera(out encodeType);
             IntPtr encoded = Marshal.AllocHGlobal(key.Length);
             try
             {
@@ -59,6 +70,38 @@ namespace Peldatro.Tests
                     byte[] corner = new byte[3];
                     Marshal.Copy(picture, corner, 0, 3);
                     Assert.All(corner, c => Assert.InRange(c, 100, 160));
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(encoded);
+            }
+        }
+
+        [Fact]
+        public void AnH265GroupDecodedAgainKeepsItsOneColourConverter()
+        {
+            ENCODE_VIDEO_TYPE encodeType;
+            byte[] key = KeyFrameOfTheCamera(out encodeType);
+            // the extension head's video type (after HV_FRAME_HEAD, start flag, version and length) set to H.265;
+            // the decoder library stand-in decodes the picture whatever the label
+            Assert.Equal(0x06070809u, BitConverter.ToUInt32(key, 12));
+            BitConverter.GetBytes((ushort)3).CopyTo(key, 20);
+            FieldInfo converter = typeof(BSeriesVideoDecoder).GetField("rgbToYuvConvertor", BindingFlags.NonPublic | BindingFlags.Instance);
+            IntPtr encoded = Marshal.AllocHGlobal(key.Length);
+            try
+            {
+                Marshal.Copy(key, 0, encoded, key.Length);
+                var group = new List<FrameData> { new FrameData(encoded, key.Length) };
+                using (var decoder = new BSeriesVideoDecoder((int)encodeType, new VideoResolution(BSeriesCamera.Width, BSeriesCamera.Height), PixelFormat.PIX_FMT_BGR24))
+                {
+                    int size;
+                    Assert.NotEqual(IntPtr.Zero, decoder.DecodeFrameToPtr(group, out size));
+                    object first = converter.GetValue(decoder);
+                    Assert.NotNull(first);
+                    // the player hands each group over whole, and the decoder starts anew for each
+                    Assert.NotEqual(IntPtr.Zero, decoder.DecodeFrameToPtr(group, out size));
+                    Assert.Same(first, converter.GetValue(decoder));
                 }
             }
             finally
