@@ -226,8 +226,8 @@ namespace b900Decoder
 									+ resolution.Width * resolution.Height * 5 / 4;
 							}
 
-							decodedFrameSize = (capturedFrameLinesize[0]
-								+ capturedFrameLinesize[1] + capturedFrameLinesize[2]) * resolution.Height;
+							decodedFrameSize = capturedFrameLinesize[0] * resolution.Height
+								+ (capturedFrameLinesize[1] + capturedFrameLinesize[2]) * (resolution.Height / 2);
 
 							if (colorSpaceConvertor != null)
 							{

@@ -79,6 +79,29 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void AYuvPictureLeftUnconvertedIsReportedAtItsOwnSize()
+        {
+            ENCODE_VIDEO_TYPE encodeType;
+            byte[] key = KeyFrameOfTheCamera(out encodeType);
+            IntPtr encoded = Marshal.AllocHGlobal(key.Length);
+            try
+            {
+                Marshal.Copy(key, 0, encoded, key.Length);
+                using (var decoder = new BSeriesVideoDecoder((int)encodeType, new VideoResolution(BSeriesCamera.Width, BSeriesCamera.Height), PixelFormat.PIX_FMT_YUV420P))
+                {
+                    int size;
+                    Assert.NotEqual(IntPtr.Zero, decoder.DecodeFrameToPtr(encoded, key.Length, true, out size));
+                    // a full plane of brightness and two quarter planes of colour
+                    Assert.Equal(BSeriesCamera.Width * BSeriesCamera.Height * 3 / 2, size);
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(encoded);
+            }
+        }
+
+        [Fact]
         public void AnH265GroupDecodedAgainKeepsItsOneColourConverter()
         {
             ENCODE_VIDEO_TYPE encodeType;
