@@ -31,6 +31,8 @@ namespace ControlInterface
             this.beepUserNotify = beepUserNotify;
             this.messageUserNotify = messageUserNotify;
             this.dbServer = dbServer;
+            if (!String.IsNullOrEmpty(dbName))
+                this.dbName = dbName;
             this.dbLogin = dbLogin;
             this.dbPass = dbPass;
             this.AppCulture = AppCulture;

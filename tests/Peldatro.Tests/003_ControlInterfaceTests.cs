@@ -41,6 +41,14 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void TheDatabaseNameGivenIsKeptAndNoNameKeepsTheEditionsOwn()
+        {
+            Assert.Equal("Archive", ByValue(new AppSettings(false, true, ".", "Archive", "sa", "", null)).dbName);
+            // the service builds its settings with no name, for the edition's database it always opens
+            Assert.Equal(VideoSource.RecordSettingsConstants.SQLDBName, new AppSettings(false, true, ".", "", "sa", "", null).dbName);
+        }
+
+        [Fact]
         public void TodaysPassedRestartComesBackNextWeek()
         {
             RestartSchedule schedule = new RestartSchedule();
