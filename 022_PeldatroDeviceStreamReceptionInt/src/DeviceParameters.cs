@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Peldatro.DeviceStreamReceptionInterface;
 using System.Net;
@@ -170,7 +171,7 @@ namespace Peldatro.DeviceStreamReceptionInterface
             {
                 using (MemoryStream mem = new MemoryStream(serializedDeviceParameters))
                 {
-                    BinaryFormatter binaryFormatter = new BinaryFormatter();
+                    BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new ReceivedMessageBinder() };
                     return (DeviceParameters)binaryFormatter.Deserialize(mem);
                 }
             }
@@ -198,6 +199,42 @@ namespace Peldatro.DeviceStreamReceptionInterface
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Lets a message received over the device stream interface name only the types that DeviceParameters and
+    /// the exceptions it carries are made of: this assembly's, ConString's, VideoResolution, plain values, enums,
+    /// exceptions with their Data, and arrays, lists and string-keyed dictionaries of these. Any other type stops
+    /// the reading before it is made.
+    /// </summary>
+    internal sealed class ReceivedMessageBinder : SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsAdmitted(type))
+                throw new SerializationException(typeName + ", " + assemblyName);
+            return type;
+        }
+
+        private static bool IsAdmitted(Type type)
+        {
+            if (type.IsArray)
+                return IsAdmitted(type.GetElementType());
+            if (type.IsGenericType)
+            {
+                Type definition = type.GetGenericTypeDefinition();
+                return (definition == typeof(List<>) || definition == typeof(Dictionary<,>) || definition == typeof(KeyValuePair<,>))
+                    && type.GetGenericArguments().All(IsAdmitted)
+                    || type == EqualityComparer<string>.Default.GetType();
+            }
+            return type.IsEnum || type.IsPrimitive || type == typeof(object) || type == typeof(string) || type == typeof(decimal)
+                || type == typeof(DateTime) || type == typeof(TimeSpan)
+                || type.Assembly == typeof(DeviceParameters).Assembly
+                || typeof(ConString).IsAssignableFrom(type) || type == typeof(VideoResolution)
+                || typeof(Exception).IsAssignableFrom(type)
+                || type.Assembly == typeof(object).Assembly && type.FullName.StartsWith("System.Collections.ListDictionaryInternal");
+        }
     }
 
     [Serializable]

@@ -23,7 +23,7 @@ namespace Peldatro.DeviceStreamReceptionInterface
             {
                 using (MemoryStream mem = new MemoryStream(buffer, offset + marker.Length, length - marker.Length))
                 {
-                    Exception = (Exception)new BinaryFormatter().Deserialize(mem);
+                    Exception = (Exception)new BinaryFormatter { Binder = new ReceivedMessageBinder() }.Deserialize(mem);
                 }
             }
             catch (Exception error)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Threading.Tasks;
@@ -101,6 +102,56 @@ namespace Peldatro.Tests
             Assert.Equal("192.0.2.5", back.ConString.ip);
 
             Assert.Throws<DeserializationException>(() => DeviceParameters.Parse(new byte[] { 1, 2, 3 }));
+        }
+
+        [Fact]
+        public void EveryKindOfValueTheProgramSendsSurvivesTheWire()
+        {
+            var parameters = new DeviceParameters(RequestType.GET, new UrlConString(), CamType.BSeries, null);
+            parameters["schedule"] = new List<ScheduleSerializable> { new ScheduleSerializable { ChannelID = "1", DayWeek = 2 } };
+            parameters["motion"] = new List<MotionDetectionConfigSerializable> { new MotionDetectionConfigSerializable { Threshold = 7 } };
+            parameters[DeviceSettingsParameter.MacAddress.ParamName()] = new byte[] { 0, 0x1A };
+            parameters[DeviceSettingsParameter.Resolution.ParamName()] = new VideoResolution(704, 576);
+            parameters["parameter"] = DeviceSettingsParameter.Bitrate;
+            parameters["names"] = new[] { "a", "b" };
+            parameters["when"] = new DateTime(2020, 1, 6);
+            parameters.Exception = new UpdateFirmwareException("192.0.2.5", new IOException("gone"));
+            parameters.Exception.Data["step"] = 3;
+            parameters.HttpStatusCode = HttpStatusCode.NotFound;
+
+            DeviceParameters back = DeviceParameters.Parse(parameters.ToByteArray());
+            Assert.IsType<UrlConString>(back.ConString);
+            Assert.Equal(2, ((List<ScheduleSerializable>)back["schedule"])[0].DayWeek);
+            Assert.Equal(7, ((List<MotionDetectionConfigSerializable>)back["motion"])[0].Threshold);
+            Assert.Equal(new byte[] { 0, 0x1A }, back["mac"]);
+            Assert.Equal(new VideoResolution(704, 576), back["resolution"]);
+            Assert.Equal(DeviceSettingsParameter.Bitrate, back["parameter"]);
+            Assert.Equal(new[] { "a", "b" }, back["names"]);
+            Assert.Equal(new DateTime(2020, 1, 6), back["when"]);
+            Assert.IsType<IOException>(back.Exception.InnerException);
+            Assert.Equal(3, back.Exception.Data["step"]);
+            Assert.Equal(HttpStatusCode.NotFound, back.HttpStatusCode);
+        }
+
+        [Fact]
+        public void CodeInAReceivedMessageIsRefusedBeforeItIsMade()
+        {
+            var parameters = new DeviceParameters(RequestType.GET, Device(), null);
+            parameters["parse"] = new Converter<string, int>(int.Parse);
+            var e = Assert.Throws<DeserializationException>(() => DeviceParameters.Parse(parameters.ToByteArray()));
+            Assert.IsType<SerializationException>(e.InnerException);
+
+            var sent = new UpdateFirmwareException("192.0.2.5");
+            sent.Data["parse"] = new Converter<string, int>(int.Parse);
+            byte[] answer;
+            using (var mem = new MemoryStream())
+            {
+                byte[] marker = Encoding.ASCII.GetBytes("EXCEPTION_CONTAINER");
+                mem.Write(marker, 0, marker.Length);
+                new BinaryFormatter().Serialize(mem, sent);
+                answer = mem.ToArray();
+            }
+            Assert.Throws<DeserializationException>(() => new ExceptionContainer(answer, 0, answer.Length));
         }
 
         [Fact]
