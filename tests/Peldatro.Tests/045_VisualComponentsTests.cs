@@ -10,6 +10,7 @@ using DigitalClock;
 using VideoSource;
 using VisualComponents;
 using VisualComponents.DialogForms;
+using VisualComponents.SettingsItems;
 using Xunit;
 
 namespace Peldatro.Tests
@@ -385,6 +386,21 @@ namespace Peldatro.Tests
 
             Raise(panel, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 1, 5, 0));
             Assert.Equal(0, scale.Value);
+        }
+
+        [Fact]
+        public void CheckBoxRowsEnableTheirDependentFields()
+        {
+            var master = new SettingItem("Use proxy", SettingType.Boolean, false, null, true) { DependableItems = new List<string> { "Proxy" } };
+            var group = new GroupControl("Network", new List<SettingItem> { master, new SettingItem("Proxy", SettingType.String) });
+            // rows sit in the layout panel after the header; a row's editor follows its label
+            Control proxy = group.Controls[0].Controls[2].Controls[1];
+            Assert.False(proxy.Enabled);
+            ((CheckBox)group.Controls[0].Controls[1].Controls[1]).Checked = true;
+            Assert.True(proxy.Enabled);
+
+            var own = new GroupControl("Alarm", new List<SettingItem> { new SettingItem("On", SettingType.CheckBox) });
+            Assert.IsType<CheckBox>(own.Controls[0].Controls[1].Controls[1]);
         }
     }
 }

@@ -166,7 +166,7 @@ namespace VisualComponents.SettingsItems
             // после добавления всех элементов выполняем состояние отображения для зависимых полей
             foreach (ItemControl control in itemList)
             {
-                if (control.Item.Type == SettingType.CheckBox && control.Item.DependableItems != null && control.Item.DependableItems.Count > 0)
+                if (control.InputControl is CheckBox && control.Item.DependableItems != null && control.Item.DependableItems.Count > 0)
                 {
                     CheckBox checkBox = control.InputControl as CheckBox;
                     // Toggling twice leaves the value unchanged. It still raises two change
@@ -249,7 +249,7 @@ namespace VisualComponents.SettingsItems
                 SetError(paramControl);
 
                 // проверяем не является ли элемент главным
-                if (paramControl.Item.Type == SettingType.CheckBox && paramControl.Item.DependableItems != null &&
+                if (paramControl.InputControl is CheckBox && paramControl.Item.DependableItems != null &&
                     paramControl.Item.DependableItems.Count > 0)
                 {
                     foreach (ItemControl item in itemList)

@@ -96,6 +96,7 @@ namespace VisualComponents.SettingsItems
 			switch (this.item.Type) 
 			{
 				case SettingType.Boolean :
+				case SettingType.CheckBox :
 					this.lbItemName.Location = new System.Drawing.Point(5, 3);
 					CheckBox checkBox = new System.Windows.Forms.CheckBox();
 					// Each editor's initial value is set before its change handler is attached, so
@@ -222,6 +223,7 @@ namespace VisualComponents.SettingsItems
 					switch (item.Type)
 					{
 						case SettingType.Boolean :
+						case SettingType.CheckBox :
 							value = (inputControl as CheckBox).Checked;
 							break;
 						case SettingType.Enumeration:

@@ -97,6 +97,7 @@ namespace VisualComponents.SettingsItems
             switch (type)
             {
                 case SettingType.Boolean:
+                case SettingType.CheckBox:
                     return false;
                 case SettingType.Enumeration:
                     // -1 means no entry is selected.
