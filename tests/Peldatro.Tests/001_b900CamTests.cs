@@ -392,6 +392,21 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void APTZProtocolConfigSavedReachesTheDeviceWithItsDigitalOutputPort()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                PTZProtocolConfig config = cam.GetPTZProtocolConfig();
+                config.PortConfigurationList.Single(p => p.Type == PortType.DO).BaudRate = 4800;
+                Assert.Equal(HHERR_CODE.HHERR_SUCCESS, cam.SetPTZProtocolConfig(config));
+                Assert.Equal(4800, cam.GetPTZProtocolConfig().PortConfigurationList.Single(p => p.Type == PortType.DO).BaudRate);
+                cam.Disconnect();
+            }
+        }
+
+        [Fact]
         public void RebootOfACameraThatIsNotConnectedGivesItsStatusBackAfterTheInterval()
         {
             using (BSeriesCamera device = new BSeriesCamera())
