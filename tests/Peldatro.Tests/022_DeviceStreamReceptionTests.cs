@@ -69,17 +69,22 @@ namespace Peldatro.Tests
             Assert.Equal(CamType.BSeries, request.CamType);
         }
 
-        [Fact]
-        public void ExceptionSentByTheServiceIsThrown()
+        // what the service sends back instead of data: the marker, then the serialized exception
+        private static byte[] ExceptionAnswer(Exception sent)
         {
-            byte[] answer;
             using (var mem = new MemoryStream())
             {
                 byte[] marker = Encoding.ASCII.GetBytes("EXCEPTION_CONTAINER");
                 mem.Write(marker, 0, marker.Length);
-                new BinaryFormatter().Serialize(mem, new UpdateFirmwareException("192.0.2.5"));
-                answer = mem.ToArray();
+                new BinaryFormatter().Serialize(mem, sent);
+                return mem.ToArray();
             }
+        }
+
+        [Fact]
+        public void ExceptionSentByTheServiceIsThrown()
+        {
+            byte[] answer = ExceptionAnswer(new UpdateFirmwareException("192.0.2.5"));
             byte[] buffer = null;
             DeviceStreamRequest request;
 
@@ -143,14 +148,7 @@ namespace Peldatro.Tests
 
             var sent = new UpdateFirmwareException("192.0.2.5");
             sent.Data["parse"] = new Converter<string, int>(int.Parse);
-            byte[] answer;
-            using (var mem = new MemoryStream())
-            {
-                byte[] marker = Encoding.ASCII.GetBytes("EXCEPTION_CONTAINER");
-                mem.Write(marker, 0, marker.Length);
-                new BinaryFormatter().Serialize(mem, sent);
-                answer = mem.ToArray();
-            }
+            byte[] answer = ExceptionAnswer(sent);
             Assert.Throws<DeserializationException>(() => new ExceptionContainer(answer, 0, answer.Length));
         }
 
