@@ -111,9 +111,9 @@ namespace Peldatro.BDSeries
 
 		public object Clone()
 		{
-			// The copy is handed the same array and list, so changes made through the copy also
-			// show up in the original.
-			return new CameraSettingParam(this.values, this.formates);
+			// The copy gets its own array and list, so changes made through the copy leave the
+			// original as it was.
+			return new CameraSettingParam((string[])this.values.Clone(), new List<string>(this.formates));
 		}
 	}
 }

@@ -293,6 +293,17 @@ namespace Peldatro.Tests
             }
         }
 
+        [Fact]
+        public void ResolutionListCopiedAndChangedLeavesTheOriginalAsItWas()
+        {
+            var resolutions = new CameraSettingParam("1080p,d1", "mjpeg,h264");
+            var copy = (CameraSettingParam)resolutions.Clone();
+
+            copy[StreamFormat.H264] = CameraSettingParam.DisableValue;
+
+            Assert.Equal("1080p,d1", resolutions.ToString());
+        }
+
         // A settings template applied to the camera (LoadTemplate): only its items are written.
         [Fact]
         public void TemplateWithMailSettingsAloneIsApplied()
