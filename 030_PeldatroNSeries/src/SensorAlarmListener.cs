@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Cache;
 using System.Net.Sockets;
@@ -24,6 +25,7 @@ namespace Peldatro.NSeries
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(SensorAlarmListener));
         private bool isSensorRaised = false;
+        private readonly HashSet<int> raisedInputs = new HashSet<int>();
 
         /// <summary>
         /// Object for synchronization access to local data <c>sensorConfig</c>.
@@ -192,7 +194,13 @@ namespace Peldatro.NSeries
 
                 // Events fire only on a change of state, so repeated "1" messages raise SensorOn
                 // once. The one flag is shared by all inputs: if input 1 is already raised, input
-                // 2 going to "1" raises nothing.
+                // 2 going to "1" raises nothing, and SensorOff waits until every raised input
+                // reports "0".
+                if (inputState == "1")
+                    raisedInputs.Add(sensorNumber);
+                else if (inputState == "0")
+                    raisedInputs.Remove(sensorNumber);
+
                 if (inputState == "1" && !isSensorRaised)
                 {
                     // The flag is set before the handlers run, so a handler that throws still
@@ -225,7 +233,7 @@ namespace Peldatro.NSeries
                     }
                 }
 
-                if (inputState == "0" && isSensorRaised)
+                if (inputState == "0" && isSensorRaised && raisedInputs.Count == 0)
                 {
                     isSensorRaised = false;
 
@@ -269,6 +277,7 @@ namespace Peldatro.NSeries
             // The worker calls this after every connection ends, so the first "1" after
             // reconnecting raises SensorOn again.
             isSensorRaised = false;
+            raisedInputs.Clear();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Peldatro.Camera;
@@ -323,6 +324,25 @@ namespace Peldatro.Tests
                 fresh.Disconnect();
                 Assert.ThrowsAny<Exception>(() => new NSeries.Camera().Connect(Address(device)));
             }
+        }
+
+        [Fact]
+        public void SensorAlarmGoesOffOnlyWhenEveryTriggeredInputIsIdle()
+        {
+            var config = new SensorConfig(2, 0, new[] { new SensorInput(SensorState.NormalOpen, true), new SensorInput(SensorState.NormalOpen, true) });
+            Type type = typeof(SensorConfig).Assembly.GetType("Peldatro.NSeries.SensorAlarmListener");
+            object listener = Activator.CreateInstance(type, new ConString { ip = "127.0.0.1" }, config);
+            int offs = 0;
+            type.GetEvent("SensorOff").AddEventHandler(listener, new Peldatro.MotionDetection.AlarmEventHandler((sender, message) => offs++));
+            Action<string, string> report = (input, state) => type.GetMethod("SensorDataProcess", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(listener, new object[] { input, state, new ALARM_STATUS_OUTPUT() });
+
+            // the input monitor reports each input it watches: input 1 in alarm, input 2 idle
+            report("1", "1");
+            report("2", "0");
+            Assert.Equal(0, offs);
+            report("1", "0");
+            Assert.Equal(1, offs);
         }
 
         [Fact]
