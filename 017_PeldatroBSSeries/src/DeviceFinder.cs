@@ -150,28 +150,14 @@ namespace Peldatro.BSSeries
             
             UInt32 oneSearchTimeOut = (UInt32)objectSearchTimeOut;
                 	
-            List<DeviceInfo> devices = null;
             try
             {
-                devices = SyncFind(oneSearchTimeOut);
+                // OnDeviceFinded raises CameraAdded for each device as it is found.
+                SyncFind(oneSearchTimeOut);
             }
             catch (Exception ex)
             {
                 ExceptionManager.Publish(ex);
-            }
-            
-            if (devices != null)
-            {
-                // SyncFind returns the shared deviceList, and OnDeviceFinded locks that same list,
-                // so this lock keeps late additions out during enumeration. Each device is raised
-                // here a second time, after OnDeviceFinded has already raised it once.
-                lock (devices) 
-                {
-                    foreach (DeviceInfo device in devices)
-                    {
-                        CameraAdded(device);
-                    }
-                }
             }
         }
 

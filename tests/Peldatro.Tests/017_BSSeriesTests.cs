@@ -3,11 +3,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Threading;
 using BSSeriesDevice;
 using Peldatro.BSSeries;
 using Peldatro.CameraStream;
 using Peldatro.MotionDetection;
+using StandIns;
 using VideoSource;
 using Xunit;
 using BSCamera = Peldatro.BSSeries.Camera;
@@ -271,6 +274,36 @@ namespace Peldatro.Tests
             Assert.Equal(4, shortInfo.ChannelCount);
             Assert.Equal("000000000000", shortInfo.MACAddress);
             Assert.Equal("", shortInfo.DeviceName);
+        }
+
+        [Fact]
+        public void AsyncSearchRaisesAFoundDeviceOnceAndBeforeTheEnd()
+        {
+            // the search goes out on wired interfaces only: a device answers on the first one from its address
+            IPAddress host = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType == NetworkInterfaceType.Ethernet && n.SupportsMulticast)
+                .SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address).First(a => a.AddressFamily == AddressFamily.InterNetwork);
+            using (var group = new UdpClient())
+            using (var answerer = new UdpClient(new IPEndPoint(host, 0)))
+            {
+                group.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                group.Client.Bind(new IPEndPoint(IPAddress.Any, Constants.multiSearchSendPort));
+                group.JoinMulticastGroup(IPAddress.Parse(Constants.multiSearchAddress), host);
+                byte[] mac = { 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5F };
+                DeviceServer.AnswerDatagrams(group, Constants.multiSearchSendText, answerer, from => from,
+                    () => Device.SearchReply(8080, 1, "BS-1114", 1114, mac, IPAddress.Parse("255.255.255.0"), host, host));
+
+                var raised = new List<string>();
+                var ended = new ManualResetEvent(false);
+                var finder = new DeviceFinder { HostAddress = new[] { host } };
+                finder.CameraAdded += info => { lock (raised) raised.Add(info.MACAddress); };
+                finder.AsyncFind(1000, () => { lock (raised) raised.Add("end"); ended.Set(); });
+
+                Assert.True(ended.WaitOne(10000));
+                Thread.Sleep(500);
+                lock (raised)
+                    Assert.Equal(new[] { "001A2B3C4D5F", "end" }, raised);
+            }
         }
     }
 }
