@@ -180,15 +180,15 @@ namespace Peldatro.CamManager
                 }
                 catch (Exception ex)
                 {
-                    // If GetDBManager itself failed, dbManager is still null here and this call
-                    // throws instead of the wrapped exception.
+                    // If GetDBManager itself failed, dbManager is still null here and there is
+                    // nothing to roll back.
                     if (databaseType == DatabaseTypes.Firebird)
                     {
-                        dbManager.TransactRollBack();
+                        dbManager?.TransactRollBack();
                     }
                     else if (databaseType == DatabaseTypes.SQLServer)
                     {
-                        dbManager.MSSQL_TransactRollBack();
+                        dbManager?.MSSQL_TransactRollBack();
                     }
 
                     throw new CamInfoDataBaseUpdatingException(databaseName, IP, ex);

@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -84,6 +86,23 @@ namespace Peldatro.Tests
                     BDSeriesConstant.broadCastAddress = broadcast;
                     BDSeriesConstant.sendPort = sendPort;
                 }
+            }
+        }
+
+        [Fact]
+        public void CameraListWriteToADatabaseThatCannotBeMadeGivesTheUpdateErrorWithItsCause()
+        {
+            // the database's folder is a file
+            string file = Path.GetTempFileName();
+            try
+            {
+                var e = Assert.Throws<CamManager.CamInfoDataBaseUpdatingException>(() =>
+                    CamManager.CameraListSerialization.WriteCameraInfoList(Path.Combine(file, "settings.fdb"), new DataTable()));
+                Assert.IsType<DBManager.DataBaseCreateException>(e.InnerException);
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }
