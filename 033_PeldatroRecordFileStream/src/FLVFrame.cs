@@ -592,7 +592,13 @@ namespace Peldatro.RecordFileStream
 		{
 			base.CopyTo(destFrame);
 			if (destFrame is FLVFrame)
-				((FLVFrame) destFrame).tag = tag;
+			{
+				// The copy gets a head of its own, so a later Fill of either frame leaves the other's as it is.
+				((FLVFrame) destFrame).tag = tag == null ? null : new FLV_FRAME_HEAD();
+				if (tag != null)
+					((FLVFrame) destFrame).tag.Fill(tag.StreamID, tag.DataSize, tag.PreviousTagSize, (FLVTagTypes) tag.TagType, tag.Timestamp, tag.TimestampExtended);
+				((FLVFrame) destFrame).tag_data = tag_data;
+			}
 		}
 
 		/// <summary>
