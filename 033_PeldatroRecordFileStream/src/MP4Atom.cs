@@ -155,8 +155,10 @@ namespace Peldatro.RecordFileStream
 
 					if (size == 1)
 					{
+						// The 64-bit size counts a head of 16 bytes; the atom is kept with the 8-byte
+						// head that ContentSize takes off, so the content is read and skipped whole.
 						if (stream.Read(buffer, 0, buffer.Length) == buffer.Length)
-							size = ToolsClass.ReadBytes(buffer, ref n, 8);
+							size = ToolsClass.ReadBytes(buffer, 8) - 8;
 						else
 							throw new MP4AtomHeadReadException();
 					}
