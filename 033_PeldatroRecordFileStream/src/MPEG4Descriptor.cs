@@ -35,7 +35,7 @@ namespace Peldatro.RecordFileStream
 		/// </summary>
 		public int Size
 		{
-			get { return length + 2; }
+			get { return length + 2 + (extendedDescriptorTypeTagString != null ? extendedDescriptorTypeTagString.Length : 0); }
 		}
 
 		#endregion
@@ -74,11 +74,16 @@ namespace Peldatro.RecordFileStream
 		/// <returns>Returns converted data.</returns>
 		public virtual byte[] ToByteArray()
 		{
-			byte[] buffer = new byte[2];
+			byte[] buffer = new byte[Size - length];
 
 			int offset = 0;
 
 			buffer[offset++] = (byte)tag;
+			if (extendedDescriptorTypeTagString != null)
+			{
+				Buffer.BlockCopy(extendedDescriptorTypeTagString, 0, buffer, offset, extendedDescriptorTypeTagString.Length);
+				offset += extendedDescriptorTypeTagString.Length;
+			}
 			buffer[offset++] = (byte)length;
 
 			using (MemoryStream stream = new MemoryStream())
