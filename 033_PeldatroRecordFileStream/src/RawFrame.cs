@@ -400,7 +400,7 @@ namespace Peldatro.RecordFileStream
             if (nalSizeFieldLength > 0)
             {
                 // The capacity estimate is the input size plus the SPS/PPS size; the start codes
-                // can add more, which is handled by the resize further down.
+                // and a repeated SPS/PPS can add more, which is handled by the resize in the loop.
                 if (frame_length_max < buffer_length + sps_pps_length)
                 {
                     frame_length_max = buffer_length + sps_pps_length;
@@ -414,7 +414,7 @@ namespace Peldatro.RecordFileStream
                 bool needRefreshSpsPps = true;
 
                 int position = bufferOffset;
-                while (position < buffer_length)
+                while (position < buffer.Length)
                 {
                     int length = (int)ToolsClass.ReadBytes(buffer, ref position, nalSizeFieldLength);
 
@@ -426,6 +426,10 @@ namespace Peldatro.RecordFileStream
                         return;
 
                     int nal_type = (buffer[position] & 0x1F); // мы читаем первый байт содержательной части кадра
+
+                    // Room for all this NAL can add: the SPS/PPS, a start code of up to 4 bytes and the NAL.
+                    if (content.Length < this.length + sps_pps_length + 4 + length)
+                        Array.Resize(ref content, this.length + sps_pps_length + 4 + length);
 
                     if (sendSps && nal_type == 5)
                     {
@@ -459,8 +463,6 @@ namespace Peldatro.RecordFileStream
                             content[this.length++] = 1;
                         }
 
-                        if (content.Length < this.length + length)
-                            Array.Resize(ref content, this.length + length);
                         Buffer.BlockCopy(buffer, position, content, this.length, length);
                         this.length += length;
                     }
