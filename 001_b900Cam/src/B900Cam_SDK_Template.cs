@@ -478,9 +478,7 @@ namespace b900Cam
 
 
                         si = new SettingsItemDescription(group, "AlternateStream.FrameRate", (DeviceType == Peldatro.Camera.B900DeviceType.NVR) ? SettingsItemTypes.INT_ARRAY : SettingsItemTypes.INT, this.channelNum);
-                        // The single-device default here is read from the main stream's FrameRate,
-                        // while the NVR branch reads AltVideoStreamOpt.FrameRate per channel.
-                        si.defval = Convert.ToInt32(videoOpt[0].FrameRate);
+                        si.defval = Convert.ToInt32(((VideoOptions)videoOpt[0]).AltVideoStreamOpt.FrameRate);
                         if (DeviceType == Peldatro.Camera.B900DeviceType.NVR)
                         {
                             for (int i = 0; i < videoOpt.Length; i++)
