@@ -322,17 +322,17 @@ namespace b900Cam.SDK.Audio
             if (player != null)
                 return;
 
-            // The player gets the source's StreamInfo, so the PCM format set by
-            // InitializeAudioDecoder is what it plays.
-            player = new GroundPlayer(new ConString(), videoSource.StreamInfo,
-                new TextOverlay(), new VideoOptions(), true, false, false, true, true);
-
-            // Checked after the player is built, so a missing handle throws with player already
-            // assigned.
+            // Checked before the player is built, so a frame that comes before SetPlayWnd leaves
+            // player unassigned and a later frame builds it.
             if (videoPanelHandle == IntPtr.Zero)
             {
                 throw new InvalidOperationException("videoPanelHandle == IntPtr.Zero");
             }
+
+            // The player gets the source's StreamInfo, so the PCM format set by
+            // InitializeAudioDecoder is what it plays.
+            player = new GroundPlayer(new ConString(), videoSource.StreamInfo,
+                new TextOverlay(), new VideoOptions(), true, false, false, true, true);
 
             player.SetPlayWnd(videoPanelHandle);
 
