@@ -403,6 +403,7 @@ namespace b900Cam.SDCard
                             {
                                 if (bufSz > (uint)readbuf.Length)
                                     throw new InvalidDataException(string.Format(LogMessages.Log_MSDK_FieldHasValue, "CommHead.nBufSize", bufSz));
+                                recvd = 0;
                                 while (CanProceed(isInBufRead, out elapsedTime))
                                 {
                                     // Waits until the whole announced body is buffered, then reads
@@ -430,6 +431,10 @@ namespace b900Cam.SDCard
                                     }
                                     Thread.Sleep(15);
                                 }
+                                // A body that did not arrive before the timeout or an abort makes
+                                // the response invalid, as a missing header does.
+                                if (recvd == 0)
+                                    throw new SDKResponseInvalidException(respAddr, bufSz, _socket.Available);
                                 #region Section ConsiderHeuristics
                                 if (_useSegmentSizeTerminationHeuristic)
                                 {
