@@ -397,7 +397,9 @@ namespace b900Cam
                         AviFileParams aviFileParams = (AviFileParams)writtenFile.fileParams;
                         if (frameHead.streamFlag != 13)
                         {
-                            if (frame.videoType == ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_MPEG4 || frame.videoType == ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_NONE)
+                            // Without a decoder the stream was set up for direct writing, so H.264 and
+                            // JPEG frames are written encoded too.
+                            if (frame.videoType == ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_MPEG4 || frame.videoType == ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_NONE || this.videoDecoder == null)
                             {
                                 if (aviFileParams.videoStream != null)
                                 {

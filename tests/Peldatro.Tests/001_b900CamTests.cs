@@ -329,6 +329,51 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void AnAviRecordingOfAStreamWrittenAsItComesKeepsItsH264Pictures()
+        {
+            string rec = Path.Combine(Path.GetTempPath(), "peldatro-b900-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                int pictures = 0;
+                using (BSeriesCamera device = new BSeriesCamera())
+                {
+                    IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                    cam.Connect();
+                    IAMRecorder recorder = cam.GetRecorder();
+                    cam.GetVideoStream();
+                    // the stand-in's channel says MPEG-4, so the file's stream is set up for coded pictures; these come as H.264, as on a channel from 4 on
+                    WrittenFile file = recorder.OpenFile(rec, "", ContainerFormat.AVI);
+                    FrameRecivedHandler write = (sender, data) =>
+                    {
+                        b900Frame frame = (b900Frame)data;
+                        frame.videoType = ENCODE_VIDEO_TYPE.NET_DVR_ENCODE_VIDEO_H264;
+                        lock (file)
+                        {
+                            recorder.WriteFrame(file, frame);
+                            if (frame.IsVideo)
+                                pictures++;
+                        }
+                    };
+                    cam.FrameRecived += write;
+                    for (int i = 0; i < 100 && pictures < 25; i++)
+                        Thread.Sleep(100);
+                    cam.FrameRecived -= write;
+                    lock (file)
+                        recorder.CloseFile(file);
+                    cam.Disconnect();
+                }
+
+                string avi = System.Text.Encoding.GetEncoding(28591).GetString(File.ReadAllBytes(Directory.GetFiles(rec, "*.avi", SearchOption.AllDirectories).Single()));
+                // the key frame's sequence parameter set
+                Assert.Contains("\u0000\u0000\u0000\u0001\u0067\u0064\u0000\u0032", avi);
+            }
+            finally
+            {
+                try { Directory.Delete(rec, true); } catch { }
+            }
+        }
+
+        [Fact]
         public void TalkReachesTheDeviceUntilItIsStopped()
         {
             using (BSeriesCamera device = new BSeriesCamera())
