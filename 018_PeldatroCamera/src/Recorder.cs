@@ -374,11 +374,16 @@ namespace Peldatro.Camera
             dateFolderName += "\\" + channelFolderName;
 
 
-            // The file name has one-second resolution, so two files with the same prefix opened
-            // within the same second get the same name. DateTime.Now is read separately here and
-            // for the date folder, so the two can fall on different days at midnight.
-            return dateFolderName + "\\" + (filePrefix.Trim().Length > 0 ? filePrefix + "_" : "")
-                + DateTime.Now.ToString("HH-mm-ss")
+            // The file name has one-second resolution, so a second file with the same prefix opened
+            // within the same second gets a number, e.g. "rec_13-45-07(1)", the folder being looked
+            // up for the name with any extension (a recorder may change it after). DateTime.Now is
+            // read separately here and for the date folder, so the two can fall on different days
+            // at midnight.
+            string fileName = (filePrefix.Trim().Length > 0 ? filePrefix + "_" : "") + DateTime.Now.ToString("HH-mm-ss");
+            string uniqueName = fileName;
+            for (int i = 1; Directory.GetFiles(dirPath + "\\" + dateFolderName, uniqueName + ".*").Length > 0; i++)
+                uniqueName = fileName + "(" + i + ")";
+            return dateFolderName + "\\" + uniqueName
                 + GetExtentionByContainerFormat(containerFormat);
         }
 

@@ -67,6 +67,33 @@ namespace Peldatro.Tests
             }
         }
 
+        [Fact]
+        public void TwoRecordingsWithOnePrefixOpenedInOneSecondGetTwoFiles()
+        {
+            var camera = new Peldatro.BSSeries.Camera(null);
+            camera.conString = new ConString { ip = "127.0.0.1" };
+            camera.DeviceName = "Door";
+            var recorder = new Peldatro.BSSeries.Recorder(camera);
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                while (DateTime.Now.Millisecond > 500)
+                    Thread.Sleep(10);
+                WrittenFile first = recorder.OpenFile(dir, "rec", ContainerFormat.Dravinia);
+                WrittenFile second = recorder.OpenFile(dir, "rec", ContainerFormat.Dravinia);
+                recorder.CloseFile(first);
+                recorder.CloseFile(second);
+
+                Assert.NotEqual(first.fullFileName, second.fullFileName);
+                Assert.True(File.Exists(first.fullFileName) && File.Exists(second.fullFileName));
+            }
+            finally
+            {
+                recorder.Dispose();
+                try { Directory.Delete(dir, true); } catch { }
+            }
+        }
+
         private static T ReadStruct<T>(byte[] data, int offset)
         {
             var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
