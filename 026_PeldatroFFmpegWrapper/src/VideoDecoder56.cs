@@ -351,8 +351,9 @@ namespace Peldatro.FFmpegWrapper
 			catch (Exception)
 			{
 				// Any failure while building the decoder releases everything already allocated.
-				// The constructor then returns a disposed instance and does not throw.
+				// The error then reaches the caller of the constructor.
 				Dispose();
+				throw;
 			}
 		}
 		/// <summary>
@@ -468,6 +469,7 @@ namespace Peldatro.FFmpegWrapper
 						// After a failed open the pointer is cleared, so neither Dispose nor the
 						// size logic uses this context again.
 						codecContextPtr = IntPtr.Zero;
+						throw;
 					}
 					finally
 					{ FFmpeg56.CodecLock.Set(); }

@@ -106,6 +106,12 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void Decoder56WithoutAPictureSizeIsNotCreated()
+        {
+            Assert.Throws<InvalidDecoderParametersException>(() => new VideoDecoder56(FFmpeg56.AVCodecID.AV_CODEC_ID_H264, 0, 0, false));
+        }
+
+        [Fact]
         public void MulawEncoderAndDecoderKeepTheSamples()
         {
             short[] samples = Enumerable.Range(0, 160).Select(i => (short)(8000 * Math.Sin(i / 5.0))).ToArray();
