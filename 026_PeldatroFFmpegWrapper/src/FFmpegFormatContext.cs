@@ -250,9 +250,8 @@ namespace Peldatro.FFmpegWrapper
 				this.o_fmt = (FFmpeg52.AVOutputFormat)Marshal.PtrToStructure(this.o_fmt_ptr, typeof(FFmpeg52.AVOutputFormat));
 				this.o_fmt.video_codec = videoCodecId;
 				this.o_fmt.audio_codec = audioCodecId;
-				// The codec ids are written into the shared native format returned by
-				// av_guess_format, so the change is seen by every later user of that format.
-				Marshal.StructureToPtr(this.o_fmt, this.o_fmt_ptr, false); // save changes
+				// The codec ids stay in this context's copy; the shared native format returned by
+				// av_guess_format keeps its own defaults for every later user of that format.
 
 				// === Add streams ===
 				AddStreams();
@@ -344,8 +343,7 @@ namespace Peldatro.FFmpegWrapper
 				this.o_fmt = (FFmpeg52.AVOutputFormat)Marshal.PtrToStructure(this.o_fmt_ptr, typeof(FFmpeg52.AVOutputFormat));
 				this.o_fmt.video_codec = videoCodecId;
 				this.o_fmt.audio_codec = audioCodecId;
-				// Codec ids are patched into the shared native format as in the RTP constructor.
-				Marshal.StructureToPtr(this.o_fmt, this.o_fmt_ptr, false); // save changes
+				// Codec ids stay in this context's copy, as in the RTP constructor.
 
 				//## Add streams
 				AddStreams();

@@ -112,6 +112,15 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void AFileContextWithTheFormatsOwnCodecsKeepsThemAfterOneWithOtherCodecs()
+        {
+            var parameters = new AudioVideoParameters { videoFormat = StreamFormat.H264, videoWidth = 64, videoHeight = 48, videoFrameRate = 10 };
+            using (new FFmpegFormatContext("first.avi", parameters, FFmpeg52.CodecID.CODEC_ID_H264, FFmpeg52.CodecID.CODEC_ID_NONE))
+            using (var second = new FFmpegFormatContext("second.avi", parameters))
+                Assert.Equal(FFmpeg52.CodecID.CODEC_ID_MPEG4, second.VideoCodecId);
+        }
+
+        [Fact]
         public void MulawEncoderAndDecoderKeepTheSamples()
         {
             short[] samples = Enumerable.Range(0, 160).Select(i => (short)(8000 * Math.Sin(i / 5.0))).ToArray();
