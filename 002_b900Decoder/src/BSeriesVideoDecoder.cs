@@ -122,7 +122,10 @@ namespace b900Decoder
 					return;
 				}
 				else
-					this.colorSpaceConvertor = new ColorSpaceConverter(new VideoResolution(this.DstWidth, this.DstHeight), PixelFormat.PIX_FMT_YUV420P, dstPixelFormat);
+				{
+					this.colorSpaceConvertor = new ColorSpaceConverter(this.resolution, PixelFormat.PIX_FMT_YUV420P, dstPixelFormat);
+					colorSpaceConvertor.InitSwsScale(new VideoResolution(this.DstWidth, this.DstHeight), dstPixelFormat);
+				}
 			}
 		}
 		#endregion

@@ -101,6 +101,45 @@ namespace Peldatro.Tests
             }
         }
 
+        // the pixels of the brightness plane lighter than the stand-in's grey, as the white square is
+        private static int BrightPixels(IntPtr picture, int stride, int width, int height)
+        {
+            int bright = 0;
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    if (Marshal.ReadByte(picture, y * stride + x) > 200)
+                        bright++;
+            return bright;
+        }
+
+        [Fact]
+        public void AYuvPictureAskedAtHalfItsSizeIsTheWholePictureScaledDown()
+        {
+            ENCODE_VIDEO_TYPE encodeType;
+            byte[] key = KeyFrameOfTheCamera(out encodeType);
+            IntPtr encoded = Marshal.AllocHGlobal(key.Length);
+            try
+            {
+                Marshal.Copy(key, 0, encoded, key.Length);
+                var resolution = new VideoResolution(BSeriesCamera.Width, BSeriesCamera.Height);
+                int whole, half, size;
+                using (var decoder = new BSeriesVideoDecoder((int)encodeType, resolution, PixelFormat.PIX_FMT_YUV420P))
+                    whole = BrightPixels(decoder.DecodeFrameToPtr(encoded, key.Length, true, out size), decoder.Dst_Stride, BSeriesCamera.Width, BSeriesCamera.Height);
+                using (var decoder = new BSeriesVideoDecoder((int)encodeType, resolution, PixelFormat.PIX_FMT_YUV420P))
+                {
+                    decoder.InitSwsScale(BSeriesCamera.Width / 2, BSeriesCamera.Height / 2, PixelFormat.PIX_FMT_YUV420P);
+                    half = BrightPixels(decoder.DecodeFrameToPtr(encoded, key.Length, true, out size), decoder.Dst_Stride, BSeriesCamera.Width / 2, BSeriesCamera.Height / 2);
+                }
+                // the white square, at a quarter of its area
+                Assert.True(whole > 0);
+                Assert.InRange(half * 4, whole * 3 / 4, whole * 5 / 4);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(encoded);
+            }
+        }
+
         [Fact]
         public void AnH265GroupDecodedAgainKeepsItsOneColourConverter()
         {
