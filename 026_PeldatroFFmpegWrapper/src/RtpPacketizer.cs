@@ -107,7 +107,7 @@ namespace Peldatro.FFmpegWrapper
         private SemaphoreSlim rtpPacketQueueSemaphore;
         /// <summary>
         /// Upper bound on queued packet signals. PacketizedFrame throws an overflow instead of
-        /// going past it.
+        /// going past it, unless nothing is queued, so a frame of more packets still goes out.
         /// </summary>
         private int rtpPacketQueueSemaphoreMaxCount = 150;
 
@@ -274,8 +274,7 @@ namespace Peldatro.FFmpegWrapper
 
                 // Starts at 0. Each release tells the sender thread that more queued data may be
                 // read.
-                this.rtpPacketQueueSemaphore = new SemaphoreSlim(
-                    0, this.rtpPacketQueueSemaphoreMaxCount);
+                this.rtpPacketQueueSemaphore = new SemaphoreSlim(0);
                 this.sendRtpPacketThread = new Thread(this.SendPacket)
                 {
                     CurrentCulture = ApplicationEnviroment.ApplicationEnviroment.AppCulture,
@@ -449,10 +448,10 @@ namespace Peldatro.FFmpegWrapper
                                         (Int32)Math.Ceiling((Double)prepareDataLength /
                                             this.rtpPacketMaxSize) + 5;
 
-                                    // This frame is refused if its signals would push the
-                                    // semaphore past its maximum. That can happen normally when
-                                    // nobody is reading.
-                                    if (rtpPacketQueueSemaphore.CurrentCount + packetCount
+                                    // While signals are still queued, this frame is refused if
+                                    // its own would push them past the maximum. That can happen
+                                    // normally when nobody is reading.
+                                    if (rtpPacketQueueSemaphore.CurrentCount > 0 && rtpPacketQueueSemaphore.CurrentCount + packetCount
                                         > rtpPacketQueueSemaphoreMaxCount)
                                     {
                                         throw new PreparedRtpBufferOverflowException(this.clientIP, this.clientPort);
