@@ -15,6 +15,9 @@ namespace Peldatro.RecordStorage
 
         private bool isStopCopy;
 
+        // the folder level that RecursiveCopy works in, 0 for the call made from outside
+        private int level;
+
         /// <summary>
         /// Происходит после одной итерации при копировании.
         /// </summary>
@@ -164,7 +167,15 @@ namespace Peldatro.RecordStorage
                     // The recursion runs before Directory.Delete, so the subfolder is already
                     // emptied when moving. Directory.Delete is non-recursive and fails if anything
                     // is left.
-                    RecursiveCopy(subDir, dirPath, isDeleteFilesAndFolders);
+                    level++;
+                    try
+                    {
+                        RecursiveCopy(subDir, dirPath, isDeleteFilesAndFolders);
+                    }
+                    finally
+                    {
+                        level--;
+                    }
 
                     if (isStopCopy)
                         return;
@@ -174,10 +185,10 @@ namespace Peldatro.RecordStorage
                 }
             }
 
-            // onFinishRecursiveCopy(true) fires once for every folder level that completes, not
-            // only for the top call.
-            if (onFinishRecursiveCopy != null)
-                onFinishRecursiveCopy(true);
+            // onFinishRecursiveCopy(true) fires once, when the top call completes; a stop that
+            // came after the last check of a level is reported there, as false.
+            if (onFinishRecursiveCopy != null && (level == 0 || isStopCopy))
+                onFinishRecursiveCopy(!isStopCopy);
         }
 
         /// <summary>

@@ -118,6 +118,35 @@ namespace Peldatro.Tests
             }
         }
 
+        // A copy reports its end once: success when it completes, failure when it is stopped at the last file of
+        // the last subfolder.
+        [Fact]
+        public void CopyReportsItsEndOnceAndAFailureWhenStopped()
+        {
+            Type type = typeof(RecordStorageSettings).Assembly.GetType("Peldatro.RecordStorage.HelpFilesOperationsClass");
+            foreach (bool stop in new[] { false, true })
+            {
+                string from = Path.Combine(Path.GetTempPath(), "rs" + Guid.NewGuid().ToString("N").Substring(0, 8));
+                Directory.CreateDirectory(Path.Combine(from, "2024-05-14"));
+                File.WriteAllBytes(Path.Combine(from, "2024-05-14", "a.avi"), new byte[10]);
+                object files = Activator.CreateInstance(type, true);
+                var ends = new System.Collections.Generic.List<bool>();
+                type.GetEvent("onFinishRecursiveCopy").AddEventHandler(files, new Action<bool>(ends.Add));
+                if (stop)
+                    type.GetEvent("onOneIterationRecursiveCopy").AddEventHandler(files,
+                        new Action<string[]>(progress => type.GetProperty("IsStopCopy").SetValue(files, true)));
+                try
+                {
+                    type.GetMethod("RecursiveCopy").Invoke(files, new object[] { from, rec, false });
+                    Assert.Equal(new[] { !stop }, ends);
+                }
+                finally
+                {
+                    Directory.Delete(from, true);
+                }
+            }
+        }
+
         [Fact]
         public void ArchiveOfTheFoldersListsTheFilesOfOneChannelInTheTimeBounds()
         {
