@@ -578,6 +578,7 @@ namespace Peldatro.RecordStorage
             try
             {
                 dirsDataGridView.Rows.Clear();
+                checkedFoldersCount = 0;
                 ReadSettings();
                 dirsDataGridView_SelectionChanged_1(null, new EventArgs());
             }
@@ -742,7 +743,8 @@ namespace Peldatro.RecordStorage
                 int curRowIdx = 0;
                 if (checkedFoldersCount > 0)
                 {
-                    requestedFoldersCnt = checkedFoldersCount;
+                    // the current row is taken too, ticked or not
+                    requestedFoldersCnt = checkedFoldersCount + ((bool)dirsDataGridView.CurrentRow.Cells[0].Value ? 0 : 1);
                 }
                 else if (dirsDataGridView.CurrentRow.Index == -1)
                 {
@@ -878,6 +880,7 @@ namespace Peldatro.RecordStorage
                         return;
                 }
                 dirsDataGridView.Rows.Clear();
+                checkedFoldersCount = 0;
                 ClearFoldersList();
                 deleteDirButton.Enabled = false;
                 changeDirButton.Enabled = false;
@@ -1313,7 +1316,7 @@ namespace Peldatro.RecordStorage
             this.Cursor = Cursors.WaitCursor;
             serverDBComboBox.Items.Clear();
   
-            if (registrSQLRadioButton.Checked)
+            if (mySqlRadioButton.Checked)
             {
                 serverDBComboBox.Items.Add(RecordSettingsConstants.MySQLServerInstanceDefaultName);
             }

@@ -255,6 +255,57 @@ namespace Peldatro.Tests
             }
         }
 
+        private static T Get<T>(RecordStorageForm form, string name)
+        {
+            return (T)typeof(RecordStorageForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        private static void Click(RecordStorageForm form, string handler, params object[] args)
+        {
+            typeof(RecordStorageForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+        }
+
+        [Fact]
+        public void RefreshOffersTheMySqlDefaultServerForMySqlRegistration()
+        {
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.noAutoClean, 0)))
+            {
+                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                Get<System.Windows.Forms.RadioButton>(form, "mySqlRadioButton").Checked = true;
+                Click(form, "refreshButton_Click", null, EventArgs.Empty);
+                Assert.Equal(new object[] { RecordSettingsConstants.MySQLServerInstanceDefaultName },
+                    Get<System.Windows.Forms.ComboBox>(form, "serverDBComboBox").Items.Cast<object>());
+            }
+        }
+
+        // Delete takes the ticked folders and the current one, which need not be ticked.
+        [Fact]
+        public void DeleteRemovesTheTickedFoldersAndTheCurrentOne()
+        {
+            RecordStorageSettings settings = FileSystemSettings(AutoCleanType.noAutoClean, 0);
+            settings.DirectoriesSettings.Rows.Add(rec + "2", "", "", "noAutoClean", 0);
+            settings.DirectoriesSettings.Rows.Add(rec + "3", "", "", "noAutoClean", 0);
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(settings))
+            using (var yes = new System.Windows.Forms.Timer { Interval = 200 })   // confirms the deletion
+            {
+                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                storage.RecordStorageFormShow();
+                System.Windows.Forms.Application.DoEvents();
+                var grid = Get<System.Windows.Forms.DataGridView>(form, "dirsDataGridView");
+                Click(form, "dirsDataGridView_CellContentClick", grid, new System.Windows.Forms.DataGridViewCellEventArgs(0, 0));
+                grid.CurrentCell = grid.Rows[2].Cells[1];
+                yes.Tick += delegate
+                {
+                    foreach (var f in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f != form).ToList())
+                        f.DialogResult = System.Windows.Forms.DialogResult.Yes;
+                };
+                yes.Start();
+                Click(form, "deleteDirButton_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { rec + "2" }, form.FoldersList);
+                storage.RecordStorageFormClose();
+            }
+        }
+
         [Fact]
         public void NoNewRecordFileWhenTheReservedFreeSpaceIsNotLeft()
         {
