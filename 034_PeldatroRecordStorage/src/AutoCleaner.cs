@@ -466,9 +466,9 @@ namespace Peldatro.RecordStorage
                 catch (NoAccessRightsException ex)
                 {
                     ExceptionManager.Publish(new AutoCleanException(folder, clearType, ex));
-                    // Dispose stops the worker thread and timers. The rest of this method still
-                    // runs on values that may be stale.
+                    // Dispose stops the worker thread and timers, so nothing is scheduled any more.
                     this.Dispose();
+                    return;
                 }
                 catch (DirectoryNotFoundException ex)
                 {
@@ -483,10 +483,12 @@ namespace Peldatro.RecordStorage
                 timeToNextRun = -1;
 
                 // While the space is below the threshold, this loop fires a one-shot clean right
-                // away, waits for it to finish, then measures again. The loop ends only when
-                // freeSpace reaches threshold.
+                // away, waits for it to finish, then measures again. The loop ends when freeSpace
+                // reaches threshold, or when a clean frees nothing (the files left are being
+                // recorded or cannot be deleted).
                 while (freeSpace < threshold)
                 {
+                    long lastFreeSpace = freeSpace;
                     //clean synch and wait
                     cleanDoneEvent.Reset();
                     this.timerCleanForSpace.Change(timeToRun, timeToNextRun);
@@ -494,6 +496,8 @@ namespace Peldatro.RecordStorage
                     cleanDoneEvent.WaitOne();
 
                     freeSpace = this.GetFreeSpace();
+                    if (freeSpace <= lastFreeSpace)
+                        break;
                 }
 
                 //run clean after relevant time have passed
@@ -924,24 +928,30 @@ namespace Peldatro.RecordStorage
 
         void timerCleanForSpace_Callback(Object obj)
         {
-            //wait if registration of lost files goes on
-            registerLostDoneEvent.WaitOne();
-            
-            //stop watcher
-            this.timerCleanForSpace.Change(-1, -1);
+            try
+            {
+                //wait if registration of lost files goes on
+                registerLostDoneEvent.WaitOne();
 
-            //set done event, in order to avoid cleaning while files are registered
-            this.cleanDoneEvent.Reset();
+                //stop watcher
+                this.timerCleanForSpace.Change(-1, -1);
 
-            //clean
-            CleanForSpaceTypes();
+                //set done event, in order to avoid cleaning while files are registered
+                this.cleanDoneEvent.Reset();
 
-            //set event done;
-            this.cleanDoneEvent.Set();
+                //clean
+                CleanForSpaceTypes();
 
-            //set timer for next cycle
-            this.timerCleanForSpace.Change(timeToRun, timeToNextRun);
+                //set event done;
+                this.cleanDoneEvent.Set();
 
+                //set timer for next cycle
+                this.timerCleanForSpace.Change(timeToRun, timeToNextRun);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Dispose released the timer meanwhile: the cleaner has stopped.
+            }
         }
 
         private void RunAutoCleanSpaceType()
@@ -1068,6 +1078,10 @@ namespace Peldatro.RecordStorage
             {
                 savingDaysTimer.Stop();
                 savingDaysTimer.Dispose();
+            }
+            if (timerCleanForSpace != null)
+            {
+                timerCleanForSpace.Dispose();
             }
             #endregion
             VideoSource.AppEvents.OnAppEvent(new AutoCleanStopEvent(folder, clearType));

@@ -306,6 +306,29 @@ namespace Peldatro.Tests
             }
         }
 
+        // A used space quota exceeded by a file that is being recorded: the space clean can delete nothing, and its
+        // first check ends instead of cleaning on and on.
+        [Fact]
+        public void SpaceCheckEndsWhenOnlyAFileBeingRecordedIsLeft()
+        {
+            Record("2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1", "13-45-07_1.avi");
+            string recording = Path.Combine(rec, "2024-05-14", "10.0.0.1(8000)_Hall", "1-CAM1") + "\\13-45-07_1.avi";
+            DataTable filesInRecording = new DataTable();
+            filesInRecording.Columns.Add("FILENAME");
+            filesInRecording.Rows.Add(recording);
+            using (AutoCleaner cleaner = new AutoCleaner(null, AutoCleanType.usedSpace, rec, 0, false, filesInRecording))
+            {
+                cleaner.Start();
+                FieldInfo field = typeof(AutoCleaner).GetField("getFileCreateWatcherDone", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < 100 && field.GetValue(cleaner) == null; i++)
+                    Thread.Sleep(50);
+                AutoResetEvent checkDone = (AutoResetEvent)field.GetValue(cleaner);
+                checkDone.WaitOne(0);   // made signalled, before the check
+                Assert.True(checkDone.WaitOne(30000));
+                Assert.True(File.Exists(recording));
+            }
+        }
+
         [Fact]
         public void NoNewRecordFileWhenTheReservedFreeSpaceIsNotLeft()
         {
