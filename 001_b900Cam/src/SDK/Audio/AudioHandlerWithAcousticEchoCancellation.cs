@@ -164,7 +164,8 @@ namespace b900Cam.SDK.Audio
                 if (videoSource != null)
                 {
                     // After Stop and Dispose the fields are cleared in finally, so the next
-                    // StartVideo builds a new source and player even if disposal threw.
+                    // StartVideo builds a new source, player and audio decoder even if disposal
+                    // threw.
                     videoSource.Stop();
                     videoSource.Dispose();
                 }
@@ -174,6 +175,9 @@ namespace b900Cam.SDK.Audio
                     player.Stop();
                     player.Dispose();
                 }
+
+                if (audioDecoder != null)
+                    audioDecoder.Dispose();
             }
             catch (Exception error)
             {
@@ -184,6 +188,7 @@ namespace b900Cam.SDK.Audio
             {
                 videoSource = null;
                 player = null;
+                audioDecoder = null;
             }
             logger.Debug("Called StopVideo()");
         }
