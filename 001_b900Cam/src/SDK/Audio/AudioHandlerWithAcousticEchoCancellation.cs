@@ -743,6 +743,29 @@ namespace b900Cam.SDK.Audio
                 }
             }
 
+            // Stopped and disposed, which ends its frame threads, before the decoder and player
+            // are released, so no frame reaches them.
+            if (videoSource != null)
+            {
+                try
+                {
+                    videoSource.Stop();
+
+                    videoSource.NewFrame -= VideoSource_NewFrame;
+
+                    videoSource.StreamInfo.Dispose();
+                    videoSource.Dispose();
+                }
+                catch (Exception error)
+                {
+                    logger.Error(error);
+                }
+                finally
+                {
+                    videoSource = null;
+                }
+            }
+
             if (audioDecoder != null)
             {
                 try
@@ -775,29 +798,6 @@ namespace b900Cam.SDK.Audio
                 }
             }
             
-            // Stopped and unsubscribed before disposal so no new frame reaches the released
-            // decoder or player.
-            if (videoSource != null)
-            {
-                try
-                {
-                    videoSource.Stop();
-
-                    videoSource.NewFrame -= VideoSource_NewFrame;
-
-                    videoSource.StreamInfo.Dispose();
-                    videoSource.Dispose();
-                }
-                catch (Exception error)
-                {
-                    logger.Error(error);
-                }
-                finally
-                {
-                    videoSource = null;
-                }
-            }
-
             try
             {
                 videoSourcePlayCancellationTokenSource.Dispose();
