@@ -708,6 +708,25 @@ namespace b900Cam.SDK.Audio
             // are disposed.
             videoSourcePlayCancellationTokenSource.Cancel();
 
+            if (audioTransmitter != null)
+            {
+                try
+                {
+                    // Unsubscribed and disposed, which ends its capture thread, before the echo
+                    // processor is released, so no captured frame reaches it.
+                    audioTransmitter.ProcessCapturedFrame -= AudioTransmitter_ProcessCapturedFrame;
+                    audioTransmitter.Dispose();
+                }
+                catch (Exception error)
+                {
+                    logger.Error(error);
+                }
+                finally
+                {
+                    audioTransmitter = null;
+                }
+            }
+
             if (echoProcessor != null)
             {
                 try
@@ -721,25 +740,6 @@ namespace b900Cam.SDK.Audio
                 finally
                 {
                     echoProcessor = null;
-                }
-            }
-
-            if (audioTransmitter != null)
-            {
-                try
-                {
-                    // Unsubscribed before disposal so no captured frame reaches the echo
-                    // processor, which is already gone.
-                    audioTransmitter.ProcessCapturedFrame -= AudioTransmitter_ProcessCapturedFrame;
-                    audioTransmitter.Dispose();
-                }
-                catch (Exception error)
-                {
-                    logger.Error(error);
-                }
-                finally
-                {
-                    audioTransmitter = null;
                 }
             }
 
