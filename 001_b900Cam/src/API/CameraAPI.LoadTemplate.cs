@@ -1274,8 +1274,8 @@ namespace b900Cam.API
                                                 // Each entry must have the form name:password:level.
                                                 // For example, "op:secret:2" sets level 2. Fewer
                                                 // than three parts, a non-numeric level, or fewer
-                                                // template values than camera users throws and
-                                                // leaves userReboot false.
+                                                // template values than camera users throws,
+                                                // leaves userReboot false and fails the load.
                                                 var data = param.values[j].Split(':');
                                                 userOptions[j].username = data[0];
                                                 userOptions[j].password = data[1];
@@ -1289,7 +1289,7 @@ namespace b900Cam.API
                                 userReboot = true;
                                 progress += 5;
                             }
-                            catch { }
+                            catch { groupReadFail = true; }
                             #endregion
                             break;
                         default:
@@ -1544,8 +1544,8 @@ namespace b900Cam.API
                 else
                     awaitReconnectEvent.Reset();
 
-                // After both passes, any section that is still pending, or a time, video or image
-                // group that could not be fully processed, makes the load fail.
+                // After both passes, any section that is still pending, or a time, video, image
+                // or user group that could not be fully processed, makes the load fail.
                 // Listeners receive false before the exception is thrown, and progress has already
                 // reached 100.
                 if (sysReboot || dtReboot || ntpReboot || netReboot || rtspReboot || vidConfigFail || imgReboot[channelNum] || txtReboot[channelNum] || audReboot[channelNum] || userReboot || groupReadFail)
