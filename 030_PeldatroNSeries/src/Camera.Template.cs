@@ -1489,7 +1489,7 @@ namespace Peldatro.NSeries
                     sd.values[1] = "AES";
                     for (int i = 0; i < 2; i++)
                     {
-                        if (sd.values[i] == wo.AuthType)
+                        if (sd.values[i] == wo.WpaEncr)
                         {
                             sd.selvalIndex = i;
                         }

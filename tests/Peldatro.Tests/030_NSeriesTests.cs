@@ -260,6 +260,32 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void TemplateOfAWirelessCameraSelectsItsWpaSettings()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                device.Params["root.General.Brand.ProdNbr"] = "13100";
+                foreach (string line in new[] { "Enabled=yes", "BootProto=none", "IPAddress=192.0.2.10", "SubnetMask=255.255.255.0", "DefaultRouter=192.0.2.1",
+                    "DNSServer1=192.0.2.1", "DNSServer2=", "MACAddress=00:11:22:33:44:66", "ActiveSettingIndex=0", "W0.SSID=home", "W0.NetType=Managed",
+                    "W0.Authentication=WPA-PSK", "W0.WpaDataEncrypt=AES", "W0.WpaGenMethod=Hex", "W0.WpaPhrase=", "W0.WpaKey=00112233445566778899",
+                    "W0.WepDataEncrypt=NoSecurity", "W0.WepKeyLength=64bit", "W0.WepGenMethod=Hex", "W0.WepActiveKey=0", "W0.WepPassphrase=",
+                    "W0.WepKey0=", "W0.WepKey1=", "W0.WepKey2=", "W0.WepKey3=" })
+                    device.Params["root.General.Network.Wireless." + line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    var template = camera.GetTemplate();
+                    Assert.Equal(1, template.Single(i => i.name == "WF_WPAEncr").selvalIndex); // AES
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
         public void MacListedWithColonsIsRead()
         {
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
