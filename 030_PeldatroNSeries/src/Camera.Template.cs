@@ -1507,7 +1507,7 @@ namespace Peldatro.NSeries
                     sd.values[1] = "Hex";
                     for (int i = 0; i < 2; i++)
                     {
-                        if (sd.values[i] == wo.AuthType)
+                        if (sd.values[i] == wo.WpaMethod)
                         {
                             sd.selvalIndex = i;
                         }

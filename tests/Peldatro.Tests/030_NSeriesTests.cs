@@ -277,6 +277,7 @@ namespace Peldatro.Tests
                 {
                     var template = camera.GetTemplate();
                     Assert.Equal(1, template.Single(i => i.name == "WF_WPAEncr").selvalIndex); // AES
+                    Assert.Equal(1, template.Single(i => i.name == "WF_WPAMethod").selvalIndex); // Hex
                 }
                 finally
                 {
