@@ -688,10 +688,10 @@ namespace Peldatro.BDSeries
 											videoOptions.MjpegHttpPort = Convert.ToUInt16(sid.defval);
 											break;
 										case "TvStandart":
-											// The TV system is decided by the first entry of
-											// values, not by the selected index. "pal" in any case
-											// gives PAL, and anything else gives NTSC.
-											videoOptions.TVSystem = sid.values[0].ToString().ToLower() == "pal" ? TVSystem.PAL : TVSystem.NTSC;
+											// The TV system is the selected entry of values.
+											// "pal" in any case gives PAL, and anything else gives
+											// NTSC.
+											videoOptions.TVSystem = sid.values[sid.selvalIndex].ToString().ToLower() == "pal" ? TVSystem.PAL : TVSystem.NTSC;
 											break;
 										default:
 											break;

@@ -327,6 +327,27 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void TemplateTvStandardSelectedIsSentToTheCamera()
+        {
+            using (var device = new BdCamera("admin", "admin"))
+            {
+                var camera = new BDSeries.Camera();
+                try
+                {
+                    camera.Connect(Address(device));
+
+                    camera.LoadTemplate(new List<SettingsItemDescription> { new SettingsItemDescription { name = "TvStandart", values = new[] { "PAL", "NTSC" }, selvalIndex = 1 } });
+
+                    Assert.Contains("GET /cgi-bin/tvsystem.cgi?tvsystem=0", device.Received());
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
         public void TemplateThatFailsEveryTryIsReportedAsFailed()
         {
             using (var device = new BdCamera("admin", "admin"))
