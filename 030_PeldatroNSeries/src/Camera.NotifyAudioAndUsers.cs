@@ -69,18 +69,15 @@ namespace Peldatro.NSeries
                 httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/fileread?READ.filePath=/mnt/mtd/ipntfysubject.txt", this.conString, true, true);
                 response = new CameraResponse(httprequest, null, 0);
 
-                // The subject file is read line by line as keys. With several lines the loop
-                // leaves whichever key comes last, not the whole text.
+                // The subject file is taken whole, so text of several lines is kept.
                 if (response.BodyLines.Keys.Count != 0)
-                    foreach (string s in response.BodyLines.Keys)
-                        notifyConfig.Subject = s;
+                    notifyConfig.Subject = response.BodyLinesStr.Trim();
 
                 httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/fileread?READ.filePath=/mnt/mtd/ipntfymessage.txt", this.conString, true, true);
                 response = new CameraResponse(httprequest, null, 0);
 
                 if (response.BodyLines.Keys.Count != 0)
-                    foreach (string s in response.BodyLines.Keys)
-                        notifyConfig.Message = s;
+                    notifyConfig.Message = response.BodyLinesStr.Trim();
             }
             catch (System.Threading.ThreadAbortException)
             {
