@@ -798,11 +798,10 @@ namespace Peldatro.NSeries
                         + "/cgi-bin/admin/fileread?READ.filePath=/mnt/mtd/subject.txt", conString, true, true
                 );
                 response = new CameraResponse(request);
-                // Each body line is a key, and the last one read wins. An empty file leaves the
-                // subject unchanged.
+                // The file is taken whole, so text of several lines is kept. An empty file leaves
+                // the subject unchanged.
                 if (response.BodyLines.Keys.Count != 0)
-                    foreach (Object key in response.BodyLines.Keys)
-                        set.SubjectMail = (string)key;
+                    set.SubjectMail = response.BodyLinesStr.Trim();
 
                 //В сонаправленных по камере прошивках Тело письма считывается так:
                 request = HttpSource.GetWebRequest("http://" + conString.ip
@@ -810,10 +809,9 @@ namespace Peldatro.NSeries
                         + "/cgi-bin/admin/fileread?READ.filePath=/mnt/mtd/message.txt", conString, true, true
                 );
                 response = new CameraResponse(request);
-                // The message file replaces the message text the same way, and the last line wins.
+                // The message file replaces the message text the same way, whole.
                 if (response.BodyLines.Keys.Count != 0)
-                    foreach (Object key in response.BodyLines.Keys)
-                        set.TextMail = (string)key;
+                    set.TextMail = response.BodyLinesStr.Trim();
             }
             catch (ThreadAbortException)
             {
