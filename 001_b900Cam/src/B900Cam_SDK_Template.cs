@@ -1436,18 +1436,22 @@ namespace b900Cam
                             for (int j = 0; j < audioOpt.Length; j++)
                             {
                                 if (audioOpt[j].AudioFormat == StreamFormat.AAC)
-                                    si.multiSel[j] = 2;
+                                    si.multiSel[j] = 3;
                                 else if(audioOpt[j].AudioFormat ==StreamFormat.PCMU)
-                                    si.multiSel[j]=0;
-                                else
                                     si.multiSel[j]=1;
+                                else if(audioOpt[j].AudioFormat ==StreamFormat.G726)
+                                    si.multiSel[j]=2;
+                                else
+                                    si.multiSel[j]=0;
                             }
                         }
                         else
                         {
                             if (audioOpt[0].AudioFormat == StreamFormat.AAC)
-                                si.selvalIndex = 2;
+                                si.selvalIndex = 3;
                             else if (audioOpt[0].AudioFormat == StreamFormat.G726)
+                                si.selvalIndex = 2;
+                            else if (audioOpt[0].AudioFormat == StreamFormat.PCMU)
                                 si.selvalIndex = 1;
                             else if (audioOpt[0].AudioFormat == StreamFormat.AUDIO_SPEEX)
                                 si.selvalIndex = 3;

@@ -61,6 +61,27 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void TheTemplateShowsTheDevicesAudioCodec()
+        {
+            using (BSeriesCamera device = new BSeriesCamera())
+            {
+                // the blocks a device hands back that the stand-in keeps only once they are set (all off)
+                lock (device.Blocks)
+                    foreach (var block in new[] { Tuple.Create(Peldatro.BSeries.CamSettings.HHCMD_NET.HHCMD_GET_MAIL, typeof(Peldatro.BSeries.CamSettings.MAIL_CONFIG)),
+                        Tuple.Create(Peldatro.BSeries.CamSettings.HHCMD_NET.HHCMD_GET_FTP_CONFIG, typeof(Peldatro.BSeries.CamSettings.FTP_CONFIG)),
+                        Tuple.Create(Peldatro.BSeries.CamSettings.HHCMD_NET.HHCMD_GET_UPNP, typeof(Peldatro.BSeries.CamSettings.UPNP_CONFIG)),
+                        Tuple.Create(Peldatro.BSeries.CamSettings.HHCMD_NET.HHCMD_GET_EXT_DATA_CONFIG, typeof(Peldatro.BSeries.CamSettings.EXTINFO_CONFIG_NEW)) })
+                        device.Blocks[BSeriesCamera.Key((int)block.Item1, 0)] = new byte[System.Runtime.InteropServices.Marshal.SizeOf(block.Item2)];
+                IAMCamera cam = Peldatro.CamManager.CamManager.CreateCam(CamType.NORMAL, Address(device));
+                cam.Connect();
+                SettingsItemDescription codec = cam.GetTemplate().Single(item => item.name == "AudioFormat");
+                // the stand-in's sound is G.711 mu-law (type 3)
+                Assert.Equal("G711U", codec.values[codec.selvalIndex]);
+                cam.Disconnect();
+            }
+        }
+
+        [Fact]
         public void ASundaySetOnTheDeviceIsTheLastDayOfItsWeek()
         {
             using (BSeriesCamera device = new BSeriesCamera())
