@@ -314,7 +314,7 @@ namespace Peldatro.RecordFileStream
 						}
 						else
 							length = ConvertToAVCStream(frameBuffer, contentLength,
-								h264NalSizeFieldLength, offsetInMetaBuffer, full_length);
+								h264NalSizeFieldLength, offsetInMetaBuffer, full_length, offset);
 						break;
 					}
 					case StreamFormat.AAC:

@@ -325,8 +325,9 @@ namespace Peldatro.RecordFileStream
         /// <param name="nalSizeFieldLength">Длина поля для хранения размера фрейма</param>
         /// <param name="contentOffset"></param>
         /// <param name="full_length">Полная длина кадра с учетом LastPacket</param>
+        /// <param name="bufferOffset">Начальная позиция данных во входном буфере</param>
         /// <returns>Длина данных в выходном буфере</returns>
-        protected int ConvertToAVCStream(byte[] buffer, int bufferLength, int nalSizeFieldLength, int contentOffset, int full_length)
+        protected int ConvertToAVCStream(byte[] buffer, int bufferLength, int nalSizeFieldLength, int contentOffset, int full_length, int bufferOffset = 0)
         {
             // Conversion from start-code layout to length-prefixed layout, writing into content
             // starting at contentOffset.
@@ -335,16 +336,16 @@ namespace Peldatro.RecordFileStream
             if (bufferLength > 0)
             {
                 // Each NAL runs from just after one start code to the next start code, or to
-                // bufferLength for the last NAL.
-                int nal_start = ToolsClass.Find(buffer, h264NextNalStartCode, 0, bufferLength);
+                // the end of the bufferLength bytes from bufferOffset for the last NAL.
+                int nal_start = ToolsClass.Find(buffer, h264NextNalStartCode, bufferOffset, bufferLength);
                 int pos = 0;
                 while (nal_start != -1)
                 {
                     pos = nal_start + h264NextNalStartCode.Length;
 
-                    nal_start = ToolsClass.Find(buffer, h264NextNalStartCode, pos, bufferLength - pos);
+                    nal_start = ToolsClass.Find(buffer, h264NextNalStartCode, pos, bufferOffset + bufferLength - pos);
 
-                    int nal_length = (nal_start > -1 ? nal_start : bufferLength) - pos;
+                    int nal_length = (nal_start > -1 ? nal_start : bufferOffset + bufferLength) - pos;
                     if (nal_length > 0)
                     {
                         // A trailing zero byte is dropped so that a zero belonging to a following
