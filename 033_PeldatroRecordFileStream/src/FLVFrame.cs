@@ -387,8 +387,8 @@ namespace Peldatro.RecordFileStream
 			int previousTagSize, FrameType frameType, StreamFormat format,
 			int timestamp, int timestampExtended, IntPtr contentPtr, int contentLength, DateTime frameTime)
 		{
-			// This overload accepts fewer formats than the byte-array overload. AAC gets no packet
-			// head here, and only H.264 gets one.
+			// This overload accepts fewer formats than the byte-array overload. H.264 and AAC get
+			// their packet heads as there.
 			if (format == StreamFormat.MPEG4 || format == StreamFormat.MP3 ||
 				format == StreamFormat.H264 || format == StreamFormat.AAC)
 			{
@@ -397,7 +397,7 @@ namespace Peldatro.RecordFileStream
 					tag = new FLV_FRAME_HEAD();
 
 				int offsetInMetaBuffer = 0;
-				byte[] head = format == StreamFormat.H264 ? CreateAVCVideoPacketHead(frameType) : null;
+				byte[] head = format == StreamFormat.H264 ? CreateAVCVideoPacketHead(frameType) : format == StreamFormat.AAC ? CreateAACPacketHead(frameType) : null;
 				length = contentLength + (head != null ? head.Length : 0);
 				FLVTagTypes tagType = (format == StreamFormat.MPEG4 || format == StreamFormat.H264)
 					? FLVTagTypes.Video
