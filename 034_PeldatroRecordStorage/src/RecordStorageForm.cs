@@ -613,7 +613,7 @@ namespace Peldatro.RecordStorage
                     // DbServer the registration type does not change.
                     if (settings.DbServer != null)
                     {
-                        settings.DbServer = serverDBComboBox.SelectedItem.ToString();
+                        settings.DbServer = serverDBComboBox.Text;
                         settings.DbName = dbNameTextBox.Text;
                         settings.DbLogin = dbLoginTextBox.Text;
                         settings.DbPass = dbPassTextBox.Text;

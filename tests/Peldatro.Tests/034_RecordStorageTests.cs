@@ -278,6 +278,25 @@ namespace Peldatro.Tests
             }
         }
 
+        // After a refresh no server is selected: the name typed into the box is saved with the other fields.
+        [Fact]
+        public void SaveAfterRefreshKeepsTheTypedServerName()
+        {
+            using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.noAutoClean, 0)))
+            {
+                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                Get<System.Windows.Forms.RadioButton>(form, "mySqlRadioButton").Checked = true;
+                Click(form, "refreshButton_Click", null, EventArgs.Empty);
+                Get<System.Windows.Forms.ComboBox>(form, "serverDBComboBox").Text = "127.0.0.1";
+                Get<System.Windows.Forms.TextBox>(form, "dbNameTextBox").Text = "video";
+                form.SaveChanges();
+                RecordStorageSettings saved = new RecordStorageSettings();
+                Assert.Equal("127.0.0.1", saved.DbServer);
+                Assert.Equal("video", saved.DbName);
+                Assert.Equal(FileRegistrationType.MYSQL, saved.FileRegistrationType);
+            }
+        }
+
         // Delete takes the ticked folders and the current one, which need not be ticked.
         [Fact]
         public void DeleteRemovesTheTickedFoldersAndTheCurrentOne()
