@@ -760,7 +760,7 @@ namespace Peldatro.FFmpegWrapper
             /// [a, 0] = where begin
             /// [a, 1] = length
             /// </summary>
-            public Int16[,] Frames { get; private set; }
+            public Int32[,] Frames { get; private set; }
 
             /// <summary>
             /// Required length of the encoded frame
@@ -776,7 +776,7 @@ namespace Peldatro.FFmpegWrapper
                 this.encoder = encoder;
                 this.FramesCount = 0;
                 // sets 10 frames size in Frames
-                this.Frames = new Int16[10, 2];
+                this.Frames = new Int32[10, 2];
             }
 
             /// <summary>
@@ -793,7 +793,7 @@ namespace Peldatro.FFmpegWrapper
                     framelength = this.RequiredFrameLength;
                 }
                 // Creates content buffer
-                Int16 begin = (Int16)(this.FramesCount > 0 ? this.Frames[(this.FramesCount - 1), 0] + this.Frames[(this.FramesCount - 1), 1] : 0);
+                Int32 begin = this.FramesCount > 0 ? this.Frames[(this.FramesCount - 1), 0] + this.Frames[(this.FramesCount - 1), 1] : 0;
                 Int32 flen = this.RequiredFrameLength > 0 ? this.RequiredFrameLength : framelength;
                 Int32 length = begin + flen;
                 // The array only grows and is kept across Clear, so steady traffic causes no new
@@ -821,7 +821,7 @@ namespace Peldatro.FFmpegWrapper
                 // Sets frame properties
                 this.Frames[this.FramesCount, 0] = begin;
                 // The table has 10 rows, which limits one call to 10 frames.
-                this.Frames[this.FramesCount, 1] = (Int16)flen;
+                this.Frames[this.FramesCount, 1] = flen;
 
                 this.FramesCount++;
             }

@@ -188,5 +188,25 @@ namespace Peldatro.Tests
                 Marshal.FreeHGlobal(frame);
             }
         }
+
+        // A pass-through buffer of more than 32767 bytes (five seconds of 8 kHz µ-law) keeps its length in the frame table.
+        [Fact]
+        public void AudioPipePassingALargeBufferThroughListsItsWholeLength()
+        {
+            var mulaw = new StreamInfo { AudioFormat = StreamFormat.PCMU, AudioSamplesPerSec = 8000, AudioChannels = 1 };
+            IntPtr frame = Marshal.AllocHGlobal(40000);
+            try
+            {
+                using (var pipe = new PrepareAudioPipe(new PrepareAudioPipeParameters(mulaw)))
+                {
+                    Assert.True(pipe.PrepareFrame(frame, 40000));
+                    Assert.Equal(40000, pipe.EncodedFrames.Frames[0, 1]);
+                }
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(frame);
+            }
+        }
     }
 }
