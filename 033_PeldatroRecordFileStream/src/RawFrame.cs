@@ -496,8 +496,8 @@ namespace Peldatro.RecordFileStream
 
         /// <summary>
         /// Data always ends up in destFrame's unmanaged buffer, whether this frame holds it in
-        /// unmanaged memory or in its managed array; the resolution is cloned, but titleData and
-        /// waveFormat are shared by reference.
+        /// unmanaged memory or in its managed array; the resolution is cloned, but titleData,
+        /// waveFormat and the codec extra data are shared by reference.
         /// </summary>
         public virtual void CopyTo(RawFrame destFrame)
         {
@@ -522,6 +522,9 @@ namespace Peldatro.RecordFileStream
                 destFrame.titleData = this.titleData;
                 destFrame.netPixelFormat = this.netPixelFormat;
                 destFrame.ffmpegPixelFormat = this.ffmpegPixelFormat;
+                destFrame.videoCodecExtraData = this.videoCodecExtraData;
+                destFrame.audioCodecExtraData = this.audioCodecExtraData;
+                destFrame.audioBitrate = this.audioBitrate;
 
                 if (this.length > 0)
                 {
