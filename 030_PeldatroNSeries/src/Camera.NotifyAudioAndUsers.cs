@@ -112,15 +112,15 @@ namespace Peldatro.NSeries
 
             try
             {
-                // The recipient, subject and message are appended to the query without URL
-                // encoding, so text containing '&' or spaces reaches the camera changed.
-                httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/param?action=update&IPNotify.SMTPNotify.Enabled=" + (options.On ? "on" : "off") + (options.DHCP != null ? "&IPNotify.SMTPNotify.Dhcp=" + ((bool)options.DHCP ? "on" : "off") : "") + (options.Manual != null ? "&IPNotify.SMTPNotify.Static=" + ((bool)options.Manual ? "on" : "off") : "") + (options.PPPOE != null ? "&IPNotify.SMTPNotify.Pppoe=" + ((bool)options.PPPOE ? "yes" : "no") : "") + "&IPNotify.SMTPNotify.RcptAddr=" + options.ToAddr, this.conString, true, true);
+                // The recipient, subject and message are URL encoded, so text containing '&' or
+                // '#' reaches the camera whole.
+                httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/param?action=update&IPNotify.SMTPNotify.Enabled=" + (options.On ? "on" : "off") + (options.DHCP != null ? "&IPNotify.SMTPNotify.Dhcp=" + ((bool)options.DHCP ? "on" : "off") : "") + (options.Manual != null ? "&IPNotify.SMTPNotify.Static=" + ((bool)options.Manual ? "on" : "off") : "") + (options.PPPOE != null ? "&IPNotify.SMTPNotify.Pppoe=" + ((bool)options.PPPOE ? "yes" : "no") : "") + "&IPNotify.SMTPNotify.RcptAddr=" + EscapeParamValue(options.ToAddr), this.conString, true, true);
                 new CameraResponse(httprequest, null, 0);
 
-                httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/filewrite?SAVE.filePath=/mnt/mtd/ipntfysubject.txt&SAVE.fileData=" + options.Subject, this.conString, true, true);
+                httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/filewrite?SAVE.filePath=/mnt/mtd/ipntfysubject.txt&SAVE.fileData=" + EscapeParamValue(options.Subject), this.conString, true, true);
                 new CameraResponse(httprequest, null, 0);
 
-                httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/filewrite?SAVE.filePath=/mnt/mtd/ipntfymessage.txt&SAVE.fileData=" + options.Message, this.conString, true, true);
+                httprequest = HttpSource.GetWebRequest("http://" + this.conString.ip + ((this.conString.port > 0) && (this.conString.port != 80) ? ":" + this.conString.port : "") + "/cgi-bin/admin/filewrite?SAVE.filePath=/mnt/mtd/ipntfymessage.txt&SAVE.fileData=" + EscapeParamValue(options.Message), this.conString, true, true);
                 new CameraResponse(httprequest, null, 0);
             }
             catch (System.Threading.ThreadAbortException)

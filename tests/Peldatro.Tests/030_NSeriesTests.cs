@@ -287,6 +287,25 @@ namespace Peldatro.Tests
         }
 
         [Fact]
+        public void NotificationMessageWithAnAmpersandIsSentWhole()
+        {
+            using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
+            {
+                var camera = new NSeries.Camera();
+                camera.Connect(Address(device));
+                try
+                {
+                    Assert.Equal(HHERR_CODE.NOERROR, camera.SetNotifyConfig(new NotifyConfig { ToAddr = "admin@example.com", Subject = "IP changed", Message = "New address & port" }));
+                    Assert.Contains(device.Requests, r => r.StartsWith("GET /cgi-bin/admin/filewrite?SAVE.filePath=/mnt/mtd/ipntfymessage.txt&SAVE.fileData=New%20address%20%26%20port "));
+                }
+                finally
+                {
+                    camera.Disconnect();
+                }
+            }
+        }
+
+        [Fact]
         public void MacListedWithColonsIsRead()
         {
             using (var device = new NSeriesDevice.NSeriesDevice("admin", "pw"))
