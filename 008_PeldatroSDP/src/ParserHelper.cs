@@ -18,8 +18,8 @@ namespace Peldatro.SDP
 		}
 
 		/// <summary>
-		/// On success offset points just past the value's ';'. If the key is missing or is the last
-		/// character, "" comes back and offset is left unchanged.
+		/// On success offset points just past the value's ';'. If the key is missing or ends the
+		/// string, "" comes back and offset is left unchanged.
 		/// </summary>
 		public static string FindKeyValue(string stringToSearch, ref int offset, string key)
 		{
@@ -30,7 +30,7 @@ namespace Peldatro.SDP
 			// find position of the key
 			int nPos = stringToSearch.IndexOf( key, offset );
 			// if not found return empty string
-			if ( ( nPos == -1 ) || ( nPos + 1 == stringToSearch.Length ) )
+			if ( ( nPos == -1 ) || ( nPos + key.Length == stringToSearch.Length ) )
 				return "";
 
 			// adjust offset to point after founded key

@@ -75,5 +75,11 @@ namespace Peldatro.Tests
 
             Assert.Throws<SdpParamParsingException>(() => video.Sps_Nal_Unit_Content);
         }
+
+        [Fact]
+        public void KeyAtTheEndOfTheParametersWithoutAValueGivesEmpty()
+        {
+            Assert.Equal("", ParserHelper.FindKeyValue("streamtype=5;mode", "mode"));
+        }
     }
 }
