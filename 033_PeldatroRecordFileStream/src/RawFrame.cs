@@ -199,7 +199,7 @@ namespace Peldatro.RecordFileStream
         /// </summary>
         public virtual void Fill(byte[] content, FrameStream frameStream, long streamPosition, FrameType frameType, DateTime frameTime, int contentLength = -1, int contentOffset = 0)
         {
-            Fill(content, contentLength == -1 ? content.Length : contentLength, frameStream, streamPosition, false, contentOffset);
+            Fill(content, contentLength == -1 ? content.Length - contentOffset : contentLength, frameStream, streamPosition, false, contentOffset);
 
             this.type = frameType;
             this.frameTime = frameTime;
