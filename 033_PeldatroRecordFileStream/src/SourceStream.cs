@@ -1307,7 +1307,6 @@ namespace Peldatro.RecordFileStream
                 // depends on how that type defines equality.
                 if (frameStatisticBound != bound || frameStatisticFrameType != frameType)
                 {
-                    frameStatistic.Clear();
                     frameStatistic = null;
                 }
             }
