@@ -1432,6 +1432,8 @@ namespace Peldatro.RecordFileStream
                                 }
                                 if (offset != 0)
                                 {
+                                    // Shifts copies, so the frame stream keeps its own positions.
+                                    list = list.Select(item => (FrameStatisticItem)item.Clone()).ToList();
                                     foreach (FrameStatisticItem item in list)
                                     {
                                         // The offset is cast to int, so a combined span above
