@@ -62,7 +62,7 @@ namespace Peldatro.RecordFileStream
             {
                 byte[] ext = new byte[4];
                 MP4Atom.ReadBlock(buffer, ref offset, ext);
-                if (System.Text.Encoding.Default.GetString(type) == "bitr")
+                if (ToolsClass.Compare(buffer, System.Text.Encoding.Default.GetBytes("bitr"), offset))
                 {
 
                     offset = offset + ext.Length;
@@ -93,6 +93,14 @@ namespace Peldatro.RecordFileStream
             ToolsClass.WriteBytes(decoder_version, temp, ref offset, 1);
             ToolsClass.WriteBytes(H263_Level, temp, ref offset, 1);
             ToolsClass.WriteBytes(H263_Profile, temp, ref offset, 1);
+            if (temp.Length - offset >= 16)
+            {
+                ToolsClass.WriteBytes(16, temp, ref offset, 4);
+                Buffer.BlockCopy(System.Text.Encoding.Default.GetBytes("bitr"), 0, temp, offset, 4);
+                offset += 4;
+                ToolsClass.WriteBytes(Avg_Bitrate, temp, ref offset, 4);
+                ToolsClass.WriteBytes(Max_Bitrate, temp, ref offset, 4);
+            }
 
             using (MemoryStream stream = new MemoryStream())
             {
