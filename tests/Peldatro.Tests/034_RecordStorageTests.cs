@@ -220,7 +220,7 @@ namespace Peldatro.Tests
                 settings.DbPass = "pw";
                 using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(settings))
                 {
-                    object form = typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                    object form = MainForm(storage);
                     DBManager.DBManager db = (DBManager.DBManager)form.GetType().GetMethod("GetDBManager", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
                     object[] args = { db, new[] { rec }, new[] { "" }, new[] { "" }, 0, 0 };
                     form.GetType().Assembly.GetType("Peldatro.RecordStorage.SynchronizationForm")
@@ -244,7 +244,7 @@ namespace Peldatro.Tests
         {
             using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.freeSpace, 500)))
             {
-                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                RecordStorageForm form = MainForm(storage);
                 storage.RecordStorageFormShow();
                 System.Windows.Forms.Application.DoEvents();
                 var box = (System.Windows.Forms.NumericUpDown)typeof(RecordStorageForm).GetField("detailMemFreeNumericUpDown", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
@@ -253,6 +253,12 @@ namespace Peldatro.Tests
                 storage.RecordStorageFormClose();
                 Assert.Equal(500L, Convert.ToInt64(storage.Settings.DirectoriesSettings.Rows[0]["AUTO_CLEAR_PARAMETER"]));
             }
+        }
+
+        // the screen that RecordStorage opens for its settings
+        private static RecordStorageForm MainForm(RecordStorage.RecordStorage storage)
+        {
+            return (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
         }
 
         private static T Get<T>(RecordStorageForm form, string name)
@@ -270,7 +276,7 @@ namespace Peldatro.Tests
         {
             using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.noAutoClean, 0)))
             {
-                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                RecordStorageForm form = MainForm(storage);
                 Get<System.Windows.Forms.RadioButton>(form, "mySqlRadioButton").Checked = true;
                 Click(form, "refreshButton_Click", null, EventArgs.Empty);
                 Assert.Equal(new object[] { RecordSettingsConstants.MySQLServerInstanceDefaultName },
@@ -284,7 +290,7 @@ namespace Peldatro.Tests
         {
             using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(FileSystemSettings(AutoCleanType.noAutoClean, 0)))
             {
-                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                RecordStorageForm form = MainForm(storage);
                 Get<System.Windows.Forms.RadioButton>(form, "mySqlRadioButton").Checked = true;
                 Click(form, "refreshButton_Click", null, EventArgs.Empty);
                 Get<System.Windows.Forms.ComboBox>(form, "serverDBComboBox").Text = "127.0.0.1";
@@ -307,7 +313,7 @@ namespace Peldatro.Tests
             using (RecordStorage.RecordStorage storage = new RecordStorage.RecordStorage(settings))
             using (var yes = new System.Windows.Forms.Timer { Interval = 200 })   // confirms the deletion
             {
-                RecordStorageForm form = (RecordStorageForm)typeof(RecordStorage.RecordStorage).GetField("mainForm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storage);
+                RecordStorageForm form = MainForm(storage);
                 storage.RecordStorageFormShow();
                 System.Windows.Forms.Application.DoEvents();
                 var grid = Get<System.Windows.Forms.DataGridView>(form, "dirsDataGridView");
